@@ -1,0 +1,14 @@
+namespace ToolControlGUI
+{
+    /// <summary>
+    /// The kind of client application that is running.
+    /// </summary>
+    public enum GuiTypes
+    {
+        AdminClient,
+        Device,
+        ToolCrib,
+        ToolKiosk,
+        Portal
+    }
+}

@@ -1,0 +1,26 @@
+using System.Windows;
+using System.Windows.Controls;
+
+using ToolControlGUI.Shared;
+using ToolControlGUI.Ui_Design.Text;
+using ToolControlGUI.MasterTools.MaintenanceTypes;
+using ToolControlGUI.Tools.StatusTypes;
+using ToolControlGUI.Authentication;
+using ToolControlGUI.Ui_Design.Component;
+
+namespace ToolControlGUI.Locations.AuditTypes
+{
+    /// <summary>
+    /// Interaction logic for AuditTypeInfoEditorView.xaml
+    /// </summary>
+    public partial class AuditTypeInfoEditorView : UserControl
+    {
+        /// <summary>
+        /// Code-behind only. All behaviour comes from the bound view model.
+        /// </summary>
+        public AuditTypeInfoEditorView()
+        {
+            InitializeComponent();
+        }
+    }
+}

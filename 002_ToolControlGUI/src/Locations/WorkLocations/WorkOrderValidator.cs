@@ -1,0 +1,75 @@
+using System;
+using System.Windows;
+
+using Common;
+
+using ToolControlGUI.HardwareInterfaces;
+using ToolControlGUI.Shared;
+using ToolControlGUI.Ui_Design.Text;
+
+using ToolControlSystem;
+using ToolControlSystem.Enums;
+using ToolControlOperations.EventLog;
+
+
+namespace ToolControlGUI.Locations.WorkLocations
+{
+    /// <summary>
+    /// Checks if the scanned WorkOrder is valid.  If invalid reports the issue, logs it, and returns false
+    /// </summary>
+    internal static class WorkOrderValidator
+    {
+        /// <summary>
+        /// A null scan or a scan source that is not accepted is rejected silently. Empty values are
+        /// logged only, while values over 50 characters are logged and also shown to the user.
+        /// </summary>
+        internal static bool IsValidWorkOrderScan(this UserScanData scanData, IDisplayManagerInfo info)
+        {
+            if (!scanData?.ScanSource.IsValidWorkOrderWorkLocationScan() ?? true)
+            {
+                return false;
+            }
+
+            if (string.IsNullOrWhiteSpace(scanData.ScanValue))
+            {
+                Log.Write(Log.Type.Critical, $"NULL or White Space scanned");
+                return false;
+            }
+
+            if (scanData.ScanValue.Length > 50)
+            {
+                var ex = new ToolControlException(new ConditionInfo(
+                    ConditionCodes.ScannedValueError,
+                    ConditionLocations.Unknown,
+                    $"{LocalizedText.GUIStrings.WorkOrder}: {LocalizedText.GUIStrings.ExceedsMaxLength}"));
+                Log.Write(Log.Type.Critical, ex.LogInfo());
+
+                new ErrorMessageOverlayVM(ex, info).Launch();
+
+                return false;
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Only OneScan and BarCode scans count. Any other new source throws, so it must be
+        /// classified here.
+        /// </summary>
+        internal static bool IsValidWorkOrderWorkLocationScan(this UserScanSources scanSource)
+        {
+            switch (scanSource)
+            {
+                case UserScanSources.OneScan:
+                case UserScanSources.BarCode:
+                    return true;
+
+                case UserScanSources.ValidatedDialog:
+                case UserScanSources.KeyPad:
+                    return false;
+
+                default: throw new NotImplementedException(scanSource.ToString());
+            }
+        }
+    }
+}

@@ -1,0 +1,80 @@
+namespace ToolControlSystem.Enums
+{
+    /// <summary>
+    /// Database File Upload from Admin Client to Service, or Download from Device to Service
+    /// </summary>
+    public enum FileTypes
+    {
+        /// <summary>
+        /// Numbers are set by hand and have gaps, so a value that is not listed may still arrive.
+        /// Never reuse a number for a new kind, because both ends must read the same number as the
+        /// same file kind.
+        /// </summary>
+        TrainedDrawerImage = 2,
+        FoamFile = 3,
+        Log = 4,
+        EmployeeImage = 12,
+        DatabaseBackup = 13,
+        UpdateAdminClient = 15,
+        UpdateDevice = 16,
+        FilesFromDevice = 21,
+        /// <summary>
+        /// Takes over from FoamFile, which keeps 3 so files already sent under that number still
+        /// match.
+        /// </summary>
+        FoamFileNew = 25, // 25.5.0 Engineering Change: use of Map.Foam is obsoleted formerly FoamFile = 3
+        WindowsEventsLog = 26,
+        InventoryImage = 27,
+        LicenseFile = 33,
+        EmployeeBiometrics = 34,
+        FaceTemplate = 35,
+        /// <summary>
+        /// Uses a new number rather than an old inactive one, so older data is never read as a
+        /// verification image.
+        /// </summary>
+        VerificationImage = 36, //This value was previously LogArchive but it is inactive, I made a new number for Verification Images.
+        SoundFileCustom = 37,
+        SoundFileStatusWarning = 38,
+        SoundFileVerification = 39,
+        ArchiveImage = 40,
+        ScheduledReport = 41, //used to send the InstantRecord record pdf blob and name over, wcf hosted by android devices now. 
+        UpdateToolCrib = 42, // 9.0.5.9 add more update types to FileTypes
+        ServicePreferences = 43,
+        AdminClientPreferences = 44,
+        DeviceServiceAccessCode = 45,
+        DatabaseFile = 46,
+        UploadedDeviceLog = 47,
+        FirmwareConfig = 50,
+        CameraFirmware = 51,
+        LockBoardFirmware = 52,
+        BatteryFirmware = 53,
+        DrawerTrainingDiagnostics = 54,
+        FoamFileAligned = 55,
+        WirelessProfile = 56,
+        PocketSignature = 57,
+        DrawerData = 58,
+        DeviceParameters = 59,
+        ServiceKey = 60,
+        DeviceKey = 61,
+        EmployeeSignature = 62,
+        ServiceKeyV9_0_5_X = 63,
+        ToolKioskPreferences = 64,
+        UpdateKiosk = 65,
+        CameraCalibrationData = 66,
+        InstallerLog = 67,
+        ServiceJoinFiles = 68,
+        UploadedDeviceDb = 69,
+        UploadedWindowsEventLog = 70,
+        UpdatePortal = 71,
+        PortalImage = 72,
+        PortalEmulatorImage = 73,
+        EulaAcceptance = 74,
+        Attachment = 75,
+        DeviceConfigOverride = 76,
+        DeviceConfigLog = 77,
+        UploadedDeviceConfigLog = 78,
+        DeviceRecoveryInfo = 79,
+        UpdateAdminClientLocalUser = 80,
+        BadgeScannerConfig = 81,
+    }
+}

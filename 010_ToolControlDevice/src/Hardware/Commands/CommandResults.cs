@@ -1,0 +1,10 @@
+namespace ToolControlDevice.Hardware.Commands
+{
+    public enum CommandResults
+    {
+        Success,
+        Timeout,
+        Error,
+        FatalError,
+    }
+}

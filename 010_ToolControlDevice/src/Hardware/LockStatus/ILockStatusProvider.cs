@@ -1,0 +1,10 @@
+using System;
+
+namespace ToolControlDevice.Hardware.LockStatus
+{
+    public interface ILockStatusProvider
+    {
+        bool WasUnlockedAtStartupSticky { get; set; }
+        event Action<bool> UnexpectedIsLockedStatusChange;
+    }
+}

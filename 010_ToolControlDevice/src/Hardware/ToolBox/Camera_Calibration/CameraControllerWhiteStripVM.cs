@@ -1,0 +1,54 @@
+using System;
+using ToolControlDevice.Hardware.CameraBoard;
+using ToolControlDevice.Hardware.CameraBoard.CameraCalibrationData;
+using ToolControlDevice.Hardware.Commands;
+
+namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
+{
+    /// <summary>
+    /// Camera view model for the white strip; the finder it builds receives the drawer position.
+    /// </summary>
+    public class CameraControllerWhiteStripVM : CameraController
+    {
+        private const int WINDOW_ROW_EXPANSION = 288;
+        private int mDrawerPosition;
+
+        protected override IFinder GetFinder(CalibrationImage calImage)
+        {
+            return new WhiteStripFinder(calImage, mDrawerPosition);
+        }
+
+        /// <summary>
+        /// The first window starts halfway into the default columns, rounded to a multiple of 4, so
+        /// two windows together cover the default range.
+        /// </summary>
+        private static int GetColumnStart(bool isFirst)
+        {
+            if (isFirst)
+            {
+                return mConfigDefaults.ColumnStart.Value + 4 * (int)Math.Round(mConfigDefaults.ColumnSize.Value / 8.0);
+            }
+            else
+            {
+                return mConfigDefaults.ColumnStart.Value;
+            }
+        }
+
+        /// <summary>
+        /// Edge windows are half the default width, rounded to a multiple of 4; a default of 1000
+        /// gives 500.
+        /// </summary>
+        private static int GetColumnSize(bool isEdge)
+        {
+            if (isEdge)
+            {
+                return 4 * (int)Math.Round(mConfigDefaults.ColumnSize.Value / 8.0);
+            }
+            else
+            {
+                return mConfigDefaults.ColumnSize.Value;
+            }
+        }
+
+    }
+}

@@ -1,0 +1,9 @@
+namespace ToolControlDevice.Hardware.ToolBox
+{
+    public enum ToolboxHALMockLockBehaviors
+    {
+        Normal,
+        ForceLocked,
+        ForceUnlocked,
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace ToolControlDevice.OverlayControls
+{
+    public partial class HardwareInitializerOverlayView : UserControl
+    {
+        public HardwareInitializerOverlayView()
+        {
+            InitializeComponent();
+        }
+    }
+}
