@@ -38,7 +38,8 @@ namespace ToolControlHardware.Communication.Commands
         public enum BootModeStatusValues
         {
             ApplicationMode,
-            BootMode
+            BootMode,
+            InApplicationMode = ApplicationMode
         }
 
         public BootStatusResponse(byte[] payload)
