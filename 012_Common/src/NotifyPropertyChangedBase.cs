@@ -3,20 +3,37 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
+using System.Threading;
 
 namespace Common
 {
     /// <summary>
     /// Base of the view models and display classes: raises <see cref="PropertyChanged"/>, and
     /// listens to the PropertyChanged of child objects through handlers that can be removed again
-    /// by naming only the child.
+    /// by naming only the child. It is [Serializable] because the data contracts sent over WCF
+    /// derive from it; its listeners are not serialized.
     /// </summary>
+    [Serializable]
     public abstract class NotifyPropertyChangedBase : INotifyPropertyChanged
     {
+        [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
 
-        private readonly Dictionary<INotifyPropertyChanged, List<PropertyChangedEventHandler>> mChildHandlers =
-            new Dictionary<INotifyPropertyChanged, List<PropertyChangedEventHandler>>();
+        // Made on first use, as deserialization runs no constructor.
+        [NonSerialized]
+        private Dictionary<INotifyPropertyChanged, List<PropertyChangedEventHandler>> mChildHandlers;
+
+        private Dictionary<INotifyPropertyChanged, List<PropertyChangedEventHandler>> ChildHandlers
+        {
+            get
+            {
+                if (mChildHandlers == null)
+                {
+                    Interlocked.CompareExchange(ref mChildHandlers, new Dictionary<INotifyPropertyChanged, List<PropertyChangedEventHandler>>(), null);
+                }
+                return mChildHandlers;
+            }
+        }
 
         /// <summary>
         /// Raises PropertyChanged for the calling property, or for the named one. An empty name
@@ -59,12 +76,13 @@ namespace Common
                 return;
             }
 
-            lock (mChildHandlers)
+            Dictionary<INotifyPropertyChanged, List<PropertyChangedEventHandler>> childHandlers = ChildHandlers;
+            lock (childHandlers)
             {
-                if (!mChildHandlers.TryGetValue(source, out List<PropertyChangedEventHandler> handlers))
+                if (!childHandlers.TryGetValue(source, out List<PropertyChangedEventHandler> handlers))
                 {
                     handlers = new List<PropertyChangedEventHandler>();
-                    mChildHandlers.Add(source, handlers);
+                    childHandlers.Add(source, handlers);
                 }
                 handlers.Add(handler);
             }
@@ -82,13 +100,14 @@ namespace Common
             }
 
             List<PropertyChangedEventHandler> handlers;
-            lock (mChildHandlers)
+            Dictionary<INotifyPropertyChanged, List<PropertyChangedEventHandler>> childHandlers = ChildHandlers;
+            lock (childHandlers)
             {
-                if (!mChildHandlers.TryGetValue(source, out handlers))
+                if (!childHandlers.TryGetValue(source, out handlers))
                 {
                     return;
                 }
-                mChildHandlers.Remove(source);
+                childHandlers.Remove(source);
             }
             foreach (PropertyChangedEventHandler handler in handlers)
             {
