@@ -38,8 +38,7 @@ namespace ToolControlHardware.Communication.Commands
         public enum BootModeStatusValues
         {
             ApplicationMode,
-            BootMode,
-            InApplicationMode = ApplicationMode
+            BootMode
         }
 
         public BootStatusResponse(byte[] payload)

@@ -98,51 +98,6 @@ namespace ToolControlHardware.Communication.Commands {
     /// a 16-bit field; 0xFFFE still fits in two bytes.
     /// </summary>
     ResponseCmd = 0xFFFE,
-
-    // Names the device program uses for the codes above.
-    NoCommand = Reserved,
-    CAM_Image_Capture = DrawerROIData,
-    DrawerTrainingStateToggle = TrainDrawerROIs,
-    CameraRoiDefinition = DefineROI,
-    DrawerStateChangedEvent = BoxStatus,
-    UnlockDoor = LockBox,
-    CameraHealthInfo = CameraHealth,
-    HealthStatus = CameraHealth,
-    LockBoardHealthResponse = LockBoardHealth,
-    InSRDrawerScan = BadDrawerScanFault,
-    CAM_Image_Capture_No_ROI = ArchiveImage,
-    SystemLED = SetSystemLEDs,
-    SetCameraId = SetCameraID,
-    SetCameraSystemConfig = SetSystemConfiguration,
-    CAM_Image_Close_Check = ArchiveImageTransferComplete,
-    CameraOperatingOptions = SetOperationalOptions,
-    ReportCameraCalibrationData = ReportCalibrationData,
-    ReadCalibrationInfoResponse = ReportCalibrationData,
-    CAM_Image_Request_Close_Image = ArchiveJPEG,
-    BatteryControlStatus = BatteryControlStatusResponse,
-    GetSmbRegister = ReadChargerRegister,
-    PowerOff = SetPowerState,
-    FrontDoorButtonPressed = FrontButtonPress,
-    SetBatteryEjectMode = BatteryEjectMode,
-    GetLockState = RequestLockStatus,
-    SetLockDelay = SetLockSwitchCount,
-    DoorStatusReport = DoorStatus,
-    SetRelayState = RelayState,
-    CAM_Tag_Capture = ReportTagData,
-    ReportDewarpAverages = ReportDewarpTableAverages,
-    SendDewarpAverages = SendDewarpTableAverages,
-    BootStatusQuery = GetBootStatus,
-    BootStatusCommand = GetBootStatus,
-    BootDownload = FlashErase,
-    BootByteForBoot = FlashErase,
-    BootFlashProgrammingCommand = FlashProgram,
-    BootExecute = BootLoaderExecute,
-    RebootDeviceIntoBootMode = BootLoaderExecute,
-    BootStatusCommandResponse = ReportBootStatus,
-    BootByteForBootResponse = FlashEraseResponse,
-    BootFlashProgrammingCommandResponse = FlashProgramResponse,
-    Response = ResponseCmd,
-    DebugData = ResponseCmd,
   };
 
   /// <summary>
@@ -167,12 +122,6 @@ namespace ToolControlHardware.Communication.Commands {
     BatteryUPS01 = 39,
     BatteryUPS02 = 40,
     PC_Motherboard = 48,
-
-    // Names the device program uses for the ids above.
-    BatteryControl = BatteryControlBoard,
-    BatteryExternal1 = Battery01,
-    BatteryUPS1 = BatteryUPS01,
-    BatteryUPS2 = BatteryUPS02,
 };
   /// <summary>
   /// Board IDs in responses use a different numbering from PeripheralIds, e.g. Camera01 is 2 here
@@ -229,11 +178,7 @@ namespace ToolControlHardware.Communication.Commands {
     /// <summary>
     /// 0xFF is the highest code in this set, above the 0x00-0x27 range used by the others.
     /// </summary>
-    Unhandled = 0xFF, // Camera hungup
-
-    // Names the device program uses for the lock board's codes above.
-    LockBoardResponseDeviceInDoorStateError = IllegalContext,
-    LockBoardResponseSystemModeStateError = StateChangeFailure
+    Unhandled = 0xFF // Camera hungup
   };
 
   public static class SetCameraPowerStateDataFields {
@@ -243,11 +188,7 @@ namespace ToolControlHardware.Communication.Commands {
     public enum SetCameraPowerStateMode {
       Sleep = 0x01,
       On = 0x02,
-      Off = 0x03,
-
-      // Names the device program uses for the modes above.
-      TurnOnCameraPower = On,
-      TurnOffCameraPower = Off
+      Off = 0x03
     };
 
     /// <summary>
@@ -266,18 +207,7 @@ namespace ToolControlHardware.Communication.Commands {
     StatusHigh = 0x21,
     HardwareVersion = 0x40,
     ManufactureDate = 0x41,
-    SerialNumber = 0x42,
-
-    // Names the battery status report uses for the codes above.
-    HealthReportMessageFormat = HardwareVersion,
-    SystemClockConfigRegisterValue = SystemClockRegister,
-    BatteryTemperature = Temperature,
-    BatteryCharge = ChargeLevel,
-    BatteryChargeCapacity = ChargeCapacity,
-    ConnectedBatteryStatusBitmap = StatusLow,
-    UsbPortStatus = StatusHigh,
-    BatteryManufacturingDate = ManufactureDate,
-    BatterySerialNumber = SerialNumber
+    SerialNumber = 0x42
   }
   /// <summary>
   /// These codes match neither PeripheralIds nor PeripheralHealthCodes: chargers use 1-4 and
@@ -308,15 +238,7 @@ namespace ToolControlHardware.Communication.Commands {
     SpontaneousUnlock = 3,
     SpontaneousLock = 4,
     CameraUnresponsive = 5,
-    SMBusCommError = 6,
-
-    // Reports the device program names; the two motor stalls are the spontaneous lock and
-    // unlock above, the other three are only logged.
-    DoorUnlockMotorStallDetected = SpontaneousUnlock,
-    DoorLockMotorStallDetected = SpontaneousLock,
-    BoxClosedHotReboot = 7,
-    DoorJiggleEnabled = 8,
-    IndicatorLEDOutOfRange = 9
+    SMBusCommError = 6
   }
   public enum SystemModes {
     Production = 0,
@@ -324,26 +246,6 @@ namespace ToolControlHardware.Communication.Commands {
     MaintenanceLocked = 2,
     Suspend = 3,
     Sleep = 4,
-    Powerdown = 5,
-
-    // Modes the device program asks for, by what it does in each: open (Production), service
-    // open (MaintenanceUnlocked), secured for service (MaintenanceLocked), logged-out idle
-    // (Suspend) and cameras off (Powerdown).
-    Normal = Production,
-    Closed = Production,
-    Powered = Production,
-    Maint = MaintenanceUnlocked,
-    MaintenanceUnlock = MaintenanceUnlocked,
-    ToolBoxUnlockRequest = MaintenanceUnlocked,
-    Training = MaintenanceLocked,
-    Calibration = MaintenanceLocked,
-    ToolBoxSecuredRequest = MaintenanceLocked,
-    ToolBoxLockRequest = MaintenanceLocked,
-    PoweredLocked = MaintenanceLocked,
-    Idle = Suspend,
-    LockerIdle = Suspend,
-    UNMANAGED = Suspend,
-    PwrDown = Powerdown,
-    Unpowered = Powerdown
+    Powerdown = 5
   }
 }
