@@ -23,7 +23,7 @@ namespace ToolControlDatabase.TableFillers
         /// 
         /// In addition, existing values in the profiles database table must be corrected if they don't match expected for any reason
         /// </summary>
-        public static void FillProfilesTableWithMissingTasks(DbConnection dbConnection, bool isServiceDb, StringBuilder? logs)
+        public static void FillProfilesTableWithMissingTasks(DbConnection dbConnection, bool isServiceDb, StringBuilder? logs = null)
         {
             Boolean changesWereMade = false;
             //In practice this will generally only have to add admin or other higher-level tasks that are neither legacy nor migrated for any particular type of installation

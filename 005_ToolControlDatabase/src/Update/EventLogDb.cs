@@ -526,7 +526,7 @@ INSERT INTO EventLog
         {
             // Throws NotSupportedException on any engine other than SQL Server, because DELETE TOP
             // and @@ROWCOUNT are SQL Server syntax.
-            if (DalFactory.SQLEngine != global::Common.SqlEngine.SqlServer)
+            if (DalFactory.SQLEngine != DalFactory.SQLEngineType.SQLServer)
             {
                 throw new NotSupportedException("SQL ONLY!");
             }
