@@ -330,6 +330,14 @@ namespace ToolControlDatabase.Getters
             return Get(GetDbQuery(primaryKeyFilters.Select(f => f.Item1).ToList()), primaryKeyFilters.Select(f => f.Item2).ToList()).FirstOrDefault();
         }
 
+        /// <summary>
+        /// The records matching every filter, for the data access classes of this assembly.
+        /// </summary>
+        internal List<T_GET> GetFiltered(List<string>? filters, List<DbParameter>? parameters, List<string>? additionalJoins = null)
+        {
+            return Get(GetDbQuery(filters, additionalJoins == null ? null : string.Join("\n", additionalJoins)), parameters);
+        }
+
         public DbCache<T_GET, T_PK> GetPrimaryKeyCache()
         {
             return new DbCache<T_GET, T_PK>(key => GetByPrimaryKey(key)!);
