@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
-using static ToolControlSystem.Enums;
-using static ToolControlSystem.LocalizedText;
+using ToolControlSystem.Enums;
+using ToolControlSystem.LocalizedText;
 
 namespace ToolControlSystem
 {

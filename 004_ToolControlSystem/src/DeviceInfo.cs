@@ -1,4 +1,4 @@
-using static ToolControlSystem.Enums;
+using ToolControlSystem.Enums;
 
 namespace ToolControlSystem
 {

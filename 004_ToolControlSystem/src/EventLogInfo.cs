@@ -3,8 +3,8 @@ using System.Runtime.Serialization;
 using System.Text;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
-using static ToolControlSystem.Enums;
-using static ToolControlSystem.LocalizedText;
+using ToolControlSystem.Enums;
+using ToolControlSystem.LocalizedText;
 
 namespace ToolControlSystem
 {

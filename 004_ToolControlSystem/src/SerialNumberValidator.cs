@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using static ToolControlSystem.DeviceInfo;
-using static ToolControlSystem.Enums;
+using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 
 namespace ToolControlSystem

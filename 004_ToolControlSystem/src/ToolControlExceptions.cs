@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ToolControlSystem.Interfaces; using static ToolControlSystem.Enums;
+using ToolControlSystem.Interfaces; using ToolControlSystem.Enums;
 
 namespace ToolControlSystem
 {

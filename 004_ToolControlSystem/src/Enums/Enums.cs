@@ -4,7 +4,6 @@ using System.ComponentModel.DataAnnotations;
 #if UIRIUM_HYSTERIA
 
 #else
-using ToolControlSystem.Database;
 #endif
 
 namespace ToolControlSystem.Enums {

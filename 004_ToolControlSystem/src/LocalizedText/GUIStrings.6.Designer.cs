@@ -1,5 +1,11 @@
 namespace ToolControlSystem.LocalizedText {
     public partial class GUIStrings {
+        
+        public static string Showing {
+            get {
+                return ResourceManager.GetString("Showing", resourceCulture);
+            }
+        }
 
         public static string SignaturePad {
             get {

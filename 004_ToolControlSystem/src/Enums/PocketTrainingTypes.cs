@@ -1,0 +1,12 @@
+namespace ToolControlSystem.Enums
+{
+    /// <summary>
+    /// How a pocket signature was trained.
+    /// </summary>
+    public enum PocketTrainingTypes
+    {
+        FactoryDefault,
+        FullSignature,
+        IncrementalTeachIn,
+    }
+}

@@ -1,0 +1,28 @@
+namespace ToolControlSystem.Enums
+{
+    /// <summary>
+    /// Why and how the device program shuts down.
+    /// </summary>
+    public enum ShutdownTypes
+    {
+        Deactivate = 1,
+        Deactivated,
+        EmergencyBattery,
+        Exit,
+        ForcedShutdown,
+        Full,
+        Log,
+        LowBattery,
+        Power_Off,
+        Reboot,
+        RepairSoftware,
+        Restart,
+        Revert,
+        SoftwareUpdate,
+        SystemSilent,
+        ToolControl,
+        Unregister,
+        Update,
+        UpdateAndRestart,
+    }
+}
