@@ -44,7 +44,7 @@ namespace ToolControlSystem
         {
             // A no-condition result prints only the names. Real errors add a localized prefix and
             // numeric codes like "Error 12-34:".
-            return Condition == ConditionCodes.NoConditionReported
+            return Condition == ConditionCodes.Success
 ? $"{Condition} @ {Location}"
 : $"{GUIStrings.Error} {(int)Condition}-{(int)Location}: {Condition} @ {Location}{(Details != null ? "\n" + Details : "")}";
         }
