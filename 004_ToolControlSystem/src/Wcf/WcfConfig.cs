@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using System.Ext;
 using System.Runtime.Serialization;
 using System.Linq;
 using Common;

@@ -5,7 +5,6 @@ using System.Text;
 using System.Runtime.Serialization;
 using ToolControlSystem.Interfaces;
 using Common;
-using Core.Interfaces;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 namespace ToolControlSystem.Wcf

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using System.Ext;
 using System.Runtime.Serialization;
 using System.Linq;
 using Common;

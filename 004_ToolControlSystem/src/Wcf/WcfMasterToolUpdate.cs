@@ -22,7 +22,7 @@ namespace ToolControlSystem.Wcf
             mId = id;
         }
 
-        public WcfMasterToolUpdate(WcfMasterTool masterTool, int[] userDefinedFieldIndeces)
+        public WcfMasterToolUpdate(WcfMasterTool masterTool, int[] userDefinedFieldIndeces = null)
         {
             MasterTool = masterTool;
             UserDefinedFieldIndeces = userDefinedFieldIndeces;

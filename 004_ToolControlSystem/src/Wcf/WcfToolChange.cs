@@ -5,8 +5,6 @@ using ToolControlSystem.Interfaces;
 using System.Runtime.Serialization;
 using System.Text;
 using System.Linq;
-using Common.TextWriterTraceListener;
-using ToolControlSystem.Utilities;
 using System.Collections.Concurrent;
 
 
