@@ -111,7 +111,7 @@ namespace ToolControlDatabase.Getters
         /// </summary>
         protected string SelectsGet(List<IQueryBuilder> joinedGetters)
         {
-            var selects = ColumnNames.Select(c => Alias + "." + c + " AS " + Alias + "_" + c).ToList();
+            var selects = ColumnNames.Select(c => Alias + ".[" + c + "] AS " + Alias + "_" + c).ToList();
             selects.AddRange(joinedGetters.Select(g => g.Selects).Where(s => !string.IsNullOrWhiteSpace(s)));
             return string.Join(",\n", selects);
         }

@@ -37,7 +37,7 @@ namespace ToolControlDatabase.TableFillers
                     int defaultValue = 0;
                     // The NOT NULL constraint needs a default so existing rows can be filled in;
                     // every existing profile starts without the new right.
-                    using (var addColumnQuery = DalFactory.GetDbCommand($"ALTER TABLE Profiles ADD {taskName} bit CONSTRAINT DF_Profiles_{taskName} DEFAULT {defaultValue} NOT NULL", dbConnection))
+                    using (var addColumnQuery = DalFactory.GetDbCommand($"ALTER TABLE Profiles ADD [{taskName}] bit CONSTRAINT DF_Profiles_{taskName} DEFAULT {defaultValue} NOT NULL", dbConnection))
                     {
                         addColumnQuery.ExecuteNonQuery();
                     }

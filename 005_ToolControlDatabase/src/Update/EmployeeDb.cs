@@ -296,7 +296,7 @@ namespace ToolControlDatabase.Update
                 INNER JOIN EmployeeAccess ea ON ea.EmployeeID = e.ID
                 INNER JOIN Employees_Locations_Profiles elp ON elp.EmployeeId = e.ID AND elp.LocationId = @rootId
                 INNER JOIN Profiles p ON p.ID = elp.ProfileId
-                WHERE e.Deactivated = 0 AND p." + Permissions.EditProfiles + " = 1", mDbConnection))
+                WHERE e.Deactivated = 0 AND p.[" + Permissions.EditProfiles + "] = 1", mDbConnection))
             {
                 command.Parameters.Add(DalFactory.GetDbParameter("@rootId", SqlDbType.Int, EventLog.ROOT_LOCATION_ID));
                 var ids = new List<int>();

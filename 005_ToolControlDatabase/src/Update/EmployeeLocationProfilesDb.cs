@@ -523,8 +523,8 @@ namespace ToolControlDatabase.Update
         {
             command.Parameters.Add(DalFactory.GetDbParameter("@time", SqlDbType.DateTime, mLogTime));
             command.Parameters.Add(DalFactory.GetDbParameter("@employeeId", SqlDbType.Int, mResponsibleEmployeeId));
-            command.Parameters.Add(DalFactory.GetDbParameter("@changeActionId", SqlDbType.Int, (int)ActionIds.ProfileChanged));
-            command.Parameters.Add(DalFactory.GetDbParameter("@dataType", SqlDbType.Int, (int)DataTypeIds.LocationActivityProfileData));
+            command.Parameters.Add(DalFactory.GetDbParameter("@changeActionId", SqlDbType.Int, (int)LogActions.ProfileChanged));
+            command.Parameters.Add(DalFactory.GetDbParameter("@dataType", SqlDbType.Int, (int)EventLogDataTypes.Profiles));
             command.Parameters.Add(DalFactory.GetDbParameter("@changeSymbol", SqlDbType.NVarChar, EventLog.CHANGE_SYMBOL));
         }
 

@@ -5,7 +5,6 @@ using System.Data.Common;
 using System.Linq;
 using ToolControlDatabase.ChangeLogging;
 using ToolControlDatabase.Getters;
-using ToolControlOperations.Permission;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
@@ -644,8 +643,8 @@ $@"
         {
             command.Parameters.Add(DalFactory.GetDbParameter("@time", System.Data.SqlDbType.DateTime, mLogTime));
             command.Parameters.Add(DalFactory.GetDbParameter("@responsibleEmployeeId", System.Data.SqlDbType.Int, mResponsibleEmployeeId));
-            command.Parameters.Add(DalFactory.GetDbParameter("@changeActionId", System.Data.SqlDbType.Int, (Int32)DBActions.GroupAssignLocationToProfile));
-            command.Parameters.Add(DalFactory.GetDbParameter("@dataType", System.Data.SqlDbType.Int, (Int32)DataTypes.PROFILE));
+            command.Parameters.Add(DalFactory.GetDbParameter("@changeActionId", System.Data.SqlDbType.Int, (Int32)LogActions.GroupAssignLocationToProfile));
+            command.Parameters.Add(DalFactory.GetDbParameter("@dataType", System.Data.SqlDbType.Int, (Int32)EventLogDataTypes.Profiles));
             command.Parameters.Add(DalFactory.GetDbParameter("@changeSymbol", System.Data.SqlDbType.NVarChar, EventLog.CHANGE_SYMBOL));
         }
 

@@ -55,7 +55,7 @@ namespace ToolControlDatabase.Update
         {
             var names = PermissionNames;
             using (var command = DalFactory.GetDbCommand(@"INSERT INTO Profiles
-            (" + (mUseDbIdentity ? string.Empty : "ID, ") + "Protected, Name, ReplacementProfileId" + string.Concat(names.Select(n => ", " + n)) + @")
+            (" + (mUseDbIdentity ? string.Empty : "ID, ") + "Protected, Name, ReplacementProfileId" + string.Concat(names.Select(n => ", [" + n + "]")) + @")
             " + (mUseDbIdentity ? DalFactory.OutputInsertedValue("ID") : string.Empty) + @"
             VALUES
             (" + (mUseDbIdentity ? string.Empty : "@id, ") + "@protected, @name, @replacementProfileId" + string.Concat(names.Select(n => ", @" + n)) + @");
@@ -86,7 +86,7 @@ namespace ToolControlDatabase.Update
             using (var command = DalFactory.GetDbCommand(@"UPDATE Profiles SET
                 Protected = @protected,
                 Name = @name,
-                ReplacementProfileId = @replacementProfileId" + string.Concat(PermissionNames.Select(n => ",\n" + n + " = @" + n)) + @"
+                ReplacementProfileId = @replacementProfileId" + string.Concat(PermissionNames.Select(n => ",\n[" + n + "] = @" + n)) + @"
             WHERE ID = @id", mDbConnection))
             {
                 command.Parameters.Add(DalFactory.GetDbParameter("@id", SqlDbType.Int, profile.Id));

@@ -29,7 +29,7 @@ namespace ToolControlDatabase.Update
          INNER JOIN Employees_Groups eg ON eg.GroupId = glp.GroupId
        WHERE eg.EmployeeId = @viewingEmployeeId) held ON held.LocationId = permTree.Ancestor
     INNER JOIN Profiles permProfile ON permProfile.ID = held.ProfileId
-  WHERE permProfile." + permission + " = 1)";
+  WHERE permProfile.[" + permission + "] = 1)";
         }
     }
 }

@@ -1,0 +1,471 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
+using System.Linq;
+using ToolControlDatabase.Getters;
+using ToolControlOperations.EventLog;
+using ToolControlSystem.DisplayClasses;
+using ToolControlSystem.Enums;
+using ToolControlSystem.Interfaces;
+using ToolControlSystem.Wcf;
+
+namespace ToolControlDatabase.Update
+{
+    /// <summary>
+    /// The location tree, kept as a closure table: LocationsClosure holds a row for every
+    /// ancestor/descendant pair with its distance (Depth), including each location with itself
+    /// at depth 0. Also answers the permission questions that depend on the tree: a profile held
+    /// at a location applies there and below.
+    /// </summary>
+    public class LocationTreeDb : IDbUpdaterBulk<WcfLocationClosure>
+    {
+        private readonly DbConnection mDbConnection;
+
+        public LocationTreeDb(DbConnection dbConnection)
+        {
+            mDbConnection = dbConnection;
+        }
+
+        #region Tree Changes
+
+        public void Add(List<WcfLocationClosure> links)
+        {
+            using (DataTable table = new DataTable())
+            {
+                table.Columns.Add("Ancestor", typeof(int));
+                table.Columns.Add("Descendant", typeof(int));
+                table.Columns.Add("Depth", typeof(int));
+                links.ForEach(l => table.Rows.Add(l.Ancestor, l.Descendant, l.Depth));
+                DalFactory.BulkInsert(mDbConnection, "LocationsClosure", table);
+            }
+        }
+
+        /// <summary>
+        /// Adds the location Id2 as a new leaf under Id1: a row for each ancestor of Id1 and the
+        /// row of Id2 with itself. A parent that is not in the tree gives only the self row.
+        /// </summary>
+        public void Add(WcfIdRelation parentChild)
+        {
+            Execute(@"INSERT INTO LocationsClosure (Ancestor, Descendant, Depth)
+                SELECT Ancestor, @child, Depth + 1 FROM LocationsClosure WHERE Descendant = @parent AND @parent <> @child;
+                INSERT INTO LocationsClosure (Ancestor, Descendant, Depth) VALUES (@child, @child, 0);",
+                ("@parent", parentChild.Id1), ("@child", parentChild.Id2));
+        }
+
+        public void AddSelfRelation(int locationId)
+        {
+            Execute("INSERT INTO LocationsClosure (Ancestor, Descendant, Depth) VALUES (@id, @id, 0)", ("@id", locationId));
+        }
+
+        /// <summary>
+        /// Moves a location that has no children under a new parent.
+        /// </summary>
+        public void MoveLeaf(int locationId, int newParentId)
+        {
+            MoveSubTree(locationId, newParentId);
+        }
+
+        /// <summary>
+        /// Moves the location with everything below it under a new parent.
+        /// </summary>
+        public void MoveSubTree(int locationId, int newParentId)
+        {
+            Execute(@"DELETE FROM LocationsClosure
+                WHERE Descendant IN (SELECT Descendant FROM LocationsClosure WHERE Ancestor = @id)
+                  AND Ancestor NOT IN (SELECT Descendant FROM LocationsClosure WHERE Ancestor = @id);
+                INSERT INTO LocationsClosure (Ancestor, Descendant, Depth)
+                SELECT above.Ancestor, below.Descendant, above.Depth + below.Depth + 1
+                FROM LocationsClosure above, LocationsClosure below
+                WHERE above.Descendant = @parent AND below.Ancestor = @id;",
+                ("@id", locationId), ("@parent", newParentId));
+        }
+
+        /// <summary>
+        /// Moves the direct children of the location, with their subtrees, to the location's
+        /// parent.
+        /// </summary>
+        public void MoveChildrenUpOneLevel(int locationId)
+        {
+            var parentId = new WcfLocationGetter(mDbConnection).GetByChildLocationId(locationId)?.Id;
+            if (parentId == null)
+            {
+                return;
+            }
+            foreach (int childId in GetChildIds(locationId))
+            {
+                MoveSubTree(childId, parentId.Value);
+            }
+        }
+
+        /// <summary>
+        /// Replaces the whole tree with the given rows.
+        /// </summary>
+        public void ReplaceTree(List<WcfLocationClosure> links)
+        {
+            Execute("DELETE FROM LocationsClosure");
+            Add(links);
+        }
+
+        #endregion Tree Changes
+
+        #region Tree Queries
+
+        public List<WcfLocationClosure> GetCompleteLinkList()
+        {
+            var links = new List<WcfLocationClosure>();
+            Read("SELECT Ancestor, Descendant, Depth FROM LocationsClosure", dr =>
+                links.Add(new WcfLocationClosure { Ancestor = Convert.ToInt32(dr[0]), Descendant = Convert.ToInt32(dr[1]), Depth = Convert.ToInt32(dr[2]) }));
+            return links;
+        }
+
+        /// <summary>
+        /// Parent (Id1) and child (Id2) of every location but the root.
+        /// </summary>
+        public List<WcfIdRelation> GetParentChildList()
+        {
+            var links = new List<WcfIdRelation>();
+            Read("SELECT Ancestor, Descendant FROM LocationsClosure WHERE Depth = 1", dr =>
+                links.Add(new WcfIdRelation { Id1 = Convert.ToInt32(dr[0]), Id2 = Convert.ToInt32(dr[1]) }));
+            return links;
+        }
+
+        /// <summary>
+        /// True when Id2 is the direct child of Id1.
+        /// </summary>
+        public bool DoesRelationExist(WcfIdRelation parentChild)
+        {
+            return Count("SELECT COUNT(*) FROM LocationsClosure WHERE Ancestor = @ancestor AND Descendant = @descendant AND Depth = 1",
+                ("@ancestor", parentChild.Id1), ("@descendant", parentChild.Id2)) > 0;
+        }
+
+        /// <summary>
+        /// True when Id2 is Id1 or lies below it.
+        /// </summary>
+        public bool IsDescendant(WcfIdRelation ancestorDescendant)
+        {
+            return Count("SELECT COUNT(*) FROM LocationsClosure WHERE Ancestor = @ancestor AND Descendant = @descendant",
+                ("@ancestor", ancestorDescendant.Id1), ("@descendant", ancestorDescendant.Id2)) > 0;
+        }
+
+        public bool IsAParent(int locationId)
+        {
+            return Count("SELECT COUNT(*) FROM LocationsClosure WHERE Ancestor = @id AND Depth = 1", ("@id", locationId)) > 0;
+        }
+
+        /// <summary>
+        /// True when the new parent is the location itself or lies below it.
+        /// </summary>
+        public bool IsNewParentCircularReference(int locationId, int newParentId)
+        {
+            return IsDescendant(new WcfIdRelation { Id1 = locationId, Id2 = newParentId });
+        }
+
+        /// <summary>
+        /// The ids of every location below the location.
+        /// </summary>
+        public List<int> GetListOfChildrenIds(int locationId)
+        {
+            var ids = new List<int>();
+            Read("SELECT Descendant FROM LocationsClosure WHERE Ancestor = @id AND Depth > 0", dr => ids.Add(Convert.ToInt32(dr[0])), ("@id", locationId));
+            return ids;
+        }
+
+        /// <summary>
+        /// The location and every location below it whose type passes the filter.
+        /// </summary>
+        public List<int> GetListOfChildrenIds(int locationId, Func<LocationTypes, bool> locationTypeFilter)
+        {
+            return GetSubTree(locationId).Where(l => locationTypeFilter(l.Location.LocationType)).Select(l => l.Location.Id).ToList();
+        }
+
+        public int GetCountOfWorkLocationsUnderLocationId(int locationId)
+        {
+            return GetSubTree(locationId).Count(l => l.Location.Id != locationId && !l.Location.Deactivated && l.Location.LocationType == LocationTypes.WorkLocation);
+        }
+
+        /// <summary>
+        /// The nearest location at or above the given one whose type is in the list; -1 if none.
+        /// </summary>
+        private int GetAncestorIdOfType(int locationId, Func<LocationTypes, bool> isType)
+        {
+            var ancestor = GetAncestors(locationId).FirstOrDefault(a => isType(a.LocationType));
+            return ancestor?.Id ?? -1;
+        }
+
+        public int GetDeviceAncestorId(int locationId)
+        {
+            return GetAncestorIdOfType(locationId, t => t.IsDevice());
+        }
+
+        /// <summary>
+        /// The location that event logs name as the parent of the given one: the nearest location
+        /// at or above it of a non-moveable type; -1 if none.
+        /// </summary>
+        public int GetParentLocationLoggingForLocationId(int locationId)
+        {
+            var nonMoveable = GetNonMoveableLocationTypes();
+            return GetAncestorIdOfType(locationId, nonMoveable.Contains);
+        }
+
+        /// <summary>
+        /// As GetParentLocationLoggingForLocationId, remembering each answer.
+        /// </summary>
+        public Func<int, int> GetParentLocationLoggingForLocationId_CachedGetter()
+        {
+            var cache = new Dictionary<int, int>();
+            return locationId =>
+            {
+                if (!cache.TryGetValue(locationId, out int parentId))
+                {
+                    parentId = GetParentLocationLoggingForLocationId(locationId);
+                    cache[locationId] = parentId;
+                }
+                return parentId;
+            };
+        }
+
+        /// <summary>
+        /// The location administered for the given one, which event logs of a device name as the
+        /// device's parent.
+        /// </summary>
+        public int GetAdminAncestorId(int locationId)
+        {
+            return GetParentLocationLoggingForLocationId(locationId);
+        }
+
+        /// <summary>
+        /// Names from below stopAtLocationId down to the location, joined by " / ". The location's
+        /// own name when it is stopAtLocationId.
+        /// </summary>
+        public string GetLocationPath(int locationId, int stopAtLocationId = EventLog.ROOT_LOCATION_ID)
+        {
+            var names = new List<string>();
+            foreach (var ancestor in GetAncestors(locationId))
+            {
+                if (ancestor.Id == stopAtLocationId && names.Count > 0)
+                {
+                    break;
+                }
+                names.Insert(0, ancestor.Name);
+                if (ancestor.Id == stopAtLocationId)
+                {
+                    break;
+                }
+            }
+            return string.Join(" / ", names);
+        }
+
+        public WcfConfig GetAppliedConfigForLocationId(int locationId)
+        {
+            return new WcfConfigGetter(mDbConnection).GetAppliedConfigForLocationId(locationId);
+        }
+
+        /// <summary>
+        /// The locations from the given one up to the root, nearest first.
+        /// </summary>
+        private List<WcfLocation> GetAncestors(int locationId)
+        {
+            var getter = new WcfLocationGetter(mDbConnection);
+            var joins = new List<string> { $"INNER JOIN LocationsClosure AS {getter.Alias}_tree ON {getter.Alias}_tree.Ancestor = {getter.Alias}.ID" };
+            var filters = new List<string> { $"{getter.Alias}_tree.Descendant = @locationId" };
+            var parameters = new List<DbParameter> { DalFactory.GetDbParameter("@locationId", SqlDbType.Int, locationId) };
+            var depths = new Dictionary<int, int>();
+            Read("SELECT Ancestor, Depth FROM LocationsClosure WHERE Descendant = @id", dr => depths[Convert.ToInt32(dr[0])] = Convert.ToInt32(dr[1]), ("@id", locationId));
+            return getter.GetFiltered(filters, parameters, joins).OrderBy(l => depths[l.Id]).ToList();
+        }
+
+        /// <summary>
+        /// The location and all below it, each with its parent.
+        /// </summary>
+        private List<(WcfLocation Location, int ParentId)> GetSubTree(int locationId)
+        {
+            var getter = new WcfLocationGetter(mDbConnection);
+            var joins = new List<string> { $"INNER JOIN LocationsClosure AS {getter.Alias}_tree ON {getter.Alias}_tree.Descendant = {getter.Alias}.ID" };
+            var filters = new List<string> { $"{getter.Alias}_tree.Ancestor = @locationId" };
+            var parameters = new List<DbParameter> { DalFactory.GetDbParameter("@locationId", SqlDbType.Int, locationId) };
+            var parents = GetParentChildList().GroupBy(l => l.Id2).ToDictionary(g => g.Key, g => g.First().Id1);
+            return getter.GetFiltered(filters, parameters, joins)
+                .Select(l => (l, parents.TryGetValue(l.Id, out int parentId) ? parentId : -1)).ToList();
+        }
+
+        private List<int> GetChildIds(int locationId)
+        {
+            var ids = new List<int>();
+            Read("SELECT Descendant FROM LocationsClosure WHERE Ancestor = @id AND Depth = 1", dr => ids.Add(Convert.ToInt32(dr[0])), ("@id", locationId));
+            return ids;
+        }
+
+        #endregion Tree Queries
+
+        #region Displays
+
+        /// <summary>
+        /// The location and everything below it, each knowing its parent.
+        /// </summary>
+        public List<LocationTreeDisplay> GetLocationTreeDisplay(int locationId, bool includeDeactivated = true)
+        {
+            return GetSubTree(locationId).Where(l => includeDeactivated || !l.Location.Deactivated)
+                .Select(l => new LocationTreeDisplay(l.Location, l.ParentId)).ToList();
+        }
+
+        public LocationTreeDisplay GetSingleLocationTreeDisplay(int locationId)
+        {
+            var location = new WcfLocationGetter(mDbConnection).GetByPrimaryKey(locationId);
+            if (location == null)
+            {
+                return null;
+            }
+            return new LocationTreeDisplay(location, new WcfLocationGetter(mDbConnection).GetByChildLocationId(locationId)?.Id ?? -1);
+        }
+
+        /// <summary>
+        /// The active direct children of the location.
+        /// </summary>
+        public List<LocationTreeDisplay> GetChildLocationTreeDisplayNoParent(int parentId)
+        {
+            var childIds = GetChildIds(parentId);
+            return new WcfLocationGetter(mDbConnection).FilterByPrimaryKeys(childIds).Where(l => !l.Deactivated)
+                .Select(l => new LocationTreeDisplay(l)).ToList();
+        }
+
+        /// <summary>
+        /// The active locations at which the employee holds a profile allowing work locations to
+        /// be picked (DepositWL).
+        /// </summary>
+        public List<LocationTreeDisplay> GetWorkLocationRootDisplay(int employeeId)
+        {
+            var ids = new List<int>();
+            Read(HeldProfileLocationsQuery + " WHERE p.[" + Permissions.DepositWL + "] = 1", dr => ids.Add(Convert.ToInt32(dr[0])), ("@employeeId", employeeId));
+            return new WcfLocationGetter(mDbConnection).FilterByPrimaryKeys(ids.Distinct()).Where(l => !l.Deactivated)
+                .Select(l => new LocationTreeDisplay(l)).ToList();
+        }
+
+        #endregion Displays
+
+        #region Permissions
+
+        /// <summary>
+        /// The locations (column 0) at which the employee @employeeId holds a profile directly or
+        /// through a group, joined to the profile as p.
+        /// </summary>
+        private const string HeldProfileLocationsQuery = @"SELECT held.LocationId FROM
+            (SELECT elp.LocationId, elp.ProfileId FROM Employees_Locations_Profiles elp WHERE elp.EmployeeId = @employeeId
+             UNION
+             SELECT glp.LocationId, glp.ProfileId FROM Groups_Locations_Profiles glp
+                INNER JOIN Employees_Groups eg ON eg.GroupId = glp.GroupId
+                WHERE eg.EmployeeId = @employeeId) held
+            INNER JOIN Profiles p ON p.ID = held.ProfileId";
+
+        public bool PermissionCheck(int employeeId, int locationId, Permissions permission)
+        {
+            var permissions = new ProfileDb(mDbConnection).GetEmployeeCombinedPermissions(employeeId, locationId);
+            return (int)permission >= 0 && (int)permission < permissions.Length && permissions[(int)permission];
+        }
+
+        /// <summary>
+        /// True when a profile the employee holds anywhere allows the permission.
+        /// </summary>
+        public bool PermissionCheck(int employeeId, Permissions permission)
+        {
+            return Count("SELECT COUNT(*) FROM (" + HeldProfileLocationsQuery + " WHERE p.[" + permission + "] = 1) allowed", ("@employeeId", employeeId)) > 0;
+        }
+
+        /// <summary>
+        /// True when the employee holds any profile at the location or above it.
+        /// </summary>
+        public bool ProfileCheck(int employeeId, int locationId)
+        {
+            return Count("SELECT COUNT(*) FROM (" + HeldProfileLocationsQuery + @") held
+                INNER JOIN LocationsClosure tree ON tree.Ancestor = held.LocationId
+                WHERE tree.Descendant = @locationId", ("@employeeId", employeeId), ("@locationId", locationId)) > 0;
+        }
+
+        /// <summary>
+        /// True when the employee may pick a work location somewhere (DepositWL).
+        /// </summary>
+        public bool ValidWorkLocationCheck(int employeeId)
+        {
+            return PermissionCheck(employeeId, Permissions.DepositWL);
+        }
+
+        /// <summary>
+        /// A scalar subquery counting the profiles that allow the permission and that the employee
+        /// (an SQL expression) holds at the location (an SQL expression) or above it.
+        /// </summary>
+        public static string CreatePermissionCheckQuery(string employeeIdSql, string locationIdSql, Permissions permission)
+        {
+            return $@"SELECT COUNT(*) FROM LocationsClosure pcTree
+                INNER JOIN
+                (SELECT pcElp.EmployeeId, pcElp.LocationId, pcElp.ProfileId FROM Employees_Locations_Profiles pcElp
+                 UNION
+                 SELECT pcEg.EmployeeId, pcGlp.LocationId, pcGlp.ProfileId FROM Groups_Locations_Profiles pcGlp
+                    INNER JOIN Employees_Groups pcEg ON pcEg.GroupId = pcGlp.GroupId) pcHeld ON pcHeld.LocationId = pcTree.Ancestor
+                INNER JOIN Profiles pcProfile ON pcProfile.ID = pcHeld.ProfileId
+                WHERE pcTree.Descendant = {locationIdSql} AND pcHeld.EmployeeId = {employeeIdSql} AND pcProfile.[{permission}] = 1";
+        }
+
+        /// <summary>
+        /// The location types that stay in place: every type but devices and moveable locations.
+        /// </summary>
+        public static List<LocationTypes> GetNonMoveableLocationTypes()
+        {
+            return Enum.GetValues(typeof(LocationTypes)).Cast<LocationTypes>().Where(t => t != LocationTypes.Moveable && !t.IsDevice()).ToList();
+        }
+
+        /// <summary>
+        /// An SQL condition that is true when the location (by its alias) has a non-moveable type.
+        /// </summary>
+        public static string GenerateNonMoveableLocationTypesSqlFilter(string locationAlias)
+        {
+            return locationAlias + ".LocationType IN (" + string.Join(", ", GetNonMoveableLocationTypes().Select(t => ((int)t).ToString())) + ")";
+        }
+
+        #endregion Permissions
+
+        #region Helpers
+
+        private void Execute(string sql, params (string name, int value)[] parameters)
+        {
+            using (var command = DalFactory.GetDbCommand(sql, mDbConnection))
+            {
+                AddParameters(command, parameters);
+                command.ExecuteNonQuery();
+            }
+        }
+
+        private int Count(string sql, params (string name, int value)[] parameters)
+        {
+            using (var command = DalFactory.GetDbCommand(sql, mDbConnection))
+            {
+                AddParameters(command, parameters);
+                return Convert.ToInt32(command.ExecuteScalar());
+            }
+        }
+
+        private void Read(string sql, Action<DbDataReader> readRow, params (string name, int value)[] parameters)
+        {
+            using (var command = DalFactory.GetDbCommand(sql, mDbConnection))
+            {
+                AddParameters(command, parameters);
+                using (var dr = command.ExecuteReader())
+                {
+                    while (dr.Read())
+                    {
+                        readRow(dr);
+                    }
+                }
+            }
+        }
+
+        private static void AddParameters(DbCommand command, (string name, int value)[] parameters)
+        {
+            foreach (var (name, value) in parameters)
+            {
+                command.Parameters.Add(DalFactory.GetDbParameter(name, SqlDbType.Int, value));
+            }
+        }
+
+        #endregion Helpers
+    }
+}
