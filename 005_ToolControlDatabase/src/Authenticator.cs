@@ -15,14 +15,14 @@ namespace ToolControlDatabase
 
         public Authenticator()
         {
-            this.AuthenticationParametersCurrent = new ToolControlSystem.Wcf.AuthenticationParameters { Mode = ToolControlSystem.Enums.AuthenticationMode.Standard };
+            this.AuthenticationParametersCurrent = new ToolControlSystem.Wcf.AuthenticationParameters { Mode = ToolControlSystem.Enums.AuthenticationMode.SelfContained };
 
             this.mDomainAuthenticator = new DomainAuthenticator();
         }
 
         public Authenticator(IDomainAuthenticator domainAuthenticator)
         {
-            this.AuthenticationParametersCurrent = new ToolControlSystem.Wcf.AuthenticationParameters { Mode = ToolControlSystem.Enums.AuthenticationMode.Standard };
+            this.AuthenticationParametersCurrent = new ToolControlSystem.Wcf.AuthenticationParameters { Mode = ToolControlSystem.Enums.AuthenticationMode.SelfContained };
 
             this.mDomainAuthenticator = domainAuthenticator;
         }
@@ -33,12 +33,12 @@ namespace ToolControlDatabase
 
             if (string.IsNullOrEmpty(userName))
             {
-                return ToolControlSystem.Enums.AuthenticationResult.AuthenticationFailure;
+                return ToolControlSystem.Enums.AuthenticationResult.NotAuthenticated;
             }
 
             switch (this.AuthenticationParametersCurrent.Mode)
             {
-                case ToolControlSystem.Enums.AuthenticationMode.Standard:
+                case ToolControlSystem.Enums.AuthenticationMode.SelfContained:
                     return StandardAuthenticateUser(userName, password, dbConnection, out employeeId);
                 case ToolControlSystem.Enums.AuthenticationMode.CurrentWindowsUser:
                     if (string.IsNullOrEmpty(password))
@@ -47,7 +47,7 @@ namespace ToolControlDatabase
                     }
 
                     return DomainAuthenticateUser(userName, password, dbConnection, out employeeId);
-                case ToolControlSystem.Enums.AuthenticationMode.Domain:
+                case ToolControlSystem.Enums.AuthenticationMode.DomainBased:
                     return DomainAuthenticateUser(userName, password, dbConnection, out employeeId);
                 default:
                     throw new NotImplementedException(string.Format("Authentication mode {0} not implemented", this.AuthenticationParametersCurrent.Mode));
@@ -60,7 +60,7 @@ namespace ToolControlDatabase
 
             if (string.IsNullOrEmpty(password))
             {
-                return ToolControlSystem.Enums.AuthenticationResult.AuthenticationFailure;
+                return ToolControlSystem.Enums.AuthenticationResult.NotAuthenticated;
             }
 
             var employeeDb = new EmployeeDb(dbConnection, true);
@@ -69,7 +69,7 @@ namespace ToolControlDatabase
 
             if (employeeId == -1)
             {
-                return ToolControlSystem.Enums.AuthenticationResult.AuthenticationFailure;
+                return ToolControlSystem.Enums.AuthenticationResult.NotAuthenticated;
             }
 
             var employeeAccessDb = new EmployeeAccessDb(dbConnection);
@@ -78,7 +78,7 @@ namespace ToolControlDatabase
 
             if (employeeAccess == null)
             {
-                return ToolControlSystem.Enums.AuthenticationResult.AuthenticationFailure;
+                return ToolControlSystem.Enums.AuthenticationResult.NotAuthenticated;
             }
 
             string hashedPassword = SaltedHasher.GetHash(password, employeeAccess.PwSalt);
@@ -89,7 +89,7 @@ namespace ToolControlDatabase
             {
                 employeeAccessDb.UpdateForFailedLogin(employeeId);
 
-                return ToolControlSystem.Enums.AuthenticationResult.AuthenticationFailure;
+                return ToolControlSystem.Enums.AuthenticationResult.NotAuthenticated;
             }
 
             employeeId = authenticatedEmployeeAccess.EmployeeId;
@@ -101,7 +101,7 @@ namespace ToolControlDatabase
 
             employeeAccessDb.UpdateForSuccessfulLogin(employeeId);
 
-            return ToolControlSystem.Enums.AuthenticationResult.Success;
+            return ToolControlSystem.Enums.AuthenticationResult.Authenticated;
         }
 
         private ToolControlSystem.Enums.AuthenticationResult DomainAuthenticateUser(string userName, string password, DbConnection dbConnection, out int employeeId)
@@ -110,17 +110,17 @@ namespace ToolControlDatabase
             {
                 employeeId = -1;
 
-                return ToolControlSystem.Enums.AuthenticationResult.AuthenticationFailure;
+                return ToolControlSystem.Enums.AuthenticationResult.NotAuthenticated;
             }
 
             employeeId = new EmployeeDb(dbConnection, true).GetIdForUserName(userName);
 
             if (employeeId == -1)
             {
-                return ToolControlSystem.Enums.AuthenticationResult.DomainAuthenticationSuccessStandardAuthenticationFailure;
+                return ToolControlSystem.Enums.AuthenticationResult.AuthenticatedButNotInSystem;
             }
 
-            return ToolControlSystem.Enums.AuthenticationResult.Success;
+            return ToolControlSystem.Enums.AuthenticationResult.Authenticated;
         }
 
         public static bool GetCurrentWindowsUserNameAndDomain(string windowsIdentity, out string userName, out string domainName)
@@ -156,10 +156,10 @@ namespace ToolControlDatabase
 
             if (employeeId == -1)
             {
-                return ToolControlSystem.Enums.AuthenticationResult.AuthenticationFailure;
+                return ToolControlSystem.Enums.AuthenticationResult.NotAuthenticated;
             }
 
-            return ToolControlSystem.Enums.AuthenticationResult.Success;
+            return ToolControlSystem.Enums.AuthenticationResult.Authenticated;
         }
 
         private int CurrentWindowsUserAuthenticateUser(string userName, string domainName, DbConnection dbConnection)

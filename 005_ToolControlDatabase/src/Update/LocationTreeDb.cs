@@ -238,7 +238,12 @@ namespace ToolControlDatabase.Update
         /// Names from below stopAtLocationId down to the location, joined by " / ". The location's
         /// own name when it is stopAtLocationId.
         /// </summary>
-        public string GetLocationPath(int locationId, int stopAtLocationId = EventLog.ROOT_LOCATION_ID)
+        public string GetLocationPath(int locationId)
+        {
+            return GetLocationPath(locationId, EventLog.ROOT_LOCATION_ID);
+        }
+
+        public string GetLocationPath(int locationId, int stopAtLocationId)
         {
             var names = new List<string>();
             foreach (var ancestor in GetAncestors(locationId))

@@ -33,7 +33,7 @@ namespace ToolControlDatabase.Validators
 
       // Any mode other than Local needs at least one domain: an empty array supplied by the caller
       // fails, while null falls back to the domains already stored.
-      if (item.Mode != AuthenticationMode.Local)
+      if (item.Mode != AuthenticationMode.SelfContained)
       {
         var userDomainsValid = true;
 
@@ -87,23 +87,23 @@ namespace ToolControlDatabase.Validators
               // lands in the default branch, which throws instead of returning the error list.
               switch (item.Mode)
               {
-                case AuthenticationMode.Local:
+                case AuthenticationMode.SelfContained:
                   if (string.IsNullOrEmpty(item.Login))
                   {
                     validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericRequiredFieldIsBlank, FieldTypes.Password));
                   }
                   break;
-                case AuthenticationMode.ActiveDirectory:
+                case AuthenticationMode.DomainBased:
                   var authenticator = new Authenticator();
                   // Authenticates against the domains being saved, or the stored ones when none
                   // are supplied, so the user cannot lock themselves out with the new settings.
-                  var authenticationParametersCurrent = new AuthenticationParameters() { Mode = AuthenticationMode.ActiveDirectory, UserDomains = item.UserDomains ?? new UserDomainsDb(dbConnection).GetListOfAll().ToArray() };
+                  var authenticationParametersCurrent = new AuthenticationParameters() { Mode = AuthenticationMode.DomainBased, UserDomains = item.UserDomains ?? new UserDomainsDb(dbConnection).GetListOfAll().ToArray() };
                   authenticator.AuthenticationParametersCurrent = authenticationParametersCurrent;
 
                   var authenticationResult = authenticator.AuthenticateUser(item.EmployeeUserName, item.Login, dbConnection, out int _);
 
                   // DisabledMode is accepted as well as Valid, so that result never blocks saving.
-                  if (authenticationResult != AuthenticationResult.Valid && authenticationResult != AuthenticationResult.DisabledMode)
+                  if (authenticationResult != AuthenticationResult.Authenticated && authenticationResult != AuthenticationResult.AuthenticatedButNotInSystem)
                   {
                     validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericFieldHasInvalidValue, FieldTypes.Unspecified, string.Empty, GUIStrings.LoginFailed));
                   }
