@@ -57,7 +57,7 @@ namespace ToolControlDatabase.TableFillers
                     defaultStatusType.SuppressCustomBehavior = currentStatusType.SuppressCustomBehavior;
 
                     //The builtin status types might have been modified by the install script with the new Behavior wheras the defaults may not match them and might reset it
-                    if (currentStatusType.Behavior!=StatusTypeBehaviors.None)
+                    if (currentStatusType.Behavior!=StatusTypeBehaviors.InfoOnly)
                     {
                         defaultStatusType.Behavior = currentStatusType.Behavior;
                     }
