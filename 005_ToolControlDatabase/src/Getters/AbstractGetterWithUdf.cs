@@ -17,6 +17,14 @@ namespace ToolControlDatabase.Getters
         private readonly IUserDefinedFieldCacheProvider? mUdfCache;
         private List<string>? mColumnNames;
 
+        protected AbstractGetterWithUdf(DbConnection dbConnection, ToolControlSystem.Enums.UserDefinedFieldTargets targetTable,
+            IUserDefinedFieldCacheProvider? udfCache, string? inheritedAlias = null, string? leftJoinToParent = null)
+            : base(dbConnection, inheritedAlias, leftJoinToParent)
+        {
+            mTargetTable = targetTable;
+            mUdfCache = udfCache;
+        }
+
         protected List<WcfUserDefinedField> UserDefinedFields
         {
             get
