@@ -146,6 +146,13 @@ namespace ToolControlSystem.Interfaces
         /// </summary>
         [OperationContract, FaultContract(typeof(CustomFault))]
         bool ValidateAvailableTag(string tag);
+
+        /// <summary>
+        /// Frees a bag tag once the bag's contents have been confirmed, so the tag can be assigned
+        /// again.
+        /// </summary>
+        [OperationContract, FaultContract(typeof(CustomFault))]
+        void ReleaseTrackingTag(string tag);
     }
 
     /// <summary>

@@ -113,6 +113,14 @@ namespace ToolControlSystem.Interfaces
         void JoinServiceMerge(bool deactivateTools);
 
         /// <summary>
+        /// Lets go of the tools the service still holds for the joining device before the device's
+        /// own inventory is pushed; the flag decides whether those tools are deactivated.
+        /// </summary>
+        [OperationContract]
+        [FaultContract(typeof(CustomFault))]
+        void AbandonTools(bool deactivateTools, int responsibleEmployeeId);
+
+        /// <summary>
         /// Battery readings are reported as a batch list.
         /// </summary>
         [OperationContract]

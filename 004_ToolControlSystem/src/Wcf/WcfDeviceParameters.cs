@@ -44,6 +44,12 @@ namespace ToolControlSystem.Wcf
         public bool ZoomIDEnabled { get { return true; } }
 
         /// <summary>
+        /// Whether the licence enables the advanced features; kept up to date from the licence
+        /// check, and false until it has run.
+        /// </summary>
+        public bool AdvancedFeaturesLicenseEnabled { get; set; }
+
+        /// <summary>
         /// Will be non-null if the device UX was backgrounded while [Badge Credential + 5 Digit Pin Number] was validated by the service.
         /// This token is used to rejoin the service without requiring the user to login. 
         /// </summary>

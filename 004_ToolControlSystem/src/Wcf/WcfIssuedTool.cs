@@ -34,6 +34,14 @@ namespace ToolControlSystem.Wcf
         [DataMember]
         public IssueBehavior IssueBehavior { get; set; }
 
+        /// <summary>
+        /// Every member is a value type or a string, so this copy is fully independent.
+        /// </summary>
+        public WcfIssuedTool Copy()
+        {
+            return (WcfIssuedTool)MemberwiseClone();
+        }
+
         public string LogInfo()
         {
             StringBuilder sb = new StringBuilder();

@@ -33,7 +33,7 @@ namespace ToolControlSystem.Wcf
         /// No parameterless constructor, so DataContractSerializer builds instances without running
         /// this.
         /// </summary>
-        public WcfIssuedToolUpdate(WcfIssuedTool issuedTool, int employeeId, decimal quantityToIssue, decimal quantityToReturn)
+        public WcfIssuedToolUpdate(WcfIssuedTool issuedTool, int employeeId, decimal quantityToIssue = 0, decimal quantityToReturn = 0)
         {
             this.IssuedTool = issuedTool;
             this.EmployeeId = employeeId;

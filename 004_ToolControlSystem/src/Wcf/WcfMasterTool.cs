@@ -2,6 +2,7 @@ using System;
 using System.Runtime.Serialization;
 using System.Text;
 using ToolControlSystem.Enums;
+using ToolControlSystem.Interfaces;
 
 namespace ToolControlSystem.Wcf
 {
@@ -11,7 +12,7 @@ namespace ToolControlSystem.Wcf
     /// </summary>
     [Serializable]
     [DataContract]
-    public class WcfMasterTool : AbstractWcfObjectWithUserDefinedFields
+    public class WcfMasterTool : AbstractWcfObjectWithUserDefinedFields, IActiveScreenObject, IScreenObject, I_IdObject
     {
         [ExcludeFromUpdateTest]
         [DataMember]
@@ -46,6 +47,8 @@ namespace ToolControlSystem.Wcf
         [IsDbNullable]
         [DataMember]
         public string Tag { get; set; }
+
+        public string DisplayName => PartNumber;
 
         protected override void AddLogInfo(StringBuilder info)
         {

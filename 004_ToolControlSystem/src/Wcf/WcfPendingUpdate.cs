@@ -23,10 +23,20 @@ namespace ToolControlSystem.Wcf
             TimeUpdated = timeUpdated;
         }
 
+        public WcfPendingUpdate(PendingUpdateTypes updateType, int updateId, int locationId, DateTime timeUpdated, int toolId = 0, int secondaryId = 0)
+            : this(updateType, updateId, timeUpdated)
+        {
+            LocationId = locationId;
+            ToolId = toolId;
+            SecondaryId = secondaryId;
+        }
+
         [DataMember]
         public PendingUpdateTypes UpdateType { get; set; }
         [DataMember]
         public int UpdateId { get; set; }
+        [DataMember]
+        public int SecondaryId { get; set; }
         [DataMember]
         public int ToolId { get; set; }
         [DataMember]
@@ -40,6 +50,7 @@ namespace ToolControlSystem.Wcf
 
             sb.Append($"{nameof(UpdateType)} = {UpdateType}; ");
             sb.Append($"{nameof(UpdateId)} = {UpdateId}; ");
+            sb.Append($"{nameof(SecondaryId)} = {SecondaryId}; ");
             sb.Append($"{nameof(ToolId)} = {ToolId}; ");
             sb.Append($"{nameof(LocationId)} = {LocationId}; ");
             sb.Append($"{nameof(TimeUpdated)} = {TimeUpdated}; ");

@@ -64,6 +64,12 @@ namespace ToolControlSystem.Wcf
 		public WcfBadgeScannerFormat BadgeScannerFormat { get; set; }
 
 		/// <summary>
+		/// When true, devices set their clock to the service's time.
+		/// </summary>
+		[DataMember]
+		public Boolean? DeviceTimeSync { get; set; }
+
+		/// <summary>
 		/// Builds a one-line summary of the settings that are set. AllValid is always written;
 		/// nested parameter objects add their own summaries.
 		/// </summary>
@@ -142,6 +148,10 @@ namespace ToolControlSystem.Wcf
 			if (ToolDisplayFormattingDetails != null)
 			{
 				sb.Append("ToolDisplayFormattingDetails = " + ToolDisplayFormattingDetails + "; ");
+			}
+			if (DeviceTimeSync.HasValue)
+			{
+				sb.Append(String.Format("{0} = {1}; ", nameof(DeviceTimeSync), DeviceTimeSync));
 			}
 			// The format writes its own summary, wrapped in this line's "name = value; " pattern.
 			if (BadgeScannerFormat != null)

@@ -71,7 +71,7 @@ namespace ToolControlSystem.Wcf
         /// <param name="toolIds"> Tool Ids to be returned to home location (may only be 1 tool id) </param>
         /// <param name="homeLocationId"> Home location </param>
         /// <param name="allowIssuedChild"> Allow update if issued child (otherwise, tool is skipped) </param>
-        public WcfToolResponsibilityUpdate(List<int> toolIds, int homeLocationId, bool allowIssuedChild)
+        public WcfToolResponsibilityUpdate(List<int> toolIds, int homeLocationId, bool allowIssuedChild = false)
         {
             ToolIds = toolIds;
             HomeLocationId = homeLocationId;
