@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Runtime.Serialization;
-using Common.Extensions;
 using Newtonsoft.Json;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
