@@ -609,6 +609,7 @@ namespace ToolControlSystem.Enums
         Tag_TabControl_OnSelectionChange,
         TextGetterCancelClick,
         TextGetterFinishClick,
+        TimeServerHelper_GetTimeServerTime,
         ToggleLocatorDisplayMode,
         ToggleSelectionForIssueError,
         ToggleSelectionForReturnError,

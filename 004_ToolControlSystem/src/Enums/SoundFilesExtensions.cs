@@ -32,7 +32,7 @@ namespace ToolControlSystem.Enums
 		/// </summary>
 		public static string GetLocalizedText(this SoundFiles soundFile, Languages cultureInfo, TypeConverter typeConverter = null)
 		{
-			return soundFile.GetLocalizedText(new System.Globalization.CultureInfo(ToCultureString(cultureInfo)), typeConverter);
+			return soundFile.GetLocalizedText(new System.Globalization.CultureInfo(cultureInfo.ToCultureString()), typeConverter);
 		}
 	}
 }
