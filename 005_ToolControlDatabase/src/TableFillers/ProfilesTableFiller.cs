@@ -23,7 +23,7 @@ namespace ToolControlDatabase.TableFillers
         /// 
         /// In addition, existing values in the profiles database table must be corrected if they don't match expected for any reason
         /// </summary>
-        public static void FillProfilesTableWithMissingTasks(DbConnection dbConnection, bool isServiceDb, StringBuilder? logs)
+        public static void FillProfilesTableWithMissingTasks(DbConnection dbConnection, bool isServiceDb, StringBuilder? logs = null)
         {
             Boolean changesWereMade = false;
             //In practice this will generally only have to add admin or other higher-level tasks that are neither legacy nor migrated for any particular type of installation
@@ -37,7 +37,7 @@ namespace ToolControlDatabase.TableFillers
                     int defaultValue = 0;
                     // The NOT NULL constraint needs a default so existing rows can be filled in;
                     // every existing profile starts without the new right.
-                    using (var addColumnQuery = DalFactory.GetDbCommand($"ALTER TABLE Profiles ADD {taskName} bit CONSTRAINT DF_Profiles_{taskName} DEFAULT {defaultValue} NOT NULL", dbConnection))
+                    using (var addColumnQuery = DalFactory.GetDbCommand($"ALTER TABLE Profiles ADD [{taskName}] bit CONSTRAINT DF_Profiles_{taskName} DEFAULT {defaultValue} NOT NULL", dbConnection))
                     {
                         addColumnQuery.ExecuteNonQuery();
                     }
