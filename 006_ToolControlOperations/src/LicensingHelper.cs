@@ -45,7 +45,7 @@ namespace ToolControlOperations
             try
             {
                 // Any read or parse failure is logged and null is returned.
-                LicenseInfo license = XmlReaderSafe.ReadFromXmlFile<LicenseInfo>(new FileTransfer.FileTypesLocator(FileTypes.License, false).FullPath);
+                LicenseInfo license = XmlReaderSafe.ReadFromXmlFile<LicenseInfo>(new FileTransfer.FileTypesLocator(FileTypes.LicenseFile, false).FullPath);
 
                 // The signature is checked before the installation ID so a tampered file is never
                 // accepted on ID match alone.

@@ -252,7 +252,7 @@ namespace ToolControlOperations.FileManagement
             }
             try
             {
-                foreach (var dir in Directory.GetDirectories(path ?? new FileTypesLocator(FileTypes.Image_Archive, false).Directory))
+                foreach (var dir in Directory.GetDirectories(path ?? new FileTypesLocator(FileTypes.ArchiveImage, false).Directory))
                 {
                     CleanUpEmptyDirs(errors, dir);
                     if (Directory.GetFiles(dir).Length == 0 && Directory.GetDirectories(dir).Length == 0)

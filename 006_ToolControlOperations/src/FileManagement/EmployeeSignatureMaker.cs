@@ -1,5 +1,4 @@
 using System;
-using ToolControlOperations.DataProcessing;
 using ToolControlOperations.FileTransfer;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
@@ -17,7 +16,7 @@ namespace ToolControlOperations.FileManagement
         {
             var request = new WcfFileTransferRequest
             {
-                Type = FileTypes.EmployeeSignMssql,
+                Type = FileTypes.EmployeeSignature,
                 TypeIndex = sessionId,
                 SerialNumber = serialNumber
             };

@@ -265,7 +265,7 @@ namespace ToolControlOperations.FileTransfer
                     break;
 
                 case FileTypes.ArchiveImage:
-                case FileTypes.EmployeeSign:
+                case FileTypes.PortalImage:
                     fileName = fileInfo.FileName;
                     var baseStr = Path.Combine(fileServer, FileDirectoryConstants.ARCHIVE_IMAGES);
                     // The archive helper derives subfolders from the file name; the check below
@@ -274,35 +274,35 @@ namespace ToolControlOperations.FileTransfer
                     EnsureWithinBase(baseStr, directory);
                     break;
 
-                case FileTypes.DeviceDatabase:
+                case FileTypes.UploadedDeviceDb:
                     fileName = $"{fileInfo.SerialNumber}.zip";
                     // SerialNumber comes from the request, so CombineWithinBase rejects values
                     // such as ".." that would leave DeviceData.
                     directory = CombineWithinBase(Path.Combine(fileServer, FileDirectoryConstants.DEVICE_DATA_DIRECTORY), fileInfo.SerialNumber, FileDirectoryConstants.DATABASE);
                     break;
 
-                case FileTypes.DrawerDataDataDown:
+                case FileTypes.FoamFile:
                     fileName = $"Drawer{fileInfo.TypeIndex}.txt";
                     directory = CombineWithinBase(Path.Combine(fileServer, FileDirectoryConstants.DEVICE_DATA_DIRECTORY), fileInfo.SerialNumber, FileDirectoryConstants.FOAM_FILES);
                     break;
-                case FileTypes.DrawerFoamData_Aligned:
+                case FileTypes.FoamFileAligned:
                     fileName = $"Drawer{fileInfo.TypeIndex}_Aligned.txt";
                     directory = CombineWithinBase(Path.Combine(fileServer, FileDirectoryConstants.DEVICE_DATA_DIRECTORY), fileInfo.SerialNumber, FileDirectoryConstants.FOAM_FILES);
                     break;
-                case FileTypes.DrawerNewFoamData:
+                case FileTypes.FoamFileNew:
                     fileName = $"Drawer{fileInfo.TypeIndex}.txt";
                     directory = CombineWithinBase(Path.Combine(fileServer, FileDirectoryConstants.DEVICE_DATA_DIRECTORY), fileInfo.SerialNumber, FileDirectoryConstants.NEW_FOAM_FILES);
                     break;
-                case FileTypes.DrawerTrainingImage:
+                case FileTypes.TrainedDrawerImage:
                     fileName = string.Format("Drawer{0}TrainingImage.jpg", fileInfo.TypeIndex);
                     directory = CombineWithinBase(Path.Combine(fileServer, FileDirectoryConstants.DEVICE_DATA_DIRECTORY), fileInfo.SerialNumber, FileDirectoryConstants.TRAINING_IMAGES);
                     break;
-                case FileTypes.WindowsEventLog:
+                case FileTypes.WindowsEventsLog:
                     fileName = WindowsEventLogExport.GetBackedUpWindowsEventLogFileName(fileInfo);
                     directory = Path.Combine(ProgramDataDir, FileDirectoryConstants.LOG_DIRECTORY);                    
                     break;
 
-                case FileTypes.DeviceFirmware:
+                case FileTypes.FirmwareConfig:
                     fileName = "firmware.xml";
                     // Relative path, resolved against the working directory.
                     directory = FileDirectoryConstants.DEVICE_FIRMWARE_DIRECTORY;
@@ -311,7 +311,7 @@ namespace ToolControlOperations.FileTransfer
                     fileName = "deviceConfigOverride.xml";
                     directory = Path.Combine(fileServer, FileDirectoryConstants.DEVICE_DATA_DIRECTORY);
                     break;
-                case FileTypes.DeviceRecoveryInformation:
+                case FileTypes.DeviceRecoveryInfo:
                     fileName = "deviceRecoveryInfo.xml";
                     directory = Path.Combine(fileServer, FileDirectoryConstants.DEVICE_DATA_DIRECTORY);
                     break;
@@ -323,27 +323,27 @@ namespace ToolControlOperations.FileTransfer
                     fileName = "LockBoard.srec";
                     directory = FileDirectoryConstants.DEVICE_FIRMWARE_DIRECTORY;
                     break;
-                case FileTypes.DrawerFirmware:
+                case FileTypes.BatteryFirmware:
                     fileName = "BatteryControl.hex";
                     directory = FileDirectoryConstants.DEVICE_FIRMWARE_DIRECTORY;
                     break;
-                case FileTypes.DrawerLogFile:
+                case FileTypes.DrawerTrainingDiagnostics:
                     fileName = fileInfo.FileName;
                     directory = Path.Combine(ProgramDataDir, FileDirectoryConstants.TRAINING_DIAGNOSTICS, $"Drawer {fileInfo.TypeIndex}");
                     break;
-                case FileTypes.DeviceLicenseRecoveryData:
+                case FileTypes.PortalEmulatorImage:
                     fileName = "CamEmulator.jpg";
                     directory = ProgramData_Service_Dir;
                     break;
 
-                case FileTypes.DeviceAssignedLicense:
+                case FileTypes.LicenseFile:
                     fileName = "license.xml";
                     // The service uses a relative LicenseFiles folder; other processes use one
                     // under ProgramDataDir.
                     directory = mIsService ? FileDirectoryConstants.LICENSE_FILES : Path.Combine(ProgramDataDir, FileDirectoryConstants.LICENSE_FILES);
                     break;
 
-                case FileTypes.ApplicationLog:
+                case FileTypes.Log:
                     fileName = fileInfo.FileName;
                     directory = Path.Combine(ProgramDataDir, FileDirectoryConstants.LOG_DIRECTORY);
                     break;
@@ -359,58 +359,58 @@ namespace ToolControlOperations.FileTransfer
                     break;
 
                 case FileTypes.ServiceLog:
-                case FileTypes.DeviceLog:
-                case FileTypes.DeviceConfigDirectory:
+                case FileTypes.UploadedDeviceLog:
+                case FileTypes.UploadedDeviceConfigLog:
                     fileName = fileInfo.FileName;
                     // Per-device temp folder under transfertemp; the serial number is checked to
                     // stay inside it.
                     directory = CombineWithinBase(TemporaryFileDir, fileInfo.SerialNumber);
                     break;
 
-                case FileTypes.DeviceWindowsEventLog:
+                case FileTypes.UploadedWindowsEventLog:
                     fileName = WindowsEventLogExport.GetBackedUpWindowsEventLogFileName(fileInfo);
                     directory = CombineWithinBase(TemporaryFileDir, fileInfo.SerialNumber);
                     break;
 
-                case FileTypes.ToolControlSystemAudio:
+                case FileTypes.SoundFileCustom:
                     // Enum.GetName returns null for an index with no SoundFiles member, giving
                     // just ".wav".
                     fileName = Enum.GetName(typeof(SoundFiles), fileInfo.TypeIndex) + ".wav";
                     // The FileName field here names a subfolder of Audio, not the file.
                     directory = CombineWithinBase(Path.Combine(fileServer, FileDirectoryConstants.AUDIO_DIRECTORY), fileInfo.FileName);
                     break;
-                case FileTypes.AccessStatusTypeAudio:
+                case FileTypes.SoundFileStatusWarning:
                     fileName = $"StatusType{fileInfo.TypeIndex}";
                     directory = CombineWithinBase(Path.Combine(fileServer, FileDirectoryConstants.AUDIO_DIRECTORY), fileInfo.FileName);
                     break;
-                case FileTypes.VerificationAudio:
+                case FileTypes.SoundFileVerification:
                     fileName = $"Verification{fileInfo.TypeIndex}";
                     directory = CombineWithinBase(Path.Combine(fileServer, FileDirectoryConstants.AUDIO_DIRECTORY), fileInfo.FileName);
                     break;
 
-                case FileTypes.AdminClientUpgrade:
+                case FileTypes.UpdateAdminClient:
                     fileName = "Installer_AdminClient.msi";
                     // The service resolves Updates relative to its working directory; clients use
                     // the per-host service folder.
                     directory = mIsService ? FileDirectoryConstants.UPDATES_DIRECTORY : Path.Combine(ProgramData_Service_Dir, FileDirectoryConstants.UPDATES_DIRECTORY);
                     break;
-                case FileTypes.AdminClientLocalInstall:
+                case FileTypes.UpdateAdminClientLocalUser:
                     fileName = "Installer_AdminClientLocalUser.msi";
                     directory = mIsService ? FileDirectoryConstants.UPDATES_DIRECTORY : Path.Combine(ProgramData_Service_Dir, FileDirectoryConstants.UPDATES_DIRECTORY);
                     break;
-                case FileTypes.DeviceUpgrade:
+                case FileTypes.UpdateDevice:
                     fileName = "Installer_Device.msi";
                     directory = mIsService ? FileDirectoryConstants.UPDATES_DIRECTORY : Path.Combine(ProgramData_Service_Dir, FileDirectoryConstants.UPDATES_DIRECTORY);
                     break;
-                case FileTypes.KioskUpgrade:
+                case FileTypes.UpdateKiosk:
                     fileName = "Installer_Kiosk.msi";
                     directory = mIsService ? FileDirectoryConstants.UPDATES_DIRECTORY : Path.Combine(ProgramData_Service_Dir, FileDirectoryConstants.UPDATES_DIRECTORY);
                     break;
-                case FileTypes.EmployeePortalUpgrade:
+                case FileTypes.UpdatePortal:
                     fileName = "Installer_Portal.msi";
                     directory = mIsService ? FileDirectoryConstants.UPDATES_DIRECTORY : Path.Combine(ProgramData_Service_Dir, FileDirectoryConstants.UPDATES_DIRECTORY);
                     break;
-                case FileTypes.ToolCribUpgrade:
+                case FileTypes.UpdateToolCrib:
                     fileName = "Installer_ToolCrib.msi";
                     directory = mIsService ? FileDirectoryConstants.UPDATES_DIRECTORY : Path.Combine(ProgramData_Service_Dir, FileDirectoryConstants.UPDATES_DIRECTORY);
                     break;
@@ -419,7 +419,7 @@ namespace ToolControlOperations.FileTransfer
                     fileName = fileInfo.FileName;
                     directory = TemporaryFileDir;
                     break;
-                case FileTypes.BiometricTemplate:
+                case FileTypes.EmployeeBiometrics:
                     fileName = String.Format("{0}.bin", fileInfo.TypeIndex);
                     directory = Path.Combine(fileServer, FileDirectoryConstants.BIOMETRICS_DIRECTORY);
                     break;
@@ -452,13 +452,13 @@ namespace ToolControlOperations.FileTransfer
                     directory = ProgramData_Service_Dir;
                     break;
 
-                case FileTypes.ServiceDBFileTCS3:
+                case FileTypes.DatabaseFile:
                     fileName = fileInfo.FileName + @".db";
                     directory = ProgramData_Service_Dir;
                     defaultFile = fileInfo.FileName + @"_Default.db";
                     break;
 
-                case FileTypes.WirelessCredentialsProfile:
+                case FileTypes.WirelessProfile:
                     fileName = fileInfo.FileName + @".xml";
                     directory = Path.Combine(ProgramData_Service_Dir, FileDirectoryConstants.WIRELESS_PROFILES_DIRECTORY);
                     break;
@@ -482,24 +482,24 @@ namespace ToolControlOperations.FileTransfer
                     break;
 
                 // TCS-S.xml
-                case FileTypes.TcsSDotXml:
+                case FileTypes.ServiceKeyV9_0_5_X:
                     fileName = "tcs-s.xml";
                     directory = String.Empty;
                     break;
 
                 // TCS-S2.xml
-                case FileTypes.TcsS2DotXml:
+                case FileTypes.ServiceKey:
                     fileName = "tcs-s2.xml";
                     directory = String.Empty;
                     break;
 
                 // TCS-D2.xml
-                case FileTypes.TcsD2DotXml:
+                case FileTypes.DeviceKey:
                     fileName = "tcs-d2.xml";
                     directory = mIsService ? String.Empty : ProgramDataDir;
                     break;
 
-                case FileTypes.EmployeeSignMssql:
+                case FileTypes.EmployeeSignature:
                     fileName = $"{fileInfo.TypeIndex}.enc";
                     // The session id encodes the date used to bucket signatures by year and month.
                     var sessionDateTime = EventLogInfo.GetDateTimeFromSessionId(fileInfo.TypeIndex);
@@ -515,12 +515,12 @@ namespace ToolControlOperations.FileTransfer
                     fileName = @"InstallerLog.log";
                     directory = Path.Combine(ProgramDataDir, FileDirectoryConstants.LOG_DIRECTORY);
                     break;
-                case FileTypes.ServiceJoinConfig:
+                case FileTypes.ServiceJoinFiles:
                     fileName = fileInfo.FileName;
                     directory = Path.Combine(fileServer, FileDirectoryConstants.DEVICE_DATA_DIRECTORY, FileDirectoryConstants.SERVICE_JOIN_FILES);
                     break;
 
-                case FileTypes.AttachmentInfo:
+                case FileTypes.Attachment:
                     // Validate is called directly on the cast, so a request of another class fails
                     // here with a NullReferenceException.
                     var request = fileInfo as WcfAttachmentInfoTransferRequest;
@@ -535,7 +535,7 @@ namespace ToolControlOperations.FileTransfer
                     // Layout: Attachments[\Recycle Bin]\ObjectType\TypeIndex.
                     directory = Path.Combine(fileServer, directorySuffix, request.ObjectType.ToString(), fileInfo.TypeIndex.ToString());
                     break;
-                case FileTypes.BadgeDataApplication:
+                case FileTypes.BadgeScannerConfig:
                 {
                     var fileNameFormat = "badgeConfig-{0}.hwg+";
                     // No start time gives "badgeConfig-0.hwg+".

@@ -47,7 +47,7 @@ namespace ToolControlOperations.FoamFiles
 			{
 				var fileType = new FileTypesLocator(new WcfFileTransferRequest
 					{
-						Type = FileTypes.DrawerLayoutDiagnostics,
+						Type = FileTypes.DrawerTrainingDiagnostics,
 						TypeIndex = mDrawerNumber,
 						FileName = string.Empty
 					}, null, false);

@@ -99,13 +99,13 @@ namespace ToolControlOperations.FoamFiles
         {
             switch (Type)
             {
-                case FoamObjectTypes.PEEL_LINE:
-                case FoamObjectTypes.FRONT_LINE:
+                case FoamObjectTypes.Silhouette:
+                case FoamObjectTypes.Pallet:
                     return true;
-                case FoamObjectTypes.PEEL_TOOL:
-                case FoamObjectTypes.INSERT:
-                case FoamObjectTypes.WINDOW:
-                case FoamObjectTypes.FRONT_PLANE:
+                case FoamObjectTypes.Hole:
+                case FoamObjectTypes.Notch:
+                case FoamObjectTypes.Channel:
+                case FoamObjectTypes.Error:
                     return false;
             }
             throw new NotImplementedException($"Type {Type} not implemented");
@@ -115,13 +115,13 @@ namespace ToolControlOperations.FoamFiles
         {
             switch (Type)
             {
-                case FoamObjectTypes.PEEL_LINE:
-                case FoamObjectTypes.INSERT:
-                case FoamObjectTypes.WINDOW:
-                case FoamObjectTypes.FRONT_LINE:
+                case FoamObjectTypes.Silhouette:
+                case FoamObjectTypes.Notch:
+                case FoamObjectTypes.Channel:
+                case FoamObjectTypes.Pallet:
                     return true;
-                case FoamObjectTypes.PEEL_TOOL:
-                case FoamObjectTypes.FRONT_PLANE:
+                case FoamObjectTypes.Hole:
+                case FoamObjectTypes.Error:
                     return false;
             }
             throw new NotImplementedException($"Type {Type} not implemented");

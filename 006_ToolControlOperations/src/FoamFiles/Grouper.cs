@@ -211,14 +211,14 @@ namespace ToolControlOperations.FoamFiles
 		{
 			switch (item.Type)
 			{
-				case FoamObjectTypes.UserDefinedTool:
-				case FoamObjectTypes.ManualTool:
-				case FoamObjectTypes.StandardTool:
-				case FoamObjectTypes.ConditionalTool:
+				case FoamObjectTypes.Silhouette:
+				case FoamObjectTypes.Pallet:
+				case FoamObjectTypes.Notch:
+				case FoamObjectTypes.Channel:
 					return true;
 
 				case FoamObjectTypes.Hole:
-				case FoamObjectTypes.Crib:
+				case FoamObjectTypes.Error:
 					return false;
 
 				default:

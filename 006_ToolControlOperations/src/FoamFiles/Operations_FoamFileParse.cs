@@ -1,5 +1,4 @@
 using ToolControlSystem.Wcf;
-using ToolControlSystem.Shared;
 using ToolControlSystem.Enums;
 
 namespace ToolControlOperations.FoamFiles

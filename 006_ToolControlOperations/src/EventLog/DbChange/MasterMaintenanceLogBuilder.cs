@@ -25,7 +25,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 Action = LogActions.MasterMaintenanceAdded,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = ToolControlSystem.MachineControlLoader.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.MasterTool,
                 DataIDIs = masterToolId,
                 Data = maintenanceTypeCustomText
@@ -43,7 +43,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 Action = LogActions.MasterMaintenanceDeleted,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = ToolControlSystem.MachineControlLoader.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.MasterTool,
                 DataIDIs = masterToolId,
                 Data = maintenanceTypeCustomText
@@ -64,10 +64,10 @@ namespace ToolControlOperations.EventLog.DbChange
                 Action = LogActions.MasterMaintenanceOverdueDaysChanged,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = ToolControlSystem.MachineControlLoader.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.MasterTool,
                 DataIDIs = masterToolId,
-                Data = ToolControlSystem.MachineControlLoader.EventLog.FormatDataFieldForChangeWithLabel(maintenanceTypeCustomText, daysWas, daysIs)
+                Data = EventLog.FormatDataFieldForChangeWithLabel(maintenanceTypeCustomText, daysWas, daysIs)
             };
         }
 
@@ -82,10 +82,10 @@ namespace ToolControlOperations.EventLog.DbChange
                 Action = LogActions.MasterMaintenanceInitialOverdueDaysChanged,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = ToolControlSystem.MachineControlLoader.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.MasterTool,
                 DataIDIs = masterToolId,
-                Data = ToolControlSystem.MachineControlLoader.EventLog.FormatDataFieldForChangeWithLabel(maintenanceTypeCustomText, daysWas, daysIs)
+                Data = EventLog.FormatDataFieldForChangeWithLabel(maintenanceTypeCustomText, daysWas, daysIs)
             };
         }
 
@@ -100,10 +100,10 @@ namespace ToolControlOperations.EventLog.DbChange
                 Action = LogActions.MasterMaintenanceOverdueMaintenanceCyclesChanged,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = ToolControlSystem.MachineControlLoader.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.MasterTool,
                 DataIDIs = masterToolId,
-                Data = ToolControlSystem.MachineControlLoader.EventLog.FormatDataFieldForChangeWithLabel(maintenanceTypeCustomText, maintenanceCyclesWas, maintenanceCyclesIs)
+                Data = EventLog.FormatDataFieldForChangeWithLabel(maintenanceTypeCustomText, maintenanceCyclesWas, maintenanceCyclesIs)
             };
         }
 
@@ -119,10 +119,10 @@ namespace ToolControlOperations.EventLog.DbChange
                 Action = LogActions.MasterMaintenanceOverdueTimesIssuedChanged,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = ToolControlSystem.MachineControlLoader.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.MasterTool,
                 DataIDIs = masterToolId,
-                Data = ToolControlSystem.MachineControlLoader.EventLog.FormatDataFieldForChangeWithLabel(maintenanceTypeCustomText, timesIssuedWas, timesIssuedIs)
+                Data = EventLog.FormatDataFieldForChangeWithLabel(maintenanceTypeCustomText, timesIssuedWas, timesIssuedIs)
             };
         }
 
@@ -136,10 +136,10 @@ namespace ToolControlOperations.EventLog.DbChange
                 Action = LogActions.MasterMaintenanceOverdueUsesChanged,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = ToolControlSystem.MachineControlLoader.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.MasterTool,
                 DataIDIs = masterToolId,
-                Data = ToolControlSystem.MachineControlLoader.EventLog.FormatDataFieldForChangeWithLabel(maintenanceTypeCustomText, usesWas, usesIs)
+                Data = EventLog.FormatDataFieldForChangeWithLabel(maintenanceTypeCustomText, usesWas, usesIs)
             };
         }
 
@@ -155,10 +155,10 @@ namespace ToolControlOperations.EventLog.DbChange
                 Action = LogActions.MasterMaintenanceWarningDaysChanged,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = ToolControlSystem.MachineControlLoader.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.MasterTool,
                 DataIDIs = masterToolId,
-                Data = ToolControlSystem.MachineControlLoader.EventLog.FormatDataFieldForChangeWithLabel(maintenanceTypeCustomText, daysWas, daysIs)
+                Data = EventLog.FormatDataFieldForChangeWithLabel(maintenanceTypeCustomText, daysWas, daysIs)
             };
         }
 
@@ -172,10 +172,10 @@ namespace ToolControlOperations.EventLog.DbChange
                 Action = LogActions.MasterMaintenanceWarningMaintenanceCyclesChanged,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = ToolControlSystem.MachineControlLoader.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.MasterTool,
                 DataIDIs = masterToolId,
-                Data = ToolControlSystem.MachineControlLoader.EventLog.FormatDataFieldForChangeWithLabel(maintenanceTypeCustomText, maintenanceCyclesWas, maintenanceCyclesIs)
+                Data = EventLog.FormatDataFieldForChangeWithLabel(maintenanceTypeCustomText, maintenanceCyclesWas, maintenanceCyclesIs)
             };
         }
 
@@ -190,10 +190,10 @@ namespace ToolControlOperations.EventLog.DbChange
                 Action = LogActions.MasterMaintenanceWarningTimesIssuedChanged,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = ToolControlSystem.MachineControlLoader.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.MasterTool,
                 DataIDIs = masterToolId,
-                Data = ToolControlSystem.MachineControlLoader.EventLog.FormatDataFieldForChangeWithLabel(maintenanceTypeCustomText, timesIssuedWas, timesIssuedIs)
+                Data = EventLog.FormatDataFieldForChangeWithLabel(maintenanceTypeCustomText, timesIssuedWas, timesIssuedIs)
             };
         }
 
@@ -207,10 +207,10 @@ namespace ToolControlOperations.EventLog.DbChange
                 Action = LogActions.MasterMaintenanceWarningUsesChanged,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = ToolControlSystem.MachineControlLoader.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.MasterTool,
                 DataIDIs = masterToolId,
-                Data = ToolControlSystem.MachineControlLoader.EventLog.FormatDataFieldForChangeWithLabel(maintenanceTypeCustomText, usesWas, usesIs)
+                Data = EventLog.FormatDataFieldForChangeWithLabel(maintenanceTypeCustomText, usesWas, usesIs)
             };
         }
     }

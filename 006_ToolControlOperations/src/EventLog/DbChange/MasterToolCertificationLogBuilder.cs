@@ -1,7 +1,6 @@
 using System;
 using Common;
 using ToolControlSystem.Enums;
-using ToolControlSystem.MachineControlLoader;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlOperations.EventLog.DbChange
@@ -23,7 +22,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 Action = LogActions.MasterToolCertificationAdded,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = ToolControlSystem.MachineControlLoader.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.MasterTool,
                 DataIDIs = masterToolId,
                 Data = toolcertificateName
@@ -40,7 +39,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 Action = LogActions.MasterToolCertificationDeleted,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = ToolControlSystem.MachineControlLoader.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.MasterTool,
                 DataIDIs = masterToolId,
                 Data = toolcertificateName

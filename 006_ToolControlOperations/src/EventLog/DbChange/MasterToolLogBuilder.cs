@@ -1,7 +1,6 @@
 using System;
 using Common;
 using ToolControlSystem.Enums;
-using ToolControlSystem.MachineControlLoader;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlOperations.EventLog.DbChange
@@ -26,7 +25,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 Action = LogActions.MasterToolAdded,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = CheckEmployeeId(employeeId),
-                ParentSourceID = ToolControlSystem.MachineControlLoader.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.MasterTool,
                 DataIDIs = masterToolId
             };
@@ -42,7 +41,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 Action = LogActions.MasterToolDeactivated,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = ToolControlSystem.MachineControlLoader.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.MasterTool,
                 DataIDIs = masterToolId
             };
@@ -55,7 +54,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 Action = LogActions.MasterToolReactivated,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = ToolControlSystem.MachineControlLoader.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.MasterTool,
                 DataIDIs = masterToolId
             };
@@ -71,10 +70,10 @@ namespace ToolControlOperations.EventLog.DbChange
                 Action = LogActions.MasterToolDescriptionChanged,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = CheckEmployeeId(employeeId),
-                ParentSourceID = ToolControlSystem.MachineControlLoader.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.MasterTool,
                 DataIDIs = masterToolId,
-                Data = ToolControlSystem.MachineControlLoader.EventLog.FormatDataFieldForChange(descriptionWas, descriptionIs)
+                Data = EventLog.FormatDataFieldForChange(descriptionWas, descriptionIs)
             };
         }
 
@@ -89,7 +88,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 Action = LogActions.MasterToolIssueBehaviorSet,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = CheckEmployeeId(employeeId),
-                ParentSourceID = ToolControlSystem.MachineControlLoader.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.MasterTool,
                 DataIDIs = masterToolId,
                 Data = issueBehaviorName
@@ -106,7 +105,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 Action = LogActions.MasterToolImageUpdated,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = ToolControlSystem.MachineControlLoader.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.MasterTool,
                 DataIDIs = masterToolId
             };
@@ -123,10 +122,10 @@ namespace ToolControlOperations.EventLog.DbChange
                 Action = LogActions.MasterToolIssueUnitChanged,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = CheckEmployeeId(employeeId),
-                ParentSourceID = ToolControlSystem.MachineControlLoader.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.MasterTool,
                 DataIDIs = masterToolId,
-                Data = ToolControlSystem.MachineControlLoader.EventLog.FormatDataFieldForChange(issueUnitNameWas, issueUnitNameIs)
+                Data = EventLog.FormatDataFieldForChange(issueUnitNameWas, issueUnitNameIs)
             };
         }
 
@@ -141,10 +140,10 @@ namespace ToolControlOperations.EventLog.DbChange
                 Action = LogActions.MasterToolIssueVerifyChanged,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = ToolControlSystem.MachineControlLoader.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.MasterTool,
                 DataIDIs = masterToolId,
-                Data = ToolControlSystem.MachineControlLoader.EventLog.FormatDataFieldForChange(verificationNameWas, verificationNameIs)
+                Data = EventLog.FormatDataFieldForChange(verificationNameWas, verificationNameIs)
             };
         }
 
@@ -159,10 +158,10 @@ namespace ToolControlOperations.EventLog.DbChange
                 Action = LogActions.MasterToolGenericInformationPartNumberChanged,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = CheckEmployeeId(employeeId),
-                ParentSourceID = ToolControlSystem.MachineControlLoader.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.MasterTool,
                 DataIDIs = masterToolId,
-                Data = ToolControlSystem.MachineControlLoader.EventLog.FormatDataFieldForChange(partNumberWas, partNumberIs)
+                Data = EventLog.FormatDataFieldForChange(partNumberWas, partNumberIs)
             };
         }
 
@@ -177,10 +176,10 @@ namespace ToolControlOperations.EventLog.DbChange
                 Action = LogActions.MasterToolReturnVerifyChanged,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = ToolControlSystem.MachineControlLoader.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.MasterTool,
                 DataIDIs = masterToolId,
-                Data = ToolControlSystem.MachineControlLoader.EventLog.FormatDataFieldForChange(verificationNameWas, verificationNameIs)
+                Data = EventLog.FormatDataFieldForChange(verificationNameWas, verificationNameIs)
             };
         }
 
@@ -194,10 +193,10 @@ namespace ToolControlOperations.EventLog.DbChange
                 Action = LogActions.MasterToolDefaultToleranceChanged,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = ToolControlSystem.MachineControlLoader.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.MasterTool,
                 DataIDIs = masterToolId,
-                Data = ToolControlSystem.MachineControlLoader.EventLog.FormatDataFieldForChange(defaultToleranceWas, defaultToleranceIs)
+                Data = EventLog.FormatDataFieldForChange(defaultToleranceWas, defaultToleranceIs)
             };
         }
 
@@ -213,10 +212,10 @@ namespace ToolControlOperations.EventLog.DbChange
                 Action = LogActions.MasterToolRecordChildEventsChanged,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = ToolControlSystem.MachineControlLoader.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.MasterTool,
                 DataIDIs = masterToolId,
-                Data = ToolControlSystem.MachineControlLoader.EventLog.FormatDataFieldForChange((!value).ToString(), (value).ToString())
+                Data = EventLog.FormatDataFieldForChange((!value).ToString(), (value).ToString())
             };
         }
 
@@ -231,10 +230,10 @@ namespace ToolControlOperations.EventLog.DbChange
                 Action = LogActions.MasterToolStatusOnKitMismatchChanged,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = ToolControlSystem.MachineControlLoader.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.MasterTool,
                 DataIDIs = masterToolId,
-                Data = ToolControlSystem.MachineControlLoader.EventLog.FormatDataFieldForChange((!value).ToString(), (value).ToString())
+                Data = EventLog.FormatDataFieldForChange((!value).ToString(), (value).ToString())
             };
         }
 
@@ -249,10 +248,10 @@ namespace ToolControlOperations.EventLog.DbChange
                 Action = LogActions.MasterToolUserDefinedFieldChanged,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = ToolControlSystem.MachineControlLoader.EventLog.ROOT_LOCATION_ID,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
                 DataType = EventLogDataTypes.MasterTool,
                 DataIDIs = masterToolId,
-                Data = ToolControlSystem.MachineControlLoader.EventLog.FormatDataFieldForChangeWithLabel(title, old, newValue)
+                Data = EventLog.FormatDataFieldForChangeWithLabel(title, old, newValue)
             };
         }
 

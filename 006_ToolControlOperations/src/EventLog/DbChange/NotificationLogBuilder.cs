@@ -1,7 +1,6 @@
 using System;
 using Common;
 using ToolControlSystem.Enums;
-using ToolControlSystem.MachineControlLoader;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlOperations.EventLog.DbChange
