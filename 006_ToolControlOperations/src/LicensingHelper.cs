@@ -139,7 +139,7 @@ namespace ToolControlOperations
         {
             if (license == null)
             {
-                return ConditionCodes.LicenseMissing;
+                return ConditionCodes.LicenseNotInstalled;
             }
             else if (VerifyLicenseSignature(license) == true)
             {
@@ -150,11 +150,11 @@ namespace ToolControlOperations
                     {
                         if (license.IsServiceDemoExpired)
                         {
-                            return ConditionCodes.LicenseDemoExpired;
+                            return ConditionCodes.ServiceDemoLicenseExpired;
                         }
                         else
                         {
-                            return ConditionCodes.LicenseServiceInstallUnauthorized;
+                            return ConditionCodes.ServiceNotLicensed;
                         }
                     }
                     else if (license.DaysUntilExpiration(DateTime.Now) >= 0)
@@ -168,10 +168,10 @@ namespace ToolControlOperations
                 }
                 else
                 {
-                    return ConditionCodes.LicenseInvalidComputer;
+                    return ConditionCodes.LicenseInstallationIdNoMatch;
                 }
             }
-            return ConditionCodes.LicenseInvalidSignature;
+            return ConditionCodes.LicenseSignatureInvalid;
         }
 
         /// <summary>

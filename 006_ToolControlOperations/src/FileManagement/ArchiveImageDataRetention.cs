@@ -124,7 +124,7 @@ namespace ToolControlOperations.FileManagement
             }
             catch (Exception e)
             {
-                var ci = new ConditionInfo(ConditionCodes.Unexpected, ConditionLocations.GUI_DeleteArchiveImages_Load, e.Message);
+                var ci = new ConditionInfo(ConditionCodes.UnhandledException, ConditionLocations.GUI_DeleteArchiveImages_Load, e.Message);
                 Log.Write(Log.Type.ERROR, $"{ci.DevInfo()}: {e}");
                 mMessageCallback(ci.DevInfo() ?? "", null, true);
             }

@@ -164,7 +164,7 @@ namespace ToolControlOperations.FileTransfer
                 {
                     // A present but unreadable override file stops configuration rather than
                     // silently using the default folder.
-                    var tce = new ToolControlException(new ConditionInfo(ConditionCodes.UnexpectedException, ConditionLocations.FileTypesLocator_ProgramFolderPathOverrideFileException, e.Message), null);
+                    var tce = new ToolControlException(new ConditionInfo(ConditionCodes.UnhandledException, ConditionLocations.FileTypesLocator_ProgramFolderPathOverrideFileException, e.Message), null);
                     throw tce;
                 }
             }

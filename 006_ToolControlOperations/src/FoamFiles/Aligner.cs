@@ -171,8 +171,8 @@ namespace ToolControlOperations.FoamFiles
 			}
 			catch (ToolControlException)
 			{
-				// These are rethrown unchanged. Any other exception is wrapped as a
-				// SystemException condition holding only its message.
+				// These are rethrown unchanged. Any other exception is wrapped as an
+				// UnhandledException condition holding only its message.
 				throw;
 			}
 			catch (FoamAlignmentException ex)
@@ -184,7 +184,7 @@ namespace ToolControlOperations.FoamFiles
 			catch (Exception ex)
 			{
 				mLog.AppendLine(ex.ToString());
-				throw new ToolControlException(new ConditionInfo(ConditionCodes.SystemException, ConditionLocations.ClientWcfShowMessage, ex.Message), null);
+				throw new ToolControlException(new ConditionInfo(ConditionCodes.UnhandledException, ConditionLocations.ClientWcfShowMessage, ex.Message), null);
 			}
 			finally
 			{

@@ -58,7 +58,7 @@ namespace ToolControlOperations.FoamFiles
             // item, though partial trims have already been applied.
             if (removedToolTypes.Count > 0)
             {
-                var info = new ConditionInfo(ConditionCodes.FoamFileContainsOutOfWindowItemError, ConditionLocations.InvalidOutOfWindowToolInDrawerFoamFile, string.Join("\n", removedToolTypes.Select(
+                var info = new ConditionInfo(ConditionCodes.FoamFileError, ConditionLocations.InvalidOutOfWindowToolInDrawerFoamFile, string.Join("\n", removedToolTypes.Select(
                     i => string.Format("{0}: S-{1}, line {2}", i.PartNumber, i.SNumber, i.LineNumber))));
                 throw new ToolControlException(info, null);
             }

@@ -27,7 +27,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? System.DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterToolCertification,
+                DataType = EventLogDataTypes.MasterTools_Certifications,
                 DataIDIs = certificationId,
                 Data = EventLog.FormatDataFieldForNameWithLabel(language, certificationName),
             };
@@ -51,7 +51,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? System.DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterToolCertification,
+                DataType = EventLogDataTypes.MasterTools_Certifications,
                 DataIDIs = certificationId,
                 Data = EventLog.FormatDataFieldForNameWithLabel(language, certificationName),
             };
@@ -76,7 +76,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? System.DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterToolCertification,
+                DataType = EventLogDataTypes.MasterTools_Certifications,
                 DataIDIs = certificationId,
                 Data = EventLog.FormatDataFieldForChangeWithLabel(language, certificationNameWas, certificationNameIs),
             };

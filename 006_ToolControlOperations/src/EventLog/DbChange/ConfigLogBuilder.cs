@@ -14,7 +14,7 @@ namespace ToolControlOperations.EventLog.DbChange
 
         /// <summary>
         /// Records a change of local file server for a location. The server ids go in
-        /// DataIDWas/DataIDIs with DataType SystemConfig, and the old and new paths go in Data.
+        /// DataIDWas/DataIDIs with DataType LocalFileServers, and the old and new paths go in Data.
         /// Either id may be null when no server was set before or after. A null eventTime is
         /// stamped with the current UTC time, as in every builder here.
         /// </summary>
@@ -29,7 +29,7 @@ namespace ToolControlOperations.EventLog.DbChange
                        EmployeeId = employeeId,
                        LocationSourceID = locationId,
                        ParentSourceID = parentLocationId,
-                       DataType = EventLogDataTypes.SystemConfig,
+                       DataType = EventLogDataTypes.LocalFileServers,
                        DataIDWas = localFileServerIdWas,
                        DataIDIs = localFileServerIdIs,
                        Data = EventLog.FormatDataFieldForChange(localFileServerPathWas, localFileServerPathIs)

@@ -24,7 +24,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterDefaultTool,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDWas = masterToolIdWas,
                 DataIDIs = masterToolIdIs,
                 Data = defaultPartNumber

@@ -19,7 +19,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EmployeeId = employeeId,
                 AffectedEmployeeId = affectedEmployeeId,
                 ParentAffEmpID = affectedEmployeeHomeLocId,
-                DataType = EventLogDataTypes.Certification,
+                DataType = EventLogDataTypes.Certifications,
                 DataIDIs = certificationId,
                 Data = certificationName
             };
@@ -38,7 +38,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EmployeeId = employeeId,
                 AffectedEmployeeId = affectedEmployeeId,
                 ParentAffEmpID = affectedEmployeeHomeLocId,
-                DataType = EventLogDataTypes.Certification,
+                DataType = EventLogDataTypes.Certifications,
                 DataIDIs = certificationId,
                 Data = certificationName
             };

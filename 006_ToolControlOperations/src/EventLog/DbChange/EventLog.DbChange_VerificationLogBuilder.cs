@@ -21,7 +21,7 @@ namespace ToolControlOperations.EventLog.DbChange
 				EventTime = eventTime ?? System.DateTime.UtcNow,
 				EmployeeId = employeeId,
 				ParentSourceID = EventLog.ROOT_LOCATION_ID,
-				DataType = ToolControlSystem.Enums.EventLogDataTypes.Verification,
+				DataType = ToolControlSystem.Enums.EventLogDataTypes.Verifications,
 				DataIDIs = verificationId,
 				Data = verificationName,
 			};
@@ -40,7 +40,7 @@ namespace ToolControlOperations.EventLog.DbChange
 				EventTime = eventTime ?? System.DateTime.UtcNow,
 				EmployeeId = employeeId,
 				ParentSourceID = EventLog.ROOT_LOCATION_ID,
-				DataType = ToolControlSystem.Enums.EventLogDataTypes.Verification,
+				DataType = ToolControlSystem.Enums.EventLogDataTypes.Verifications,
 				DataIDIs = verificationId,
 				Data = verificationName,
 			};
@@ -65,7 +65,7 @@ namespace ToolControlOperations.EventLog.DbChange
 				EventTime = eventTime ?? System.DateTime.UtcNow,
 				EmployeeId = employeeId,
 				ParentSourceID = EventLog.ROOT_LOCATION_ID,
-				DataType = ToolControlSystem.Enums.EventLogDataTypes.Verification,
+				DataType = ToolControlSystem.Enums.EventLogDataTypes.Verifications,
 				DataIDIs = verificationId,
 				Data = EventLog.FormatDataFieldForChangeWithLabel(verificationName, descriptionWas, descriptionIs),
 			};
@@ -87,7 +87,7 @@ namespace ToolControlOperations.EventLog.DbChange
 				EventTime = eventTime ?? System.DateTime.UtcNow,
 				EmployeeId = employeeId,
 				ParentSourceID = EventLog.ROOT_LOCATION_ID,
-				DataType = ToolControlSystem.Enums.EventLogDataTypes.Verification,
+				DataType = ToolControlSystem.Enums.EventLogDataTypes.Verifications,
 				DataIDIs = verificationId,
 				Data = verificationName,
 			};
@@ -112,7 +112,7 @@ namespace ToolControlOperations.EventLog.DbChange
 				EventTime = eventTime ?? System.DateTime.UtcNow,
 				EmployeeId = employeeId,
 				ParentSourceID = EventLog.ROOT_LOCATION_ID,
-				DataType = ToolControlSystem.Enums.EventLogDataTypes.Verification,
+				DataType = ToolControlSystem.Enums.EventLogDataTypes.Verifications,
 				DataIDIs = verificationId,
 				Data = EventLog.FormatDataFieldForNameWithLabel(verificationName + "(" + language + ")", messageIs),
 			};
@@ -136,7 +136,7 @@ namespace ToolControlOperations.EventLog.DbChange
 				EventTime = eventTime ?? System.DateTime.UtcNow,
 				EmployeeId = employeeId,
 				ParentSourceID = EventLog.ROOT_LOCATION_ID,
-				DataType = ToolControlSystem.Enums.EventLogDataTypes.Verification,
+				DataType = ToolControlSystem.Enums.EventLogDataTypes.Verifications,
 				DataIDIs = verificationId,
 				Data = EventLog.FormatDataFieldForChangeWithLabel(verificationName, nameWas, nameIs),
 			};
@@ -158,7 +158,7 @@ namespace ToolControlOperations.EventLog.DbChange
 				EventTime = eventTime ?? System.DateTime.UtcNow,
 				EmployeeId = employeeId,
 				ParentSourceID = EventLog.ROOT_LOCATION_ID,
-				DataType = ToolControlSystem.Enums.EventLogDataTypes.Verification,
+				DataType = ToolControlSystem.Enums.EventLogDataTypes.Verifications,
 				DataIDIs = verificationId,
 				Data = verificationName,
 			};
@@ -184,7 +184,7 @@ namespace ToolControlOperations.EventLog.DbChange
 				EventTime = eventTime ?? System.DateTime.UtcNow,
 				EmployeeId = employeeId,
 				ParentSourceID = EventLog.ROOT_LOCATION_ID,
-				DataType = ToolControlSystem.Enums.EventLogDataTypes.Verification,
+				DataType = ToolControlSystem.Enums.EventLogDataTypes.Verifications,
 				DataIDIs = verificationId,
 				Data = verificationName,
 			};

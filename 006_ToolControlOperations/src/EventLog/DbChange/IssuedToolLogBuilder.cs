@@ -304,7 +304,7 @@ namespace ToolControlOperations.EventLog.DbChange
             };
         }
         /// <summary>
-        /// The status goes into DataIDIs under IssuedToolStatusType rather than into Data, so
+        /// The status goes into DataIDIs under StatusTypes rather than into Data, so
         /// readers of the log must look it up through DataType.
         /// </summary>
         public static WcfEventLog BadStatus(DateTime? eventTime, int employeeId, WcfIssuedTool issuedTool, int locationSourceId, int locationSourceParentId, int? locationDestParentId, int? sessionId, int deviceId, int statusTypeId)
@@ -324,7 +324,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 WorkOrder = issuedTool.WorkOrder,
                 SessionID = sessionId,
                 DeviceID = deviceId,
-                DataType = EventLogDataTypes.IssuedToolStatusType,
+                DataType = EventLogDataTypes.StatusTypes,
                 DataIDIs = statusTypeId
             };
         }

@@ -22,7 +22,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.LocalFileServerId,
+                DataType = EventLogDataTypes.LocalFileServers,
                 DataIDIs = localFileServerId,
                 Data = localFileServerPath,
             };
@@ -40,7 +40,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.LocalFileServerId,
+                DataType = EventLogDataTypes.LocalFileServers,
                 DataIDIs = localFileServerId,
                 Data = localFileServerPath
             };
@@ -57,7 +57,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.LocalFileServerId,
+                DataType = EventLogDataTypes.LocalFileServers,
                 DataIDIs = localFileServerId,
                 Data = notesIs
             };
@@ -75,7 +75,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.LocalFileServerId,
+                DataType = EventLogDataTypes.LocalFileServers,
                 DataIDIs = localFileServerId,
                 Data = localFileServerPathIs
             };

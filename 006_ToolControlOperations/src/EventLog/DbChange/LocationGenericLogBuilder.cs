@@ -21,7 +21,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.LocationGenericTypeId,
+                DataType = EventLogDataTypes.LocationGenerics,
                 DataIDIs = locationGenericId,
                 Data = typeName
             };
@@ -39,7 +39,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.LocationGenericTypeId,
+                DataType = EventLogDataTypes.LocationGenerics,
                 DataIDIs = locationGenericId,
                 Data = typeName
             };

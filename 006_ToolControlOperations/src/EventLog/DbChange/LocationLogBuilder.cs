@@ -194,7 +194,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 LocationSourceID = locationId,
                 ParentSourceID = parentLocationId,
 
-                DataType = EventLogDataTypes.LocationTemplateTag,
+                DataType = EventLogDataTypes.LocationTemplates,
                 DataIDWas = templateWas,
                 DataIDIs = templateIs,
                 Data = EventLog.FormatDataFieldForChange(templateNameWas, templateNameIs),

@@ -13,7 +13,7 @@ namespace ToolControlOperations.EventLog.DbChange
 
         /// <summary>
         /// The template name goes into Data as passed in, and the ID goes into DataIDIs under the
-        /// LocationTemplateTag data type.
+        /// LocationTemplates data type.
         /// </summary>
         public static WcfEventLog Added(DateTime? eventTime, int employeeId, int locationTemplateId, string locationTemplateName)
         {
@@ -25,7 +25,7 @@ namespace ToolControlOperations.EventLog.DbChange
 
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
 
-                DataType = EventLogDataTypes.LocationTemplateTag,
+                DataType = EventLogDataTypes.LocationTemplates,
                 DataIDIs = locationTemplateId,
                 Data = locationTemplateName,
             };
@@ -44,7 +44,7 @@ namespace ToolControlOperations.EventLog.DbChange
 
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
 
-                DataType = EventLogDataTypes.LocationTemplateTag,
+                DataType = EventLogDataTypes.LocationTemplates,
                 DataIDIs = locationTemplateId,
                 Data = locationTemplateName,
             };

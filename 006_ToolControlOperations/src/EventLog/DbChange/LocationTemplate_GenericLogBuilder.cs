@@ -25,7 +25,7 @@ namespace ToolControlOperations.EventLog.DbChange
 
             ParentSourceID = EventLog.ROOT_LOCATION_ID,
 
-            DataType = EventLogDataTypes.LocationTemplateTag,
+            DataType = EventLogDataTypes.LocationTemplates,
             DataIDIs = locationTemplateId,
 
             Data = EventLog.FormatDataFieldForNameWithLabel(templateName, genericName),
@@ -42,7 +42,7 @@ namespace ToolControlOperations.EventLog.DbChange
 
             ParentSourceID = EventLog.ROOT_LOCATION_ID,
 
-            DataType = EventLogDataTypes.LocationTemplateTag,
+            DataType = EventLogDataTypes.LocationTemplates,
             DataIDIs = locationTemplateId,
 
             Data = EventLog.FormatDataFieldForNameWithLabel(templateName, genericName),
@@ -63,7 +63,7 @@ namespace ToolControlOperations.EventLog.DbChange
 
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
 
-                DataType = EventLogDataTypes.LocationTemplateTag,
+                DataType = EventLogDataTypes.LocationTemplates,
                 DataIDIs = locationTemplateId,
 
                 Data = EventLog.FormatDataFieldForNameWithLabel(templateName, genericName),
@@ -80,7 +80,7 @@ namespace ToolControlOperations.EventLog.DbChange
 
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
 
-                DataType = EventLogDataTypes.LocationTemplateTag,
+                DataType = EventLogDataTypes.LocationTemplates,
                 DataIDIs = locationTemplateId,
 
                 Data = EventLog.FormatDataFieldForNameWithLabel(templateName, genericName),

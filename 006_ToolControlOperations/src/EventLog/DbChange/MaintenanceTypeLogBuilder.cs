@@ -6,7 +6,7 @@ namespace ToolControlOperations.EventLog.DbChange
 {
     /// <summary>
     /// Maintenance type records are filed under the root location and keyed by ID in DataIDIs under
-    /// MaintenanceTypeTag.
+    /// MaintenanceTypes.
     /// </summary>
     public static class MaintenanceTypeLogBuilder
     {
@@ -25,7 +25,7 @@ namespace ToolControlOperations.EventLog.DbChange
 
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
 
-                DataType = EventLogDataTypes.MaintenanceTypeTag,
+                DataType = EventLogDataTypes.MaintenanceTypes,
                 DataIDIs = maintenanceTypeId,
                 Data = EventLog.FormatDataFieldForNameWithLabel(language, maintenanceName),
             };
@@ -42,7 +42,7 @@ namespace ToolControlOperations.EventLog.DbChange
 
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
 
-                DataType = EventLogDataTypes.MaintenanceTypeTag,
+                DataType = EventLogDataTypes.MaintenanceTypes,
                 DataIDIs = maintenanceTypeId,
                 Data = EventLog.FormatDataFieldForNameWithLabel(language, maintenanceName),
             };
@@ -64,7 +64,7 @@ namespace ToolControlOperations.EventLog.DbChange
 
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
 
-                DataType = EventLogDataTypes.MaintenanceTypeTag,
+                DataType = EventLogDataTypes.MaintenanceTypes,
                 DataIDIs = maintenanceTypeId,
                 Data = EventLog.FormatDataFieldForChangeWithLabel(language, nameWas, nameIs),
             };

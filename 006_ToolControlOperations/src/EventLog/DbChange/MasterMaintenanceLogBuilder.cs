@@ -7,7 +7,7 @@ namespace ToolControlOperations.EventLog.DbChange
 {
     /// <summary>
     /// Static factories for maintenance-threshold audit entries on a master tool. Every entry is
-    /// filed under the root location with DataType MasterTool and DataIDIs set to the master tool
+    /// filed under the root location with DataType MasterTools and DataIDIs set to the master tool
     /// id, so entries from all these methods share one lookup key per tool.
     /// </summary>
     public class MasterMaintenanceLogBuilder
@@ -26,7 +26,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterTool,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDIs = masterToolId,
                 Data = maintenanceTypeCustomText
             };
@@ -44,7 +44,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterTool,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDIs = masterToolId,
                 Data = maintenanceTypeCustomText
             };
@@ -65,7 +65,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterTool,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDIs = masterToolId,
                 Data = EventLog.FormatDataFieldForChangeWithLabel(maintenanceTypeCustomText, daysWas, daysIs)
             };
@@ -83,7 +83,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterTool,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDIs = masterToolId,
                 Data = EventLog.FormatDataFieldForChangeWithLabel(maintenanceTypeCustomText, daysWas, daysIs)
             };
@@ -101,7 +101,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterTool,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDIs = masterToolId,
                 Data = EventLog.FormatDataFieldForChangeWithLabel(maintenanceTypeCustomText, maintenanceCyclesWas, maintenanceCyclesIs)
             };
@@ -120,7 +120,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterTool,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDIs = masterToolId,
                 Data = EventLog.FormatDataFieldForChangeWithLabel(maintenanceTypeCustomText, timesIssuedWas, timesIssuedIs)
             };
@@ -137,7 +137,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterTool,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDIs = masterToolId,
                 Data = EventLog.FormatDataFieldForChangeWithLabel(maintenanceTypeCustomText, usesWas, usesIs)
             };
@@ -156,7 +156,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterTool,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDIs = masterToolId,
                 Data = EventLog.FormatDataFieldForChangeWithLabel(maintenanceTypeCustomText, daysWas, daysIs)
             };
@@ -173,7 +173,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterTool,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDIs = masterToolId,
                 Data = EventLog.FormatDataFieldForChangeWithLabel(maintenanceTypeCustomText, maintenanceCyclesWas, maintenanceCyclesIs)
             };
@@ -191,7 +191,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterTool,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDIs = masterToolId,
                 Data = EventLog.FormatDataFieldForChangeWithLabel(maintenanceTypeCustomText, timesIssuedWas, timesIssuedIs)
             };
@@ -208,7 +208,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterTool,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDIs = masterToolId,
                 Data = EventLog.FormatDataFieldForChangeWithLabel(maintenanceTypeCustomText, usesWas, usesIs)
             };

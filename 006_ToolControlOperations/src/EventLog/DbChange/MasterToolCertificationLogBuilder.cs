@@ -23,7 +23,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterTool,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDIs = masterToolId,
                 Data = toolcertificateName
             };
@@ -40,7 +40,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterTool,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDIs = masterToolId,
                 Data = toolcertificateName
             };

@@ -7,7 +7,7 @@ namespace ToolControlOperations.EventLog.DbChange
 {
     /// <summary>
     /// Audit entries for changes to a master tool's own fields. All of them are filed under the
-    /// root location with DataType MasterTool, so the tool id in DataIDIs is the only key that
+    /// root location with DataType MasterTools, so the tool id in DataIDIs is the only key that
     /// tells tools apart.
     /// </summary>
     public static class MasterToolLogBuilder
@@ -26,7 +26,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = CheckEmployeeId(employeeId),
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterTool,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDIs = masterToolId
             };
         }
@@ -42,7 +42,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterTool,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDIs = masterToolId
             };
         }
@@ -55,7 +55,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterTool,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDIs = masterToolId
             };
         }
@@ -71,7 +71,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = CheckEmployeeId(employeeId),
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterTool,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDIs = masterToolId,
                 Data = EventLog.FormatDataFieldForChange(descriptionWas, descriptionIs)
             };
@@ -89,7 +89,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = CheckEmployeeId(employeeId),
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterTool,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDIs = masterToolId,
                 Data = issueBehaviorName
             };
@@ -106,7 +106,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterTool,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDIs = masterToolId
             };
         }
@@ -123,7 +123,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = CheckEmployeeId(employeeId),
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterTool,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDIs = masterToolId,
                 Data = EventLog.FormatDataFieldForChange(issueUnitNameWas, issueUnitNameIs)
             };
@@ -141,7 +141,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterTool,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDIs = masterToolId,
                 Data = EventLog.FormatDataFieldForChange(verificationNameWas, verificationNameIs)
             };
@@ -159,7 +159,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = CheckEmployeeId(employeeId),
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterTool,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDIs = masterToolId,
                 Data = EventLog.FormatDataFieldForChange(partNumberWas, partNumberIs)
             };
@@ -177,7 +177,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterTool,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDIs = masterToolId,
                 Data = EventLog.FormatDataFieldForChange(verificationNameWas, verificationNameIs)
             };
@@ -194,7 +194,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterTool,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDIs = masterToolId,
                 Data = EventLog.FormatDataFieldForChange(defaultToleranceWas, defaultToleranceIs)
             };
@@ -213,7 +213,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterTool,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDIs = masterToolId,
                 Data = EventLog.FormatDataFieldForChange((!value).ToString(), (value).ToString())
             };
@@ -231,7 +231,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterTool,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDIs = masterToolId,
                 Data = EventLog.FormatDataFieldForChange((!value).ToString(), (value).ToString())
             };
@@ -249,7 +249,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterTool,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDIs = masterToolId,
                 Data = EventLog.FormatDataFieldForChangeWithLabel(title, old, newValue)
             };

@@ -21,7 +21,7 @@ namespace ToolControlOperations.EventLog.DbChange {
 				EmployeeId = employeeId == -1 ? (Int32?)null : employeeId,
 				ParentSourceID = EventLog.ROOT_LOCATION_ID,
 				LocationGenericID = locationGenericId,
-				DataType = EventLogDataTypes.MasterTool,
+				DataType = EventLogDataTypes.MasterTools,
 				DataIDWas = childId,     // the child is the old data
 				DataIDIs = parentId      // the parent is the new data
 			};
@@ -34,7 +34,7 @@ namespace ToolControlOperations.EventLog.DbChange {
 				EmployeeId = employeeId == -1 ? (Int32?)null : employeeId,
 				ParentSourceID = EventLog.ROOT_LOCATION_ID,
 				LocationGenericID = locationGenericId,
-				DataType = EventLogDataTypes.MasterTool,
+				DataType = EventLogDataTypes.MasterTools,
 				DataIDWas = childId,     // the child is the old data
 				DataIDIs = parentId      // the parent is the new data
 			};
@@ -57,7 +57,7 @@ namespace ToolControlOperations.EventLog.DbChange {
 				EmployeeId = employeeId == -1 ? (Int32?)null : employeeId,
 				ParentSourceID = EventLog.ROOT_LOCATION_ID,
 				LocationGenericID = locationGenericId,
-				DataType = EventLogDataTypes.MasterTool,
+				DataType = EventLogDataTypes.MasterTools,
 				DataIDWas = childId,     // the child is the old data
 				DataIDIs = parentId,     // the parent is the new data
 				Data = EventLog.FormatDataFieldForChangeWithLabel(minQuantityCustomText, minQuantityWasFormatted, minQuantityIsFormatted)
@@ -86,7 +86,7 @@ namespace ToolControlOperations.EventLog.DbChange {
 				EmployeeId = employeeId == -1 ? (Int32?)null : employeeId,
 				ParentSourceID = EventLog.ROOT_LOCATION_ID,
 				LocationGenericID = locationGenericId,
-				DataType = EventLogDataTypes.MasterTool,
+				DataType = EventLogDataTypes.MasterTools,
 				DataIDWas = childId,     // the child is the old data
 				DataIDIs = parentId,     // the parent is the new data
 				Data = EventLog.FormatDataFieldForChangeWithLabel(reloadQuantityCustomText, reloadQuantityWasFormatted, reloadQuantityIsFormatted)

@@ -19,7 +19,7 @@ namespace ToolControlOperations.EventLog.DbChange {
 				EventTime = eventTime ?? DateTime.UtcNow,
 				EmployeeId = employeeId,
 				ParentSourceID = EventLog.ROOT_LOCATION_ID,
-				DataType = EventLogDataTypes.MasterTool,
+				DataType = EventLogDataTypes.MasterTools,
 				DataIDIs = masterToolId
 			};
 		}

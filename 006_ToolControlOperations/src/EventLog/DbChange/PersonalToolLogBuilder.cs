@@ -6,7 +6,7 @@ using ToolControlSystem.Wcf;
 namespace ToolControlOperations.EventLog.DbChange {
 
 	/// <summary>
-	/// Builds event log entries for personal tools, tagged with the ToolListArchive data type and
+	/// Builds event log entries for personal tools, tagged with the PersonalTool data type and
 	/// the owner as the affected employee.
 	/// </summary>
 	public static class PersonalToolLogBuilder {
@@ -22,7 +22,7 @@ namespace ToolControlOperations.EventLog.DbChange {
 				EmployeeId = employeeId,
 				AffectedEmployeeId = ownerId,
 				ParentAffEmpID = parentOwnerId,
-				DataType = EventLogDataTypes.ToolListArchive,
+				DataType = EventLogDataTypes.PersonalTool,
 				DataIDIs = id,
 				Data = data
 			};

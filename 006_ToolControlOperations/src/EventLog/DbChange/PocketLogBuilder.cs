@@ -17,7 +17,7 @@ namespace ToolControlOperations.EventLog.DbChange
         public static WcfEventLog ToleranceChanged(DateTime? eventTime, int employeeId, int pocketId, int locationHomeId, int locationParentId, int? currentToolId, int drawer, string toleranceWas, string toleranceIs)
         {
             // ToolId is nullable because a pocket may be empty when its tolerance changes.
-            // DataType Pocket together with DataIDIs tells readers which pocket the tolerance
+            // DataType Pockets together with DataIDIs tells readers which pocket the tolerance
             // strings belong to.
             return new WcfEventLog
             {
@@ -25,7 +25,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ToolId = currentToolId,
-                DataType = EventLogDataTypes.Pocket,
+                DataType = EventLogDataTypes.Pockets,
                 DataIDIs = pocketId,
                 LocationSourceID = locationHomeId,
                 ParentSourceID = locationParentId,

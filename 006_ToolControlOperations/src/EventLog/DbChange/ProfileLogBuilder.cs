@@ -22,7 +22,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime == null ? DateTime.UtcNow : eventTime.GetValueOrDefault(),
                 EmployeeId = employeeId == -1 ? (int?)null : employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = ToolControlSystem.Enums.EventLogDataTypes.Profile,
+                DataType = ToolControlSystem.Enums.EventLogDataTypes.Profiles,
                 DataIDIs = profileId,
                 Data = profileName
             };
@@ -40,7 +40,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime == null ? DateTime.UtcNow : eventTime.GetValueOrDefault(),
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = ToolControlSystem.Enums.EventLogDataTypes.Profile,
+                DataType = ToolControlSystem.Enums.EventLogDataTypes.Profiles,
                 DataIDIs = profileId,
                 Data = profileName
             };
@@ -58,7 +58,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime == null ? DateTime.UtcNow : eventTime.GetValueOrDefault(),
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = ToolControlSystem.Enums.EventLogDataTypes.Profile,
+                DataType = ToolControlSystem.Enums.EventLogDataTypes.Profiles,
                 DataIDWas = profileId,
                 DataIDIs = newProfileId,
                 Data = EventLog.FormatDataFieldForChange(profileName, newProfileName)
@@ -79,7 +79,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime == null ? DateTime.UtcNow : eventTime.GetValueOrDefault(),
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = ToolControlSystem.Enums.EventLogDataTypes.Profile,
+                DataType = ToolControlSystem.Enums.EventLogDataTypes.Profiles,
                 DataIDIs = profileId,
                 Data = EventLog.FormatDataFieldForChange(profileNameWas, profileNameIs)
             };
@@ -97,7 +97,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime == null ? DateTime.UtcNow : eventTime.GetValueOrDefault(),
                 EmployeeId = employeeId == -1 ? (int?)null : employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = ToolControlSystem.Enums.EventLogDataTypes.Profile,
+                DataType = ToolControlSystem.Enums.EventLogDataTypes.Profiles,
                 DataIDIs = profileId,
                 Data = EventLog.FormatDataFieldForNameWithLabel(Enum.GetName(typeof(ToolControlSystem.Enums.Permissions), task), profileName)
             };
@@ -115,7 +115,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime == null ? DateTime.UtcNow : eventTime.GetValueOrDefault(),
                 EmployeeId = employeeId == -1 ? (int?)null : employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = ToolControlSystem.Enums.EventLogDataTypes.Profile,
+                DataType = ToolControlSystem.Enums.EventLogDataTypes.Profiles,
                 DataIDIs = profileId,
                 Data = EventLog.FormatDataFieldForNameWithLabel(Enum.GetName(typeof(ToolControlSystem.Enums.Permissions), task), profileName)
             };
@@ -134,7 +134,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime == null ? DateTime.UtcNow : eventTime.GetValueOrDefault(),
                 EmployeeId = employeeId == -1 ? (int?)null : employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = ToolControlSystem.Enums.EventLogDataTypes.Profile,
+                DataType = ToolControlSystem.Enums.EventLogDataTypes.Profiles,
                 DataIDIs = profileId,
                 DataIDWas = targetProfileId,
                 Data = EventLog.FormatDataFieldForChange(profileName, targetProfileName)
@@ -153,7 +153,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime == null ? DateTime.UtcNow : eventTime.GetValueOrDefault(),
                 EmployeeId = employeeId == -1 ? (int?)null : employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = ToolControlSystem.Enums.EventLogDataTypes.Profile,
+                DataType = ToolControlSystem.Enums.EventLogDataTypes.Profiles,
                 DataIDIs = profileId,
                 DataIDWas = targetProfileId,
                 Data = EventLog.FormatDataFieldForChange(profileName, targetProfileName)
@@ -171,7 +171,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime == null ? DateTime.UtcNow : eventTime.GetValueOrDefault(),
                 EmployeeId = null,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = ToolControlSystem.Enums.EventLogDataTypes.Profile,
+                DataType = ToolControlSystem.Enums.EventLogDataTypes.Profiles,
                 DataIDIs = profileId,
                 Data = profileName
             };

@@ -6,7 +6,7 @@ namespace ToolControlOperations.EventLog.DbChange
 {
     /// <summary>
     /// Static factories for report log entries. Each entry is rooted at EventLog.ROOT_LOCATION_ID
-    /// with DataType Report. Here employeeId is always stored as given, with no -1 mapping.
+    /// with DataType Reports. Here employeeId is always stored as given, with no -1 mapping.
     /// </summary>
     public static class ReportLogBuilder
     {
@@ -22,7 +22,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime == null ? DateTime.UtcNow : eventTime.GetValueOrDefault(),
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = ToolControlSystem.Enums.EventLogDataTypes.Report,
+                DataType = ToolControlSystem.Enums.EventLogDataTypes.Reports,
                 DataIDIs = id,
                 Data = GUIStrings.Name + " = " + name
             };
@@ -39,7 +39,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime == null ? DateTime.UtcNow : eventTime.GetValueOrDefault(),
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = ToolControlSystem.Enums.EventLogDataTypes.Report,
+                DataType = ToolControlSystem.Enums.EventLogDataTypes.Reports,
                 DataIDIs = id,
                 Data = GUIStrings.Name + " = " + name
             };
@@ -58,7 +58,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime == null ? DateTime.UtcNow : eventTime.GetValueOrDefault(),
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = ToolControlSystem.Enums.EventLogDataTypes.Report,
+                DataType = ToolControlSystem.Enums.EventLogDataTypes.Reports,
                 DataIDIs = id,
                 Data = EventLog.FormatDataFieldForChange(nameWas, nameIs)
             };
@@ -72,7 +72,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime == null ? DateTime.UtcNow : eventTime.GetValueOrDefault(),
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = ToolControlSystem.Enums.EventLogDataTypes.Report,
+                DataType = ToolControlSystem.Enums.EventLogDataTypes.Reports,
                 DataIDIs = id,
                 Data = EventLog.FormatDataFieldForChange(descriptionWas, descriptionIs)
             };
@@ -90,7 +90,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime == null ? DateTime.UtcNow : eventTime.GetValueOrDefault(),
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = ToolControlSystem.Enums.EventLogDataTypes.Report,
+                DataType = ToolControlSystem.Enums.EventLogDataTypes.Reports,
                 DataIDIs = id,
                 Data = GUIStrings.Name + " = " + name
             };

@@ -40,7 +40,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EmployeeId = employeeId,
                 AffectedEmployeeId = destEmployeeId,
                 GroupID = destGroupId,
-                DataType = ToolControlSystem.Enums.EventLogDataTypes.ScheduledReport,
+                DataType = ToolControlSystem.Enums.EventLogDataTypes.ScheduledReports,
                 DataIDIs = scheduledReportId,
                 Data = scheduledReportDescription
             };
@@ -63,7 +63,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EmployeeId = employeeId,
                 AffectedEmployeeId = destEmployeeId,
                 GroupID = destGroupId,
-                DataType = ToolControlSystem.Enums.EventLogDataTypes.ScheduledReport,
+                DataType = ToolControlSystem.Enums.EventLogDataTypes.ScheduledReports,
                 DataIDIs = scheduledReportId,
                 Data = EventLog.FormatDataFieldForChangeWithLabel(scheduledReportDescription, attachmentTypeWas, attachmentTypeIs)
             };
@@ -80,7 +80,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EmployeeId = employeeId,
                 AffectedEmployeeId = destEmployeeId,
                 GroupID = destGroupId,
-                DataType = ToolControlSystem.Enums.EventLogDataTypes.ScheduledReport,
+                DataType = ToolControlSystem.Enums.EventLogDataTypes.ScheduledReports,
                 DataIDIs = scheduledReportId,
                 Data = EventLog.FormatDataFieldForChangeWithLabel(scheduledReportDescription, timeWas, timeIs)
             };
@@ -101,7 +101,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EmployeeId = employeeId,
                 AffectedEmployeeId = destEmployeeId,
                 GroupID = destGroupId,
-                DataType = ToolControlSystem.Enums.EventLogDataTypes.ScheduledReport,
+                DataType = ToolControlSystem.Enums.EventLogDataTypes.ScheduledReports,
                 DataIDIs = scheduledReportId,
                 Data = EventLog.FormatDataFieldForNameWithLabel(descriptionWas, descriptionIs)
             };
@@ -123,7 +123,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EmployeeId = employeeId,
                 AffectedEmployeeId = destEmployeeId,
                 GroupID = destGroupId,
-                DataType = ToolControlSystem.Enums.EventLogDataTypes.ScheduledReport,
+                DataType = ToolControlSystem.Enums.EventLogDataTypes.ScheduledReports,
                 DataIDIs = scheduledReportId,
                 Data = EventLog.FormatDataFieldForNameWithLabel(locationIdWas, locationIdIs)
             };
@@ -145,7 +145,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EmployeeId = employeeId,
                 AffectedEmployeeId = destEmployeeIdIs,
                 GroupID = destGroupIdIs,
-                DataType = ToolControlSystem.Enums.EventLogDataTypes.ScheduledReport,
+                DataType = ToolControlSystem.Enums.EventLogDataTypes.ScheduledReports,
                 DataIDIs = scheduledReportId,
                 Data = scheduledReportDescription
             };
@@ -166,7 +166,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EmployeeId = employeeId,
                 AffectedEmployeeId = destEmployeeIdWas,
                 GroupID = destGroupIdWas,
-                DataType = ToolControlSystem.Enums.EventLogDataTypes.ScheduledReport,
+                DataType = ToolControlSystem.Enums.EventLogDataTypes.ScheduledReports,
                 DataIDIs = scheduledReportId,
                 Data = scheduledReportDescription
             };
@@ -183,7 +183,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EmployeeId = employeeId,
                 AffectedEmployeeId = destEmployeeId,
                 GroupID = destGroupId,
-                DataType = ToolControlSystem.Enums.EventLogDataTypes.ScheduledReport,
+                DataType = ToolControlSystem.Enums.EventLogDataTypes.ScheduledReports,
                 DataIDIs = scheduledReportId,
                 Data = EventLog.FormatDataFieldForChangeWithLabel(scheduledReportDescription, languageWas, languageIs)
             };
@@ -204,7 +204,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EmployeeId = employeeId,
                 AffectedEmployeeId = destEmployeeId,
                 GroupID = destGroupId,
-                DataType = ToolControlSystem.Enums.EventLogDataTypes.ScheduledReport,
+                DataType = ToolControlSystem.Enums.EventLogDataTypes.ScheduledReports,
                 DataIDIs = scheduledReportId,
                 Data = EventLog.FormatDataFieldForChangeWithLabel(scheduledReportDescription, reportWas, reportIs)
             };

@@ -5,7 +5,7 @@ namespace ToolControlOperations.EventLog.DbChange
 {
     /// <summary>
     /// Static factories for work shift log entries. Each entry is rooted at
-    /// EventLog.ROOT_LOCATION_ID with DataType Shift. The shift must not be null because its
+    /// EventLog.ROOT_LOCATION_ID with DataType Shifts. The shift must not be null because its
     /// members are read directly.
     /// </summary>
     public static class ShiftLogBuilder
@@ -27,7 +27,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime == null ? DateTime.UtcNow : eventTime.GetValueOrDefault(),
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = ToolControlSystem.Enums.EventLogDataTypes.Shift,
+                DataType = ToolControlSystem.Enums.EventLogDataTypes.Shifts,
                 DataIDIs = shift.Id,
                 Data = shift.Name
             };
@@ -45,7 +45,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime == null ? DateTime.UtcNow : eventTime.GetValueOrDefault(),
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = ToolControlSystem.Enums.EventLogDataTypes.Shift,
+                DataType = ToolControlSystem.Enums.EventLogDataTypes.Shifts,
                 DataIDWas = shift.Id,
                 Data = shift.Name
             };
@@ -65,7 +65,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime == null ? DateTime.UtcNow : eventTime.GetValueOrDefault(),
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = ToolControlSystem.Enums.EventLogDataTypes.Shift,
+                DataType = ToolControlSystem.Enums.EventLogDataTypes.Shifts,
                 DataIDIs = shiftIs.Id,
                 Data = EventLog.FormatDataFieldForChangeWithLabel(shiftIs.Name,
                         TimeToString(dayCodeWas, startTimeWas, endTimeWas),

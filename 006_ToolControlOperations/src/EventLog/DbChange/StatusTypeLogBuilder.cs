@@ -34,7 +34,7 @@ namespace ToolControlOperations.EventLog.DbChange
             // Status types are not tied to a location, so every entry in this class is parented to
             // the root location rather than a station.
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             // Only the new-side ID is set; a status type keeps its ID across the change, so there
             // is no separate old ID to record.
             log.DataIDIs = statusTypeId;
@@ -64,7 +64,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
             // This is the same layout as the custom text entry but under its own action, so a
             // reader can tell the two texts apart.
@@ -90,7 +90,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
             // Colours go in as strings, with no label. The stored form of the old and new values
             // is whatever the caller passes.
@@ -115,7 +115,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
 
             return log;
@@ -136,7 +136,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
 
             return log;
@@ -157,7 +157,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
 
             return log;
@@ -176,7 +176,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
 
             return log;
@@ -197,7 +197,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
 
             return log;
@@ -216,7 +216,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
 
             return log;
@@ -235,7 +235,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
 
             return log;
@@ -254,7 +254,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
 
             return log;
@@ -275,7 +275,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
 
             return log;
@@ -294,7 +294,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
 
             return log;
@@ -314,7 +314,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
 
             return log;
@@ -333,7 +333,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
 
             return log;
@@ -354,7 +354,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
 
             return log;
@@ -373,7 +373,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
 
             return log;
@@ -393,7 +393,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
 
             return log;
@@ -412,7 +412,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
 
             return log;
@@ -432,7 +432,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
 
             return log;
@@ -451,7 +451,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
 
             return log;
@@ -471,7 +471,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
 
             return log;
@@ -490,7 +490,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
 
             return log;
@@ -513,7 +513,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
             // The behaviour is recorded as text, not as its enum value. The reader of the log sees
             // exactly the strings passed here.
@@ -537,7 +537,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
 
             return log;
@@ -556,7 +556,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
 
             return log;
@@ -577,7 +577,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
 
             return log;
@@ -596,7 +596,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
 
             return log;
@@ -617,7 +617,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
 
             return log;
@@ -636,7 +636,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
 
             return log;
@@ -656,7 +656,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
 
             return log;
@@ -675,7 +675,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
 
             return log;
@@ -696,7 +696,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
 
             return log;
@@ -717,7 +717,7 @@ namespace ToolControlOperations.EventLog.DbChange
             log.EventTime = eventTime ?? DateTime.UtcNow;
             log.EmployeeId = employeeId;
             log.ParentSourceID = EventLog.ROOT_LOCATION_ID;
-            log.DataType = EventLogDataTypes.StatusType;
+            log.DataType = EventLogDataTypes.StatusTypes;
             log.DataIDIs = statusTypeId;
 
             return log;

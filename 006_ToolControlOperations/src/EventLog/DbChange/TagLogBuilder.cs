@@ -110,7 +110,7 @@ namespace ToolControlOperations.EventLog.DbChange
 
         /// <summary>
         /// Master tool tag. There is no location here, so ParentSourceID is pinned to
-        /// EventLog.ROOT_LOCATION_ID. The master tool is identified through DataType MasterToolTag
+        /// EventLog.ROOT_LOCATION_ID. The master tool is identified through DataType MasterTools
         /// plus DataIDIs, not through ToolId.
         /// </summary>
         public static WcfEventLog MasterToolAdded(
@@ -125,7 +125,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? System.DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterToolTag,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDIs = masterToolId,
                 Data = tag,
             };
@@ -148,7 +148,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? System.DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterToolTag,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDIs = masterToolId,
                 Data = tag,
             };

@@ -127,7 +127,7 @@ namespace ToolControlOperations.EventLog.DbChange
 
         /// <summary>
         /// The master tool link is stored as ids in DataIDWas and DataIDIs under DataType
-        /// MasterToolTag. The old id may be null when no master tool was linked before.
+        /// MasterTools. The old id may be null when no master tool was linked before.
         /// </summary>
         public static WcfEventLog MasterToolChanged(
             System.DateTime? eventTime,
@@ -146,7 +146,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 ToolId = toolId,
                 ParentSourceID = parentSourceId,
                 LocationSourceID = locationHomeId,
-                DataType = EventLogDataTypes.MasterToolTag,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDWas = masterToolIdWas,
                 DataIDIs = masterToolIdIs,
             };
@@ -173,7 +173,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 Action = LogActions.ToolPocketIDChanged,
                 EventTime = eventTime ?? System.DateTime.UtcNow,
                 EmployeeId = employeeId,
-                DataType = EventLogDataTypes.PocketId,
+                DataType = EventLogDataTypes.Pockets,
                 DataIDWas = pocketIdWas,
                 DataIDIs = pocketIdIs,
                 ParentSourceID = parentSourceId,

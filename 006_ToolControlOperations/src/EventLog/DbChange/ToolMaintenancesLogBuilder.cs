@@ -6,7 +6,7 @@ using ToolControlSystem.Wcf;
 namespace ToolControlOperations.EventLog.DbChange
 {
     /// <summary>
-    /// Maintenance entries are keyed to a maintenance type through DataType ToolMaintenanceType and
+    /// Maintenance entries are keyed to a maintenance type through DataType MaintenanceTypes and
     /// DataIDIs. The type's custom text is used as the label inside Data.
     /// </summary>
     public class ToolMaintenancesLogBuilder
@@ -33,7 +33,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 ToolId = toolId,
                 LocationSourceID = locationHomeId,
                 ParentSourceID = locationHomeParentId,
-                DataType = EventLogDataTypes.ToolMaintenanceType,
+                DataType = EventLogDataTypes.MaintenanceTypes,
                 DataIDIs = maintenanceTypeId,
                 Data = EventLog.FormatDataFieldForChangeWithLabel(maintenanceTypeCustomText, cyclesWas, cyclesIs),
             };
@@ -63,7 +63,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 ToolId = toolId,
                 LocationSourceID = locationHomeId,
                 ParentSourceID = locationHomeParentId,
-                DataType = EventLogDataTypes.ToolMaintenanceType,
+                DataType = EventLogDataTypes.MaintenanceTypes,
                 DataIDIs = maintenanceTypeId,
                 Data = EventLog.FormatDataFieldForDateOnlyChangeWithLabel(maintenanceTypeCustomText, dateDueWas, dateDueIs),
             };
@@ -93,7 +93,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 ToolId = toolId,
                 LocationSourceID = locationHomeId,
                 ParentSourceID = locationHomeParentId,
-                DataType = EventLogDataTypes.ToolMaintenanceType,
+                DataType = EventLogDataTypes.MaintenanceTypes,
                 DataIDIs = maintenanceTypeId,
                 Data = EventLog.FormatDataFieldForDateOnlyChangeWithLabel(maintenanceTypeCustomText, dateLastMaintenanceChangedWas, dateLastMaintenanceChangedIs),
             };
@@ -122,7 +122,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 ToolId = toolId,
                 LocationSourceID = locationHomeId,
                 ParentSourceID = locationHomeParentId,
-                DataType = EventLogDataTypes.ToolMaintenanceType,
+                DataType = EventLogDataTypes.MaintenanceTypes,
                 DataIDIs = maintenanceTypeId,
                 Data = EventLog.FormatDataFieldForChangeWithLabel(maintenanceTypeCustomText, timesIssuedWas, timesIssuedIs),
             };
@@ -151,7 +151,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 ToolId = toolId,
                 LocationSourceID = locationHomeId,
                 ParentSourceID = locationHomeParentId,
-                DataType = EventLogDataTypes.ToolMaintenanceType,
+                DataType = EventLogDataTypes.MaintenanceTypes,
                 DataIDIs = maintenanceTypeId,
                 Data = EventLog.FormatDataFieldForChangeWithLabel(maintenanceTypeCustomText, usesWas, usesIs),
             };

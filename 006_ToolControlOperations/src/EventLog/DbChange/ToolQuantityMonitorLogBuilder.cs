@@ -20,7 +20,7 @@ namespace ToolControlOperations.EventLog.DbChange {
 				EmployeeId = employeeId,
 				LocationSourceID = locationId,
 				ParentSourceID = parentSourceId,
-				DataType = EventLogDataTypes.MasterTool,
+				DataType = EventLogDataTypes.MasterTools,
 				DataIDIs = masterToolId,
 				Data = EventLog.FormatDataFieldForChange((valueWas?.ToString() ?? EventLog.EMPTY_SYMBOL), (valueIs?.ToString() ?? EventLog.EMPTY_SYMBOL))
 			};

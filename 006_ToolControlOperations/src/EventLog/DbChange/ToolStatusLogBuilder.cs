@@ -6,7 +6,7 @@ using ToolControlSystem.Wcf;
 namespace ToolControlOperations.EventLog.DbChange
 {
     /// <summary>
-    /// All status entries go through Changed, so every one gets DataType ToolStatusType with the
+    /// All status entries go through Changed, so every one gets DataType StatusTypes with the
     /// status type id in DataIDIs.
     /// </summary>
     public class ToolStatusLogBuilder
@@ -48,7 +48,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 ParentDestID = eventLogInfo.WorkLocationParentId,
                 SessionID = eventLogInfo.SessionID,
                 DeviceID = eventLogInfo.DeviceLocationId,
-                DataType = EventLogDataTypes.ToolStatusType,
+                DataType = EventLogDataTypes.StatusTypes,
                 DataIDIs = statusTypeId,
                 Data = data,
             };

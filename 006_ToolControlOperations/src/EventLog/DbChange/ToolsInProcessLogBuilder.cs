@@ -34,7 +34,7 @@ namespace ToolControlOperations.EventLog.DbChange {
 				EmployeeId = respEmployeeId,
 				ToolId = toolId,
 				DeviceID = toolDeviceId,
-				DataType = personalToolId.HasValue ? EventLogDataTypes.ToolListArchive : default(EventLogDataTypes),
+				DataType = personalToolId.HasValue ? EventLogDataTypes.PersonalTool : default(EventLogDataTypes),
 				DataIDIs = personalToolId,
 				LocationSourceID = toolHomeLocationId,
 				ParentSourceID = toolHomeLocationParentId,

@@ -26,7 +26,7 @@ namespace ToolControlOperations.EventLog.DbChange
         public static WcfEventLog Added(DateTime? eventTime, int employeeId, UserDefinedFieldTargets targetTable, string name)
         {
             // The three UDF builders share every field except Action and Data, so a filter on
-            // DataType UserDefinedFields with DataIDIs holding the target enum value finds all of
+            // DataType UserDefinedFieldTarget with DataIDIs holding the target enum value finds all of
             // them; keep that pairing identical across the three. ParentSourceID is always the
             // root location because a field definition belongs to no single location. eventTime is
             // taken as given with no conversion, so a caller passing local time stores local time,
@@ -37,7 +37,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.UserDefinedFields,
+                DataType = EventLogDataTypes.UserDefinedFieldTarget,
                 DataIDIs = (int)targetTable,
                 Data = name
             };
@@ -67,7 +67,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.UserDefinedFields,
+                DataType = EventLogDataTypes.UserDefinedFieldTarget,
                 DataIDIs = (int)targetTable,
                 Data = name
             };
@@ -95,7 +95,7 @@ namespace ToolControlOperations.EventLog.DbChange
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ParentSourceID = EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.UserDefinedFields,
+                DataType = EventLogDataTypes.UserDefinedFieldTarget,
                 DataIDIs = (int)targetTable,
                 Data = EventLog.FormatDataFieldForChangeWithLabel(language, nameWas, nameIs)
             };

@@ -10,7 +10,7 @@ namespace ToolControlOperations.EventLog.Events
     {
         /// <summary>
         /// All tracking-bag records share this layout: the bag id in DataIDIs with data type
-        /// TrackingBagId, the tag text in Data, and the device location and session taken from
+        /// TrackingBag, the tag text in Data, and the device location and session taken from
         /// eventInfo.
         /// </summary>
         private static WcfEventLog TrackingBagEventLogBuilder(LogActions action, EventLogInfo eventInfo, DateTime? eventTime, int processId, int trackingBagId, string tag)
@@ -23,7 +23,7 @@ namespace ToolControlOperations.EventLog.Events
                 EmployeeId = eventInfo.CurrentEmployeeId,
                 LocationDestID = eventInfo.DeviceLocationId,
                 ParentDestID = eventInfo.DeviceParentLocationId,
-                DataType = EventLogDataTypes.TrackingBagId,
+                DataType = EventLogDataTypes.TrackingBag,
                 DataIDIs = trackingBagId,
                 Data = tag,
                 SessionID = eventInfo.SessionID

@@ -35,7 +35,7 @@ namespace ToolControlOperations.EventLog.Signals
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ToolId = toolId,
-                DataType = EventLogDataTypes.Status,
+                DataType = EventLogDataTypes.StatusTypes,
                 DataIDIs = statusTypeId
             };
         }
@@ -52,7 +52,7 @@ namespace ToolControlOperations.EventLog.Signals
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
                 ToolId = toolId,
-                DataType = EventLogDataTypes.Status,
+                DataType = EventLogDataTypes.StatusTypes,
                 DataIDIs = statusTypeId
             };
         }

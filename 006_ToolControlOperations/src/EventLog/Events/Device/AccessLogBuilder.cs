@@ -36,7 +36,7 @@ namespace ToolControlOperations.EventLog.Events.Device
 			logEvent.EmployeeId = employeeId;
             // DataType tells readers how to interpret DataIDIs; the two must be set together or
             // the scan source number has no meaning.
-            logEvent.DataType = EventLogDataTypes.UserScanSourceDisplay;
+            logEvent.DataType = EventLogDataTypes.UserScanSources;
             logEvent.DataIDIs = (int)scanSource;
             return logEvent;
         }
@@ -168,12 +168,12 @@ namespace ToolControlOperations.EventLog.Events.Device
 
         /// <summary>
         /// The title goes into the data text and the trigger is stored as a number typed by
-        /// PortalImageTriggerEvents.
+        /// ImageTriggerEvent.
         /// </summary>
         public static WcfEventLog SecurityImageTaken(EventLogInfo deviceInfo, DateTime? eventTime, PortalImageTriggerEvents triggerEvent, string title)
         {
             var logEvent = deviceInfo.CreateEventLogDevice(LogActions.SecurityImageTaken, eventTime, title);
-            logEvent.DataType = EventLogDataTypes.PortalImageTriggerEvents;
+            logEvent.DataType = EventLogDataTypes.ImageTriggerEvent;
             logEvent.DataIDIs = (int)triggerEvent;
             return logEvent;
         }

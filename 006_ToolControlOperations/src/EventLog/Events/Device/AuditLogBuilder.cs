@@ -70,7 +70,7 @@ namespace ToolControlOperations.EventLog.Events.Device
                     WorkOrder = workOrder,
                     Drawer = drawer,
                     DataIDIs = audit.Id,
-                    DataType = EventLogDataTypes.Audit,
+                    DataType = EventLogDataTypes.AuditType,
                     Data = GUIStrings.AuditType + ": " + audit.DisplayName,
                 };
         }
@@ -108,7 +108,7 @@ namespace ToolControlOperations.EventLog.Events.Device
                 WorkOrder = workOrder,
                 Drawer = drawer,
                 DataIDIs = audit.Id,
-                DataType = EventLogDataTypes.Audit,
+                DataType = EventLogDataTypes.AuditType,
                 Data = GUIStrings.AuditType + ": " + audit.DisplayName,
             };
         }
@@ -121,7 +121,7 @@ namespace ToolControlOperations.EventLog.Events.Device
 			var ev = deviceInfo.CreateEventLogDevice(LogActions.AuditDrawerConfirmed, eventTime);
 			ev.Drawer = drawer;
             ev.DataIDIs = audit.Id;
-            ev.DataType = EventLogDataTypes.Audit;
+            ev.DataType = EventLogDataTypes.AuditType;
             ev.Data = GUIStrings.AuditType + ": " + audit.DisplayName;
 			return ev;
 		}
@@ -131,7 +131,7 @@ namespace ToolControlOperations.EventLog.Events.Device
 			var ev = deviceInfo.CreateEventLogDevice(LogActions.AuditDrawerDeclined, eventTime);
 			ev.Drawer = drawer;
             ev.DataIDIs = audit.Id;
-            ev.DataType = EventLogDataTypes.Audit;
+            ev.DataType = EventLogDataTypes.AuditType;
             ev.Data = GUIStrings.AuditType + ": " + audit.DisplayName;
             return ev;
 		}

@@ -110,7 +110,7 @@ namespace ToolControlOperations.EventLog.Events.Device
             log.AffectedEmployeeId = secondEmployeeId;
             // DataType says how to read DataIDIs. Set the two together, or the id will be read as
             // the wrong kind of record.
-            log.DataType = EventLogDataTypes.Verification;
+            log.DataType = EventLogDataTypes.Verifications;
             log.DataIDIs = verificationId;
             return log;
         }
@@ -141,7 +141,7 @@ namespace ToolControlOperations.EventLog.Events.Device
                 parentDestId,
                 locationGenericId,
                 workOrder);
-            log.DataType = EventLogDataTypes.Verification;
+            log.DataType = EventLogDataTypes.Verifications;
             log.DataIDIs = verificationId;
             return log;
         }
@@ -226,7 +226,7 @@ namespace ToolControlOperations.EventLog.Events.Device
                 toolHomeLocationId,
                 drawer);
             log.AffectedEmployeeId = secondEmployeeId;
-            log.DataType = EventLogDataTypes.Verification;
+            log.DataType = EventLogDataTypes.Verifications;
             log.DataIDIs = verificationId;
             return log;
         }
@@ -248,7 +248,7 @@ namespace ToolControlOperations.EventLog.Events.Device
                 toolId,
                 toolHomeLocationId,
                 drawer);
-            log.DataType = EventLogDataTypes.Verification;
+            log.DataType = EventLogDataTypes.Verifications;
             log.DataIDIs = verificationId;
             return log;
         }
@@ -272,7 +272,7 @@ namespace ToolControlOperations.EventLog.Events.Device
                 ParentSourceID = parentSourceId,
                 EmployeeId = employeeId,
                 ToolId = toolId,
-                DataType = EventLogDataTypes.Pocket,
+                DataType = EventLogDataTypes.Pockets,
                 DataIDIs = 29
             };
 
@@ -294,7 +294,7 @@ namespace ToolControlOperations.EventLog.Events.Device
                 ParentSourceID = parentSourceId,
                 EmployeeId = employeeId,
                 ToolId = toolId,
-                DataType = EventLogDataTypes.Pocket,
+                DataType = EventLogDataTypes.Pockets,
                 DataIDIs = 16
             };
     }

@@ -33,7 +33,7 @@ namespace ToolControlOperations.EventLog.Events.Device
                 LocationSourceID = locationSourceId,
                 NeedsPocketLookup = needsPocketLookup,
                 ToolId = clearedInfoToolId,
-                DataType = EventLogDataTypes.Tool,
+                DataType = EventLogDataTypes.Tools,
                 DataIDIs = uniqueOwnerToolId,
                 Data = fieldName + ": " + info
             };

@@ -73,7 +73,7 @@ namespace ToolControlOperations.EventLog.Events.Device
         }
 
         /// <summary>
-        /// For tool-level entries DataIDIs holds the pocket id under the Completion data type. Tool
+        /// For tool-level entries DataIDIs holds the pocket id under the Pockets data type. Tool
         /// started, completed and failed all share this layout, so reports can join them by pocket.
         /// </summary>
         public static WcfEventLog ToolStarted(
@@ -89,7 +89,7 @@ namespace ToolControlOperations.EventLog.Events.Device
             log.ToolId = toolId;
             log.Drawer = drawer;
             log.DataIDIs = pocketId;
-            log.DataType = EventLogDataTypes.Completion;
+            log.DataType = EventLogDataTypes.Pockets;
             return log;
         }
 
@@ -106,7 +106,7 @@ namespace ToolControlOperations.EventLog.Events.Device
             log.ToolId = toolId;
             log.Drawer = drawer;
             log.DataIDIs = pocketId;
-            log.DataType = EventLogDataTypes.Completion;
+            log.DataType = EventLogDataTypes.Pockets;
             return log;
         }
 
@@ -125,7 +125,7 @@ namespace ToolControlOperations.EventLog.Events.Device
             log.ToolId = toolId;
             log.Drawer = drawer;
             log.DataIDIs = pocketId;
-            log.DataType = EventLogDataTypes.Completion;
+            log.DataType = EventLogDataTypes.Pockets;
             return log;
         }
 
