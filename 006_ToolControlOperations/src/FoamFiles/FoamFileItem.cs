@@ -83,12 +83,12 @@ namespace ToolControlOperations.FoamFiles
 
         public void AssignTokenParsingCondition(string tokenName, int lineNumber, string lineText = null)
         {
-            Condition = new FoamFileParseCondition(FoamFileParseConditionTypes.MissingToken, lineNumber, tokenName + " " + LocalizedText.GUIStrings.CannotBeBlank, lineText);
+            Condition = new FoamFileParseCondition(FoamFileParseConditionTypes.MissingToken, lineNumber, tokenName + " " + ToolControlSystem.LocalizedText.GUIStrings.CannotBeBlank, lineText);
         }
 
         public void AssignDuplicateTokenParsingCondition(string tokenName, int lineNumber, string lineText = null)
         {
-            Condition = new FoamFileParseCondition(FoamFileParseConditionTypes.DuplicateToken, lineNumber, tokenName + " " + LocalizedText.GUIStrings.NotUnique, lineText);
+            Condition = new FoamFileParseCondition(FoamFileParseConditionTypes.DuplicateToken, lineNumber, tokenName + " " + ToolControlSystem.LocalizedText.GUIStrings.NotUnique, lineText);
         }
 
         /// <summary>

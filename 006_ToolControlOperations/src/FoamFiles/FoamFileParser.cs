@@ -240,7 +240,7 @@ namespace ToolControlOperations.FoamFiles
                     if (currentLine == null)
                     {
                         foundDataObjectEnd = true;
-                        foamFileItem.AssignCondition(FoamFileParseConditionTypes.ParsingError, lineNumber, LocalizedText.GUIStrings.Incomplete);
+                        foamFileItem.AssignCondition(FoamFileParseConditionTypes.ParsingError, lineNumber, ToolControlSystem.LocalizedText.GUIStrings.Incomplete);
                         continue;
                     }
 
