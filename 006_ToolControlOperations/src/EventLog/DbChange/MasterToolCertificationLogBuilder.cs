@@ -1,7 +1,6 @@
 using System;
 using Common;
 using ToolControlSystem.Enums;
-using ToolControlSystem.MachineControlLoader;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlOperations.EventLog.DbChange
@@ -23,8 +22,8 @@ namespace ToolControlOperations.EventLog.DbChange
                 Action = LogActions.MasterToolCertificationAdded,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = ToolControlSystem.MachineControlLoader.EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterTool,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDIs = masterToolId,
                 Data = toolcertificateName
             };
@@ -40,8 +39,8 @@ namespace ToolControlOperations.EventLog.DbChange
                 Action = LogActions.MasterToolCertificationDeleted,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-                ParentSourceID = ToolControlSystem.MachineControlLoader.EventLog.ROOT_LOCATION_ID,
-                DataType = EventLogDataTypes.MasterTool,
+                ParentSourceID = EventLog.ROOT_LOCATION_ID,
+                DataType = EventLogDataTypes.MasterTools,
                 DataIDIs = masterToolId,
                 Data = toolcertificateName
             };
