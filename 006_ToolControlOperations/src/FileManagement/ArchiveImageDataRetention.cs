@@ -124,7 +124,7 @@ namespace ToolControlOperations.FileManagement
             }
             catch (Exception e)
             {
-                var ci = new ConditionInfo(ConditionCodes.Unexpected, ConditionLocations.GUI_DeleteArchiveImages_Load, e.Message);
+                var ci = new ConditionInfo(ConditionCodes.UnhandledException, ConditionLocations.GUI_DeleteArchiveImages_Load, e.Message);
                 Log.Write(Log.Type.ERROR, $"{ci.DevInfo()}: {e}");
                 mMessageCallback(ci.DevInfo() ?? "", null, true);
             }
@@ -252,7 +252,7 @@ namespace ToolControlOperations.FileManagement
             }
             try
             {
-                foreach (var dir in Directory.GetDirectories(path ?? new FileTypesLocator(FileTypes.Image_Archive, false).Directory))
+                foreach (var dir in Directory.GetDirectories(path ?? new FileTypesLocator(FileTypes.ArchiveImage, false).Directory))
                 {
                     CleanUpEmptyDirs(errors, dir);
                     if (Directory.GetFiles(dir).Length == 0 && Directory.GetDirectories(dir).Length == 0)
