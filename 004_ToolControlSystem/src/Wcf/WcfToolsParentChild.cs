@@ -29,6 +29,14 @@ namespace ToolControlSystem.Wcf
             ChildMasterId = childMasterId;
         }
 
+        /// <summary>
+        /// Names only the child and its parent; the tool updaters pass a parent of -1 to have the
+        /// child's kit link dropped.
+        /// </summary>
+        public WcfToolsParentChild(int childId, int parentId) : this(parentId, childId, null)
+        {
+        }
+
         public WcfToolsParentChild(int parentId, int? childId, int? locationGenericsId, int? topParentId = null)
         {
             ParentId = parentId;
