@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
-using ToolControlDatabase.DuplicateChecking;
 using ToolControlDatabase.Getters;
 using static ToolControlOperations.EventLog.DbChange.MasterMaintenanceLogBuilder;
-using ToolControlSystem.LocalizedText.DatabaseComponentText;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlDatabase.ChangeLogging

@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using ToolControlDatabase.Getters;
-using ToolControlDatabase.Setters;
 using static ToolControlOperations.EventLog.DbChange.MasterToolLogBuilder;
 using static ToolControlOperations.EventLog.DbChange.TagLogBuilder;
 using static ToolControlSystem.LocalizedText.GUIStrings;
 
 using ToolControlOperations.EventLog;
-using ToolControlSystem.LocalizedText.DatabaseComponentText;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlDatabase.ChangeLogging

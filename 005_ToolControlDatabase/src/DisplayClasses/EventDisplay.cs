@@ -5,7 +5,6 @@ using System.Runtime.Serialization;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using Common.Enums;
 using ToolControlSystem.Interfaces;
 
 namespace ToolControlDatabase.DisplayClasses

@@ -876,7 +876,7 @@ namespace ToolControlDatabase.DisplayClasses
             if (otherWasChanged) otherTool.ToolStatusChange(null);
         }
 
-        public ToolStatusDisplay ActivateStatus(ToolStatuses statusType, WcfEmployee emp = null, int? info = null, StatusLogReasons reason = StatusLogReasons.UserOperation)
+        public ToolStatusDisplay ActivateStatus(ToolStatuses statusType, WcfEmployee emp = null, int? info = null, StatusLogReasons reason = StatusLogReasons.Normal)
         {
             return mToolStatusesSource.ActivateStatus(statusType, ToolInfo.ID, mInfoCache.StatusTypes, ToolStatusChange, emp, info, reason);
         }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
-using ToolControlSystem.Helpers;
 using ToolControlSystem.Wcf;
 using ToolControlDatabase.Update;
 

@@ -10,7 +10,6 @@ using System.Transactions;
 using Newtonsoft.Json;
 using ToolControlSystem.DisplayClasses;
 using Newtonsoft.Json.Linq;
-using ToolControlSystem.General;
 
 namespace ToolControlDatabase.Update
 {

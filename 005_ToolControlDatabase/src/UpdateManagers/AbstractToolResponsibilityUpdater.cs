@@ -2,7 +2,6 @@ using ToolControlDatabase.ChangeLogging;
 using ToolControlDatabase.Validators;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.EventLogTypes;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
 using System.Collections.Generic;

@@ -7,10 +7,8 @@ using ToolControlDatabase.Update;
 
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Helpers;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
-using ToolControlSystem.Wcf.EventArg;
 
 namespace ToolControlDatabase.UpdateManagers
 {

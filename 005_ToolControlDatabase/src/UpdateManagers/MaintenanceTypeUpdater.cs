@@ -1,7 +1,6 @@
 using ToolControlDatabase.ChangeLogging;
 using ToolControlDatabase.Update;
 using ToolControlSystem.Enums;
-using ToolControlSystem.EventLogging;
 using ToolControlDatabase.Validators;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;

@@ -6,7 +6,6 @@ using ToolControlDatabase.Update;
 using ToolControlDatabase.Validators;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.EventLogTypes;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
 

@@ -6,7 +6,6 @@ using ToolControlDatabase.Getters;
 using ToolControlDatabase.Update;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.EventLogTypes;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
 

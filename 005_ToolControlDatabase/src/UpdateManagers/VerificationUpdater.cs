@@ -6,6 +6,7 @@ using ToolControlDatabase.Getters;
 using ToolControlDatabase.Update;
 using ToolControlDatabase.Validators;
 using ToolControlOperations.EventLog.DbChange;
+using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
