@@ -728,5 +728,15 @@ public enum ConditionCodes
     /// <summary>
     /// Feature, option, or piece of hardware is not supported by this configuration
     /// </summary>
-    NotSupported
+    NotSupported,
+
+    /// <summary>
+    /// A foam layout could not be aligned to the drawer image.
+    /// </summary>
+    DrawerAlignmentFailed,
+
+    /// <summary>
+    /// The generated licence installation id fails validation.
+    /// </summary>
+    InvalidInstallationId
 }

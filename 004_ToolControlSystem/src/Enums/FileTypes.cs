@@ -76,5 +76,14 @@ namespace ToolControlSystem.Enums
         DeviceRecoveryInfo = 79,
         UpdateAdminClientLocalUser = 80,
         BadgeScannerConfig = 81,
+        ToolControlDatabaseDirectory = 82,  // the local database folder of a device or client
+        PublicKey = 83,                     // KeyManager's public key file
+        ServiceID = 84,
+        ServiceLog = 85,
+        TransactionLog = 86,
+        OutOfOrderTransactionLog = 87,
+        ShelfDataFile = 88,
+        Archive = 89,
+        LogPackage = 90,
     }
 }
