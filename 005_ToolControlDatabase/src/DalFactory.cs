@@ -70,13 +70,13 @@ namespace ToolControlDatabase
         }
 
         /// <summary>
-        /// The file lies in the database directory, under the given name.
+        /// The database file of the given name in the program data folder.
         /// </summary>
         public static DbConnectionStringBuilder CreateSqliteFileDatabaseConnectionString(string databaseName)
         {
             string path = new FileTypesLocator(new WcfFileTransferRequest
             {
-                Type = FileTypes.ToolControlDatabaseDirectory,
+                Type = FileTypes.DatabaseFile,
                 FileName = databaseName
             }).FullPath;
 

@@ -9,7 +9,7 @@ using ToolControlSystem.Wcf;
 
 namespace ToolControlDatabase.DisplayClasses
 {
-    public class DropOffToolDisplay : ToolDisplay, IDropOffToolDisplay<ToolStatusDisplay>
+    public class DropOffToolDisplay : ToolDisplay, IDropOffToolDisplay
     {
         private readonly int? mCompartment;
 

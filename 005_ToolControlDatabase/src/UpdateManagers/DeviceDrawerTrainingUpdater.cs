@@ -128,7 +128,7 @@ namespace ToolControlDatabase.UpdateManagers
 
                if (lockedStatuses.Count > 0)
                {
-                  ToolUpdatesNeeded.Add(new WcfToolChangeUpdate(toolId: tool.ID, statusUpdate: lockedStatuses.Select(cs => new WcfToolStatusUpdate(cs, logInfo.EmployeeId, StatusLogReasons.NoReason, true)).ToArray()));
+                  ToolUpdatesNeeded.Add(new WcfToolChangeUpdate(id: tool.ID, toolStatuses: lockedStatuses.Select(cs => new WcfToolStatusUpdate(cs, logInfo.EmployeeId, StatusLogReasons.Normal, true)).ToArray()));
                }
 
                // The tool is kept rather than deleted; it may be taken back out of this list below
@@ -368,7 +368,7 @@ namespace ToolControlDatabase.UpdateManagers
             // built from the default tool.
             if (toolId == -1)
             {
-               ToolUpdatesNeeded.Add(new WcfToolChangeUpdate(toolChange: foamFileItem.ImportedToolData ?? new WcfTool(defTool.MasterIdDefault, defTool.Id, mDeviceLocationId, pocketId: pocketId), toolId: -1));
+               ToolUpdatesNeeded.Add(new WcfToolChangeUpdate(tool: foamFileItem.ImportedToolData ?? new WcfTool(defTool.MasterIdDefault, defTool.Id, mDeviceLocationId, pocketId: pocketId), id: -1));
             }
 
             else
@@ -386,7 +386,7 @@ namespace ToolControlDatabase.UpdateManagers
 
                }
 
-               ToolUpdatesNeeded.Add(new WcfToolChangeUpdate(toolId: toolId, pocketId: pocketId, toolChange: toolUpdate));
+               ToolUpdatesNeeded.Add(new WcfToolChangeUpdate(id: toolId, newPocketId: pocketId, tool: toolUpdate));
 
                // if the tool was in the orphaned list since removed from drawer, then take out of drawer
                WcfTool orphanedTool = OrphanedTools.FirstOrDefault(ot => ot.ID == toolId);

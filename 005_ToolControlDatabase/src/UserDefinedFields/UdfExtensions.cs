@@ -144,7 +144,7 @@ namespace ToolControlDatabase.UserDefinedFields
             }
         }
 
-        public static void DropColumn(WcfUserDefinedField item, DbConnection dbConnection)
+        public static void DropColumn(this WcfUserDefinedField item, DbConnection dbConnection)
         {
             string columnName = item.GetUserDefinedColumnName();
             DropColumn(item.TargetTable, columnName, dbConnection);
@@ -233,7 +233,7 @@ namespace ToolControlDatabase.UserDefinedFields
             return udfColumnNames;
         }
 
-        public static void AddColumn(WcfUserDefinedField item, DbConnection dbConnection)
+        public static void AddColumn(this WcfUserDefinedField item, DbConnection dbConnection)
         {
             var tableName = item.TargetTable.GetTableName();
             var columnName = item.GetUserDefinedColumnName();

@@ -25,7 +25,7 @@ namespace ToolControlDatabase.Validators
                 compartment.CleanUpStringProperties();
                 // Only ToolStorage compartments may carry a tool id; any other type with a tool id
                 // is reported.
-                if (compartment.Type != CompartmentTypes.ToolStorage &&
+                if (compartment.Type != CompartmentTypes.Inventory &&
                     compartment.ToolID != null)
                 {
                     errors.Add(new ValidationError(
