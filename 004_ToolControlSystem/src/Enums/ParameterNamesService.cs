@@ -5,8 +5,28 @@ namespace ToolControlSystem.Enums
     /// </summary>
     public enum ParameterNamesService
     {
+        AuthenticationMode,
+        BadgeScannerFormat,
+        CardScannerConfig,
+        DeviceBanner,
+        DeviceBatteryControlShutdownDelaySeconds,
+        DeviceServiceLockout,
+        DeviceServiceLockoutDuration,
+        IssuedToolsPastDueTimeLength,
+        MaintenanceDateLockout,
+        SmtpFromAddress,
+        SmtpFromName,
+        SmtpPassword,
+        SmtpServer,
+        SmtpUserName,
+        SystemFileUpdateDate,
+        ToolDisplayFormattingDetails,
+        ToolDisplayFormattingPrimary,
         TrackingBagsAutoCreate,
         UDF01NameRename,
         UDF02NameRename,
+        WebServiceCalibrationMapId,
+        WebServiceInspectionMapId,
+        WebServiceVerificationMapId,
     }
 }
