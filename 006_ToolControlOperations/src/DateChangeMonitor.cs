@@ -1,6 +1,6 @@
 using System;
 using Common.Timers;
-using ToolControlSystem.Events;
+using static ToolControlSystem.Events;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Win32;
 

@@ -139,16 +139,16 @@ namespace ToolControlOperations.EventLog.DbChange
         {
             LogActions action;
 
-            // SoundChimeWhenStayingOpen maps to the forced-closed message action. Every other
+            // AudioWarning maps to the forced-closed message action. Every other
             // behaviour, including any value added to the enum later, falls through to the
             // open-longer-than-timeout action.
             switch (behavior)
             {
-                case DrawerOpenTimeoutBehavior.SoundChimeWhenStayingOpen:
+                case DrawerOpenTimeoutBehavior.AudioWarning:
                     action = LogActions.MessageAfterDrawerForcedClosedTimeout;
                     break;
 
-                case DrawerOpenTimeoutBehavior.NeverForceCloseDrawer:
+                case DrawerOpenTimeoutBehavior.Disabled:
                 default:
                     action = LogActions.MessageAfterDrawerOpenLongerThanTimeout;
                     break;
@@ -226,10 +226,10 @@ namespace ToolControlOperations.EventLog.DbChange
 
         /// <summary>
         /// A behaviour change can yield zero, one or two entries: one for leaving the old behaviour
-        /// and one for entering the new behaviour. NeverForceCloseDrawer counts as "no behaviour"
-        /// and adds no entry on either side. For example, NeverForceCloseDrawer to
-        /// SoundChimeWhenStayingOpen yields only the SoundChimeWhenStayingOpenEnabled entry.
-        /// Changing from NeverForceCloseDrawer to NeverForceCloseDrawer returns an empty list, not
+        /// and one for entering the new behaviour. Disabled counts as "no behaviour"
+        /// and adds no entry on either side. For example, Disabled to
+        /// AudioWarning yields only the SoundChimeWhenStayingOpenEnabled entry.
+        /// Changing from Disabled to Disabled returns an empty list, not
         /// null.
         /// </summary>
         public static List<WcfEventLog> DrawerOpenTimeoutBehaviorChanged(DateTime? eventTime, int employeeId, int locationId, int parentLocationId, DrawerOpenTimeoutBehavior oldValue, DrawerOpenTimeoutBehavior newValue, int newTimeoutValue)
@@ -238,11 +238,11 @@ namespace ToolControlOperations.EventLog.DbChange
 
             // The disable entry for the old behaviour is added first, so the list reads in the
             // order the change took effect.
-            if (oldValue != DrawerOpenTimeoutBehavior.NeverForceCloseDrawer)
+            if (oldValue != DrawerOpenTimeoutBehavior.Disabled)
             {
-                // Any behaviour other than SoundChimeWhenStayingOpen and NeverForceCloseDrawer is
+                // Any behaviour other than AudioWarning and Disabled is
                 // logged as Warn when turned off.
-                var action = DrawerOpenTimeoutBehavior.SoundChimeWhenStayingOpen == oldValue
+                var action = DrawerOpenTimeoutBehavior.AudioWarning == oldValue
                                  ? LogActions.SoundChimeWhenStayingOpenDisabled
                                  : LogActions.Warn;
 
@@ -258,11 +258,11 @@ namespace ToolControlOperations.EventLog.DbChange
 
             // Only the entry for the new behaviour carries the timeout, stored as plain text
             // rather than a was/is pair, because the old timeout is not passed in.
-            if (newValue != DrawerOpenTimeoutBehavior.NeverForceCloseDrawer)
+            if (newValue != DrawerOpenTimeoutBehavior.Disabled)
             {
                 // This mirrors the old-value mapping above: the chime behaviour logs Enabled, and
                 // any other force-close behaviour logs WarnAfter.
-                var action = DrawerOpenTimeoutBehavior.SoundChimeWhenStayingOpen == newValue
+                var action = DrawerOpenTimeoutBehavior.AudioWarning == newValue
                                  ? LogActions.SoundChimeWhenStayingOpenEnabled
                                  : LogActions.WarnAfter;
 
