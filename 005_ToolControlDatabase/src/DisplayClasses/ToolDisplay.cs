@@ -11,7 +11,6 @@ using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 using ToolControlSystem;
-using ToolControlOperations.EventLog.EventLogStrings;
 using ToolControlOperations.EventLog.Events.Device;
 
 namespace ToolControlDatabase.DisplayClasses

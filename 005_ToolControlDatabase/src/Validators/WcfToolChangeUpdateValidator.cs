@@ -114,7 +114,7 @@ namespace ToolControlDatabase.Validators
                         // decimals, while 3 passes.
                         if (newQuantity % tolerance != 0)
                         {
-                            var unit = new WcfUnitGetter(dbConnection, interfaceMessageLogger: null, userInfo: null)
+                            var unit = new WcfUnitGetter(dbConnection)
                                 .GetByMasterToolId(upd.ToolChange?.MasterToolID ?? oldTool.MasterToolID, udfCache);
                             if (unit?.AllowDecimals != true)
                             {
