@@ -275,5 +275,50 @@ namespace ToolControlDatabase.Update
         }
 
         #endregion Reading
+
+        #region Display
+
+        /// <summary>
+        /// The active tools kept at the location (device or home location), as displays.
+        /// </summary>
+        public List<ToolDisplay> DisplayGetActiveForLocation(int locationId)
+        {
+            var cache = new ToolDisplayCache(mDbConnection, null);
+            return new WcfToolDisplayGetter(mDbConnection, null, cache.StatusTypes.ToList())
+                .FilterByLocationId(locationId)
+                .Select(d => ToolDisplayFactory.CreateToolDisplay(d, cache))
+                .ToList();
+        }
+
+        /// <summary>
+        /// The tool as a display when it is active and kept at the location, else null.
+        /// </summary>
+        public ToolDisplay DisplayGetActiveByIdForLocation(int toolId, int locationId, ToolDisplayCache cache)
+        {
+            WcfToolDisplay display = new WcfToolDisplayGetter(mDbConnection, null, cache.StatusTypes.ToList()).GetByToolIdAndLocationId(toolId, locationId);
+            return display == null ? null : ToolDisplayFactory.CreateToolDisplay(display, cache);
+        }
+
+        /// <summary>
+        /// The tool as a display, with its master tool, location, issue, statuses and
+        /// maintenances; null for a null tool. The maintenance types are those already read by the
+        /// caller.
+        /// </summary>
+        public ToolDisplay DisplayAddRelationships(WcfTool tool, ToolDisplayCache cache, List<WcfMaintenanceType> maintenanceTypes)
+        {
+            if (tool == null)
+                return null;
+            WcfToolDisplay display = new WcfToolDisplayGetter(mDbConnection, null, cache.StatusTypes.ToList()).Build(tool);
+            if (maintenanceTypes != null)
+            {
+                foreach (WcfToolMaintenanceDisplay maintenance in display.Maintenance.Where(m => m.MasterMaintenance != null))
+                {
+                    maintenance.Type = maintenanceTypes.FirstOrDefault(t => t.Id == maintenance.MasterMaintenance.MaintenanceTypeId) ?? maintenance.Type;
+                }
+            }
+            return ToolDisplayFactory.CreateToolDisplay(display, cache);
+        }
+
+        #endregion Display
     }
 }
