@@ -303,7 +303,7 @@ namespace ToolControlDatabase
                         CONSTRAINT CheckQuantity CHECK ((Quantity = 1) 
                                 OR ((IssueBehavior = {3}) 
                                         AND (Quantity > 0)))
-                    );", DalFactory.SCHEMA, DalFactory.NVARCHAR_CI(50), (int)IssueBehavior.Kit, (int)IssueBehavior.Bulk);
+                    );", DalFactory.SCHEMA, DalFactory.NVARCHAR_CI(50), (int)IssueBehavior.Kit, (int)IssueBehavior.Consumable);
 
         private string LocalFileServersTableCreateScript => "CREATE TABLE " + DalFactory.SCHEMA + @"[LocalFileServers]
             (
@@ -1698,9 +1698,8 @@ namespace ToolControlDatabase
             // Validation runs first, so the single-parameter updates that follow write onto
             // parameters that already exist.
             parameters.ValidateDeviceParameters();
-            parameters.UpdateSingleParameter(ParameterNamesDevice.SerialNumberOfDevice, serialNumber);
-            parameters.UpdateSingleParameter(ParameterNamesDevice.BatteryConfig, null, null, (int)info.BatteryConfig);
-            parameters.UpdateSingleParameter(ParameterNamesDevice.UpsInstalled, null, null, null, null, false);
+            parameters.UpdateSingleParameter(ParameterNamesDevice.SerialNumber, serialNumber);
+            parameters.UpdateSingleParameter(ParameterNamesDevice.RechargeableHardwareConfig, null, null, (int)info.BatteryConfig);
         }
 
         /// <summary>
@@ -1893,7 +1892,7 @@ namespace ToolControlDatabase
         private void InsertRootLocation()
         {
             LocationDb locationDb = new LocationDb(mDbConnection, mIsServiceDb);
-            locationDb.Add(new WcfLocation(LocationTypes.Location)
+            locationDb.Add(new WcfLocation(LocationTypes.OrgLocation)
             {
                 Id = EventLog.ROOT_LOCATION_ID,
                 Name = @"Top Level",
@@ -1927,12 +1926,12 @@ namespace ToolControlDatabase
             MaintenanceTypeDb maintenanceTypeDb = new MaintenanceTypeDb(mDbConnection, mIsServiceDb);
             maintenanceTypeDb.Add(new WcfMaintenanceType
             {
-                Id = (int)Constants.CalibrationMaintenancePropertyID,
+                Id = (int)Constants.MaintenanceTypeDefaults.CalibrationMaintenancePropertyID,
                 CustomText = new WcfCustomText(GUIStrings.ResourceManager, "MaintenanceCalibration")
             });
             maintenanceTypeDb.Add(new WcfMaintenanceType
             {
-                Id = (int)Constants.InspectionMaintenancePropertyID,
+                Id = (int)Constants.MaintenanceTypeDefaults.InspectionMaintenancePropertyID,
                 CustomText = new WcfCustomText(GUIStrings.ResourceManager, "MaintenanceInspection")
             });
         }

@@ -38,7 +38,7 @@ namespace ToolControlDatabase.ChangeLogging {
 			}
 			// The mode combines the timeout seconds and the lock flag; a missing old config counts
 			// as Off.
-			var oldMode = old != null ? ToolControlSystem.Enums.DrawerOpenTimeoutBehaviorExtensions.GetMode(old.DrawerOpenTimeoutSeconds, old.LockAtDrawerOpenTimeout) : DrawerOpenTimeoutBehavior.Off;
+			var oldMode = old != null ? ToolControlSystem.Enums.DrawerOpenTimeoutBehaviorExtensions.GetMode(old.DrawerOpenTimeoutSeconds, old.LockAtDrawerOpenTimeout) : DrawerOpenTimeoutBehavior.Disabled;
 			var newMode = ToolControlSystem.Enums.DrawerOpenTimeoutBehaviorExtensions.GetMode(update.DrawerOpenTimeoutSeconds, update.LockAtDrawerOpenTimeout);
 			// A mode change can produce several entries and already includes the new seconds, so
 			// the separate seconds entry is logged only when the mode stays the same.

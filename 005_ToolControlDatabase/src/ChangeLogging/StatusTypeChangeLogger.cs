@@ -79,8 +79,8 @@ namespace ToolControlDatabase.ChangeLogging {
                     else
                         logs.Add(StatusTypeLogBuilder.ToolboxDeviceEnabled(info.LogTime, info.EmployeeId, update.Id));
                 }
-                if ((change & Enums.StatusTypeSupportedDevices.LockerDevice) != 0) {
-                    if ((update.SupportedDevices & Enums.StatusTypeSupportedDevices.LockerDevice) == 0)
+                if ((change & Enums.StatusTypeSupportedDevices.RfidLocker) != 0) {
+                    if ((update.SupportedDevices & Enums.StatusTypeSupportedDevices.RfidLocker) == 0)
                         logs.Add(StatusTypeLogBuilder.LockerDeviceDisabled(info.LogTime, info.EmployeeId, update.Id));
                     else
                         logs.Add(StatusTypeLogBuilder.LockerDeviceEnabled(info.LogTime, info.EmployeeId, update.Id));
@@ -97,8 +97,8 @@ namespace ToolControlDatabase.ChangeLogging {
                     else
                         logs.Add(StatusTypeLogBuilder.DropOffBoxDeviceEnabled(info.LogTime, info.EmployeeId, update.Id));
                 }
-                if ((change & Enums.StatusTypeSupportedDevices.PortalDevice) != 0) {
-                    if ((update.SupportedDevices & Enums.StatusTypeSupportedDevices.PortalDevice) == 0)
+                if ((change & Enums.StatusTypeSupportedDevices.Portal) != 0) {
+                    if ((update.SupportedDevices & Enums.StatusTypeSupportedDevices.Portal) == 0)
                         logs.Add(StatusTypeLogBuilder.PortalDeviceDisabled(info.LogTime, info.EmployeeId, update.Id));
                     else
                         logs.Add(StatusTypeLogBuilder.PortalDeviceEnabled(info.LogTime, info.EmployeeId, update.Id));
@@ -109,8 +109,8 @@ namespace ToolControlDatabase.ChangeLogging {
                     else
                         logs.Add(StatusTypeLogBuilder.ToolboxToolEnabled(info.LogTime, info.EmployeeId, update.Id));
                 }
-                if ((change & Enums.StatusTypeSupportedDevices.LockerTool) != 0) {
-                    if ((update.SupportedDevices & Enums.StatusTypeSupportedDevices.LockerTool) == 0)
+                if ((change & Enums.StatusTypeSupportedDevices.RfidLockerTool) != 0) {
+                    if ((update.SupportedDevices & Enums.StatusTypeSupportedDevices.RfidLockerTool) == 0)
                         logs.Add(StatusTypeLogBuilder.LockerToolDisabled(info.LogTime, info.EmployeeId, update.Id));
                     else
                         logs.Add(StatusTypeLogBuilder.LockerToolEnabled(info.LogTime, info.EmployeeId, update.Id));

@@ -52,7 +52,7 @@ namespace ToolControlDatabase.ChangeLogging
                 // written below. Any other reason keeps the default message (null).
                 switch ((StatusLogReasons)statusChange.LogReason)
                 {
-                    case StatusLogReasons.StatusLogReason_ReturnOthersToolDeclined:
+                    case StatusLogReasons.NotConfirmedReturnForOtherUser:
                         // The declined entry is only written when something is actually being
                         // returned. Without a return the status entry still gets logged, with no
                         // custom message.
@@ -63,7 +63,7 @@ namespace ToolControlDatabase.ChangeLogging
                             customStatusLogMessage = EnumStrings.LogActions_OtherUserToolReturnDeclined;
                         }
                         break;
-                    case StatusLogReasons.StatusLogReason_ConfirmToolInfoDeclined:
+                    case StatusLogReasons.NotConfirmedToolInfo:
                         if (update.IssuedToolChange != null && update.IssuedToolChange.QuantityToReturn > 0)
                         {
                             logs.Add(ToolConfirmationLogBuilder.ToolInfoConfirmDeclined(eventLogInfo, info.LogTime, update.IssuedToolChange.EmployeeId, statusChange.ToolStatus.ToolID,

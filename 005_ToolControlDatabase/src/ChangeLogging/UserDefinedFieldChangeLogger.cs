@@ -110,7 +110,7 @@ namespace ToolControlDatabase.ChangeLogging
             string oldText, newText;
             // Dates are logged as short date strings, so a change in time of day alone still logs
             // an entry but shows the same text on both sides.
-            if (definition.DataType == UserDefinedFieldDataTypes.DateTime)
+            if (definition.DataType == UserDefinedFieldDataTypes.Date)
             {
               if (oldValue is DateTime oldDate)
               {

@@ -84,9 +84,9 @@ namespace ToolControlDatabase.DisplayClasses
         /// </summary>
         protected void UpdateProcessStatusFlags(WcfStatusType processStatus)
         {
-            mIsWaitingForCourier = processStatus?.Id == (int)ToolStatuses.WaitingForTransport;
+            mIsWaitingForCourier = processStatus?.Id == (int)ToolStatuses.WaitingForCourier;
             mIsInTransit = processStatus?.Id == (int)ToolStatuses.InTransit;
-            mIsWaitingForEmployee = processStatus?.Id == (int)ToolStatuses.WaitingForRecipient;
+            mIsWaitingForEmployee = processStatus?.Id == (int)ToolStatuses.WaitingForEmployee;
             // The overall and status indicators are refreshed here. The issued indicator also
             // reads these flags but is not refreshed at this point.
             UpdateConditionViewCondition();

@@ -1,3 +1,4 @@
+using System.Linq;
 using System;
 using System.Collections.Generic;
 using ToolControlSystem.DisplayClasses;
@@ -65,24 +66,28 @@ namespace ToolControlDatabase.DisplayClasses
             // are added for any selection.
             if (isSingleSelection)
             {
-                hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.Information, HotLinkObjectTypes.Tool, mToolId, -1, -1, -1));
-                hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.Information, HotLinkObjectTypes.DeviceLocation,
+                hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool, mToolId, -1, -1, -1));
+                hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Location,
                     DeviceLocationId, DeviceLocationId, -1, -1));
                 // The employee link is added only when the alert has an employee.
                 if (mEmployeeId.HasValue)
                 {
-                    hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.Information, HotLinkObjectTypes.Employee, mEmployeeId.Value, -1,
+                    hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Employee, mEmployeeId.Value, -1,
                         -1, -1));
                 }
             }
             // The history link passes the alert status, presumably so history can be narrowed to
             // it. -1 marks an unused argument throughout.
-            hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.History, HotLinkObjectTypes.Tool, mToolId, -1, StatusId, -1));
-            hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.Edit, HotLinkObjectTypes.Tool, mToolId, -1, -1, -1));
-            hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.Locate, HotLinkObjectTypes.Tool, mToolId, -1, -1, -1));
-            hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.Verify, HotLinkObjectTypes.Tool, mToolId, -1, -1, -1));
+            hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool, mToolId, -1, StatusId, -1));
+            hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool, mToolId, -1, -1, -1));
+            hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool, mToolId, -1, -1, -1));
+            hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool, mToolId, -1, -1, -1));
 
-            hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.Issue, HotLinkObjectTypes.Tool, mToolId, -1, -1, -1));
+            hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool, mToolId, -1, -1, -1));
+
+            // Menu groups the hot link enum no longer tells apart give identical options; each is kept once.
+
+            hotLinkOptions = hotLinkOptions.GroupBy(o => (o.GroupMenuType, o.ObjectType, o.Id, o.SubId)).Select(g => g.First()).ToList();
 
             return hotLinkOptions;
         }

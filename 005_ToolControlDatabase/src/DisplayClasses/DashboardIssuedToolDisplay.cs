@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Collections.Generic;
 using ToolControlSystem;
 using ToolControlSystem.DisplayClasses;
@@ -63,22 +64,26 @@ namespace ToolControlDatabase.DisplayClasses
             // issue are offered for any selection.
             if (isSingleSelection)
             {
-                hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.Information, HotLinkObjectTypes.Tool, mToolId, -1, -1, -1));
-                hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.Information, HotLinkObjectTypes.DeviceLocation, mLocationId, mLocationId, -1, -1));
+                hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool, mToolId, -1, -1, -1));
+                hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Location, mLocationId, mLocationId, -1, -1));
                 // The work location is linked as a device location, with its own ID as the
                 // location argument.
-                hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.Information, HotLinkObjectTypes.DeviceLocation, mWorkLocationId, mWorkLocationId, -1, -1));
+                hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Location, mWorkLocationId, mWorkLocationId, -1, -1));
                 // The employee link passes the device location ID as its second argument.
-                hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.Information, HotLinkObjectTypes.Employee, mEmployeeId, mLocationId, -1, -1));
+                hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Employee, mEmployeeId, mLocationId, -1, -1));
             }
 
-            hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.Edit, HotLinkObjectTypes.Tool, mToolId, -1, -1, -1));
+            hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool, mToolId, -1, -1, -1));
 
-            hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.Locate, HotLinkObjectTypes.Tool, mToolId, -1, -1, -1));
+            hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool, mToolId, -1, -1, -1));
 
-            hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.Verify, HotLinkObjectTypes.Tool, mToolId, -1, -1, -1));
+            hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool, mToolId, -1, -1, -1));
 
-            hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.Issue, HotLinkObjectTypes.Tool, mToolId, -1, -1, -1));
+            hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool, mToolId, -1, -1, -1));
+
+            // Menu groups the hot link enum no longer tells apart give identical options; each is kept once.
+
+            hotLinkOptions = hotLinkOptions.GroupBy(o => (o.GroupMenuType, o.ObjectType, o.Id, o.SubId)).Select(g => g.First()).ToList();
 
             return hotLinkOptions;
         }

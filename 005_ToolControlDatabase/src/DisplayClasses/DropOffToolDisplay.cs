@@ -35,9 +35,9 @@ namespace ToolControlDatabase.DisplayClasses
             // id when present.
             StringBuilder sb = new StringBuilder(masterTool.Description);
             if (false == string.IsNullOrEmpty(tool.SerialNumber))
-                sb.Append("\n" + LocalizedText.GUIStrings.SerialNumberAbbreviation + ": " + tool.SerialNumber);
+                sb.Append("\n" + ToolControlSystem.LocalizedText.GUIStrings.SerialNumberAbbreviation + ": " + tool.SerialNumber);
             if (false == string.IsNullOrEmpty(tool.CustomerID))
-                sb.Append("\n" + LocalizedText.GUIStrings.CustomerIdAbbreviation + ": " + tool.CustomerID);
+                sb.Append("\n" + ToolControlSystem.LocalizedText.GUIStrings.CustomerIdAbbreviation + ": " + tool.CustomerID);
             // A user field is shown only when both the value and its configured title are
             // non-empty, so an untitled field never appears as ": value".
             if (false == string.IsNullOrEmpty(tool.User01) && false == string.IsNullOrEmpty(toolDisplayCache.UserDefinedFieldTitle01))
@@ -66,7 +66,7 @@ namespace ToolControlDatabase.DisplayClasses
                             var time = IssuedTool.IssuedTime.ToLocalTime();
                             // During an issue workflow the source is the issuing employee;
                             // otherwise it is the root of the home location path.
-                            var from = ToolProcessStatus?.StatusType.Id == (int) StatusTypeSupportedDevices.IssueWorkflow
+                            var from = ToolProcessStatus?.StatusType.Id == (int) ToolStatuses.WaitingForEmployee
                                 ? IssuedTool.Employee.DisplayName
                                 : HomeLocationPathRoot;
 
@@ -84,7 +84,7 @@ namespace ToolControlDatabase.DisplayClasses
         /// Only drop-offs placed in a numbered compartment report a location line; null hides it.
         /// </summary>
         public override string LocationInfo => mCompartment.HasValue
-            ? $"{LocalizedText.GUIStrings.Door}: {mCompartment}"
+            ? $"{ToolControlSystem.LocalizedText.GUIStrings.Door}: {mCompartment}"
             : null;
 
         /// <summary>
@@ -93,7 +93,7 @@ namespace ToolControlDatabase.DisplayClasses
         /// </summary>
         public string StatusChangesString => string.Join(", ", 
             ToolStatusesCollection
-                .Where(ts => ts.IsChanged && ts.IsActive && ts.StatusType.Id != (int)ToolStatuses.CompleteCommanded)
+                .Where(ts => ts.IsChanged && ts.IsActive && ts.StatusType.Id != (int)ToolStatuses.InProcess)
                 .Select(ts => ts.StatusType.DisplayName));
 
         public void UndoStatusChanges()
@@ -122,14 +122,14 @@ namespace ToolControlDatabase.DisplayClasses
             switch (ToolProcessStatus?.StatusType.Id)
             {
                 //invalidate warning bar for returns
-                case (int) StatusTypeSupportedDevices.ReturnWorkflow:
-                    ConditionViewCondition = ConditionViewTypes.InReturnFlow;
+                case (int) ToolStatuses.InTransit:
+                    ConditionViewCondition = ConditionViewTypes.InTransit;
                     break;
-                case (int) StatusTypeSupportedDevices.IssueWorkflow:
-                    ConditionViewCondition = ConditionViewTypes.InIssueFlow;
+                case (int) ToolStatuses.WaitingForEmployee:
+                    ConditionViewCondition = ConditionViewTypes.WaitingForEmployee;
                     break;
-                case (int) StatusTypeSupportedDevices.PendingCountFlow:
-                    ConditionViewCondition = ConditionViewTypes.InPendingCountFlow;
+                case (int) ToolStatuses.WaitingForCourier:
+                    ConditionViewCondition = ConditionViewTypes.WaitingForCourier;
                     break;
                 default:
                     ConditionViewCondition = ConditionViewHelper.UpdateConditionView(

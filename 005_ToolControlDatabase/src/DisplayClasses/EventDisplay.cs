@@ -223,76 +223,50 @@ namespace ToolControlDatabase.DisplayClasses
             {
                 if (ToolID != null)
                 {
-                    // Last and Today tabs of History->Tools page
-                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.ItemDisplay, HotLinkObjectTypes.Tool, ToolID.Value, -1, -1, -1));
-
-                    // Display navigation from History->Tools to Catalog->Tools via Magnifying Glass icon(View History)
-                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.DisplayNavigation, HotLinkObjectTypes.Tool, ToolID.Value, -1, -1, -1));
-
-                    // context option of History->Tools to Catalog->Tools via Hotlink options Fixed Menu
-                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.ContextOptions, HotLinkObjectTypes.Tool, ToolID.Value, -1, -1, -1));
-
-                    // Transactions->Tools page to Catalog->Tools page
-                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.TransactionTab, HotLinkObjectTypes.Tool, ToolID.Value, -1, -1, -1)) ;
-
-                    // Transcation ->tool-> hotkinkoption dropdown -> catalog
-                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.TransactionOptions, HotLinkObjectTypes.Tool, ToolID.Value, -1, -1, -1)) ;
+                    // One link to the tool (History, Transactions and the context menus all jump
+                    // to the tool in the catalog).
+                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool, ToolID.Value, -1, -1, -1));
                 }
 
-                // DataType decides how DataIdIs and DataIdWas are read. ToolKey gives master tool
-                // links, PartKey gives part type links, and any other type adds nothing from them.
-                if (DataType == ((int)HistoryDataTypes.ToolKey))
+                // For a master tool event, DataIdIs and DataIdWas are master tool ids: each gives
+                // one master tool link. The lifted comparison "> 0" drops null and non-positive
+                // ids, and Distinct merges equal ones. For example, Is=5 and Was=5 give one link.
+                if (DataType == (int)EventLogDataTypes.MasterTools)
                 {
-                    // The lifted comparison "> 0" drops null and non-positive ids, and Distinct
-                    // merges equal ones. For example, Is=5 and Was=5 give one link, and Is=5 and
-                    // Was=null also give one link.
                     options.AddRange(new[] { DataIdIs, DataIdWas }.Where(mt => mt > 0).Distinct().Select(
-                        mt => new HotLinkOption(HotLinkMenuGroupTypes.ItemDisplay, HotLinkObjectTypes.MasterTool, mt.Value, 1, -1, -1)));
-                }
-                else if (DataType == ((int)HistoryDataTypes.PartKey))
-                {
-                    // Each part type id gets three links, one per menu group, using the same
-                    // filter as above.
-                    options.AddRange(new[] { DataIdIs, DataIdWas }.Where(ptid => ptid > 0).Distinct().Select(
-                        ptid => new HotLinkOption(HotLinkMenuGroupTypes.ItemDisplay, HotLinkObjectTypes.PartType, ptid.Value, -1, -1, -1)));
-
-                    options.AddRange(new[] { DataIdIs, DataIdWas }.Where(ptid => ptid > 0).Distinct().Select(
-                         ptid => new HotLinkOption(HotLinkMenuGroupTypes.ContextOptions, HotLinkObjectTypes.PartType, ptid.Value, -1, -1, -1)));
-
-                    options.AddRange(new[] { DataIdIs, DataIdWas }.Where(ptid => ptid > 0).Distinct().Select(
-                        ptid => new HotLinkOption(HotLinkMenuGroupTypes.TransactionTab, HotLinkObjectTypes.PartType, ptid.Value, -1, -1, -1)));
+                        mt => new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.MasterTool, mt.Value, 1, -1, -1)));
                 }
 
                 if (GroupID != null)
                 {
-                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.ItemDisplay, HotLinkObjectTypes.Group, GroupID.Value, -1, -1, -1));
+                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Group, GroupID.Value, -1, -1, -1));
                 }
                 if (EmployeeID != null)
                 {
-                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.ItemDisplay, HotLinkObjectTypes.Employee, EmployeeID.Value, -1, -1, -1));
+                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Employee, EmployeeID.Value, -1, -1, -1));
                 }
                 // No de-duplication happens here, so an event whose employee and affected employee
                 // are the same adds two identical Employee links.
                 if (AffectedEmployeeID != null)
                 {
-                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.ItemDisplay, HotLinkObjectTypes.Employee, AffectedEmployeeID.Value, -1, -1, -1));
+                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Employee, AffectedEmployeeID.Value, -1, -1, -1));
                 }
                 if (LocationSourceID != null)
                 {
                     // Location links pass the location id both as the object id and as the next
                     // argument, the same way LocationTreeProfilePicker does.
-                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.ItemDisplay, HotLinkObjectTypes.Location, LocationSourceID.Value, LocationSourceID.Value, -1, -1));
+                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Location, LocationSourceID.Value, LocationSourceID.Value, -1, -1));
                 }
                 if (LocationDestID != null)
                 {
-                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.ItemDisplay, HotLinkObjectTypes.Location, LocationDestID.Value, LocationDestID.Value, -1, -1));
+                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Location, LocationDestID.Value, LocationDestID.Value, -1, -1));
                 }
                 // The session-file link appears only when FilesAvailable lists SessionFile.
                 // Missing session and device ids fall back to -1, the value used for unused
                 // arguments everywhere else.
                 if (FilesAvailable != null && FilesAvailable.Contains(FileTypes.SessionFile))
                 {
-                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.ItemDisplay, HotLinkObjectTypes.SessionFile, SessionID ?? -1, LocationSourceID.Value, DeviceID ?? -1, LocationDestID.Value));
+                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.SessionFile, SessionID ?? -1, LocationSourceID.Value, DeviceID ?? -1, LocationDestID.Value));
                 }
             }
             // An empty list, never null, is returned when nothing applies.

@@ -42,19 +42,17 @@ namespace ToolControlDatabase.DisplayClasses
                     // option rather than an error.
                     switch (targetType)
                     {
-                        case HotLinkTargetTypes.DurableTool:
-                            options.Add(new HotLinkOption(HotLinkMenuGroupTypes.Tools, HotLinkObjectTypes.Tool, ObjectId, ObjectHomeId));
+                        case HotLinkTargetTypes.ToolsTab:
+                            options.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool, ObjectId, ObjectHomeId));
                             break;
-                        case HotLinkTargetTypes.Device:
-                            options.Add(new HotLinkOption(HotLinkMenuGroupTypes.Tools, HotLinkObjectTypes.Device, ObjectId, ObjectHomeId));
+                        case HotLinkTargetTypes.LocationsTab:
+                            options.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Location, ObjectId, ObjectHomeId));
                             break;
-                        case HotLinkTargetTypes.Location:
-                            options.Add(new HotLinkOption(HotLinkMenuGroupTypes.Tools, HotLinkObjectTypes.Location, ObjectId, ObjectHomeId));
+                        case HotLinkTargetTypes.EmployeesTab:
+                            options.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Employee, ObjectId, ObjectHomeId));
                             break;
-                        // Packed items link to the tool but under the Cases menu group instead of
-                        // Tools.
-                        case HotLinkTargetTypes.PackedItem:
-                            options.Add(new HotLinkOption(HotLinkMenuGroupTypes.Cases, HotLinkObjectTypes.Tool, ObjectId, ObjectHomeId));
+                        case HotLinkTargetTypes.GroupsTab:
+                            options.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Group, ObjectId, ObjectHomeId));
                             break;
                     }
                 }

@@ -36,7 +36,7 @@ namespace ToolControlDatabase.DisplayClasses
         public override WcfToolChangeUpdate WcfUpdate(System.DateTime logTime, WcfEmployee responsibleEmployee)
         {
             //Clear source devices SourceStatus after having been Documented as issued so the tool won't be available for last location checkout/transfer/return commands.
-            GetToolStatusDisplay(ToolStatuses.SourceStatus)?.Clear();
+            GetToolStatusDisplay(ToolStatuses.InTransit)?.Clear();
 
             return base.WcfUpdate(logTime, responsibleEmployee);
         }

@@ -238,9 +238,9 @@ namespace ToolControlDatabase.DisplayClasses
         public void IssueOne(WcfEmployee emp, EventLogInfo eventLogInfo, bool? preVerifiedIssue = null)
         {
             if (preVerifiedIssue == true)
-                VerificationInfo |= VerificationStatusInfo.IssueVerifiedComplete;
+                VerificationInfo |= VerificationStatusInfo.IssueVerified;
             else if (preVerifiedIssue == false)
-                VerificationInfo |= VerificationStatusInfo.IssueVerifiedInProcess;
+                VerificationInfo |= VerificationStatusInfo.BeingIssued;
 
             // The verification flags are applied even when nothing is available, so they are set
             // before this early return.
@@ -278,15 +278,15 @@ namespace ToolControlDatabase.DisplayClasses
         private void IssueConditionCheck()
         {
             if (IssueUnit?.AllowDecimals ?? false)
-                SoundCallback?.Invoke(SoundFiles.KitIssueAuthorized, null);
+                SoundCallback?.Invoke(SoundFiles.EnterDecimalAmountToIssue, null);
 
             if (IsMaintenanceAlerted)
                 foreach (var toolMaintenanceDisplay in ToolMaintenances.Where(m => m.IsMaintenanceAlerted).ToList())
-                    SoundCallback?.Invoke(SoundFiles.IssueMaint, toolMaintenanceDisplay.MaintenanceType);
+                    SoundCallback?.Invoke(SoundFiles.VerifyToolMaintenance, toolMaintenanceDisplay.MaintenanceType);
 
             if (IsStatusAlerted)
                 foreach (var toolStatusDisplay in ToolStatusesCollection.Where(s => s.IsAudioWarned).ToList())
-                    SoundCallback?.Invoke(SoundFiles.IssueStatus, toolStatusDisplay.StatusType.NameText + "");
+                    SoundCallback?.Invoke(SoundFiles.VerifyToolStatus, toolStatusDisplay.StatusType.NameText + "");
         }
 
         public void IssueCancel(decimal newAdjustedIssuedQuantity = 0m)
@@ -311,9 +311,9 @@ namespace ToolControlDatabase.DisplayClasses
         public void Return(bool? preVerifiedReturn = null)
         {
             if (preVerifiedReturn == true)
-                VerificationInfo |= VerificationStatusInfo.ReturnVerifiedComplete;
+                VerificationInfo |= VerificationStatusInfo.ReturnVerified;
             else if (preVerifiedReturn == false)
-                VerificationInfo |= VerificationStatusInfo.ReturnVerifiedInProcess;
+                VerificationInfo |= VerificationStatusInfo.BeingReturned;
 
             if (CanReturn())
                 AdjustedIssuedQuantity--;
@@ -329,7 +329,7 @@ namespace ToolControlDatabase.DisplayClasses
             if (!silentMode)
             {
                 if (ToolInfo.ParentToolID.HasValue)
-                    SoundCallback?.Invoke(SoundFiles.PartialReturn, null);
+                    SoundCallback?.Invoke(SoundFiles.ReturnToKit, null);
             }
         }
 
@@ -402,7 +402,7 @@ namespace ToolControlDatabase.DisplayClasses
                     }
 
                     if (!silentMode && IsInProcess)
-                        SoundCallback?.Invoke(SoundFiles.KitIssuedInProcess, null);
+                        SoundCallback?.Invoke(SoundFiles.CompleteRemainingTasks, null);
                 }
                 else IssuedStateChange_VerificationUpdate?.Invoke(this, null, silentMode);
 
@@ -441,8 +441,8 @@ namespace ToolControlDatabase.DisplayClasses
             // The issued flags are derived from the adjusted, not the committed, quantity. The
             // screen therefore shows pending issues and returns.
             IsIssued = AdjustedIssuedQuantity > 0;
-            IsIssuedReturnable = IsIssued && (MasterTool.IssueBehavior != IssueBehavior.NonReturnable);
-            IsIssuedNonReturnable = IsIssued && (MasterTool.IssueBehavior == IssueBehavior.NonReturnable);
+            IsIssuedReturnable = IsIssued && (MasterTool.IssueBehavior != IssueBehavior.Consumable);
+            IsIssuedNonReturnable = IsIssued && (MasterTool.IssueBehavior == IssueBehavior.Consumable);
             
             RefreshIsChanged();
             mIssuedToolDescriptionString = null; OnPropertyChanged("IssuedToolDescriptionString");
@@ -452,7 +452,7 @@ namespace ToolControlDatabase.DisplayClasses
             // status. Otherwise a tool is flagged once its issue time is older than now minus the
             // delay. Example: delay 60, issued at 09:00 UTC, flagged after 10:00 UTC.
             var issuedDelayMinutes = mInfoCache.IssuedToolsPastDueTimeMinutes;
-            var missingToolStatus = GetToolStatusDisplay(ToolStatuses.MissingTool);
+            var missingToolStatus = GetToolStatusDisplay(ToolStatuses.IssuedPastDue);
             // Both times are compared in UTC, matching how IssueOne stamps IssuedTime.
             if (issuedDelayMinutes != 0)
             {
@@ -462,7 +462,7 @@ namespace ToolControlDatabase.DisplayClasses
                 {
                     //tool is issued and past current time - issued delay time, set status if not set
                     if (missingToolStatus == null)
-                        ActivateStatus(ToolStatuses.MissingTool);
+                        ActivateStatus(ToolStatuses.IssuedPastDue);
                     else
                         missingToolStatus.Reactivate();
                 }
@@ -524,7 +524,7 @@ namespace ToolControlDatabase.DisplayClasses
         public StatusTypeSupportedDevices ToolType { get; }
         public string HomeLocationPath { get; }
         public string HomeLocationPathRoot => HomeLocationPath?.Split('/')[0] ?? HomeLocation.Name;
-        public bool IsPhantomTool => IssuedTool?.IssuedTool?.Quantity > 0 && MasterTool.IssueBehavior == IssueBehavior.Phantom;
+        public bool IsPhantomTool => IssuedTool?.IssuedTool?.Quantity > 0 && MasterTool.IssueBehavior == IssueBehavior.ReturnableConsumable;
 
         protected virtual void RefreshIsChanged(bool otherIsChanged = false)
         {
@@ -553,7 +553,7 @@ namespace ToolControlDatabase.DisplayClasses
             //add any new or changed tool statuses
             var toolStatuses = ToolStatusesCollection.Where(s => s.IsChanged).Select(s => s.WcfUpdate).ToList();
 
-            var verificationNeededStatusDisplay = GetToolStatusDisplay(ToolStatuses.VerificationNeeded);
+            var verificationNeededStatusDisplay = GetToolStatusDisplay(ToolStatuses.NeedsVerification);
             //update needsVerification status if in need of reverification
             if (VerificationInfo.IsVerificationNeeded())
             {
@@ -574,12 +574,12 @@ namespace ToolControlDatabase.DisplayClasses
                             DateApplied = verificationNeededStatusDisplay?.ToolStatus.DateApplied ?? logTime,
                             EmployeeID = responsibleEmployee?.Id,
                             Info = value,
-                            StatusID = (int)ToolStatuses.VerificationNeeded,
+                            StatusID = (int)ToolStatuses.NeedsVerification,
                             ToolID = Id
                         };
 
                         //remove any changes from the list that might already exist
-                        toolStatuses.RemoveAll(ts => ts.ToolStatus.StatusID == (int) ToolStatuses.VerificationNeeded);
+                        toolStatuses.RemoveAll(ts => ts.ToolStatus.StatusID == (int) ToolStatuses.NeedsVerification);
                         toolStatuses.Add(new WcfToolStatusUpdate(toolStatus, responsibleEmployee?.Id));
                     }
                 }
@@ -657,14 +657,14 @@ namespace ToolControlDatabase.DisplayClasses
                 // Restores verification from a stored VerificationNeeded status and adds the
                 // matching can-issue or can-return flags. With no such status the default value is
                 // used.
-                VerificationStatusInfo? verificationInfo = (VerificationStatusInfo?)GetToolStatusDisplay(ToolStatuses.VerificationNeeded)
+                VerificationStatusInfo? verificationInfo = (VerificationStatusInfo?)GetToolStatusDisplay(ToolStatuses.NeedsVerification)
                     ?.ToolStatus.Info;
 
                 //if reverification is needed, make sure to set the matching entry flags as well
                 if (verificationInfo?.HasFlag(VerificationStatusInfo.IssueVerified) == true)
-                    verificationInfo |= VerificationStatusInfo.VerifyCanIssue;
+                    verificationInfo |= VerificationStatusInfo.IssueNeeded;
                 if (verificationInfo?.HasFlag(VerificationStatusInfo.ReturnVerified) == true)
-                    verificationInfo |= VerificationStatusInfo.VerifyCanReturn;
+                    verificationInfo |= VerificationStatusInfo.ReturnNeeded;
 
                 VerificationInfo = verificationInfo.GetValueOrDefault();
             }
@@ -759,7 +759,7 @@ namespace ToolControlDatabase.DisplayClasses
                     || !string.IsNullOrEmpty(ToolInfo.User01)
                     || !string.IsNullOrEmpty(ToolInfo.User02)
                     || ToolMaintenances.Count > 0
-                    || ToolStatusesCollection.Any(st => st.StatusType.Id != (int)ToolStatuses.DepartmentStatus);
+                    || ToolStatusesCollection.Any(st => st.StatusType.Id != (int)ToolStatuses.InProcess);
         #endregion
 
         public bool ToolInfoIsChanged
@@ -924,24 +924,24 @@ namespace ToolControlDatabase.DisplayClasses
 
             if (IsMaintenanceAlerted)
             {
-                if (!ToolStatusesCollection.Any(s => s.ToolStatus.StatusID == (int) ToolStatuses.MaintenanceDueAlert && s.IsActive))
-                    ActivateStatus(ToolStatuses.MaintenanceDueAlert);
+                if (!ToolStatusesCollection.Any(s => s.ToolStatus.StatusID == (int) ToolStatuses.MaintenanceOverdue && s.IsActive))
+                    ActivateStatus(ToolStatuses.MaintenanceOverdue);
             }
             else
             {
-                ToolStatusesCollection.Where(s => s.ToolStatus.StatusID == (int)ToolStatuses.MaintenanceDueAlert)
+                ToolStatusesCollection.Where(s => s.ToolStatus.StatusID == (int)ToolStatuses.MaintenanceOverdue)
                     .ToList()
                     .ForEach(s => s.Clear());
             }
 
             if (IsMaintenanceWarned)
             {
-                if (!ToolStatusesCollection.Any(s => s.ToolStatus.StatusID == (int)ToolStatuses.MaintenanceDueWarning && s.IsActive))
-                    ActivateStatus(ToolStatuses.MaintenanceDueWarning);
+                if (!ToolStatusesCollection.Any(s => s.ToolStatus.StatusID == (int)ToolStatuses.MaintenancePending && s.IsActive))
+                    ActivateStatus(ToolStatuses.MaintenancePending);
             }
             else
             {
-                ToolStatusesCollection.Where(s => s.ToolStatus.StatusID == (int)ToolStatuses.MaintenanceDueWarning)
+                ToolStatusesCollection.Where(s => s.ToolStatus.StatusID == (int)ToolStatuses.MaintenancePending)
                     .ToList()
                     .ForEach(s => s.Clear());
             }
@@ -1101,12 +1101,12 @@ namespace ToolControlDatabase.DisplayClasses
             {
                 //tool
                 hotLinkOptions.Add(new HotLinkOption(
-                    HotLinkMenuGroupTypes.LogEvents, HotLinkObjectTypes.Tool,
+                    HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool,
                     Id, HomeLocation?.Id ?? -1, -1, -1));
 
                 //activity
                 hotLinkOptions.Add(new HotLinkOption(
-                    HotLinkMenuGroupTypes.ReplayEvents, HotLinkObjectTypes.Tool,
+                    HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool,
                     Id, HomeLocation?.Id ?? -1, -1, -1));
 
                 //employee issues
@@ -1115,11 +1115,11 @@ namespace ToolControlDatabase.DisplayClasses
                     if (ToolInfo?.Deactivated == false)
                     {//employee
                     hotLinkOptions.Add(new HotLinkOption(
-                        HotLinkMenuGroupTypes.ListEmployeeOutstandingIssues, HotLinkObjectTypes.Tool,
+                        HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool,
                         Id, HomeLocation?.Id ?? -1, -1, -1));
                     //receipt
                     hotLinkOptions.Add(new HotLinkOption(
-                        HotLinkMenuGroupTypes.DescribeEmployeeIssueReceipt, HotLinkObjectTypes.Tool,
+                        HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool,
                         Id, HomeLocation?.Id ?? -1, -1, -1));
                     }
                     
@@ -1127,20 +1127,24 @@ namespace ToolControlDatabase.DisplayClasses
 
                 //kits and kit groups
                 if (ToolInfo != null && !ToolInfo.ParentToolID.HasValue)
-                    hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.ListKitGroups, HotLinkObjectTypes.Tool,
+                    hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool,
                         Id, HomeLocation?.Id ?? -1, -1, -1));
 
                 //deck
                 if (HomeLocation != null)
                     hotLinkOptions.Add(new HotLinkOption(
-                        HotLinkMenuGroupTypes.LogEvents, HotLinkObjectTypes.Kit,
+                        HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool,
                         HomeLocation.Id, HomeLocation.Id, -1, -1));
 
                 // Uses HomeLocation.Id without a null check, unlike the other options here.
                 if (ToolInfo?.ParentToolID > 0)
-                    hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.LogEvents, HotLinkObjectTypes.Tool,
+                    hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool,
                         ToolInfo.ParentToolID.Value, HomeLocation.Id, -1, -1));
             }
+
+            // Menu groups the hot link enum no longer tells apart give identical options; each is kept once.
+
+            hotLinkOptions = hotLinkOptions.GroupBy(o => (o.GroupMenuType, o.ObjectType, o.Id, o.SubId)).Select(g => g.First()).ToList();
 
             return hotLinkOptions;
         }

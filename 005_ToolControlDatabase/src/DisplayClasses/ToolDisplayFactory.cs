@@ -46,9 +46,9 @@ namespace ToolControlDatabase.DisplayClasses
                     // Consumable and ReturnableConsumable tools.
                     return new ConsumableDisplay(tool, masterTool, homeLocation, homeLocationPath, toolStatuses, toolType, toolDisplayCache, issuedToolDisplay, issueUnit, toolMaintenances, kitParent, compartment);
                 case IssueBehavior.Durable:
-                case IssueBehavior.AssetDurable:
+                case IssueBehavior.Device:
                     return new DurableDisplay(tool, masterTool, homeLocation, homeLocationPath, toolStatuses, toolType, toolDisplayCache, issuedToolDisplay, issueUnit, toolMaintenances, kitParent, pocket, compartment);
-                case IssueBehavior.Tool:
+                case IssueBehavior.Kit:
                     return new ToolParentDisplay(tool, masterTool, homeLocation, homeLocationPath, toolStatuses, toolType, toolDisplayCache, issuedToolDisplay, issueUnit, toolMaintenances, kitParent, pocket, compartment);
                 case IssueBehavior.ReturnableConsumable:
                     return new ReturnableConsumableDisplay(tool, masterTool, homeLocation, homeLocationPath, toolStatuses, toolType, toolDisplayCache, issuedToolDisplay, issueUnit , toolMaintenances, kitParent, compartment);

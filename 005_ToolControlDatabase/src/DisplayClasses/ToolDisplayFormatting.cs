@@ -27,13 +27,13 @@ namespace ToolControlDatabase.DisplayClasses
                 new Dictionary<string, ValueTupleFieldFormatRules>()
                 {
                     {nameof(WcfMasterTool.PartNumber), new ValueTupleFieldFormatRules(
-                        0, () => LocalizedText.GUIStrings.PartNumber, td => td.MasterTool.PartNumber)},
+                        0, () => ToolControlSystem.LocalizedText.GUIStrings.PartNumber, td => td.MasterTool.PartNumber)},
                     {nameof(WcfMasterTool.Description), new ValueTupleFieldFormatRules(
-                        1, () => LocalizedText.GUIStrings.Description, td => td.MasterTool.Description)},
+                        1, () => ToolControlSystem.LocalizedText.GUIStrings.Description, td => td.MasterTool.Description)},
                     {nameof(WcfTool.SerialNumber), new ValueTupleFieldFormatRules(
-                        2, () => LocalizedText.GUIStrings.SerialNumber, td => td.ToolInfo?.SerialNumber)},
+                        2, () => ToolControlSystem.LocalizedText.GUIStrings.SerialNumber, td => td.ToolInfo?.SerialNumber)},
                     {nameof(WcfTool.CustomerID), new ValueTupleFieldFormatRules(
-                        3, () => LocalizedText.GUIStrings.CustomerId, td => td.ToolInfo?.CustomerID)},
+                        3, () => ToolControlSystem.LocalizedText.GUIStrings.CustomerId, td => td.ToolInfo?.CustomerID)},
                 };
 
         private readonly string mPrimaryStringFormat;
@@ -102,7 +102,7 @@ namespace ToolControlDatabase.DisplayClasses
             List<WcfUserDefinedField> masterToolUdfs,
             string displayFormatting)
         {
-            var unrecognizedHeaderText = LocalizedText.GUIStrings.Error;
+            var unrecognizedHeaderText = ToolControlSystem.LocalizedText.GUIStrings.Error;
 
             return GetFormatItems(displayFormatting)
                 .Select(item =>
@@ -176,8 +176,8 @@ namespace ToolControlDatabase.DisplayClasses
             if (string.IsNullOrEmpty(displayFormatting))
             {
                 validationErrors.Add(new ValidationError(-1,
-                    ValidationErrorTypes.MissingDisplayFormattingError,
-                    FieldTypes.ToolDisplayFormatting,
+                    ValidationErrorTypes.Invalid,
+                    FieldTypes.DisplayFormatting,
                     string.Empty));
             }
             else
@@ -188,8 +188,8 @@ namespace ToolControlDatabase.DisplayClasses
                 {
                     validationErrors.Add(new ValidationError(
                         -1,
-                        ValidationErrorTypes.TooManyVerticalLinesError,
-                        FieldTypes.ToolDisplayFormatting,
+                        ValidationErrorTypes.Invalid,
+                        FieldTypes.DisplayFormatting,
                         displayFormatting,
                         $"Too many vertical lines (limit = {MAX_VERTICAL_LINES}"));
                 }
@@ -206,8 +206,8 @@ namespace ToolControlDatabase.DisplayClasses
                         ))
                     .Select(invalidItem => new ValidationError(
                         -1,
-                        ValidationErrorTypes.InvalidFormattingReference,
-                        FieldTypes.ToolDisplayFormatting,
+                        ValidationErrorTypes.Invalid,
+                        FieldTypes.DisplayFormatting,
                         displayFormatting + " (" + invalidItem + ")"))
                 );
             }

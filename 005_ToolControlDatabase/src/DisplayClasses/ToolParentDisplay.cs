@@ -88,7 +88,7 @@ namespace ToolControlDatabase.DisplayClasses
             if (false == silentMode &&
                 ToolType.SupportsKitInspection())
             {
-                SoundCallback?.Invoke(SoundFiles.QuestionKitInspected, null);
+                SoundCallback?.Invoke(SoundFiles.KitInspectionRequired, null);
             }
 
             base.ReturnConditionCheck(silentMode);
@@ -96,7 +96,7 @@ namespace ToolControlDatabase.DisplayClasses
 
         public string BuildBaseToolString()
         {
-            return $"{LocalizedText.GUIStrings.PartNumber}: {MasterTool.PartNumber}, {LocalizedText.GUIStrings.Description}: {MasterTool.Description}, {LocalizedText.GUIStrings.ToolID}: {Id}";
+            return $"{ToolControlSystem.LocalizedText.GUIStrings.PartNumber}: {MasterTool.PartNumber}, {ToolControlSystem.LocalizedText.GUIStrings.Description}: {MasterTool.Description}, {ToolControlSystem.LocalizedText.GUIStrings.ToolID}: {Id}";
         }
     }
 }

@@ -87,7 +87,7 @@ namespace ToolControlDatabase.Getters
                     case ToolControlSystem.Enums.UserDefinedFieldDataTypes.Integer:
                         value = ReadNullableInt(dr, columnName);
                         break;
-                    case ToolControlSystem.Enums.UserDefinedFieldDataTypes.String:
+                    case ToolControlSystem.Enums.UserDefinedFieldDataTypes.Text:
                         value = ReadString(dr, columnName);
                         break;
                     case ToolControlSystem.Enums.UserDefinedFieldDataTypes.Boolean:
@@ -96,7 +96,7 @@ namespace ToolControlDatabase.Getters
                     case ToolControlSystem.Enums.UserDefinedFieldDataTypes.Decimal:
                         value = ReadNullableDecimal(dr, columnName);
                         break;
-                    case ToolControlSystem.Enums.UserDefinedFieldDataTypes.DateTime:
+                    case ToolControlSystem.Enums.UserDefinedFieldDataTypes.Date:
                         value = ReadNullableDateTime(dr, columnName);
                         break;
                     default:

@@ -19,7 +19,7 @@ namespace ToolControlDatabase.Getters
             /// The extractor is given the reader, the items by primary key, and the item it
             /// returned for the previous row, so consecutive rows can add to the same item.
             /// </summary>
-            public Func<(DbDataReader dr, IDictionary<int, T_GET> itemDictionary, T_GET? lastExtractedItem), T_GET> Extractor;
+            public Func<(DbDataReader dr, IDictionary<int, T_GET> itemDictionary, T_GET? lastItem), T_GET> Extractor;
             public string? OrderByOverride;
         }
 

@@ -34,7 +34,7 @@ namespace ToolControlDatabase.Update
         {
             this.mDbConnection = dbConnection;
             this.mSuppressLogs = true;
-            this.mResponsibleEmployeeId = (int)EmployeeId.Empty;
+            this.mResponsibleEmployeeId = -1; // no employee
         }
 
         /// <summary>
@@ -505,9 +505,9 @@ namespace ToolControlDatabase.Update
         {
             command.Parameters.Add(DalFactory.GetDbParameter("@time", SqlDbType.DateTime, this.mLogTime));
             command.Parameters.Add(DalFactory.GetDbParameter("@responsibleEmployeeId", SqlDbType.Int, this.mResponsibleEmployeeId));
-            command.Parameters.Add(DalFactory.GetDbParameter("@addActionId", SqlDbType.Int, (int)ActionType.AddedToConfiguredAuditTypes));
-            command.Parameters.Add(DalFactory.GetDbParameter("@deleteActionId", SqlDbType.Int, (int)ActionType.RemovedFromConfiguredAuditTypes));
-            command.Parameters.Add(DalFactory.GetDbParameter("@dataType", SqlDbType.Int, (int)DbObjectType.AuditType));
+            command.Parameters.Add(DalFactory.GetDbParameter("@addActionId", SqlDbType.Int, (int)LogActions.AddedToConfiguredAuditTypes));
+            command.Parameters.Add(DalFactory.GetDbParameter("@deleteActionId", SqlDbType.Int, (int)LogActions.RemovedFromConfiguredAuditTypes));
+            command.Parameters.Add(DalFactory.GetDbParameter("@dataType", SqlDbType.Int, (int)EventLogDataTypes.AuditType));
             command.Parameters.Add(DalFactory.GetDbParameter("@changeSymbol", SqlDbType.NVarChar, EventLog.CHANGE_SYMBOL));
             command.Parameters.Add(DalFactory.GetDbParameter("@parentSourceId", SqlDbType.Int, (int)EventLog.ROOT_LOCATION_ID));
         }

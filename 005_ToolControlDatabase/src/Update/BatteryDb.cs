@@ -234,7 +234,7 @@ namespace ToolControlDatabase.Update
         /// </summary>
         public List<WcfBattery> GetListOfAllConnectedForLocation(int locationId)
         {
-            using (var command = DalFactory.GetDbCommand($@"SELECT * FROM Batteries WHERE LocationId = @locationId AND BatteryState <> {(int)BatteryState.Removed}", mDbConnection))
+            using (var command = DalFactory.GetDbCommand($@"SELECT * FROM Batteries WHERE LocationId = @locationId AND BatteryState <> {(int)BatteryState.Disconnected}", mDbConnection))
             {
                 command.Parameters.Add(DalFactory.GetDbParameter("@locationId", SqlDbType.Int, locationId));
 
@@ -317,7 +317,7 @@ namespace ToolControlDatabase.Update
                     VALUES (Source.SerialNumber, Source.Slot, Source.UpsSlot, Source.LocationID, Source.ChargeLevel, Source.ChargeCapacity, Source.BatteryState, Source.LastUpdatedTime, Source.ManufacturingDate, Source.TemperatureDegF)
                     
                     WHEN NOT MATCHED BY SOURCE AND bats.LocationID = @locationId THEN
-                    UPDATE SET BatteryState = {(int)BatteryState.Removed};", mDbConnection))
+                    UPDATE SET BatteryState = {(int)BatteryState.Disconnected};", mDbConnection))
                 {
                     command.Parameters.Add(DalFactory.GetDbParameter("@locationId", SqlDbType.Int, locationId));
 

@@ -157,8 +157,8 @@ namespace ToolControlDatabase.Update
 					{
                         // The null-coalescing guard is not needed after validation; it is harmless
                         // but keep it in sync with IsValidDeviceParameter.
-                        case ParameterNamesDevice.CameraRGBLock: deviceParams.CameraRgbLock = dbParam.ValueBoolean ?? false; break;
-						case ParameterNamesDevice.Locked: deviceParams.Locked = dbParam.ValueBoolean.Value; break;
+                        case ParameterNamesDevice.CameraRgbLock: deviceParams.CameraRgbLock = dbParam.ValueBoolean ?? false; break;
+						case ParameterNamesDevice.DeviceIsLocked: deviceParams.Locked = dbParam.ValueBoolean.Value; break;
 						case ParameterNamesDevice.ProperShutdown:
 							deviceParams.ProperShutdown = dbParam.ValueBoolean.Value;
 							// ProperShutdown packs three values in one row: flag, logged-in
@@ -168,24 +168,24 @@ namespace ToolControlDatabase.Update
 							break;
 						// ServiceUrl packs host text, port and HTTPS flag in one row; its
 						// validator accepts anything, so each field falls back to 0 or false here.
-						case ParameterNamesDevice.ServiceUrl:
+						case ParameterNamesDevice.ServiceConnection:
 							deviceParams.ServiceUrl = dbParam.ValueText;
 							deviceParams.ServicePort = dbParam.ValueLong ?? 0;
 							deviceParams.ServiceUseHttps = dbParam.ValueBoolean ?? false;
 							break;
-						case ParameterNamesDevice.FileSyncTimestamp: deviceParams.FileSyncTimeStamp = dbParam.ValueDateTime; break;
+						case ParameterNamesDevice.FileSyncTimeStamp: deviceParams.FileSyncTimeStamp = dbParam.ValueDateTime; break;
 						case ParameterNamesDevice.HardwareConfig: deviceParams.HardwareConfig = (DeviceHardwareTypes)dbParam.ValueLong.Value; break;
 						case ParameterNamesDevice.LastEmployeeAccessName: deviceParams.LastEmployeeAccessName = dbParam.ValueText; break;
 						case ParameterNamesDevice.LockDelayCount: deviceParams.LockDelayCount = dbParam.ValueLong.Value; break;
 						case ParameterNamesDevice.RechargeableHardwareConfig: deviceParams.RechargeableHardwareConfig = (BatteryControlConfig)dbParam.ValueLong.Value; break;
-						case ParameterNamesDevice.ResumeJoinService:
+						case ParameterNamesDevice.ResumeJoinServiceToken:
 							deviceParams.ResumeJoinServiceCredentialType = dbParam.ValueLong;
 							deviceParams.ResumeJoinServiceToken = dbParam.ValueText;
 							break;
-						case ParameterNamesDevice.ResumeJoinService2: deviceParams.ResumeJoinServiceToken2 = dbParam.ValueText; break;
+						case ParameterNamesDevice.ResumeJoinServiceToken2: deviceParams.ResumeJoinServiceToken2 = dbParam.ValueText; break;
 						case ParameterNamesDevice.RfidDiagnosticTag: deviceParams.RfidDiagnosticTag = dbParam.ValueText; break;
 						case ParameterNamesDevice.SerialNumber: deviceParams.SerialNumber = dbParam.ValueText; break;
-						case ParameterNamesDevice.ServiceLockoutFailedAttempts: deviceParams.ServiceLockoutFailedAttempts = dbParam.ValueLong.Value; break;
+						case ParameterNamesDevice.ServiceLockOutFailedAttempts: deviceParams.ServiceLockoutFailedAttempts = dbParam.ValueLong.Value; break;
 						case ParameterNamesDevice.UnlockDelayCount: deviceParams.UnlockDelayCount = dbParam.ValueLong.Value; break;
 						case ParameterNamesDevice.PrinterLabel:
 							// A printer is set only when an id exists; validation then also
@@ -270,11 +270,11 @@ namespace ToolControlDatabase.Update
 
 			switch (paramName)
 			{
-                case ParameterNamesDevice.CameraRGBLock: return parameter.ValueBoolean.HasValue;
-				case ParameterNamesDevice.Locked: return parameter.ValueBoolean.HasValue;
+                case ParameterNamesDevice.CameraRgbLock: return parameter.ValueBoolean.HasValue;
+				case ParameterNamesDevice.DeviceIsLocked: return parameter.ValueBoolean.HasValue;
 				case ParameterNamesDevice.ProperShutdown: return parameter.ValueBoolean.HasValue && parameter.ValueDateTime.HasValue;
-				case ParameterNamesDevice.ServiceUrl: return true;
-				case ParameterNamesDevice.FileSyncTimestamp: return true;
+				case ParameterNamesDevice.ServiceConnection: return true;
+				case ParameterNamesDevice.FileSyncTimeStamp: return true;
 				case ParameterNamesDevice.HardwareConfig:
 					return parameter.ValueLong.HasValue && Enum.IsDefined(typeof(DeviceHardwareTypes), parameter.ValueLong.Value);
 				case ParameterNamesDevice.LastEmployeeAccessName: return true;
@@ -287,7 +287,7 @@ namespace ToolControlDatabase.Update
 				// Either both id and token are set, with the id limited to 0 or 1 and the token
 				// not blank, or both are null. An id without a token, or a token without an id, is
 				// invalid.
-				case ParameterNamesDevice.ResumeJoinService:
+				case ParameterNamesDevice.ResumeJoinServiceToken:
 					if (parameter.ValueLong.HasValue)
 					{
 						if (parameter.ValueLong.Value != 0 && parameter.ValueLong.Value != 1) return false;
@@ -298,10 +298,10 @@ namespace ToolControlDatabase.Update
 					{
 						return parameter.ValueText == null;
 					}
-				case ParameterNamesDevice.ResumeJoinService2: return true;
+				case ParameterNamesDevice.ResumeJoinServiceToken2: return true;
 				case ParameterNamesDevice.RfidDiagnosticTag: return true;
 				case ParameterNamesDevice.SerialNumber: return true;
-				case ParameterNamesDevice.ServiceLockoutFailedAttempts: return true;
+				case ParameterNamesDevice.ServiceLockOutFailedAttempts: return true;
 				case ParameterNamesDevice.SecondaryBadgeReaderDeviceID: return true;
 				case ParameterNamesDevice.UnlockDelayCount:
 					return parameter.ValueLong.HasValue &&
@@ -335,10 +335,10 @@ namespace ToolControlDatabase.Update
 			WcfParameter parameter = new WcfParameter(deviceParameter, valueText: null, valueDateTime: null, valueLong: null, valueDouble: null, valueBoolean: null);
 			switch (deviceParameter)
 			{
-                case ParameterNamesDevice.CameraRGBLock:
+                case ParameterNamesDevice.CameraRgbLock:
                     parameter.ValueBoolean = false;
                     break;
-				case ParameterNamesDevice.Locked:
+				case ParameterNamesDevice.DeviceIsLocked:
 					parameter.ValueBoolean = true;
 					break;
 				case ParameterNamesDevice.ProperShutdown:
@@ -348,12 +348,12 @@ namespace ToolControlDatabase.Update
 					parameter.ValueDateTime = DateTime.UtcNow;
 					parameter.ValueLong = null;
 					break;
-				case ParameterNamesDevice.ServiceUrl:
+				case ParameterNamesDevice.ServiceConnection:
 					parameter.ValueBoolean = false;
 					parameter.ValueText = null;
 					parameter.ValueLong = null;
 					break;
-				case ParameterNamesDevice.FileSyncTimestamp:
+				case ParameterNamesDevice.FileSyncTimeStamp:
 					parameter.ValueDateTime = null;
 					break;
 				case ParameterNamesDevice.HardwareConfig:
@@ -365,17 +365,17 @@ namespace ToolControlDatabase.Update
 				case ParameterNamesDevice.RechargeableHardwareConfig:
 					parameter.ValueLong = 0;
 					break;
-				case ParameterNamesDevice.ResumeJoinService:
+				case ParameterNamesDevice.ResumeJoinServiceToken:
 					parameter.ValueText = null;
 					parameter.ValueLong = null;
 					break;
-				case ParameterNamesDevice.ResumeJoinService2:
+				case ParameterNamesDevice.ResumeJoinServiceToken2:
 					parameter.ValueText = null;
 					break;
 				case ParameterNamesDevice.LastEmployeeAccessName:
 					parameter.ValueText = string.Empty;
 					break;
-				case ParameterNamesDevice.ServiceLockoutFailedAttempts:
+				case ParameterNamesDevice.ServiceLockOutFailedAttempts:
 					parameter.ValueLong = 0;
 					break;
 				case ParameterNamesDevice.UnlockDelayCount:

@@ -563,7 +563,7 @@ WHERE loc.Deactivated = 0", mDbConnection))
                                                     Convert.ToInt32(dr[0]),
                                                     new NameId(Convert.ToInt32(dr[2]), Convert.ToString(dr[3])),
                                                     callback,
-                                                    HotLinkTargetTypes.Location
+                                                    HotLinkTargetTypes.LocationsTab
                                             ));
                     }
                 }
@@ -606,7 +606,7 @@ WHERE loc.Deactivated = 0", mDbConnection))
      WHERE eg.EmployeeId = @viewingEmployeeId)"     // 1 Profiles held by the viewing employee at each location
                 ,QueryStrings.PermissionSubQuery(Permissions.View)    // 2 Can view location permission level
                 ,EventLog.ROOT_LOCATION_ID.ToString()     // 3 Needed to include root node in results
-                ,((int)LocationTypes.Moveable).ToString()  // 4 Don't want to display moveable locations
+                ,"-1"  // 4 Excluded location type: no type is moveable any more, so nothing is excluded
                 ,EventLog.ROOT_LOCATION_ID.ToString()     // 5 Used in depth joins, integer literal
                 ,EventLog.ROOT_LOCATION_ID.ToString()     // 6 Needed to include root node in results
             };
@@ -979,7 +979,7 @@ ORDER BY empId", mDbConnection))
                                     Convert.ToInt32(dr[3]),
                                     Convert.ToString(dr[4])),
                                 isChangedCallback,
-                                HotLinkTargetTypes.Employee);
+                                HotLinkTargetTypes.EmployeesTab);
                             isVisible = Convert.ToBoolean(dr[5]);
                         }
                         if (!Convert.IsDBNull(dr[6]))

@@ -84,7 +84,7 @@ namespace ToolControlDatabase.Update
                 LEFT JOIN " + QueryStrings.PermissionSubQuery(Permissions.GroupManagement) + @" viewPermission ON viewPermission.Descendant = g.HomeLocationID
                 WHERE g.Deactivated = 0", mDbConnection))
             {
-                return ReadMemberDisplays(command, employeeId, viewingEmployeeId, null, HotLinkTargetTypes.Groups, onChangedCallback);
+                return ReadMemberDisplays(command, employeeId, viewingEmployeeId, null, HotLinkTargetTypes.GroupsTab, onChangedCallback);
             }
         }
 
@@ -103,7 +103,7 @@ namespace ToolControlDatabase.Update
                 LEFT JOIN " + QueryStrings.PermissionSubQuery(Permissions.View) + @" viewPermission ON viewPermission.Descendant = e.HomeLocationID
                 WHERE e.Deactivated = 0", mDbConnection))
             {
-                return ReadMemberDisplays(command, groupId, viewingEmployeeId, canChange, HotLinkTargetTypes.Employee, onChangedCallback);
+                return ReadMemberDisplays(command, groupId, viewingEmployeeId, canChange, HotLinkTargetTypes.EmployeesTab, onChangedCallback);
             }
         }
 

@@ -581,21 +581,21 @@ INSERT INTO EventLog
                 // flag.
                 if (getEventLog.ExecuteScalar() != null)
                 {
-                    result |= DeviceDataToServicePendingValues.PendingUpdates;
+                    result |= DeviceDataToServicePendingValues.NonFileTransfer;
                 }
             }
             using (DbCommand getPendingUpdates = DalFactory.GetDbCommand(DalFactory.SelectTop("1 as A FROM PendingUpdates", "1"), mDbConnection))
             {
                 if (getPendingUpdates.ExecuteScalar() != null)
                 {
-                    result |= DeviceDataToServicePendingValues.PendingUpdates;
+                    result |= DeviceDataToServicePendingValues.NonFileTransfer;
                 }
             }
             using (DbCommand command = DalFactory.GetDbCommand(DalFactory.SelectTop("1 as A FROM FileTransferRequests", "1"), mDbConnection))
             {
                 if (command.ExecuteScalar() != null)
                 {
-                    result |= DeviceDataToServicePendingValues.FileTransferResponse;
+                    result |= DeviceDataToServicePendingValues.FileTransfer;
                 }
             }
             return result;
@@ -692,7 +692,7 @@ FROM EventLog evts
   LEFT JOIN Groups ON Groups.ID = evts.GroupID
   LEFT JOIN StatusTypes st ON evts.DataType = {3} AND st.ID = evts.DataIdIs
   LEFT JOIN CustomText st_ct ON st_ct.ID = st.NameTextID",
-              culture, culture, (int)EventLogDataTypes.MasterTool, (int)EventLogDataTypes.LocationGeneric);
+              culture, culture, (int)EventLogDataTypes.MasterTools, (int)EventLogDataTypes.LocationGenerics);
         }
 
         /// <summary>
@@ -846,15 +846,15 @@ ORDER BY evts.EventTime DESC";
             string typeCheck = string.Empty;
             bool hasActionRestriction = false;
 
-            if (request.ObjectType == EventLogDataTypes.Employee)
+            if (request.ObjectType == EventLogDataTypes.Employees)
             {
                 typeCheck = "(evts.EmployeeID = @filterID OR evts.AffectedEmployeeID = @filterID) OR";
             }
-            else if (request.ObjectType == EventLogDataTypes.Location)
+            else if (request.ObjectType == EventLogDataTypes.Locations)
             {
                 typeCheck = "(evts.LocationSourceID = @filterID OR evts.LocationDestID = @filterID) OR";
             }
-            else if (request.ObjectType == EventLogDataTypes.Tool)
+            else if (request.ObjectType == EventLogDataTypes.Tools)
             {
                 // Tool requests that carry both DeviceLocationID and TargetAction also match
                 // events of that action on that device. The match narrows to one drawer only when
@@ -876,11 +876,11 @@ ORDER BY evts.EventTime DESC";
                     typeCheck = "(evts.ToolID = @filterID) OR";
                 }
             }
-            else if (request.ObjectType == EventLogDataTypes.Group)
+            else if (request.ObjectType == EventLogDataTypes.Groups)
             {
                 typeCheck = "(evts.GroupID = @filterID) OR";
             }
-            else if (request.ObjectType == EventLogDataTypes.MasterTool)
+            else if (request.ObjectType == EventLogDataTypes.MasterTools)
             {
                 // mt is the tool-side MasterTools alias from the SELECT, so this clause works only
                 // with a query that defines it.
@@ -1093,7 +1093,7 @@ FROM
   LEFT JOIN Locations locDestParent ON locDestParent.ID = evts.parentDestID
   LEFT JOIN Locations locGroupParent ON locGroupParent.ID = evts.parentGroupID
   LEFT JOIN StatusTypes st ON evts.DataType = {2} AND st.ID = evts.DataIdIs
-  LEFT JOIN CustomText st_ct ON st_ct.ID = st.NameTextID", CultureInfo.CurrentUICulture.TwoLetterISOLanguageName, (int)EventLogDataTypes.MasterTool, (int)EventLogDataTypes.LocationGeneric);
+  LEFT JOIN CustomText st_ct ON st_ct.ID = st.NameTextID", CultureInfo.CurrentUICulture.TwoLetterISOLanguageName, (int)EventLogDataTypes.MasterTools, (int)EventLogDataTypes.LocationGenerics);
             
             // The filter text refers to evts columns that the derived table does not define, such
             // as ActionID and DeviceID. Whether this command runs depends on which filter is

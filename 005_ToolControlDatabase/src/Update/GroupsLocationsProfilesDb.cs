@@ -796,7 +796,7 @@ ToolControlOperations.EventLog.EventLog.ROOT_LOCATION_ID,
 
      QueryStrings.PermissionSubQuery(Permissions.StationManagement),
      ToolControlOperations.EventLog.EventLog.ROOT_LOCATION_ID,
-     (Int32)LocationTypes.VIRTUAL_RESERVOIR,
+     -1, // excluded location type: no virtual reservoir type exists any more
      ToolControlOperations.EventLog.EventLog.ROOT_LOCATION_ID,
      ToolControlOperations.EventLog.EventLog.ROOT_LOCATION_ID), mDbConnection))
             {
@@ -865,15 +865,15 @@ ToolControlOperations.EventLog.EventLog.ROOT_LOCATION_ID,
 
                             //The ID, Name, and Visibility are a '1-1' relationship by construction of the query. 
                             profilePicker = new LocationTreeProfilePicker(
-                                identifier: thisID,
-                                name: Convert.ToString(reader[2]),
-                                type: (LocationTypes)Convert.ToInt32(reader[3]),
-                                parentId: Convert.ToInt32(reader[1]),
-                                selectedProfile: new NameId(
+                                thisID,
+                                Convert.ToString(reader[2]),
+                                (LocationTypes)Convert.ToInt32(reader[3]),
+                                Convert.ToInt32(reader[1]),
+                                new NameId(
                                     id: Convert.ToInt32(reader[4]),
                                     name: Convert.ToString(reader[5])
                                 ),
-                                isChangedCallback: isChangedCallback
+                                isChangedCallback
                             );
                             // Visibility repeats on every top-query row of a location, so reading
                             // it from the first row is enough.
@@ -893,11 +893,11 @@ ToolControlOperations.EventLog.EventLog.ROOT_LOCATION_ID,
                         if (!Convert.IsDBNull(reader[9]))
                         {
                             inheritedProfiles.Add(new InheritedProfileDisplay(
-                                profileId: Convert.ToInt32(reader[9]),
-                                profileName: Convert.ToString(reader[10]),
-                                sourceLocationId: Convert.ToInt32(reader[11]),
-                                sourceLocationName: Convert.ToString(reader[12]),
-                                sourceIsGroup: Convert.ToBoolean(reader[13])));
+                                Convert.ToInt32(reader[9]),
+                                Convert.ToString(reader[10]),
+                                Convert.ToInt32(reader[11]),
+                                Convert.ToString(reader[12]),
+                                Convert.ToBoolean(reader[13])));
                         }
                     }
                     // The last location has no following id change to close it, so it is saved
@@ -1057,16 +1057,15 @@ ORDER BY groupId", mDbConnection))
 
                             //The Group ID, Name, and Visibility are a '1-1' relationship by construction of the query. 
                             profilePicker = new ObjectProfilePicker(
-                                identifier: Convert.ToInt32(reader[0]),
-                                name: Convert.ToString(reader[1]
-                                ),
-                                parentId: Convert.ToInt32(reader[2]),
-                                selectedProfile: new NameId(
+                                Convert.ToInt32(reader[0]),
+                                Convert.ToString(reader[1]),
+                                Convert.ToInt32(reader[2]),
+                                new NameId(
                                     id: Convert.ToInt32(reader[3]),
                                     name: Convert.ToString(reader[4])
                                 ),
-                                isChangedCallback: isChangedCallback,
-                                type: HotLinkTargetTypes.Resource);
+                                isChangedCallback,
+                                HotLinkTargetTypes.LocationsTab);
 
                             propProviderCanAccessProfiles = Convert.ToBoolean(reader[5]);
                         }
@@ -1074,11 +1073,11 @@ ORDER BY groupId", mDbConnection))
                         if (!Convert.IsDBNull(reader[6]))
                         {
                             inheritedProfiles.Add(new InheritedProfileDisplay(
-                                profileId: Convert.ToInt32(reader[6]),
-                                profileName: Convert.ToString(reader[7]),
-                                sourceLocationId: Convert.ToInt32(reader[8]),
-                                sourceLocationName: Convert.ToString(reader[9]),
-                                sourceIsGroup: Convert.ToBoolean(reader[10])));
+                                Convert.ToInt32(reader[6]),
+                                Convert.ToString(reader[7]),
+                                Convert.ToInt32(reader[8]),
+                                Convert.ToString(reader[9]),
+                                Convert.ToBoolean(reader[10])));
                         }
                     }
                     // The last group has no following id change to close it, so it is saved here

@@ -355,7 +355,7 @@ ORDER BY total DESC
                         }
                         // The location id is passed both as the entry id and as the link target.
                         retList.Add(new BarChartEntry(Convert.ToInt32(reader[0]), Convert.ToString(reader[1]), Convert.ToInt32(reader[0])
-                        , Convert.ToInt32(reader[2]), maxValue, HotLinkTargetTypes.Location));
+                        , Convert.ToInt32(reader[2]), maxValue, HotLinkTargetTypes.LocationsTab));
                     }
                 }
 
@@ -401,7 +401,7 @@ ORDER BY total DESC
                             maxValue = Convert.ToInt32(reader[2]);
                         }
                         retList.Add(new BarChartEntry(Convert.ToInt32(reader[0]), Convert.ToString(reader[1]), Convert.ToInt32(reader[0])
-                       , Convert.ToInt32(reader[2]), maxValue, HotLinkTargetTypes.Location));
+                       , Convert.ToInt32(reader[2]), maxValue, HotLinkTargetTypes.LocationsTab));
                     }
                 }
 
@@ -445,7 +445,7 @@ ORDER BY total DESC
                             maxValue = Convert.ToInt32(reader[3]);
                         }
                         retList.Add(new BarChartEntry(Convert.ToInt32(reader[0]), Convert.ToString(reader[1]), Convert.ToInt32(reader[2])
-                       , Convert.ToInt32(reader[3]), maxValue, new List<HotLinkTargetTypes>() { HotLinkTargetTypes.Employee, HotLinkTargetTypes.UserProfile }));
+                       , Convert.ToInt32(reader[3]), maxValue, new List<HotLinkTargetTypes>() { HotLinkTargetTypes.EmployeesTab, HotLinkTargetTypes.EmployeesTab }));
                     }
                 }
 
@@ -605,7 +605,7 @@ ORDER BY deviceAlerts DESC, toolAlerts DESC, issuedCount DESC, outOfBoxCount DES
                             Convert.ToInt32(reader[6]) > 0,
                             Convert.ToInt32(reader[7]),
                             0,
-                            HotLinkTargetTypes.Location));
+                            HotLinkTargetTypes.LocationsTab));
                     }
                 }
 
@@ -725,7 +725,7 @@ ORDER BY toolAlerts DESC, issuedCount DESC, outOfBoxCount DESC
                             false,
                             Convert.ToInt32(reader[5]),
                             Convert.ToInt32(reader[6]),
-                            HotLinkTargetTypes.Location));
+                            HotLinkTargetTypes.LocationsTab));
                     }
                 }
 

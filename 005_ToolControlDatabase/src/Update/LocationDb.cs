@@ -145,7 +145,7 @@ namespace ToolControlDatabase.Update
             }
             if (!string.IsNullOrEmpty(location.Tag))
             {
-                new TagDb(mDbConnection).Add(new WcfTag { Tag = location.Tag, LocationId = location.Id });
+                new TagDb(mDbConnection).Add(new WcfTag(location.Tag, null, location.Id, null, null));
             }
         }
 

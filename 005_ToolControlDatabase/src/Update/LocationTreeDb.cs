@@ -209,17 +209,22 @@ namespace ToolControlDatabase.Update
         }
 
         /// <summary>
-        /// As GetParentLocationLoggingForLocationId, remembering each answer.
+        /// As GetParentLocationLoggingForLocationId, remembering each answer; a null location
+        /// gives null.
         /// </summary>
-        public Func<int, int> GetParentLocationLoggingForLocationId_CachedGetter()
+        public Func<int?, int?> GetParentLocationLoggingForLocationId_CachedGetter()
         {
             var cache = new Dictionary<int, int>();
             return locationId =>
             {
-                if (!cache.TryGetValue(locationId, out int parentId))
+                if (locationId == null)
                 {
-                    parentId = GetParentLocationLoggingForLocationId(locationId);
-                    cache[locationId] = parentId;
+                    return null;
+                }
+                if (!cache.TryGetValue(locationId.Value, out int parentId))
+                {
+                    parentId = GetParentLocationLoggingForLocationId(locationId.Value);
+                    cache[locationId.Value] = parentId;
                 }
                 return parentId;
             };
@@ -415,7 +420,7 @@ namespace ToolControlDatabase.Update
         /// </summary>
         public static List<LocationTypes> GetNonMoveableLocationTypes()
         {
-            return Enum.GetValues(typeof(LocationTypes)).Cast<LocationTypes>().Where(t => t != LocationTypes.Moveable && !t.IsDevice()).ToList();
+            return Enum.GetValues(typeof(LocationTypes)).Cast<LocationTypes>().Where(t => !t.IsDevice()).ToList();
         }
 
         /// <summary>

@@ -40,5 +40,31 @@ namespace ToolControlDatabase.Update
             Execute(mDbConnection, "UPDATE ToolProcessHistory SET CompletionTime = @time WHERE ToolID = @id AND CompletionTime IS NULL",
                 V("@time", SqlDbType.DateTime, completionTime), V("@id", SqlDbType.Int, toolId));
         }
+
+        /// <summary>
+        /// The process the tool was in at the time (started by then and not completed before),
+        /// the latest one when several match; null when none.
+        /// </summary>
+        public int? GetIdForToolEvent(int toolId, DateTime eventTime)
+        {
+            return GetIdForEvent("ToolID", toolId, eventTime);
+        }
+
+        /// <summary>
+        /// As GetIdForToolEvent, for a personal tool.
+        /// </summary>
+        public int? GetIdForPersonalToolEvent(int personalToolId, DateTime eventTime)
+        {
+            return GetIdForEvent("PersonalToolID", personalToolId, eventTime);
+        }
+
+        private int? GetIdForEvent(string column, int id, DateTime eventTime)
+        {
+            object processId = Scalar(mDbConnection,
+                DalFactory.SelectTop("ID FROM ToolProcessHistory WHERE " + column + @" = @id AND StartTime <= @time
+                    AND (CompletionTime IS NULL OR CompletionTime >= @time) ORDER BY StartTime DESC", "1"),
+                V("@id", SqlDbType.Int, id), V("@time", SqlDbType.DateTime, eventTime));
+            return processId == null ? (int?)null : Convert.ToInt32(processId);
+        }
     }
 }

@@ -91,7 +91,7 @@ public class BatteryUpdater : IDbUpdateManager
 				List<ValidationError> errors = WcfBatteryValidator.Validate(battery);
 				// Invalid batteries produce data-invalid events and no insert or eject events;
 				// ejected ones skip this check.
-				if (battery.BatteryState != BatteryState.Ejected && errors.Count > 0)
+				if (battery.BatteryState != BatteryState.Disconnected && errors.Count > 0)
 				{
 					foreach (ValidationError error in errors)
 					{
@@ -104,7 +104,7 @@ public class BatteryUpdater : IDbUpdateManager
 				WcfBattery previousBattery = mPreviousItem.FirstOrDefault((WcfBattery b) => b.Slot == battery.Slot && b.UpsSlot == battery.UpsSlot);
 				if (previousBattery != null)
 				{
-					if (battery.BatteryState == BatteryState.Ejected)
+					if (battery.BatteryState == BatteryState.Disconnected)
 					{
 						events.Add(BatteryLogBuilder.Ejected(logInfo.LogTime, previousBattery.SerialNumber, mEventLogInfo));
 					}
@@ -114,7 +114,7 @@ public class BatteryUpdater : IDbUpdateManager
 						events.Add(BatteryLogBuilder.Inserted(logInfo.LogTime, battery.SerialNumber, mEventLogInfo));
 					}
 				}
-				else if (battery.BatteryState != BatteryState.Ejected)
+				else if (battery.BatteryState != BatteryState.Disconnected)
 				{
 					events.Add(BatteryLogBuilder.Inserted(logInfo.LogTime, battery.SerialNumber, mEventLogInfo));
 				}
@@ -134,7 +134,7 @@ public class BatteryUpdater : IDbUpdateManager
 			mPreviousItem = batteryDb.GetListOfAll();
 			batteryDb.DeleteAll();
 			// Ejected batteries are simply not re-added; invalid ones are logged and dropped.
-			foreach (WcfBattery item in mBatteryStatuses.Where((WcfBattery batt) => batt.BatteryState != BatteryState.Ejected))
+			foreach (WcfBattery item in mBatteryStatuses.Where((WcfBattery batt) => batt.BatteryState != BatteryState.Disconnected))
 			{
 				List<ValidationError> list = WcfBatteryValidator.Validate(item);
 				if (list.Count == 0)

@@ -190,7 +190,7 @@ namespace ToolControlDatabase.UpdateManagers
          {
             // Every pocket created from a file uses individual issue behavior, so default and
             // master tools are looked up with that behavior only.
-            IssueBehavior tir = IssueBehavior.Individual;
+            IssueBehavior tir = IssueBehavior.Durable;
 
             WcfRoi wcfRoi = foamFileItem.Silhouette.GetWcfRoi();
             bool mustAddRoi = true;

@@ -207,7 +207,7 @@ namespace ToolControlDatabase.UpdateManagers
             var defaultToolDb = new DefaultToolDb(dbConnection, mIsService);
             var defaultToolGetter = new WcfDefaultToolGetter(logInfo.DbConnection);
 
-            WcfDefaultTool matchingDefaultTool = defaultToolGetter.GetByPartNumberAndIssueBehavior(serialNumberPartNumber, IssueBehavior.ByDefaultPartNumber);
+            WcfDefaultTool matchingDefaultTool = defaultToolGetter.GetByPartNumberAndIssueBehavior(serialNumberPartNumber, IssueBehavior.Device);
 
             if (matchingDefaultTool == null)
             {
@@ -216,7 +216,7 @@ namespace ToolControlDatabase.UpdateManagers
                     // Ids are -1 on the service and the next free local id on a client; the -1
                     // passed in for the default tool is replaced by the master tool id further
                     // down.
-                    mUpdate.DefaultTool = new WcfDefaultTool(mIsService ? -1 : defaultToolGetter.GetNextAvailableLocalId(), serialNumberPartNumber, deviceInfo.DefaultDescription, -1, IssueBehavior.ByDefaultPartNumber);
+                    mUpdate.DefaultTool = new WcfDefaultTool(mIsService ? -1 : defaultToolGetter.GetNextAvailableLocalId(), serialNumberPartNumber, deviceInfo.DefaultDescription, -1, IssueBehavior.Device);
                 }
                 var masterToolDb = new MasterToolDb(dbConnection, mIsService, mUdfCache);
                 if (mUpdate.MasterTool == null)
@@ -227,14 +227,15 @@ namespace ToolControlDatabase.UpdateManagers
                         Deactivated = false,
                         Description = mUpdate.DefaultTool.Description,
                         PartNumber = mUpdate.DefaultTool.PartNumber,
-                        IssueBehavior = IssueBehavior.ByDefaultPartNumber,
+                        IssueBehavior = IssueBehavior.Device,
                     };
                 }
                 masterToolDb.Add(mUpdate.MasterTool);
 
                 if (mIsService)
                 {
-                    RecordedEvents.AddRange(MasterToolChangeLogger.LogChanges(mUpdate.MasterTool, null, logInfo));
+                    RecordedEvents.AddRange(MasterToolChangeLogger.LogChanges(mUpdate.MasterTool, null, logInfo,
+                        new WcfUserDefinedFieldGetter(logInfo.DbConnection).FilterByTargetTable(UserDefinedFieldTargets.MasterTool)));
                 }
 
                 // The master tool must be added first so the default tool can refer to its id.

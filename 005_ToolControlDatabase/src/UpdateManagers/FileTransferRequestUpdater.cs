@@ -31,7 +31,7 @@ namespace ToolControlDatabase.UpdateManagers
 
             // An empty range is an error rather than an empty result, so nothing is stored for it.
             if (logFiles.Count == 0)
-               throw new ToolControlException(new ConditionInfo(ConditionCodes.NoMatchingEntryFound));
+               throw new ToolControlException(new ConditionInfo(ConditionCodes.FileDoesNotExist, ConditionLocations.FileTransferRequestUpdater, $"no log files from {request.StartTime} to {request.EndTime}"));
 
             for (int i = 0; i < logFiles.Count; i++)
             {

@@ -104,7 +104,7 @@ namespace ToolControlDatabase.UpdateManagers
                 // as a plain exception.
                 if (mPreviousItem.Name != mUpdate.Name)
                 {
-                    List<ValidationError> errors = new List<ValidationError>{ new ValidationError(mUpdate.Id, ValidationErrorTypes.Taken, FieldTypes.Name, string.Empty, null) };
+                    List<ValidationError> errors = new List<ValidationError>{ new ValidationError(mUpdate.Id, ValidationErrorTypes.NotUnique, FieldTypes.Name, string.Empty, null) };
                     throw new ToolControlValidationException(ConditionLocation, errors);
                 }
 

@@ -248,7 +248,7 @@ namespace ToolControlDatabase.UpdateManagers
 
                         if (!mPreviousItem.LocationType.IsLeafOnly())
                         {
-                            if (mPreviousItem.LocationType == LocationTypes.Home)
+                            if (mPreviousItem.LocationType == LocationTypes.OrgLocation)
                             {
                                 // Only Home locations have their children moved up one level in
                                 // the tree; other non-leaf types keep their children in place.
@@ -556,7 +556,7 @@ namespace ToolControlDatabase.UpdateManagers
                 Log.Write("Inserting temporary location for parent");
                 // The placeholder uses the real parent id and a Temp name, so the later sync of
                 // that parent updates this same row instead of adding a second one.
-                locDb.Add(new WcfLocation(LocationTypes.Home){ Id = locId, Name = GetTempLocationName(locId) });
+                locDb.Add(new WcfLocation(LocationTypes.OrgLocation){ Id = locId, Name = GetTempLocationName(locId) });
                 locTreeDb.Add(new WcfIdRelation {Id1 = -1, Id2 = locId});
             }
         }

@@ -94,7 +94,7 @@ namespace ToolControlDatabase.UpdateManagers
 			{
 				if (new PersonalToolsDb(logInfo.DbConnection).GetById(mUpdate.Id) == null)
 				{
-					return new List<ValidationError> { new ValidationError(mUpdate.Id, ValidationErrorTypes.IdDoesntExist) };
+					return new List<ValidationError> { new ValidationError(mUpdate.Id, ValidationErrorTypes.NotFound, FieldTypes.PersonalToolId, mUpdate.Id.ToString()) };
 				}
 
 				// A tool still referenced by a tool-in-process record cannot be deleted; the error
@@ -103,7 +103,7 @@ namespace ToolControlDatabase.UpdateManagers
 
 				if (processForTool != null)
 				{
-					return new List<ValidationError> { new ValidationError(mUpdate.Id, ValidationErrorTypes.ExistsWithHigherPriority, FieldTypes.ToolInProcess, processForTool.Id.ToString(), LocalizedText.GUIStrings.PersonalToolCantDeleteInProcess) };
+					return new List<ValidationError> { new ValidationError(mUpdate.Id, ValidationErrorTypes.InUse, FieldTypes.ToolId, processForTool.Id.ToString(), ToolControlSystem.LocalizedText.GUIStrings.PersonalToolCantDeleteInProcess) };
 				}
 
 				return new List<ValidationError>();

@@ -103,7 +103,7 @@ namespace ToolControlDatabase.UpdateManagers
                 {
                     // A password is stored for the employee only in manual mode; the Login value
                     // is passed as the hash.
-                    if (mUpdate.AuthenticationParams.Mode == AuthenticationMode.Manual)
+                    if (mUpdate.AuthenticationParams.Mode == AuthenticationMode.SelfContained)
                     {
                         // saving employee password
                         var empAccessDb = new EmployeeAccessDb(logInfo.DbConnection);

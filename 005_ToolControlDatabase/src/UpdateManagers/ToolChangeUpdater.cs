@@ -456,7 +456,7 @@ namespace ToolControlDatabase.UpdateManagers
                 throw new ToolControlValidationException(ConditionLocations.ToolChangeManager,
                     new List<ValidationError>
                     {
-                        new ValidationError(-1, ValidationErrorTypes.ExceedsMaximumValue, FieldTypes.Id, string.Empty,
+                        new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.GeneralMember, string.Empty,
                             $"Maximum new id > {100000}"),
                     });
 
@@ -544,7 +544,7 @@ namespace ToolControlDatabase.UpdateManagers
                 throw new ToolControlValidationException(ConditionLocations.ToolChangeManager,
                     new List<ValidationError>
                     {
-                        new ValidationError(-1, ValidationErrorTypes.ExceedsMaximumValue, FieldTypes.Id, string.Empty,
+                        new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.GeneralMember, string.Empty,
                             $"maximum new toolId > {100000}"),
                     });
             // Updates cancelled by a phantom return have no ToolUpdate and are left out of
@@ -601,7 +601,7 @@ namespace ToolControlDatabase.UpdateManagers
                     {
                         // A phantom issue is recorded on a separate zero-quantity twin tool, so
                         // the original tool gets no issue record of its own.
-                        if (issueBehavior == IssueBehavior.PhantomTool)
+                        if (issueBehavior == IssueBehavior.ReturnableConsumable)
                         {
                             update.IssuedToolChange.IssuedTool.Quantity = update.IssuedToolChange.QuantityToIssue - update.IssuedToolChange.QuantityToReturn;
                             if (update.IssuedToolChange.IssuedTool.Quantity > 0)
@@ -610,7 +610,7 @@ namespace ToolControlDatabase.UpdateManagers
                         }
                         // Consumables get no issue record. The stock decrease happens in
                         // CreateToolUpdates instead.
-                        if (issueBehavior != IssueBehavior.Consumable && issueBehavior != IssueBehavior.PhantomTool)
+                        if (issueBehavior != IssueBehavior.Consumable && issueBehavior != IssueBehavior.ReturnableConsumable)
                         {
                             update.IssuedToolChange.IssuedTool.Quantity = update.IssuedToolChange.QuantityToIssue - update.IssuedToolChange.QuantityToReturn;
                             if (update.IssuedToolChange.IssuedTool.Quantity > 0)
@@ -632,7 +632,7 @@ namespace ToolControlDatabase.UpdateManagers
                             update.IssuedToolChange.IssuedTool.Quantity = previousTool.IssuedTool.Quantity - update.IssuedToolChange.QuantityToReturn;
                         return update.IssuedToolChange.IssuedTool;
                     }
-                    else if (issueBehavior == IssueBehavior.PhantomTool)
+                    else if (issueBehavior == IssueBehavior.ReturnableConsumable)
                     {
                         //This is the last bit coming back
                         var oldIssue = previousTool.IssuedTool;
@@ -691,7 +691,7 @@ namespace ToolControlDatabase.UpdateManagers
                 ToolMaintenances = parentTool.ToolMaintenances?.ToArray(),
             };
             new ToolUpdater(update, mUdfCache, 
-                change: false, includeKitVerifications: false)
+                useDbIdentity: false)
                 .ManageUpdate(logInfo);
             var pendingUpdate =
             new WcfPendingUpdate
@@ -719,7 +719,7 @@ namespace ToolControlDatabase.UpdateManagers
                     ToolID = tool.ID,
                     Tool = tool,
                 },mUdfCache,
-                    change: false, includeKitVerifications: false)
+                    useDbIdentity: false)
                     .ManageUpdate(logInfo);
             }
 
@@ -768,7 +768,7 @@ namespace ToolControlDatabase.UpdateManagers
                             {
                                 ToolID = updateCache.Id, StatusID = (int)ts, DateApplied = DateTime.UtcNow
                             },
-                            null, StatusLogReasons.NotDefined, true)));
+                            null, StatusLogReasons.Normal, true)));
                 }
             }
 
@@ -843,11 +843,11 @@ namespace ToolControlDatabase.UpdateManagers
 
             var allStatues = new List<ToolStatuses>();
             if (missingChild || parentChildTemplates.Count > 0)
-                allStatues.Add(ToolStatuses.MissingChildPackage);
+                allStatues.Add(ToolStatuses.KitIncomplete);
             if (childLateWarning)
-                allStatues.Add(ToolStatuses.ComponentLate);
+                allStatues.Add(ToolStatuses.KitLowQuantity);
             if (newKitsWithoutChild)
-                allStatues.Add(ToolStatuses.IssuedWithoutChildPackage);
+                allStatues.Add(ToolStatuses.KitTemplateMismatch);
 
             var existingStatused = (updateCache.PreviousTool?.ToolStatuses ?? new WcfToolStatus[0]).Select(ts => (ToolStatuses)ts.StatusID).Where(ts => ts.IsKitStatus());
 
@@ -858,13 +858,13 @@ namespace ToolControlDatabase.UpdateManagers
                         {
                             ToolID = updateCache.Id, StatusID = (int)ts, DateApplied = DateTime.UtcNow
                         },
-                        null, StatusLogReasons.NotDefined, false))
+                        null, StatusLogReasons.Normal, false))
                     .Concat(existingStatused.Except(allStatues).Select(ts =>
                         new WcfToolStatusUpdate(new WcfToolStatus
                             {
                                 ToolID = updateCache.Id, StatusID = (int)ts, DateApplied = DateTime.UtcNow
                             },
-                            null, StatusLogReasons.NotDefined, true)))
+                            null, StatusLogReasons.Normal, true)))
                 .ToList();
         }
 

@@ -210,8 +210,8 @@ namespace ToolControlDatabase.UpdateManagers
                 {
                     if (update.PersonalToolID.HasValue)
                     {
-                        errors.Add(new ValidationError(-1, ValidationErrorTypes.FieldInvalid, FieldTypes.ToolID, string.Empty,
-                            string.Format("One must be blank: {0} / {1}", FieldTypes.ToolID, FieldTypes.PersonalToolID)));
+                        errors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.ToolId, string.Empty,
+                            string.Format("One must be blank: {0} / {1}", FieldTypes.ToolId, FieldTypes.PersonalToolId)));
                     }
                     else
                     {
@@ -220,13 +220,13 @@ namespace ToolControlDatabase.UpdateManagers
                         // only if it is a different row, so an update may keep its own ID.
                         if (IsDeleting)
                         {
-                            if (existing == null) errors.Add(new ValidationError(-1, ValidationErrorTypes.FieldDoesNotExistInDatabase,
-                                FieldTypes.ToolID, update.ToolID.Value.ToString(), null));
+                            if (existing == null) errors.Add(new ValidationError(-1, ValidationErrorTypes.NotFound,
+                                FieldTypes.ToolId, update.ToolID.Value.ToString(), null));
                         }
                         else if (existing != null && existing.Id != update.Id)
                         {
-                            errors.Add(new ValidationError(existing.Id, ValidationErrorTypes.FieldInUse,
-                                FieldTypes.ToolID, update.ToolID.Value.ToString(), null));
+                            errors.Add(new ValidationError(existing.Id, ValidationErrorTypes.InUse,
+                                FieldTypes.ToolId, update.ToolID.Value.ToString(), null));
                         }
                     }
                 }
@@ -235,19 +235,19 @@ namespace ToolControlDatabase.UpdateManagers
                     existing = getter.GetByPersonalToolId(update.PersonalToolID.Value);
                     if (IsDeleting)
                     {
-                        if (existing == null) errors.Add(new ValidationError(-1, ValidationErrorTypes.FieldDoesNotExistInDatabase,
-                            FieldTypes.PersonalToolID, update.PersonalToolID.Value.ToString(), null));
+                        if (existing == null) errors.Add(new ValidationError(-1, ValidationErrorTypes.NotFound,
+                            FieldTypes.PersonalToolId, update.PersonalToolID.Value.ToString(), null));
                     }
                     else if (existing != null && existing.Id != update.Id)
                     {
-                        errors.Add(new ValidationError(existing.Id, ValidationErrorTypes.FieldInUse,
-                            FieldTypes.PersonalToolID, update.PersonalToolID.Value.ToString(), null));
+                        errors.Add(new ValidationError(existing.Id, ValidationErrorTypes.InUse,
+                            FieldTypes.PersonalToolId, update.PersonalToolID.Value.ToString(), null));
                     }
                 }
                 else
                 {
-                    errors.Add(new ValidationError(-1, ValidationErrorTypes.FieldRequired, FieldTypes.ToolID, string.Empty,
-                        string.Format("{0}: {1} / {2}", LocalizedText.GUIStrings.CannotBeBlank, FieldTypes.ToolID, FieldTypes.PersonalToolID)));
+                    errors.Add(new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.ToolId, string.Empty,
+                        string.Format("{0}: {1} / {2}", ToolControlSystem.LocalizedText.GUIStrings.CannotBeBlank, FieldTypes.ToolId, FieldTypes.PersonalToolId)));
                 }
             }
 
@@ -263,7 +263,7 @@ namespace ToolControlDatabase.UpdateManagers
                     {
                         // Reports the second distinct location, e.g. locations 5,5,7 give "5,7"
                         // and value 7.
-                        errors.Add(new ValidationError(first.Id, ValidationErrorTypes.FieldInvalid, FieldTypes.LocationID, locationIds[1].ToString(),
+                        errors.Add(new ValidationError(first.Id, ValidationErrorTypes.Invalid, FieldTypes.LocationId, locationIds[1].ToString(),
                             string.Format("Multiple Locations are not allowed for a single tracking ID: TrackingID={0}; Locations={1}",
                                 group.Key, string.Join(",", locationIds))));
                     }
@@ -277,7 +277,7 @@ namespace ToolControlDatabase.UpdateManagers
                             .FirstOrDefault(tip => tip.LocationId != first.LocationId);
                         if (conflict != null)
                         {
-                            errors.Add(new ValidationError(first.Id, ValidationErrorTypes.FieldInvalid, FieldTypes.LocationID, locationIds[0].ToString(),
+                            errors.Add(new ValidationError(first.Id, ValidationErrorTypes.Invalid, FieldTypes.LocationId, locationIds[0].ToString(),
                                 string.Format("Multiple Locations are not allowed for a single tracking ID: TrackingID={0}; ", group.Key) +
                                 string.Format("{0}(ID:{1}) != {2}(ID:{3})", first.LocationId, first.Id, conflict.LocationId, conflict.Id)));
                         }
@@ -302,11 +302,11 @@ namespace ToolControlDatabase.UpdateManagers
             {
                 if (!bagWcfTag.TrackingID.HasValue)
                 {
-                    errors.Add(new ValidationError(-1, ValidationErrorTypes.FieldAlreadyExistsInDatabase, FieldTypes.TagValue, bagTag, null));
+                    errors.Add(new ValidationError(-1, ValidationErrorTypes.NotUnique, FieldTypes.Tag, bagTag, null));
                 }
                 else if (new WcfToolInProcessGetter(dbConnection).FilterByTrackingId(bagWcfTag.TrackingID.Value).Count != 0)
                 {
-                    errors.Add(new ValidationError(-1, ValidationErrorTypes.FieldInUse, FieldTypes.TagValue, bagTag, null));
+                    errors.Add(new ValidationError(-1, ValidationErrorTypes.InUse, FieldTypes.Tag, bagTag, null));
                 }
             }
             else
@@ -315,7 +315,7 @@ namespace ToolControlDatabase.UpdateManagers
                 // A missing parameter or a null value counts as allowed.
                 if (autoCreate?.ValueBoolean == false)
                 {
-                    errors.Add(new ValidationError(-1, ValidationErrorTypes.FieldDoesNotExistInDatabase, FieldTypes.TagValue, bagTag, null));
+                    errors.Add(new ValidationError(-1, ValidationErrorTypes.NotFound, FieldTypes.Tag, bagTag, null));
                 }
             }
 
@@ -401,10 +401,10 @@ namespace ToolControlDatabase.UpdateManagers
             if (mIsDeleting)
             {
                 if (bagWcfTag == null) return new List<ValidationError> { new ValidationError(-1,
-                    ValidationErrorTypes.FieldDoesNotExistInDatabase, FieldTypes.TagValue, mBagTag) };
+                    ValidationErrorTypes.NotFound, FieldTypes.Tag, mBagTag) };
 
                 if (!bagWcfTag.TrackingID.HasValue) return new List<ValidationError> { new ValidationError(-1,
-                        ValidationErrorTypes.FieldWriteFailed, FieldTypes.TagValue, mBagTag, "Tag is not associated with a tracking bag") };
+                        ValidationErrorTypes.Invalid, FieldTypes.Tag, mBagTag, "Tag is not associated with a tracking bag") };
             }
             else
             {

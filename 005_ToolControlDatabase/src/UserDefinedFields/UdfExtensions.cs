@@ -110,13 +110,13 @@ namespace ToolControlDatabase.UserDefinedFields
         {
             switch (userDefinedFieldDataType)
             {
-                case UserDefinedFieldDataTypes.Bool:
+                case UserDefinedFieldDataTypes.Boolean:
                     return typeof(bool);
                 case UserDefinedFieldDataTypes.Date:
                     return typeof(DateTime);
                 case UserDefinedFieldDataTypes.Decimal:
                     return typeof(decimal);
-                case UserDefinedFieldDataTypes.Int:
+                case UserDefinedFieldDataTypes.Integer:
                     return typeof(int);
                 case UserDefinedFieldDataTypes.Text:
                     return typeof(string);
@@ -129,13 +129,13 @@ namespace ToolControlDatabase.UserDefinedFields
         {
             switch (userDefinedFieldDataType)
             {
-                case UserDefinedFieldDataTypes.Bool:
+                case UserDefinedFieldDataTypes.Boolean:
                     return SqlDbType.Bit;
                 case UserDefinedFieldDataTypes.Date:
                     return SqlDbType.DateTime;
                 case UserDefinedFieldDataTypes.Decimal:
                     return SqlDbType.Decimal;
-                case UserDefinedFieldDataTypes.Int:
+                case UserDefinedFieldDataTypes.Integer:
                     return SqlDbType.Int;
                 case UserDefinedFieldDataTypes.Text:
                     return SqlDbType.NVarChar;
@@ -252,7 +252,7 @@ namespace ToolControlDatabase.UserDefinedFields
         {
             switch (item)
             {
-                case UserDefinedFieldDataTypes.Int:
+                case UserDefinedFieldDataTypes.Integer:
                     return "int";
                 case UserDefinedFieldDataTypes.Decimal:
                     // Allows 9 digits with 2 after the point, so the largest value is 9999999.99.
@@ -261,7 +261,7 @@ namespace ToolControlDatabase.UserDefinedFields
                     return "datetime";
                 case UserDefinedFieldDataTypes.Text:
                     return DalFactory.NVARCHAR_CI(255);
-                case UserDefinedFieldDataTypes.Bool:
+                case UserDefinedFieldDataTypes.Boolean:
                     return "bit";
                 default:
                     throw new NotImplementedException(item.ToString());
@@ -284,7 +284,7 @@ namespace ToolControlDatabase.UserDefinedFields
         /// <summary>
         /// Compare 2 objects for equality by the given type
         /// </summary>
-        public static bool EqualityCheck(object a, object b, UserDefinedFieldDataTypes dataType)
+        public static bool EqualityCheck(this object a, object b, UserDefinedFieldDataTypes dataType)
         {
             if (a == null && b == null)
             {
@@ -298,9 +298,9 @@ namespace ToolControlDatabase.UserDefinedFields
 
             switch (dataType)
             {
-                case UserDefinedFieldDataTypes.Bool:
+                case UserDefinedFieldDataTypes.Boolean:
                     return ((bool?)a).Equals((bool?)b);
-                case UserDefinedFieldDataTypes.Int:
+                case UserDefinedFieldDataTypes.Integer:
                     return ((int?)a).Equals((int?)b);
                 case UserDefinedFieldDataTypes.Date:
                     return ((DateTime?)a).Equals((DateTime?)b);

@@ -28,7 +28,7 @@ namespace ToolControlDatabase.Validators
 
       if (!typeof(AuthenticationMode).IsEnumDefined(item.Mode))
       {
-        validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericFieldHasInvalidValue, FieldTypes.Unspecified, item.Mode.ToString(), "AuthenticationMode"));
+        validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.GeneralMember, item.Mode.ToString(), "AuthenticationMode"));
       }
 
       // Any mode other than Local needs at least one domain: an empty array supplied by the caller
@@ -51,7 +51,7 @@ namespace ToolControlDatabase.Validators
 
         if (!userDomainsValid)
         {
-          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericRequiredFieldIsBlank, FieldTypes.UserDomains));
+          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.AuthenticationDomains, string.Empty));
         }
       }
 
@@ -69,11 +69,11 @@ namespace ToolControlDatabase.Validators
         {
           if (!item.EmployeeId.HasValue)
           {
-            validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericFieldHasInvalidValue, FieldTypes.EmployeeUserName, "EmployeeId", GUIStrings.CredentialsRequired));
+            validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.UserName, "EmployeeId", GUIStrings.CredentialsRequired));
           }
           else if (string.IsNullOrWhiteSpace(item.EmployeeUserName))
           {
-            validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericRequiredFieldIsBlank, FieldTypes.UserName));
+            validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.UserName, string.Empty));
           }
           else
           {
@@ -90,7 +90,7 @@ namespace ToolControlDatabase.Validators
                 case AuthenticationMode.SelfContained:
                   if (string.IsNullOrEmpty(item.Login))
                   {
-                    validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericRequiredFieldIsBlank, FieldTypes.Password));
+                    validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.Password, string.Empty));
                   }
                   break;
                 case AuthenticationMode.DomainBased:
@@ -105,7 +105,7 @@ namespace ToolControlDatabase.Validators
                   // DisabledMode is accepted as well as Valid, so that result never blocks saving.
                   if (authenticationResult != AuthenticationResult.Authenticated && authenticationResult != AuthenticationResult.AuthenticatedButNotInSystem)
                   {
-                    validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericFieldHasInvalidValue, FieldTypes.Unspecified, string.Empty, GUIStrings.LoginFailed));
+                    validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.GeneralMember, string.Empty, GUIStrings.LoginFailed));
                   }
 
                   break;
@@ -114,21 +114,21 @@ namespace ToolControlDatabase.Validators
                 case AuthenticationMode.CurrentWindowsUser:
                   if (string.IsNullOrEmpty(item.Login))
                   {
-                    validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.ExistingTypeHasInvalidParent, FieldTypes.UserDomains, string.Empty, EnumStrings.AuthenticationMode_CurrentWindowsUser));
+                    validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.AuthenticationDomains, string.Empty, EnumStrings.AuthenticationMode_CurrentWindowsUser));
                   }
 
                   if (item.UserDomains != null)
                   {
                     if (!item.UserDomains.Any(ud => string.Equals(ud, item.Login, System.StringComparison.OrdinalIgnoreCase)))
                     {
-                      validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.ExistingTypeHasInvalidParent, FieldTypes.UserDomains, item.Login, EnumStrings.AuthenticationMode_CurrentWindowsUser));
+                      validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.AuthenticationDomains, item.Login, EnumStrings.AuthenticationMode_CurrentWindowsUser));
                     }
                   }
                   else
                   {
                     if (!new UserDomainsDb(dbConnection).GetListOfAll().Any(ud => string.Equals(ud, item.Login, System.StringComparison.OrdinalIgnoreCase)))
                     {
-                      validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.ExistingTypeHasInvalidParent, FieldTypes.UserDomains, item.Login, EnumStrings.AuthenticationMode_CurrentWindowsUser));
+                      validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.AuthenticationDomains, item.Login, EnumStrings.AuthenticationMode_CurrentWindowsUser));
                     }
                   }
 

@@ -52,7 +52,7 @@ namespace ToolControlDatabase.Validators
       }
       
       // Reported against FieldTypes.Badge; a null count gives a null value in the error.
-      error = new ValidationError(-1, ValidationErrorTypes.GenericFieldHasInvalidValue, FieldTypes.Badge, deviceServiceLockoutAttempts?.ToString(), $"{MIN_DEVICE_SERVICE_LOCKOUT_ATTEMPTS} - {MAX_DEVICE_SERVICE_LOCKOUT_ATTEMPTS}");
+      error = new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.Badge, deviceServiceLockoutAttempts?.ToString(), $"{MIN_DEVICE_SERVICE_LOCKOUT_ATTEMPTS} - {MAX_DEVICE_SERVICE_LOCKOUT_ATTEMPTS}");
       
       return false;
     }
@@ -67,7 +67,7 @@ namespace ToolControlDatabase.Validators
         return true;
       }
 
-      error = new ValidationError(-1, ValidationErrorTypes.GenericFieldHasInvalidValue, FieldTypes.BadgeAlternate, deviceServiceLockoutDuration?.ToString(), $"{MIN_DEVICE_SERVICE_LOCKOUT_DURATION_MINUTES} - {MAX_DEVICE_SERVICE_LOCKOUT_DURATION_MINUTES}");
+      error = new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.TemporaryBadge, deviceServiceLockoutDuration?.ToString(), $"{MIN_DEVICE_SERVICE_LOCKOUT_DURATION_MINUTES} - {MAX_DEVICE_SERVICE_LOCKOUT_DURATION_MINUTES}");
       
       return false;
     }

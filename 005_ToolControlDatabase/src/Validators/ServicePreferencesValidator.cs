@@ -52,13 +52,13 @@ namespace ToolControlDatabase.Validators
       // ServicePort is always range-checked, even when TCP is off or config files override it.
       if (!IsValidPortNumber(item.ServicePort))
       {
-        validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericFieldHasInvalidValue,
-          FieldTypes.ServicePortNumber, item.ServicePort.ToString()));
+        validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid,
+          FieldTypes.ServicePort, item.ServicePort.ToString()));
       }
       if (IsPortUsedMoreThanOnce(item.ServicePort, portsUsedByService))
       {
-        validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.ValueIsNotDistinct,
-          FieldTypes.ServicePortNumber, item.ServicePort.ToString()));
+        validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.NotUnique,
+          FieldTypes.ServicePort, item.ServicePort.ToString()));
       }
 
       if(!item.IsServiceModelOverriddenByConfigFiles)
@@ -66,20 +66,20 @@ namespace ToolControlDatabase.Validators
         // Unless overridden by config files, at least one of TCP or HTTPS must be enabled.
         if (!item.IsHttpsServiceEnabled && !item.IsTcpServiceEnabled)
         {
-          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericFieldHasInvalidValue, FieldTypes.ServicePortNumber, string.Empty, GUIStrings.CannotBeBlank));
+          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.ServicePort, string.Empty, GUIStrings.CannotBeBlank));
         }
 
         if (item.IsTcpServiceEnabled)
         {
           if (!IsValidPortNumber(item.ServiceStreamingPort))
           {
-            validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericFieldHasInvalidValue,
-              FieldTypes.ServiceStreamingPortNumber, item.ServiceStreamingPort.ToString()));
+            validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid,
+              FieldTypes.StreamingPort, item.ServiceStreamingPort.ToString()));
           }
           if (IsPortUsedMoreThanOnce(item.ServiceStreamingPort, portsUsedByService))
           {
-            validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.ValueIsNotDistinct,
-              FieldTypes.ServiceStreamingPortNumber, item.ServiceStreamingPort.ToString()));
+            validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.NotUnique,
+              FieldTypes.StreamingPort, item.ServiceStreamingPort.ToString()));
           }
         }
       
@@ -88,20 +88,20 @@ namespace ToolControlDatabase.Validators
           // Unknown covers empty or badly formed names; a DNS name, IPv4 or IPv6 address passes.
           if (Uri.CheckHostName(item.ServiceHttpsHostName) == UriHostNameType.Unknown)
           {
-            validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericFieldHasInvalidValue,
-              FieldTypes.ServiceHttpsHostname, item.ServiceHttpsHostName));
+            validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid,
+              FieldTypes.ServiceHttpsHostName, item.ServiceHttpsHostName));
           }
 
           if (!IsValidPortNumber(item.ServiceHttpsPort))
           {
-            validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericFieldHasInvalidValue,
-              FieldTypes.ServiceHttpsPortNumber, item.ServiceHttpsPort.ToString()));
+            validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid,
+              FieldTypes.ServiceHttpsPort, item.ServiceHttpsPort.ToString()));
           }
 
           if (IsPortUsedMoreThanOnce(item.ServiceHttpsPort, portsUsedByService))
           {
-            validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.ValueIsNotDistinct,
-              FieldTypes.ServiceHttpsPortNumber, item.ServiceHttpsPort.ToString()));
+            validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.NotUnique,
+              FieldTypes.ServiceHttpsPort, item.ServiceHttpsPort.ToString()));
           }
         }
       }
@@ -110,14 +110,14 @@ namespace ToolControlDatabase.Validators
       {
         if (!IsValidPortNumber(item.ApiHttpPort))
         {
-          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericFieldHasInvalidValue,
-            FieldTypes.ApiPortHttpNumber, item.ApiHttpPort.ToString()));
+          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid,
+            FieldTypes.ApiHttpPort, item.ApiHttpPort.ToString()));
         }
 
         if (IsPortUsedMoreThanOnce(item.ApiHttpPort, portsUsedByService))
         {
-          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.ValueIsNotDistinct,
-            FieldTypes.ApiPortHttpNumber, item.ApiHttpPort.ToString()));
+          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.NotUnique,
+            FieldTypes.ApiHttpPort, item.ApiHttpPort.ToString()));
         }
       }
 
@@ -125,14 +125,14 @@ namespace ToolControlDatabase.Validators
       {
         if (!IsValidPortNumber(item.ApiHttpsPort))
         {
-          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericFieldHasInvalidValue,
-            FieldTypes.HttpPortNumber, item.ApiHttpsPort.ToString(), "Legacy web service port"));
+          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid,
+            FieldTypes.ApiHttpsPort, item.ApiHttpsPort.ToString(), "Legacy web service port"));
         }
 
         if (IsPortUsedMoreThanOnce(item.ApiHttpsPort, portsUsedByService))
         {
-          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.ValueIsNotDistinct,
-            FieldTypes.HttpPortNumber, item.ApiHttpsPort.ToString(), "Legacy web service port"));
+          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.NotUnique,
+            FieldTypes.ApiHttpsPort, item.ApiHttpsPort.ToString(), "Legacy web service port"));
         }
       }
 
@@ -145,15 +145,15 @@ namespace ToolControlDatabase.Validators
       {
         if (string.IsNullOrWhiteSpace(item.FileServerPath))
         {
-          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericRequiredFieldIsBlank,
-            FieldTypes.ServicePath, item.FileServerPath));
+          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank,
+            FieldTypes.FileServerPath, item.FileServerPath));
         }
         else 
         {
           if (!IsValidPath(item.FileServerPath, out var pathException))
           {
-            validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericFieldHasInvalidValue,
-              FieldTypes.ServicePath, item.FileServerPath, pathException.Message));
+            validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid,
+              FieldTypes.FileServerPath, item.FileServerPath, pathException.Message));
           }
         }
       }
@@ -164,14 +164,14 @@ namespace ToolControlDatabase.Validators
       {
         if (string.IsNullOrWhiteSpace(item.DatabaseUser))
         {
-          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericRequiredFieldIsBlank,
-            FieldTypes.UserName));
+          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank,
+            FieldTypes.UserName, string.Empty));
         }
 
         if (string.IsNullOrWhiteSpace(item.DatabasePassword_V9_0_6_X))
         {
-          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericRequiredFieldIsBlank,
-            FieldTypes.Password));
+          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank,
+            FieldTypes.Password, string.Empty));
         }
       }
 
@@ -198,35 +198,35 @@ namespace ToolControlDatabase.Validators
 
       if (string.IsNullOrEmpty(item.DatabaseServer))
       {
-        validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericRequiredFieldIsBlank, FieldTypes.Server, item.DatabaseServer));
+        validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.DatabaseServer, item.DatabaseServer));
       }
 
       if (string.IsNullOrEmpty(item.DatabaseName))
       {
-        validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericRequiredFieldIsBlank, FieldTypes.DatabaseName, item.DatabaseName));
+        validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.DatabaseName, item.DatabaseName));
       }
       else if (item.DatabaseName.Length > 128)
       {
-        validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericFieldLengthExceedsMax, FieldTypes.DatabaseName, item.DatabaseName));
+        validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.ExceedsMaxLength, FieldTypes.DatabaseName, item.DatabaseName));
       }
       else if (!SqlServerIdentifierIsValid(item.DatabaseName))
       {
-        validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericFieldHasInvalidValue, FieldTypes.DatabaseName, item.DatabaseName));
+        validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.DatabaseName, item.DatabaseName));
       }
 
       if (!item.DatabaseUseWindowsAuthentication)
       {
         if (string.IsNullOrEmpty(item.DatabaseUser))
         {
-          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericRequiredFieldIsBlank, FieldTypes.UserName, item.DatabaseUser));
+          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.UserName, item.DatabaseUser));
         }
         else if (item.DatabaseUser.Length > 128)
         {
-          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericFieldLengthExceedsMax, FieldTypes.UserName, item.DatabaseUser));
+          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.ExceedsMaxLength, FieldTypes.UserName, item.DatabaseUser));
         }
         else if (!SqlServerIdentifierIsValid(item.DatabaseUser))
         {
-          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericFieldHasInvalidValue, FieldTypes.UserName, item.DatabaseUser));
+          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.UserName, item.DatabaseUser));
         }
       }
 

@@ -31,8 +31,8 @@ namespace ToolControlDatabase.Validators
       {
         if (item.HostPort < 1 || item.HostPort > 65535)
         {
-          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericFieldHasInvalidValue,
-            FieldTypes.PortNumber, item.HostPort.ToString()));
+          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid,
+            FieldTypes.HostPort, item.HostPort.ToString()));
         }
 
         // An invalid address is only noted here; blank takes priority, so an empty address gives a
@@ -48,32 +48,32 @@ namespace ToolControlDatabase.Validators
 
         if (string.IsNullOrWhiteSpace(item.FromAddress))
         {
-          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericRequiredFieldIsBlank,
-            FieldTypes.FromAddress, item.FromAddress));
+          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank,
+            FieldTypes.SmtpFromAddress, item.FromAddress));
         }
         else if (mailAddressIsInvalid)
         {
-          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericFieldHasInvalidValue,
-            FieldTypes.FromAddress, item.FromAddress));
+          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid,
+            FieldTypes.SmtpFromAddress, item.FromAddress));
         }
 
         if (string.IsNullOrWhiteSpace(item.HostName))
         {
-          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericRequiredFieldIsBlank,
-            FieldTypes.HostName, item.HostName));
+          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank,
+            FieldTypes.SmtpHost, item.HostName));
         }
 
         // With SSL on, a user name is needed, and a supplied new password must not be blank.
         if (item.UseSsl && string.IsNullOrWhiteSpace(item.UserName))
         {
-          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericRequiredFieldIsBlank,
+          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank,
             FieldTypes.UserName, item.UserName));
         }
 
         if (item.UseSsl && updatedPassword is not null && string.IsNullOrWhiteSpace(updatedPassword))
         {
-          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericRequiredFieldIsBlank,
-            FieldTypes.Password));
+          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank,
+            FieldTypes.Password, string.Empty));
         }
       }
       else
@@ -84,8 +84,8 @@ namespace ToolControlDatabase.Validators
             !string.IsNullOrWhiteSpace(item.FromName) || !string.IsNullOrWhiteSpace(item.HostName) ||
             !string.IsNullOrWhiteSpace(updatedPassword) || !string.IsNullOrWhiteSpace(item.UserName))
         {
-          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.GenericFieldHasInvalidValue,
-            FieldTypes.Unspecified, string.Empty, "Clear settings flag is set without clearing settings"));
+          validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid,
+            FieldTypes.GeneralMember, string.Empty, "Clear settings flag is set without clearing settings"));
         }
       }
 

@@ -30,7 +30,7 @@ namespace ToolControlDatabase.Validators
         return new ValidationError(itemId, TagCollisionTypes.Tracking, existingTag.TrackingID.Value, existingTag.Tag);
 
       // A tag row with no link at all is still a duplicate.
-      return new ValidationError(itemId, ValidationErrorTypes.ValueIsNotDistinct,
+      return new ValidationError(itemId, ValidationErrorTypes.NotUnique,
         FieldTypes.Tag, existingTag.Tag, "existing tag with no links");
     }
 	}

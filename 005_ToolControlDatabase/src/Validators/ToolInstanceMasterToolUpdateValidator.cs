@@ -33,27 +33,27 @@ namespace ToolControlDatabase.Validators
         if (newWcfMasterTool.Deactivated)
         {
           validationErrors.Add(new ValidationError(newWcfMasterTool.Id,
-            ValidationErrorTypes.GenericFieldHasInvalidValue,
-            FieldTypes.MasterTool, GUIStrings.Deactivated));
+            ValidationErrorTypes.Invalid,
+            FieldTypes.MasterToolId, GUIStrings.Deactivated));
         }
 
         if (existingWcfTool.Deactivated)
         {
           validationErrors.Add(new ValidationError(existingWcfTool.ID,
-            ValidationErrorTypes.GenericFieldHasInvalidValue,
-            FieldTypes.ToolBarcode, GUIStrings.Deactivated));
+            ValidationErrorTypes.Invalid,
+            FieldTypes.Tag, GUIStrings.Deactivated));
         }
 
         // Both the old and new issue behaviours must allow swapping; the message shows the move as
         // "old => new".
         if (!existingWcfMasterTool.IssueBehavior.ValidToSwapForToolInstance())
         {
-          validationErrors.Add(new ValidationError(existingWcfMasterTool.Id, ValidationErrorTypes.ConfigurationError, FieldTypes.IssueBehavior, string.Format("{0} => {1}", existingWcfMasterTool.IssueBehavior, newWcfMasterTool.IssueBehavior)));
+          validationErrors.Add(new ValidationError(existingWcfMasterTool.Id, ValidationErrorTypes.Invalid, FieldTypes.IssueBehavior, string.Format("{0} => {1}", existingWcfMasterTool.IssueBehavior, newWcfMasterTool.IssueBehavior)));
         }
 
         if (!newWcfMasterTool.IssueBehavior.ValidToSwapForToolInstance())
         {
-          validationErrors.Add(new ValidationError(newWcfMasterTool.Id, ValidationErrorTypes.ConfigurationError, FieldTypes.IssueBehavior, string.Format("{0} => {1}", existingWcfMasterTool.IssueBehavior, newWcfMasterTool.IssueBehavior)));
+          validationErrors.Add(new ValidationError(newWcfMasterTool.Id, ValidationErrorTypes.Invalid, FieldTypes.IssueBehavior, string.Format("{0} => {1}", existingWcfMasterTool.IssueBehavior, newWcfMasterTool.IssueBehavior)));
         }
 
         // A kit that still has child tools cannot become a non-kit, or the children would be left
@@ -63,14 +63,14 @@ namespace ToolControlDatabase.Validators
           var childToolCount = new WcfToolsParentChildGetter(dbConnection).FilterByParentId(existingWcfTool.ID).Count();
           if (childToolCount > 0)
           {
-            validationErrors.Add(new ValidationError(newWcfMasterTool.Id, ValidationErrorTypes.ConfigurationError, FieldTypes.IssueBehavior, newWcfMasterTool.IssueBehavior.ToString(), GUIStrings.ToolsInThisKit));
+            validationErrors.Add(new ValidationError(newWcfMasterTool.Id, ValidationErrorTypes.Invalid, FieldTypes.IssueBehavior, newWcfMasterTool.IssueBehavior.ToString(), GUIStrings.ToolsInThisKit));
           }
         }
       }
       else
       {
         // A missing target master tool gives only this error; no other checks run.
-        validationErrors.Add(new ValidationError(newMasterToolId, ValidationErrorTypes.ItemNotFound, FieldTypes.MasterTool, newMasterToolId.ToString()));
+        validationErrors.Add(new ValidationError(newMasterToolId, ValidationErrorTypes.NotFound, FieldTypes.MasterToolId, newMasterToolId.ToString()));
       }
 
       return validationErrors;

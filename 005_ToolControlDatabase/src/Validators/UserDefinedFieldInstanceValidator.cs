@@ -23,7 +23,7 @@ namespace ToolControlDatabase.Validators
         /// <param name="tableType"> Table type from which the user defined fields span. </param>
         /// <returns> Collection of validation errors.</returns>
         public static List<ValidationError> Validate(
-            object[] userDefinedFieldValues,
+            this object[] userDefinedFieldValues,
             int[] userDefinedFieldIndeces,
             int objectId,
             IUserDefinedFieldCacheProvider udfCache,
@@ -62,7 +62,7 @@ namespace ToolControlDatabase.Validators
                         {
                             errors.Add(new ValidationError(
                                 objectId,
-                                ValidationErrorTypes.InvalidObject,
+                                ValidationErrorTypes.Invalid,
                                 FieldTypes.UserDefinedFields,
                                 tableType.GetUserFacingObjectTypeName()));
                             return errors;
@@ -75,7 +75,7 @@ namespace ToolControlDatabase.Validators
                     // validation.
                     errors.Add(new ValidationError(
                         objectId,
-                        ValidationErrorTypes.InvalidObject,
+                        ValidationErrorTypes.Invalid,
                         FieldTypes.UserDefinedFields,
                         tableType.GetUserFacingObjectTypeName()));
                     return errors;
@@ -88,7 +88,7 @@ namespace ToolControlDatabase.Validators
             {
                 errors.Add(new ValidationError(
                     objectId,
-                    ValidationErrorTypes.StringTooLong,
+                    ValidationErrorTypes.ExceedsMaxLength,
                     FieldTypes.UserDefinedFields,
                     "Number of provided fields exceeds defined number"));
                 return errors;
@@ -102,7 +102,7 @@ namespace ToolControlDatabase.Validators
                 switch (wcfUserDefinedField.DataType)
                 {
                     // Null is accepted for every data type, meaning an unset field.
-                    case UserDefinedFieldDataTypes.String:
+                    case UserDefinedFieldDataTypes.Text:
                         if (value == null)
                         {
                             break;
@@ -120,7 +120,7 @@ namespace ToolControlDatabase.Validators
                             {
                                 errors.Add(new ValidationError(
                                     objectId,
-                                    ValidationErrorTypes.StringTooLong,
+                                    ValidationErrorTypes.ExceedsMaxLength,
                                     FieldTypes.UserDefinedFields,
                                     valueString,
                                     wcfUserDefinedField.NameText.ToString()));
@@ -130,7 +130,7 @@ namespace ToolControlDatabase.Validators
                         {
                             errors.Add(new ValidationError(
                                 objectId,
-                                ValidationErrorTypes.ValueOutOfRange,
+                                ValidationErrorTypes.Invalid,
                                 FieldTypes.UserDefinedFields,
                                 "Value is not string",
                                 wcfUserDefinedField.NameText.ToString()));
@@ -140,7 +140,7 @@ namespace ToolControlDatabase.Validators
 
                     // The value must be a boxed DateTime; a date given as a string is rejected
                     // rather than parsed.
-                    case UserDefinedFieldDataTypes.DateTime:
+                    case UserDefinedFieldDataTypes.Date:
                         if (value == null)
                         {
                             break;
@@ -158,7 +158,7 @@ namespace ToolControlDatabase.Validators
 
                             errors.Add(new ValidationError(
                                 objectId,
-                                ValidationErrorTypes.ValueOutOfRange,
+                                ValidationErrorTypes.Invalid,
                                 FieldTypes.UserDefinedFields,
                                 "Date out of range",
                                 wcfUserDefinedField.NameText.ToString()));
@@ -167,7 +167,7 @@ namespace ToolControlDatabase.Validators
                         {
                             errors.Add(new ValidationError(
                                 objectId,
-                                ValidationErrorTypes.ValueOutOfRange,
+                                ValidationErrorTypes.Invalid,
                                 FieldTypes.UserDefinedFields,
                                 "Value is not date",
                                 wcfUserDefinedField.NameText.ToString()));
@@ -185,7 +185,7 @@ namespace ToolControlDatabase.Validators
                         {
                             errors.Add(new ValidationError(
                                 objectId,
-                                ValidationErrorTypes.ValueOutOfRange,
+                                ValidationErrorTypes.Invalid,
                                 FieldTypes.UserDefinedFields,
                                 "Value is not true/false",
                                 wcfUserDefinedField.NameText.ToString()));
@@ -212,7 +212,7 @@ namespace ToolControlDatabase.Validators
 
                             errors.Add(new ValidationError(
                                 objectId,
-                                ValidationErrorTypes.ValueOutOfRange,
+                                ValidationErrorTypes.Invalid,
                                 FieldTypes.UserDefinedFields,
                                 "Integer out of range",
                                 wcfUserDefinedField.NameText.ToString()));
@@ -221,7 +221,7 @@ namespace ToolControlDatabase.Validators
                         {
                             errors.Add(new ValidationError(
                                 objectId,
-                                ValidationErrorTypes.ValueOutOfRange,
+                                ValidationErrorTypes.Invalid,
                                 FieldTypes.UserDefinedFields,
                                 "Value is not integer",
                                 wcfUserDefinedField.NameText.ToString()));
@@ -235,7 +235,7 @@ namespace ToolControlDatabase.Validators
                         {
                             errors.Add(new ValidationError(
                                 objectId,
-                                ValidationErrorTypes.ValueOutOfRange,
+                                ValidationErrorTypes.Invalid,
                                 FieldTypes.UserDefinedFields,
                                 "Value is not decimal",
                                 wcfUserDefinedField.NameText.ToString()));

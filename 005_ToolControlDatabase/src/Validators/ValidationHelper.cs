@@ -27,7 +27,7 @@ namespace ToolControlDatabase.Validators
             // passes and only values below it fail.
             if (Comparer<T>.Default.Compare(value, default(T)) < 0)
             {
-                errors.Add(new ValidationError(itemId, ValidationErrorTypes.NegativeValue, fType, value.ToString(), details));
+                errors.Add(new ValidationError(itemId, ValidationErrorTypes.CannotBeNegative, fType, value.ToString(), details));
             }
 
             return errors;

@@ -28,7 +28,7 @@ namespace ToolControlDatabase.Validators
             if (auditTypeUpdate.AuditType == null)
             {
                 // Id -1 is used because there is no audit type to take an id from.
-                errors.Add(new ValidationError(-1, ValidationErrorTypes.MissingRequired, FieldTypes.None, String.Empty, "AuditType"));
+                errors.Add(new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.GeneralMember, String.Empty, "AuditType"));
             }
             else
             {

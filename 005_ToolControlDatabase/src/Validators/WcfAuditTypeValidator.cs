@@ -30,7 +30,7 @@ namespace ToolControlDatabase.Validators
 
             if (string.IsNullOrWhiteSpace(item.Name))
             {
-                errors.Add(new ValidationError(item.Id, ValidationErrorTypes.MissingRequired, FieldTypes.AuditType, item.Name));
+                errors.Add(new ValidationError(item.Id, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.GeneralMember, item.Name));
             }
             else
             {
@@ -40,17 +40,17 @@ namespace ToolControlDatabase.Validators
 
                 if (existingWithName != null && existingWithName.Id != item.Id)
                 {
-                    errors.Add(new ValidationError(item.Id, FieldTypes.AuditType, existingWithName.Id, item.Name));
+                    errors.Add(new ValidationError(item.Id, FieldTypes.GeneralMember, existingWithName.Id, item.Name));
                 }
             }
 
             if (item.CustomText == null)
             {
-                errors.Add(new ValidationError(item.Id, ValidationErrorTypes.MissingRequired, FieldTypes.CustomText, string.Empty));
+                errors.Add(new ValidationError(item.Id, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.Name, string.Empty));
             }
             else
             {
-                errors.AddRange(item.CustomText.Validate(FieldTypes.CustomText, item.Id));
+                errors.AddRange(item.CustomText.Validate(FieldTypes.Name, item.Id));
             }
 
             // A tool type other than None requires a confirmation type other than None.
@@ -58,8 +58,8 @@ namespace ToolControlDatabase.Validators
             {
                 errors.Add(new ValidationError(
                     item.Id,
-                    ValidationErrorTypes.ValueOutOfRange,
-                    FieldTypes.None,
+                    ValidationErrorTypes.Invalid,
+                    FieldTypes.GeneralMember,
                     string.Empty,
                     "Must specify confirmation type with non-none tool type"));
             }

@@ -33,8 +33,8 @@ namespace ToolControlDatabase.Validators
                 {
                     validationErrors.Add(new ValidationError(
                         -1,
-                        ValidationErrorTypes.ValueOutOfRange,
-                        FieldTypes.None,
+                        ValidationErrorTypes.Invalid,
+                        FieldTypes.GeneralMember,
                         item.ConfigFileTimeStamp.ToString("MM/dd/yyyy hh:mm"),
                         "WcfBadgeScannerFormat.ConfigFileTimeStamp"));
                 }

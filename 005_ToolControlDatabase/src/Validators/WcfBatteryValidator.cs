@@ -30,7 +30,7 @@ namespace ToolControlDatabase.Validators
             {
                 validationErrors.Add(new ValidationError(
                     item.Slot,
-                    ValidationErrorTypes.ValueOutOfRange,
+                    ValidationErrorTypes.Invalid,
                     FieldTypes.SerialNumber,
                     item.SerialNumber));
             }
@@ -41,8 +41,8 @@ namespace ToolControlDatabase.Validators
             {
                 validationErrors.Add(new ValidationError(
                     item.Slot,
-                    ValidationErrorTypes.ValueOutOfRange,
-                    FieldTypes.BatteryManufacturingCalendarTime,
+                    ValidationErrorTypes.Invalid,
+                    FieldTypes.ManufacturingDate,
                     item.ManufacturingDate.ToShortDateString()));
             }
 
@@ -50,8 +50,8 @@ namespace ToolControlDatabase.Validators
             {
                 validationErrors.Add(new ValidationError(
                     item.Slot,
-                    ValidationErrorTypes.ValueOutOfRange,
-                    FieldTypes.BatteryLastUpdatedCalendarTime,
+                    ValidationErrorTypes.Invalid,
+                    FieldTypes.LastUpdated,
                     item.LastUpdatedTime.ToLongTimeString()));
             }
 
@@ -60,8 +60,8 @@ namespace ToolControlDatabase.Validators
                             {
                                 validationErrors.Add(new ValidationError(
                                     item.Slot,
-                                    ValidationErrorTypes.ValueOutOfRange,
-                                    FieldTypes.BatterySlot,
+                                    ValidationErrorTypes.Invalid,
+                                    FieldTypes.Slot,
                                     item.Slot.ToString()));
                             }
 

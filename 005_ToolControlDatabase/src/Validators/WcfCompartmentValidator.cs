@@ -30,8 +30,8 @@ namespace ToolControlDatabase.Validators
                 {
                     errors.Add(new ValidationError(
                         compartment.ID,
-                        ValidationErrorTypes.ValueOutOfRange,
-                        FieldTypes.Tool,
+                        ValidationErrorTypes.Invalid,
+                        FieldTypes.ToolId,
                         compartment.ToolID.Value.ToString(),
                         $"Compartment type {compartment.Type} cannot be associated with tool"));
                 }
@@ -43,7 +43,7 @@ namespace ToolControlDatabase.Validators
                 {
                     errors.Add(new ValidationError(
                         compartment.ID,
-                        ValidationErrorTypes.ValueOutOfRange,
+                        ValidationErrorTypes.Invalid,
                         FieldTypes.CompartmentNumber,
                         compartment.CompartmentNumber.ToString(),
                         "Valid compartment numbers include 1 to 127"));

@@ -62,7 +62,7 @@ namespace ToolControlDatabase.Validators
                 // The root location's configuration cannot be deleted.
                 if (item.LocationId == EventLog.ROOT_LOCATION_ID)
                 {
-                    errors.Add(new ValidationError(item.LocationId, ValidationErrorTypes.Prohibited, FieldTypes.LocationGroup, "Top Level"));
+                    errors.Add(new ValidationError(item.LocationId, ValidationErrorTypes.ChangeProhibited, FieldTypes.LocationId, "Top Level"));
                 }
 
                 return errors;
@@ -72,17 +72,17 @@ namespace ToolControlDatabase.Validators
             // example (AudioAlertLevel)99.
             if (!Enum.IsDefined(typeof(AudioAlertLevel), item.AudioAlertLevel))
             {
-                errors.Add(new ValidationError(item.LocationId, ValidationErrorTypes.ValueOutOfRange, FieldTypes.None, item.AudioAlertLevel.ToString(), "AudioAlertLevel"));
+                errors.Add(new ValidationError(item.LocationId, ValidationErrorTypes.Invalid, FieldTypes.GeneralMember, item.AudioAlertLevel.ToString(), "AudioAlertLevel"));
             }
 
             if (!Enum.IsDefined(typeof(Languages), item.Language))
             {
-                errors.Add(new ValidationError(item.LocationId, ValidationErrorTypes.ValueOutOfRange, FieldTypes.None, item.Language.ToString(), GUIStrings.Language));
+                errors.Add(new ValidationError(item.LocationId, ValidationErrorTypes.Invalid, FieldTypes.GeneralMember, item.Language.ToString(), GUIStrings.Language));
             }
 
             if (!Enum.IsDefined(typeof(IssuedToolLockOutMode), item.IssuedToolLockOut))
             {
-                errors.Add(new ValidationError(item.LocationId, ValidationErrorTypes.ValueOutOfRange, FieldTypes.None, item.IssuedToolLockOut.ToString(), GUIStrings.IssuedToolLockOut));
+                errors.Add(new ValidationError(item.LocationId, ValidationErrorTypes.Invalid, FieldTypes.GeneralMember, item.IssuedToolLockOut.ToString(), GUIStrings.IssuedToolLockOut));
             }
 
             // One out variable is reused; each check overwrites it and it is added only when that
@@ -131,7 +131,7 @@ namespace ToolControlDatabase.Validators
             {
                 error = new ValidationError(
                     locationId,
-                    ValidationErrorTypes.ValueOutOfRange,
+                    ValidationErrorTypes.Invalid,
                     FieldTypes.ArchiveImageQuality,
                     archiveImageQuality.ToString(),
                     $"{MIN_ARCHIVE_IMAGE_JPEG_QUALITY} - {MAX_ARCHIVE_IMAGE_JPEG_QUALITY}");
@@ -146,25 +146,25 @@ namespace ToolControlDatabase.Validators
         public static bool ValidateInactivityTimeout(int inactivityTimeoutSeconds, int locationId, out ValidationError error)
         {
             return ValidateTimeout(inactivityTimeoutSeconds, locationId, MIN_INACTIVITY_TIMEOUT_SECONDS,
-                MAX_INACTIVITY_TIMEOUT_SECONDS, FieldTypes.InactivityTimeoutSeconds, out error);
+                MAX_INACTIVITY_TIMEOUT_SECONDS, FieldTypes.InactivityTimeout, out error);
         }
 
         public static bool ValidateDrawerOpenTimeout(int drawerOpenTimeoutSeconds, int locationId, out ValidationError error)
         {
             return ValidateTimeout(drawerOpenTimeoutSeconds, locationId, MIN_DRAWER_OPEN_TIMEOUT_SECONDS,
-                MAX_DRAWER_OPEN_TIMEOUT_SECONDS, FieldTypes.DrawerOpenTimeoutSeconds, out error);
+                MAX_DRAWER_OPEN_TIMEOUT_SECONDS, FieldTypes.DrawerOpenTimeout, out error);
         }
 
         public static bool ValidateCribSessionTimeout(int cribSessionTimeoutSeconds, int locationId, out ValidationError error)
         {
             return ValidateTimeout(cribSessionTimeoutSeconds, locationId, MIN_CRIB_SESSION_TIMEOUT_SECONDS,
-                MAX_CRIB_SESSION_TIMEOUT_SECONDS, FieldTypes.CribSessionTimeoutSeconds, out error);
+                MAX_CRIB_SESSION_TIMEOUT_SECONDS, FieldTypes.CribSessionTimeout, out error);
         }
 
         public static bool ValidateAdminSessionTimeout(int adminSessionTimeoutSeconds, int locationId, out ValidationError error)
         {
             return ValidateTimeout(adminSessionTimeoutSeconds, locationId, MIN_ADMIN_SESSION_TIMEOUT_SECONDS,
-                MAX_ADMIN_SESSION_TIMEOUT_SECONDS, FieldTypes.AdminSessionTimeoutSeconds, out error);
+                MAX_ADMIN_SESSION_TIMEOUT_SECONDS, FieldTypes.AdminSessionTimeout, out error);
         }
 
         /// <summary>
@@ -179,7 +179,7 @@ namespace ToolControlDatabase.Validators
         public static bool ValidatePortalSessionTimeout(int portalSessionTimeoutSeconds, int locationId, out ValidationError error)
         {
             return ValidateTimeout(portalSessionTimeoutSeconds, locationId, MIN_PORTAL_SESSION_TIMEOUT_SECONDS,
-                MAX_PORTAL_SESSION_TIMEOUT_SECONDS, FieldTypes.PortalSessionTimeoutSeconds, out error);
+                MAX_PORTAL_SESSION_TIMEOUT_SECONDS, FieldTypes.PortalSessionTimeout, out error);
         }
 
         private static bool ValidateTimeout(
@@ -198,7 +198,7 @@ namespace ToolControlDatabase.Validators
                 {
                     error = new ValidationError(
                         locationId,
-                        ValidationErrorTypes.ValueOutOfRange,
+                        ValidationErrorTypes.Invalid,
                         field,
                         timeoutSeconds.ToString(),
                         $"{minValue} - {maxValue}");

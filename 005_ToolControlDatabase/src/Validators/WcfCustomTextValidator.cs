@@ -38,7 +38,7 @@ namespace ToolControlDatabase.Validators
                 string.IsNullOrWhiteSpace(item.pt) ||
                 string.IsNullOrWhiteSpace(item.zh))
             {
-                validationErrors.Add(new ValidationError(itemId, ValidationErrorTypes.MissingRequired, field, String.Empty));
+                validationErrors.Add(new ValidationError(itemId, ValidationErrorTypes.FieldCannotBeBlank, field, String.Empty));
             }
 
             // Text that is not localized must be identical in all languages, so only de is checked
@@ -56,14 +56,14 @@ namespace ToolControlDatabase.Validators
                 item.de != item.pt ||
                 item.de != item.zh)
                 {
-                    validationErrors.Add(new ValidationError(itemId, ValidationErrorTypes.NotLocalized, field, String.Empty));
+                    validationErrors.Add(new ValidationError(itemId, ValidationErrorTypes.CustomTextNotIdentical, field, String.Empty));
                 }
 
                 // A null de, which already failed the required check, throws here; the same
                 // applies to the language lengths in the localized branch.
                 if (item.de.Length > maximumTextLength)
                 {
-                    validationErrors.Add(new ValidationError(itemId, ValidationErrorTypes.StringTooLong, field, null, $"({maximumTextLength})"));
+                    validationErrors.Add(new ValidationError(itemId, ValidationErrorTypes.ExceedsMaxLength, field, null, $"({maximumTextLength})"));
                 }
             }
             else if (item.en.Length > maximumTextLength
@@ -76,7 +76,7 @@ namespace ToolControlDatabase.Validators
                 || item.ko.Length > maximumTextLength
                 || item.zh.Length > maximumTextLength)
             {
-                validationErrors.Add(new ValidationError(itemId, ValidationErrorTypes.StringTooLong, field, null, $"({maximumTextLength})"));
+                validationErrors.Add(new ValidationError(itemId, ValidationErrorTypes.ExceedsMaxLength, field, null, $"({maximumTextLength})"));
             }
 
             return validationErrors;

@@ -28,19 +28,19 @@ namespace ToolControlDatabase.Validators
             var validationErrors = new List<ValidationError>();
             if (update.Customization == null)
             {
-                validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.MissingRequired, FieldTypes.None, String.Empty, "WcfCustomization"));
+                validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.GeneralMember, String.Empty, "WcfCustomization"));
             }
             else
             {
                 // A whitespace-only name counts as missing.
                 if ((update.Customization.Name == null) || (update.Customization.Name.Trim() == string.Empty))
                 {
-                    validationErrors.Add(new ValidationError(update.Customization.ID, ValidationErrorTypes.MissingRequired, FieldTypes.AuditType, String.Empty));
+                    validationErrors.Add(new ValidationError(update.Customization.ID, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.GeneralMember, String.Empty));
                 }
 
                 if ((update.Customization.SerializedData == null) || (update.Customization.SerializedData.Trim() == string.Empty))
                 {
-                    validationErrors.Add(new ValidationError(update.Customization.ID, ValidationErrorTypes.MissingRequired, FieldTypes.None, String.Empty, "SerializedData"));
+                    validationErrors.Add(new ValidationError(update.Customization.ID, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.GeneralMember, String.Empty, "SerializedData"));
                 }
 
                 // A customization may target an employee or a location by default, but not both.
@@ -48,7 +48,7 @@ namespace ToolControlDatabase.Validators
                 {
                     if (update.LocationId != null)
                     {
-                        validationErrors.Add(new ValidationError(update.Customization.ID, ValidationErrorTypes.Prohibited, FieldTypes.None, GUIStrings.Invalid, "multiple default targets"));
+                        validationErrors.Add(new ValidationError(update.Customization.ID, ValidationErrorTypes.ChangeProhibited, FieldTypes.GeneralMember, GUIStrings.Invalid, "multiple default targets"));
                     }
                 }
 
@@ -56,12 +56,12 @@ namespace ToolControlDatabase.Validators
                 // rejected here, even an empty one.
                 if (update.EmployeeIds != null)
                 {
-                    validationErrors.Add(new ValidationError(update.Customization.ID, ValidationErrorTypes.Prohibited, FieldTypes.None, GUIStrings.Invalid, "device only field (employeeIds)"));
+                    validationErrors.Add(new ValidationError(update.Customization.ID, ValidationErrorTypes.ChangeProhibited, FieldTypes.GeneralMember, GUIStrings.Invalid, "device only field (employeeIds)"));
                 }
 
                 if (update.LocationIds != null)
                 {
-                    validationErrors.Add(new ValidationError(update.Customization.ID, ValidationErrorTypes.Prohibited, FieldTypes.None, GUIStrings.Invalid, "device only field (locationIds)"));
+                    validationErrors.Add(new ValidationError(update.Customization.ID, ValidationErrorTypes.ChangeProhibited, FieldTypes.GeneralMember, GUIStrings.Invalid, "device only field (locationIds)"));
                 }
 
                 // A customization's type can only be changed on a service database; this check
@@ -74,8 +74,8 @@ namespace ToolControlDatabase.Validators
                     {
                         validationErrors.Add(new ValidationError(
                             update.Customization.ID,
-                            ValidationErrorTypes.Prohibited,
-                            FieldTypes.None,
+                            ValidationErrorTypes.ChangeProhibited,
+                            FieldTypes.GeneralMember,
                             GUIStrings.ChangeProhibited, "CustomizationType"));
 
                     }

@@ -23,15 +23,15 @@ namespace ToolControlDatabase.Validators
             update.CleanUpStringProperties();
             var validationErrors = new List<ValidationError>();
 
-            // Part number errors are reported under FieldTypes.ToolName.
+            // Part number errors are reported under FieldTypes.Name.
             if (string.IsNullOrWhiteSpace(update.PartNumber))
             {
-                validationErrors.Add(new ValidationError(update.Id, ValidationErrorTypes.MissingRequired, FieldTypes.ToolName, update.PartNumber));
+                validationErrors.Add(new ValidationError(update.Id, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.Name, update.PartNumber));
             }
 
             if (string.IsNullOrWhiteSpace(update.Description))
             {
-                validationErrors.Add(new ValidationError(update.Id, ValidationErrorTypes.MissingRequired, FieldTypes.ToolDescription, update.Description));
+                validationErrors.Add(new ValidationError(update.Id, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.Description, update.Description));
             }
 
             return validationErrors;

@@ -29,7 +29,7 @@ namespace ToolControlDatabase.Validators
             if (item.Device == null)
             {
                 // Id -1 is used because a missing device has no id to report.
-                validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.MissingRequired, FieldTypes.None, String.Empty, "Device"));
+                validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.GeneralMember, String.Empty, "Device"));
             }
             else
             {

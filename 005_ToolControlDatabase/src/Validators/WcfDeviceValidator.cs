@@ -1,3 +1,4 @@
+using Common;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;
@@ -36,7 +37,7 @@ namespace ToolControlDatabase.Validators
             // the error is keyed by the inventory location id rather than a device id.
             if (string.IsNullOrWhiteSpace(item.SerialNumber))
             {
-                errs.Add(new ValidationError(item.InventoryLocationId, ValidationErrorTypes.NonNullableFieldNull, FieldTypes.SerialNumber, string.Empty));
+                errs.Add(new ValidationError(item.InventoryLocationId, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.SerialNumber, string.Empty));
             }
             return errs;
         }

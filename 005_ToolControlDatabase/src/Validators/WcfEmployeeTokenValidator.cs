@@ -30,15 +30,15 @@ namespace ToolControlDatabase.Validators
             if (!existingTokens.Any(t => t.EmployeeId == empToken.EmployeeId) &&
                 LicensingHelper.GetCurrent(false).NumberOfApiUsers <= existingTokens.Count)
             {
-                errors.Add(new ValidationError(empToken.EmployeeId, ValidationErrorTypes.ApiUserCountExceeded,
-                    FieldTypes.None, empToken.EmployeeId.ToString()));
+                errors.Add(new ValidationError(empToken.EmployeeId, ValidationErrorTypes.ItemLimitExceeded,
+                    FieldTypes.GeneralMember, empToken.EmployeeId.ToString()));
                 // Returns at once so a refused token does not also report its date errors.
                 return errors;
             }
 
             // An expiry before the start date is an error; equal dates pass.
             if (empToken.Expires < empToken.NotBefore)
-                errors.Add(new ValidationError(empToken.EmployeeId, ValidationErrorTypes.InvalidInput,
+                errors.Add(new ValidationError(empToken.EmployeeId, ValidationErrorTypes.Invalid,
                     FieldTypes.Expires, empToken.Expires.ToString(), GUIStrings.ValidTo + " < " + GUIStrings.ValidFrom));
 
             // All three dates are checked for negative values even when the ordering check already

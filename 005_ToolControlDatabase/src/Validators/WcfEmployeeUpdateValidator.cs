@@ -33,7 +33,7 @@ namespace ToolControlDatabase.Validators
             // the id.
             if (update.Employee == null)
             {
-                errors.Add(new ValidationError(-1, ValidationErrorTypes.NonNullableFieldNull, FieldTypes.None, string.Empty, nameof(update.Employee)));
+                errors.Add(new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.GeneralMember, string.Empty, nameof(update.Employee)));
                 return errors;
             }
             else
@@ -75,7 +75,7 @@ namespace ToolControlDatabase.Validators
                     }
 
                     if (otherReason != null)
-                        errors.Add(new ValidationError(update.Employee.Id, ValidationErrorTypes.ActionMayClearAllAdmins, FieldTypes.None, string.Empty, $"{otherReason} ({GUIStrings.MustHaveEmployeeWithEditProfilesPermission})"));
+                        errors.Add(new ValidationError(update.Employee.Id, ValidationErrorTypes.ChangeProhibited, FieldTypes.GeneralMember, string.Empty, $"{otherReason} ({GUIStrings.MustHaveEmployeeWithEditProfilesPermission})"));
                 }
             }
 
@@ -83,7 +83,7 @@ namespace ToolControlDatabase.Validators
             // when other admins exist.
             if (update.Employee.Deactivated && logInfo.EmployeeId == update.Employee.Id)
             {
-                errors.Add(new ValidationError(update.Employee.Id, ValidationErrorTypes.ActionMayClearAllAdmins, FieldTypes.None,
+                errors.Add(new ValidationError(update.Employee.Id, ValidationErrorTypes.ChangeProhibited, FieldTypes.GeneralMember,
                     string.Empty, $"{GUIStrings.DeactivationProhibited}: {GUIStrings.EmployeeCantDeactivateHimself}"));
             }
 
@@ -108,7 +108,7 @@ namespace ToolControlDatabase.Validators
             {
                 if (!perm[(int)Permissions.EmployeeAddRemove])
                 {
-                    errors.Add(new ValidationError(update.Employee.Id, ValidationErrorTypes.PermissionProhibitsAction, FieldTypes.None, string.Empty, GUIStrings.Profile + " - "
+                    errors.Add(new ValidationError(update.Employee.Id, ValidationErrorTypes.UserNotAuthorized, FieldTypes.GeneralMember, string.Empty, GUIStrings.Profile + " - "
                         + GUIStrings.ChangeProhibited + ": EmployeeAddRemove permission"));
                     Log.Write($"Employee didn't have permission for add/removal of employees.");
                 }
@@ -117,13 +117,13 @@ namespace ToolControlDatabase.Validators
             {
                 if (originalEmployee.Badge != update.Employee.Badge && !perm[(int)Permissions.BadgeEdit])
                 {
-                    errors.Add(new ValidationError(update.Employee.Id, ValidationErrorTypes.PermissionProhibitsAction, FieldTypes.None, string.Empty, GUIStrings.Profile + " - "
+                    errors.Add(new ValidationError(update.Employee.Id, ValidationErrorTypes.UserNotAuthorized, FieldTypes.GeneralMember, string.Empty, GUIStrings.Profile + " - "
                         + GUIStrings.ChangeProhibited + ": BadgeEdit permission"));
                     Log.Write($"Employee didn't have permission for changing badge.");
                 }
                 if (originalEmployee.UserName != update.Employee.UserName && !perm[(int)Permissions.AdminAccessEdit])
                 {
-                    errors.Add(new ValidationError(update.Employee.Id, ValidationErrorTypes.PermissionProhibitsAction, FieldTypes.None, string.Empty, GUIStrings.Profile + " - "
+                    errors.Add(new ValidationError(update.Employee.Id, ValidationErrorTypes.UserNotAuthorized, FieldTypes.GeneralMember, string.Empty, GUIStrings.Profile + " - "
                         + GUIStrings.ChangeProhibited + ": AdminAccessEdit permission"));
                     Log.Write($"Employee didn't have permission for changing admin user name.");
                 }
@@ -133,7 +133,7 @@ namespace ToolControlDatabase.Validators
                 {
                     if (!perm[(int)Permissions.EmployeeInfoEdit])
                     {
-                        errors.Add(new ValidationError(update.Employee.Id, ValidationErrorTypes.PermissionProhibitsAction, FieldTypes.None, string.Empty, GUIStrings.Profile + " - "
+                        errors.Add(new ValidationError(update.Employee.Id, ValidationErrorTypes.UserNotAuthorized, FieldTypes.GeneralMember, string.Empty, GUIStrings.Profile + " - "
                             + GUIStrings.ChangeProhibited + ": EmployeeInfoEdit permission"));
                         Log.Write($"Employee didn't have permission edit personal info of employees.");
                     }
@@ -142,7 +142,7 @@ namespace ToolControlDatabase.Validators
                 {
                     if (!perm[(int)Permissions.ContactInfoEdit])
                     {
-                        errors.Add(new ValidationError(update.Employee.Id, ValidationErrorTypes.PermissionProhibitsAction, FieldTypes.None, string.Empty, GUIStrings.Profile + " - "
+                        errors.Add(new ValidationError(update.Employee.Id, ValidationErrorTypes.UserNotAuthorized, FieldTypes.GeneralMember, string.Empty, GUIStrings.Profile + " - "
                             + GUIStrings.ChangeProhibited + ": ContactInfoEdit permission"));
                         Log.Write($"Employee didn't have permission to edit contact info of employees.");
                     }
@@ -151,7 +151,7 @@ namespace ToolControlDatabase.Validators
                 // permissions were read at the new home location.
                 if (originalEmployee.HomeLocationId != update.Employee.HomeLocationId && !perm[(int)Permissions.EmployeeAddRemove])
                 {
-                    errors.Add(new ValidationError(update.Employee.Id, ValidationErrorTypes.PermissionProhibitsAction, FieldTypes.None, string.Empty, GUIStrings.Profile + " - "
+                    errors.Add(new ValidationError(update.Employee.Id, ValidationErrorTypes.UserNotAuthorized, FieldTypes.GeneralMember, string.Empty, GUIStrings.Profile + " - "
                         + GUIStrings.ChangeProhibited + ": EmployeeAddRemove permission for home location"));
                     Log.Write($"Employee didn't have permission to edit home location of employees.");
                 }
@@ -175,7 +175,7 @@ namespace ToolControlDatabase.Validators
                     // employee's.
                     if (!locTreeDb.PermissionCheck(logInfo.EmployeeId, groupData.HomeLocationId, Permissions.GroupMemberChange))
                     {
-                        errors.Add(new ValidationError(update.Employee.Id, ValidationErrorTypes.PermissionProhibitsAction, FieldTypes.None, string.Empty,
+                        errors.Add(new ValidationError(update.Employee.Id, ValidationErrorTypes.UserNotAuthorized, FieldTypes.GeneralMember, string.Empty,
                             $"{GUIStrings.Group} - {GUIStrings.ChangeProhibited}: GroupMemberChange permission group id = {groupId}"));
                         Log.Write($"Employee didn't have permission to modify group membership, group id = {groupId}.");
                     }
@@ -196,13 +196,13 @@ namespace ToolControlDatabase.Validators
                     // errors.
                     if (!locTreeDb.PermissionCheck(logInfo.EmployeeId, locProfile.TargetID, Permissions.LocationInfoView))
                     {
-                        errors.Add(new ValidationError(update.Employee.Id, ValidationErrorTypes.PermissionProhibitsAction, FieldTypes.LocationID, locProfile.ProfileID.ToString(),
+                        errors.Add(new ValidationError(update.Employee.Id, ValidationErrorTypes.UserNotAuthorized, FieldTypes.LocationId, locProfile.ProfileID.ToString(),
                             $"{GUIStrings.Profile} - {GUIStrings.ChangeProhibited}: LocationInfoView permission, location id = {locProfile.TargetID}"));
                         Log.Write($"Employee didn't have permission to view profiles at that location. location id = {locProfile.TargetID}");
                     }
                     if (!profilesGrantingDb.GetProfilesGrantableByEmployeeAtLocation(logInfo.EmployeeId, locProfile.TargetID).Exists(x => x.Id == locProfile.ProfileID))
                     {
-                        errors.Add(new ValidationError(update.Employee.Id, ValidationErrorTypes.PermissionProhibitsAction, FieldTypes.LocationID, locProfile.ProfileID.ToString(),
+                        errors.Add(new ValidationError(update.Employee.Id, ValidationErrorTypes.UserNotAuthorized, FieldTypes.LocationId, locProfile.ProfileID.ToString(),
                             $"{GUIStrings.Profile} - {GUIStrings.ChangeProhibited}: no permission to grant profile type at location id = {locProfile.TargetID}"));
                         Log.Write($"Employee didn't have permission to grant the desired profile type at that location. location id = {locProfile.TargetID}");
                     }

@@ -39,7 +39,7 @@ namespace ToolControlDatabase.Validators
             item.DisplayNameRefresh();
             if (string.IsNullOrWhiteSpace(item.DisplayName))
             {
-                errors.Add(new ValidationError(item.Id, ValidationErrorTypes.NonNullableFieldNull, FieldTypes.DisplayName, item.DisplayName));
+                errors.Add(new ValidationError(item.Id, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.Name, item.DisplayName));
             }
 
             if (item.CustomerId != null)
@@ -75,7 +75,7 @@ namespace ToolControlDatabase.Validators
             {
                 if (string.IsNullOrWhiteSpace(item.TemporaryBadge.Badge))
                 {
-                    errors.Add(new ValidationError(item.Id, ValidationErrorTypes.NonNullableFieldNull, FieldTypes.TemporaryBadge, item.TemporaryBadge.Badge));
+                    errors.Add(new ValidationError(item.Id, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.TemporaryBadge, item.TemporaryBadge.Badge));
                 }
                 else
                 {
@@ -86,7 +86,7 @@ namespace ToolControlDatabase.Validators
                         item.TemporaryBadge.Badge = item.TemporaryBadge.Badge.Trim();
                         if (item.TemporaryBadge.Badge == item.Badge)
                         {
-                            errors.Add(new ValidationError(item.Id, ValidationErrorTypes.Duplicate, FieldTypes.TemporaryBadge, item.TemporaryBadge.Badge));
+                            errors.Add(new ValidationError(item.Id, ValidationErrorTypes.NotUnique, FieldTypes.TemporaryBadge, item.TemporaryBadge.Badge));
                         }
                     }
                     // Also runs when the badge equals the main badge, and the database lookup may
@@ -113,12 +113,12 @@ namespace ToolControlDatabase.Validators
                     Match matchCP = regexCP.Match(item.CellPhone);
                     if (!matchCP.Success)
                     {
-                        errors.Add(new ValidationError(item.Id, ValidationErrorTypes.InvalidInput, FieldTypes.CellPhoneNumber, item.CellPhone));
+                        errors.Add(new ValidationError(item.Id, ValidationErrorTypes.Invalid, FieldTypes.CellPhone, item.CellPhone));
                     }
                     // A phone number without a carrier is an error; 0 is treated like no carrier.
                     if (item.Carrier == null || item.Carrier == 0)
                     {
-                        errors.Add(new ValidationError(item.Id, ValidationErrorTypes.NonNullableFieldNull, FieldTypes.CarrierID, item.Carrier.ToString()));
+                        errors.Add(new ValidationError(item.Id, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.Carrier, item.Carrier.ToString()));
                     }
                 }
             }
@@ -126,19 +126,19 @@ namespace ToolControlDatabase.Validators
             // The reverse rule: a carrier without a phone number is an error.
             if (item.Carrier != null && item.Carrier != 0 && string.IsNullOrEmpty(item.CellPhone))
             {
-                errors.Add(new ValidationError(item.Id, ValidationErrorTypes.NonNullableFieldNull, FieldTypes.CellPhoneNumber, item.CellPhone));
+                errors.Add(new ValidationError(item.Id, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.CellPhone, item.CellPhone));
             }
 
             if (!string.IsNullOrEmpty(item.Email) && !IsValidEmail(item.Email))
             {
-                errors.Add(new ValidationError(item.Id, ValidationErrorTypes.InvalidInput, FieldTypes.Email, item.Email));
+                errors.Add(new ValidationError(item.Id, ValidationErrorTypes.Invalid, FieldTypes.Email, item.Email));
             }
 
             var locGetter = new WcfLocationGetter(dbConnection);
             var loc = locGetter.GetByPrimaryKey(item.HomeLocationId);
             if (loc == null || loc.Deactivated || !loc.LocationType.IsValidGeneralHomeLocation())
             {
-                errors.Add(new ValidationError(item.Id, ValidationErrorTypes.InvalidInput, FieldTypes.HomeLocation, loc?.DisplayName));
+                errors.Add(new ValidationError(item.Id, ValidationErrorTypes.Invalid, FieldTypes.HomeLocation, loc?.DisplayName));
             }
 
             return errors;
@@ -176,14 +176,14 @@ namespace ToolControlDatabase.Validators
             {
                 if (string.IsNullOrWhiteSpace(badge))
                 {
-                    error = new ValidationError(employeeId, ValidationErrorTypes.NonNullableFieldNull, FieldTypes.Badge, badge);
+                    error = new ValidationError(employeeId, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.Badge, badge);
                     return false;
                 }
 
                 // Checked before the database lookup so too-long values never reach the query.
                 if (badge.Length > MAX_BADGE_LENGTH)
                 {
-                    error = new ValidationError(employeeId, ValidationErrorTypes.StringIsTooLong, FieldTypes.Badge, badge, MAX_BADGE_LENGTH.ToString());
+                    error = new ValidationError(employeeId, ValidationErrorTypes.ExceedsMaxLength, FieldTypes.Badge, badge, MAX_BADGE_LENGTH.ToString());
                     return false;
                 }
 
@@ -206,13 +206,13 @@ namespace ToolControlDatabase.Validators
             {
                 if (string.IsNullOrWhiteSpace(userName))
                 {
-                    error = new ValidationError(employeeId, ValidationErrorTypes.NonNullableFieldNull, FieldTypes.UserName, userName);
+                    error = new ValidationError(employeeId, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.UserName, userName);
                     return false;
                 }
 
                 if (userName.Length > EMPLOYEE_USERNAME_MAX_LENGTH)
                 {
-                    error = new ValidationError(employeeId, ValidationErrorTypes.StringIsTooLong, FieldTypes.UserName, userName, EMPLOYEE_USERNAME_MAX_LENGTH.ToString());
+                    error = new ValidationError(employeeId, ValidationErrorTypes.ExceedsMaxLength, FieldTypes.UserName, userName, EMPLOYEE_USERNAME_MAX_LENGTH.ToString());
                     return false;
                 }
 

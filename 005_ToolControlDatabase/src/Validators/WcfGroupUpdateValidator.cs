@@ -27,7 +27,7 @@ namespace ToolControlDatabase.Validators
 
             // A missing group is reported with -1 as the id, as no group id is available.
             if (groupUpdate.Group == null)
-                errors.Add(new ValidationError(-1, ValidationErrorTypes.NonNullableFieldNull, FieldTypes.None, string.Empty, nameof(groupUpdate.Group)));
+                errors.Add(new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.GeneralMember, string.Empty, nameof(groupUpdate.Group)));
             else
                 errors.AddRange(WcfGroupValidator.Validate(groupUpdate.Group, dbConnection, isServiceDb));
 

@@ -22,7 +22,7 @@ namespace ToolControlDatabase.Validators
 
             if (string.IsNullOrWhiteSpace(item.Name))
             {
-                errors.Add(new ValidationError(item.Id, ValidationErrorTypes.Required, FieldTypes.Name, item.Name));
+                errors.Add(new ValidationError(item.Id, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.Name, item.Name));
             }
             else
             {
@@ -39,7 +39,7 @@ namespace ToolControlDatabase.Validators
             // null when no location was found.
             if (homeLocation == null || homeLocation.Deactivated || !homeLocation.LocationType.IsValidGeneralHomeLocation())
             {
-                errors.Add(new ValidationError(item.Id, ValidationErrorTypes.InvalidValue, FieldTypes.HomeLocationId, homeLocation?.DisplayName));
+                errors.Add(new ValidationError(item.Id, ValidationErrorTypes.Invalid, FieldTypes.HomeLocation, homeLocation?.DisplayName));
             }
 
             return errors;

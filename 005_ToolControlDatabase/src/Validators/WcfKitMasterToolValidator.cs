@@ -48,8 +48,8 @@ namespace ToolControlDatabase.Validators
                         // child and no location also count as duplicates.
                         if (mtGenericGroup.Count() > 1)
                         {
-                            errors.Add(new ValidationError(parentId, ValidationErrorTypes.DuplicationError,
-                                FieldTypes.Blank,
+                            errors.Add(new ValidationError(parentId, ValidationErrorTypes.NotUnique,
+                                FieldTypes.GeneralMember,
                                 string.Format("{0}={1}; {2}={3};", "ChildId", childId, "LocationGenericsId", cloc),
                                 GUIStrings.MasterTool + ":" + GUIStrings.Kit));
                         }
@@ -79,7 +79,7 @@ namespace ToolControlDatabase.Validators
             // against the rule "> 0".
             if (kitTemplateTool.MinQuantity <= 0)
             {
-                errors.Add(new ValidationError(kitTemplateTool.ParentId, ValidationErrorTypes.StringFormatWrong,
+                errors.Add(new ValidationError(kitTemplateTool.ParentId, ValidationErrorTypes.Invalid,
                     FieldTypes.MinQuantity,
                     kitTemplateTool.MinQuantity.ToString(), "> 0"));
             }
@@ -92,14 +92,14 @@ namespace ToolControlDatabase.Validators
                 // is not made for them.
                 if (childMaster.IssueBehavior.IsDurable())
                 {
-                    errors.Add(new ValidationError(kitTemplateTool.ParentId, ValidationErrorTypes.StringFormatWrong,
+                    errors.Add(new ValidationError(kitTemplateTool.ParentId, ValidationErrorTypes.Invalid,
                         FieldTypes.ReloadQuantity,
                         childMaster.IssueBehavior.ToString(),
                         null));
                 }
                 else if (kitTemplateTool.ReloadQuantity < kitTemplateTool.MinQuantity)
                 {
-                    errors.Add(new ValidationError(kitTemplateTool.ParentId, ValidationErrorTypes.StringFormatWrong,
+                    errors.Add(new ValidationError(kitTemplateTool.ParentId, ValidationErrorTypes.Invalid,
                         FieldTypes.ReloadQuantity,
                         $"{kitTemplateTool.ReloadQuantity} < {kitTemplateTool.MinQuantity}",
                         null));

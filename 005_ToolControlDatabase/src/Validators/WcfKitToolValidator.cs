@@ -34,8 +34,8 @@ namespace ToolControlDatabase.Validators
             {
                 if (update.KitTools.Count() > 0)
                 {
-                    errors.Add(new ValidationError(update.ToolID, ValidationErrorTypes.StringFormatWrong,
-                        FieldTypes.Blank, parentIB.ToString(),
+                    errors.Add(new ValidationError(update.ToolID, ValidationErrorTypes.Invalid,
+                        FieldTypes.GeneralMember, parentIB.ToString(),
                         GUIStrings.Kit + " " + GUIStrings.IssueBehavior + ": " + GUIStrings.Invalid));
                 }
                 else
@@ -49,28 +49,28 @@ namespace ToolControlDatabase.Validators
             var unique = update.KitTools.Distinct().Count() == update.KitTools.Count();
             if (!unique)
             {
-                errors.Add(new ValidationError(update.ToolID, ValidationErrorTypes.StringFormatWrong,
-                    FieldTypes.Blank, string.Empty,
+                errors.Add(new ValidationError(update.ToolID, ValidationErrorTypes.Invalid,
+                    FieldTypes.GeneralMember, string.Empty,
                     GUIStrings.Kit + " " + GUIStrings.ToolID + ": " + GUIStrings.NotUnique));
             }
 
             // Each child is checked independently, so one child can produce several errors in the
             // same pass.
-            foreach (var kitID in update.KitTools.Select(kt => kt.ChildId))
+            foreach (var kitID in update.KitTools.Where(kt => kt.ChildId.HasValue).Select(kt => kt.ChildId.Value))
             {
                 var childTool = toolDb.GetById(kitID);
                 var childMaster = masterDb.GetById(childTool.MasterToolID);
 
                 if (parentTool.DeviceLocationID != childTool.DeviceLocationID)
                 {
-                    errors.Add(new ValidationError(update.ToolID, ValidationErrorTypes.StringFormatWrong,
-                        FieldTypes.Location,
+                    errors.Add(new ValidationError(update.ToolID, ValidationErrorTypes.Invalid,
+                        FieldTypes.LocationId,
                         $"{parentTool.DeviceLocationID} <> {childTool.DeviceLocationID}", kitID.ToString()));
                 }
 
                 if (childTool.Deactivated)
                 {
-                    errors.Add(new ValidationError(update.ToolID, ValidationErrorTypes.StringFormatWrong,
+                    errors.Add(new ValidationError(update.ToolID, ValidationErrorTypes.Invalid,
                         FieldTypes.Deactivated, string.Empty,
                         $"{GUIStrings.Kit} {GUIStrings.Tool}: {kitID}"));
                 }
@@ -82,16 +82,16 @@ namespace ToolControlDatabase.Validators
                     allPocketTools.Any(x => x.ParentId != update.ToolID && x.ChildId == kitID);
                 if (kitExists)
                 {
-                    errors.Add(new ValidationError(update.ToolID, ValidationErrorTypes.StringFormatWrong,
-                        FieldTypes.Blank, string.Empty,
+                    errors.Add(new ValidationError(update.ToolID, ValidationErrorTypes.Invalid,
+                        FieldTypes.GeneralMember, string.Empty,
                         $"{GUIStrings.ToolAlreadyInKit}: {kitID}"));
                 }
 
                 // A child stored in a pocket cannot also belong to a kit.
                 if (childTool.PocketID != null)
                 {
-                    errors.Add(new ValidationError(update.ToolID, ValidationErrorTypes.StringFormatWrong,
-                        FieldTypes.Blank, string.Empty,
+                    errors.Add(new ValidationError(update.ToolID, ValidationErrorTypes.Invalid,
+                        FieldTypes.GeneralMember, string.Empty,
                         $"{GUIStrings.KitToolHasPocket}: {kitID}"));
                 }
             }

@@ -21,7 +21,7 @@ namespace ToolControlDatabase.Validators
 
             if (string.IsNullOrWhiteSpace(lfs.ServerPath))
             {
-                validationErrors.Add(new ValidationError(lfs.Id, ValidationErrorTypes.Required, FieldTypes.ServerPath, lfs.ServerPath));
+                validationErrors.Add(new ValidationError(lfs.Id, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.Path, lfs.ServerPath));
             }
             else
             {
@@ -31,12 +31,12 @@ namespace ToolControlDatabase.Validators
                 var duplicates = allLFS.FirstOrDefault(i => i.ServerPath == lfs.ServerPath && i.Id != lfs.Id);
                 if (duplicates != null)
                 {
-                    validationErrors.Add(new ValidationError(lfs.Id, FieldTypes.ServerPath, duplicates.Id, lfs.ServerPath));
+                    validationErrors.Add(new ValidationError(lfs.Id, FieldTypes.Path, duplicates.Id, lfs.ServerPath));
                 }
 
                 // This error is added for every non-empty path, so a valid non-empty path never
                 // passes.
-                validationErrors.Add(new ValidationError(lfs.Id, ValidationErrorTypes.InvalidValue, FieldTypes.ServerPath, lfs.ServerPath, "to do : validate path"));
+                validationErrors.Add(new ValidationError(lfs.Id, ValidationErrorTypes.Invalid, FieldTypes.Path, lfs.ServerPath, "to do : validate path"));
             }
             return validationErrors;
         }

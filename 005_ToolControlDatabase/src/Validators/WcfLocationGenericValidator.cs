@@ -24,7 +24,7 @@ namespace ToolControlDatabase.Validators
 
             if (string.IsNullOrWhiteSpace(generic.Name))
             {
-                validationErrors.Add(new ValidationError(generic.Id, ValidationErrorTypes.Required, FieldTypes.Name, generic.Name));
+                validationErrors.Add(new ValidationError(generic.Id, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.Name, generic.Name));
             }
             else
             {
@@ -48,13 +48,13 @@ namespace ToolControlDatabase.Validators
                 if (kitReferences.Count() > 0)
                 {
                     var reference = kitReferences[0];
-                    validationErrors.Add(new ValidationError(generic.Id, ValidationErrorTypes.Deactivated, FieldTypes.ToolDeactivated, $"{nameof(WcfToolsParentChild.ParentId)}={reference.ParentId}; {nameof(WcfToolsParentChild.ChildId)}={reference.ChildId};", $"{GUIStrings.MasterTool}: {GUIStrings.Kit}"));
+                    validationErrors.Add(new ValidationError(generic.Id, ValidationErrorTypes.InUse, FieldTypes.Deactivated, $"{nameof(WcfToolsParentChild.ParentId)}={reference.ParentId}; {nameof(WcfToolsParentChild.ChildId)}={reference.ChildId};", $"{GUIStrings.MasterTool}: {GUIStrings.Kit}"));
                 }
                 var kitReferences2 = new WcfToolsParentChildGetter(dbConnection, null, null).FilterByLocationGenericId(generic.Id);
                 if (kitReferences2.Count() > 0)
                 {
                     var reference = kitReferences2[0];
-                    validationErrors.Add(new ValidationError(generic.Id, ValidationErrorTypes.Deactivated, FieldTypes.ToolDeactivated, $"{nameof(WcfToolsParentChild.ParentId)}={reference.ParentId}; {nameof(WcfToolsParentChild.ChildId)}={reference.ChildId};", $"{GUIStrings.Tool}: {GUIStrings.Kit}"));
+                    validationErrors.Add(new ValidationError(generic.Id, ValidationErrorTypes.InUse, FieldTypes.Deactivated, $"{nameof(WcfToolsParentChild.ParentId)}={reference.ParentId}; {nameof(WcfToolsParentChild.ChildId)}={reference.ChildId};", $"{GUIStrings.Tool}: {GUIStrings.Kit}"));
                 }
             }
 

@@ -35,7 +35,7 @@ namespace ToolControlDatabase.Validators
             List<ValidationError> errors = new List<ValidationError>();
             if (update.Location == null)
             {
-                errors.Add(new ValidationError(-1, ValidationErrorTypes.Null, FieldTypes.All, string.Empty, "Location"));
+                errors.Add(new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.GeneralMember, string.Empty, "Location"));
             }
             else
             {
@@ -55,14 +55,14 @@ namespace ToolControlDatabase.Validators
                     // non-devices are handled as part of the parent's deactivation.
                     if (isSubUpdateOfDeviceDeactivation)
                     {
-                        errors.Add(new ValidationError(-1, ValidationErrorTypes.IsSystemType, FieldTypes.All, update.Location.Name + " (" + update.Location.Id + ")", "Cannot deactivate device inside of another device ... move sub-device to org location first"));
+                        errors.Add(new ValidationError(-1, ValidationErrorTypes.ChangeProhibited, FieldTypes.GeneralMember, update.Location.Name + " (" + update.Location.Id + ")", "Cannot deactivate device inside of another device ... move sub-device to org location first"));
                     }
                 }
                 else if (!isSubUpdateOfDeviceDeactivation)
                 {
                     if (update.DeactivateToolsOfDeactivatedDevice)
                     {
-                        errors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.All, string.Empty, "Cannot deactivate tools of device on non-device"));
+                        errors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.GeneralMember, string.Empty, "Cannot deactivate tools of device on non-device"));
                     }
                     else
                     {
@@ -73,7 +73,7 @@ namespace ToolControlDatabase.Validators
                             List<WcfTool> toolsWithThisHome = new WcfToolGetter(dbConnection).FilterByHomeLocationId(update.Location.Id);
                             if (toolsWithThisHome.Count > 0)
                             {
-                                errors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.All, GUIStrings.Tools + ": " + toolsWithThisHome.Count, "Cannot deactivate location that is the home for any tools (including deactivated)"));
+                                errors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.GeneralMember, GUIStrings.Tools + ": " + toolsWithThisHome.Count, "Cannot deactivate location that is the home for any tools (including deactivated)"));
                             }
                         }
                     }
@@ -89,7 +89,7 @@ namespace ToolControlDatabase.Validators
                 // favorites could attach to.
                 if (dbLocation == null)
                 {
-                    errors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.Locations, GUIStrings.Favorites ?? "", "Cannot add favorites to a new location"));
+                    errors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.LocationId, GUIStrings.Favorites ?? "", "Cannot add favorites to a new location"));
                 }
                 else
                 {
@@ -99,7 +99,7 @@ namespace ToolControlDatabase.Validators
                     List<int> existingIds = new LocationTreeDb(dbConnection).GetParentChildList().Select(link => link.Id2).Concat(new List<int>() { EventLog.ROOT_LOCATION_ID }).ToList();
                     // One NotFound error per unknown favorite id. Except also removes duplicates,
                     // so an id repeated in the request is reported only once.
-                    errors.AddRange(update.LocationFavoriteIds.Except(existingIds).Select((int id) => new ValidationError(update.Location.Id, ValidationErrorTypes.NotFound, FieldTypes.Locations, id.ToString(), "Favorite Location does not exist")));
+                    errors.AddRange(update.LocationFavoriteIds.Except(existingIds).Select((int id) => new ValidationError(update.Location.Id, ValidationErrorTypes.NotFound, FieldTypes.LocationId, id.ToString(), "Favorite Location does not exist")));
                 }
             }
             // The parent type is checked only when the parent really changes; resending the
@@ -108,7 +108,7 @@ namespace ToolControlDatabase.Validators
             {
                 WcfLocation parent = new WcfLocationGetter(dbConnection).GetByPrimaryKey((int)update.ParentId);
                 if (!update.Location.LocationType.IsParentTypeValid(parent.LocationType))
-                    errors.Add(new ValidationError(dbLocation.Location.Id, ValidationErrorTypes.Invalid, FieldTypes.Type, string.Empty, string.Format("Cannot set location of type {0} as a child of type {1}.",update.Location.LocationType, parent.LocationType)));
+                    errors.Add(new ValidationError(dbLocation.Location.Id, ValidationErrorTypes.Invalid, FieldTypes.LocationType, string.Empty, string.Format("Cannot set location of type {0} as a child of type {1}.",update.Location.LocationType, parent.LocationType)));
             }
             return errors;
         }

@@ -28,7 +28,7 @@ namespace ToolControlDatabase.Validators
             {
                 if (item.IsProtectedLocation())
                 {
-                    errors.Add(new ValidationError(item.Id, ValidationErrorTypes.IsSystemType, FieldTypes.All, string.Empty, "Cannot deactivate protected location."));
+                    errors.Add(new ValidationError(item.Id, ValidationErrorTypes.ChangeProhibited, FieldTypes.GeneralMember, string.Empty, "Cannot deactivate protected location."));
                 }
             }
             else
@@ -36,19 +36,19 @@ namespace ToolControlDatabase.Validators
                 var parentLocation = new WcfLocationGetter(dbConnection).GetByChildLocationId(item.Id);
                 if(parentLocation?.Deactivated ?? false)
                 {
-                    errors.Add(new ValidationError(item.Id, ValidationErrorTypes.IsSystemType, FieldTypes.All, string.Empty, "Cannot change child of deactivated location."));
+                    errors.Add(new ValidationError(item.Id, ValidationErrorTypes.ChangeProhibited, FieldTypes.GeneralMember, string.Empty, "Cannot change child of deactivated location."));
                 }
             }
 
             // Location type is fixed once stored, so any change on an existing row is an error.
             if(oldItem != null && item.LocationType != oldItem.LocationType)
             {
-                errors.Add(new ValidationError(item.Id, ValidationErrorTypes.IsSystemType, FieldTypes.LocationType, string.Empty, string.Format("Cannot change the location type of a location: from {0} to {1}", oldItem.LocationType, item.LocationType)));
+                errors.Add(new ValidationError(item.Id, ValidationErrorTypes.ChangeProhibited, FieldTypes.LocationType, string.Empty, string.Format("Cannot change the location type of a location: from {0} to {1}", oldItem.LocationType, item.LocationType)));
             }
 
             if(string.IsNullOrWhiteSpace(item.Name))
             {
-                errors.Add(new ValidationError(item.Id, ValidationErrorTypes.Null, FieldTypes.Name, item.Name, null));
+                errors.Add(new ValidationError(item.Id, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.Name, item.Name, null));
             }
 
             // validate custom id
@@ -92,12 +92,12 @@ namespace ToolControlDatabase.Validators
             {
                 if(string.IsNullOrWhiteSpace(tag))
                 {
-                    error = new ValidationError(locationId, ValidationErrorTypes.Null, FieldTypes.Tag, tag);
+                    error = new ValidationError(locationId, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.Tag, tag);
                     return false;
                 }
                 else if(tag.Length > 256)
                 {
-                    error = new ValidationError(locationId, ValidationErrorTypes.TooLong, FieldTypes.Tag, tag, string.Format("< {0}", 256));
+                    error = new ValidationError(locationId, ValidationErrorTypes.ExceedsMaxLength, FieldTypes.Tag, tag, string.Format("< {0}", 256));
                     return false;
                 }
                 else if(new TagDb(dbConnection).GetByTag(tag) is WcfTag existingTag && existingTag.LocationId != locationId)

@@ -19,7 +19,7 @@ namespace ToolControlDatabase.Validators
             var errors = new List<ValidationError>();
             if (item.CustomText == null)
             {
-                errors.Add(new ValidationError(item.Id, ValidationErrorTypes.Null, FieldTypes.Name, string.Empty));
+                errors.Add(new ValidationError(item.Id, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.Name, string.Empty));
             }
             else
             {

@@ -16,7 +16,7 @@ namespace ToolControlDatabase.Validators
             if (masterToolId.HasValue && item.MasterToolId != masterToolId)
             {
                 // The error is keyed to the owning master tool, not to the data record.
-                validationErrors.Add(new ValidationError(masterToolId.Value, ValidationErrorTypes.InvalidValue, FieldTypes.MasterToolId, item.MasterToolId.ToString(), nameof(WcfMasterToolData) + "." + nameof(item.MasterToolId) + " != " + nameof(WcfMasterTool) + "." + nameof(WcfMasterTool.Id)));
+                validationErrors.Add(new ValidationError(masterToolId.Value, ValidationErrorTypes.Invalid, FieldTypes.MasterToolId, item.MasterToolId.ToString(), nameof(WcfMasterToolData) + "." + nameof(item.MasterToolId) + " != " + nameof(WcfMasterTool) + "." + nameof(WcfMasterTool.Id)));
             }
 
             return validationErrors;

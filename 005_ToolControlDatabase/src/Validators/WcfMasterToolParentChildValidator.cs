@@ -48,7 +48,7 @@ namespace ToolControlDatabase.Validators
                         int? locGenId = locGenGroup.Key;
                         if (locGenGroup.Count() > 1)
                         {
-                            validationErrors.Add(new ValidationError(parentId, ValidationErrorTypes.Conflict, FieldTypes.NoType, $"{nameof(WcfMasterToolParentChild.ChildId)}={childId}; {nameof(WcfMasterToolParentChild.LocationGenericsId)}={locGenId};", $"{GUIStrings.MasterTool}:{GUIStrings.Kit}"));
+                            validationErrors.Add(new ValidationError(parentId, ValidationErrorTypes.NotUnique, FieldTypes.GeneralMember, $"{nameof(WcfMasterToolParentChild.ChildId)}={childId}; {nameof(WcfMasterToolParentChild.LocationGenericsId)}={locGenId};", $"{GUIStrings.MasterTool}:{GUIStrings.Kit}"));
                         }
                     }
                 }
@@ -68,7 +68,7 @@ namespace ToolControlDatabase.Validators
 
             if (kitTemplateTool.MinQuantity <= 0)
             {
-                validationErrors.Add(new ValidationError(kitTemplateTool.ParentId, ValidationErrorTypes.InvalidValue, FieldTypes.MinQuantity, kitTemplateTool.MinQuantity.ToString(), "> 0"));
+                validationErrors.Add(new ValidationError(kitTemplateTool.ParentId, ValidationErrorTypes.Invalid, FieldTypes.MinQuantity, kitTemplateTool.MinQuantity.ToString(), "> 0"));
             }
 
             // Durable Issue Behavior should have null ReloadQuantity; all others should have ReloadQuantity >= MinQuantity
@@ -76,11 +76,11 @@ namespace ToolControlDatabase.Validators
             {
                 if (childMaster.IssueBehavior.IsDurable())
                 {
-                    validationErrors.Add(new ValidationError(kitTemplateTool.ParentId, ValidationErrorTypes.InvalidValue, FieldTypes.ReloadQuantity, childMaster.IssueBehavior.ToString()));
+                    validationErrors.Add(new ValidationError(kitTemplateTool.ParentId, ValidationErrorTypes.Invalid, FieldTypes.ReloadQuantity, childMaster.IssueBehavior.ToString()));
                 }
                 else if (kitTemplateTool.ReloadQuantity < kitTemplateTool.MinQuantity)
                 {
-                    validationErrors.Add(new ValidationError(kitTemplateTool.ParentId, ValidationErrorTypes.InvalidValue, FieldTypes.ReloadQuantity, $"{kitTemplateTool.ReloadQuantity} < {kitTemplateTool.MinQuantity}"));
+                    validationErrors.Add(new ValidationError(kitTemplateTool.ParentId, ValidationErrorTypes.Invalid, FieldTypes.ReloadQuantity, $"{kitTemplateTool.ReloadQuantity} < {kitTemplateTool.MinQuantity}"));
                 }
             }
 

@@ -29,7 +29,7 @@ namespace ToolControlDatabase.Validators
             {
                 if (dbMT == null)
                 {
-                    errors.Add(new ValidationError(-1, ValidationErrorTypes.Null, FieldTypes.All, string.Empty, "MasterTool"));
+                    errors.Add(new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.GeneralMember, string.Empty, "MasterTool"));
                 }
             }
             else
@@ -54,14 +54,14 @@ namespace ToolControlDatabase.Validators
                     // error if none of the 4 overdue quantities is set
                     if (complexDueQuantity.All(ml => (ml.Overdue ?? 0) == 0))
                     {
-                        errors.Add(new ValidationError(update.Id, ValidationErrorTypes.Null, FieldTypes.OverdueDays, string.Empty, GetMaintenanceTypeName(mm.MaintenanceTypeId, dbConnection) ?? ""));
+                        errors.Add(new ValidationError(update.Id, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.Overdue, string.Empty, GetMaintenanceTypeName(mm.MaintenanceTypeId, dbConnection) ?? ""));
                     }
                     else
                     {
                         // error if warning won't come before overdue
                         complexDueQuantity.Where(ml => ml.Warning != null && (ml.Overdue == null || ml.Warning > ml.Overdue))
                                             .ToList()
-                                            .ForEach(ml => errors.Add(new ValidationError(update.Id, ValidationErrorTypes.Invalid, FieldTypes.WarningDays, ml.Name, GetMaintenanceTypeName(mm.MaintenanceTypeId, dbConnection) + ": " + ml.Name + "\n" + GUIStrings.MaintenanceWarningMustBeLessThanStandardPeriod)));
+                                            .ForEach(ml => errors.Add(new ValidationError(update.Id, ValidationErrorTypes.Invalid, FieldTypes.Warning, ml.Name, GetMaintenanceTypeName(mm.MaintenanceTypeId, dbConnection) + ": " + ml.Name + "\n" + GUIStrings.MaintenanceWarningMustBeLessThanStandardPeriod)));
                     }
                 }
             }

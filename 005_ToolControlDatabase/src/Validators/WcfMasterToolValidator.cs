@@ -32,33 +32,33 @@ namespace ToolControlDatabase.Validators
             {
                 var activeToolCount = new WcfToolGetter(dbConnection).FilterByMasterToolId(item.Id, false).Count;
                 if(activeToolCount > 0)
-                    errors.Add(new ValidationError(item.Id, ValidationErrorTypes.Invalid, FieldTypes.ToolsDetected, activeToolCount.ToString(), GUIStrings.ToolInstances + ": " + GUIStrings.MustBeEmpty));
+                    errors.Add(new ValidationError(item.Id, ValidationErrorTypes.Invalid, FieldTypes.GeneralMember, activeToolCount.ToString(), GUIStrings.ToolInstances + ": " + GUIStrings.MustBeEmpty));
             }
 
             // IssueOutsideKitOnly cannot be given to a new definition, and an existing definition
             // with this behavior keeps its part number.
-            if (item.IssueBehavior == IssueBehavior.IssueOutsideKitOnly)
+            if (item.IssueBehavior == IssueBehavior.Device)
             {
                 if (previous == null)
-                    errors.Add(new ValidationError(item.Id, ValidationErrorTypes.IsSystemType, FieldTypes.IssueBehavior, item.IssueBehavior.ToString(), string.Format("{0} != {1}", "IssueBehavior", IssueBehavior.IssueOutsideKitOnly)));
+                    errors.Add(new ValidationError(item.Id, ValidationErrorTypes.ChangeProhibited, FieldTypes.IssueBehavior, item.IssueBehavior.ToString(), string.Format("{0} != {1}", "IssueBehavior", IssueBehavior.Device)));
                 if (previous != null && previous.PartNumber != item.PartNumber) // don't simply use PartNumber as key in tool def table - different consumables can have same partNumber but different tool behavior
-                    errors.Add(new ValidationError(item.Id, ValidationErrorTypes.IsSystemType, FieldTypes.PartNumber, item.PartNumber, string.Format("{0}: {1}", "IssueBehavior", IssueBehavior.IssueOutsideKitOnly)));
+                    errors.Add(new ValidationError(item.Id, ValidationErrorTypes.ChangeProhibited, FieldTypes.PartNumber, item.PartNumber, string.Format("{0}: {1}", "IssueBehavior", IssueBehavior.Device)));
             }
 
             // Issue behavior is fixed once stored.
             if(previous != null && previous.IssueBehavior != item.IssueBehavior)
             {
-                errors.Add(new ValidationError(item.Id, ValidationErrorTypes.IsSystemType, FieldTypes.IssueBehavior, item.IssueBehavior.ToString(), string.Format("{0}: {1}", GUIStrings.Previous, previous.IssueBehavior)));
+                errors.Add(new ValidationError(item.Id, ValidationErrorTypes.ChangeProhibited, FieldTypes.IssueBehavior, item.IssueBehavior.ToString(), string.Format("{0}: {1}", GUIStrings.Previous, previous.IssueBehavior)));
             }
 
             if(string.IsNullOrWhiteSpace(item.PartNumber))
             {
-                errors.Add(new ValidationError(item.Id, ValidationErrorTypes.Null, FieldTypes.PartNumber, item.PartNumber, null));
+                errors.Add(new ValidationError(item.Id, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.PartNumber, item.PartNumber, null));
             }
 
             if(string.IsNullOrWhiteSpace(item.Description))
             {
-                errors.Add(new ValidationError(item.Id, ValidationErrorTypes.Null, FieldTypes.Description, item.Description, null));
+                errors.Add(new ValidationError(item.Id, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.Description, item.Description, null));
             }
 
             ValidationError error;
@@ -74,7 +74,7 @@ namespace ToolControlDatabase.Validators
 
             if (item.UserDefinedFields != null)
             {
-                errors.AddRange(item.UserDefinedFields.Validate(userDefinedFieldIndeces, item.Id, udfCache, dbConnection, UserDefinedFieldTargets.MasterTools));
+                errors.AddRange(item.UserDefinedFields.Validate(userDefinedFieldIndeces, item.Id, udfCache, dbConnection, UserDefinedFieldTargets.MasterTool));
             }
 
             return errors;
@@ -92,7 +92,7 @@ namespace ToolControlDatabase.Validators
             {
                 if(newTag.Length > 256)
                 {
-                    error = new ValidationError(masterToolId, ValidationErrorTypes.TooLong, FieldTypes.Tag, newTag, string.Format("< {0}", 256));
+                    error = new ValidationError(masterToolId, ValidationErrorTypes.ExceedsMaxLength, FieldTypes.Tag, newTag, string.Format("< {0}", 256));
                     return false;
                 }
                 else if(new TagDb(dbConnection).GetByTag(newTag) is WcfTag existingTag && existingTag.MasterToolID != masterToolId)

@@ -22,18 +22,18 @@ namespace ToolControlDatabase.Validators
             var errors = new List<ValidationError>();
             if (item.DestEmployeeId == null && item.DestGroupId == null)
             {
-                errors.Add(new ValidationError(-1, ValidationErrorTypes.Null, FieldTypes.Reference, string.Empty));
+                errors.Add(new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.GeneralMember, string.Empty));
             }
             if (item.DestEmployeeId != null && item.DestGroupId != null)
             {
-                errors.Add (new ValidationError (-1, ValidationErrorTypes.Invalid, FieldTypes.Reference, string.Empty));
+                errors.Add (new ValidationError (-1, ValidationErrorTypes.Invalid, FieldTypes.GeneralMember, string.Empty));
             }
             // Empty or null event arrays count as nothing selected; at least one flag or event is
             // required.
             if(!(item.EmailAllStatuses || item.EmailAlerts || item.TextAllStatuses || item.TextAlerts 
                   || (item.EmailEvents?.Length ?? 0) > 0 || (item.TextEvents?.Length ?? 0) > 0))
             {
-                errors.Add(new ValidationError(-1, ValidationErrorTypes.Null, FieldTypes.All, string.Empty, GUIStrings.Status));
+                errors.Add(new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.GeneralMember, string.Empty, GUIStrings.Status));
             }
                 
             return errors;

@@ -23,7 +23,7 @@ namespace ToolControlDatabase.Validators
 
             if(string.IsNullOrWhiteSpace(item.PartNumber))
             {
-                errors.Add(new ValidationError(item.Id, ValidationErrorTypes.Null, FieldTypes.PartNumber, string.Empty, null));
+                errors.Add(new ValidationError(item.Id, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.PartNumber, string.Empty, null));
             }
             else if(string.IsNullOrWhiteSpace(item.Description))
                 item.Description = item.PartNumber;

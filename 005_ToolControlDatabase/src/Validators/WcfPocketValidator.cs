@@ -37,7 +37,7 @@ namespace ToolControlDatabase.Validators
             {
                 if(tolerance < MIN_POCKET_TOLERANCE || tolerance > MAX_POCKET_TOLERANCE)
                 {
-                    error = new ValidationError(itemId, ValidationErrorTypes.Invalid, FieldTypes.Pocket, tolerance.Value.ToString(), string.Format("{0} : {1}", MIN_POCKET_TOLERANCE, MAX_POCKET_TOLERANCE));
+                    error = new ValidationError(itemId, ValidationErrorTypes.Invalid, FieldTypes.PocketId, tolerance.Value.ToString(), string.Format("{0} : {1}", MIN_POCKET_TOLERANCE, MAX_POCKET_TOLERANCE));
                     return false;
                 }
             }

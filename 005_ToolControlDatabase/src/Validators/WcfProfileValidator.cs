@@ -25,7 +25,7 @@ namespace ToolControlDatabase.Validators
             }
             if(string.IsNullOrWhiteSpace(item.Name))
             {
-                errors.Add(new ValidationError(item.Id, ValidationErrorTypes.Null, FieldTypes.Name, item.Name, null));
+                errors.Add(new ValidationError(item.Id, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.Name, item.Name, null));
             }
             else
             {

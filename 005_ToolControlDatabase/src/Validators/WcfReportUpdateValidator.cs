@@ -24,7 +24,7 @@ namespace ToolControlDatabase.Validators
 
             if (null == update)
             {
-                errList.Add(new ValidationError(-1, ValidationErrorTypes.IsNull, FieldTypes.Invalid, string.Empty, "WcfReport"));
+                errList.Add(new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.GeneralMember, string.Empty, "WcfReport"));
                 return errList; // can't do anything else
             }
 
@@ -37,7 +37,7 @@ namespace ToolControlDatabase.Validators
             {
                 // Name is null or empty
                 errList.Add(new ValidationError(update.Id,
-                    ValidationErrorTypes.IsNull,
+                    ValidationErrorTypes.FieldCannotBeBlank,
                     FieldTypes.Name,
                     update.Name));
             }
@@ -46,7 +46,7 @@ namespace ToolControlDatabase.Validators
             {
                 // Description is null or empty
                 errList.Add(new ValidationError(update.Id,
-                    ValidationErrorTypes.IsNull,
+                    ValidationErrorTypes.FieldCannotBeBlank,
                     FieldTypes.Description,
                     update.Description));
             }
@@ -55,8 +55,8 @@ namespace ToolControlDatabase.Validators
             {
                 // Standard report type not defined
                 errList.Add(new ValidationError(update.Id,
-                    ValidationErrorTypes.OutsideValidRange,
-                    FieldTypes.Invalid,
+                    ValidationErrorTypes.Invalid,
+                    FieldTypes.GeneralMember,
                     update.ReportType.ToString(),
                     "ReportType"));
             }
@@ -65,7 +65,7 @@ namespace ToolControlDatabase.Validators
             if (string.IsNullOrEmpty(update.Data) && (update.Delete == false))
             {
                 errList.Add(new ValidationError(update.Id,
-                   ValidationErrorTypes.IsNull, FieldTypes.Invalid,
+                   ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.GeneralMember,
                    string.Empty,
                    "Data"));
             }

@@ -13,7 +13,7 @@ namespace ToolControlDatabase.Validators
 
             if (item.X < 0 || item.Y < 0 || item.Width <= 0 || item.Height <= 0)
             {
-                validationErrors.Add(new ValidationError(item.ID, ValidationErrorTypes.InvalidValue, FieldTypes.NoType, item.LogInfo()));
+                validationErrors.Add(new ValidationError(item.ID, ValidationErrorTypes.Invalid, FieldTypes.GeneralMember, item.LogInfo()));
             }
 
             return validationErrors;

@@ -24,8 +24,8 @@ namespace ToolControlDatabase.Validators
             {
                 // A value is required for Standard or Custom, but not both
                 validationErrors.Add(new ValidationError(item.Id,
-                    ValidationErrorTypes.OutsideValidRange,
-                    FieldTypes.Invalid,
+                    ValidationErrorTypes.Invalid,
+                    FieldTypes.GeneralMember,
                     item.ReportStandardId.ToString(),
                     "ReportStandardId"));
             }
@@ -34,7 +34,7 @@ namespace ToolControlDatabase.Validators
             {
                 // Description is null or empty
                 validationErrors.Add(new ValidationError(item.Id,
-                    ValidationErrorTypes.IsNull,
+                    ValidationErrorTypes.FieldCannotBeBlank,
                     FieldTypes.Description,
                     item.Description));
             }
@@ -43,8 +43,8 @@ namespace ToolControlDatabase.Validators
             {
                 // A destination employee or group is required
                 validationErrors.Add(new ValidationError(item.Id,
-                    ValidationErrorTypes.IsNull,
-                    FieldTypes.DestEmployeeId,
+                    ValidationErrorTypes.FieldCannotBeBlank,
+                    FieldTypes.Destination,
                     string.Empty));
             }
 
@@ -52,8 +52,8 @@ namespace ToolControlDatabase.Validators
             {
                 // A destination employee or group is allowed, but not both
                 validationErrors.Add(new ValidationError(item.Id,
-                    ValidationErrorTypes.OutsideValidRange,
-                    FieldTypes.DestEmployeeId,
+                    ValidationErrorTypes.Invalid,
+                    FieldTypes.Destination,
                     item.DestEmployeeId.ToString()));
             }
 
@@ -63,7 +63,7 @@ namespace ToolControlDatabase.Validators
             {
                 // DayOfWeek must be valid
                 validationErrors.Add(new ValidationError(item.Id,
-                    ValidationErrorTypes.OutsideValidRange,
+                    ValidationErrorTypes.Invalid,
                     FieldTypes.DayOfWeek,
                     item.DayOfWeek.ToString()));
             }
@@ -74,7 +74,7 @@ namespace ToolControlDatabase.Validators
             {
                 // DayOfMonth must be valid
                 validationErrors.Add(new ValidationError(item.Id,
-                    ValidationErrorTypes.OutsideValidRange,
+                    ValidationErrorTypes.Invalid,
                     FieldTypes.DayOfMonth,
                     item.DayOfMonth.ToString()));
             }
@@ -83,8 +83,8 @@ namespace ToolControlDatabase.Validators
             if (0 > item.TimeOfDayMinutes || 1440 <= item.TimeOfDayMinutes)
             {
                 validationErrors.Add(new ValidationError(item.Id,
-                    ValidationErrorTypes.OutsideValidRange,
-                    FieldTypes.TimeOfDay,
+                    ValidationErrorTypes.Invalid,
+                    FieldTypes.Time,
                     item.TimeOfDayMinutes.ToString()));     // must be between 0:00 - 23:59
             }
 

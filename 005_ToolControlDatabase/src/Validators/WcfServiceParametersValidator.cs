@@ -91,7 +91,7 @@ namespace ToolControlDatabase.Validators
                 }
                 else
                 {
-                    error = new ValidationError(-1, ValidationErrorTypes.OutsideValidRange, FieldTypes.IssuedToolsPastDueTimeLength,
+                    error = new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.IssuedToolPastDue,
                         deviceBatteryControlShutdownDelay == null ? null : deviceBatteryControlShutdownDelay.ToString(),
                         $"{MIN_BATTERY_CONTROL_SHUTDOWN_DELAY_SECONDS} - {MAX_BATTERY_CONTROL_SHUTDOWN_DELAY_SECONDS}");
                     return false;
@@ -116,7 +116,7 @@ namespace ToolControlDatabase.Validators
             }
             else
             {
-                error = new ValidationError(-1, ValidationErrorTypes.OutsideValidRange, FieldTypes.IssuedToolsPastDueTimeLength,
+                error = new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.IssuedToolPastDue,
                     issuedToolsPastDueTimeLength == null ? null : issuedToolsPastDueTimeLength.ToString(),
                     $"{MIN_ISSUED_TOOLS_PAST_DUE_TIME_MINUTES} - {MAX_ISSUED_TOOLS_PAST_DUE_TIME_MINUTES}");
                 return false;

@@ -23,7 +23,7 @@ namespace ToolControlDatabase.Validators
             if (string.IsNullOrWhiteSpace(item.Name))
             {
                 // Name must be specified
-                errs.Add(new ValidationError(item.Id, ValidationErrorTypes.IsNull, FieldTypes.Name, item.Name));
+                errs.Add(new ValidationError(item.Id, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.Name, item.Name));
             }
             else
             {

@@ -25,24 +25,24 @@ namespace ToolControlDatabase.Validators
             if (item.Background == null)
             {
                 // Background color must be specified
-                errs.Add(new ValidationError(item.Id, ValidationErrorTypes.IsNull, FieldTypes.Background, string.Empty));
+                errs.Add(new ValidationError(item.Id, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.Background, string.Empty));
             }
             else if (!BackgroundIsValid(item.Background))
             {
                 // Background color must be specified by hexadecimal value at the beginning of the string
                 // so that it can be used for both System.Drawing.Color and its object (Brush) for WPF.
-                errs.Add(new ValidationError(item.Id, ValidationErrorTypes.OutsideValidRange, FieldTypes.Background, item.Background));
+                errs.Add(new ValidationError(item.Id, ValidationErrorTypes.Invalid, FieldTypes.Background, item.Background));
             }
 
             if (!Enum.IsDefined(typeof(ToolStatuses), (ToolStatuses) item.Id))
             {
                 // The ToolStatus ID must correspond to a defined ToolStatus value.
-                errs.Add(new ValidationError(item.Id, ValidationErrorTypes.OutsideValidRange, FieldTypes.Invalid, item.Id.ToString(), "ID not defined"));
+                errs.Add(new ValidationError(item.Id, ValidationErrorTypes.Invalid, FieldTypes.GeneralMember, item.Id.ToString(), "ID not defined"));
             }
 
             if (item.NameText == null)
             {
-                errs.Add(new ValidationError(item.Id, ValidationErrorTypes.IsNull, FieldTypes.Name, string.Empty));
+                errs.Add(new ValidationError(item.Id, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.Name, string.Empty));
             }
             else
             {
@@ -53,7 +53,7 @@ namespace ToolControlDatabase.Validators
 
             if (item.AbbrevText == null)
             {
-                errs.Add(new ValidationError(item.Id, ValidationErrorTypes.IsNull, FieldTypes.Abbreviation, string.Empty));
+                errs.Add(new ValidationError(item.Id, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.Abbreviation, string.Empty));
             }
             else
             {
@@ -61,9 +61,9 @@ namespace ToolControlDatabase.Validators
             }
 
             // Managed behavior is allowed only for status types that permit it out of the box.
-            if (item.Behavior == StatusTypeBehaviors.Managed && !item.AllowsManagedOutOfBoxBehavior())
+            if (item.Behavior == StatusTypeBehaviors.ManagedOutOfBox && !item.AllowsManagedOutOfBoxBehavior())
             {
-                errs.Add(new ValidationError(item.Id, ValidationErrorTypes.OutsideValidRange, FieldTypes.Invalid, string.Empty, GUIStrings.StatusTypeProtected_ManagedOutOfBoxError));
+                errs.Add(new ValidationError(item.Id, ValidationErrorTypes.Invalid, FieldTypes.GeneralMember, string.Empty, GUIStrings.StatusTypeProtected_ManagedOutOfBoxError));
             }
 
             return errs;

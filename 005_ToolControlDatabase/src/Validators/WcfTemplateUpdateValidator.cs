@@ -23,7 +23,7 @@ namespace ToolControlDatabase.Validators
             if (string.IsNullOrWhiteSpace(item.Name))
             {
                 // Name must be specified
-                result.Add(new ValidationError(item.Id, ValidationErrorTypes.IsNull, FieldTypes.Name, item.Name));
+                result.Add(new ValidationError(item.Id, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.Name, item.Name));
             }
             else
             {
@@ -43,7 +43,7 @@ namespace ToolControlDatabase.Validators
                 }
                 else if (curItem.Name != item.Name)
                 {
-                    result.Add(new ValidationError(item.Id, ValidationErrorTypes.ReadOnly, FieldTypes.Name, item.Name));
+                    result.Add(new ValidationError(item.Id, ValidationErrorTypes.ChangeProhibited, FieldTypes.Name, item.Name));
                 }
             }
 

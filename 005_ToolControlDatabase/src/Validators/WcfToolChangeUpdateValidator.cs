@@ -24,8 +24,8 @@ namespace ToolControlDatabase.Validators
             const int tolerance = 1;
 
             var errors = new List<ValidationError>();
-            var toolGetter = new WcfToolGetter(dbConnection, interfaceMessageLogger: null, userInfo: null);
-            var compGetter = new WcfCompartmentGetter(dbConnection, interfaceMessageLogger: null, userInfo: null);
+            var toolGetter = new WcfToolGetter(dbConnection);
+            var compGetter = new WcfCompartmentGetter(dbConnection);
 
             foreach (var upd in updates)
             {
@@ -49,7 +49,7 @@ namespace ToolControlDatabase.Validators
                     {
                         Log.Write("Attempt to update a tool not in the device database. It's probably a phantom tool that will sort itself out shortly.");
                     }
-                    errors.Add(new ValidationError(upd.Id, ValidationErrorTypes.NoRecordFound, FieldTypes.ToolID, string.Empty));
+                    errors.Add(new ValidationError(upd.Id, ValidationErrorTypes.NotFound, FieldTypes.ToolId, string.Empty));
                 }
                 else
                 {
@@ -58,21 +58,21 @@ namespace ToolControlDatabase.Validators
                     // behavior, then keeps the result so later checks reuse it.
                     IssueBehavior CheckIssueBehavior() 
                         => issueBehavior.HasValue ? issueBehavior.Value 
-                            : (issueBehavior = new WcfMasterToolGetter(dbConnection, udfCache, interfaceMessageLogger: null, userInfo: null).GetByPrimaryKey(upd.ToolChange?.MasterToolID ?? oldTool.MasterToolID).IssueBehavior).Value; 
+                            : (issueBehavior = new WcfMasterToolGetter(dbConnection, udfCache).GetByPrimaryKey(upd.ToolChange?.MasterToolID ?? oldTool.MasterToolID).IssueBehavior).Value; 
 
                     if (oldTool == null)
                     {
                         // A new record may not be created for an instance-issued tool.
-                        if (CheckIssueBehavior() == IssueBehavior.Instance)
+                        if (CheckIssueBehavior() == IssueBehavior.Durable)
                         {
-                            errors.Add(new ValidationError(upd.Id, ValidationErrorTypes.InvalidValue, FieldTypes.IssueBehavior, CheckIssueBehavior().ToString(),
+                            errors.Add(new ValidationError(upd.Id, ValidationErrorTypes.Invalid, FieldTypes.IssueBehavior, CheckIssueBehavior().ToString(),
                                 "Cannot create new instance"));
                         }
                         // An id of -1 is let through, but a new tool may not take any other
                         // local-range id.
                         if (upd.Id != -1 && upd.Id < 100000)
                         {
-                            errors.Add(new ValidationError(upd.Id, ValidationErrorTypes.OutOfRange, FieldTypes.ToolID, upd.Id.ToString(),
+                            errors.Add(new ValidationError(upd.Id, ValidationErrorTypes.Invalid, FieldTypes.ToolId, upd.Id.ToString(),
                                 "New id in local range"));
                         }
                     }
@@ -82,7 +82,7 @@ namespace ToolControlDatabase.Validators
                         // change that explicitly reactivates passes.
                         if (upd.ToolChange?.Deactivated ?? true)
                         {
-                            errors.Add(new ValidationError(upd.Id, ValidationErrorTypes.InvalidValue, FieldTypes.Deactivated, string.Empty,
+                            errors.Add(new ValidationError(upd.Id, ValidationErrorTypes.Invalid, FieldTypes.Deactivated, string.Empty,
                                 "Cannot update deactivated tool."));
                         }
                     }
@@ -92,7 +92,7 @@ namespace ToolControlDatabase.Validators
                     if ((upd.ToolChange?.Deactivated ?? oldTool?.Deactivated ?? false) &&
                         (upd.ToolChange?.PocketID ?? upd.PocketIdUpdate ?? (oldTool?.Deactivated == false ? oldTool.PocketID : null)) != null)
                     {
-                        errors.Add(new ValidationError(upd.Id, ValidationErrorTypes.InvalidValue, FieldTypes.PocketID, (upd.ToolChange?.PocketID ?? upd.PocketIdUpdate).ToString(),
+                        errors.Add(new ValidationError(upd.Id, ValidationErrorTypes.Invalid, FieldTypes.PocketId, (upd.ToolChange?.PocketID ?? upd.PocketIdUpdate).ToString(),
                                 "Deactivated tool cannot be in a pocket."));   
                     }
                     // The compartment is checked only when an active tool is being deactivated.
@@ -101,7 +101,7 @@ namespace ToolControlDatabase.Validators
                         var comp = compGetter.GetByToolId(upd.Id);
                         if (comp != null)
                         {
-                            errors.Add(new ValidationError(upd.Id, ValidationErrorTypes.InvalidValue, FieldTypes.CompartmentKey, 
+                            errors.Add(new ValidationError(upd.Id, ValidationErrorTypes.Invalid, FieldTypes.CompartmentNumber, 
                                 $"D:{comp.LocationID}/#:{comp.CompartmentNumber}",
                                 "Deactivated tool cannot be in a compartment."));
                         }
@@ -118,13 +118,13 @@ namespace ToolControlDatabase.Validators
                                 .GetByMasterToolId(upd.ToolChange?.MasterToolID ?? oldTool.MasterToolID, udfCache);
                             if (unit?.AllowDecimals != true)
                             {
-                                errors.Add(new ValidationError(upd.Id, ValidationErrorTypes.InvalidValue, FieldTypes.QuantityOnHand,
+                                errors.Add(new ValidationError(upd.Id, ValidationErrorTypes.Invalid, FieldTypes.Quantity,
                                     newQuantity.ToString(), "Non-integers are not allowed for this tool type"));
                             }
                         }
                         else if (newQuantity != tolerance && CheckIssueBehavior().IsDurable())
                         {
-                            errors.Add(new ValidationError(upd.Id, ValidationErrorTypes.InvalidValue, FieldTypes.QuantityOnHand,
+                            errors.Add(new ValidationError(upd.Id, ValidationErrorTypes.Invalid, FieldTypes.Quantity,
                                 newQuantity.ToString(), "Can not change quantity of a durable"));
                         }
                     }
@@ -156,7 +156,7 @@ namespace ToolControlDatabase.Validators
                         {
                             errors.Add(new ValidationError(
                                 upd.ToolChange.ID,
-                                ValidationErrorTypes.InvalidValue,
+                                ValidationErrorTypes.Invalid,
                                 FieldTypes.Deactivated,
                                 upd.ToolChange.ParentToolID.ToString(),
                                 ToolControlSystem.LocalizedText.GUIStrings.MemberOfKit ?? ""));

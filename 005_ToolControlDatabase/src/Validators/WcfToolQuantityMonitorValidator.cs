@@ -45,7 +45,7 @@ namespace ToolControlDatabase.Validators
             // never raises this error.
             if (minimumOverride > maximumOverride)
             {
-                errors.Add(new ValidationError(masterToolID, ValidationErrorTypes.OutOfRange, FieldTypes.Minimum,
+                errors.Add(new ValidationError(masterToolID, ValidationErrorTypes.Invalid, FieldTypes.Minimum,
                     minimumOverride.ToString(), $"{path}: {FieldTypes.Minimum} ({minimumOverride}) > {FieldTypes.Maximum} ({maximumOverride})"));
             }
             errors.AddRange(ValidationHelper.CheckForNegative(minimumOverride, masterToolID, FieldTypes.Minimum, path));

@@ -49,7 +49,7 @@ namespace ToolControlDatabase.Validators
             if (deviceLocation == null || !deviceLocation.LocationType.IsDevice() || !deviceLocation.LocationType.IsValidToolHome())
             {
                 validationErrors.Add(new ValidationError(
-                    update.ToolIds.First(), ValidationErrorTypes.BusinessRuleViolation, FieldTypes.ToolID,
+                    update.ToolIds.First(), ValidationErrorTypes.Invalid, FieldTypes.ToolId,
                     deviceLocationId.ToString(),
                     "Device location not found or not a device"));
             }
@@ -57,21 +57,21 @@ namespace ToolControlDatabase.Validators
             // Ids below 100000 are rejected before any lookup result is used. They are reported
             // even when no tool row exists.
             validationErrors.AddRange(update.ToolIds.Where(id => id < 100000)
-                .Select(id => new ValidationError(id, ValidationErrorTypes.BusinessRuleViolation, FieldTypes.ToolID, string.Empty,
+                .Select(id => new ValidationError(id, ValidationErrorTypes.Invalid, FieldTypes.ToolId, string.Empty,
                     "Cannot transfer tool that hasn't been added to service")));
 
             // cannot have repeated tool updates
-            validationErrors.AddRange(update.ToolIds.GroupBy(u => u).Where(u => u.Count() > 1).Select(u => new ValidationError(u.Key, ValidationErrorTypes.BusinessRuleViolation,
-                    FieldTypes.ToolID, update.AdminLocationId.ToString(), "Duplicate toolID updates")));
+            validationErrors.AddRange(update.ToolIds.GroupBy(u => u).Where(u => u.Count() > 1).Select(u => new ValidationError(u.Key, ValidationErrorTypes.Invalid,
+                    FieldTypes.ToolId, update.AdminLocationId.ToString(), "Duplicate toolID updates")));
 
             // tools must not be kit children
             validationErrors.AddRange(tools.Where(t => t.ParentToolID.HasValue)
-                .Select(t => new ValidationError(t.ID, ValidationErrorTypes.BusinessRuleViolation, FieldTypes.ToolID, t.ParentToolID.ToString(),
+                .Select(t => new ValidationError(t.ID, ValidationErrorTypes.Invalid, FieldTypes.ToolId, t.ParentToolID.ToString(),
                     "Tool cannot be a kit child")));
 
             // tools must not have pockets
             validationErrors.AddRange(tools.Where(t => t.PocketID.HasValue)
-                .Select(t => new ValidationError(t.ID, ValidationErrorTypes.BusinessRuleViolation, FieldTypes.ToolID, t.PocketID.ToString(),
+                .Select(t => new ValidationError(t.ID, ValidationErrorTypes.Invalid, FieldTypes.ToolId, t.PocketID.ToString(),
                     "Tool cannot have a pocket")));
 
             // get device compartments
@@ -81,12 +81,12 @@ namespace ToolControlDatabase.Validators
             // tools must not have compartments
             validationErrors.AddRange(tools.GroupBy(t => compartments.FirstOrDefault(c => c.ToolID == t.ID)).Where(x => x.Key != null)
                 .SelectMany(x => x.Select(t =>
-                    new ValidationError(t.ID, ValidationErrorTypes.BusinessRuleViolation, FieldTypes.Compartment,
+                    new ValidationError(t.ID, ValidationErrorTypes.Invalid, FieldTypes.CompartmentNumber,
                         $"D:{deviceLocationId}/#:{x.Key.CompartmentNumber}", "Tool cannot be assigned to a compartment"))));
 
             // cannot move device tool
             validationErrors.AddRange(update.ToolIds.Where(id => id == thisDevice?.ToolId)
-                .Select(id => new ValidationError(id, ValidationErrorTypes.BusinessRuleViolation, FieldTypes.ToolID, thisDevice.SerialNumber,
+                .Select(id => new ValidationError(id, ValidationErrorTypes.Invalid, FieldTypes.ToolId, thisDevice.SerialNumber,
                     "Cannot modify the 'device tool'")));
 
             // This branch runs only when AllowIssuedChild is false, which guarantees issuedToolIds
@@ -102,7 +102,7 @@ namespace ToolControlDatabase.Validators
                     if (parentChildGetter.FilterByParentId(toolId).Select(k => k.ChildId.Value).Intersect(issuedToolIds)
                             .Count() != 0)
                     {
-                        validationErrors.Add(new ValidationError(toolId, ValidationErrorTypes.BusinessRuleViolation, FieldTypes.ToolID, string.Empty,
+                        validationErrors.Add(new ValidationError(toolId, ValidationErrorTypes.Invalid, FieldTypes.ToolId, string.Empty,
                             "Kit must not have issued children prior to transfer to specified device"));
                     }
                 }
@@ -114,10 +114,10 @@ namespace ToolControlDatabase.Validators
             {
                 // A missing admin location compares as 0 and fails the test, assuming 0 is not
                 // OrganizationalHome.
-                if ((int) (locationGetter.GetByPrimaryKey(update.AdminLocationId)?.LocationType ?? 0) != (int)LocationTypes.OrganizationalHome)
+                if ((int) (locationGetter.GetByPrimaryKey(update.AdminLocationId)?.LocationType ?? 0) != (int)LocationTypes.OrgLocation)
                 {
                     validationErrors.Add(new ValidationError(
-                         update.ToolIds.First(), ValidationErrorTypes.BusinessRuleViolation, FieldTypes.ToolID,
+                         update.ToolIds.First(), ValidationErrorTypes.Invalid, FieldTypes.ToolId,
                         update.AdminLocationId.ToString(),
                         "Admin location not found or not an org location"));
                 }
@@ -125,13 +125,13 @@ namespace ToolControlDatabase.Validators
                 // tools must be controlled by this device
                 validationErrors.AddRange(update.ToolIds.Select(id => new {toolId = id, tool = tools.FirstOrDefault(t => t.ID == id) })
                     .Where(x => x.tool == null || x.tool.DeviceLocationID != deviceLocationId)
-                    .Select(x => new ValidationError(x.toolId, ValidationErrorTypes.BusinessRuleViolation, FieldTypes.ToolID,
+                    .Select(x => new ValidationError(x.toolId, ValidationErrorTypes.Invalid, FieldTypes.ToolId,
                         deviceLocationId.ToString(), "Tool controlled by different device")));
 
                 // cannot release consumables
                 validationErrors.AddRange(update.ToolIds.Select(id => new { toolId = id, tool = tools.FirstOrDefault(t => t.ID == id) })
                     .Where(x => masterTools.FirstOrDefault(mt => mt.Id == x.tool?.MasterToolID && !mt.IssueBehavior.IsDurable()) != null)
-                    .Select(x => new ValidationError(x.toolId, ValidationErrorTypes.BusinessRuleViolation, FieldTypes.ToolID,
+                    .Select(x => new ValidationError(x.toolId, ValidationErrorTypes.Invalid, FieldTypes.ToolId,
                         deviceLocationId.ToString(), "Cannot transfer consumables")));
 
                 // tools must already be issued
@@ -140,7 +140,7 @@ namespace ToolControlDatabase.Validators
                     // This check runs only when AllowIssue is false, so issuedToolIds is non-null
                     // here.
                     validationErrors.AddRange(update.ToolIds.Where(id => !issuedToolIds.Contains(id))
-                        .Select(id => new ValidationError(id, ValidationErrorTypes.BusinessRuleViolation, FieldTypes.ToolID,
+                        .Select(id => new ValidationError(id, ValidationErrorTypes.Invalid, FieldTypes.ToolId,
                             string.Empty,"Tool must already be issued when transferring from this interface")));
                 }
             }
@@ -150,9 +150,9 @@ namespace ToolControlDatabase.Validators
                 // Deactivated or organizational locations are allowed as sources.
                 validationErrors.AddRange(update.ToolIds.Select(id => new { toolId = id, loc = locationGetter.GetByPrimaryKey(
                         tools.FirstOrDefault(t => t.ID == id)?.DeviceLocationID ?? -1) })
-                    .Where(org => org.loc?.Deactivated == false && org.loc.LocationType != LocationTypes.OrganizationalHome)
+                    .Where(org => org.loc?.Deactivated == false && org.loc.LocationType != LocationTypes.OrgLocation)
                     .Select(org => new ValidationError(
-                        org.toolId, ValidationErrorTypes.BusinessRuleViolation, FieldTypes.ToolID,
+                        org.toolId, ValidationErrorTypes.Invalid, FieldTypes.ToolId,
                         org.loc?.Id.ToString(),
                         "Cannot request tool from non-admin location")));
             }

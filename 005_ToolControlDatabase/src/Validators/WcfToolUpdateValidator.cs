@@ -45,10 +45,10 @@ namespace ToolControlDatabase.Validators
                         // Only an active, non-organizational location other than the source blocks
                         // the update. Deactivated or admin-held tools may be taken over.
                         if (!toolDevice.Deactivated && toolDevice.Id != updateSourceLocationId &&
-                            toolDevice.LocationType != LocationTypes.OrganizationalHome)
+                            toolDevice.LocationType != LocationTypes.OrgLocation)
                         {
-                            validationErrors.Add(new ValidationError(update.ToolID, ValidationErrorTypes.ReadOnlyProperty,
-                                FieldTypes.LocationID, toolDevice.Id.ToString(),
+                            validationErrors.Add(new ValidationError(update.ToolID, ValidationErrorTypes.ChangeProhibited,
+                                FieldTypes.LocationId, toolDevice.Id.ToString(),
                                 "The tool is the responsibility of another device. " + toolDevice.DisplayName));
                         }
                     }
@@ -57,8 +57,8 @@ namespace ToolControlDatabase.Validators
                 // A supplied IssuedTool value is rejected unless the update explicitly asks for it
                 // to be applied.
                 if (update.IssuedTool != null && !update.UpdateIssuedTool)
-                    validationErrors.Add(new ValidationError(update.ToolID, ValidationErrorTypes.BusinessRuleViolation,
-                        FieldTypes.ToolID, string.Empty, "Issued tool has value with no UpdateIssuedTool flag"));
+                    validationErrors.Add(new ValidationError(update.ToolID, ValidationErrorTypes.Invalid,
+                        FieldTypes.ToolId, string.Empty, "Issued tool has value with no UpdateIssuedTool flag"));
             }
             
             return validationErrors;

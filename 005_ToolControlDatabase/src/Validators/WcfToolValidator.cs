@@ -37,7 +37,7 @@ namespace ToolControlDatabase.Validators
             // With no master tool found, the quantity rule falls back to Individual, which accepts
             // any quantity.
             var mt = new WcfMasterToolGetter(dbConnection, udfCache).GetByPrimaryKey(item.MasterToolID);
-            if (!ValidateQuantity(mt?.IssueBehavior ?? IssueBehavior.Individual, item.Quantity, item.ID, out var quantityValidationError))
+            if (!ValidateQuantity(mt?.IssueBehavior ?? IssueBehavior.Durable, item.Quantity, item.ID, out var quantityValidationError))
             {
                 errors.Add(quantityValidationError);
             }
@@ -63,7 +63,7 @@ namespace ToolControlDatabase.Validators
                 {
                     // The limit is 256 characters, so a 257-character tag fails here before any
                     // database lookup is made.
-                    error = new ValidationError(toolId, ValidationErrorTypes.ValueTooLong, FieldTypes.Tag, newTag, $"< {256}");
+                    error = new ValidationError(toolId, ValidationErrorTypes.ExceedsMaxLength, FieldTypes.Tag, newTag, $"< {256}");
                     return false;
                 }
 
@@ -103,13 +103,13 @@ namespace ToolControlDatabase.Validators
             var stringVal = colorTag.ToString("X");
             if (stringVal.Length != 7)
             {
-                error = new ValidationError(toolId, ValidationErrorTypes.ValueNotValid, FieldTypes.ColorTag, stringVal, null);
+                error = new ValidationError(toolId, ValidationErrorTypes.Invalid, FieldTypes.ColorIdTag, stringVal, null);
                 return false;
             }
 
             if (stringVal[0] == '4' || stringVal[stringVal.Length - 1] == '3')
             {
-                error = new ValidationError(toolId, ValidationErrorTypes.ValueNotValid, FieldTypes.ColorTag, stringVal, null);
+                error = new ValidationError(toolId, ValidationErrorTypes.Invalid, FieldTypes.ColorIdTag, stringVal, null);
                 return false;
             }
 
@@ -117,7 +117,7 @@ namespace ToolControlDatabase.Validators
             {
                 if (stringVal[i] == stringVal[i + 1])
                 {
-                    error = new ValidationError(toolId, ValidationErrorTypes.ValueNotValid, FieldTypes.ColorTag, stringVal, null);
+                    error = new ValidationError(toolId, ValidationErrorTypes.Invalid, FieldTypes.ColorIdTag, stringVal, null);
                     return false;
                 }
             }
@@ -155,7 +155,7 @@ namespace ToolControlDatabase.Validators
 
                     // This overload records the id of the colliding tool rather than a general
                     // error type.
-                    error = new ValidationError(toolId, FieldTypes.ColorTag, collidingId.Value, colorTag.Value.ToString("X"), null);
+                    error = new ValidationError(toolId, FieldTypes.ColorIdTag, collidingId.Value, colorTag.Value.ToString("X"), null);
                     return false;
                 }
             }
@@ -170,7 +170,7 @@ namespace ToolControlDatabase.Validators
         public static bool ValidateQuantity(IssueBehavior issueBehavior, decimal quantity, int toolId, out ValidationError error)
         {
             error = null;
-            if (issueBehavior == IssueBehavior.Individual)
+            if (issueBehavior == IssueBehavior.Durable)
             {
                 return true;
             }
@@ -179,13 +179,13 @@ namespace ToolControlDatabase.Validators
             {
                 // The hint says "> 0" but zero is accepted, because only values below zero are
                 // rejected.
-                error = new ValidationError(toolId, ValidationErrorTypes.ValueNotValid, FieldTypes.Quantity, quantity.ToString(), $"> 0");
+                error = new ValidationError(toolId, ValidationErrorTypes.Invalid, FieldTypes.Quantity, quantity.ToString(), $"> 0");
                 return false;
             }
 
             if (issueBehavior == IssueBehavior.Consumable && quantity % 1m != 0)
             {
-                error = new ValidationError(toolId, ValidationErrorTypes.FractionalQuantityForConsumable, FieldTypes.Quantity, quantity.ToString(), null);
+                error = new ValidationError(toolId, ValidationErrorTypes.MustBeIntegerValue, FieldTypes.Quantity, quantity.ToString(), null);
                 return false;
             }
 

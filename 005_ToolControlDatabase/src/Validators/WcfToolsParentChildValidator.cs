@@ -26,7 +26,7 @@ namespace ToolControlDatabase.Validators
             if (parentIssueBehavior != IssueBehavior.Kit)
             {
                 if(parentChilds.Count() != 0)
-                    validationErrors.Add(new ValidationError(parentTool.ID, ValidationErrorTypes.InvalidValue, FieldTypes.NoType, parentIssueBehavior.ToString(), GUIStrings.Kit + " " + GUIStrings.IssueBehavior + ": " + GUIStrings.Invalid));
+                    validationErrors.Add(new ValidationError(parentTool.ID, ValidationErrorTypes.Invalid, FieldTypes.GeneralMember, parentIssueBehavior.ToString(), GUIStrings.Kit + " " + GUIStrings.IssueBehavior + ": " + GUIStrings.Invalid));
                 else
                     return new List<ValidationError>();
             }
@@ -35,13 +35,13 @@ namespace ToolControlDatabase.Validators
             // defines it.
             if(parentChilds.Distinct().Count() != parentChilds.Count())
             {
-                validationErrors.Add(new ValidationError(parentTool.ID, ValidationErrorTypes.InvalidValue, FieldTypes.NoType, string.Empty, GUIStrings.Kit + " " + GUIStrings.ToolID + ": " + GUIStrings.NotUnique));
+                validationErrors.Add(new ValidationError(parentTool.ID, ValidationErrorTypes.Invalid, FieldTypes.GeneralMember, string.Empty, GUIStrings.Kit + " " + GUIStrings.ToolID + ": " + GUIStrings.NotUnique));
             }
 
             // An entry with no child at all is reported once here and skipped by the loop below.
             if(parentChilds.Any(kt => kt.NewChildTool == null && kt.ChildId == null && kt.ChildMasterId == null))
             {
-                validationErrors.Add(new ValidationError(parentTool.ID, ValidationErrorTypes.InvalidValue, FieldTypes.NoType, string.Empty, $"ParentChild updates must contain either NewChildTool, ChildId or ChildMasterId"));
+                validationErrors.Add(new ValidationError(parentTool.ID, ValidationErrorTypes.Invalid, FieldTypes.GeneralMember, string.Empty, $"ParentChild updates must contain either NewChildTool, ChildId or ChildMasterId"));
             }
 
             List<WcfToolsParentChild> allToolParentChild = null;
@@ -66,17 +66,17 @@ namespace ToolControlDatabase.Validators
                     // Kit members must sit at the parent's device location.
                     if (parentTool.DeviceLocationID != childTool.DeviceLocationID)
                     {
-                        validationErrors.Add(new ValidationError(parentTool.ID, ValidationErrorTypes.InvalidValue, FieldTypes.DeviceLocationId, $"{parentTool.DeviceLocationID} <> {childTool.DeviceLocationID}", childTool_ID.ToString()));
+                        validationErrors.Add(new ValidationError(parentTool.ID, ValidationErrorTypes.Invalid, FieldTypes.LocationId, $"{parentTool.DeviceLocationID} <> {childTool.DeviceLocationID}", childTool_ID.ToString()));
                     }
 
                     if (childTool.Deactivated)
                     {
-                        validationErrors.Add(new ValidationError(parentTool.ID, ValidationErrorTypes.InvalidValue, FieldTypes.ToolDeactivated, string.Empty, $"{GUIStrings.Kit} {GUIStrings.Tool}: {childTool_ID}"));
+                        validationErrors.Add(new ValidationError(parentTool.ID, ValidationErrorTypes.Invalid, FieldTypes.Deactivated, string.Empty, $"{GUIStrings.Kit} {GUIStrings.Tool}: {childTool_ID}"));
                     }
 
                     if (childTool.PocketID != null)
                     {
-                        validationErrors.Add(new ValidationError(parentTool.ID, ValidationErrorTypes.InvalidValue, FieldTypes.NoType, string.Empty, $"{GUIStrings.KitToolHasPocket}: {childTool_ID}"));
+                        validationErrors.Add(new ValidationError(parentTool.ID, ValidationErrorTypes.Invalid, FieldTypes.GeneralMember, string.Empty, $"{GUIStrings.KitToolHasPocket}: {childTool_ID}"));
                     }
 
                     // Only existing children are checked against other kits; new child tools
@@ -95,7 +95,7 @@ namespace ToolControlDatabase.Validators
                         // child is a conflict.
                         if (allToolParentChild.Any(x => x.ParentId != parentTool.ID && x.ChildId == childTool_ID))
                         {
-                            validationErrors.Add(new ValidationError(parentTool.ID, ValidationErrorTypes.InvalidValue, FieldTypes.NoType, string.Empty, $"{GUIStrings.ToolAlreadyInKit}: {childTool_ID}"));
+                            validationErrors.Add(new ValidationError(parentTool.ID, ValidationErrorTypes.Invalid, FieldTypes.GeneralMember, string.Empty, $"{GUIStrings.ToolAlreadyInKit}: {childTool_ID}"));
                         }
                     }
                 }
@@ -107,7 +107,7 @@ namespace ToolControlDatabase.Validators
         public static ValidationError CreateIssueBehaviorValidationError(int parentId, int? childId, IssueBehavior issueBehavior)
         {
             // New child tools have no Id, so the localized "new" text stands in the message.
-            return new ValidationError(parentId, ValidationErrorTypes.InvalidValue, FieldTypes.KitToolId, childId?.ToString() ?? GUIStrings.New, $"{GUIStrings.IssueBehavior}: {issueBehavior}");
+            return new ValidationError(parentId, ValidationErrorTypes.Invalid, FieldTypes.ChildId, childId?.ToString() ?? GUIStrings.New, $"{GUIStrings.IssueBehavior}: {issueBehavior}");
         }
     }
 }

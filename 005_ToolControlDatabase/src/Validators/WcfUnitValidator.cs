@@ -23,7 +23,7 @@ namespace ToolControlDatabase.Validators
             // Validate CustomText -- null is not allowed for custom text in general
             if (item.CustomText == null)
             {
-                validationErrors.Add(new ValidationError(item.Id, ValidationErrorTypes.ValueRequired, FieldTypes.NotApplicable, "", nameof(WcfUnit.CustomText)));
+                validationErrors.Add(new ValidationError(item.Id, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.GeneralMember, "", nameof(WcfUnit.CustomText)));
             }
             else
             {
@@ -36,7 +36,7 @@ namespace ToolControlDatabase.Validators
             {
                 if (item.CustomText is not null && !item.CustomText.TextEqual(dbUnit.CustomText))
                 {
-                    validationErrors.Add(new ValidationError(item.Id, ValidationErrorTypes.CannotChangeValue, FieldTypes.Name, "", null));
+                    validationErrors.Add(new ValidationError(item.Id, ValidationErrorTypes.ChangeProhibited, FieldTypes.Name, "", null));
                 }
             }
 

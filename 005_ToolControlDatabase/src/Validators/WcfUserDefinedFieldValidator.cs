@@ -28,12 +28,12 @@ namespace ToolControlDatabase.Validators
             {
                 if (dbUdf.TargetTable != item.TargetTable)
                 {
-                    errors.Add(new ValidationError(item.ID, ValidationErrorTypes.CannotChangeValue, FieldTypes.TargetTableId, dbUdf.TargetTable.ToString(), null));
+                    errors.Add(new ValidationError(item.ID, ValidationErrorTypes.ChangeProhibited, FieldTypes.TargetTable, dbUdf.TargetTable.ToString(), null));
                 }
 
                 if (dbUdf.DataType != item.DataType)
                 {
-                    errors.Add(new ValidationError(item.ID, ValidationErrorTypes.CannotChangeValue, FieldTypes.DataType, dbUdf.DataType.ToString(), null));
+                    errors.Add(new ValidationError(item.ID, ValidationErrorTypes.ChangeProhibited, FieldTypes.DataType, dbUdf.DataType.ToString(), null));
                 }
             }
             else
@@ -41,23 +41,23 @@ namespace ToolControlDatabase.Validators
                 // inserting a new udf
                 if (item.Delete)
                 {
-                    errors.Add(new ValidationError(item.ID, ValidationErrorTypes.RecordNotFound, FieldTypes.NotApplicable, nameof(WcfUserDefinedField.ID), null));
+                    errors.Add(new ValidationError(item.ID, ValidationErrorTypes.NotFound, FieldTypes.GeneralMember, nameof(WcfUserDefinedField.ID), null));
                 }
 
                 if (!Enum.IsDefined(typeof(UserDefinedFieldTargets), item.TargetTable))
                 {
-                    errors.Add(new ValidationError(item.ID, ValidationErrorTypes.ValueNotValid, FieldTypes.TargetTableId, item.TargetTable.ToString(), null));
+                    errors.Add(new ValidationError(item.ID, ValidationErrorTypes.Invalid, FieldTypes.TargetTable, item.TargetTable.ToString(), null));
                 }
 
                 if (!Enum.IsDefined(typeof(UserDefinedFieldDataTypes), item.DataType))
                 {
-                    errors.Add(new ValidationError(item.ID, ValidationErrorTypes.ValueNotValid, FieldTypes.DataType, item.DataType.ToString(), null));
+                    errors.Add(new ValidationError(item.ID, ValidationErrorTypes.Invalid, FieldTypes.DataType, item.DataType.ToString(), null));
                 }
             }
 
             if (item.NameText == null)
             {
-                errors.Add(new ValidationError(item.ID, ValidationErrorTypes.ValueRequired, FieldTypes.Name, "", null));
+                errors.Add(new ValidationError(item.ID, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.Name, "", null));
             }
             else
             {
@@ -91,7 +91,7 @@ namespace ToolControlDatabase.Validators
                     // limit to 20 of each type
                     if (otherItems.Count + 1 > 20)
                     {
-                        errors.Add(new ValidationError(item.ID, ValidationErrorTypes.UserDefinedLimitReached, FieldTypes.ListType, item.TargetTable.GetUserFacingObjectTypeName(), 20.ToString()));
+                        errors.Add(new ValidationError(item.ID, ValidationErrorTypes.ItemLimitExceeded, FieldTypes.GeneralMember, item.TargetTable.GetUserFacingObjectTypeName(), 20.ToString()));
                     }
                 }
             }

@@ -22,7 +22,7 @@ namespace ToolControlDatabase.Validators
 
             if (update.Verification == null)
             {
-                validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.ValueRequired, FieldTypes.NotApplicable, "", nameof(WcfVerificationUpdate.Verification)));
+                validationErrors.Add(new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.GeneralMember, "", nameof(WcfVerificationUpdate.Verification)));
             }
             else
             {

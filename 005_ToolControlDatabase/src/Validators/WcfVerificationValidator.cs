@@ -21,7 +21,7 @@ namespace ToolControlDatabase.Validators
 
             if (string.IsNullOrWhiteSpace(item.Name))
             {
-                validationErrors.Add(new ValidationError(item.Id, ValidationErrorTypes.ValueRequired, FieldTypes.Name, item.Name, null));
+                validationErrors.Add(new ValidationError(item.Id, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.Name, item.Name, null));
             }
             else
             {
@@ -36,17 +36,17 @@ namespace ToolControlDatabase.Validators
 
             if (string.IsNullOrWhiteSpace(item.Description))
             {
-                validationErrors.Add(new ValidationError(item.Id, ValidationErrorTypes.ValueRequired, FieldTypes.Description, item.Description, null));
+                validationErrors.Add(new ValidationError(item.Id, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.Description, item.Description, null));
             }
 
             // Validate CustomText -- null is not allowed for custom text in general
             if (item.CustomText == null)
             {
-                validationErrors.Add(new ValidationError(item.Id, ValidationErrorTypes.ValueRequired, FieldTypes.NotApplicable, "", nameof(WcfVerification.CustomText)));
+                validationErrors.Add(new ValidationError(item.Id, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.GeneralMember, "", nameof(WcfVerification.CustomText)));
             }
             else
             {
-                validationErrors.AddRange(WcfCustomTextValidator.Validate(item.CustomText, FieldTypes.CustomText, item.Id, 255));
+                validationErrors.AddRange(WcfCustomTextValidator.Validate(item.CustomText, FieldTypes.Name, item.Id, 255));
             }
 
             return validationErrors;
