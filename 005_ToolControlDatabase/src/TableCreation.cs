@@ -1808,8 +1808,45 @@ namespace ToolControlDatabase
         #region Private Methods
         private void ExecuteSqlString(string commandText)
         {
+            // While only missing tables are created, a create script of a table that exists
+            // already is skipped.
+            if (mCreateMissingTablesOnly)
+            {
+                var match = System.Text.RegularExpressions.Regex.Match(commandText, @"^\s*CREATE\s+TABLE\s+(?:\w+\.)?\[?(\w+)\]?");
+                if (match.Success && DbModificationHelper.DbTableExists(match.Groups[1].Value, mDbConnection))
+                {
+                    return;
+                }
+                if (match.Success)
+                {
+                    Log.Write("Creating missing table " + match.Groups[1].Value);
+                }
+            }
             // Every create script goes through this single path on the shared connection.
             DbModificationHelper.ExecuteSqlString(commandText, mDbConnection);
+        }
+
+        /// <summary>
+        /// True while CreateMissingTables runs.
+        /// </summary>
+        private bool mCreateMissingTablesOnly;
+
+        /// <summary>
+        /// Brings an existing database up to date: creates the tables of this target it lacks, in
+        /// the same order as CreateDatabaseTablesFromScratch, and adds missing permission columns
+        /// to Profiles. Tables that exist are left as they are.
+        /// </summary>
+        public void CreateMissingTables()
+        {
+            mCreateMissingTablesOnly = true;
+            try
+            {
+                CreateDatabaseTablesFromScratch();
+            }
+            finally
+            {
+                mCreateMissingTablesOnly = false;
+            }
         }
 
         /// <summary>
