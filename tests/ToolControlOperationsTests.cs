@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using ToolControlOperations;
 using ToolControlOperations.EventLog;
 using ToolControlOperations.EventLog.DbChange;
@@ -278,6 +280,87 @@ namespace Tests
         }
 
         // ---- file transfer ----
+
+        [Fact]
+        public void FileTypeResolvesToItsFolderOnTheFileServer()
+        {
+            var locator = new FileTypesLocator(new WcfFileTransferRequest { Type = FileTypes.EmployeeImage, TypeIndex = 5, TimeStampTicks = 123 }, mTempDir);
+
+            Assert.Equal(Path.Combine(mTempDir, "Images", "Employee"), locator.Directory);
+            Assert.Equal("Employee5-123.jpg", locator.FileName);
+            Assert.Equal(Path.Combine(mTempDir, "Images", "Employee", "Employee5-123.jpg"), locator.FullPath);
+        }
+
+        [Fact]
+        public void ArchiveImageIsFiledUnderItsDeviceYearAndMonth()
+        {
+            var taken = new DateTime(2024, 1, 31, 23, 59, 58);
+            string name = ArchiveImageFileOps.GetFileName(taken, "TB100", 2, true);
+
+            var locator = new FileTypesLocator(new WcfFileTransferRequest { Type = FileTypes.ArchiveImage, FileName = name }, mTempDir);
+
+            Assert.Equal(Path.Combine(mTempDir, "ArchiveImages", "TB100", "2024", "01"), locator.Directory);
+            Assert.Equal(taken, ArchiveImageFileOps.GetDateFromArchiveImageFileName(name));
+            // the history screen finds the image again from the session the device reported
+            var session = new WcfSession(1, 2, "TB100", ArchiveImageFileOps.GetTimeStampString(taken));
+            Assert.Equal(name, ArchiveImageFileOps.GetFileName(session, 2, true));
+            Assert.Null(ArchiveImageFileOps.GetDateFromArchiveImageFileName("notes.txt"));
+        }
+
+        [Theory]
+        [InlineData(FileTypes.SoundFileCustom, "../elsewhere")]   // names a sub-folder of Audio
+        [InlineData(FileTypes.ServiceJoinFiles, "../x.xml")]
+        [InlineData(FileTypes.ArchiveImage, "../../x.jpg")]
+        public void RequestValueLeavingItsFolderIsRefused(FileTypes type, string fileName)
+        {
+            var request = new WcfFileTransferRequest { Type = type, FileName = fileName };
+
+            Assert.Throws<ArgumentException>(() => new FileTypesLocator(request, mTempDir));
+        }
+
+        [Fact]
+        public void FileTypeWithoutAFolderIsNotSupported()
+        {
+            Assert.Throws<NotSupportedException>(() => new FileTypesLocator(new WcfFileTransferRequest { Type = FileTypes.ScheduledReport }, mTempDir));
+        }
+
+        // ---- licensing ----
+
+        private const string INSTALLATION_ID = "0123A-4567B-89CDE-F0123-45678-9ABCD-EF012-34567";
+
+        [Fact]
+        public void UnsignedOrForeignSignedLicenceIsRefused()
+        {
+            var licence = new LicenseInfo { CompanyName = "Acme", CompanyLocation = "Here", InstallationId = INSTALLATION_ID, Products = new List<LicenseProductInfo>() };
+
+            Assert.Equal(ConditionCodes.LicenseNotInstalled, LicensingHelper.LicenseValidationCheck(null, INSTALLATION_ID));
+            Assert.Equal(ConditionCodes.LicenseSignatureInvalid, LicensingHelper.LicenseValidationCheck(licence, INSTALLATION_ID));
+
+            // signed the way a licence is signed, but with a key that is not the product's
+            using (var rsa = new RSACryptoServiceProvider(2048))
+            {
+                var data = Encoding.Unicode.GetBytes(licence.ToXmlString());
+                licence.Signature = Convert.ToBase64String(rsa.SignData(data, new SHA512CryptoServiceProvider()));
+            }
+            var signature = licence.Signature;
+
+            Assert.False(LicensingHelper.VerifyLicenseSignature(licence));
+            Assert.Equal(signature, licence.Signature);
+            Assert.Equal(ConditionCodes.LicenseSignatureInvalid, LicensingHelper.LicenseValidationCheck(licence, INSTALLATION_ID));
+        }
+
+        [Theory]
+        [InlineData(INSTALLATION_ID, true)]
+        [InlineData("", false)]
+        [InlineData("0123a-4567b-89cde-f0123-45678-9abcd-ef012-34567", false)]  // upper case only
+        [InlineData("0123A-4567B-89CDE-F0123-45678-9ABCD-EF012-3456", false)]   // one short
+        [InlineData("0123A4-567B-89CDE-F0123-45678-9ABCD-EF012-34567", false)]  // groups of five
+        [InlineData("0123AG4567B-89CDE-F0123-45678-9ABCD-EF012-34567", false)]  // eight groups
+        [InlineData("0123G-4567B-89CDE-F0123-45678-9ABCD-EF012-34567", false)]  // hexadecimal
+        public void InstallationIdMustBeEightGroupsOfFiveHexDigits(string installationId, bool valid)
+        {
+            Assert.Equal(valid, LicensingHelper.ValidateInstallationId(installationId).Count == 0);
+        }
 
         [Theory]
         [InlineData("../x.txt")]
