@@ -48,7 +48,7 @@ namespace ToolControlOperations
 
         protected static RSA RsaPublic()
         {
-            return RsaLoadFromFile(FileTypes.PublicKey);
+            return RsaLoadFromFile(FileTypes.DeviceKey);
         }
 
         protected static RSA RsaNew()
