@@ -85,5 +85,6 @@ namespace ToolControlSystem.Enums
         ShelfDataFile = 88,
         Archive = 89,
         LogPackage = 90,
+        SessionFile = 91,                   // a device session's recording
     }
 }

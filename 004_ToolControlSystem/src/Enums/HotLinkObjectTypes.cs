@@ -13,5 +13,6 @@ namespace ToolControlSystem.Enums
         ToolMaintenance,        // Entity that tracks scrapped tool replacements
         EmployeeSignature,      // Employee entry that collects transaction signatures
         MasterTool,             // A tool that has an Instance for tracking.
+        SessionFile,            // The recording of a device session
     }
 }
