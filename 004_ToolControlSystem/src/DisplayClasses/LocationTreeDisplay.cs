@@ -1,3 +1,4 @@
+using Common;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
@@ -5,33 +6,53 @@ using ToolControlSystem.Wcf;
 namespace ToolControlSystem.DisplayClasses
 {
     /// <summary>
-    /// A location as a node of the location tree: the location and the id of its parent, -1 when
-    /// the parent is not known.
+    /// A location as a node of the location tree, knowing the id of its parent (-1 when the parent
+    /// is not known). Nodes that pick something per location derive from it.
     /// </summary>
-    public class LocationTreeDisplay : IScreenObject, I_IdObject
+    public class LocationTreeDisplay : NotifyPropertyChangedBase, IScreenObject, I_IdObject
     {
         public LocationTreeDisplay(WcfLocation location, int parentId = -1)
+            : this(location.Id, location.Name, parentId, location.LocationType, location.CustomerId, location.Deactivated)
         {
-            Location = location;
-            ParentId = parentId;
         }
 
-        public WcfLocation Location { get; }
+        public LocationTreeDisplay(int id, string name, int parentId, LocationTypes locationType, string customerId, bool deactivated)
+        {
+            Id = id;
+            Name = name;
+            ParentId = parentId;
+            LocationType = locationType;
+            CustomerId = customerId;
+            Deactivated = deactivated;
+            Enabled = !deactivated;
+        }
+
+        public int Id { get; }
+
+        public string Name { get; }
+
+        public string DisplayName => Name;
 
         public int ParentId { get; }
 
-        public int Id => Location.Id;
+        public LocationTypes LocationType { get; }
 
-        public string Name => Location.Name;
+        public string CustomerId { get; }
 
-        public string DisplayName => Location.DisplayName;
-
-        public LocationTypes LocationType => Location.LocationType;
+        public bool Deactivated { get; }
 
         /// <summary>
-        /// A deactivated location is shown but cannot be chosen.
+        /// Whether the node can be chosen; a deactivated location starts disabled.
         /// </summary>
-        public bool Enabled => !Location.Deactivated;
+        public bool Enabled { get; set; }
+
+        /// <summary>
+        /// Whether the tree shows this node opened at first; a plain location starts closed.
+        /// </summary>
+        public virtual bool InitiallyExpanded()
+        {
+            return false;
+        }
 
         public override string ToString()
         {
