@@ -1,0 +1,13 @@
+namespace ToolControlSystem.Enums
+{
+    public static class VerificationStatusInfoExtensions
+    {
+        /// <summary>
+        /// True while an issue or a return still waits to be verified.
+        /// </summary>
+        public static bool IsVerificationNeeded(this VerificationStatusInfo info)
+        {
+            return (info & VerificationStatusInfo.NeededMask) != 0;
+        }
+    }
+}
