@@ -25,5 +25,26 @@ namespace ToolControlSystem.Enums
                     return false;
             }
         }
+
+        /// <summary>
+        /// The user's answer: true for an accepting finish, false for No, null when the overlay was
+        /// left without an answer.
+        /// </summary>
+        public static bool? ToTriStateResponse(this OverlayFinishTypes finishType)
+        {
+            switch (finishType)
+            {
+                case OverlayFinishTypes.Accept:
+                case OverlayFinishTypes.Accepted:
+                case OverlayFinishTypes.Confirmed:
+                case OverlayFinishTypes.Successful:
+                case OverlayFinishTypes.Normal:
+                    return true;
+                case OverlayFinishTypes.No:
+                    return false;
+                default:
+                    return null;
+            }
+        }
     }
 }

@@ -9,5 +9,15 @@ namespace ToolControlSystem.Enums
         {
             return (info & VerificationStatusInfo.NeededMask) != 0;
         }
+
+        public static bool IsIssueVerificationNeeded(this VerificationStatusInfo info)
+        {
+            return (info & VerificationStatusInfo.IssueNeeded) != 0;
+        }
+
+        public static bool IsReturnVerificationNeeded(this VerificationStatusInfo info)
+        {
+            return (info & VerificationStatusInfo.ReturnNeeded) != 0;
+        }
     }
 }
