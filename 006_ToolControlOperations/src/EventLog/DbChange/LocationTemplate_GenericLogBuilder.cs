@@ -9,7 +9,7 @@ namespace ToolControlOperations.EventLog.DbChange
     /// links. Every record is filed under the root location and keyed by the template ID in
     /// DataIDIs.
     /// </summary>
-    class LocationTemplate_GenericLogBuilder
+    public class LocationTemplate_GenericLogBuilder
     {
     /// <summary>
     /// Data pairs the template name with the item-type name through
