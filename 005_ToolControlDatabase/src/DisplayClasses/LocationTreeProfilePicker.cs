@@ -153,7 +153,7 @@ namespace ToolControlDatabase.DisplayClasses
             List<HotLinkOption> options = new List<HotLinkOption>();
             if (isSingleSelection)
             {
-                options.Add(new HotLinkOption(HotLinkMenuGroupTypes.ItemDisplay, HotLinkObjectTypes.Location, Id, Id, -1, -1));
+                options.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Location, Id, Id, -1, -1));
             }
             return options;
         }
