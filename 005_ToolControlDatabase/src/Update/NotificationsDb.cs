@@ -12,8 +12,8 @@ namespace ToolControlDatabase.Update
 {
     /// <summary>
     /// Data access for Notifications. One rule (a source location to one employee or group) is
-    /// stored as several rows: an all-statuses row and an alerts row (StatusID NULL) and one row
-    /// per status, each saying whether an email and/or a text is sent. WcfNotificationUpdate is the
+    /// stored as several rows, each sending either an email or a text: for all statuses or for
+    /// alerts (StatusID NULL), or for one status. WcfNotificationUpdate is the
     /// rule as a whole.
     /// </summary>
     public class NotificationsDb : IDbUpdater<WcfNotification>
@@ -129,14 +129,19 @@ namespace ToolControlDatabase.Update
                 SendText = text
             };
 
-            if (update.EmailAllStatuses || update.TextAllStatuses)
-                rows.Add(Row(null, true, false, update.EmailAllStatuses, update.TextAllStatuses));
-            if (update.EmailAlerts || update.TextAlerts)
-                rows.Add(Row(null, false, true, update.EmailAlerts, update.TextAlerts));
-            var email = new HashSet<ToolStatuses>(update.EmailEvents ?? new ToolStatuses[0]);
-            var text = new HashSet<ToolStatuses>(update.TextEvents ?? new ToolStatuses[0]);
-            foreach (ToolStatuses status in email.Union(text).OrderBy(s => (int)s))
-                rows.Add(Row((int)status, false, false, email.Contains(status), text.Contains(status)));
+            // A row sends either an email or a text, so each choice is a row of its own.
+            if (update.EmailAllStatuses)
+                rows.Add(Row(null, true, false, true, false));
+            if (update.TextAllStatuses)
+                rows.Add(Row(null, true, false, false, true));
+            if (update.EmailAlerts)
+                rows.Add(Row(null, false, true, true, false));
+            if (update.TextAlerts)
+                rows.Add(Row(null, false, true, false, true));
+            foreach (ToolStatuses status in (update.EmailEvents ?? new ToolStatuses[0]).Distinct().OrderBy(s => (int)s))
+                rows.Add(Row((int)status, false, false, true, false));
+            foreach (ToolStatuses status in (update.TextEvents ?? new ToolStatuses[0]).Distinct().OrderBy(s => (int)s))
+                rows.Add(Row((int)status, false, false, false, true));
             return rows;
         }
 
