@@ -1,0 +1,534 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Common;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Microsoft.Data.Sqlite;
+using ToolControlDatabase;
+using ToolControlDatabase.ChangeLogging;
+using ToolControlDatabase.Getters;
+using ToolControlDatabase.Update;
+using ToolControlDatabase.UpdateManagers;
+using ToolControlDatabase.Validators;
+using ToolControlOperations;
+using ToolControlOperations.EventLog;
+using ToolControlSystem;
+using ToolControlSystem.Enums;
+using ToolControlSystem.Interfaces;
+using ToolControlSystem.Wcf;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// 005_ToolControlDatabase on a SQLite device database made in a temporary folder, the way
+    /// the device makes and opens its own: TableCreation, then DbUpdater as the device's
+    /// Initializer runs it.
+    /// </summary>
+    public class ToolControlDatabaseTests : IDisposable
+    {
+        private readonly string mTempDir = Path.Combine(Path.GetTempPath(), "ToolControlDatabaseTests-" + Guid.NewGuid().ToString("N"));
+        private readonly DbConnectionStringBuilder mConnectionString;
+
+        public ToolControlDatabaseTests()
+        {
+            Directory.CreateDirectory(mTempDir);
+            DalFactory.SQLEngine = DalFactory.SQLEngineType.SQLite;
+            mConnectionString = new SqliteConnectionStringBuilder { DataSource = Path.Combine(mTempDir, "Device.db"), Pooling = false };
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                Directory.Delete(mTempDir, true);
+            }
+            catch (IOException)
+            {
+                // a connection still closing; the temporary folder is left behind
+            }
+        }
+
+        /// <summary>
+        /// A new device database: every table and the default rows by TableCreation, then brought
+        /// up to date by DbUpdater the way Initializer does it.
+        /// </summary>
+        private void CreateDeviceDatabase()
+        {
+            using (DbConnection connection = Open())
+            {
+                var creation = new TableCreation(connection, TableCreation.DatabaseTargets.Device);
+                creation.CreateDatabaseTablesFromScratch();
+                creation.DefaultTableInitialization();
+            }
+            new DbUpdater(mConnectionString, false).DbUpdate();
+        }
+
+        private DbConnection Open()
+        {
+            DbConnection connection = DalFactory.GetDbConnection(mConnectionString);
+            connection.Open();
+            return connection;
+        }
+
+        private static WcfEmployee NewEmployee(DbConnection connection, string lastName, string userName = null)
+        {
+            return new WcfEmployee
+            {
+                Id = new WcfEmployeeGetter(connection).GetNextAvailableLocalId(),
+                LastName = lastName,
+                FirstName = "Ann",
+                UserName = userName,
+                Badge = "B-" + lastName,
+                HomeLocationId = EventLog.ROOT_LOCATION_ID
+            };
+        }
+
+        /// <summary>
+        /// Validates, applies and logs one update the way the callers of IDbUpdateManager do.
+        /// </summary>
+        private static List<WcfEventLog> Apply(IDbUpdateManager updater, LogInfo logInfo)
+        {
+            List<ValidationError> errors = updater.Validate(logInfo);
+            Assert.Empty(errors);
+            updater.ManageUpdate(logInfo);
+            List<WcfEventLog> logs = updater.LogChanges(logInfo);
+            new EventLogDb(logInfo.DbConnection, false).AddEventLogs(logs);
+            return logs;
+        }
+
+        // ---- the device database ----
+
+        [Fact]
+        public void DeviceDatabaseIsCreatedAndBroughtUpToDate()
+        {
+            CreateDeviceDatabase();
+
+            using (DbConnection connection = Open())
+            {
+                WcfLocation root = new WcfLocationGetter(connection).GetByPrimaryKey(EventLog.ROOT_LOCATION_ID);
+                Assert.NotNull(root);
+                Assert.Equal("Top Level", root.Name);
+
+                WcfEmployee superUser = new WcfEmployeeGetter(connection).GetByPrimaryKey(1);
+                Assert.Equal("SuperUser", superUser.LastName);
+                Assert.Equal("superuser", superUser.UserName);
+
+                Assert.NotEmpty(new WcfStatusTypeGetter(connection).GetAll());
+                // A device gets its profiles from the service; the table has a column per permission.
+                foreach (string permission in Enum.GetNames(typeof(Permissions)))
+                {
+                    Assert.True(DbModificationHelper.DbColumnExists("Profiles", permission, connection), permission);
+                }
+                foreach (string table in new[] { "Tools", "Pockets", "PocketSignatures", "DrawerData", "Compartments", "EventLog", "Parameters" })
+                {
+                    Assert.True(DbModificationHelper.DbTableExists(table, connection), table);
+                }
+            }
+        }
+
+        [Fact]
+        public void DbUpdaterAddsWhatAnOlderDatabaseLacks()
+        {
+            CreateDeviceDatabase();
+            using (DbConnection connection = Open())
+            {
+                DbModificationHelper.ExecuteSqlString("DROP TABLE Compartments", connection);
+                DbModificationHelper.ExecuteSqlString("DELETE FROM Parameters", connection);
+                Assert.False(DbModificationHelper.DbTableExists("Compartments", connection));
+            }
+
+            new DbUpdater(mConnectionString, false).DbUpdate();
+
+            using (DbConnection connection = Open())
+            {
+                Assert.True(DbModificationHelper.DbTableExists("Compartments", connection));
+                Assert.NotNull(new DeviceParametersDb(connection).GetDeviceParameters());
+                // a second run changes nothing and fails on nothing
+            }
+            new DbUpdater(mConnectionString, false).DbUpdate();
+        }
+
+        [Fact]
+        public void NewDatabaseGetsItsTablesFromDbUpdaterAlone()
+        {
+            new DbUpdater(mConnectionString, false).DbUpdate();
+
+            using (DbConnection connection = Open())
+            {
+                Assert.NotNull(new WcfLocationGetter(connection).GetByPrimaryKey(EventLog.ROOT_LOCATION_ID));
+                Assert.True(new DeviceParametersDb(connection).ValidateDeviceParameters());
+            }
+        }
+
+        [Fact]
+        public void DeviceParametersAreValidatedAndRead()
+        {
+            CreateDeviceDatabase();
+
+            using (DbConnection connection = Open())
+            {
+                var parametersDb = new DeviceParametersDb(connection);
+                Assert.True(parametersDb.ValidateDeviceParameters());
+
+                parametersDb.UpdateSingleParameter(ParameterNamesDevice.SerialNumber, "TB000042");
+                WcfDeviceParameters parameters = parametersDb.GetDeviceParameters();
+
+                Assert.Equal("TB000042", parameters.SerialNumber);
+            }
+        }
+
+        // ---- an employee through its update manager ----
+
+        [Fact]
+        public void EmployeeIsInsertedChangedLoggedAndReadBack()
+        {
+            CreateDeviceDatabase();
+
+            using (DbConnection connection = Open())
+            {
+                var logInfo = new LogInfo(connection, 1, DateTime.UtcNow);
+                WcfEmployee employee = NewEmployee(connection, "Smith", "asmith");
+
+                List<WcfEventLog> addLogs = Apply(new EmployeeUpdater(new WcfEmployeeUpdate { Employee = employee }, false), logInfo);
+
+                WcfEmployee stored = new WcfEmployeeGetter(connection).GetByPrimaryKey(employee.Id);
+                Assert.Equal("Smith", stored.LastName);
+                Assert.Equal("asmith", stored.UserName);
+                Assert.NotEmpty(addLogs);
+
+                var changed = new WcfEmployeeGetter(connection).GetByPrimaryKey(employee.Id);
+                changed.Email = "ann.smith@example.com";
+                List<WcfEventLog> changeLogs = Apply(new EmployeeUpdater(new WcfEmployeeUpdate { Employee = changed }, false), new LogInfo(connection, 1, DateTime.UtcNow));
+
+                Assert.Equal("ann.smith@example.com", new WcfEmployeeGetter(connection).GetByPrimaryKey(employee.Id).Email);
+                WcfEventLog emailLog = Assert.Single(changeLogs, l => l.Action == LogActions.EmployeeEmailChanged);
+                Assert.Equal(employee.Id, emailLog.AffectedEmployeeId);
+                Assert.Equal(1, emailLog.EmployeeId);
+                Assert.Contains("ann.smith@example.com", emailLog.Data);
+                Assert.DoesNotContain(changeLogs, l => l.Action == LogActions.EmployeeNameChanged);
+
+                List<WcfEventLog> storedLogs = new EventLogDb(connection, false).GetByTimeRange(DateTime.UtcNow.AddHours(-1), DateTime.UtcNow.AddHours(1));
+                Assert.Contains(storedLogs, l => l.Action == LogActions.EmployeeEmailChanged && l.AffectedEmployeeId == employee.Id);
+                Assert.Contains(storedLogs, l => l.Action == LogActions.EmployeeAdded && l.AffectedEmployeeId == employee.Id);
+            }
+        }
+
+        [Fact]
+        public void ValidatorRefusesAnEmployeeWithoutAName()
+        {
+            CreateDeviceDatabase();
+
+            using (DbConnection connection = Open())
+            {
+                var nameless = new WcfEmployee { Id = 77, LastName = "  ", FirstName = null, HomeLocationId = EventLog.ROOT_LOCATION_ID };
+
+                List<ValidationError> errors = nameless.Validate(connection, false);
+
+                Assert.Contains(errors, e => e.Type == ValidationErrorTypes.FieldCannotBeBlank && e.Field == FieldTypes.Name && e.ItemId == 77);
+
+                var updater = new EmployeeUpdater(new WcfEmployeeUpdate { Employee = nameless }, false);
+                Assert.NotEmpty(updater.Validate(new LogInfo(connection, 1, DateTime.UtcNow)));
+            }
+        }
+
+        // ---- authentication ----
+
+        [Fact]
+        public void AuthenticatorAcceptsTheRightPasswordOnly()
+        {
+            CreateDeviceDatabase();
+
+            using (DbConnection connection = Open())
+            {
+                // The admin login table exists on the service database only; it is added here by
+                // TableCreation's own script.
+                string script = (string)typeof(TableCreation)
+                    .GetField("EmployeeAccessTableCreateScript", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .GetValue(new TableCreation(connection, TableCreation.DatabaseTargets.Device));
+                DbModificationHelper.ExecuteSqlString(script, connection);
+
+                WcfEmployee employee = NewEmployee(connection, "Jones", "bjones");
+                new EmployeeDb(connection, false).Add(employee);
+                string salt = SaltedHasher.GetSalt();
+                new EmployeeAccessDb(connection).Add(new WcfEmployeeAccess
+                {
+                    EmployeeId = employee.Id,
+                    PwSalt = salt,
+                    PwHash = SaltedHasher.GetHash("correct horse", salt)
+                });
+
+                var authenticator = new Authenticator();
+                Assert.Equal(AuthenticationResult.Authenticated, authenticator.AuthenticateUser("bjones", "correct horse", connection, out int employeeId));
+                Assert.Equal(employee.Id, employeeId);
+
+                Assert.Equal(AuthenticationResult.NotAuthenticated, authenticator.AuthenticateUser("bjones", "wrong", connection, out _));
+                Assert.Equal(1, new EmployeeAccessDb(connection).GetById(employee.Id).NumFailedLogins);
+
+                Assert.Equal(AuthenticationResult.NotAuthenticated, authenticator.AuthenticateUser("nobody", "correct horse", connection, out int unknownId));
+                Assert.Equal(-1, unknownId);
+                Assert.Equal(AuthenticationResult.NotAuthenticated, authenticator.AuthenticateUser("bjones", "", connection, out _));
+            }
+        }
+
+        [Fact]
+        public void AuthenticatorAsksForANewPasswordWhenOneIsForced()
+        {
+            CreateDeviceDatabase();
+
+            using (DbConnection connection = Open())
+            {
+                string script = (string)typeof(TableCreation)
+                    .GetField("EmployeeAccessTableCreateScript", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .GetValue(new TableCreation(connection, TableCreation.DatabaseTargets.Device));
+                DbModificationHelper.ExecuteSqlString(script, connection);
+                WcfEmployee employee = NewEmployee(connection, "Kay", "ckay");
+                new EmployeeDb(connection, false).Add(employee);
+                string salt = SaltedHasher.GetSalt();
+                new EmployeeAccessDb(connection).Add(new WcfEmployeeAccess
+                {
+                    EmployeeId = employee.Id,
+                    PwSalt = salt,
+                    PwHash = SaltedHasher.GetHash("temp", salt),
+                    ForcePwChange = true
+                });
+
+                Assert.Equal(AuthenticationResult.PasswordChangeRequired, new Authenticator().AuthenticateUser("ckay", "temp", connection, out int id));
+                Assert.Equal(employee.Id, id);
+            }
+        }
+
+        private class FixedDomain : IDomainAuthenticator
+        {
+            public bool Authenticate(IEnumerable<string> domainNames, string userName, string password) => password == "domain-secret";
+        }
+
+        [Fact]
+        public void DomainAuthenticationNeedsTheDomainAndAnEmployee()
+        {
+            CreateDeviceDatabase();
+
+            using (DbConnection connection = Open())
+            {
+                var authenticator = new Authenticator(new FixedDomain());
+                authenticator.AuthenticationParametersCurrent = new AuthenticationParameters { Mode = AuthenticationMode.DomainBased, UserDomains = new[] { "corp" } };
+
+                Assert.Equal(AuthenticationResult.Authenticated, authenticator.AuthenticateUser("superuser", "domain-secret", connection, out int id));
+                Assert.Equal(1, id);
+                Assert.Equal(AuthenticationResult.AuthenticatedButNotInSystem, authenticator.AuthenticateUser("stranger", "domain-secret", connection, out _));
+                Assert.Equal(AuthenticationResult.NotAuthenticated, authenticator.AuthenticateUser("superuser", "guess", connection, out _));
+            }
+        }
+
+        // ---- rules the data access rests on ----
+
+        [Fact]
+        public void SqliteDialectAndParameters()
+        {
+            Assert.Equal(string.Empty, DalFactory.SCHEMA);
+            Assert.Equal("INTEGER PRIMARY KEY AUTOINCREMENT", DalFactory.IDENTITY);
+            Assert.Equal("CREATE TEMP TABLE ", DalFactory.CREATE_TEMP_TABLE);
+            Assert.Equal("SELECT ID FROM T ORDER BY ID LIMIT 3", DalFactory.SelectTop("ID FROM T ORDER BY ID", "3"));
+            Assert.Equal(DBNull.Value, DalFactory.GetDbParameter("@x", SqlDbType.Int, null).Value);
+            Assert.Equal(5, DalFactory.GetDbParameter("@x", SqlDbType.Int, 5).Value);
+            Assert.IsType<SqliteConnection>(DalFactory.GetDbConnection(mConnectionString));
+        }
+
+        [Fact]
+        public void SqlErrorsBecomeToolControlExceptions()
+        {
+            CreateDeviceDatabase();
+
+            using (DbConnection connection = Open())
+            {
+                var e = Assert.Throws<ToolControlException>(() => SqlErrorCatcher.SqlToToolControlWrapper(
+                    () => DbModificationHelper.ExecuteSqlString("SELECT * FROM NoSuchTable", connection), ConditionLocations.ToolControlDevice_Initialize));
+                Assert.Equal(ConditionCodes.DatabaseFailure, e.Condition.Condition);
+                Assert.Equal(ConditionLocations.ToolControlDevice_Initialize, e.Condition.Location);
+            }
+
+            File.WriteAllText(Path.Combine(mTempDir, "NotADb.db"), new string('x', 4096));
+            var corrupt = new SqliteConnectionStringBuilder { DataSource = Path.Combine(mTempDir, "NotADb.db"), Pooling = false };
+            var corruptError = Assert.Throws<ToolControlException>(() => SqlErrorCatcher.SqlToToolControlWrapper(
+                () => new DbUpdater(corrupt, false).DbUpdate(), ConditionLocations.ToolControlDevice_Initialize));
+            Assert.Equal(ConditionCodes.DatabaseCorrupted, corruptError.Condition.Condition);
+        }
+
+        [Fact]
+        public void DeviceSetupMakesTheDeviceItsLocationAndItsTool()
+        {
+            using (DbConnection connection = Open())
+            {
+                var creation = new TableCreation(connection, TableCreation.DatabaseTargets.Device);
+                creation.CreateDatabaseTablesFromScratch();
+                creation.DefaultTableInitialization();
+                creation.DeviceSetup("Z91AT001");
+            }
+            new DbUpdater(mConnectionString, false).DbUpdate();
+
+            using (DbConnection connection = Open())
+            {
+                WcfDevice device = new WcfDeviceGetter(connection).GetForCurrentDevice();
+                Assert.Equal("Z91AT001", device.SerialNumber);
+                Assert.Equal(device.SerialNumber, new DeviceDb(connection).GetByLocationId(device.InventoryLocationId).SerialNumber);
+                WcfLocation location = new WcfLocationGetter(connection).GetByPrimaryKey(device.InventoryLocationId);
+                Assert.Equal(LocationTypes.OpticalToolBox, location.LocationType);
+                Assert.NotNull(device.ToolId);
+                Assert.Equal(device.SerialNumber, new WcfDeviceGetter(connection).GetByToolId(device.ToolId.Value).SerialNumber);
+
+                Tuple<int, int> onlineOffline = new DeviceDb(connection).GetDevicesOnlineOffline(EventLog.ROOT_LOCATION_ID);
+                Assert.Equal(Tuple.Create(1, 0), onlineOffline);
+                new ToolStatusDb(connection).Add(new WcfToolStatus { ToolID = device.ToolId.Value, StatusID = (int)ToolStatuses.DeviceOffline, DateApplied = DateTime.UtcNow });
+                Assert.Equal(Tuple.Create(0, 1), new DeviceDb(connection).GetDevicesOnlineOffline(EventLog.ROOT_LOCATION_ID));
+            }
+        }
+
+        [Fact]
+        public void UnitKeepsItsNameInCustomTextAndLeavesNoneBehind()
+        {
+            CreateDeviceDatabase();
+
+            using (DbConnection connection = Open())
+            {
+                int textsBefore = new WcfCustomTextGetter(connection).GetAll().Count;
+                var unitDb = new UnitDb(connection, false);
+                var unit = new WcfUnit { Id = 5, AllowDecimals = true, CustomText = new WcfCustomText("Metre") };
+                unitDb.Add(unit);
+
+                WcfUnit stored = new WcfUnitGetter(connection).GetByPrimaryKey(5);
+                Assert.True(stored.AllowDecimals);
+                Assert.Equal("Metre", stored.CustomText.en);
+
+                stored.CustomText.en = "Meter";
+                stored.AllowDecimals = false;
+                unitDb.Update(stored);
+                WcfUnit updated = new WcfUnitGetter(connection).GetByPrimaryKey(5);
+                Assert.Equal("Meter", updated.CustomText.en);
+                Assert.False(updated.AllowDecimals);
+                Assert.Equal(textsBefore + 1, new WcfCustomTextGetter(connection).GetAll().Count);
+
+                unitDb.Delete(updated);
+                Assert.Null(new WcfUnitGetter(connection).GetByPrimaryKey(5));
+                Assert.Equal(textsBefore, new WcfCustomTextGetter(connection).GetAll().Count);
+            }
+        }
+
+        [Fact]
+        public void NotificationRuleIsStoredAsRowsAndReadBackWhole()
+        {
+            CreateDeviceDatabase();
+
+            using (DbConnection connection = Open())
+            {
+                var db = new NotificationsDb(connection);
+                var rule = new WcfNotificationUpdate
+                {
+                    SourceLocationId = EventLog.ROOT_LOCATION_ID,
+                    DestEmployeeId = 1,
+                    EmailAlerts = true,
+                    EmailEvents = new[] { ToolStatuses.Lost, ToolStatuses.NotReturned },
+                    TextEvents = new[] { ToolStatuses.Lost }
+                };
+                db.Add(rule);
+
+                // one row per sending: email for alerts, email for two statuses, text for one
+                Assert.Equal(4, Convert.ToInt32(ScalarOf(connection, "SELECT COUNT(*) FROM Notifications")));
+                WcfNotificationUpdate stored = db.GetForSourceAndDestination(rule);
+                Assert.True(stored.EmailAlerts);
+                Assert.False(stored.TextAlerts);
+                Assert.Equal(new[] { ToolStatuses.Lost, ToolStatuses.NotReturned }, stored.EmailEvents.OrderBy(s => s).ToArray());
+                Assert.Equal(new[] { ToolStatuses.Lost }, stored.TextEvents);
+
+                rule.EmailAlerts = false;
+                rule.EmailEvents = new ToolStatuses[0];
+                db.Update(rule);
+                Assert.Single(db.GetForEmployee(1)[0].TextEvents);
+                Assert.Empty(db.GetForEmployee(1)[0].EmailEvents);
+
+                List<WcfNotificationUpdate> deleted = db.DeleteForEmployee(1, false);
+                Assert.True(Assert.Single(deleted).Delete);
+                Assert.Null(db.GetForSourceAndDestination(rule));
+            }
+        }
+
+        [Fact]
+        public void LinkTablesTakeExactlyTheGivenSet()
+        {
+            CreateDeviceDatabase();
+
+            using (DbConnection connection = Open())
+            {
+                var auditDb = new AuditTypeDb(connection);
+                auditDb.Add(new WcfAuditType { Id = 3, Name = "Daily", CustomText = new WcfCustomText("Daily"), ToolType = AuditToolTypes.Online });
+                var links = new AuditTypesMaintenanceTypesDb(connection);
+
+                links.UpdateMaintenanceTypesForAuditType(3, new[] { 1, 2, 2 });
+                Assert.Equal(new[] { 1, 2 }, links.GetMaintenanceTypesForAuditType(3).OrderBy(i => i).ToArray());
+
+                links.UpdateMaintenanceTypesForAuditType(3, new[] { 2 });
+                Assert.Equal(new[] { 2 }, auditDb.GetMaintenanceTypeIdsForAuditTypeId(3).ToArray());
+
+                new AuditTypesLocationsDb(connection).UpdateAuditTypesForLocation(EventLog.ROOT_LOCATION_ID, new[] { 3 });
+                Assert.Equal("Daily", Assert.Single(auditDb.GetAuditTypesForLocation(EventLog.ROOT_LOCATION_ID)).Name);
+
+                auditDb.Delete(new WcfAuditType { Id = 3 });
+                Assert.Empty(links.GetMaintenanceTypesForAuditType(3));
+                Assert.Empty(auditDb.GetAuditTypesForLocation(EventLog.ROOT_LOCATION_ID));
+            }
+        }
+
+        [Fact]
+        public void DeletedShiftLeavesItsEmployeesWithoutAShift()
+        {
+            CreateDeviceDatabase();
+
+            using (DbConnection connection = Open())
+            {
+                var shiftsDb = new ShiftsDb(connection);
+                shiftsDb.Add(new WcfShift { Id = 4, Name = "Night", StartTime = 1320, EndTime = 360, DayCode = 127 });
+                WcfEmployee employee = NewEmployee(connection, "Lee");
+                employee.ShiftId = 4;
+                new EmployeeDb(connection, false).Add(employee);
+                Assert.Equal(4, new WcfEmployeeGetter(connection).GetByPrimaryKey(employee.Id).ShiftId);
+                Assert.Equal(4, new WcfShiftGetter(connection).GetByName("Night").Id);
+
+                shiftsDb.SwapShiftForAllEmployees(4);
+                shiftsDb.Delete(new WcfShift { Id = 4 });
+
+                Assert.Null(new WcfEmployeeGetter(connection).GetByPrimaryKey(employee.Id).ShiftId);
+                Assert.Null(new WcfShiftGetter(connection).GetByPrimaryKey(4));
+            }
+        }
+
+        [Fact]
+        public void GettersPageTheirRows()
+        {
+            CreateDeviceDatabase();
+
+            using (DbConnection connection = Open())
+            {
+                var employeeDb = new EmployeeDb(connection, false);
+                for (int i = 0; i < 5; i++)
+                {
+                    employeeDb.Add(NewEmployee(connection, "Page" + i));
+                }
+
+                List<WcfEmployee> page = new WcfEmployeeGetter(connection).GetAll(2, 3, out int count);
+
+                Assert.Equal(6, count);
+                Assert.Equal(3, page.Count);
+                Assert.Equal(new WcfEmployeeGetter(connection).GetAll().Skip(2).Take(3).Select(e => e.Id), page.Select(e => e.Id));
+            }
+        }
+
+        private static object ScalarOf(DbConnection connection, string sql)
+        {
+            using (DbCommand command = DalFactory.GetDbCommand(sql, connection))
+            {
+                return command.ExecuteScalar();
+            }
+        }
+    }
+}
