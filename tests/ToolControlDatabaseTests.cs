@@ -378,10 +378,20 @@ namespace Tests
                 Assert.NotNull(device.ToolId);
                 Assert.Equal(device.SerialNumber, new WcfDeviceGetter(connection).GetByToolId(device.ToolId.Value).SerialNumber);
 
+                // the device is itself a tool, shown with its master tool and home location
+                WcfToolDisplay display = new WcfToolDisplayGetter(connection, null).GetByPrimaryKey(device.ToolId.Value);
+                Assert.Equal(device.ToolId.Value, display.Tool.ID);
+                Assert.Equal(IssueBehavior.Device, display.MasterTool.IssueBehavior);
+                Assert.Equal(display.Tool.HomeLocationID, display.HomeLocation.Id);
+                Assert.Empty(display.Status);
+                Assert.Null(display.IssuedTool);
+                Assert.Single(new WcfToolDisplayGetter(connection, null).FilterByLocationId(display.Tool.HomeLocationID), d => d.Tool.ID == device.ToolId.Value);
+
                 Tuple<int, int> onlineOffline = new DeviceDb(connection).GetDevicesOnlineOffline(EventLog.ROOT_LOCATION_ID);
                 Assert.Equal(Tuple.Create(1, 0), onlineOffline);
                 new ToolStatusDb(connection).Add(new WcfToolStatus { ToolID = device.ToolId.Value, StatusID = (int)ToolStatuses.DeviceOffline, DateApplied = DateTime.UtcNow });
                 Assert.Equal(Tuple.Create(0, 1), new DeviceDb(connection).GetDevicesOnlineOffline(EventLog.ROOT_LOCATION_ID));
+                Assert.Equal(ToolStatuses.DeviceOffline, (ToolStatuses)Assert.Single(new WcfToolDisplayGetter(connection, null).GetByPrimaryKey(device.ToolId.Value).Status).StatusType.Id);
             }
         }
 

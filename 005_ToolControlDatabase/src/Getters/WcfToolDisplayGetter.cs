@@ -29,6 +29,7 @@ namespace ToolControlDatabase.Getters
         private readonly Dictionary<int, List<WcfMasterMaintenance>> mMasterMaintenances = new Dictionary<int, List<WcfMasterMaintenance>>();
         private readonly Dictionary<int, WcfMaintenanceType> mMaintenanceTypes = new Dictionary<int, WcfMaintenanceType>();
         private readonly Dictionary<(int, int), string> mPaths = new Dictionary<(int, int), string>();
+        private bool? mHasProcesses;
 
         /// <param name="statusTypes">The status types, to join the tools' statuses with; null reads them.</param>
         public WcfToolDisplayGetter(DbConnection dbConnection, IUserDefinedFieldCacheProvider udfCache, List<WcfStatusType> statusTypes = null)
@@ -41,6 +42,7 @@ namespace ToolControlDatabase.Getters
         public void RefreshDbConnection(DbConnection newConnection)
         {
             mDbConnection = newConnection;
+            mHasProcesses = null;
         }
 
         public WcfToolDisplay GetByPrimaryKey(int key)
@@ -200,7 +202,9 @@ namespace ToolControlDatabase.Getters
                 }
             }
 
-            WcfToolInProcess process = new WcfToolInProcessGetter(mDbConnection).GetByToolId(tool.ID);
+            // Tools in process are kept on the service database only.
+            mHasProcesses = mHasProcesses ?? DbModificationHelper.DbTableExists("ToolsInProcess", mDbConnection);
+            WcfToolInProcess process = mHasProcesses == true ? new WcfToolInProcessGetter(mDbConnection).GetByToolId(tool.ID) : null;
             if (process != null)
             {
                 display.Originator = Employee(process.OriginatorID);
