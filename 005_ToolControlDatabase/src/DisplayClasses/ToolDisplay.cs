@@ -954,6 +954,22 @@ namespace ToolControlDatabase.DisplayClasses
         public Action<SoundFiles, string> SoundCallback { get; set; }
 
         public VerificationStatusInfo VerificationInfo { get; set; }
+
+        /// <summary>
+        /// Sets the given verification flags, leaving the others as they are.
+        /// </summary>
+        public void InfoFlagSet(VerificationStatusInfo flags)
+        {
+            VerificationInfo |= flags;
+        }
+
+        /// <summary>
+        /// Clears the given verification flags, leaving the others as they are.
+        /// </summary>
+        public void InfoFlagClear(VerificationStatusInfo flags)
+        {
+            VerificationInfo &= ~flags;
+        }
         public delegate void IssuedStateChange(ToolDisplay tool, bool? beingIssued, bool silentMode);
         public IssuedStateChange IssuedStateChange_VerificationUpdate { get; set; }
 
