@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
@@ -8,6 +10,49 @@ namespace ToolControlSystem
 {
   public static class BaseThreadHelper
   {
+    private static bool sWpfMissing;
+
+
+    /// <summary>
+    /// Whether a WPF application is running. Where WPF itself is missing (a host without it, e.g.
+    /// Mono) there is none; the calls into WPF stay in the methods marked NoInlining, which are
+    /// then never compiled.
+    /// </summary>
+    private static bool HasApplication
+    {
+      get
+      {
+        if( sWpfMissing )
+        {
+          return false;
+        }
+
+        try
+        {
+          return ApplicationIsRunning();
+        }
+        catch( Exception e ) when( e is FileNotFoundException || e is TypeLoadException )
+        {
+          sWpfMissing = true;
+          return false;
+        }
+      }
+    }
+
+
+    [MethodImpl( MethodImplOptions.NoInlining )]
+    private static bool ApplicationIsRunning()
+    {
+      return Application.Current != null;
+    }
+
+
+    [MethodImpl( MethodImplOptions.NoInlining )]
+    private static bool IsOnApplicationThread()
+    {
+      return Application.Current?.Dispatcher.CheckAccess() == true;
+    }
+
     /// <summary>
     /// On desktop mode, this determines if it is on the UI thread.
     /// Without an application, this always returns false.
@@ -15,7 +60,7 @@ namespace ToolControlSystem
     public static bool IsOnUIThread()
     {
       // Returns false when there is no WPF Application, for example in a service host.
-      return Application.Current?.Dispatcher.CheckAccess() == true;
+      return HasApplication && IsOnApplicationThread();
     }
 
 
@@ -26,16 +71,23 @@ namespace ToolControlSystem
     /// <param name="action">Task to perform.</param>
     public static void LaunchOnUIThreadNoExceptionHandlingAsync( Action action )
     {
-      if( Application.Current != null )
+      if( HasApplication )
       {
-        // Queued at Background priority, so it runs after input and render work already waiting on
-        // the dispatcher.
-        Application.Current.Dispatcher.BeginInvoke( DispatcherPriority.Background, action );
+        BeginInvokeOnApplicationThread( action );
 
         return;
       }
 
       action.Invoke();
+    }
+
+
+    [MethodImpl( MethodImplOptions.NoInlining )]
+    private static void BeginInvokeOnApplicationThread( Action action )
+    {
+      // Queued at Background priority, so it runs after input and render work already waiting on
+      // the dispatcher.
+      Application.Current.Dispatcher.BeginInvoke( DispatcherPriority.Background, action );
     }
 
 
@@ -57,6 +109,21 @@ namespace ToolControlSystem
 
     public static void LaunchOnUIThreadWithExceptionsOnCallingThread( Action action,
                                                                       TimeSpan? timeout = null )
+    {
+      if( HasApplication )
+      {
+        InvokeOnApplicationThread( action, timeout );
+      }
+      else
+      {
+        action();
+      }
+    }
+
+
+    [MethodImpl( MethodImplOptions.NoInlining )]
+    private static void InvokeOnApplicationThread( Action action,
+                                                   TimeSpan? timeout )
     {
       if( Application.Current != null )
       {

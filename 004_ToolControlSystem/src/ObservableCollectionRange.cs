@@ -192,7 +192,7 @@ namespace ToolControlSystem
     public void ExecuteInLock( Action theAction )
     {
       // Taking the lock from the UI thread is only logged as a warning, not prevented.
-      if( Application.Current?.Dispatcher.CheckAccess() == true )
+      if( BaseThreadHelper.IsOnUIThread() )
       {
         Log.Write( Log.Type.Warning,
                    $"Unexpectedly called from UI thread: {Environment.StackTrace}" );

@@ -77,7 +77,6 @@ namespace ToolControlSystem.Enums
         UpdateAdminClientLocalUser = 80,
         BadgeScannerConfig = 81,
         ToolControlDatabaseDirectory = 82,  // the local database folder of a device or client
-        PublicKey = 83,                     // KeyManager's public key file
         ServiceID = 84,
         ServiceLog = 85,
         TransactionLog = 86,
