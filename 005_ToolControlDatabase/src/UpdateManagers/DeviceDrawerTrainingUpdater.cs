@@ -61,6 +61,12 @@ namespace ToolControlDatabase.UpdateManagers
       public List<WcfToolChangeUpdate> ToolUpdatesNeeded { get; }
 
       /// <summary>
+      /// The tool updates the training needs, new tools (id -1) among them, under the name the
+      /// device's training importers use.
+      /// </summary>
+      public List<WcfToolChangeUpdate> NewToolsNeeded => ToolUpdatesNeeded;
+
+      /// <summary>
       /// Tools that are no longer trained. They still need to be sent back so that they can be removed.
       /// </summary>
       public List<WcfTool> OrphanedTools { get; }
@@ -128,7 +134,7 @@ namespace ToolControlDatabase.UpdateManagers
 
                if (lockedStatuses.Count > 0)
                {
-                  ToolUpdatesNeeded.Add(new WcfToolChangeUpdate(toolId: tool.ID, statusUpdate: lockedStatuses.Select(cs => new WcfToolStatusUpdate(cs, logInfo.EmployeeId, StatusLogReasons.NoReason, true)).ToArray()));
+                  ToolUpdatesNeeded.Add(new WcfToolChangeUpdate(id: tool.ID, toolStatuses: lockedStatuses.Select(cs => new WcfToolStatusUpdate(cs, logInfo.EmployeeId, StatusLogReasons.Normal, true)).ToArray()));
                }
 
                // The tool is kept rather than deleted; it may be taken back out of this list below
@@ -190,7 +196,7 @@ namespace ToolControlDatabase.UpdateManagers
          {
             // Every pocket created from a file uses individual issue behavior, so default and
             // master tools are looked up with that behavior only.
-            IssueBehavior tir = IssueBehavior.Individual;
+            IssueBehavior tir = IssueBehavior.Durable;
 
             WcfRoi wcfRoi = foamFileItem.Silhouette.GetWcfRoi();
             bool mustAddRoi = true;
@@ -368,7 +374,7 @@ namespace ToolControlDatabase.UpdateManagers
             // built from the default tool.
             if (toolId == -1)
             {
-               ToolUpdatesNeeded.Add(new WcfToolChangeUpdate(toolChange: foamFileItem.ImportedToolData ?? new WcfTool(defTool.MasterIdDefault, defTool.Id, mDeviceLocationId, pocketId: pocketId), toolId: -1));
+               ToolUpdatesNeeded.Add(new WcfToolChangeUpdate(tool: foamFileItem.ImportedToolData ?? new WcfTool(defTool.MasterIdDefault, defTool.Id, mDeviceLocationId, pocketId: pocketId), id: -1));
             }
 
             else
@@ -386,7 +392,7 @@ namespace ToolControlDatabase.UpdateManagers
 
                }
 
-               ToolUpdatesNeeded.Add(new WcfToolChangeUpdate(toolId: toolId, pocketId: pocketId, toolChange: toolUpdate));
+               ToolUpdatesNeeded.Add(new WcfToolChangeUpdate(id: toolId, newPocketId: pocketId, tool: toolUpdate));
 
                // if the tool was in the orphaned list since removed from drawer, then take out of drawer
                WcfTool orphanedTool = OrphanedTools.FirstOrDefault(ot => ot.ID == toolId);

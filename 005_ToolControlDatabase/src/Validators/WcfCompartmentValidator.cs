@@ -25,13 +25,13 @@ namespace ToolControlDatabase.Validators
                 compartment.CleanUpStringProperties();
                 // Only ToolStorage compartments may carry a tool id; any other type with a tool id
                 // is reported.
-                if (compartment.Type != CompartmentTypes.ToolStorage &&
+                if (compartment.Type != CompartmentTypes.Inventory &&
                     compartment.ToolID != null)
                 {
                     errors.Add(new ValidationError(
                         compartment.ID,
-                        ValidationErrorTypes.ValueOutOfRange,
-                        FieldTypes.Tool,
+                        ValidationErrorTypes.Invalid,
+                        FieldTypes.ToolId,
                         compartment.ToolID.Value.ToString(),
                         $"Compartment type {compartment.Type} cannot be associated with tool"));
                 }
@@ -43,7 +43,7 @@ namespace ToolControlDatabase.Validators
                 {
                     errors.Add(new ValidationError(
                         compartment.ID,
-                        ValidationErrorTypes.ValueOutOfRange,
+                        ValidationErrorTypes.Invalid,
                         FieldTypes.CompartmentNumber,
                         compartment.CompartmentNumber.ToString(),
                         "Valid compartment numbers include 1 to 127"));
