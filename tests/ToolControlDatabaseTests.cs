@@ -204,7 +204,9 @@ namespace Tests
                 List<WcfEventLog> changeLogs = Apply(new EmployeeUpdater(new WcfEmployeeUpdate { Employee = changed }, false), new LogInfo(connection, 1, DateTime.UtcNow));
 
                 Assert.Equal("ann.smith@example.com", new WcfEmployeeGetter(connection).GetByPrimaryKey(employee.Id).Email);
-                WcfEventLog emailLog = Assert.Single(changeLogs, l => l.Action == LogActions.EmployeeEmailChanged);
+                // Only the changed field is logged: fields left null stay null.
+                WcfEventLog emailLog = Assert.Single(changeLogs);
+                Assert.Equal(LogActions.EmployeeEmailChanged, emailLog.Action);
                 Assert.Equal(employee.Id, emailLog.AffectedEmployeeId);
                 Assert.Equal(1, emailLog.EmployeeId);
                 Assert.Contains("ann.smith@example.com", emailLog.Data);

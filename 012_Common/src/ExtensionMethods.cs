@@ -21,7 +21,8 @@ namespace Common
 
         /// <summary>
         /// Cleans every public writable string property of the object in place (see
-        /// <see cref="CleanUpString"/>). Properties of nested objects are left alone.
+        /// <see cref="CleanUpString"/>), except that a null marked IsDbNullable stays null.
+        /// Properties of nested objects are left alone.
         /// </summary>
         public static void CleanUpStringProperties(this object item)
         {
@@ -35,7 +36,13 @@ namespace Common
                 if (property.PropertyType == typeof(string) && property.CanRead && property.CanWrite
                     && property.GetIndexParameters().Length == 0 && property.GetSetMethod() != null)
                 {
-                    property.SetValue(item, ((string)property.GetValue(item)).CleanUpString());
+                    string value = (string)property.GetValue(item);
+                    // A property the database may hold as null (marked IsDbNullable) keeps its null.
+                    if (value == null && property.GetCustomAttributes(true).Any(a => a.GetType().Name == "IsDbNullable"))
+                    {
+                        continue;
+                    }
+                    property.SetValue(item, value.CleanUpString());
                 }
             }
         }
