@@ -35,14 +35,6 @@ namespace ToolControlOperations.FoamFiles
 		}
 
 		/// <summary>
-		/// The intensity as grey; invalid pixels are black.
-		/// </summary>
-		protected override int[] GetArgbPixels()
-		{
-			return Pixels.Select(p => p.IsValid ? p.Intensity | (p.Intensity << 8) | (p.Intensity << 16) : 0).ToArray();
-		}
-
-		/// <summary>
 		/// Averages the darkest share (darkestFraction) of the valid pixels in the centred part of
 		/// the image (centreFraction of its width and height), which is taken to be bare foam. The
 		/// hue is averaged round its circle. Invalid when that part holds no valid pixel.

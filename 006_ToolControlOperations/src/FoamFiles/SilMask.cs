@@ -61,11 +61,6 @@ namespace ToolControlOperations.FoamFiles
 			return new Rectangle(left, top, right - left, bottom - top);
 		}
 
-		protected override int[] GetArgbPixels()
-		{
-			return mMask.Select(m => m ? 0xFFFFFF : 0).ToArray();
-		}
-
 		/// <summary>
 		/// Scores the image round the window against the foam color and returns the shift, up to
 		/// SEARCH_REACH each way, at which the mask's pixels differ most from the foam around them.
