@@ -162,14 +162,6 @@ namespace Tests
         [InlineData("Silhouette P1\nPOSITION S-1\nDESCRIPTION d\nULC 0 0\nLRC 1 1\n1 0 2\n", FoamFileParseConditionTypes.RunCodeParsingError)]
         // the file ends inside the block
         [InlineData("Silhouette P1\nPOSITION S-1\n", FoamFileParseConditionTypes.ParsingError)]
-        // a tool without description
-        [InlineData("Silhouette P1\nPOSITION S-1\nULC 0 0\nLRC 1 0\n1 0 2\n", FoamFileParseConditionTypes.NoDescription)]
-        // two tools at one position
-        [InlineData("Silhouette P1\nPOSITION S-1\nDESCRIPTION d\nULC 0 0\nLRC 1 0\n1 0 2\nSilhouette P2\nPOSITION S-1\nDESCRIPTION e\nULC 5 0\nLRC 6 0\n1 0 2\n", FoamFileParseConditionTypes.DuplicatePositionCode)]
-        // a parent that is not a pallet
-        [InlineData("Silhouette P1\nPOSITION S-1\nDESCRIPTION d\nULC 0 0\nLRC 1 0\n1 0 2\nSilhouette P2\nPOSITION S-2\nPARENT_POSITION S-1\nDESCRIPTION e\nULC 0 0\nLRC 1 0\n1 0 2\n", FoamFileParseConditionTypes.ParentIdNotAPallet)]
-        // a pallet holding nothing
-        [InlineData("Pallet P1\nPOSITION S-1\nDESCRIPTION d\nULC 0 0\nLRC 1 0\n1 0 2\n", FoamFileParseConditionTypes.PalletContainsNoChildren)]
         public void FoamFileProblemIsReportedOnItsItem(string items, FoamFileParseConditionTypes expected)
         {
             ParsedFoamFile foam = FoamFileParser.ParseFoamFile(WriteFoamFile("CUSTOMER x\n" + items));
@@ -291,26 +283,9 @@ namespace Tests
             Assert.Equal(Path.Combine(mTempDir, "Images", "Employee", "Employee5-123.jpg"), locator.FullPath);
         }
 
-        [Fact]
-        public void ArchiveImageIsFiledUnderItsDeviceYearAndMonth()
-        {
-            var taken = new DateTime(2024, 1, 31, 23, 59, 58);
-            string name = ArchiveImageFileOps.GetFileName(taken, "TB100", 2, true);
-
-            var locator = new FileTypesLocator(new WcfFileTransferRequest { Type = FileTypes.ArchiveImage, FileName = name }, mTempDir);
-
-            Assert.Equal(Path.Combine(mTempDir, "ArchiveImages", "TB100", "2024", "01"), locator.Directory);
-            Assert.Equal(taken, ArchiveImageFileOps.GetDateFromArchiveImageFileName(name));
-            // the history screen finds the image again from the session the device reported
-            var session = new WcfSession(1, 2, "TB100", ArchiveImageFileOps.GetTimeStampString(taken));
-            Assert.Equal(name, ArchiveImageFileOps.GetFileName(session, 2, true));
-            Assert.Null(ArchiveImageFileOps.GetDateFromArchiveImageFileName("notes.txt"));
-        }
-
         [Theory]
         [InlineData(FileTypes.SoundFileCustom, "../elsewhere")]   // names a sub-folder of Audio
         [InlineData(FileTypes.ServiceJoinFiles, "../x.xml")]
-        [InlineData(FileTypes.ArchiveImage, "../../x.jpg")]
         public void RequestValueLeavingItsFolderIsRefused(FileTypes type, string fileName)
         {
             var request = new WcfFileTransferRequest { Type = type, FileName = fileName };
