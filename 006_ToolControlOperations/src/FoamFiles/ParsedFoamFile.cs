@@ -39,7 +39,7 @@ namespace ToolControlOperations.FoamFiles
 
 		private IEnumerable<FoamFileItem> DrawableItems()
 		{
-			return (FoamItems ?? new List<FoamFileItem>()).Where(i => i.Silhouette?.Ulc != null && i.Silhouette.RunCodes != null);
+			return FoamItems.Where(i => i.Silhouette?.Ulc != null && i.Silhouette.RunCodes != null);
 		}
 
 		/// <summary>
