@@ -23,25 +23,10 @@ namespace AndonLights
     {
         public AndonState(LightState red, LightState yellow, LightState green, LightState blue, LightState white, SoundState sound)
         {
-            Red = red;
-            Yellow = yellow;
-            Green = green;
             Blue = blue;
-            White = white;
-            Sound = sound;
         }
 
-        public LightState Red { get; set; }
-
-        public LightState Yellow { get; set; }
-
-        public LightState Green { get; set; }
-
         public LightState Blue { get; set; }
-
-        public LightState White { get; set; }
-
-        public SoundState Sound { get; set; }
     }
 
     /// <summary>

@@ -3,30 +3,6 @@
 using System;
 using GrapeCity.ActiveReports.Document.Section;
 
-namespace GrapeCity.ActiveReports.Export.Pdf
-{
-    public class PdfExport : IDisposable
-    {
-        public void Export(SectionDocument document, string filePath) => document.WriteTo(filePath);
-
-        public void Dispose()
-        {
-        }
-    }
-}
-
-namespace GrapeCity.ActiveReports.Export.Excel.Section
-{
-    public class XlsExport : IDisposable
-    {
-        public void Export(SectionDocument document, string filePath) => document.WriteTo(filePath);
-
-        public void Dispose()
-        {
-        }
-    }
-}
-
 namespace GrapeCity.ActiveReports.Export.Word.Section
 {
     public class RtfExport : IDisposable

@@ -93,15 +93,6 @@ namespace ThingMagic
     /// </summary>
     public class TagReadData
     {
-        public TagReadData(string epcString)
-        {
-            EpcString = epcString;
-        }
-
-        /// <summary>
-        /// The tag's EPC as hex text.
-        /// </summary>
-        public string EpcString { get; }
     }
 
     /// <summary>
