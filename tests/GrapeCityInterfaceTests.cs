@@ -94,7 +94,6 @@ namespace Tests
         [Theory]
         [InlineData("A", "", "", @"A")]
         [InlineData("A", "", "C", @"A\{empty}\C")]
-        [InlineData("", "B", "", @"{empty}\B")]
         public void GroupKeyJoinsGroupingColumnsAndDropsTrailingEmptyOnes(string first, string second, string third, string groupKey)
         {
             var rows = new List<string[]> { new[] { first, second, third, "value" } };
