@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using ToolControlSystem;
+using Enums = ToolControlSystem.Enums;
 
 namespace Common
 {
@@ -51,12 +52,12 @@ namespace Common
                     }
 
                     Log.Write(ex1);
-                    throw new ToolControlException(new ConditionInfo(ToolControlSystem.Enums.ConditionCodes.UnknownSocketError, ToolControlSystem.Enums.ConditionLocations.TimeServerHelper_GetTimeServerTime, ex1.Message));
+                    throw new ToolControlException(new ConditionInfo(Enums.ConditionCodes.UnknownSocketError, Enums.ConditionLocations.TimeServerHelper_GetTimeServerTime, ex1.Message));
                 }
                 catch (Exception ex2)
                 {
                     Log.Write(ex2);
-                    throw new ToolControlException(new ConditionInfo(ToolControlSystem.Enums.ConditionCodes.UnhandledException, ToolControlSystem.Enums.ConditionLocations.TimeServerHelper_GetTimeServerTime, ex2.Message));
+                    throw new ToolControlException(new ConditionInfo(Enums.ConditionCodes.UnhandledException, Enums.ConditionLocations.TimeServerHelper_GetTimeServerTime, ex2.Message));
                 }
 
                 // Only IPv4 addresses are kept, to match the InterNetwork socket below. An empty
@@ -99,7 +100,7 @@ namespace Common
             catch (Exception ex)
             {
                 Log.Write(ex);
-                throw new ToolControlException(new ConditionInfo(ToolControlSystem.Enums.ConditionCodes.UnhandledException, ToolControlSystem.Enums.ConditionLocations.TimeServerHelper_GetTimeServerTime, null));
+                throw new ToolControlException(new ConditionInfo(Enums.ConditionCodes.UnhandledException, Enums.ConditionLocations.TimeServerHelper_GetTimeServerTime, null));
             }
 
             return result;
