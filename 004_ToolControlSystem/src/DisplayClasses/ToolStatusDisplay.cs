@@ -121,11 +121,7 @@ namespace ToolControlSystem.DisplayClasses
         public bool IsManagedOutOfBox => mIsActive && StatusType.Behavior == StatusTypeBehaviors.ManagedOutOfBox
                                          && StatusType.AllowsManagedOutOfBoxBehavior();
 
-        /// <summary>
-        /// Warning and Alert statuses flash the tool red.
-        /// </summary>
-        public bool IsStatusAlerted => mIsActive && (StatusType.Behavior == StatusTypeBehaviors.Warning
-                                                     || StatusType.Behavior == StatusTypeBehaviors.Alert);
+        public bool IsStatusAlerted => mIsActive && StatusType.Behavior.GetGenerateAlert();
 
         /// <summary>
         /// An alerted status is announced when its tool is issued.
