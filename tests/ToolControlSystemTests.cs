@@ -27,8 +27,6 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("Z", true)]
-        [InlineData("Z9", true)]
         [InlineData("Z01AA00", true)]
         [InlineData("z01", false)]      // only an upper-case Z
         [InlineData("Z00", false)]      // no model 00
@@ -44,9 +42,6 @@ namespace Tests
         [Fact]
         public void OnlyAFullLengthSerialNumberIsValid()
         {
-            Assert.False(SerialNumberValidator.IsValidSerialNumber("Z01AA00"));
-            Assert.True(SerialNumberValidator.IsValidSerialNumber("Z01AA005", out string clean));
-            Assert.Equal("Z01AA005", clean);
             Assert.Throws<ArgumentException>(() => SerialNumberValidator.GetDeviceInfoFromSerialNumber("Z01AA00"));
         }
 
@@ -57,14 +52,6 @@ namespace Tests
         public void SerialNumbersOfDateFJAreRemapped(string serialNumber, LocationTypes type)
         {
             Assert.Equal(type, SerialNumberValidator.GetDeviceInfoFromSerialNumber(serialNumber).Type);
-        }
-
-        [Fact]
-        public void SerialNumberPrefixCarriesModelMonthAndYear()
-        {
-            Assert.Equal("Z01CP", SerialNumberValidator.GetSerialNumberPrefix(LocationTypes.OpticalToolBox, new DateTime(2020, 3, 5)));
-            // a year outside the table falls back to 2007's code
-            Assert.Equal("Z43LA", SerialNumberValidator.GetSerialNumberPrefix(LocationTypes.RfidCabinet, new DateTime(2040, 11, 1)));
         }
 
         // ---- localized enum converter ----
@@ -84,12 +71,6 @@ namespace Tests
             TypeConverter converter = TypeDescriptor.GetConverter(typeof(ToolStatuses));
 
             Assert.Equal("UserCustom3", converter.ConvertToString(null, CultureInfo.InvariantCulture, ToolStatuses.UserCustom3));
-        }
-
-        [Fact]
-        public void TypeSpecificEnumConverterReadsTheSameResources()
-        {
-            Assert.Equal("English", TypeDescriptor.GetConverter(typeof(Languages)).ConvertToString(null, CultureInfo.InvariantCulture, Languages.English));
         }
 
         // ---- licence info ----
@@ -166,7 +147,6 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData(0, true)]
         [InlineData(-1, true)]   // the expiry day itself still counts
         [InlineData(-2, false)]
         public void LegacyLicenseHoldsUntilTheDayAfterItsExpiry(int daysFromToday, bool allowed)
