@@ -149,7 +149,7 @@ namespace ToolControlDevice
                     LockDelayCount = 5000,
                     Locked = true,
                     ProperShutdown = true,
-                    RechargeableHardwareConfig = BatteryControlConfig.None,
+                    RechargeableHardwareConfig = BatteryControlConfig.NoBatteriesOrUPS,
                     RfidDiagnosticTag = null,
                     ServiceLockoutFailedAttempts = 0,
                     UnlockDelayCount = 5000,

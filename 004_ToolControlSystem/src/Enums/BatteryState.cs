@@ -42,5 +42,15 @@ public enum BatteryState
     /// <summary>
     ///     5: The battery hardware reports a fault.
     /// </summary>
-    PowerFault
+    PowerFault,
+
+    /// <summary>
+    ///     6: The control board reports a fault on the battery's charger circuit.
+    /// </summary>
+    ChargerFault,
+
+    /// <summary>
+    ///     7: The control board reports an error reading the battery.
+    /// </summary>
+    ErrorReading
 }

@@ -29,7 +29,7 @@ namespace ToolControlDevice.DisplayClasses
 			};
 
 			// The earlier null check already returned, so only Offline reaches this branch here.
-			if (battery == null || battery.BatteryState == BatteryState.Offline)
+			if (battery == null || battery.BatteryState == BatteryState.Disconnected)
 			{
 				brush.GradientStops.Add(new GradientStop(Colors.White, 0));
 			}

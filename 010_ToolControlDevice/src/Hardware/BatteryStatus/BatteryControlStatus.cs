@@ -67,7 +67,7 @@ namespace ToolControlDevice.Hardware.BatteryStatus
                 {
                     Slot = i+1,
                     UpsSlot = true,
-                    BatteryState = BatteryState.NotConnected
+                    BatteryState = BatteryState.Disconnected
                 };
                 
             }
@@ -77,7 +77,7 @@ namespace ToolControlDevice.Hardware.BatteryStatus
                 {
                     Slot = i+1,
                     UpsSlot = false,
-                    BatteryState = BatteryState.NotConnected
+                    BatteryState = BatteryState.Disconnected
                 };
             }
         }
@@ -339,7 +339,7 @@ namespace ToolControlDevice.Hardware.BatteryStatus
         private BatteryState HealthValueLsbitsToBatteryState(ushort healthValue)
         {
             if ((healthValue & 0b1) == 0)
-                return BatteryState.NotConnected;
+                return BatteryState.Disconnected;
             else if ((healthValue & 0b100000000) != 0)
                 return BatteryState.ErrorReading;
             else
@@ -352,7 +352,7 @@ namespace ToolControlDevice.Hardware.BatteryStatus
             sb.AppendLine(String.Format("Battery Configuration: {0} {1}", Config, eventDescription));
 
             // With no battery configuration, only the header line is logged.
-            if (Config != BatteryControlConfig.None)
+            if (Config != BatteryControlConfig.NoBatteriesOrUPS)
             {
                 sb.AppendLine("Firmware Version: " + (String.Format("{0:X4}", FirmwareVersion)));
                 sb.AppendLine("ClockSpeed: " + ClockSpeed());
@@ -363,7 +363,7 @@ namespace ToolControlDevice.Hardware.BatteryStatus
                 {
                     WcfBattery status = this.UPS_Battery;
                     sb.Append(String.Format("\nBattery UPS: State={0}", status.BatteryState));
-                    if (status.BatteryState != BatteryState.NotConnected)
+                    if (status.BatteryState != BatteryState.Disconnected)
                     {
                         sb.Append(String.Format(", {0}/{1}={2}/{3}", "ChargeLevel", "ChargeCapacity", status.ChargeLevel, status.ChargeCapacity));
                         sb.Append(", ManufacturingDate=" + status.ManufacturingDate.ToString(DATE_FORMAT));
@@ -417,7 +417,7 @@ namespace ToolControlDevice.Hardware.BatteryStatus
         private string StatusToStringIfConnected(BatteryState state, string statusString)
         {
             return String.Format("{0," + COLUMN_SPACING.ToString() + "}\t",
-                state == BatteryState.NotConnected ? String.Empty : statusString);
+                state == BatteryState.Disconnected ? String.Empty : statusString);
         }
 
         // 2^n is the Multiplier to the DCOCLK value.  For details see MSP430F2xx user guide,
@@ -445,7 +445,7 @@ namespace ToolControlDevice.Hardware.BatteryStatus
                 // This includes the UPS slot at index 0. It returns 0 when no battery is
                 // connected.
                 return (from s in BatteryStatuses
-                        where s.BatteryState != BatteryState.NotConnected
+                        where s.BatteryState != BatteryState.Disconnected
                         select s.ChargeLevel).ToList().DefaultIfEmpty(0).Max();
             }
         }
