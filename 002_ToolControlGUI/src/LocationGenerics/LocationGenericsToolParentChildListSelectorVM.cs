@@ -30,7 +30,7 @@ namespace ToolControlGUI.LocationGenerics
             using (var con = DalFactory.GetDbConnection(dbConnectionString))
             {
                 con.Open();
-                return new LocationGenericDb(con).GetListOfAll(LocationGenericTypes.ToolParent);
+                return new LocationGenericDb(con).GetListOfAll(LocationGenericTypes.ToolParentChild);
             }
         }
         #endregion
@@ -158,7 +158,7 @@ namespace ToolControlGUI.LocationGenerics
         private WcfLocationGeneric CreateNew(string name)
         {
             // An Id of -1 marks a new record, which the service saves with its own Id.
-            var theItemUpdate = new LocationGenericGuiUpdater(new WcfLocationGeneric(-1, name, LocationGenericTypes.ToolParent));
+            var theItemUpdate = new LocationGenericGuiUpdater(new WcfLocationGeneric(-1, name, LocationGenericTypes.ToolParentChild));
             theItemUpdate.Execute(mInfo);
             var theItem = theItemUpdate.Update;
             // The created item is added to the local list so that later filter matches find it

@@ -35,7 +35,7 @@ namespace ToolControlGUI.MasterTools
     {
         public string NewImageFilePath { get; set; }
 
-        public MasterToolInfoEditorVM(IDisplayManagerInfo info) : base(info, UserDefinedFieldTargets.Tools)
+        public MasterToolInfoEditorVM(IDisplayManagerInfo info) : base(info, UserDefinedFieldTargets.MasterTool)
         {
             ChangePhotoCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MasterToolPhotoChangeCommand, HandlerType.DisplayOverlay_Background)
             {

@@ -22,7 +22,7 @@ namespace ToolControlGUI.UserDefinedFields
             {
                 switch (udf.DataType)
                 {
-                    case UserDefinedFieldDataTypes.String:
+                    case UserDefinedFieldDataTypes.Text:
                         return StringTemplate;
                     case UserDefinedFieldDataTypes.Decimal:
                         return DecimalTemplate;

@@ -24,7 +24,7 @@ namespace ToolControlGUI.UserDefinedFields
         private readonly List<WcfUserDefinedField> mExistingItems;
 
         private ToolControlGUI.CustomText.CustomTextVM mNameText;
-        private UserDefinedFieldDataTypes mSelectedDataType = UserDefinedFieldDataTypes.String;
+        private UserDefinedFieldDataTypes mSelectedDataType = UserDefinedFieldDataTypes.Text;
 
 
         /// <summary>

@@ -142,7 +142,7 @@ namespace ToolControlGUI.UserDefinedFields
             {
                 case UserDefinedFieldDataTypes.Integer:
                     return new UserDefinedFieldDisplayNumeric<int?>(udf, index);
-                case UserDefinedFieldDataTypes.String:
+                case UserDefinedFieldDataTypes.Text:
                     return new UserDefinedFieldDisplay<string>(udf, index);
                 case UserDefinedFieldDataTypes.Date:
                     return new UserDefinedFieldDisplay<DateTime?>(udf, index);

@@ -37,7 +37,7 @@ namespace ToolControlGUI.Tools.Importer
             mDeviceLocationChildren = locationTreeDb.GetLocationTreeDisplay(mDeviceLocationId, false);
 
             LocationGenericDb locationGenericDb = new LocationGenericDb(dbConnection, false);
-            mLocationGenerics = locationGenericDb.GetListOfAll(LocationGenericTypes.Location);
+            mLocationGenerics = locationGenericDb.GetListOfAll(LocationGenericTypes.LocationTemplate);
             // With createWithoutPrompts the permission check is skipped entirely.
             mCanAddLocations = createWithoutPrompts || locationTreeDb.PermissionCheck(info.CurrentEmployee.Id, mDeviceLocationId, Permissions.Keywords | Permissions.CreateLocations | Permissions.CreateLocationsChild);
             mCanAddLocationGenerics = createWithoutPrompts || locationTreeDb.PermissionCheck(info.CurrentEmployee.Id, mDeviceLocationId, Permissions.CreatePermissions | Permissions.CreateLocationGenerics);
@@ -160,7 +160,7 @@ namespace ToolControlGUI.Tools.Importer
                 mCanAddLocationGenerics, item =>
                 {
                     // Create and save the location generic in the database
-                    LocationGenericGuiUpdater locationGenericUpdater = new LocationGenericGuiUpdater(new WcfLocationGeneric(-1, item, LocationGenericTypes.Location));
+                    LocationGenericGuiUpdater locationGenericUpdater = new LocationGenericGuiUpdater(new WcfLocationGeneric(-1, item, LocationGenericTypes.LocationTemplate));
                     locationGenericUpdater.Execute(mInfo);
 
                     return locationGenericUpdater.Update;
