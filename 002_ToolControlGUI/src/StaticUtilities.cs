@@ -382,11 +382,11 @@ namespace ToolControlGUI
             switch (type)
             {
                 case GuiTypes.AdminClient:
-                    return CustomizationTypes.AdminCilent;
+                    return CustomizationTypes.AdminDashboard;
                 case GuiTypes.ToolCrib:
-                    return CustomizationTypes.ToolCrib;
+                    return CustomizationTypes.ToolCribDashboard;
                 case GuiTypes.Portal:
-                    return CustomizationTypes.Portal;
+                    return CustomizationTypes.PortalDashboard;
                 case GuiTypes.Device:
                 case GuiTypes.ToolKiosk:
                     // Device and ToolKiosk have no dashboard customization, so callers must check

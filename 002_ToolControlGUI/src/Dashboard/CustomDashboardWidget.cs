@@ -31,14 +31,14 @@ namespace ToolControlGUI.Dashboard
             // When this changes need to update ownerSettingsCustomView as well
             switch (type)
             {
-                case CustomizationTypes.StationDashboard:
-                case CustomizationTypes.MasterTrackerDashboard:
+                case CustomizationTypes.AdminDashboard:
+                case CustomizationTypes.ToolCribDashboard:
                     return 16;
 
-                case CustomizationTypes.RoomDisplay:
+                case CustomizationTypes.PortalDashboard:
                     return 8;
 
-                case CustomizationTypes.ToolCribDisplay:
+                case CustomizationTypes.ToolDisplay:
                     // Tool crib displays do not use this grid, so asking for their size is an
                     // error rather than a default.
                     throw new NotSupportedException(type.ToString());
@@ -53,14 +53,14 @@ namespace ToolControlGUI.Dashboard
             // When this changes need to update ownerSettingsCustomView as well
             switch (type)
             {
-                case CustomizationTypes.StationDashboard:
-                case CustomizationTypes.MasterTrackerDashboard:
+                case CustomizationTypes.AdminDashboard:
+                case CustomizationTypes.ToolCribDashboard:
                     return 8;
 
-                case CustomizationTypes.RoomDisplay:
+                case CustomizationTypes.PortalDashboard:
                     return 16;
 
-                case CustomizationTypes.ToolCribDisplay:
+                case CustomizationTypes.ToolDisplay:
                     throw new NotSupportedException(type.ToString());
 
                 default:

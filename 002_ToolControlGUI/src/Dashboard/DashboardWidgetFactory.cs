@@ -18,13 +18,13 @@ namespace ToolControlGUI.Dashboard
         {
             switch (widgetType)
             {
-                case DashboardWidgetTypes.DevicesWithIssuedTools:
+                case DashboardWidgetTypes.DeviceIssuedToolsBarGraph:
                     return new DevicesWithIssuedToolsVM(info, currentLocationIdOverride);
 
                 case DashboardWidgetTypes.DeviceStatusList:
                     return new DeviceStatusListVM(info, currentLocationIdOverride);
 
-                case DashboardWidgetTypes.EmployeesWithIssuedTools:
+                case DashboardWidgetTypes.EmployeeIssuedToolsBarGraph:
                     return new EmployeesWithIssuedToolsVM(info, currentLocationIdOverride);
 
                 case DashboardWidgetTypes.RecentEvents:
@@ -33,7 +33,7 @@ namespace ToolControlGUI.Dashboard
                 case DashboardWidgetTypes.SystemStatus:
                     return new SystemStatusWidgetVM(info, currentLocationIdOverride);
 
-                case DashboardWidgetTypes.WorkLocationsWithIssuedTools:
+                case DashboardWidgetTypes.WorkLocationsIssuedToolsBarGraph:
                     return new WorkLocationsWithIssuedToolsVM(info, currentLocationIdOverride);
 
                 case DashboardWidgetTypes.WorkLocationStatusList:
@@ -68,13 +68,13 @@ namespace ToolControlGUI.Dashboard
             // returning true if a config window pops up whenever the user requests to add a new one of this type
             switch (widgetType)
             {
-                case DashboardWidgetTypes.None:
-                case DashboardWidgetTypes.DevicesWithIssuedTools:
+                case DashboardWidgetTypes.Undefined:
+                case DashboardWidgetTypes.DeviceIssuedToolsBarGraph:
                 case DashboardWidgetTypes.DeviceStatusList:
-                case DashboardWidgetTypes.EmployeesWithIssuedTools:
+                case DashboardWidgetTypes.EmployeeIssuedToolsBarGraph:
                 case DashboardWidgetTypes.RecentEvents:
                 case DashboardWidgetTypes.SystemStatus:
-                case DashboardWidgetTypes.WorkLocationsWithIssuedTools:
+                case DashboardWidgetTypes.WorkLocationsIssuedToolsBarGraph:
                 case DashboardWidgetTypes.WorkLocationStatusList:
                 case DashboardWidgetTypes.DeviceToolStatus:
                     return false;

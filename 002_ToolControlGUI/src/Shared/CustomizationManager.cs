@@ -229,20 +229,20 @@ namespace ToolControlGUI.Shared
 			// The only way we end up here from the direct database call is if both customization lists exist
 			mEmployeeAdminDashboardSerialized = employeeCustomsList == null
 				? null
-				: employeeCustomsList.FirstOrDefault(c => c.CustomizationType == CustomizationTypes.DashboardAdmin);
+				: employeeCustomsList.FirstOrDefault(c => c.CustomizationType == CustomizationTypes.AdminDashboard);
 			mEmployeeToolCribDashboardSerialized = employeeCustomsList == null
 				? null
-				: employeeCustomsList.FirstOrDefault(c => c.CustomizationType == CustomizationTypes.DashboardToolCrib);
+				: employeeCustomsList.FirstOrDefault(c => c.CustomizationType == CustomizationTypes.ToolCribDashboard);
 
 			mGlobalAdminDashboardSerialized = locationCustomsList == null
 				? null
-				: locationCustomsList.FirstOrDefault(c => c.CustomizationType == CustomizationTypes.DashboardAdmin);
+				: locationCustomsList.FirstOrDefault(c => c.CustomizationType == CustomizationTypes.AdminDashboard);
 			mGlobalToolCribDashboardSerialized = locationCustomsList == null
 				? null
-				: locationCustomsList.FirstOrDefault(c => c.CustomizationType == CustomizationTypes.DashboardToolCrib);
+				: locationCustomsList.FirstOrDefault(c => c.CustomizationType == CustomizationTypes.ToolCribDashboard);
 			mGlobalPortalDashboardSerialized = locationCustomsList == null
 				? null
-				: locationCustomsList.FirstOrDefault(c => c.CustomizationType == CustomizationTypes.DashboardPortal);
+				: locationCustomsList.FirstOrDefault(c => c.CustomizationType == CustomizationTypes.PortalDashboard);
 
 			// Drop the deserialized caches so the lazy getters rebuild them from the fields just
 			// set.

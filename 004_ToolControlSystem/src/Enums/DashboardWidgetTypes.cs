@@ -19,5 +19,13 @@ namespace ToolControlSystem.Enums
         RecentEvents,
         CustomReport,
         DeviceToolStatus,
+        Announcements,
+        TimeAndWeather,
+        DailyQuote,
+        Locations,
+        FewHoursChart,
+        FewHoursList,
+        Cribs,
+        EventLog,
     }
 }
