@@ -25,9 +25,9 @@ namespace ToolControlGUI.ServiceInterface
     {
         private static readonly Lazy<Dictionary<Type, DbStreamDataTypes>> mDataTypesSupportingPrimaryKeyDict = new Lazy<Dictionary<Type, DbStreamDataTypes>>(() => new Dictionary<Type, DbStreamDataTypes>
         {
-            { typeof(WcfPersonalTool), DbStreamDataTypes.PersonalTool },
-            { typeof(WcfToolDisplay), DbStreamDataTypes.ToolDisplay },
-            { typeof(WcfToolProcessHistory), DbStreamDataTypes.ToolProcessHistory }
+            { typeof(WcfPersonalTool), DbStreamDataTypes.WcfPersonalTool },
+            { typeof(WcfToolDisplay), DbStreamDataTypes.WcfToolDisplay },
+            { typeof(WcfToolProcessHistory), DbStreamDataTypes.WcfToolProcessHistory }
         });
 
         protected readonly bool mUseServiceDb;
@@ -189,20 +189,20 @@ namespace ToolControlGUI.ServiceInterface
 
         public List<EventDisplay> SyncDisplayEventLogs(WcfDbEventStreamRequest request)
         {
-            var streamRequest = new WcfDbStreamRequest { DataType = DbStreamDataTypes.DisplayEventLog, EventData = request };
+            var streamRequest = new WcfDbStreamRequest { DataType = DbStreamDataTypes.EventLogDisplay, EventData = request };
             return StreamDbItems<List<EventDisplay>>(streamRequest, ConditionLocations.DbSyncerSyncDisplayEventLogs);
         }
 
         public List<WcfEmployeeToken> SyncEmployeeTokens()
         {
-            return StreamDbItems<List<WcfEmployeeToken>>(DbStreamDataTypes.EmployeeToken, ConditionLocations.DbSyncerSyncEmployeeTokens);
+            return StreamDbItems<List<WcfEmployeeToken>>(DbStreamDataTypes.EmployeeTokens, ConditionLocations.DbSyncerSyncEmployeeTokens);
         }
 
         public List<WcfToolQuantityMonitor> SyncToolQuantityMonitors(int locationId, int? masterToolId)
         {
             var request = new WcfDbToolQuantityMonitorStreamRequest
             {
-                DataType = DbStreamDataTypes.ToolQuantityMonitor,
+                DataType = DbStreamDataTypes.ToolQuantityMonitors,
                 LocationId = locationId,
                 MasterToolId = masterToolId
             };
@@ -211,10 +211,10 @@ namespace ToolControlGUI.ServiceInterface
         }
 
         public List<WcfTrackingBag> StreamTrackingBags() =>
-            StreamDbItems<List<WcfTrackingBag>>(DbStreamDataTypes.TrackingBag, ConditionLocations.DbSyncerStreamTrackingBags);
+            StreamDbItems<List<WcfTrackingBag>>(DbStreamDataTypes.TrackingBags, ConditionLocations.DbSyncerStreamTrackingBags);
 
         public WcfServiceParameters StreamParameters() =>
-            StreamDbItems<WcfServiceParameters>(DbStreamDataTypes.ServiceParameters, ConditionLocations.DbSyncerStreamParameters);
+            StreamDbItems<WcfServiceParameters>(DbStreamDataTypes.Parameters, ConditionLocations.DbSyncerStreamParameters);
 
         public List<WcfToolDisplay> StreamWcfToolDisplay_DropOffCandidates(int filterByEmployeeId, int requestingEmployeeId)
         {
@@ -234,7 +234,7 @@ namespace ToolControlGUI.ServiceInterface
         {
             WcfCustomizationStreamRequest request = new WcfCustomizationStreamRequest
             {
-                DataType = DbStreamDataTypes.Customization,
+                DataType = DbStreamDataTypes.Customizations,
                 LocationId = locationId,
                 EmployeeId = employeeId,
                 CustomizationId = customId
@@ -245,7 +245,7 @@ namespace ToolControlGUI.ServiceInterface
         
         public WcfMasterToolData StreamMasterToolData(int masterToolId)
         {   
-            var request = new WcfDbStreamRequest { DataType = DbStreamDataTypes.MasterToolData, DataKey = masterToolId };
+            var request = new WcfDbStreamRequest { DataType = DbStreamDataTypes.MasterToolsData, DataKey = masterToolId };
             
             var resultList = StreamDbItems<List<WcfMasterToolData>>(request, ConditionLocations.DbSyncerStreamMasterToolData);
             
@@ -332,49 +332,49 @@ namespace ToolControlGUI.ServiceInterface
         {
             SynchronizationStatusUpdated(GUIStrings.LocalFileServers);
             mLog.Append("LocalFileServersSync ");
-            WriteItemsToDbBulk((List<WcfLocalFileServer>)DeserializeStreamRequest(DbStreamDataTypes.LocalFileServer), new LocalFileServerDb(mDbConnection, mUseServiceDb));
+            WriteItemsToDbBulk((List<WcfLocalFileServer>)DeserializeStreamRequest(DbStreamDataTypes.LocalFileServers), new LocalFileServerDb(mDbConnection, mUseServiceDb));
         }
 
         private void ConfigurationsSync()
         {
             SynchronizationStatusUpdated(GUIStrings.SystemConfiguration);
             mLog.Append("ConfigurationsSync ");
-            WriteItemsToDbBulk((List<WcfConfig>)DeserializeStreamRequest(DbStreamDataTypes.Config), new ConfigDb(mDbConnection));
+            WriteItemsToDbBulk((List<WcfConfig>)DeserializeStreamRequest(DbStreamDataTypes.Configurations), new ConfigDb(mDbConnection));
         }
 
         private void LocationGenericsSync()
         {
             SynchronizationStatusUpdated(GUIStrings.SubLocations);
             mLog.Append("LocationGenericsSync ");
-            WriteItemsToDbBulk((List<WcfLocationGeneric>)DeserializeStreamRequest(DbStreamDataTypes.LocationGeneric), new LocationGenericDb(mDbConnection, mUseServiceDb));
+            WriteItemsToDbBulk((List<WcfLocationGeneric>)DeserializeStreamRequest(DbStreamDataTypes.LocationGenerics), new LocationGenericDb(mDbConnection, mUseServiceDb));
         }
 
         private void LocationTemplatesSync()
         {
             SynchronizationStatusUpdated(GUIStrings.Template);
             mLog.Append("LocationTemplatesSync ");
-            WriteItemsToDbBulk((List<WcfTemplate>)DeserializeStreamRequest(DbStreamDataTypes.LocationTemplate), new LocationTemplateDb(mDbConnection, mUseServiceDb));
+            WriteItemsToDbBulk((List<WcfTemplate>)DeserializeStreamRequest(DbStreamDataTypes.LocationsTemplates), new LocationTemplateDb(mDbConnection, mUseServiceDb));
         }
 
         private void LocationTemplatesGenericsSync()
         {
             SynchronizationStatusUpdated(EnumStrings.HotLinkTargetTypes_LocationsTab + " - " + GUIStrings.Template);
             mLog.Append("LocationTemplatesGenericsSync ");
-            WriteItemsToDbBulk((List<WcfTemplate_Generic>)DeserializeStreamRequest(DbStreamDataTypes.LocationTemplate_Generic), new LocationTemplateDb(mDbConnection, mUseServiceDb));
+            WriteItemsToDbBulk((List<WcfTemplate_Generic>)DeserializeStreamRequest(DbStreamDataTypes.LocationTemplatesGenerics), new LocationTemplateDb(mDbConnection, mUseServiceDb));
         }
 
         private void ProfilesSync()
         {
             SynchronizationStatusUpdated(GUIStrings.Profiles);
             mLog.Append("ProfilesSync ");
-            WriteItemsToDb((List<WcfProfile>)DeserializeStreamRequest(DbStreamDataTypes.Profile), new ProfileDb(mDbConnection, mUseServiceDb));
+            WriteItemsToDb((List<WcfProfile>)DeserializeStreamRequest(DbStreamDataTypes.Profiles), new ProfileDb(mDbConnection, mUseServiceDb));
         }
 
         private void ShiftsSync()
         {
             SynchronizationStatusUpdated(GUIStrings.Shifts);
             mLog.Append("ShiftsSync ");
-            WriteItemsToDbBulk((List<WcfShift>)DeserializeStreamRequest(DbStreamDataTypes.Shift), new ShiftsDb(mDbConnection, mUseServiceDb));
+            WriteItemsToDbBulk((List<WcfShift>)DeserializeStreamRequest(DbStreamDataTypes.Shifts), new ShiftsDb(mDbConnection, mUseServiceDb));
         }
 
         private void CustomTextSync()
@@ -388,56 +388,56 @@ namespace ToolControlGUI.ServiceInterface
         {
             SynchronizationStatusUpdated(GUIStrings.MaintenanceTypes);
             mLog.Append("MaintenanceTypesSync ");
-            WriteItemsToDbBulk((List<WcfMaintenanceType>)DeserializeStreamRequest(DbStreamDataTypes.MaintenanceType), new MaintenanceTypeDb(mDbConnection, mUseServiceDb));
+            WriteItemsToDbBulk((List<WcfMaintenanceType>)DeserializeStreamRequest(DbStreamDataTypes.MaintenanceTypes), new MaintenanceTypeDb(mDbConnection, mUseServiceDb));
         }
 
         private void StatusTypesSync()
         {
             SynchronizationStatusUpdated(GUIStrings.StatusTypes);
             mLog.Append("StatusTypesSync ");
-            WriteItemsToDbBulk((List<WcfStatusType>)DeserializeStreamRequest(DbStreamDataTypes.StatusType), new StatusTypeDb(mDbConnection, mUseServiceDb));
+            WriteItemsToDbBulk((List<WcfStatusType>)DeserializeStreamRequest(DbStreamDataTypes.StatusTypes), new StatusTypeDb(mDbConnection, mUseServiceDb));
         }
 
         private void CertificationsSync()
         {
             SynchronizationStatusUpdated(GUIStrings.Certifications);
             mLog.Append("CertificationsSync ");
-            WriteItemsToDbBulk((List<WcfCertification>)DeserializeStreamRequest(DbStreamDataTypes.Certification), new CertificationDb(mDbConnection, mUseServiceDb));
+            WriteItemsToDbBulk((List<WcfCertification>)DeserializeStreamRequest(DbStreamDataTypes.Certifications), new CertificationDb(mDbConnection, mUseServiceDb));
         }
 
         private void UnitsSync()
         {
             SynchronizationStatusUpdated(GUIStrings.Units);
             mLog.Append("UnitsSync ");
-            WriteItemsToDbBulk((List<WcfUnit>)DeserializeStreamRequest(DbStreamDataTypes.Unit), new UnitDb(mDbConnection, mUseServiceDb));
+            WriteItemsToDbBulk((List<WcfUnit>)DeserializeStreamRequest(DbStreamDataTypes.Units), new UnitDb(mDbConnection, mUseServiceDb));
         }
 
         private void VerificationsSync()
         {
             SynchronizationStatusUpdated(GUIStrings.Verifications);
             mLog.Append("VerificationsSync ");
-            WriteItemsToDbBulk((List<WcfVerification>)DeserializeStreamRequest(DbStreamDataTypes.Verification), new VerificationDb(mDbConnection, mUseServiceDb));
+            WriteItemsToDbBulk((List<WcfVerification>)DeserializeStreamRequest(DbStreamDataTypes.Verifications), new VerificationDb(mDbConnection, mUseServiceDb));
         }
 
         protected virtual void LocationsSync()
         {
             SynchronizationStatusUpdated(EnumStrings.HotLinkTargetTypes_LocationsTab);
             mLog.Append("LocationsSync ");
-            WriteItemsToDbBulk((List<WcfLocation>)DeserializeStreamRequest(DbStreamDataTypes.Location), new LocationDb(mDbConnection, mUseServiceDb));
+            WriteItemsToDbBulk((List<WcfLocation>)DeserializeStreamRequest(DbStreamDataTypes.Locations), new LocationDb(mDbConnection, mUseServiceDb));
         }
 
         private void GroupsSync()
         {
             SynchronizationStatusUpdated(EnumStrings.HotLinkTargetTypes_GroupsTab);
             mLog.Append("GroupsSync ");
-            WriteItemsToDbBulk((List<WcfGroup>)DeserializeStreamRequest(DbStreamDataTypes.Group), new GroupDb(mDbConnection, mUseServiceDb));
+            WriteItemsToDbBulk((List<WcfGroup>)DeserializeStreamRequest(DbStreamDataTypes.Groups), new GroupDb(mDbConnection, mUseServiceDb));
         }
 
         protected virtual void BatteriesSync()
         {
             SynchronizationStatusUpdated(GUIStrings.Batteries);
             mLog.Append("BatteriesSync ");
-            WriteItemsToDbBulk((List<WcfBattery>)DeserializeStreamRequest(DbStreamDataTypes.Battery), new BatteryDb(mDbConnection));
+            WriteItemsToDbBulk((List<WcfBattery>)DeserializeStreamRequest(DbStreamDataTypes.Batteries), new BatteryDb(mDbConnection));
         }
 		
 		private void LocationsFavoritesSync()
@@ -451,14 +451,14 @@ namespace ToolControlGUI.ServiceInterface
         {
             SynchronizationStatusUpdated(GUIStrings.LocationTree);
             mLog.Append("LocationsTreeSync ");
-            WriteItemsToDbBulk((List<WcfLocationClosure>)DeserializeStreamRequest(DbStreamDataTypes.LocationTree), new LocationTreeDb(mDbConnection));
+            WriteItemsToDbBulk((List<WcfLocationClosure>)DeserializeStreamRequest(DbStreamDataTypes.LocationTreeFull), new LocationTreeDb(mDbConnection));
         }
 
         private void MasterToolsSync()
         {
             SynchronizationStatusUpdated(GUIStrings.MasterTool);
             mLog.Append("MasterToolsSync ");
-            WriteItemsToDbBulk((List<WcfMasterTool>)DeserializeStreamRequest(DbStreamDataTypes.MasterTool), new MasterToolDb(mDbConnection, mUseServiceDb, mInfo.UserDefinedFieldCache));
+            WriteItemsToDbBulk((List<WcfMasterTool>)DeserializeStreamRequest(DbStreamDataTypes.MasterTools), new MasterToolDb(mDbConnection, mUseServiceDb, mInfo.UserDefinedFieldCache));
         }
 
         private void MasterToolsDataSync()
@@ -467,7 +467,7 @@ namespace ToolControlGUI.ServiceInterface
             {
                 SynchronizationStatusUpdated(GUIStrings.MasterTool + ": " + GUIStrings.Data);
                 mLog.Append("MasterToolsDataSync ");
-                WriteItemsToDbBulk((List<WcfMasterToolData>)DeserializeStreamRequest(DbStreamDataTypes.MasterToolData), new MasterToolsDataDb(mDbConnection));
+                WriteItemsToDbBulk((List<WcfMasterToolData>)DeserializeStreamRequest(DbStreamDataTypes.MasterToolsData), new MasterToolsDataDb(mDbConnection));
             }
         }
 
@@ -475,14 +475,14 @@ namespace ToolControlGUI.ServiceInterface
         {
             SynchronizationStatusUpdated(GUIStrings.MasterToolKitTemplates);
             mLog.Append("MasterToolParentChildsSync ");
-            WriteItemsToDbBulk((List<WcfMasterToolParentChild>)DeserializeStreamRequest(DbStreamDataTypes.MasterToolParentChild), new MasterToolsParentChildDb(mDbConnection));
+            WriteItemsToDbBulk((List<WcfMasterToolParentChild>)DeserializeStreamRequest(DbStreamDataTypes.MasterToolParentChilds), new MasterToolsParentChildDb(mDbConnection));
         }
 
         private void DefaultToolsSync()
         {
             SynchronizationStatusUpdated(GUIStrings.DefaultPartNumberDescription);
             mLog.Append("DefaultToolsSync ");
-            WriteItemsToDbBulk((List<WcfDefaultTool>)DeserializeStreamRequest(DbStreamDataTypes.DefaultTool), new DefaultToolDb(mDbConnection, mUseServiceDb));
+            WriteItemsToDbBulk((List<WcfDefaultTool>)DeserializeStreamRequest(DbStreamDataTypes.DefaultTools), new DefaultToolDb(mDbConnection, mUseServiceDb));
         }
 
         private void MasterMaintenancesSync()
@@ -496,63 +496,63 @@ namespace ToolControlGUI.ServiceInterface
         {
             SynchronizationStatusUpdated(EnumStrings.HotLinkTargetTypes_EmployeesTab);
             mLog.Append("EmployeesSync ");
-            WriteItemsToDbBulk((List<WcfEmployee>)DeserializeStreamRequest(DbStreamDataTypes.Employee), new EmployeeDb(mDbConnection, mUseServiceDb));
+            WriteItemsToDbBulk((List<WcfEmployee>)DeserializeStreamRequest(DbStreamDataTypes.Employees), new EmployeeDb(mDbConnection, mUseServiceDb));
         }
 
         protected virtual void ToolsSync()
         {
             SynchronizationStatusUpdated(EnumStrings.HotLinkTargetTypes_ToolsTab);
             mLog.Append("ToolsSync ");
-            WriteItemsToDbBulk((List<WcfTool>)DeserializeStreamRequest(DbStreamDataTypes.Tool), new ToolsDb(mDbConnection, mUseServiceDb));
+            WriteItemsToDbBulk((List<WcfTool>)DeserializeStreamRequest(DbStreamDataTypes.Tools), new ToolsDb(mDbConnection, mUseServiceDb));
         }
 
         protected virtual void ToolParentChildsSync()
         {
             SynchronizationStatusUpdated(GUIStrings.Kits);
             mLog.Append("ToolParentChildsSync ");
-            WriteItemsToDbBulk((List<WcfToolsParentChild>)DeserializeStreamRequest(DbStreamDataTypes.ToolParentChild), new ToolsParentChildDb(mDbConnection));
+            WriteItemsToDbBulk((List<WcfToolsParentChild>)DeserializeStreamRequest(DbStreamDataTypes.ToolParentChilds), new ToolsParentChildDb(mDbConnection));
         }
 
         protected virtual void DevicesSync()
         {
             SynchronizationStatusUpdated(GUIStrings.Devices);
             mLog.Append("DevicesSync ");
-            WriteItemsToDbBulk((List<WcfDevice>)DeserializeStreamRequest(DbStreamDataTypes.Device), new DeviceDb(mDbConnection));
+            WriteItemsToDbBulk((List<WcfDevice>)DeserializeStreamRequest(DbStreamDataTypes.Devices), new DeviceDb(mDbConnection));
         }
 
         private void EmployeeLocationProfilesSync()
         {
             SynchronizationStatusUpdated(EnumStrings.HotLinkTargetTypes_EmployeesTab + " - " + EnumStrings.HotLinkTargetTypes_LocationsTab);
             mLog.Append("EmployeeLocationProfilesSync ");
-            WriteItemsToDbBulk((List<WcfProfileToLocation>)DeserializeStreamRequest(DbStreamDataTypes.EmployeeLocationProfile), new EmployeeLocationProfilesDb(mDbConnection));
+            WriteItemsToDbBulk((List<WcfProfileToLocation>)DeserializeStreamRequest(DbStreamDataTypes.EmployeesLocationsProfiles), new EmployeeLocationProfilesDb(mDbConnection));
         }
 
         private void EmployeesGroupsSync()
         {
             SynchronizationStatusUpdated(EnumStrings.HotLinkTargetTypes_EmployeesTab + " - " + EnumStrings.HotLinkTargetTypes_GroupsTab);
             mLog.Append("EmployeesGroupsSync ");
-            WriteItemsToDbBulk((List<WcfIdRelation>)DeserializeStreamRequest(DbStreamDataTypes.EmployeeGroup), new EmployeesGroupsDb(mDbConnection));
+            WriteItemsToDbBulk((List<WcfIdRelation>)DeserializeStreamRequest(DbStreamDataTypes.EmployeesGroups), new EmployeesGroupsDb(mDbConnection));
         }
 
         protected virtual void IssuedToolsSync()
         {
             SynchronizationStatusUpdated(GUIStrings.ToolsIssued);
             mLog.Append("IssuedToolsSync ");
-            WriteItemsToDbBulk((List<WcfIssuedTool>)DeserializeStreamRequest(DbStreamDataTypes.IssuedTool), new IssuedToolDb(mDbConnection));
+            WriteItemsToDbBulk((List<WcfIssuedTool>)DeserializeStreamRequest(DbStreamDataTypes.IssuedTools), new IssuedToolDb(mDbConnection));
         }
 
         private void EmployeeLocationContactsSync()
         {
             SynchronizationStatusUpdated(GUIStrings.ResponsibleEmployee);
             mLog.Append("EmployeeLocationContactsSync ");
-            WriteItemsToDbBulk((List<WcfIdRelation>)DeserializeStreamRequest(DbStreamDataTypes.EmployeeLocationContact), new LocationsContactsDb(mDbConnection));
+            WriteItemsToDbBulk((List<WcfIdRelation>)DeserializeStreamRequest(DbStreamDataTypes.LocationsContacts), new LocationsContactsDb(mDbConnection));
         }
 
         private void GroupsLocationsProfilesSync()
         {
             SynchronizationStatusUpdated(EnumStrings.HotLinkTargetTypes_GroupsTab + " - " + EnumStrings.HotLinkTargetTypes_LocationsTab);
             mLog.Append("GroupsLocationsProfilesSync ");
-            WriteItemsToDbBulk((List<WcfProfileToLocation>)DeserializeStreamRequest(DbStreamDataTypes.GroupLocationProfile), new GroupsLocationsProfilesDb(mDbConnection));
+            WriteItemsToDbBulk((List<WcfProfileToLocation>)DeserializeStreamRequest(DbStreamDataTypes.GroupsLocationsProfiles), new GroupsLocationsProfilesDb(mDbConnection));
         }
 
         protected virtual void ToolStatusSync()
@@ -566,7 +566,7 @@ namespace ToolControlGUI.ServiceInterface
         {
             SynchronizationStatusUpdated(GUIStrings.Notifications);
             mLog.Append("NotificationsSync ");
-            WriteItemsToDb((List<WcfNotification>)DeserializeStreamRequest(DbStreamDataTypes.Notification), new NotificationsDb(mDbConnection, mUseServiceDb));
+            WriteItemsToDb((List<WcfNotification>)DeserializeStreamRequest(DbStreamDataTypes.Notifications), new NotificationsDb(mDbConnection, mUseServiceDb));
         }
 
         protected virtual void ScheduledReportsSync()
@@ -589,7 +589,7 @@ namespace ToolControlGUI.ServiceInterface
             mLog.Append("ServiceParametersSync ");
             var db = new ServiceParametersDb(mDbConnection);
 
-            var serviceParams = (WcfServiceParameters)DeserializeStreamRequest(DbStreamDataTypes.ServiceParameters);
+            var serviceParams = (WcfServiceParameters)DeserializeStreamRequest(DbStreamDataTypes.Parameters);
             mStopWatch.Restart();
             db.ValidateServiceParameters();
             mStopWatch.Stop();
@@ -605,21 +605,21 @@ namespace ToolControlGUI.ServiceInterface
         {
             SynchronizationStatusUpdated(GUIStrings.ProfileGranting);
             mLog.Append("ProfilesGrantingSync ");
-            WriteItemsToDbBulk((List<WcfProfileGranting>)DeserializeStreamRequest(DbStreamDataTypes.ProfileGranting), new ProfilesGrantingDb(mDbConnection));
+            WriteItemsToDbBulk((List<WcfProfileGranting>)DeserializeStreamRequest(DbStreamDataTypes.ProfilesGranting), new ProfilesGrantingDb(mDbConnection));
         }
 
         protected virtual void ReportsSync()
         {
             SynchronizationStatusUpdated(GUIStrings.Reports);
             mLog.Append("ReportsSync ");
-            WriteItemsToDbBulk((List<WcfReport>)DeserializeStreamRequest(DbStreamDataTypes.Report), new ReportDb(mDbConnection, mUseServiceDb));
+            WriteItemsToDbBulk((List<WcfReport>)DeserializeStreamRequest(DbStreamDataTypes.Reports), new ReportDb(mDbConnection, mUseServiceDb));
         }
 
         protected virtual void PalletsSync()
         {
             SynchronizationStatusUpdated(GUIStrings.Pallets);
             mLog.Append("PalletsSync ");
-            WriteItemsToDbBulk((List<WcfPallet>)DeserializeStreamRequest(DbStreamDataTypes.Pallet), new PalletsDb(mDbConnection));
+            WriteItemsToDbBulk((List<WcfPallet>)DeserializeStreamRequest(DbStreamDataTypes.Pallets), new PalletsDb(mDbConnection));
         }
 
         protected virtual void ROIsSync()
@@ -630,14 +630,14 @@ namespace ToolControlGUI.ServiceInterface
         {
             SynchronizationStatusUpdated(GUIStrings.Compartments);
             mLog.Append("CompartmentsSync ");
-            WriteItemsToDbBulk((List<WcfCompartment>)DeserializeStreamRequest(DbStreamDataTypes.Compartment), new CompartmentDb(mDbConnection, mUseServiceDb, false));
+            WriteItemsToDbBulk((List<WcfCompartment>)DeserializeStreamRequest(DbStreamDataTypes.Compartments), new CompartmentDb(mDbConnection, mUseServiceDb, false));
         }
 
         protected virtual void PocketsSync()
         {
             SynchronizationStatusUpdated(GUIStrings.Pockets);
             mLog.Append("PocketsSync ");
-            WriteItemsToDbBulk((List<WcfPocket>)DeserializeStreamRequest(DbStreamDataTypes.Pocket), new PocketsDb(mDbConnection, mUseServiceDb));
+            WriteItemsToDbBulk((List<WcfPocket>)DeserializeStreamRequest(DbStreamDataTypes.Pockets), new PocketsDb(mDbConnection, mUseServiceDb));
         }
 
         protected virtual void PocketSignaturesSync()
@@ -652,28 +652,28 @@ namespace ToolControlGUI.ServiceInterface
         {
             SynchronizationStatusUpdated(GUIStrings.AuditTypes);
             mLog.Append("AuditTypesSync ");
-            WriteItemsToDbBulk((List<WcfAuditType>)DeserializeStreamRequest(DbStreamDataTypes.AuditType), new AuditTypeDb(mDbConnection, mUseServiceDb));
+            WriteItemsToDbBulk((List<WcfAuditType>)DeserializeStreamRequest(DbStreamDataTypes.AuditTypes), new AuditTypeDb(mDbConnection, mUseServiceDb));
         }
 
         private void AuditTypesLocationsSync()
         {
             SynchronizationStatusUpdated(GUIStrings.AuditTypes + " - " + GUIStrings.Location);
             mLog.Append("AuditTypesLocationsSync ");
-            WriteItemsToDbBulk((List<WcfIdRelation>)DeserializeStreamRequest(DbStreamDataTypes.AuditTypeLocation), new AuditTypesLocationsDb(mDbConnection));
+            WriteItemsToDbBulk((List<WcfIdRelation>)DeserializeStreamRequest(DbStreamDataTypes.AuditTypesLocations), new AuditTypesLocationsDb(mDbConnection));
         }
 
         private void AuditTypesMaintenanceTypesSync()
         {
             SynchronizationStatusUpdated(GUIStrings.AuditTypes + " - " + GUIStrings.MaintenanceTypes);
             mLog.Append("AuditTypesMaintenanceTypesSync ");
-            WriteItemsToDbBulk((List<WcfIdRelation>)DeserializeStreamRequest(DbStreamDataTypes.AuditTypeMaintenanceType), new AuditTypesMaintenanceTypesDb(mDbConnection));
+            WriteItemsToDbBulk((List<WcfIdRelation>)DeserializeStreamRequest(DbStreamDataTypes.AuditTypesMaintenanceTypes), new AuditTypesMaintenanceTypesDb(mDbConnection));
         }
 
         private void AuditTypesStatusTypesSync()
         {
             SynchronizationStatusUpdated(GUIStrings.AuditTypes + " - " + GUIStrings.StatusTypes);
             mLog.Append("AuditTypesStatusTypesSync ");
-            WriteItemsToDbBulk((List<WcfIdRelation>)DeserializeStreamRequest(DbStreamDataTypes.AuditTypeStatusType), new AuditTypesStatusTypesDb(mDbConnection));
+            WriteItemsToDbBulk((List<WcfIdRelation>)DeserializeStreamRequest(DbStreamDataTypes.AuditTypesStatusTypes), new AuditTypesStatusTypesDb(mDbConnection));
         }
 
         protected virtual void DeviceParameterSync()
@@ -688,7 +688,7 @@ namespace ToolControlGUI.ServiceInterface
         {
             SynchronizationStatusUpdated(GUIStrings.UserDefinedFields);
             mLog.Append("UserDefinedFieldsSync ");
-            WriteItemsToDbBulk((List<WcfUserDefinedField>)DeserializeStreamRequest(DbStreamDataTypes.UserDefinedField), new UserDefinedFieldDb(mDbConnection, mUseServiceDb));
+            WriteItemsToDbBulk((List<WcfUserDefinedField>)DeserializeStreamRequest(DbStreamDataTypes.UserDefinedFields), new UserDefinedFieldDb(mDbConnection, mUseServiceDb));
         }
 
         protected virtual void UpdateUserDefinedColumns()

@@ -69,5 +69,6 @@ namespace ToolControlSystem.Enums
         WcfPersonalTool,
         WcfToolDisplay,
         WcfToolProcessHistory,
+        OpticalToolboxIssuedTools,
     }
 }

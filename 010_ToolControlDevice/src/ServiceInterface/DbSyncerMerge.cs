@@ -39,7 +39,7 @@ namespace ToolControlDevice.ServiceInterface
 		{
 			SynchronizationStatusUpdated(GUIStrings.Devices);
 			mLog.Append("DevicesSync ");
-			var items = DeserializeStreamRequest<WcfDevice>(DbStreamDataTypes.Device);
+			var items = DeserializeStreamRequest<WcfDevice>(DbStreamDataTypes.Devices);
 
 			// Devices of the joining location are dropped and tool links are cleared before the
 			// bulk write.
@@ -53,7 +53,7 @@ namespace ToolControlDevice.ServiceInterface
 		{
 			SynchronizationStatusUpdated(ToolControlSystem.LocalizedEnums.EnumStrings.HotLinkTargetTypes_EmployeesTab);
 			mLog.Append("EmployeesSync ");
-			var items = DeserializeStreamRequest<WcfEmployee>(DbStreamDataTypes.Employee);
+			var items = DeserializeStreamRequest<WcfEmployee>(DbStreamDataTypes.Employees);
 
 			// The joining employee is left out of the bulk write.
 			items.RemoveAll(e => e.Id == mJoiningEmployeeId);
@@ -71,7 +71,7 @@ namespace ToolControlDevice.ServiceInterface
 			// Only locations for the joining location key are requested, not the full table.
 			var items = DeserializeStreamRequest<WcfLocation>(new WcfDbStreamRequest()
 			{
-				DataType = DbStreamDataTypes.Location,
+				DataType = DbStreamDataTypes.Locations,
 				DataKey = mJoiningLocationId
 			});
 			WriteItemsToDbBulk(items, new LocationDb(mDbConnection, mUseServiceDb));

@@ -22,7 +22,7 @@ namespace ToolControlDevice.ServiceInterface
             mLog.Append("BatteriesSync ");
             WriteItemsToDbBulk(DeserializeStreamRequest<WcfBattery>(new WcfDbStreamRequest
             {
-                DataType = DbStreamDataTypes.Battery,
+                DataType = DbStreamDataTypes.Batteries,
                 DataKey = mJoiningLocationId
             }), new BatteryDb(mDbConnection));
         }
@@ -31,7 +31,7 @@ namespace ToolControlDevice.ServiceInterface
         {
             SynchronizationStatusUpdated(GUIStrings.Devices);
             mLog.Append("DevicesSync ");
-            var devices = DeserializeStreamRequest<WcfDevice>(DbStreamDataTypes.ServiceDevices);
+            var devices = DeserializeStreamRequest<WcfDevice>(DbStreamDataTypes.Devices);
             // Devices are pulled for the whole service, but only devices housed at the joining
             // location keep their tool link. Any other device's ToolId is cleared before the rows
             // are written.
@@ -186,7 +186,7 @@ namespace ToolControlDevice.ServiceInterface
 
             var unprocessed = DeserializeStreamRequest<WcfToolsParentChild>(new WcfDbStreamRequest
             {
-                DataType = DbStreamDataTypes.ToolParentChild,
+                DataType = DbStreamDataTypes.ToolParentChilds,
                 DataKey = mJoiningLocationId
             });
             WriteItemsToDbBulk(unprocessed, db);
