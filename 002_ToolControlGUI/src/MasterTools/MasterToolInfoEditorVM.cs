@@ -478,7 +478,7 @@ namespace ToolControlGUI.MasterTools
         {
             if (!string.IsNullOrWhiteSpace(MasterTool?.Tag))
             {
-                BarcodeLabelMaker.Print(mInfo, MasterTool.Tag, FieldTypes.MasterTool, MasterTool.PartNumber);
+                BarcodeLabelMaker.Print(mInfo, MasterTool.Tag, FieldTypes.PartNumber, MasterTool.PartNumber);
             }
         }
 

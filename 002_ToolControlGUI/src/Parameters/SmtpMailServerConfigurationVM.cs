@@ -152,7 +152,7 @@ namespace ToolControlGUI.Parameters
                         new ValidationError(
                                    columnIndex: -1,
                                    errorType: ValidationErrorTypes.Null,
-                                   fieldType: FieldTypes.SmtpServerPassword)
+                                   fieldType: FieldTypes.Password)
                         });
                   },
                   ConditionLocations.SmtpMailServerConfigurationVM_OnPasswordChanged_BlankPassword)();

@@ -50,9 +50,9 @@ namespace ToolControlGUI.Printer
             }
             var typeDisplay =
                 (
-                    headerType == FieldTypes.ID ? GUIStrings.IdentificationAbbreviation :
+                    headerType == FieldTypes.ToolId ? GUIStrings.IdentificationAbbreviation :
                     headerType == FieldTypes.PartNumber ? GUIStrings.PartNumberAbbreviation :
-                    headerType == FieldTypes.CustomerID ? GUIStrings.CustomerIdAbbreviation :
+                    headerType == FieldTypes.CustomerId ? GUIStrings.CustomerIdAbbreviation :
                     headerType == FieldTypes.SerialNumber ? GUIStrings.SerialNumberAbbreviation :
                     throw new NotSupportedException(headerType.ToString())
                 );
@@ -95,7 +95,7 @@ namespace ToolControlGUI.Printer
                                 (
                                     -1,
                                     ValidationErrorTypes.NotAccepted,
-                                    FieldTypes.Barcode,
+                                    FieldTypes.Tag,
                                     labelData[0].barcode,
                                     $"Barcode(s) too long to print (Max = {MAX_BARCODE_CHARACTER_LENGTH}) "
                                 )
@@ -191,7 +191,7 @@ namespace ToolControlGUI.Printer
                 new ScreenObjectSelectorDisplay
                 (
                     new NameId(-1, GUIStrings.ToolID),
-                    _ => GetNoHeaderSelected(FieldTypes.ID),
+                    _ => GetNoHeaderSelected(FieldTypes.ToolId),
                     info.ErrorHandlerFactory
                 ),
                 new ScreenObjectSelectorDisplay
@@ -211,7 +211,7 @@ namespace ToolControlGUI.Printer
                     new ScreenObjectSelectorDisplay
                     (
                         new NameId(-1, GUIStrings.CustomerId),
-                        _ => GetNoHeaderSelected(FieldTypes.CustomerID),
+                        _ => GetNoHeaderSelected(FieldTypes.CustomerId),
                         info.ErrorHandlerFactory
                     )
                 );
@@ -286,9 +286,9 @@ namespace ToolControlGUI.Printer
             return
             (
                 headerType == FieldTypes.PartNumber ? masterTool.PartNumber :
-                headerType == FieldTypes.CustomerID ? tool.CustomerID :
+                headerType == FieldTypes.CustomerId ? tool.CustomerID :
                 headerType == FieldTypes.SerialNumber ? tool.SerialNumber :
-                headerType == FieldTypes.ID ? tool.ID.ToString() :
+                headerType == FieldTypes.ToolId ? tool.ID.ToString() :
                 throw new NotImplementedException(headerType.ToString())
             );
         }

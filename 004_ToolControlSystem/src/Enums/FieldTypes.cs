@@ -101,5 +101,8 @@ namespace ToolControlSystem.Enums
         DisplayFormatting,
         Favorite,
         CompartmentNumber,
+        Integer,
+        Text,
+        Database,
     }
 }

@@ -793,7 +793,7 @@ namespace ToolControlDevice.ServiceInterface
                 }
                 catch(ToolControlValidationException ex)
                 {
-                  if(ex.ValidationErrors.Any(e => e.Type == ValidationErrorTypes.Required && e.Field == FieldTypes.LocationID))
+                  if(ex.ValidationErrors.Any(e => e.Type == ValidationErrorTypes.Required && e.Field == FieldTypes.LocationId))
                   {
                     //Foreign key exception when trying to drag to invalid location on kit
                     //Service tool location doesn't exist, no point in retrying the operation, silently discard it
@@ -989,7 +989,7 @@ namespace ToolControlDevice.ServiceInterface
         }
         catch (ToolControlValidationException ex)
         {
-          if (ex.ValidationErrors.Any(e => e.Type == ValidationErrorTypes.Required && e.Field == FieldTypes.LocationID))
+          if (ex.ValidationErrors.Any(e => e.Type == ValidationErrorTypes.Required && e.Field == FieldTypes.LocationId))
           {
             //Foreign key exception when pending to invalid location on kit
             //Service tool location doesn't exist, no point in retrying the operation, silently discard it

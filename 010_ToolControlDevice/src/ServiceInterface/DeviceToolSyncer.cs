@@ -99,7 +99,7 @@ namespace ToolControlDevice.ServiceInterface
                                         // tool still syncs without that tag or id.
                                         tu.Tool.Tag = null;
                                         break;
-                                    case FieldTypes.ColorTag:
+                                    case FieldTypes.ColorIdTag:
                                         tu.Tool.ColorTag = null;
                                         break;
                                     case FieldTypes.CustomerId:

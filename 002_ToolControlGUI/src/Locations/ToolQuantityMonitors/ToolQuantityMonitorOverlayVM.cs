@@ -42,10 +42,10 @@ namespace ToolControlGUI.Locations.ToolQuantityMonitors
         /// </summary>
         private void SaveCommandExecute()
         {
-            var min = StringToDecimal(Minimum, FieldTypes.QtyMonitorMinimum);
-            var max = StringToDecimal(Maximum, FieldTypes.QtyMonitorMaximum);
-            var reorderPoint = StringToDecimal(ReorderPoint, FieldTypes.QtyMonitorReorderPoint);
-            var reorderQty = StringToDecimal(ReorderQuantity, FieldTypes.QtyMonitorReorderQuantity);
+            var min = StringToDecimal(Minimum, FieldTypes.Minimum);
+            var max = StringToDecimal(Maximum, FieldTypes.Maximum);
+            var reorderPoint = StringToDecimal(ReorderPoint, FieldTypes.ReorderPoint);
+            var reorderQty = StringToDecimal(ReorderQuantity, FieldTypes.ReorderQuantity);
             var validation = WcfToolQuantityMonitorValidator.Validate(QuantityMonitor, min, max, reorderPoint,
                 reorderQty);
             if (validation.Count > 0)

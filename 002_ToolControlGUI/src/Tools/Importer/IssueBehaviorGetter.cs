@@ -77,7 +77,7 @@ namespace ToolControlGUI.Tools.Importer
                     new List<ValidationError>
                     {
                         new ValidationError(-1, ValidationErrorTypes.MissingMandatoryField,
-                            FieldTypes.ToolIssueBehavior)
+                            FieldTypes.IssueBehavior)
                     });
             }
 
@@ -108,7 +108,7 @@ namespace ToolControlGUI.Tools.Importer
                 new List<ValidationError>
                 {
                     new ValidationError(-1, ValidationErrorTypes.MissingMandatoryField,
-                        FieldTypes.ToolIssueBehavior)
+                        FieldTypes.IssueBehavior)
                 });
         }
     }

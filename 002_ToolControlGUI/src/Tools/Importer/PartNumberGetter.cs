@@ -29,7 +29,7 @@ namespace ToolControlGUI.Tools.Importer
 
 		public string GetPartNumber(DataRow row)
 		{
-			return GetRequiredStringField(row, mColumnIndex, FieldTypes.PartNumberOrToolNumber, ConditionLocations.ToolsImporterGetPartNumber_9008_8, (r) => PartNumberAlternateHandler(r));
+			return GetRequiredStringField(row, mColumnIndex, FieldTypes.PartNumber, ConditionLocations.ToolsImporterGetPartNumber_9008_8, (r) => PartNumberAlternateHandler(r));
 		}
 
 		/// <summary>

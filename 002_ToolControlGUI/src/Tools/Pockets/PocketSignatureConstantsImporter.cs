@@ -94,7 +94,7 @@ namespace ToolControlGUI.Tools.Pockets
                             GetRequiredStringField(
                                 row, 
                                 mappedColumnPartNumber, 
-                                FieldTypes.PartNumber | FieldTypes.BipartitePartNumber, 
+                                FieldTypes.PartNumber | FieldTypes.PartNumber, 
                                 ConditionLocations.PocketSignatureConstantsImportMissingRequiredPartNumber
                                 );
                         
