@@ -47,7 +47,7 @@ namespace ToolControlGUI
             {
                 // Unknown and AdminClient hardware fall back to the Device GUI, not to
                 // AdminClient.
-                case DeviceHardwareTypes.Unknown:
+                case DeviceHardwareTypes.Unrecognized:
                 case DeviceHardwareTypes.AdminClient:
                 case DeviceHardwareTypes.TC_V4_i5:
                 case DeviceHardwareTypes.TC_V3_i3:
@@ -59,7 +59,7 @@ namespace ToolControlGUI
                 case DeviceHardwareTypes.SM_V2:
                 case DeviceHardwareTypes.SM_V3:
                     return GuiTypes.ToolKiosk;
-                case DeviceHardwareTypes.Portal_Default:
+                case DeviceHardwareTypes.Portal:
                 case DeviceHardwareTypes.Portal_700CEv2:
                     return GuiTypes.Portal;
                 default:

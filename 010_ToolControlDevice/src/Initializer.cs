@@ -144,7 +144,7 @@ namespace ToolControlDevice
                     ServiceUseHttps = false,
                     FileSyncTimeStamp = null,
 
-                    HardwareConfig = DeviceHardwareTypes.Unknown,
+                    HardwareConfig = DeviceHardwareTypes.Unrecognized,
 
                     LockDelayCount = 5000,
                     Locked = true,
@@ -196,7 +196,7 @@ namespace ToolControlDevice
                 }
                 else
                 {
-                    initResults.Parameters.HardwareConfig = DeviceHardwareTypes.Thick;
+                    initResults.Parameters.HardwareConfig = DeviceHardwareTypes.Toolbox;
                 }
             }
             else
@@ -218,27 +218,27 @@ namespace ToolControlDevice
                 {
                     if (deviceInfo.IsEmulator)
                     {
-                        initResults.Parameters.HardwareConfig = DeviceHardwareTypes.ThickEmulator;
+                        initResults.Parameters.HardwareConfig = DeviceHardwareTypes.EmulatorToolbox;
                     }
                     else
                     {
-                        initResults.Parameters.HardwareConfig = DeviceHardwareTypes.Thick;
+                        initResults.Parameters.HardwareConfig = DeviceHardwareTypes.Toolbox;
                     }
                 }
                 else if (typeFromDeviceSerialNumber == LocationTypes.REMControlledLocationThin)
                 {
                     if (deviceInfo.IsEmulator)
                     {
-                        initResults.Parameters.HardwareConfig = DeviceHardwareTypes.ThinEmulator;
+                        initResults.Parameters.HardwareConfig = DeviceHardwareTypes.EmulatorLocker;
                     }
                     else
                     {
-                        initResults.Parameters.HardwareConfig = DeviceHardwareTypes.Thin;
+                        initResults.Parameters.HardwareConfig = DeviceHardwareTypes.Locker;
                     }
                 }
                 else
                 {
-                    initResults.Parameters.HardwareConfig = DeviceHardwareTypes.Unknown;
+                    initResults.Parameters.HardwareConfig = DeviceHardwareTypes.Unrecognized;
                 }
             }
 

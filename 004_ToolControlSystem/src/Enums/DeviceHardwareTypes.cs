@@ -19,5 +19,17 @@ namespace ToolControlSystem.Enums
         EmulatorToolKiosk,
         Portal,
         EmulatorPortal,
+        AdminClient,
+        TC_V4_i5,
+        TC_V3_i3,
+        TC_V4_i3,
+        TC_V3_ATOM,
+        PenAndPaper,
+        SM_V2,
+        SM_V3,
+        Portal_700CEv2,
+        Chute_NoLockingMechanism,
+        Drawer_NoLockingMechanism,
+        PowerToolMeasureAndPositionZPlusBoltTrackerExternalLightsColumns,
     }
 }

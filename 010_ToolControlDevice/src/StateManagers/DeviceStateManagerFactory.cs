@@ -18,9 +18,9 @@ namespace ToolControlDevice.StateManagers
                 case DeviceHardwareTypes.ToolCrib:
                     // The tool crib manager takes no device parameters.
                     return new ToolControlDevice.StateManagers.ToolCribStateManager(mediator);
-                case DeviceHardwareTypes.Chute_Toolbox:
+                case DeviceHardwareTypes.Toolbox:
                     return new ToolboxStateManager(mediator, deviceParameters);
-                case DeviceHardwareTypes.Drawer_Locker:
+                case DeviceHardwareTypes.Locker:
                     return new LockerStateManager(mediator, deviceParameters);
                 case DeviceHardwareTypes.Chute_NoLockingMechanism:
                     return new ToolboxStateManager(mediator, deviceParameters);
