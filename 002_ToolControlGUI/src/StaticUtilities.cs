@@ -72,13 +72,13 @@ namespace ToolControlGUI
             switch (guiType)
             {
                 case GuiTypes.Device:
-                    return new WcfLocation(LocationTypes.StorageLocation);
+                    return new WcfLocation(LocationTypes.OpticalToolBox);
                 case GuiTypes.ToolKiosk:
-                    return new WcfLocation(LocationTypes.DisablingLocation);
+                    return new WcfLocation(LocationTypes.ToolKiosk);
                 case GuiTypes.Portal:
                     return new WcfLocation(LocationTypes.Portal);
                 case GuiTypes.ToolCrib:
-                    return new WcfLocation(LocationTypes.VendorLocation);
+                    return new WcfLocation(LocationTypes.ToolCrib);
                 case GuiTypes.AdminClient:
                     throw new NotSupportedException();
                 default:
@@ -90,18 +90,18 @@ namespace ToolControlGUI
         {
             switch (locationType)
             {
-                case LocationTypes.DisablingLocation:
+                case LocationTypes.ToolKiosk:
                     return GuiTypes.ToolKiosk;
-                case LocationTypes.StorageLocation:
-                case LocationTypes.AdminLocation:
+                case LocationTypes.OpticalToolBox:
+                case LocationTypes.RfidCabinet:
                     return GuiTypes.Device;
-                case LocationTypes.VendorLocation:
+                case LocationTypes.ToolCrib:
                     return GuiTypes.ToolCrib;
                 case LocationTypes.Portal:
                     return GuiTypes.Portal;
                 case LocationTypes.WorkLocation:
-                case LocationTypes.UserLocation:
-                case LocationTypes.SynchronizingLocation:
+                case LocationTypes.OrgLocation:
+                case LocationTypes.ToolCribSub:
                     // These location kinds never host a GUI, so they are rejected separately from
                     // values that are simply unhandled.
                     throw new NotSupportedException(locationType.ToString());

@@ -214,7 +214,7 @@ namespace ToolControlDevice
                 {
                     initResults.Parameters.HardwareConfig = DeviceHardwareTypes.ToolCrib;
                 }
-                else if (typeFromDeviceSerialNumber == LocationTypes.REMControlledLocationThick)
+                else if (typeFromDeviceSerialNumber == LocationTypes.OpticalToolBox)
                 {
                     if (deviceInfo.IsEmulator)
                     {
@@ -225,7 +225,7 @@ namespace ToolControlDevice
                         initResults.Parameters.HardwareConfig = DeviceHardwareTypes.Toolbox;
                     }
                 }
-                else if (typeFromDeviceSerialNumber == LocationTypes.REMControlledLocationThin)
+                else if (typeFromDeviceSerialNumber == LocationTypes.RfidCabinet)
                 {
                     if (deviceInfo.IsEmulator)
                     {

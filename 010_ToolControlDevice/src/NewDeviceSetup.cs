@@ -205,14 +205,14 @@ namespace ToolControlDevice
             string endMessage;
             switch (mMediator.DeviceLocation.LocationType)
             {
-                case LocationTypes.Toolbox:
+                case LocationTypes.OpticalToolBox:
                     // The toolbox import reads foam and drawer image subfolders that sit beside
                     // the selected legacy file.
                     endMessage = LegacyTrainingImporter.ImportTrainingData(legacyData, mMediator, Path.Combine(importPath, "AlignedFoamFiles"), 
                         Path.Combine(importPath, "UnalignedFoamFiles"), 
                         Path.Combine(importPath, "DrawerImages"));
                     break;
-                case LocationTypes.Locker:
+                case LocationTypes.RfidCabinet:
                     endMessage = LegacyToolImporter.ImportTrainingData(legacyData, mMediator);
                     break;
                 default:

@@ -378,7 +378,7 @@ namespace ToolControlGUI.Diagnostics
 
                 // These location types have no device files to fetch, so they are rejected
                 // outright. The default branch catches any location type added later.
-                case LocationTypes.Undefined_Illegal:
+                case LocationTypes.Undefined:
                 case LocationTypes.Room:
                 case LocationTypes.Hrt:
                     throw new NotSupportedException(locationType.ToString());

@@ -12,6 +12,6 @@ namespace ToolControlGUI.Employees
 		/// Id -1 is the same value EmployeeGuiUpdater treats as an insert.
 		/// </summary>
 		public static readonly WcfEmployee EmployeeLocked = new WcfEmployee {Id = -1, LastName = GUIStrings.Locked};
-		public static readonly WcfLocation LocationLocked = new WcfLocation(LocationTypes.System) { Id = 1, Name = GUIStrings.Locked };
+		public static readonly WcfLocation LocationLocked = new WcfLocation(LocationTypes.OrgLocation) { Id = 1, Name = GUIStrings.Locked };
 	}
 }

@@ -273,9 +273,9 @@ namespace ToolControlGUI.Locations
                     return Permissions.EDIT_COMPANY;
                 case LocationTypes.PLANT:
                 case LocationTypes.RACK:
-                case LocationTypes.ROOM:
+                case LocationTypes.Room:
                 case LocationTypes.ROBOT:
-                case LocationTypes.TOOL_CRIB:
+                case LocationTypes.ToolCrib:
                 case LocationTypes.KIT_LOCATION:
                     return Permissions.EDIT_PLANT_ETC;
                 case LocationTypes.LOCAL_FILE_SERVER:

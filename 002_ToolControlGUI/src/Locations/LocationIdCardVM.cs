@@ -60,9 +60,9 @@ namespace ToolControlGUI.Locations
 		{
 			switch (locType)
 			{
-				case LocationTypes.ToolBox:
+				case LocationTypes.OpticalToolBox:
 					return "Toolbox";
-				case LocationTypes.Locker:
+				case LocationTypes.RfidCabinet:
 					return "Locker";
 				case LocationTypes.Portal:
 					return "Portal_Large";
@@ -70,9 +70,9 @@ namespace ToolControlGUI.Locations
 					return "Airplane";
 				case LocationTypes.ToolCrib:
 					return "ToolCrib_Large";
-				case LocationTypes.Kiosk:
+				case LocationTypes.ToolKiosk:
 					return "ToolKiosk_Large";
-				case LocationTypes.Unknown:
+				case LocationTypes.Undefined:
 				case LocationTypes.Cart:
 					return null;
 				default:
@@ -83,9 +83,9 @@ namespace ToolControlGUI.Locations
 		{
 			switch (locType)
 			{
-				case LocationTypes.ToolBox:
+				case LocationTypes.OpticalToolBox:
 					return "Toolbox";
-				case LocationTypes.Locker:
+				case LocationTypes.RfidCabinet:
 					return "Locker";
 				case LocationTypes.Portal:
 					return "Portal_Small";
@@ -93,9 +93,9 @@ namespace ToolControlGUI.Locations
 					return "Airplane";
 				case LocationTypes.ToolCrib:
 					return "ToolCrib_Small";
-				case LocationTypes.Kiosk:
+				case LocationTypes.ToolKiosk:
 					return "ToolKiosk_Small";
-				case LocationTypes.Unknown:
+				case LocationTypes.Undefined:
 				case LocationTypes.Cart:
 					return null;
 				default:

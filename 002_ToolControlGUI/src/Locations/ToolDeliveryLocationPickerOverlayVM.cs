@@ -29,7 +29,7 @@ namespace ToolControlGUI.Locations
       {
          // Other node types stay in the tree to show structure but cannot be picked.
          return base.IsNodeValid(node)
-            && node.Location.LocationType == LocationTypes.ToolStorageSub;
+            && node.Location.LocationType == LocationTypes.ToolCribSub;
       }
    }
 }

@@ -342,7 +342,7 @@ namespace ToolControlGUI.Tools
                         LocationGuiUpdater updater = new LocationGuiUpdater(new WcfLocationUpdate()
                         {
                             ParentId = homeLocationId,
-                            Location = new WcfLocation(LocationTypes.Open)
+                            Location = new WcfLocation(LocationTypes.ToolCribSub)
                             {
                                 Name = subPath,
                             },

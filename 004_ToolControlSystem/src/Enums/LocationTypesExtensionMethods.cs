@@ -16,6 +16,19 @@ namespace ToolControlSystem.Enums
                 case LocationTypes.ToolCrib:
                 case LocationTypes.ToolKiosk:
                 case LocationTypes.Portal:
+                case LocationTypes.Device:
+                case LocationTypes.UE20:
+                case LocationTypes.ToolTower:
+                case LocationTypes.WorkCell:
+                case LocationTypes.LaserTool:
+                case LocationTypes.TrackedTool:
+                case LocationTypes.WarehouseService:
+                case LocationTypes.ArchiveService:
+                case LocationTypes.RoboticCell:
+                case LocationTypes.OemService:
+                case LocationTypes.ProductionToolService:
+                case LocationTypes.ToolCheckController:
+                case LocationTypes.DeliveryLocker:
                     return true;
                 default:
                     return false;

@@ -12,7 +12,7 @@ namespace ToolControlDevice.ServiceInterface
         {
             switch (info.DeviceLocation.LocationType)
             {
-                case LocationTypes.OpticalToolbox:
+                case LocationTypes.OpticalToolBox:
                     return new OpticalToolboxJoinServiceBGW(info, deviceSerialNumber, joinInfo, restartRequired);
                 case LocationTypes.RfidCabinet:
                     return new RfidCabinetJoinServiceBGW(info, deviceSerialNumber, joinInfo, restartRequired);

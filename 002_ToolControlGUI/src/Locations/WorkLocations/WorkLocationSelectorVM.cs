@@ -217,7 +217,7 @@ namespace ToolControlGUI.Locations.WorkLocations
                 {
                     switch (ch.LocationType)
                     {
-                        case LocationTypes.NA:
+                        case LocationTypes.OrgLocation:
                             var wlCount = locationTreeDb.GetCountOfWorkLocationsUnderLocationId(ch.Id);
                             // Branch nodes are always enabled so the user can navigate into them.
                             // Only work locations are gated by permission.
@@ -395,7 +395,7 @@ namespace ToolControlGUI.Locations.WorkLocations
 
             switch (loc.LocationType)
             {
-                case LocationTypes.NA:
+                case LocationTypes.OrgLocation:
                 case LocationTypes.Default:
                     Refresh(loc.Id);
                     break;

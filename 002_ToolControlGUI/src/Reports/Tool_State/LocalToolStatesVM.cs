@@ -16,7 +16,7 @@ namespace ToolControlGUI.Reports.Tool_State
 {
 	public class LocalToolStatesVM : NotifyPropertyChangedBase, IDisposable
 	{
-		private LocationTypes mCurrentLocationType = LocationTypes.None;
+		private LocationTypes mCurrentLocationType = LocationTypes.Undefined;
 		private object mUpdateReportDataLock = new object();
 		private AbstractReport mReport = null;
 

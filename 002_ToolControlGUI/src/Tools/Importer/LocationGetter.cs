@@ -115,7 +115,7 @@ namespace ToolControlGUI.Tools.Importer
                     LocationGuiUpdater locationUpdater = new LocationGuiUpdater(new WcfLocationUpdate()
                     {
                         ParentId = homeLocationId,
-                        Location = new WcfLocation(LocationTypes.GroupFinalLocation)
+                        Location = new WcfLocation(LocationTypes.ToolCribSub)
                         {
                             Name = subPath
                         }
