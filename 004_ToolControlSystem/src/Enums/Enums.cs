@@ -738,7 +738,8 @@ namespace ToolControlSystem.Enums {
         NotFound = 13,
         InUse = 14,
         OutOfSync = 15,
-        ItemLimitExceeded = 16
+        ItemLimitExceeded = 16,
+        UnknownError = 17
     }
 
     //  ENUM: ToolStatuses

@@ -9,6 +9,10 @@ namespace ToolControlSystem.Enums
         DeviceLockDiagnostics,
         DeviceToolboxDrawerConfigurationSelector,
         DeviceToolboxDrawerHeightSelector,
-        DeviceJoinService
+        DeviceJoinService,
+        ColorTagEditOverlayVM,
+        HelpMenu,
+        Help_MainWindow,
+        Help_Signature
     }
 }

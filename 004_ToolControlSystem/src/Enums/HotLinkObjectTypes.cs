@@ -14,5 +14,6 @@ namespace ToolControlSystem.Enums
         EmployeeSignature,      // Employee entry that collects transaction signatures
         MasterTool,             // A tool that has an Instance for tracking.
         SessionFile,            // The recording of a device session
+        DeviceTransaction,      // A master tool's transaction at a device, as listed in the History grid
     }
 }

@@ -21,5 +21,6 @@ namespace ToolControlSystem.Enums
         IssuedToolCustodyTransferFromEmployee,
         ToolQuantityUpdate,
         ToolStatesIssuedSubTabMgdOut,
+        Generic,
     }
 }
