@@ -107,22 +107,22 @@ namespace AdminClient
             TabItem nextTab = null;
             switch (target.Type)
             {
-                case HotLinkTargetTypes.Dashboard:
+                case HotLinkTargetTypes.DashboardTab:
                     nextTab = DashboardPage;
                     break;
-                case HotLinkTargetTypes.Employees:
+                case HotLinkTargetTypes.EmployeesTab:
                     nextTab = EmployeesPage;
                     break;
-                case HotLinkTargetTypes.Groups:
+                case HotLinkTargetTypes.GroupsTab:
                     nextTab = GroupsPage;
                     break;
-                case HotLinkTargetTypes.Locations:
+                case HotLinkTargetTypes.LocationsTab:
                     nextTab = LocationsPage;
                     break;
-                case HotLinkTargetTypes.TransferTool:
+                case HotLinkTargetTypes.ToolsOverlay:
                     hotLinkAction = () => { new CommitToolOverlayVM(mMediator, mMediator.CurrentEmployee, target.Id).Launch(); };
                     break;
-                case HotLinkTargetTypes.PersonalToolsMessage:
+                case HotLinkTargetTypes.PersonalToolsOverlay:
                     hotLinkAction = () =>
                     {
                         PersonalToolsEditorVM editor = PersonalToolsEditorVM.LoadDataFromService(mMediator, target.Id, null, null);
@@ -136,23 +136,23 @@ namespace AdminClient
                         }
                     };
                     break;
-                case HotLinkTargetTypes.ToolHistory:
+                case HotLinkTargetTypes.HistoryTabForensics:
                     nextTab = HistoryPage;
                     break;
-                case HotLinkTargetTypes.TransferCrib:
-                case HotLinkTargetTypes.Tools:
+                case HotLinkTargetTypes.ToolsTabMaintenanceSubTab:
+                case HotLinkTargetTypes.ToolsTab:
                     nextTab = ToolsPage;
                     break;
-                case HotLinkTargetTypes.ToolStates:
+                case HotLinkTargetTypes.ToolStatesIssuedSubTabMgdOut:
                     // Set before the tab switch so that SetTabContent skips its filtered-view
                     // warning. SetTabContent resets the flag afterwards.
                     mExecutingHotLink = true;
                     nextTab = ToolStatesPage;
                     break;
-                case HotLinkTargetTypes.ToolCribSignature:
+                case HotLinkTargetTypes.EmployeeSignature:
                     hotLinkAction = () => { new SignaturePadVM(mMediator, target.AdditionalId, target.Id).Launch(); };
                     break;
-                case HotLinkTargetTypes.DirectToolTransfer:
+                case HotLinkTargetTypes.IssuedToolCustodyTransferFromEmployee:
                     hotLinkAction = () =>
                     {
                         CustodyBulkTransferVM vm = new CustodyBulkTransferVM(mMediator, null, null, -1);

@@ -587,7 +587,7 @@ namespace AdminClient
                 }
                 // Under Windows authentication there is no other user to prompt for, so logging
                 // out ends the application.
-                if (mode == AuthenticationMode.WindowsAuthentication)
+                if (mode == AuthenticationMode.CurrentWindowsUser)
                 {
                     Shutdown("Current Windows User Logout");
                 }

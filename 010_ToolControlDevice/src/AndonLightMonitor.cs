@@ -83,10 +83,10 @@ namespace ToolControlDevice {
                     mAndonBehavior = StatusTypeAndonCustomBehaviors.Blink;
                 }
                 else if ((deviceStatusFlags & ToolStatusDb.DeviceStatusFlags.AndonCustomBehavior) != 0) {
-                    mAndonBehavior = StatusTypeAndonCustomBehaviors.On;
+                    mAndonBehavior = StatusTypeAndonCustomBehaviors.Solid;
                 }
                 else {
-                    mAndonBehavior = StatusTypeAndonCustomBehaviors.Off;
+                    mAndonBehavior = StatusTypeAndonCustomBehaviors.None;
                 }               
                 
                 var issuedToolCount = new IssuedToolDb(dbConnection).GetCountOfIssuedFromDevice(mDeviceLocationId);
@@ -199,12 +199,12 @@ namespace ToolControlDevice {
                                 break;
                             }
                             
-                            case StatusTypeAndonCustomBehaviors.On: {
+                            case StatusTypeAndonCustomBehaviors.Solid: {
                                 state.Blue = LightState.On;
                                 break;
                             }
                             
-                            case StatusTypeAndonCustomBehaviors.Off: {
+                            case StatusTypeAndonCustomBehaviors.None: {
                                 state.Blue = LightState.Off;
                                 break;
                             }

@@ -102,37 +102,37 @@ namespace ToolControlDevice
                 List<int> toolIdsWithActiveWarningMaintenance = toolMaintenanceUpdate.GetListOfWarningMaintenances(localTime).Select(tm => tm.ToolId).Distinct().ToList();
                 // Not made distinct, but Except returns distinct elements, so a duplicate status
                 // row cannot yield a duplicate update.
-                List<int> toolIdsWithExistingWarningStatus = toolStatusUpdater.GetListOfAllForStatusType(ToolStatuses.OverdueWarning).Select(ts => ts.ToolID).ToList();
+                List<int> toolIdsWithExistingWarningStatus = toolStatusUpdater.GetListOfAllForStatusType(ToolStatuses.MaintenancePending).Select(ts => ts.ToolID).ToList();
 
                 // Set any warning statuses we need
                 foreach (int newToolId in toolIdsWithActiveWarningMaintenance.Except(toolIdsWithExistingWarningStatus))
                 {
                     // For example, tools with active warnings {1,2} and existing statuses {2,3}
                     // set 1, clear 3 and leave 2 untouched.
-                    statusUpdates.Add(CreateToolStatusUpdate(newToolId, ToolStatuses.OverdueWarning, false, utcTime));
+                    statusUpdates.Add(CreateToolStatusUpdate(newToolId, ToolStatuses.MaintenancePending, false, utcTime));
                 }
 
                 // Clear any warning statuses we no longer need
                 foreach (int existingToolId in toolIdsWithExistingWarningStatus.Except(toolIdsWithActiveWarningMaintenance))
                 {
-                    statusUpdates.Add(CreateToolStatusUpdate(existingToolId, ToolStatuses.OverdueWarning, true, utcTime));
+                    statusUpdates.Add(CreateToolStatusUpdate(existingToolId, ToolStatuses.MaintenancePending, true, utcTime));
                 }
 
 
                 // Overdue Status
                 List<int> toolIdsWithOverdueMaintenance = toolMaintenanceUpdate.GetListOfOverdueMaintenances(localTime).Select(tm => tm.ToolId).Distinct().ToList();
-                List<int> toolIdsWithExistingOverdueStatus = toolStatusUpdater.GetListOfAllForStatusType(ToolStatuses.Overdue).Select(ts => ts.ToolID).ToList();
+                List<int> toolIdsWithExistingOverdueStatus = toolStatusUpdater.GetListOfAllForStatusType(ToolStatuses.MaintenanceOverdue).Select(ts => ts.ToolID).ToList();
 
                 // Set any Overdue statuses we need
                 foreach (int newToolId in toolIdsWithOverdueMaintenance.Except(toolIdsWithExistingOverdueStatus))
                 {
-                    statusUpdates.Add(CreateToolStatusUpdate(newToolId, ToolStatuses.Overdue, false, utcTime));
+                    statusUpdates.Add(CreateToolStatusUpdate(newToolId, ToolStatuses.MaintenanceOverdue, false, utcTime));
                 }
 
                 // Clear any Overdue statuses we no longer need
                 foreach (int existingToolId in toolIdsWithExistingOverdueStatus.Except(toolIdsWithOverdueMaintenance))
                 {
-                    statusUpdates.Add(CreateToolStatusUpdate(existingToolId, ToolStatuses.Overdue, true, utcTime));
+                    statusUpdates.Add(CreateToolStatusUpdate(existingToolId, ToolStatuses.MaintenanceOverdue, true, utcTime));
                 }
             }
 
@@ -174,7 +174,7 @@ namespace ToolControlDevice
                 // All statuses for the tool are read once and used for both checks.
                 var toolStatusEntries = new ToolStatusDb(connection).GetListOfAllForToolId(toolId);
 
-                bool hasWarningStatus = toolStatusEntries.Any(s => s.StatusID == (int)ToolStatuses.OverdueWarning);
+                bool hasWarningStatus = toolStatusEntries.Any(s => s.StatusID == (int)ToolStatuses.MaintenancePending);
                 // Loads the whole warning list and filters it here for this tool.
                 bool needsWarningStatus = toolMaintenanceUpdate.GetListOfWarningMaintenances(localTime)
                     .Any(tm => tm.ToolId == toolId);
@@ -183,16 +183,16 @@ namespace ToolControlDevice
                 // clears a status that exists and sets one that is missing.
                 if (hasWarningStatus != needsWarningStatus)
                 {
-                    statusUpdates.Add(CreateToolStatusUpdate(toolId, ToolStatuses.OverdueWarning, hasWarningStatus, utcTime));
+                    statusUpdates.Add(CreateToolStatusUpdate(toolId, ToolStatuses.MaintenancePending, hasWarningStatus, utcTime));
                 }
 
-                bool hasOverdueStatus = toolStatusEntries.Any(s => s.StatusID == (int)ToolStatuses.Overdue);
+                bool hasOverdueStatus = toolStatusEntries.Any(s => s.StatusID == (int)ToolStatuses.MaintenanceOverdue);
                 bool needsOverdueStatus = toolMaintenanceUpdate.GetListOfOverdueMaintenances(localTime)
                     .Any(tm => tm.ToolId == toolId);
 
                 if (hasOverdueStatus != needsOverdueStatus)
                 {
-                    statusUpdates.Add(CreateToolStatusUpdate(toolId, ToolStatuses.Overdue, hasOverdueStatus, utcTime));
+                    statusUpdates.Add(CreateToolStatusUpdate(toolId, ToolStatuses.MaintenanceOverdue, hasOverdueStatus, utcTime));
                 }
             }
 

@@ -183,7 +183,7 @@ namespace ToolControlDevice
                     conn.Open();
                     DeviceParametersDb paramDb = new DeviceParametersDb(conn);
                     // Setting ServicePort to -1 clears the stored service connection.
-                    paramDb.UpdateSingleParameter(ParameterNamesDevice.ServicePort, null, null, -1, null, null, false);
+                    paramDb.UpdateSingleParameter(ParameterNamesDevice.ServiceConnection, null, null, -1, null, null, false);
                 }
                 mMediator.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM(
                      GUIStrings.SystemDeactivatedWarning + " " + GUIStrings.SystemRestartWarning));

@@ -158,13 +158,13 @@ namespace ToolControlGUI.Dashboard
             // a 16-wide dashboard, X 13 does not.
             if (X < 0 || Y < 0 || Width < 1 || X + Width > MaxDashboardWidth(customType) || Height < 1 || Y + Height > MaxDashboardHeight(customType))
             {
-                errors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid_Data, FieldTypes.NA, $"{X}, {Y} <{Width} x {Height}>", "out of bounds"));
+                errors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.NA, $"{X}, {Y} <{Width} x {Height}>", "out of bounds"));
             }
 
             // Catches numeric values from stored JSON that match no enum member.
             if (!Enum.IsDefined(typeof(DashboardWidgetTypes), mWidgetType))
             {
-                errors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid_Data, FieldTypes.NA, mWidgetType.ToString(), nameof(DashboardWidgetTypes)));
+                errors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.NA, mWidgetType.ToString(), nameof(DashboardWidgetTypes)));
             }
 
             return errors;
@@ -176,7 +176,7 @@ namespace ToolControlGUI.Dashboard
 
             if (allDashboardWidgets == null)
             {
-                errors.Add(new ValidationError(-1, ValidationErrorTypes.Null_Property, FieldTypes.NA, customType.ToString(), null));
+                errors.Add(new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.NA, customType.ToString(), null));
                 return errors;
             }
 
@@ -200,7 +200,7 @@ namespace ToolControlGUI.Dashboard
                     // widget i, so N overlapping widgets give fewer than N² errors.
                     if (allDashboardWidgets[i].Overlap(allDashboardWidgets[j]))
                     {
-                        errors.Add(new ValidationError(-1, ValidationErrorTypes.Duplicate_Data, FieldTypes.NA, customType.ToString(), "overlap"));
+                        errors.Add(new ValidationError(-1, ValidationErrorTypes.NotUnique, FieldTypes.NA, customType.ToString(), "overlap"));
                         break;
                     }
                 }

@@ -458,7 +458,7 @@ namespace ToolControlGUI.Dashboard
             if (CustomWidgets.Count >= maxAllowed)
             {
                 throw new ToolControlValidationException(ConditionLocations.WidgetManagerVM_NewWidgetCommand_Execute,
-                    new List<ValidationError>{new ValidationError(-1, ValidationErrorTypes.OutOfRange, FieldTypes.NotValidated,
+                    new List<ValidationError>{new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.NotValidated,
                         maxAllowed.ToString())});
             }
 

@@ -182,7 +182,7 @@ namespace ToolControlGUI.Employees
             using (DbConnection conn = DalFactory.GetDbConnection(mInfo.DbConnectionString))
             {
                 conn.Open();
-                ShowPasswordChange = new ServiceParametersDb(conn).GetAuthenticationParams().Mode == AuthenticationMode.Manual;
+                ShowPasswordChange = new ServiceParametersDb(conn).GetAuthenticationParams().Mode == AuthenticationMode.SelfContained;
             }
         }
 

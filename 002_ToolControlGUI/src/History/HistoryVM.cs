@@ -290,7 +290,7 @@ namespace ToolControlGUI.History
 			// Forensic links to a tool check controller or portal get a request with three IDs. A
 			// controller uses TransferToLocation and a portal uses Issuance; every other link uses
 			// the simpler request below.
-			if ((EventLogDataTypes)hotLink.ForensicsType == EventLogDataTypes.Forensics)
+			if ((EventLogDataTypes)hotLink.ForensicsType == EventLogDataTypes.Tools)
 			{
 				if ((LocationTypes)hotLink.DeviceLocationType == LocationTypes.ToolCheckController || (LocationTypes)hotLink.DeviceLocationType == LocationTypes.Portal)
 				{

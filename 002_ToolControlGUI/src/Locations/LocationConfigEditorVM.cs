@@ -786,7 +786,7 @@ namespace ToolControlGUI.Locations
                     }
                     else
                     {
-                        result = new ValidationError(this.mSelectedLocationId, ValidationErrorTypes.NOT_INT_32, FieldTypes.INACTIVITY_TIMEOUT, this.InactivityTimeoutText, null);
+                        result = new ValidationError(this.mSelectedLocationId, ValidationErrorTypes.MustBeIntegerValue, FieldTypes.INACTIVITY_TIMEOUT, this.InactivityTimeoutText, null);
                     }
                     break;
 
@@ -798,7 +798,7 @@ namespace ToolControlGUI.Locations
                     }
                     else
                     {
-                        result = new ValidationError(this.mSelectedLocationId, ValidationErrorTypes.NOT_INT_32, FieldTypes.DRAWER_OPEN_TIMEOUT, this.DrawerOpenTimeoutText, null);
+                        result = new ValidationError(this.mSelectedLocationId, ValidationErrorTypes.MustBeIntegerValue, FieldTypes.DRAWER_OPEN_TIMEOUT, this.DrawerOpenTimeoutText, null);
                     }
                     break;
 
@@ -810,7 +810,7 @@ namespace ToolControlGUI.Locations
                     }
                     else
                     {
-                        result = new ValidationError(this.mSelectedLocationId, ValidationErrorTypes.NOT_INT_32, FieldTypes.CRIB_SESSION_TIMEOUT, this.CribSessionTimeoutText, null);
+                        result = new ValidationError(this.mSelectedLocationId, ValidationErrorTypes.MustBeIntegerValue, FieldTypes.CRIB_SESSION_TIMEOUT, this.CribSessionTimeoutText, null);
                     }
                     break;
 
@@ -823,7 +823,7 @@ namespace ToolControlGUI.Locations
                     }
                     else
                     {
-                        result = new ValidationError(this.mSelectedLocationId, ValidationErrorTypes.NOT_INT_32, FieldTypes.ADMIN_SESSION_TIMEOUT_MINUTES, this.AdminSessionTimeoutText_Minutes, null);
+                        result = new ValidationError(this.mSelectedLocationId, ValidationErrorTypes.MustBeIntegerValue, FieldTypes.ADMIN_SESSION_TIMEOUT_MINUTES, this.AdminSessionTimeoutText_Minutes, null);
                     }
                     break;
                 case "PortalSessionTimeoutText":
@@ -834,7 +834,7 @@ namespace ToolControlGUI.Locations
                     }
                     else
                     {
-                        result = new ValidationError(this.mSelectedLocationId, ValidationErrorTypes.NOT_INT_32, FieldTypes.PORTAL_SESSION_TIMEOUT_SECONDS, this.PortalSessionTimeoutText, null);
+                        result = new ValidationError(this.mSelectedLocationId, ValidationErrorTypes.MustBeIntegerValue, FieldTypes.PORTAL_SESSION_TIMEOUT_SECONDS, this.PortalSessionTimeoutText, null);
                     }
                     break;
                 case "ArchiveImageQuality":
@@ -845,7 +845,7 @@ namespace ToolControlGUI.Locations
                     }
                     else
                     {
-                        result = new ValidationError(this.mSelectedLocationId, ValidationErrorTypes.NOT_INT_32, FieldTypes.ARCHIVE_IMAGE_QUALITY, this.ArchiveImageQuality, null);
+                        result = new ValidationError(this.mSelectedLocationId, ValidationErrorTypes.MustBeIntegerValue, FieldTypes.ARCHIVE_IMAGE_QUALITY, this.ArchiveImageQuality, null);
                     }
                     break;
 

@@ -115,7 +115,7 @@ namespace ToolControlGUI.MasterTools
             {
                 // One image path cannot be matched to several templates, so a batch with an image
                 // is rejected.
-                errors.Add(new ValidationError(-1, ValidationErrorTypes.ExtraInforrmation, FieldTypes.ImageData, null, "Update count must be 1 if updating image"));
+                errors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.ImageData, null, "Update count must be 1 if updating image"));
             }
             return errors;
         }

@@ -303,7 +303,7 @@ namespace ToolControlGUI.MasterTools
             WcfMasterTool masterTool = new WcfMasterTool()
             {
                 Id = -1,
-                IssueBehavior = IssueBehavior.NoAction
+                IssueBehavior = IssueBehavior.Durable
             };
             masterTool.UserDefinedFields = GetUdfDefaultsForNewObject();
 

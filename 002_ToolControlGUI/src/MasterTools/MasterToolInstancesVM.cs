@@ -212,7 +212,7 @@ namespace ToolControlGUI.MasterTools
             // locations gives false.
             return mToolLocationPermissions?.TryGetValue(tool.ToolInfo.HomeLocationID, out toolPermissions) == true 
                 && toolPermissions != null && toolPermissions[(int)EmployeePermissions.ToolDeactivateReactivate]
-                && tool.MasterTool.IssueBehavior != IssueBehavior.IndividuallyTracked;  //Individually tracked tools will not be able to issue if they are not in a location they set it to be deactivated in.
+                && tool.MasterTool.IssueBehavior != IssueBehavior.Device;  //Individually tracked tools will not be able to issue if they are not in a location they set it to be deactivated in.
         }
 
         private void DeactivateInstanceCommandExecute(ToolDisplay tool)

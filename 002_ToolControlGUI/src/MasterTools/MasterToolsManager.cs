@@ -242,7 +242,7 @@ namespace ToolControlGUI.MasterTools
 
         protected override void HotLinkSpecialHandler(HotLinkNavigationInfo hotLink)
         {
-            if (hotLink.Type == HotLinkTargetTypes.MasterToolMaintenance)
+            if (hotLink.Type == HotLinkTargetTypes.ToolsTabMaintenanceSubTab)
             {
                 (DetailsControl as MasterToolMainEditorVM).MaintenanceSubTabSelected = true;
             }

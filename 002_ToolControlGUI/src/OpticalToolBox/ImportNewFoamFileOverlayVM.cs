@@ -118,7 +118,7 @@ namespace ToolControlGUI.OpticalToolBox
                     if (mDrawerNumbers.Distinct().Count() != mDrawerNumbers.Count)
                     {
                         Log.Write(Log.Type.USER_ACTION, "Duplicate drawer numbers detected: " + string.Join(",", mDrawerNumbers));
-                        throw new ToolControlValidationException(ConditionLocations.ImportNewFoamFileOverlayVmFoamFilesSelected, new List<ToolControlSystem.ValidationError>{new ToolControlSystem.ValidationError(-1, ValidationErrorTypes.FileImportValidationError, FieldTypes.Int, string.Join(",", mDrawerNumbers))});
+                        throw new ToolControlValidationException(ConditionLocations.ImportNewFoamFileOverlayVmFoamFilesSelected, new List<ToolControlSystem.ValidationError>{new ToolControlSystem.ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.Int, string.Join(",", mDrawerNumbers))});
                     }
 
                     var foamFilesParsedData = new List<(int DrawerNumber, ImageSource KeyMap, FoamFileInfo HeaderInfo)>();

@@ -120,7 +120,7 @@ namespace ToolControlGUI.Parameters
                 OnPropertyChanged("SelectedMode");
                 // This mode uses the current Windows user, so a notice is shown instead of a
                 // credentials prompt.
-                if (value == AuthenticationMode.WindowsLocalSanctum)
+                if (value == AuthenticationMode.CurrentWindowsUser)
                 {
                     new MessageOverlayVM(GUIStrings.CurrentWindowsUserChangePrompt, Info).Launch();
                 }
@@ -207,12 +207,12 @@ namespace ToolControlGUI.Parameters
             
             // Employee and login details are sent only when credentials were entered or the
             // Windows-user mode is chosen; otherwise only the mode is sent.
-            if (mCredentialsEntered || SelectedMode == AuthenticationMode.WindowsLocalSanctum)
+            if (mCredentialsEntered || SelectedMode == AuthenticationMode.CurrentWindowsUser)
             {
                 toRet.AuthenticationParams.EmployeeId = Info.CurrentEmployee.Id;
                 toRet.AuthenticationParams.EmployeeUserName = mNewUserName;
 
-                if (SelectedMode == AuthenticationMode.WindowsLocalSanctum)
+                if (SelectedMode == AuthenticationMode.CurrentWindowsUser)
                 {
                     string windowsUser;
                     string windowsDomain;
@@ -227,11 +227,11 @@ namespace ToolControlGUI.Parameters
                     // Only the Azure database and SQL Server modes set Login from the password;
                     // any other mode sends no Login.
                     string userPass = SecureStringConverter.SecureStringToString(mNewPassword);
-                    if (SelectedMode == AuthenticationMode.AzureDatabase)
+                    if (SelectedMode == AuthenticationMode.SelfContained)
                     {
                         toRet.AuthenticationParams.Login = SaltedHasher.GetHash(userPass, "HASH_SALT_PLACEHOLDER");
                     }
-                    else if (SelectedMode == AuthenticationMode.SqlServer)
+                    else if (SelectedMode == AuthenticationMode.DomainBased)
                     {
                         toRet.AuthenticationParams.Login = userPass;
                     }
@@ -259,7 +259,7 @@ namespace ToolControlGUI.Parameters
             // Credentials Entered will not be true if user clicked back button when prompted for new password
             if (!CredentialsEntered || forceReprompt)
             {
-                if (SelectedMode != AuthenticationMode.WindowsLocalSanctum)
+                if (SelectedMode != AuthenticationMode.CurrentWindowsUser)
                 {
                     UpdateCredentialsExecute();
                 }
@@ -277,12 +277,12 @@ namespace ToolControlGUI.Parameters
 
         private bool UpdateCredentialsCanExecute()
         {
-            return CanEditInfo && CredentialsEntered && SelectedMode != AuthenticationMode.WindowsLocalSanctum;
+            return CanEditInfo && CredentialsEntered && SelectedMode != AuthenticationMode.CurrentWindowsUser;
         }
 
         private void UpdateCredentialsExecute()
         {
-            new PasswordChangeOverlayVM(Info, GUIStrings.ProvideValidLoginCredentialsToChangePrompt, true, OnLoginSupplied, SelectedMode == AuthenticationMode.AzureDatabase).Launch();
+            new PasswordChangeOverlayVM(Info, GUIStrings.ProvideValidLoginCredentialsToChangePrompt, true, OnLoginSupplied, SelectedMode == AuthenticationMode.SelfContained).Launch();
         }
         
         private void OnLoginSupplied(SecureString result, string userName)

@@ -150,7 +150,7 @@ namespace ToolControlGUI.Parameters
                     else
                     {
                         // Field is not a number
-                        error = new ValidationError(-1, ValidationErrorTypes.NumberOutOfRange, FieldTypes.DeviceServiceParametersAllowedAttempts,
+                        error = new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.DeviceServiceParametersAllowedAttempts,
                                                           AllowedAttempts);
                     }
                     break;
@@ -163,7 +163,7 @@ namespace ToolControlGUI.Parameters
                     else
                     {
                         // Field is not a number
-                        error = new ValidationError(-1, ValidationErrorTypes.NumberOutOfRange, FieldTypes.DeviceServiceParametersLockoutDuration,
+                        error = new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.DeviceServiceParametersLockoutDuration,
                                                           LockoutDurationMinutes);
                     }
                     break;

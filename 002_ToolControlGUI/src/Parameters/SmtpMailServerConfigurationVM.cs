@@ -151,7 +151,7 @@ namespace ToolControlGUI.Parameters
                         {
                         new ValidationError(
                                    columnIndex: -1,
-                                   errorType: ValidationErrorTypes.Null,
+                                   errorType: ValidationErrorTypes.FieldCannotBeBlank,
                                    fieldType: FieldTypes.SmtpServerPassword)
                         });
                   },

@@ -94,7 +94,7 @@ namespace ToolControlGUI.Printer
                                 new ValidationError
                                 (
                                     -1,
-                                    ValidationErrorTypes.NotAccepted,
+                                    ValidationErrorTypes.Invalid,
                                     FieldTypes.Barcode,
                                     labelData[0].barcode,
                                     $"Barcode(s) too long to print (Max = {MAX_BARCODE_CHARACTER_LENGTH}) "

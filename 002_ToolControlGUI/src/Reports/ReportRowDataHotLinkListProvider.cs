@@ -88,10 +88,10 @@ namespace ToolControlGUI.Reports
                 int toolId = ExtractToolId(mDataRow);
                 int toolHomeLocationId = ExtractToolHomeLocationId(mDataRow);
                 if(toolId != -1) 
-                    return new HotLinkOption(HotLinkMenuGroupTypes.Navigation, HotLinkObjectTypes.Tool, toolId, toolHomeLocationId);
+                    return new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool, toolId, toolHomeLocationId);
                 int personalToolId = ExtractPersonalToolId(mDataRow);
                 if(personalToolId != -1) 
-                    return new HotLinkOption(HotLinkMenuGroupTypes.Navigation, HotLinkObjectTypes.PersonalTool, personalToolId);
+                    return new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.PersonalTool, personalToolId);
             }
             return null;
         }
@@ -167,28 +167,28 @@ namespace ToolControlGUI.Reports
                 if (toolId != -1)
                 {
                     if(isSingleDataRow)
-                        options.Add(new HotLinkOption(HotLinkMenuGroupTypes.Navigation, HotLinkObjectTypes.Tool, toolId, toolHomeLocationId));
+                        options.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool, toolId, toolHomeLocationId));
                     // The FancyMisc option is only added for tools whose row has no drawer value.
                     if(ExtractDrawer(dataRow) == -1)
-                        options.Add(new HotLinkOption(HotLinkMenuGroupTypes.FancyMisc, HotLinkObjectTypes.Tool, toolId, toolHomeLocationId));
-                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.ReportLists, HotLinkObjectTypes.Tool, toolId, toolHomeLocationId));
-                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.UsageHistory, HotLinkObjectTypes.Tool, toolId, toolHomeLocationId));
-                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.History, HotLinkObjectTypes.Tool, toolId, toolHomeLocationId));
-                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.TransferHistory, HotLinkObjectTypes.Tool, toolId, toolHomeLocationId));
+                        options.Add(new HotLinkOption(HotLinkMenuGroupTypes.Scrap, HotLinkObjectTypes.Tool, toolId, toolHomeLocationId));
+                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.DeliverTo, HotLinkObjectTypes.Tool, toolId, toolHomeLocationId));
+                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.CompleteProcess, HotLinkObjectTypes.Tool, toolId, toolHomeLocationId));
+                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.TransferHomeLocation, HotLinkObjectTypes.Tool, toolId, toolHomeLocationId));
+                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.PrintTag, HotLinkObjectTypes.Tool, toolId, toolHomeLocationId));
                 }
 
                 int personalToolId = ExtractPersonalToolId(dataRow);
                 if (personalToolId != -1)
                 {
                     if(isSingleDataRow)
-                        options.Add(new HotLinkOption(HotLinkMenuGroupTypes.Navigation, HotLinkObjectTypes.PersonalTool, personalToolId));
-                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.ReportLists, HotLinkObjectTypes.PersonalTool, personalToolId));
-                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.UsageHistory, HotLinkObjectTypes.PersonalTool, personalToolId));
+                        options.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.PersonalTool, personalToolId));
+                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.DeliverTo, HotLinkObjectTypes.PersonalTool, personalToolId));
+                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.CompleteProcess, HotLinkObjectTypes.PersonalTool, personalToolId));
                 }
                 
                 //only going to one location which is possibly the overall home location
                 if (toolHomeLocationId != -1 && isSingleDataRow)
-                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.Navigation, HotLinkObjectTypes.Location, toolHomeLocationId, toolHomeLocationId));
+                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Location, toolHomeLocationId, toolHomeLocationId));
                 
 
                 // This cast has no DBNull guard, so a null status cell throws. When the row has no
@@ -196,7 +196,7 @@ namespace ToolControlGUI.Reports
                 if (mStatusIdColIndex != -1)
                 {
                     int statusId = (int) dataRow.Row.ItemArray[mStatusIdColIndex];
-                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.ActionsForTool, HotLinkObjectTypes.Tool, toolId, toolHomeLocationId, statusId, toolId));
+                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.ClearStatus, HotLinkObjectTypes.Tool, toolId, toolHomeLocationId, statusId, toolId));
                 }
 
             }

@@ -20,7 +20,7 @@ namespace ToolControlGUI.Shared
         protected AbstractStandardDeviceOverlayVM(
             string userInstructions,
             IDisplayManagerInfo info,
-            HelpMenuKey helpMenuKey = HelpMenuKey.None,
+            HelpMenuKey helpMenuKey = HelpMenuKey.Undefined,
             bool supportsQr = false,
             int inactivityTimeoutSecs = 0,
             bool speakUserInstructions = false,
@@ -45,7 +45,7 @@ namespace ToolControlGUI.Shared
             };
             this.HelpCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.HelpClick, writeToLog: false)
             {
-                CanExecuteDelegate = x => mHelpMenuKey != HelpMenuKey.None,
+                CanExecuteDelegate = x => mHelpMenuKey != HelpMenuKey.Undefined,
                 ExecuteDelegate = x => this.HelpCommandExecute(),
             };
             this.CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.CancelClick)

@@ -16,7 +16,7 @@ namespace ToolControlGUI.Shared
 		private Brush mSelectedBrush;
 		private readonly Action<Brush> mCallback;
 
-		public ColorPickerOverlayVM(IDisplayManagerInfo info, Action<Brush> callback) : base(info, HelpMenuKey.NoHelp)
+		public ColorPickerOverlayVM(IDisplayManagerInfo info, Action<Brush> callback) : base(info, HelpMenuKey.Undefined)
 		{
 			mCallback = callback;
 			ColorList = new List<Brush>

@@ -9,7 +9,7 @@ namespace ToolControlGUI.Shared
 	/// </summary>
 	public class HelpOverlayVM : AbstractOverlayVM
 	{
-		public HelpOverlayVM(IDisplayManagerInfo info, HelpMenuKey id) : base(info, HelpMenuKey.NoHelp)
+		public HelpOverlayVM(IDisplayManagerInfo info, HelpMenuKey id) : base(info, HelpMenuKey.Undefined)
 		{
 			CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.HelpOverlay_Cancel, HandlerType.DisplayOverlay_Background)
 			{

@@ -119,7 +119,7 @@ namespace ToolControlGUI.Shared
                             {
                                 switch (option.GroupMenuType)
                                 {
-                                    case HotLinkMenuGroupTypes.ChangeStatus:
+                                    case HotLinkMenuGroupTypes.ClearStatus:
                                         // Status permissions sit in consecutive slots starting at
                                         // ToolStatus, with SubId counted from 1. For example,
                                         // SubId 3 reads index ToolStatus + 2. A SubId of 0 or one
@@ -130,10 +130,10 @@ namespace ToolControlGUI.Shared
                                             allowedOptions.Add(option);
                                         }
                                         break;
-                                    case HotLinkMenuGroupTypes.Deactivate:
+                                    case HotLinkMenuGroupTypes.Scrap:
                                     // Deactivate, deliver and complete-processing all need the
                                     // DeactivateTool permission.
-                                    case HotLinkMenuGroupTypes.Deliver:
+                                    case HotLinkMenuGroupTypes.DeliverTo:
                                     case HotLinkMenuGroupTypes.CompleteProcess:
                                         if (currentEmployeePermissions[(int)Permissions.DeactivateTool])
                                         {
@@ -142,19 +142,19 @@ namespace ToolControlGUI.Shared
                                         break;
                                     // Details and label printing need no permission of their own;
                                     // they only require a resolved home location.
-                                    case HotLinkMenuGroupTypes.MassEdit_Details:
+                                    case HotLinkMenuGroupTypes.UpdateToolQuantity:
                                         allowedOptions.Add(option);
                                         break;
-                                    case HotLinkMenuGroupTypes.ChangeHomeLocation:
+                                    case HotLinkMenuGroupTypes.TransferHomeLocation:
                                         if (currentEmployeePermissions[(int)Permissions.ChangeToolHomeLocation])
                                         {
                                             allowedOptions.Add(option);
                                         }
                                         break;
-                                    case HotLinkMenuGroupTypes.PrintTags:
+                                    case HotLinkMenuGroupTypes.PrintTag:
                                         allowedOptions.Add(option);
                                         break;
-                                    case HotLinkMenuGroupTypes.JumpTo_Forensics:
+                                    case HotLinkMenuGroupTypes.JumpLink:
                                         // ViewHistory is the default for object types not listed
                                         // below.
                                         Permissions needsPerm = Permissions.ViewHistory;
@@ -234,7 +234,7 @@ namespace ToolControlGUI.Shared
                 {
                     switch (typeGroup.Key)
                     {
-                        case HotLinkMenuGroupTypes.JumpTo_Forensics:
+                        case HotLinkMenuGroupTypes.JumpLink:
                             List<HotLinkMenuItemVM> jumpToSubmenuItems = new List<HotLinkMenuItemVM>();
                             List<HotLinkMenuItemVM> forensicsSubmenuItems = new List<HotLinkMenuItemVM>();
 
@@ -254,25 +254,25 @@ namespace ToolControlGUI.Shared
                                             if (emp != null)
                                             {
                                                 jumpToSubmenuItems.Add(new HotLinkMenuItemVM(emp.DisplayName,
-                                                                                             HotLinkTargetTypes.WorkWithEmployees,
+                                                                                             HotLinkTargetTypes.EmployeesTab,
                                                                                              jumpTarget.Id,
                                                                                              true,
-                                                                                             EventLogDataTypes.None));
+                                                                                             EventLogDataTypes.Empty));
                                                 forensicsSubmenuItems.Add(new HotLinkMenuItemVM(emp.DisplayName,
-                                                                                                HotLinkTargetTypes.ToolForensics,
+                                                                                                HotLinkTargetTypes.HistoryTabForensics,
                                                                                                 jumpTarget.Id,
                                                                                                 true,
-                                                                                                EventLogDataTypes.AssetNoOpAssist));
+                                                                                                EventLogDataTypes.Employees));
                                             }
                                             break;
                                         case HotLinkObjectTypes.MasterTool:
                                             // The header is null; the item is built from the
                                             // master tool Id and the location carried in SubId.
                                             jumpToSubmenuItems.Add(new HotLinkMenuItemVM(null,
-                                                                                         HotLinkTargetTypes.MasterToolAtLocation,
+                                                                                         HotLinkTargetTypes.ToolsTab,
                                                                                          jumpTarget.Id,
                                                                                          true,
-                                                                                         EventLogDataTypes.None,
+                                                                                         EventLogDataTypes.Empty,
                                                                                          jumpTarget.SubId));
                                             break;
                                         case HotLinkObjectTypes.Group:
@@ -280,15 +280,15 @@ namespace ToolControlGUI.Shared
                                             if (group != null)
                                             {
                                                 jumpToSubmenuItems.Add(new HotLinkMenuItemVM(group.DisplayName,
-                                                                                             HotLinkTargetTypes.WorkWithGroups,
+                                                                                             HotLinkTargetTypes.GroupsTab,
                                                                                              jumpTarget.Id,
                                                                                              true,
-                                                                                             EventLogDataTypes.None));
+                                                                                             EventLogDataTypes.Empty));
                                                 forensicsSubmenuItems.Add(new HotLinkMenuItemVM(group.DisplayName,
-                                                                                                HotLinkTargetTypes.ToolForensics,
+                                                                                                HotLinkTargetTypes.HistoryTabForensics,
                                                                                                 jumpTarget.Id,
                                                                                                 true,
-                                                                                                EventLogDataTypes.GroupNoOpAssist));
+                                                                                                EventLogDataTypes.Groups));
                                             }
                                             break;
                                         case HotLinkObjectTypes.Location:
@@ -296,15 +296,15 @@ namespace ToolControlGUI.Shared
                                             if (loc != null)
                                             {
                                                 jumpToSubmenuItems.Add(new HotLinkMenuItemVM(loc.DisplayName,
-                                                                                             HotLinkTargetTypes.WorkWithLocations,
+                                                                                             HotLinkTargetTypes.LocationsTab,
                                                                                              jumpTarget.Id,
                                                                                              true,
-                                                                                             EventLogDataTypes.None));
+                                                                                             EventLogDataTypes.Empty));
                                                 forensicsSubmenuItems.Add(new HotLinkMenuItemVM(loc.DisplayName,
-                                                                                                HotLinkTargetTypes.ToolForensics,
+                                                                                                HotLinkTargetTypes.HistoryTabForensics,
                                                                                                 jumpTarget.Id,
                                                                                                 true,
-                                                                                                EventLogDataTypes.LocationNoOpAssist));
+                                                                                                EventLogDataTypes.Locations));
                                                 // A device location also offers its tool and master
                                                 // tool. It offers issued tools only when something
                                                 // is issued or managed out from that device.
@@ -314,26 +314,26 @@ namespace ToolControlGUI.Shared
                                                     if (toolId.HasValue)
                                                     {
                                                         jumpToSubmenuItems.Add(new HotLinkMenuItemVM(loc.DisplayName,
-                                                                                                     HotLinkTargetTypes.WorkWithTools,
+                                                                                                     HotLinkTargetTypes.ToolsOverlay,
                                                                                                      toolId.Value,
                                                                                                      true,
-                                                                                                     EventLogDataTypes.None));
+                                                                                                     EventLogDataTypes.Empty));
 
                                                         // masterTool is not null-checked here, unlike the
                                                         // other lookups.
                                                         WcfMasterTool masterTool = new WcfMasterToolGetter(conn, info.UserDefinedFieldCache).GetByToolId(toolId.Value);
                                                         jumpToSubmenuItems.Add(new HotLinkMenuItemVM(masterTool.PartNumber,
-                                                                                                     HotLinkTargetTypes.WorkWithMasterTools,
+                                                                                                     HotLinkTargetTypes.ToolsTab,
                                                                                                      masterTool.Id,
                                                                                                      true,
-                                                                                                     EventLogDataTypes.None));
+                                                                                                     EventLogDataTypes.Empty));
                                                         if (new IssuedToolDb(conn).GetCountOfIssuedAndManagedOutFromDevice(jumpTarget.Id) > 0)
                                                         {
                                                             jumpToSubmenuItems.Add(new HotLinkMenuItemVM(loc.DisplayName,
-                                                                                                         HotLinkTargetTypes.WorkWithIssuedTools,
+                                                                                                         HotLinkTargetTypes.ToolStatesIssuedSubTabMgdOut,
                                                                                                          jumpTarget.Id,
                                                                                                          true,
-                                                                                                         EventLogDataTypes.None));
+                                                                                                         EventLogDataTypes.Empty));
                                                         }
                                                     }
                                                 }
@@ -347,15 +347,15 @@ namespace ToolControlGUI.Shared
                                             if (toolDisplay != null)
                                             {
                                                 jumpToSubmenuItems.Add(new HotLinkMenuItemVM(toolDisplay.MasterTool.PartNumber,
-                                                                                             HotLinkTargetTypes.WorkWithTools,
+                                                                                             HotLinkTargetTypes.ToolsOverlay,
                                                                                              toolDisplay.Tool.ID,
                                                                                              true,
-                                                                                             EventLogDataTypes.None));
+                                                                                             EventLogDataTypes.Empty));
                                                 jumpToSubmenuItems.Add(new HotLinkMenuItemVM(toolDisplay.MasterTool.PartNumber,
-                                                                                             HotLinkTargetTypes.WorkWithMasterTools,
+                                                                                             HotLinkTargetTypes.ToolsTab,
                                                                                              toolDisplay.MasterTool.Id,
                                                                                              true,
-                                                                                             EventLogDataTypes.None));
+                                                                                             EventLogDataTypes.Empty));
 
                                                 // Undefined is used when the tool's device location
                                                 // can't be found.
@@ -364,10 +364,10 @@ namespace ToolControlGUI.Shared
 
                                                 // The drawer is -1 when the tool has no pocket.
                                                 forensicsSubmenuItems.Add(new HotLinkMenuItemVM(toolDisplay.MasterTool.PartNumber,
-                                                                                                HotLinkTargetTypes.ToolForensics,
+                                                                                                HotLinkTargetTypes.HistoryTabForensics,
                                                                                                 toolDisplay.Tool.ID,
                                                                                                 true,
-                                                                                                EventLogDataTypes.ToolNoOpAssist,
+                                                                                                EventLogDataTypes.Tools,
                                                                                                 toolDisplay.Tool.DeviceLocationID,
                                                                                                 deviceType,
                                                                                                 toolDisplay.Pocket?.Drawer ?? -1));
@@ -382,19 +382,19 @@ namespace ToolControlGUI.Shared
                                                         // it is shown.
                                                         bool hasPerm = treeDb.PermissionCheck(info.CurrentEmployee.Id, toolDisplay.IssuedTool.Employee.HomeLocationId, Permissions.None);
                                                         jumpToSubmenuItems.Add(new HotLinkMenuItemVM(toolDisplay.IssuedTool.Employee.DisplayName,
-                                                                                                     HotLinkTargetTypes.WorkWithEmployees,
+                                                                                                     HotLinkTargetTypes.EmployeesTab,
                                                                                                      toolDisplay.IssuedTool.Employee.Id,
                                                                                                      hasPerm,
-                                                                                                     EventLogDataTypes.None));
+                                                                                                     EventLogDataTypes.Empty));
                                                     }
                                                     if (toolDisplay.IssuedTool.Location != null)
                                                     {
                                                         bool hasPerm = treeDb.PermissionCheck(info.CurrentEmployee.Id, toolDisplay.IssuedTool.Location.Id, Permissions.EditLocation);
                                                         jumpToSubmenuItems.Add(new HotLinkMenuItemVM(toolDisplay.IssuedTool.Location.DisplayName,
-                                                                                                     HotLinkTargetTypes.WorkWithLocations,
+                                                                                                     HotLinkTargetTypes.LocationsTab,
                                                                                                      toolDisplay.IssuedTool.Location.Id,
                                                                                                      hasPerm,
-                                                                                                     EventLogDataTypes.None));
+                                                                                                     EventLogDataTypes.Empty));
                                                     }
                                                 }
                                                 else if (!toolDisplay.MasterTool.IssueBehavior.IsDurable())
@@ -403,10 +403,10 @@ namespace ToolControlGUI.Shared
                                                     // branch runs.
                                                     bool hasPerm = new LocationTreeDb(conn).PermissionCheck(info.CurrentEmployee.Id, toolDisplay.HomeLocation.Id, Permissions.DeactivateTool);
                                                     retVal.Add(new HotLinkMenuItemVM(toolDisplay.MasterTool.PartNumber,
-                                                                                     HotLinkTargetTypes.WorkWithReceiveTools,
+                                                                                     HotLinkTargetTypes.ToolQuantityUpdate,
                                                                                      toolDisplay.Tool.ID,
                                                                                      hasPerm,
-                                                                                     EventLogDataTypes.None));
+                                                                                     EventLogDataTypes.Empty));
                                                 }
                                             }
                                             break;
@@ -415,10 +415,10 @@ namespace ToolControlGUI.Shared
                                             if (transactionMasterTool != null)
                                             {
                                                 jumpToSubmenuItems.Add(new HotLinkMenuItemVM(transactionMasterTool.PartNumber,
-                                                                                             HotLinkTargetTypes.MasterToolHistory,
+                                                                                             HotLinkTargetTypes.ToolsTab,
                                                                                              transactionMasterTool.Id,
                                                                                              true,
-                                                                                             EventLogDataTypes.None));
+                                                                                             EventLogDataTypes.Empty));
                                             }
                                             break;
                                         case HotLinkObjectTypes.PersonalTool:
@@ -440,10 +440,10 @@ namespace ToolControlGUI.Shared
                                             if (item != null)
                                             {
                                                 jumpToSubmenuItems.Add(new HotLinkMenuItemVM($@"{item.Description} - {item.OwnerDisplayName}",
-                                                                                             HotLinkTargetTypes.WorkWithPersonalTools,
+                                                                                             HotLinkTargetTypes.PersonalToolsOverlay,
                                                                                              item.Id,
                                                                                              true,
-                                                                                             EventLogDataTypes.None));
+                                                                                             EventLogDataTypes.Empty));
                                             }
                                             break;
                                     }
@@ -470,7 +470,7 @@ namespace ToolControlGUI.Shared
                             }
 
                             break;
-                        case HotLinkMenuGroupTypes.ChangeStatus:
+                        case HotLinkMenuGroupTypes.ClearStatus:
                             List<HotLinkMenuItemVM> statusGroupSubmenuItems = new List<HotLinkMenuItemVM>();
                             // Adds one submenu entry per status type, labelled with the number of
                             // selected items. For example, 3 items give "Name (3)". First() throws
@@ -478,13 +478,13 @@ namespace ToolControlGUI.Shared
                             foreach (var statusTypeGroup in typeGroup.GroupBy(tg => tg.SubId))
                             {
                                 statusGroupSubmenuItems.Add(new HotLinkMenuItemVM($@"{wcfStatuses.First(st => st.Id == statusTypeGroup.Key).DisplayName} ({statusTypeGroup.Count()})",
-                                                                                 HotLinkMenuGroupTypes.ChangeStatus,
+                                                                                 HotLinkMenuGroupTypes.ClearStatus,
                                                                                  statusTypeGroup.Key,
                                                                                  statusTypeGroup.Select(stg => new MassEditTarget(stg.Id, stg.HomeLocationId, stg.HomeLocationId2)).ToList()));
                             }
                             retVal.Add(new HotLinkMenuItemVM($@"{GUIStrings.Clear} {GUIStrings.Status}:", statusGroupSubmenuItems));
                             break;
-                        case HotLinkMenuGroupTypes.MassEdit_Details:
+                        case HotLinkMenuGroupTypes.UpdateToolQuantity:
                             // Employee details are offered only for a single selection. The Id is
                             // looked up as an employee even though the variable is named
                             // startToolId.
@@ -497,13 +497,13 @@ namespace ToolControlGUI.Shared
                                     WcfEmployee emp = new WcfEmployeeGetter(conn).GetByPrimaryKey(startToolId);
                                     if (emp != null)
                                     {
-                                        retVal.Add(new HotLinkMenuItemVM(emp.DisplayName, HotLinkTargetTypes.EmployeeDetails, emp.Id, true, EventLogDataTypes.None));
+                                        retVal.Add(new HotLinkMenuItemVM(emp.DisplayName, HotLinkTargetTypes.EmployeesTab, emp.Id, true, EventLogDataTypes.Empty));
                                     }
                                 }
                                 break;
                             }
                             break;
-                        case HotLinkMenuGroupTypes.Deactivate:
+                        case HotLinkMenuGroupTypes.Scrap:
                             int deactivateCount = typeGroup.Count();
                             string deactivateHeader;
                             // Single tools that are missing, already deactivated, in a pocket or
@@ -529,11 +529,11 @@ namespace ToolControlGUI.Shared
                                 deactivateHeader = $@"{GUIStrings.Deactivate}: ({deactivateCount} {GUIStrings.Tools})";
                             }
                             retVal.Add(new HotLinkMenuItemVM(deactivateHeader,
-                                                             HotLinkMenuGroupTypes.Deactivate,
+                                                             HotLinkMenuGroupTypes.Scrap,
                                                              -1,
                                                              typeGroup.Select(tg => new MassEditTarget(tg.Id, tg.HomeLocationId, -1)).ToList()));
                             break;
-                        case HotLinkMenuGroupTypes.Deliver:
+                        case HotLinkMenuGroupTypes.DeliverTo:
                             // Tools and personal tools are split apart because they become
                             // different target types.
                             List<HotLinkOption> deliverTools = typeGroup.Where(t => t.ObjectType == HotLinkObjectTypes.Tool).ToList();
@@ -602,7 +602,7 @@ namespace ToolControlGUI.Shared
                             {
                                 deliverHeader = $@"{deliverHeader} ({GUIStrings.Offline})";
                             }
-                            retVal.Add(new HotLinkMenuItemVM(deliverHeader, HotLinkMenuGroupTypes.Deliver, -1, deliverTargets, info.ServiceInterface != null));
+                            retVal.Add(new HotLinkMenuItemVM(deliverHeader, HotLinkMenuGroupTypes.DeliverTo, -1, deliverTargets, info.ServiceInterface != null));
                             break;
                         case HotLinkMenuGroupTypes.CompleteProcess:
                             List<HotLinkOption> processTools = typeGroup.Where(t => t.ObjectType == HotLinkObjectTypes.Tool).ToList();
@@ -673,7 +673,7 @@ namespace ToolControlGUI.Shared
                             }
                             retVal.Add(new HotLinkMenuItemVM(processHeader, HotLinkMenuGroupTypes.CompleteProcess, -1, processTargets, info.ServiceInterface != null));
                             break;
-                        case HotLinkMenuGroupTypes.ChangeHomeLocation:
+                        case HotLinkMenuGroupTypes.TransferHomeLocation:
                             int homeLocationCount = typeGroup.Count();
                             string homeLocationHeader;
                             if (homeLocationCount == 1)
@@ -696,11 +696,11 @@ namespace ToolControlGUI.Shared
                                 homeLocationHeader = $@"{GUIStrings.ChangeHomeLocation}: ({homeLocationCount} {GUIStrings.Tools})";
                             }
                             retVal.Add(new HotLinkMenuItemVM(homeLocationHeader,
-                                                             HotLinkMenuGroupTypes.ChangeHomeLocation,
+                                                             HotLinkMenuGroupTypes.TransferHomeLocation,
                                                              -1,
                                                              typeGroup.Select(tg => new MassEditTarget(tg.Id, tg.HomeLocationId, -1)).ToList()));
                             break;
-                        case HotLinkMenuGroupTypes.PrintTags:
+                        case HotLinkMenuGroupTypes.PrintTag:
                             string printUnsupportedReason;
                             // Nothing is offered when printing is unsupported; the reason is not
                             // used here.

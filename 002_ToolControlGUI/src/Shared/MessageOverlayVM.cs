@@ -26,7 +26,7 @@ namespace ToolControlGUI.Shared
             : base(
                   messageText
                 , info
-                , HelpMenuKey.None
+                , HelpMenuKey.Undefined
                 , false
                 , displayTimeoutSecs
                 , speakMessage

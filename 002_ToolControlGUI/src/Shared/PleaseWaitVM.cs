@@ -31,7 +31,7 @@ namespace ToolControlGUI.Shared
 		}
 
 		public PleaseWaitVM(Action theWork, string waitMessage, IDisplayManagerInfo info, Action successAction,
-			Action<ConditionCodes> exceptionAction, bool promptOnExit = true) : base(info, HelpMenuKey.NoHelp)
+			Action<ConditionCodes> exceptionAction, bool promptOnExit = true) : base(info, HelpMenuKey.Undefined)
 		{
 			mTheWork = theWork;
 			WaitMessage = waitMessage;
@@ -76,7 +76,7 @@ namespace ToolControlGUI.Shared
 		/// Used only by the synchronous helpers: no work, no callbacks, so Activate just shows the
 		/// message.
 		/// </summary>
-		private PleaseWaitVM(string waitMessage, IDisplayManagerInfo info) : base(info, HelpMenuKey.NoHelp)
+		private PleaseWaitVM(string waitMessage, IDisplayManagerInfo info) : base(info, HelpMenuKey.Undefined)
 		{
 			WaitMessage = waitMessage;
 		}

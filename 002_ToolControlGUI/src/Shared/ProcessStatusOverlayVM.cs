@@ -12,7 +12,7 @@ namespace ToolControlGUI.Shared
 		private readonly IStatusOverlayProvider mProcess;
 		private string mCurrentStatus = string.Empty;
 
-		public ProcessStatusOverlayVM(IStatusOverlayProvider process, string titleString, IDisplayManagerInfo info) : base(info, HelpMenuKey.NoHelp)
+		public ProcessStatusOverlayVM(IStatusOverlayProvider process, string titleString, IDisplayManagerInfo info) : base(info, HelpMenuKey.Undefined)
 		{
 			mProcess = process;
 			mProcess.StatusUpdated += OnStatusUpdated;

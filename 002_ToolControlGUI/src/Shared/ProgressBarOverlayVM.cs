@@ -14,7 +14,7 @@ namespace ToolControlGUI.Shared
 		public string UserPromptText { get; }
 		public double MilliSecsToShow { get; }
 
-		public ProgressBarOverlayVM(string userPrompt, Action callback, IDisplayManagerInfo info, int milliSecToShow = 10000, bool speakUserPrompt = false) : base(info, HelpMenuKey.NoHelp)
+		public ProgressBarOverlayVM(string userPrompt, Action callback, IDisplayManagerInfo info, int milliSecToShow = 10000, bool speakUserPrompt = false) : base(info, HelpMenuKey.Undefined)
 		{
 			UserPromptText = userPrompt;
 			MilliSecsToShow = milliSecToShow;

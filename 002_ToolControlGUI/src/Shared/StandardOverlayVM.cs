@@ -17,7 +17,7 @@ namespace ToolControlGUI.Shared
             string userInstructions,
             IStandardOverlayContent contentVM,
             bool displaySystemInfo = false,
-            HelpMenuKey helpMenuKey = HelpMenuKey.None,
+            HelpMenuKey helpMenuKey = HelpMenuKey.Undefined,
             bool supportsQr = false,
             int inactivityTimeoutSecs = 0,
             bool isHorizontallyMaximized=false,

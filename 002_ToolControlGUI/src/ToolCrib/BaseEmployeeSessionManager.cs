@@ -251,7 +251,7 @@ namespace ToolControlGUI.ToolCrib
                                 // Items in the bag are appended after the personal tools.
                                 if (trackingItems.Length != 0)
                                 {
-                                    tools.AddRange(trackingItems.Select(tt => ToolDisplayFactory.CreateToolDisplay(tt, toolCache, StatusTypeSupportedDevices.CribStorage)));
+                                    tools.AddRange(trackingItems.Select(tt => ToolDisplayFactory.CreateToolDisplay(tt, toolCache, StatusTypeSupportedDevices.ToolCribTool)));
                                 }
                                 new TrackingBagConfirmContentsVM(tools, new ToolDisplayBag(bag), mInfo, confirmedTools =>
                                 {

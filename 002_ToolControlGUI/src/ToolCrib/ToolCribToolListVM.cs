@@ -203,7 +203,7 @@ namespace ToolControlGUI.ToolCrib
                     SelectedTool = simTool;
                 }
 
-                if (tool.MasterTool.IssueBehavior == IssueBehavior.TrackDefinitions)
+                if (tool.MasterTool.IssueBehavior == IssueBehavior.Kit)
                 {
                     CheckChildrenForVerification(tool);
                 }

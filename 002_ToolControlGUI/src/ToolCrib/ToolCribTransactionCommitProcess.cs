@@ -314,8 +314,8 @@ namespace ToolControlGUI.ToolCrib {
 		/// verification has not been marked done yet.
 		/// </summary>
 		public static bool IsVerificationPromptPending(this ToolDisplay tool) {
-			return (tool.IsVerificationBeingIssuedCandidate() && !tool.VerificationInfo.HasFlag(VerificationStatusInfo.Verified_Issue)) ||
-					(tool.IsVerificationBeingReturnedCandidate() && !tool.VerificationInfo.HasFlag(VerificationStatusInfo.Verified_Return));
+			return (tool.IsVerificationBeingIssuedCandidate() && !tool.VerificationInfo.HasFlag(VerificationStatusInfo.IssueVerified)) ||
+					(tool.IsVerificationBeingReturnedCandidate() && !tool.VerificationInfo.HasFlag(VerificationStatusInfo.ReturnVerified));
 		}
 
 		/// <summary>

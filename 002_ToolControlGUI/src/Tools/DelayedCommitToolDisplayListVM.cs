@@ -89,7 +89,7 @@ namespace ToolControlGUI.Tools
 								// This condition could be an issue with auto-return happening on pull tools which will cause the drop off to overlay to appear.
 								if (child.MasterTool.ReturnVerify.HasValue
 									&& ((child.MasterTool.IssueBehavior.IsDurable() && child.IssuedTool == null)
-									|| ((child.MasterTool.IssueBehavior == IssueBehavior.non_durable) && (child.QuantityToReturn > 0))))
+									|| ((child.MasterTool.IssueBehavior == IssueBehavior.ReturnableConsumable) && (child.QuantityToReturn > 0))))
 								{
 									// False marks this as a return verification prompt for the
 									// child.

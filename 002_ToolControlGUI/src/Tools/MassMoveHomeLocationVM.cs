@@ -79,7 +79,7 @@ namespace ToolControlGUI.Tools
 					// With a tool crib GUI, the device counts as offline only when its tool
 					// carries a Device_Offline status.
 					if (device != null && device.ToolId != null)
-						isDeviceOffline = new WcfToolStatusGetter(lDbConnection).FilterByToolId(device.ToolId.Value).Any(s => s.StatusID == (int)ToolStatuses.Device_Offline);
+						isDeviceOffline = new WcfToolStatusGetter(lDbConnection).FilterByToolId(device.ToolId.Value).Any(s => s.StatusID == (int)ToolStatuses.DeviceOffline);
 				}
 				else
 				{
@@ -117,7 +117,7 @@ namespace ToolControlGUI.Tools
 
 			var lIssuedTool = new WcfIssuedToolGetter( dbConnection ).GetByPrimaryKey( target.Id );
 
-			if (lIssuedTool?.IssueBehavior == IssueBehavior.home_location)
+			if (lIssuedTool?.IssueBehavior == IssueBehavior.Device)
 				return new MassEditItem<int>( ChangeProhibitedReasons.CantMoveHomeLocationForDevice );
 
 			// If the tool already sits on a device at or under the new home, only HomeLocationID

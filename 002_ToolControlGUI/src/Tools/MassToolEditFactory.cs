@@ -17,19 +17,19 @@ namespace ToolControlGUI.Tools
             {
                 case HotLinkMenuGroupTypes.Scrap:
                     return new MassToolScrapVM(editRequest, info, localDeviceId);
-                case HotLinkMenuGroupTypes.Inventory:
+                case HotLinkMenuGroupTypes.ClearStatus:
                     return new MassToolStatusUpdateVM(editRequest, info, localDeviceId);
-                case HotLinkMenuGroupTypes.ToolDelivery:
+                case HotLinkMenuGroupTypes.DeliverTo:
                     return new MassToolDeliveryVM(editRequest, info, localDeviceId);
                 case HotLinkMenuGroupTypes.CompleteProcess:
                     return new MassCompleteProcessVM(editRequest, info, localDeviceId);
-                case HotLinkMenuGroupTypes.HomeLocation:
+                case HotLinkMenuGroupTypes.TransferHomeLocation:
                     return new MassMoveHomeLocationVM(editRequest, info, localDeviceId);
-                case HotLinkMenuGroupTypes.PrintToolTags:
+                case HotLinkMenuGroupTypes.PrintTag:
                     return new MassToolPrintTagsVM(editRequest, info, localDeviceId);
-                case HotLinkMenuGroupTypes.Default:
-                case HotLinkMenuGroupTypes.Printing:
-                case HotLinkMenuGroupTypes.EditExisting:
+                case HotLinkMenuGroupTypes.JumpLink:
+                case HotLinkMenuGroupTypes.TransferCustody:
+                case HotLinkMenuGroupTypes.UpdateToolQuantity:
                     throw new NotSupportedException(editRequest.EditType.ToString());
                 // Any type with no case here throws NotImplementedException. A new edit type needs
                 // its own case here, or it throws when chosen.

@@ -187,7 +187,7 @@ namespace ToolControlGUI.Tools
             displayText = displayText ?? $"{GUIStrings.PrintTags}: ({toolInfo.Count} {GUIStrings.Tools})";
             return new HotLinkMenuItemVM(
                     displayText,
-                    HotLinkMenuGroupTypes.PrintTags,
+                    HotLinkMenuGroupTypes.PrintTag,
                     -1,
                     toolInfo.Select(ti => new MassEditTarget(ti.Item1, ti.Item2, -1)).ToList(),
                     true);

@@ -128,7 +128,7 @@ namespace ToolControlGUI.Tools
                         ConditionLocations.ToolsImportExecute,
                         new List<ValidationError>()
                         {
-                            new ValidationError(-1, ValidationErrorTypes.FieldRequired, FieldTypes.IssueBehavior, string.Empty)
+                            new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.IssueBehavior, string.Empty)
                         }
                     );
                 }
@@ -223,12 +223,12 @@ namespace ToolControlGUI.Tools
             {
                 if (!Decimal.TryParse((string)value, out quantity))
                 {
-                    val = new ValidationError(-1, ValidationErrorTypes.WrongKind, FieldTypes.Quantity, value.ToString());
+                    val = new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.Quantity, value.ToString());
                 }
             }
             else
             {
-                val = new ValidationError(-1, ValidationErrorTypes.WrongKind, FieldTypes.Quantity, value.GetType().ToString());
+                val = new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.Quantity, value.GetType().ToString());
             }
 
             if (val == null)
@@ -328,7 +328,7 @@ namespace ToolControlGUI.Tools
                                 ConditionLocations.ToolsImportExecute,
                                 new List<ValidationError>()
                                 {
-                                    new ValidationError(-1, ValidationErrorTypes.WrongKind, FieldTypes.HomeLocation, value.ToString())
+                                    new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.HomeLocation, value.ToString())
                                 }
                             );
                         }
@@ -361,7 +361,7 @@ namespace ToolControlGUI.Tools
                             new List<ValidationError>()
                             {
                                 new ValidationError(-1,
-                                    ValidationErrorTypes.RecordNotFoundOrPermissionMissing,
+                                    ValidationErrorTypes.NotFound,
                                     FieldTypes.HomeLocation,
                                     mDeviceLocationId.ToString(),
                                     GUIStrings.Create + ": " + path)
@@ -465,7 +465,7 @@ namespace ToolControlGUI.Tools
                     ConditionLocations.ToolsImportExecute,
                     new List<ValidationError>()
                     {
-                        new ValidationError(-1, ValidationErrorTypes.FieldRequired, FieldTypes.IssueBehavior, string.Empty)
+                        new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.IssueBehavior, string.Empty)
                     }
                 );
             }
@@ -496,7 +496,7 @@ namespace ToolControlGUI.Tools
                 ConditionLocations.ToolsImportExecute,
                 new List<ValidationError>()
                 {
-                    new ValidationError(-1, ValidationErrorTypes.WrongKind, FieldTypes.IssueBehavior, string.Empty)
+                    new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.IssueBehavior, string.Empty)
                 }
             );
         }

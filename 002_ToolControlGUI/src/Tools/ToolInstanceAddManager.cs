@@ -59,9 +59,9 @@ public class ToolInstanceAddManager
             // Accepted counts are 1 to 100 inclusive, so updates always has at least one entry
             // when updates[0] is read below.
             if (n <= 0)
-                throw new ToolControlValidationException(ConditionLocations.ToolInstanceAdd_OnNumberOfNewInstancesEntered_1, new() { new ValidationError(-1, ValidationErrorTypes.InvalidRange, FieldTypes.None, textEntered, $"{textEntered} <= 0") });
+                throw new ToolControlValidationException(ConditionLocations.ToolInstanceAdd_OnNumberOfNewInstancesEntered_1, new() { new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.None, textEntered, $"{textEntered} <= 0") });
             if (n > 100)
-                throw new ToolControlValidationException(ConditionLocations.ToolInstanceAdd_OnNumberOfNewInstancesEntered_1, new() { new ValidationError(-1, ValidationErrorTypes.InvalidRange, FieldTypes.None, textEntered, $"{textEntered} > 100") });
+                throw new ToolControlValidationException(ConditionLocations.ToolInstanceAdd_OnNumberOfNewInstancesEntered_1, new() { new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.None, textEntered, $"{textEntered} > 100") });
             // Every copy shares one timestamp so the whole batch is recorded at the same moment.
             var theTime = DateTime.UtcNow;
             var updates = Enumerable.Range(0, n)

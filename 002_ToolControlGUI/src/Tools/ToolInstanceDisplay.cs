@@ -290,7 +290,7 @@ namespace ToolControlGUI.Tools {
 		{
 			// Only quantity-issued tools can return part of an issue. The count to return may not
 			// exceed what is currently issued, so with 3 issued it stops at 3.
-			return Tool.MasterTool.IssueBehavior == IssueBehavior.Quantity && Tool.AdjustedIssuedQuantity > Tool.QuantityToReturn;
+			return Tool.MasterTool.IssueBehavior == IssueBehavior.ReturnableConsumable && Tool.AdjustedIssuedQuantity > Tool.QuantityToReturn;
 		} //QuantityReturnedUpCommandCanExecute ()
 
 		/// <summary>
@@ -312,7 +312,7 @@ namespace ToolControlGUI.Tools {
 		private bool QuantityReturnedDownCommandCanExecute()
 		{
 			// This keeps QuantityToReturn from going below zero.
-			return Tool.MasterTool.IssueBehavior == IssueBehavior.Quantity && Tool.QuantityToReturn > 0;
+			return Tool.MasterTool.IssueBehavior == IssueBehavior.ReturnableConsumable && Tool.QuantityToReturn > 0;
 		} //QuantityReturnedDownCommandCanExecute ()
 
 		/// <summary>

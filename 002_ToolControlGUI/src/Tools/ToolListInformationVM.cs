@@ -15,7 +15,7 @@ public class ToolListInformationVM : AbstractStandardDeviceOverlayVM, IToolGridD
     public string PrimaryHeader => mPrimaryHeaderGetter();
 
     public ToolListInformationVM(IDisplayManagerInfo info, string information, List<WcfToolDisplay>? issuedTools, Action callback, int timeoutSeconds = 0)
-        : base(information, info, HelpMenuKey.None, false, timeoutSeconds)
+        : base(information, info, HelpMenuKey.Undefined, false, timeoutSeconds)
     {
         mInfo = info;
         Information = information;

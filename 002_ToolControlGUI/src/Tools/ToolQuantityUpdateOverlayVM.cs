@@ -25,7 +25,7 @@ public class ToolQuantityUpdateOverlayVM : AbstractStandardDeviceOverlayVM
     }
 
     public ToolQuantityUpdateOverlayVM(IDisplayManagerInfo info, ToolDisplay tool, Action<decimal>? callback, bool reloading = true, decimal? initialQuantityToModify = null)
-        : base(GUIStrings.ToolQuantityUpdate ?? "", info, HelpMenuKey.None, false)
+        : base(GUIStrings.ToolQuantityUpdate ?? "", info, HelpMenuKey.Undefined, false)
     {
         ToolInfo = tool.PrimaryGridData + " / " + tool.MasterTool.Description;
         ReloadOrScrap = reloading ? GUIStrings.ReloadQuantity : GUIStrings.ScrapQuantity;

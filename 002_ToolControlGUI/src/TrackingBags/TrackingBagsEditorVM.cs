@@ -181,7 +181,7 @@ namespace ToolControlGUI.TrackingBags
                 // An empty or whitespace tag is reported as a validation error on the tag field.
                 if (string.IsNullOrWhiteSpace(tag))
                 {
-                    throw new ToolControlValidationException(ConditionLocations.Invalid_TrackingBagsEditorVM_AddTagScanned, new List<ValidationError>{new ValidationError(-1, ValidationErrorTypes.NullOrEmpty, FieldTypes.TrackingBag_Tag)});
+                    throw new ToolControlValidationException(ConditionLocations.Invalid_TrackingBagsEditorVM_AddTagScanned, new List<ValidationError>{new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank, FieldTypes.TrackingBag_Tag)});
                 }
 
                 var theItem = new TrackingBagGuiUpdater(tag, false);

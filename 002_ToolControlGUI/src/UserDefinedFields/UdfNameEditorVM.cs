@@ -32,7 +32,7 @@ namespace ToolControlGUI.UserDefinedFields
         /// object type.
         /// </summary>
         public UdfNameEditorVM(IDisplayManagerInfo info, UserDefinedFieldEditDisplay udfToEdit, string targetObjectName, Action<UserDefinedFieldEditDisplay> callback, List<WcfUserDefinedField> existingItems) : base(GUIStrings.Editing + ": " + GUIStrings.UserDefinedFields
-            + "\n" + (udfToEdit.IsNew ? GUIStrings.New : udfToEdit.Name) + " (" + targetObjectName + ")", info, HelpMenuKey.None, false, 0, false)
+            + "\n" + (udfToEdit.IsNew ? GUIStrings.New : udfToEdit.Name) + " (" + targetObjectName + ")", info, HelpMenuKey.Undefined, false, 0, false)
         {
             IsNew = udfToEdit.IsNew;
             NameText = new CustomTextVM(udfToEdit.Item.NameText, GUIStrings.Name, info, false, 50);

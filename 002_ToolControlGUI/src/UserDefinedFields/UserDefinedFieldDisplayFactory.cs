@@ -114,13 +114,13 @@ namespace ToolControlGUI.UserDefinedFields
                     case UserDefinedFieldDataTypes.Integer:
                         if(!int.TryParse(mFieldValueString, out int result))
                         {
-                            return new ValidationError(-1, ValidationErrorTypes.IsInvalidInteger, FieldTypes.UserDefinedField, FieldTitle);
+                            return new ValidationError(-1, ValidationErrorTypes.MustBeIntegerValue, FieldTypes.UserDefinedField, FieldTitle);
                         }
                         break;
                     case UserDefinedFieldDataTypes.Decimal:
                         if(!decimal.TryParse(mFieldValueString, out decimal result2))
                         {
-                            return new ValidationError(-1, ValidationErrorTypes.IsInvalidDecimal, FieldTypes.UserDefinedField, FieldTitle);
+                            return new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.UserDefinedField, FieldTitle);
                         }
                         break;
                     default:

@@ -17,7 +17,7 @@ namespace ToolControlDevice.OverlayControls
     public class FoamAlignmentErrorOverlayVM : AbstractStandardDeviceOverlayVM
     {
         public FoamAlignmentErrorOverlayVM(FoamAlignmentException errorInfo, IDeviceInfo info)
-            : base ("*Foam file does not match image", info, HelpMenuKey.NONE, false)
+            : base ("*Foam file does not match image", info, HelpMenuKey.Undefined, false)
         {
             FoamFileImage = errorInfo.FoamFile.GetImageSource();
             DrawerImage = Convert(errorInfo.DrawerImage);

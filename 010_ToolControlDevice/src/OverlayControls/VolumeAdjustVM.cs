@@ -19,7 +19,7 @@ namespace ToolControlDevice.OverlayControls
         public double MaxVolumeLevel { get { return 65535; } }
         public double MinVolumeLevel { get { return 0; } }
 
-        public VolumeAdjustVM(IDisplayManagerInfo info) : base(GUIStrings.Volume, info, HelpMenuKey.None, false)
+        public VolumeAdjustVM(IDisplayManagerInfo info) : base(GUIStrings.Volume, info, HelpMenuKey.Undefined, false)
         {
             PlaySoundCommand = new SimpleCommand { CanExecuteDelegate = x => true, ExecuteDelegate = x => PlaySoundCommandExecute() };
 

@@ -24,7 +24,7 @@ namespace ToolControlDevice.Printer
         private PrintersEditorVM mPrintersEditorVM;
         public object ContentVM => mPrintersEditorVM;
         private bool mIsChanged = false;
-        public DevicePrintersEditorVM(IDeviceInfo info) : base(GUIStrings.Printers, info, HelpMenuKey.None, false)
+        public DevicePrintersEditorVM(IDeviceInfo info) : base(GUIStrings.Printers, info, HelpMenuKey.Undefined, false)
         {
             mPrintersEditorVM = new PrintersEditorVM(
                 info,

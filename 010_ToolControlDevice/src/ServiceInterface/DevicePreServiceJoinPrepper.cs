@@ -523,7 +523,7 @@ namespace ToolControlDevice.ServiceInterface
                     device.SerialNumber = newDeviceSerialNumber;
                     deviceDb.Add(device);
                     DeviceParametersDb deviceParameterTableDb = new DeviceParametersDb(dbConnection);
-                    deviceParameterTableDb.UpdateSingleParameter(ParameterNamesDevice.DeviceSerialNumber, newDeviceSerialNumber, null, null, null, null, false);
+                    deviceParameterTableDb.UpdateSingleParameter(ParameterNamesDevice.SerialNumber, newDeviceSerialNumber, null, null, null, null, false);
                     WcfLocation location = locationDb.GetById(device.InventoryLocationId);
                     // The inventory location is named after the device serial number, so it is
                     // renamed to match.

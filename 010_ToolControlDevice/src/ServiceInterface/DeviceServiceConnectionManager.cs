@@ -359,8 +359,8 @@ namespace ToolControlDevice.ServiceInterface
             // runs under the same lock.
             if (!mCancel &&
               (!IsConnected || pending == 0 ||          //Always wait if not connected or if no data is available
-              (mFileTransferConditionWaitActive || !pending.HasFlag(DeviceDataToServicePendingValues.FileTransfers)) &&  //Always wait if file transfers pending but file wait timer is active
-              (mPendingUpdateEventLogConditionWaitActive || !pending.HasFlag(DeviceDataToServicePendingValues.EventLogsAndUpdates)))) //Always wait if event logs or updates pending but update wait timer is active
+              (mFileTransferConditionWaitActive || !pending.HasFlag(DeviceDataToServicePendingValues.FileTransfer)) &&  //Always wait if file transfers pending but file wait timer is active
+              (mPendingUpdateEventLogConditionWaitActive || !pending.HasFlag(DeviceDataToServicePendingValues.NonFileTransfer)))) //Always wait if event logs or updates pending but update wait timer is active
             {
               Monitor.Wait(mLockObject);
             }
@@ -793,7 +793,7 @@ namespace ToolControlDevice.ServiceInterface
                 }
                 catch(ToolControlValidationException ex)
                 {
-                  if(ex.ValidationErrors.Any(e => e.Type == ValidationErrorTypes.Required && e.Field == FieldTypes.LocationID))
+                  if(ex.ValidationErrors.Any(e => e.Type == ValidationErrorTypes.FieldCannotBeBlank && e.Field == FieldTypes.LocationID))
                   {
                     //Foreign key exception when trying to drag to invalid location on kit
                     //Service tool location doesn't exist, no point in retrying the operation, silently discard it
@@ -989,7 +989,7 @@ namespace ToolControlDevice.ServiceInterface
         }
         catch (ToolControlValidationException ex)
         {
-          if (ex.ValidationErrors.Any(e => e.Type == ValidationErrorTypes.Required && e.Field == FieldTypes.LocationID))
+          if (ex.ValidationErrors.Any(e => e.Type == ValidationErrorTypes.FieldCannotBeBlank && e.Field == FieldTypes.LocationID))
           {
             //Foreign key exception when pending to invalid location on kit
             //Service tool location doesn't exist, no point in retrying the operation, silently discard it
@@ -1317,7 +1317,7 @@ namespace ToolControlDevice.ServiceInterface
         {
           if (mCommunicationErrorIsActive != true)
           {
-            ToolControlGUI.Tools.ToolStatus.DeviceStatusHelper.UpdateToolboxStatusState(true, ToolStatuses.CommunicationIssue, (IDisplayManagerInfo)mInfo, mInfo.Device.ToolId.Value, false);
+            ToolControlGUI.Tools.ToolStatus.DeviceStatusHelper.UpdateToolboxStatusState(true, ToolStatuses.CommunicationError, (IDisplayManagerInfo)mInfo, mInfo.Device.ToolId.Value, false);
             mCommunicationErrorIsActive = true;
           }
         }
@@ -1328,7 +1328,7 @@ namespace ToolControlDevice.ServiceInterface
           // status one way or the other.
           if (mCommunicationErrorIsActive ?? true) //If status hasn't yet been set, fire the clearing event
           {
-            ToolControlGUI.Tools.ToolStatus.DeviceStatusHelper.UpdateToolboxStatusState(false, ToolStatuses.CommunicationIssue, (IDisplayManagerInfo)mInfo, mInfo.Device.ToolId.Value, false);
+            ToolControlGUI.Tools.ToolStatus.DeviceStatusHelper.UpdateToolboxStatusState(false, ToolStatuses.CommunicationError, (IDisplayManagerInfo)mInfo, mInfo.Device.ToolId.Value, false);
             mCommunicationErrorIsActive = false;
           }
         }

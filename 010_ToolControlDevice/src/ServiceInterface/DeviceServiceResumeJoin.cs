@@ -19,8 +19,8 @@ namespace ToolControlDevice.ServiceInterface
         {
             var rej = new DeviceParametersDb(dbConnection);
 
-            rej.UpdateSingleParameter(ParameterNamesDevice.ServiceURL, joinInfo.ServiceURL, null, joinInfo.ServicePort, null, joinInfo.UseHttps);
-            rej.UpdateSingleParameter(ParameterNamesDevice.ResumeJoinServiceCredentialType, joinInfo.BadgeCredential ?? joinInfo.UserNameCredential, null, joinInfo.CredentialType);
+            rej.UpdateSingleParameter(ParameterNamesDevice.ServiceConnection, joinInfo.ServiceURL, null, joinInfo.ServicePort, null, joinInfo.UseHttps);
+            rej.UpdateSingleParameter(ParameterNamesDevice.ResumeJoinServiceToken, joinInfo.BadgeCredential ?? joinInfo.UserNameCredential, null, joinInfo.CredentialType);
             rej.UpdateSingleParameter(ParameterNamesDevice.ResumeJoinServiceToken2, joinInfo.HashedUserLogin, null);
         }
 
@@ -32,7 +32,7 @@ namespace ToolControlDevice.ServiceInterface
         {
             var rej = new DeviceParametersDb(dbConnection);
 
-            rej.UpdateSingleParameter(ParameterNamesDevice.ServiceURL, joinInfo.ServiceURL, null, joinInfo.ServicePort, null, joinInfo.UseHttps);
+            rej.UpdateSingleParameter(ParameterNamesDevice.ServiceConnection, joinInfo.ServiceURL, null, joinInfo.ServicePort, null, joinInfo.UseHttps);
         }
 
         /// <summary>
@@ -45,13 +45,13 @@ namespace ToolControlDevice.ServiceInterface
             deviceParameters.ServiceUrl = null;
             deviceParameters.ServicePort = -1;
             deviceParameters.ServiceUseHttps = false;
-            rej.UpdateSingleParameter(ParameterNamesDevice.ServiceURL, deviceParameters.ServiceUrl, null);
+            rej.UpdateSingleParameter(ParameterNamesDevice.ServiceConnection, deviceParameters.ServiceUrl, null);
 
             deviceParameters.ResumeJoinServiceToken = null;
             deviceParameters.ResumeJoinServiceCredentialType = null;
             // The token was nulled just above, so this stores null for the credential and its
             // type.
-            rej.UpdateSingleParameter(ParameterNamesDevice.ResumeJoinServiceCredentialType, deviceParameters.ResumeJoinServiceToken, null, null);
+            rej.UpdateSingleParameter(ParameterNamesDevice.ResumeJoinServiceToken, deviceParameters.ResumeJoinServiceToken, null, null);
 
             deviceParameters.ResumeJoinServiceToken2 = null;
             rej.UpdateSingleParameter(ParameterNamesDevice.ResumeJoinServiceToken2, deviceParameters.ResumeJoinServiceToken2, null);

@@ -36,7 +36,7 @@ namespace ToolControlDevice.ServiceInterface
                 using (DbConnection conn = DalFactory.GetDbConnection(mInfo.DbConnectionString))
                 {
                     conn.Open();
-                    new DeviceParametersDb(conn).UpdateSingleParameter(ParameterNamesDevice.ServiceSecret, null);
+                    new DeviceParametersDb(conn).UpdateSingleParameter(ParameterNamesDevice.ResumeJoinServiceToken2, null);
                 }
             }
 

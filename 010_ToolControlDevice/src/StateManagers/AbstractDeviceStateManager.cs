@@ -154,7 +154,7 @@ namespace ToolControlDevice.StateManagers
             if(result.Condition != ConditionCodes.Success)
                 mMediator.EventManager.GetEvent<ToolControlGUI.OverlayRequestEvent>().Publish(new ToolControlGUI.Shared.MessageOverlayVM(result.DevInfo(), null));
             // A failed initialization marks the toolbox sensor fault status; success clears it.
-            DeviceStatusHelper.UpdateToolboxStatusState(result.Condition != ConditionCodes.Success, ToolStatuses.ToolboxSensorFault, mMediator, mMediator.Device.ToolId.Value, false);
+            DeviceStatusHelper.UpdateToolboxStatusState(result.Condition != ConditionCodes.Success, ToolStatuses.DeviceHardwareError, mMediator, mMediator.Device.ToolId.Value, false);
             mHardwareInitializeInProgress = false;
             // Replays an update that arrived while hardware was initializing, now that the
             // in-progress guard is cleared.
@@ -223,7 +223,7 @@ namespace ToolControlDevice.StateManagers
             using (var conn = DalFactory.GetDbConnection(mMediator.DbConnectionString))
             {
                 conn.Open();
-                new DeviceParametersDb(conn).UpdateSingleParameter(ParameterNamesDevice.LastEmployee, mMediator.CurrentEmployee.DisplayName);
+                new DeviceParametersDb(conn).UpdateSingleParameter(ParameterNamesDevice.LastEmployeeAccessName, mMediator.CurrentEmployee.DisplayName);
             }
             mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.Welcome, null));
             

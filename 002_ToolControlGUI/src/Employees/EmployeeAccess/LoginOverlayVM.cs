@@ -53,7 +53,7 @@ namespace ToolControlGUI.Employees.EmployeeAccess
                 LaunchCredentialInputGetter(mInitialUserName);
             }
 
-            if (mAuthenticationMode == AuthenticationMode.WindowsAuthentication)
+            if (mAuthenticationMode == AuthenticationMode.CurrentWindowsUser)
             {
                 WindowsIdentity identity = WindowsIdentity.GetCurrent();
                 // NOTE - Security officer recommends against checking for impersonation status.  Just do the user authentication.
@@ -120,41 +120,41 @@ namespace ToolControlGUI.Employees.EmployeeAccess
             }
 
             AuthenticationResult authenticationResult = Authenticate(credentials.username, credentials.password, credentials.newpassword, out string authenticatedUserName);
-            if (authenticationResult == AuthenticationResult.Success)
+            if (authenticationResult == AuthenticationResult.Authenticated)
             {
                 Finish(authenticatedUserName);
                 return;
             }
 
-            LaunchCredentialInputGetter(credentials.username, ConvertResultToFeedbackText(authenticationResult), authenticationResult == AuthenticationResult.ChangePasswordAtNextLogon);
+            LaunchCredentialInputGetter(credentials.username, ConvertResultToFeedbackText(authenticationResult), authenticationResult == AuthenticationResult.PasswordChangeRequired);
         }
 
         internal static string ConvertResultToFeedbackText(AuthenticationResult authenticationResult)
         {
             switch (authenticationResult)
             {
-                case AuthenticationResult.Success:
+                case AuthenticationResult.Authenticated:
                     return GUIStrings.Success;
 
-                case AuthenticationResult.ChangePasswordAtNextLogon:
+                case AuthenticationResult.PasswordChangeRequired:
                     return GUIStrings.PasswordChangeRequired;
 
-                case AuthenticationResult.Failed:
+                case AuthenticationResult.NotAuthenticated:
                     return GUIStrings.LoginFailed;
 
-                case AuthenticationResult.UserNotFound:
+                case AuthenticationResult.AuthenticatedButNotInSystem:
                     return GUIStrings.NotSystemUser;
 
-                case AuthenticationResult.ProvidedPasswordBlank:
+                case AuthenticationResult.NewPasswordCannotBeBlank:
                     return GUIStrings.PasswordBlank;
 
-                case AuthenticationResult.NewPasswordMatchesOldPassword:
+                case AuthenticationResult.NewPasswordCannotMatchOldPassword:
                     return GUIStrings.PasswordCantMatchOld;
 
-                case AuthenticationResult.ProvidedPasswordTooShort:
+                case AuthenticationResult.NewPasswordTooShort:
                     return GUIStrings.PasswordTooShort;
 
-                case AuthenticationResult.ErrorAtService:
+                case AuthenticationResult.Error:
                     return GUIStrings.ErrorAtService;
 
                 default:
@@ -167,7 +167,7 @@ namespace ToolControlGUI.Employees.EmployeeAccess
             authenticatedUserName = null;
             Log.Write("Authenticating user login");
 
-            if (mAuthenticationMode == AuthenticationMode.ToolControlAuthentication)
+            if (mAuthenticationMode == AuthenticationMode.SelfContained)
             {
                 string salt = "PASSWORD_SALT_PLACEHOLDER";
 
@@ -177,7 +177,7 @@ namespace ToolControlGUI.Employees.EmployeeAccess
                 {
                     if(newPassword.Length < 6)
                     {
-                        return AuthenticationResult.ProvidedPasswordTooShort;
+                        return AuthenticationResult.NewPasswordTooShort;
                     }
                     hashedNewPassword = SaltedHasher.GetHash(newPassword, salt);
                 }
@@ -195,12 +195,12 @@ namespace ToolControlGUI.Employees.EmployeeAccess
             catch (Exception ex)
             {
                 Log.Write(ex);
-                serviceResult = AuthenticationResult.ErrorAtService;
+                serviceResult = AuthenticationResult.Error;
             }
 
-            if (serviceResult == AuthenticationResult.Success)
+            if (serviceResult == AuthenticationResult.Authenticated)
             {
-                if (mAuthenticationMode == AuthenticationMode.WindowsAuthentication && string.IsNullOrEmpty(password))
+                if (mAuthenticationMode == AuthenticationMode.CurrentWindowsUser && string.IsNullOrEmpty(password))
                 {
                     Authenticator.GetCurrentWindowsUserNameAndDomain(logInUserName, out string id, out _);
                     authenticatedUserName = id;

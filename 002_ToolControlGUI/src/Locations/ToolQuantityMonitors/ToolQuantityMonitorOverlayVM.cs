@@ -75,7 +75,7 @@ namespace ToolControlGUI.Locations.ToolQuantityMonitors
                 return result;
             }
             throw new ToolControlValidationException(ConditionLocations.ValidateToolAssemblyTerminalGui,
-                new List<ValidationError>{new ValidationError(-1, ValidationErrorTypes.NonValidNumber,
+                new List<ValidationError>{new ValidationError(-1, ValidationErrorTypes.Invalid,
                     fieldType, value)});
         }
         public System.Windows.Input.ICommand CancelCommand { get; }

@@ -165,7 +165,7 @@ namespace ToolControlGUI.Reports.ToolState
 
         public void ExecuteHotLink(HotLinkNavigationInfo hotLink)
         {
-            if(hotLink.Type == HotLinkTargetTypes.EventLog)
+            if(hotLink.Type == HotLinkTargetTypes.ToolStatesIssuedSubTabMgdOut)
             {
                 //Only one box shows this currently so no need to get fancy here, but hotLinks abstracted into every VM could 
                 //provide some cool functionality if needed.

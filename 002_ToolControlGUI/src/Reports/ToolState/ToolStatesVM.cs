@@ -84,7 +84,7 @@ namespace ToolControlGUI.Reports.ToolState
             // Only applies to the category hot link. It selects the state type item with Id 1 and
             // the hot link's category. If that category is missing from the list, the category
             // filter is left as it is.
-            if(mHotLinkInfo?.Type == HotLinkTargetTypes.ToolIssueCategory)
+            if(mHotLinkInfo?.Type == HotLinkTargetTypes.ToolStatesIssuedSubTabMgdOut)
             {
                 var stateTypes = FilterNodes.FirstOrDefault(x =>(int)x.ColumnHeader==181);
                 if(stateTypes != null && stateTypes.FilterInfo is ToolControlReports.Nodes.ReportListFilter lf)
@@ -108,7 +108,7 @@ namespace ToolControlGUI.Reports.ToolState
 
         public override void ExecuteHotLink(HotLinkNavigationInfo hotLink)
         {
-            if(hotLink.Type == HotLinkTargetTypes.ToolIssueCategory)
+            if(hotLink.Type == HotLinkTargetTypes.ToolStatesIssuedSubTabMgdOut)
             {
                 // Filters are cleared without their own refresh so only one rebuild runs. The hot
                 // link is stored before that rebuild so PresetFilters can see it.

@@ -29,7 +29,7 @@ public class FoamFileConfirmVM : AbstractStandardDeviceOverlayVM
 
     public FoamFileConfirmVM(WcfLocation deviceLocation, List<(int containerIndex, ImageSource? image,
             FoamFileInfo headerInfo)>? foamFileInfoList, IDisplayManagerInfo info, Action<bool>? callback) :
-        base("", info, HelpMenuKey.NoCategory)
+        base("", info, HelpMenuKey.Undefined)
     {
         mDeviceLocation = deviceLocation;
         // Sorting by container index fixes the paging order. A null list throws here, so the later

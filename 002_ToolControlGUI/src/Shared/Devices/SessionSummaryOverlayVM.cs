@@ -65,7 +65,7 @@ namespace ToolControlGUI.Shared.Devices
 
         public SessionSummaryOverlayVM(List<SummaryBlockInfo> blocks, IDisplayManagerInfo info, int statusChangeCount = 0, int maintenanceChangeCount = 0, int timeoutSeconds = 5, Action callback = null, Action printReceiptCallback = null,
                                        string optionalLeftCommandLabel = null, Func<bool> optionalLeftCommandCallback = null, string optionalRightCommandLabel = null, Func<bool> optionalRightCommandCallback = null) :
-            base(string.Empty, info, HelpMenuKey.None, false, timeoutSeconds, false, x => callback?.Invoke())
+            base(string.Empty, info, HelpMenuKey.Undefined, false, timeoutSeconds, false, x => callback?.Invoke())
         {
             mPrintReceiptCallback = printReceiptCallback;
 

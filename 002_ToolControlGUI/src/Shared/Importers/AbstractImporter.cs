@@ -33,7 +33,7 @@ namespace ToolControlGUI.Shared.Importers
             {
                 throw new ToolControlValidationException(location, new List<ValidationError>()
                 {
-                    new ValidationError(-1, ValidationErrorTypes.FieldIsMissing, fieldType, String.Empty)
+                    new ValidationError(-1, ValidationErrorTypes.NotFound, fieldType, String.Empty)
                 });
             }
 
@@ -46,7 +46,7 @@ namespace ToolControlGUI.Shared.Importers
             {
                 throw new ToolControlValidationException(location, new List<ValidationError>()
                 {
-                    new ValidationError(-1, ValidationErrorTypes.FieldIsBlank, fieldType, String.Empty)
+                    new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank, fieldType, String.Empty)
                 });
             }
 

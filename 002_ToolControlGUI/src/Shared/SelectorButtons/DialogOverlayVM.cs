@@ -23,9 +23,9 @@ namespace ToolControlGUI.Shared.SelectorButtons
 
         /// <summary>
         /// A timeout of 0 is passed through to the base class. This overlay has no help entry
-        /// (HelpMenuKey.Invalid).
+        /// (HelpMenuKey.Undefined).
         /// </summary>
-        public DialogOverlayVM(string question, IDisplayManagerInfo info, Action<bool> callback, string yesText, string noText, int timeoutSeconds = 0, bool speakUserInstructions = false) : base(question, info, HelpMenuKey.Invalid, false, timeoutSeconds, speakUserInstructions)
+        public DialogOverlayVM(string question, IDisplayManagerInfo info, Action<bool> callback, string yesText, string noText, int timeoutSeconds = 0, bool speakUserInstructions = false) : base(question, info, HelpMenuKey.Undefined, false, timeoutSeconds, speakUserInstructions)
         {
             YesText = yesText;
             NoText = noText;

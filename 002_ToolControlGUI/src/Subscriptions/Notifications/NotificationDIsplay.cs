@@ -94,16 +94,16 @@ namespace ToolControlGUI.Subscriptions.Notifications
             {
                 if (OriginalNotification.DestEmployeeId != null)
                 {
-                    optionsList.Add(new HotLinkOption(HotLinkMenuGroupTypes.Sources, HotLinkObjectTypes.Employee, OriginalNotification.DestEmployeeId.GetValueOrDefault()));
+                    optionsList.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Employee, OriginalNotification.DestEmployeeId.GetValueOrDefault()));
                 }
 
                 if (OriginalNotification.DestGroupId != null)
                 {
-                    optionsList.Add(new HotLinkOption(HotLinkMenuGroupTypes.Sources, HotLinkObjectTypes.Group, OriginalNotification.DestGroupId.GetValueOrDefault()));
+                    optionsList.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Group, OriginalNotification.DestGroupId.GetValueOrDefault()));
                 }
 
                 // Location link is always added last, after whichever destination links exist.
-                optionsList.Add(new HotLinkOption(HotLinkMenuGroupTypes.Sources, HotLinkObjectTypes.Location, OriginalNotification.SourceLocationId, OriginalNotification.SourceLocationId));
+                optionsList.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Location, OriginalNotification.SourceLocationId, OriginalNotification.SourceLocationId));
             }
             return optionsList;
         }

@@ -171,7 +171,7 @@ namespace ToolControlGUI.Subscriptions.ScheduledReports
                 if (OriginalReport.DestEmployeeId != null)
                 {
                     result.Add(new HotLinkOption(
-                        HotLinkMenuGroupTypes.Object,
+                        HotLinkMenuGroupTypes.JumpLink,
                         HotLinkObjectTypes.Employee,
                         OriginalReport.DestEmployeeId.Value,
                         me: -1,
@@ -183,7 +183,7 @@ namespace ToolControlGUI.Subscriptions.ScheduledReports
                 if (OriginalReport.DestGroupId != null)
                 {
                     result.Add(new HotLinkOption(
-                        HotLinkMenuGroupTypes.Object,
+                        HotLinkMenuGroupTypes.JumpLink,
                         HotLinkObjectTypes.Group,
                         OriginalReport.DestGroupId.Value,
                         me: -1,
@@ -195,7 +195,7 @@ namespace ToolControlGUI.Subscriptions.ScheduledReports
                 // The location id is passed twice here, positionally, where the other options pass
                 // -1 by name as currentLocationId.
                 result.Add(new HotLinkOption(
-                    HotLinkMenuGroupTypes.Object,
+                    HotLinkMenuGroupTypes.JumpLink,
                     HotLinkObjectTypes.Location,
                     OriginalReport.LocationId,
                     OriginalReport.LocationId,

@@ -57,7 +57,7 @@ namespace ToolControlGUI.Tools.Importer
 				else
 				{
 
-					throw new ToolControlValidationException(conditionLocation, new List<ValidationError> { new ValidationError(-1, ValidationErrorTypes.DoesNotExist, FieldTypes.Text, itemName, $"{GUIStrings.Create}: {itemName}") });
+					throw new ToolControlValidationException(conditionLocation, new List<ValidationError> { new ValidationError(-1, ValidationErrorTypes.NotFound, FieldTypes.Text, itemName, $"{GUIStrings.Create}: {itemName}") });
 				}
 			}
 			return item.Id;

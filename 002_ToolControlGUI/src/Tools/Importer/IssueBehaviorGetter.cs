@@ -76,7 +76,7 @@ namespace ToolControlGUI.Tools.Importer
                 throw new ToolControlValidationException(ConditionLocations.Tool_Importer_GetIssueBehavior_FieldIsEmpty,
                     new List<ValidationError>
                     {
-                        new ValidationError(-1, ValidationErrorTypes.MissingMandatoryField,
+                        new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank,
                             FieldTypes.ToolIssueBehavior)
                     });
             }
@@ -95,7 +95,7 @@ namespace ToolControlGUI.Tools.Importer
 
             if (rawValue.Equals(EnumStrings.IssueBehavior_Kit, System.StringComparison.InvariantCultureIgnoreCase))
             {
-                return IssueBehavior.KitChecking;
+                return IssueBehavior.Kit;
             }
 
             if (rawValue.Equals(EnumStrings.IssueBehavior_ReturnableConsumable, System.StringComparison.InvariantCultureIgnoreCase))
@@ -107,7 +107,7 @@ namespace ToolControlGUI.Tools.Importer
             throw new ToolControlValidationException(ConditionLocations.Tool_Importer_GetIssueBehavior_FieldIsEmpty,
                 new List<ValidationError>
                 {
-                    new ValidationError(-1, ValidationErrorTypes.MissingMandatoryField,
+                    new ValidationError(-1, ValidationErrorTypes.FieldCannotBeBlank,
                         FieldTypes.ToolIssueBehavior)
                 });
         }

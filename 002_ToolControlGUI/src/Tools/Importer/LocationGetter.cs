@@ -107,7 +107,7 @@ namespace ToolControlGUI.Tools.Importer
                     {
                         throw new ToolControlValidationException(ConditionLocations.HomeLocationId, new List<ValidationError>()
                         {
-                            new ValidationError(-1, ValidationErrorTypes.NoAccess, FieldTypes.Database, mDeviceLocationId.ToString(), GUIStrings.Create + ": " + locationName)
+                            new ValidationError(-1, ValidationErrorTypes.UserNotAuthorized, FieldTypes.Database, mDeviceLocationId.ToString(), GUIStrings.Create + ": " + locationName)
                         });
                     }
 

@@ -152,7 +152,7 @@ namespace ToolControlGUI.Tools.Importer
 		{
 			if(mWaitingForParent.Count() > 0)
 			{
-				throw new ToolControlValidationException(ConditionLocations.ToolsImporterCheckForOrphans_9015_10, new List<ValidationError> { new ValidationError(-1, ValidationErrorTypes.ParentDoesNotExist, FieldTypes.Text, mWaitingForParent.First().Item1, $"{GUIStrings.Key} ({GUIStrings.Parent})") });
+				throw new ToolControlValidationException(ConditionLocations.ToolsImporterCheckForOrphans_9015_10, new List<ValidationError> { new ValidationError(-1, ValidationErrorTypes.NotFound, FieldTypes.Text, mWaitingForParent.First().Item1, $"{GUIStrings.Key} ({GUIStrings.Parent})") });
 			}
 		}
 	}

@@ -61,12 +61,12 @@ namespace ToolControlGUI.Tools.Importer
 					// Parsed with the current culture's number format.
 					if (!decimal.TryParse((string)valQty, out qty))
 					{
-						error = new ValidationError(-1, ValidationErrorTypes.InvalidFormat, FieldTypes.Integer, valQty.ToString());
+						error = new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.Integer, valQty.ToString());
 					}
 				}
 				else
 				{
-					error = new ValidationError(-1, ValidationErrorTypes.InvalidFormat, FieldTypes.Integer, valQty.GetType().ToString());
+					error = new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.Integer, valQty.GetType().ToString());
 				}
 				if (error == null)
 				{

@@ -374,7 +374,7 @@ namespace ToolControlGUI.Tools.Importer
 
             // A parent that holds children is always issued as Individual.
             if (parentUpdate.NewToolMasterInfo != null)
-                parentUpdate.NewToolMasterInfo.IssueBehavior = IssueBehavior.Individual;
+                parentUpdate.NewToolMasterInfo.IssueBehavior = IssueBehavior.Kit;
         }
 
         private string GetOptionalStringField(DataRow row, NameId[] mappedColumns, ToolImportMappableFields field, string defaultValue = null)

@@ -69,7 +69,7 @@ namespace ToolControlGUI.Tools.IssuedTools
         }
 
         public IssuedToolEditVM(IDisplayManagerInfo info, ToolDisplay tool)
-            : base(GUIStrings.Issued, info, HelpMenuKey.Null, false)
+            : base(GUIStrings.Issued, info, HelpMenuKey.Undefined, false)
         {
             this.mInfo = info;
             this.mTool = tool;

@@ -173,10 +173,10 @@ namespace ToolControlGUI.Tools.ParentChild {
                 return result;
 
             if (isSingleSelection) {
-                result.Add(new HotLinkOption(HotLinkMenuGroupTypes.ReturnToTool, HotLinkObjectTypes.Tool, ToolInfo.ID, ToolInfo.HomeLocationID, -1, -1));
+                result.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool, ToolInfo.ID, ToolInfo.HomeLocationID, -1, -1));
             }
 
-            result.Add(new HotLinkOption(HotLinkMenuGroupTypes.ViewContext, HotLinkObjectTypes.Tool, ToolInfo.ID, ToolInfo.HomeLocationID, -1, -1));
+            result.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool, ToolInfo.ID, ToolInfo.HomeLocationID, -1, -1));
             return result;
         }
 

@@ -26,7 +26,7 @@ public class ChildReturnOverlayVM : AbstractStandardDeviceOverlayVM
     /// Sorting uses "MasterTool.PartNumber" because the items are ToolDisplay objects, not instance
     /// wrappers.
     /// </summary>
-    public ChildReturnOverlayVM(IDisplayManagerInfo info, List<ToolDisplay> kitTools, Action<OverlayFinishTypes> onFinishedCallback) : base(string.Empty, info, HelpMenuKey.Unspecified, false, 0, false, onFinishedCallback)
+    public ChildReturnOverlayVM(IDisplayManagerInfo info, List<ToolDisplay> kitTools, Action<OverlayFinishTypes> onFinishedCallback) : base(string.Empty, info, HelpMenuKey.Undefined, false, 0, false, onFinishedCallback)
     {
         ThreadHelper.LaunchOnUIThreadWithExceptionsOnCallingThread(() =>
         {

@@ -27,7 +27,7 @@ namespace ToolControlGUI.Tools.ParentChild
         readonly bool mIssuing;
 
         public KitInspectionSelectorVM(IDisplayManagerInfo info, ToolParentDisplay tool, Queue<(WcfLocationGeneric location, List<ToolInstanceDisplay> instanceDisplays)> locationQueue, Action<OverlayFinishTypes> callback, bool issuing) :
-            base(string.Empty, info, HelpMenuKey.None, false, callback: callback)
+            base(string.Empty, info, HelpMenuKey.Undefined, false, callback: callback)
         {
             mInfo = info;
             mTool = tool;

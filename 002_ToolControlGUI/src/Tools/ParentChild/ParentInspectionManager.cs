@@ -161,7 +161,7 @@ namespace ToolControlGUI.Tools.ParentChild
             {
                 // When returning, a verification is requested for durable children that are not
                 // issued and for quantity children with something to return.
-                verificationRequests = children.Where(x => x.Tool.MasterTool.ReturnVerify != null && ((x.Tool.MasterTool.IssueBehavior.IsDurable() && x.Tool.IssuedTool == null) || (x.Tool.MasterTool.IssueBehavior == IssueBehavior.Qty && x.Tool.QuantityToReturn > 0))).Select(c => new VerificationRequest(c.Tool, VerificationType.BeingReturned)).ToList();
+                verificationRequests = children.Where(x => x.Tool.MasterTool.ReturnVerify != null && ((x.Tool.MasterTool.IssueBehavior.IsDurable() && x.Tool.IssuedTool == null) || (x.Tool.MasterTool.IssueBehavior == IssueBehavior.ReturnableConsumable && x.Tool.QuantityToReturn > 0))).Select(c => new VerificationRequest(c.Tool, VerificationType.BeingReturned)).ToList();
             }
 
             new ToolVerificationManager(mInfo, verificationRequests, (vm) => vm.Launch(), null, null, callback, finishType);

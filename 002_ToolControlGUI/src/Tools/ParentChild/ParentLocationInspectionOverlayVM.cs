@@ -25,7 +25,7 @@ namespace ToolControlGUI.Tools.ParentChild
         public string EmptyKitWarning { get; }
         public bool IsKitEmpty { get; }
 
-        public ParentLocationInspectionOverlayVM(IDisplayManagerInfo info, ToolParentDisplay tool, List<ToolInstanceDisplay> children, WcfLocationGeneric locationGeneric, Action<OverlayFinishTypes> onFinishedCallback) : base(string.Empty, info, HelpMenuKey.Unspecified, false, 0, false, onFinishedCallback)
+        public ParentLocationInspectionOverlayVM(IDisplayManagerInfo info, ToolParentDisplay tool, List<ToolInstanceDisplay> children, WcfLocationGeneric locationGeneric, Action<OverlayFinishTypes> onFinishedCallback) : base(string.Empty, info, HelpMenuKey.Undefined, false, 0, false, onFinishedCallback)
         {
             UserInstructions = BuildTitleString(tool, locationGeneric);
             EmptyKitWarning = GUIStrings.KitIsEmpty;

@@ -102,7 +102,7 @@ namespace ToolControlGUI.Tools.Pockets
                         var defaultToleranceString = GetOptionalStringField(row, mappedColumnDefaultTolerance);
 
                         var defaultTool = defaultToolGetter.GetByPartNumberAndIssueBehavior(
-                            partNumber: partNumber, issueBehavior: IssueBehavior.Required);
+                            partNumber: partNumber, issueBehavior: IssueBehavior.Durable);
 
                         // An unknown part number is recorded and skipped rather than stopping the
                         // import, so the other rows are still applied.

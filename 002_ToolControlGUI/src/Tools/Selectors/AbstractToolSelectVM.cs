@@ -24,7 +24,7 @@ namespace ToolControlGUI.Tools.Selectors
         /// instructions.
         /// </summary>
         protected AbstractToolSelectVM(string userInstructions, IDisplayManagerInfo info, Action<OverlayFinishTypes> onFinishedCallback = null)
-            : base(userInstructions, info, HelpMenuKey.NONE, false, onFinishedCallback: onFinishedCallback)
+            : base(userInstructions, info, HelpMenuKey.Undefined, false, onFinishedCallback: onFinishedCallback)
         {
         }
 

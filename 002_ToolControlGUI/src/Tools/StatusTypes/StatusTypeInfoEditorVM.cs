@@ -413,43 +413,43 @@ namespace ToolControlGUI.Tools.StatusTypes
             StatusTypeSupportedDevices devices = 0;
             if (mToolboxEnabled)
             {
-                devices |= StatusTypeSupportedDevices.DeviceType_Toolbox_Exists;
+                devices |= StatusTypeSupportedDevices.Toolbox;
             }
             if (mToolboxToolEnabled)
             {
-                devices |= StatusTypeSupportedDevices.DeviceType_Toolbox_Tool;
+                devices |= StatusTypeSupportedDevices.ToolboxTool;
             }
             if (mLockerEnabled)
             {
-                devices |= StatusTypeSupportedDevices.DeviceType_Locker_Exists;
+                devices |= StatusTypeSupportedDevices.RfidLocker;
             }
             if (mLockerToolEnabled)
             {
-                devices |= StatusTypeSupportedDevices.DeviceType_Locker_Tool;
+                devices |= StatusTypeSupportedDevices.RfidLockerTool;
             }
             if (mToolcribEnabled)
             {
-                devices |= StatusTypeSupportedDevices.DeviceType_Toolcrib_Exists;
+                devices |= StatusTypeSupportedDevices.ToolCrib;
             }
             if (mToolcribToolEnabled)
             {
-                devices |= StatusTypeSupportedDevices.DeviceType_Toolcrib_Tool;
+                devices |= StatusTypeSupportedDevices.ToolCribTool;
             }
             if (mDropOffBoxEnabled)
             {
-                devices |= StatusTypeSupportedDevices.DeviceType_DropOffBox_Exists;
+                devices |= StatusTypeSupportedDevices.DropOffBox;
             }
             if (mDropOffBoxToolEnabled)
             {
-                devices |= StatusTypeSupportedDevices.DeviceType_DropOffBox_Tool;
+                devices |= StatusTypeSupportedDevices.DropOffBoxTool;
             }
             if (mPortalEnabled)
             {
-                devices |= StatusTypeSupportedDevices.DeviceType_Portal_Exists;
+                devices |= StatusTypeSupportedDevices.Portal;
             }
             if (mPortalToolEnabled)
             {
-                devices |= StatusTypeSupportedDevices.DeviceType_Portal_Tool;
+                devices |= StatusTypeSupportedDevices.PortalTool;
             }
             return new WcfStatusType
             {
@@ -496,16 +496,16 @@ namespace ToolControlGUI.Tools.StatusTypes
                 mSelectedBehavior = item.Behavior;
                 mSelectedAndonCustomBehavior = item.AndonLightBehavior;
                 mSuppressAndonCustomBehavior = item.SuppressCustomBehavior;
-                mToolboxEnabled = (item.SupportedDevices & StatusTypeSupportedDevices.DeviceType_Toolbox_Exists) != 0;
-                mToolboxToolEnabled = (item.SupportedDevices & StatusTypeSupportedDevices.DeviceType_Toolbox_Tool) != 0;
-                mLockerEnabled = (item.SupportedDevices & StatusTypeSupportedDevices.DeviceType_Locker_Exists) != 0;
-                mLockerToolEnabled = (item.SupportedDevices & StatusTypeSupportedDevices.DeviceType_Locker_Tool) != 0;
-                mToolcribEnabled = (item.SupportedDevices & StatusTypeSupportedDevices.DeviceType_Toolcrib_Exists) != 0;
-                mToolcribToolEnabled = (item.SupportedDevices & StatusTypeSupportedDevices.DeviceType_Toolcrib_Tool) != 0;
-                mDropOffBoxEnabled = (item.SupportedDevices & StatusTypeSupportedDevices.DeviceType_DropOffBox_Exists) != 0;
-                mDropOffBoxToolEnabled = (item.SupportedDevices & StatusTypeSupportedDevices.DeviceType_DropOffBox_Tool) != 0;
-                mPortalEnabled = (item.SupportedDevices & StatusTypeSupportedDevices.DeviceType_Portal_Exists) != 0;
-                mPortalToolEnabled = (item.SupportedDevices & StatusTypeSupportedDevices.DeviceType_Portal_Tool) != 0;
+                mToolboxEnabled = (item.SupportedDevices & StatusTypeSupportedDevices.Toolbox) != 0;
+                mToolboxToolEnabled = (item.SupportedDevices & StatusTypeSupportedDevices.ToolboxTool) != 0;
+                mLockerEnabled = (item.SupportedDevices & StatusTypeSupportedDevices.RfidLocker) != 0;
+                mLockerToolEnabled = (item.SupportedDevices & StatusTypeSupportedDevices.RfidLockerTool) != 0;
+                mToolcribEnabled = (item.SupportedDevices & StatusTypeSupportedDevices.ToolCrib) != 0;
+                mToolcribToolEnabled = (item.SupportedDevices & StatusTypeSupportedDevices.ToolCribTool) != 0;
+                mDropOffBoxEnabled = (item.SupportedDevices & StatusTypeSupportedDevices.DropOffBox) != 0;
+                mDropOffBoxToolEnabled = (item.SupportedDevices & StatusTypeSupportedDevices.DropOffBoxTool) != 0;
+                mPortalEnabled = (item.SupportedDevices & StatusTypeSupportedDevices.Portal) != 0;
+                mPortalToolEnabled = (item.SupportedDevices & StatusTypeSupportedDevices.PortalTool) != 0;
             }
 
             // An empty property name tells WPF to refresh every binding, which covers the fields

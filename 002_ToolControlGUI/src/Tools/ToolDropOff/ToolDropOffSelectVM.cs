@@ -242,7 +242,7 @@ namespace ToolControlGUI.Tools.ToolDropOff {
                                                  new WcfLocation { Id = mDropOffLocationIdTemp },
                                                  null,
                                                  null);
-                                    currTool.ActivateStatus(ToolStatuses.DropOffDevice,
+                                    currTool.ActivateStatus(ToolStatuses.WaitingForCourier,
                                                               currTool.IssuedTool.Employee);                                                                  
                                     toolChanges.Add(currTool.WcfUpdate(ts, mInfo.CurrentEmployee));
                                 }

@@ -206,7 +206,7 @@ namespace ToolControlGUI.Tools.ToolDropOff {
                                     currTool.IssuedTool.IssuedTool.InTransit = true;
                                 }
 
-                                var status = currTool.GetToolStatusDisplay(ToolStatuses.DropOffDevice);
+                                var status = currTool.GetToolStatusDisplay(ToolStatuses.WaitingForCourier);
                                 status?.Clear();
                                 toolChanges.Add(currTool.WcfUpdate(ts, mInfo.CurrentEmployee));
                             }

@@ -180,7 +180,7 @@ namespace ToolControlGUI.Tools.ToolDropOff
                     {
                         // The status is set before the update is built, so the update carries the
                         // returned status.
-                        toolDisplay.ActivateStatus(ToolStatuses.ReturnedAutoDropoff, mInfo.CurrentEmployee);
+                        toolDisplay.ActivateStatus(ToolStatuses.InProcess, mInfo.CurrentEmployee);
                         if (toolDisplay.IssuedTool is ToolControlSystem.DisplayClasses.IssuedToolDisplay issuedToolDisplay)
                         {
                             // Only issued tools get the new home location and are marked no longer

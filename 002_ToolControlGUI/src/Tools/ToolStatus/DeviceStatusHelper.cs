@@ -45,7 +45,7 @@ namespace ToolControlGUI.Tools.ToolStatus
                                 ToolID = deviceToolId,
                                 StatusID = (int)statusType
                             },
-                            employeeId != -1 ? (int?)employeeId : null, StatusLogReasons.NoLogReason,
+                            employeeId != -1 ? (int?)employeeId : null, StatusLogReasons.Normal,
                             statusExists)
                     })
                 }, eventInfo, info.UserDefinedFieldCache).Execute(employeeId, info.EventManager, info.DbConnectionString, saveEventLogs);
@@ -69,7 +69,7 @@ namespace ToolControlGUI.Tools.ToolStatus
                                                                                                          DateApplied = DateTime.UtcNow,
                                                                                                          ToolID = deviceToolId.Value,
                                                                                                          StatusID = (int)st
-                                                                                                     }, null, StatusLogReasons.NoLogReason, true));
+                                                                                                     }, null, StatusLogReasons.Normal, true));
                 // Null lists become empty so the Concat below can run.
                 statusClearUpdates = statusClearUpdates ?? new List<WcfToolStatusUpdate>();
 
@@ -79,7 +79,7 @@ namespace ToolControlGUI.Tools.ToolStatus
                                                                                                      DateApplied = DateTime.UtcNow,
                                                                                                      ToolID = deviceToolId.Value,
                                                                                                      StatusID = (int)st
-                                                                                                 }, null, StatusLogReasons.NoLogReason, false));
+                                                                                                 }, null, StatusLogReasons.Normal, false));
                 statusAddUpdates = statusAddUpdates ?? new List<WcfToolStatusUpdate>();
 
                 // Clears come before adds within the one update.

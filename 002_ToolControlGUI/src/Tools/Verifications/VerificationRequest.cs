@@ -75,9 +75,9 @@ namespace ToolControlGUI.Tools.Verifications
 			// CompleteVerification status owner is not enough.
 			return tool.VerificationInfo.IsIssueVerificationNeeded()
 				&& !tool.IsManagedOutOfBox
-				&& tool.VerificationInfo.HasFlag(VerificationStatusInfo.VerificationDeclined)
+				&& tool.VerificationInfo.HasFlag(VerificationStatusInfo.PreviouslyDeclinedIssue)
 				&& (tool.IsIssued
-					|| tool.GetToolStatusDisplay(ToolStatuses.CompleteVerification)?.ToolStatus.EmployeeID == employeeId
+					|| tool.GetToolStatusDisplay(ToolStatuses.NeedsVerification)?.ToolStatus.EmployeeID == employeeId
 					|| !employeeId.HasValue)
 				&& (!employeeId.HasValue || tool.IsIssuedForEmployee(employeeId));
 		}
@@ -88,9 +88,9 @@ namespace ToolControlGUI.Tools.Verifications
 			// ReturnVerificationDeclined.
 			return tool.VerificationInfo.IsReturnVerificationNeeded()
 				&& !tool.IsManagedOutOfBox
-				&& tool.VerificationInfo.HasFlag(VerificationStatusInfo.ReturnVerificationPreviouslyDeclined)
+				&& tool.VerificationInfo.HasFlag(VerificationStatusInfo.PreviouslyDeclinedReturn)
 				&& (tool.IsIssued
-					|| tool.GetToolStatusDisplay(ToolStatuses.CompleteVerification)?.ToolStatus.EmployeeID == employeeId
+					|| tool.GetToolStatusDisplay(ToolStatuses.NeedsVerification)?.ToolStatus.EmployeeID == employeeId
 					|| !employeeId.HasValue)
 				&& (!employeeId.HasValue || tool.IsIssuedForEmployee(employeeId));
 		}
@@ -102,13 +102,13 @@ namespace ToolControlGUI.Tools.Verifications
 		public static bool IsVerificationBeingIssuedCandidate(this ToolDisplay tool)
 		{
 			return tool.VerificationInfo.IsIssueVerificationNeeded()
-				&& tool.VerificationInfo.HasFlag(VerificationStatusInfo.BeingIssuedChecked);
+				&& tool.VerificationInfo.HasFlag(VerificationStatusInfo.BeingIssued);
 		}
 
 		public static bool IsVerificationBeingReturnedCandidate(this ToolDisplay tool)
 		{
 			return tool.VerificationInfo.IsReturnVerificationNeeded()
-				&& tool.VerificationInfo.HasFlag(VerificationStatusInfo.BeingReturnedChecked);
+				&& tool.VerificationInfo.HasFlag(VerificationStatusInfo.BeingReturned);
 		}
 
 		/// <summary>
@@ -131,13 +131,13 @@ namespace ToolControlGUI.Tools.Verifications
 
 		public static void UpdateVerificationStatus(this ToolDisplay tool, WcfEmployee responsibleEmployee)
 		{
-			var verificationStatus = tool.GetToolStatusDisplay(ToolStatuses.CompleteVerification);
+			var verificationStatus = tool.GetToolStatusDisplay(ToolStatuses.NeedsVerification);
 			if(tool.VerificationInfo.IsVerificationNeeded())
 			{
 				if(verificationStatus == null)
 				{
 					// The first activation stores the full flag set as the status info.
-					tool.ActivateStatus(ToolStatuses.CompleteVerification, responsibleEmployee, (int)tool.VerificationInfo, StatusLogReasons.None);
+					tool.ActivateStatus(ToolStatuses.NeedsVerification, responsibleEmployee, (int)tool.VerificationInfo, StatusLogReasons.Normal);
 				}
 				else
 				{
@@ -196,7 +196,7 @@ namespace ToolControlGUI.Tools.Verifications
 
 				verificationId = tool.MasterTool.IssueVerify;
 				// Sound only plays if this verification has not already been answered either way.
-				alertSoundAction = !tool.VerificationInfo.HasFlag(VerificationStatusInfo.IssueVerificationDeclined)
+				alertSoundAction = !tool.VerificationInfo.HasFlag(VerificationStatusInfo.IssueDeclined)
 					&& !tool.VerificationInfo.HasFlag(VerificationStatusInfo.IssueVerified);
 			}
 			else if(tool.MasterTool.ReturnVerify.HasValue && beingIssued == false)
@@ -204,7 +204,7 @@ namespace ToolControlGUI.Tools.Verifications
 				tool.VerificationUpdate_ToolReturned();
 
 				verificationId = tool.MasterTool.ReturnVerify;
-				alertSoundAction = !tool.VerificationInfo.HasFlag(VerificationStatusInfo.ReturnVerificationDeclined)
+				alertSoundAction = !tool.VerificationInfo.HasFlag(VerificationStatusInfo.ReturnDeclined)
 					&& !tool.VerificationInfo.HasFlag(VerificationStatusInfo.ReturnVerified);
 			}
 			else
@@ -241,18 +241,18 @@ namespace ToolControlGUI.Tools.Verifications
 			// An issue that is already verified is not asked again.
 			if(tool.MasterTool.IssueVerify.HasValue && !tool.VerificationInfo.HasFlag(VerificationStatusInfo.IssueVerified))
 			{
-				tool.InfoFlagSet(VerificationStatusInfo.IssueVerificationNeeded | VerificationStatusInfo.BeingIssuedChecked);
+				tool.InfoFlagSet(VerificationStatusInfo.IssueNeeded | VerificationStatusInfo.BeingIssued);
 			}
 		}
 
 		public static void VerificationUpdate_ToolIssuedCancelled(this ToolDisplay tool)
 		{
-			tool.InfoFlagClear(VerificationStatusInfo.BeingIssuedChecked);
+			tool.InfoFlagClear(VerificationStatusInfo.BeingIssued);
 			// IssueVerificationNeeded stays set only while a decline is outstanding and
 			// unverified, so the previously declined check can still find it.
-			if(tool.VerificationInfo.HasFlag(VerificationStatusInfo.IssueVerified) || !tool.VerificationInfo.HasFlag(VerificationStatusInfo.VerificationDeclined))
+			if(tool.VerificationInfo.HasFlag(VerificationStatusInfo.IssueVerified) || !tool.VerificationInfo.HasFlag(VerificationStatusInfo.PreviouslyDeclinedIssue))
 			{
-				tool.InfoFlagClear(VerificationStatusInfo.IssueVerificationNeeded);
+				tool.InfoFlagClear(VerificationStatusInfo.IssueNeeded);
 			}
 		}
 
@@ -260,17 +260,17 @@ namespace ToolControlGUI.Tools.Verifications
 		{
 			if(tool.MasterTool.ReturnVerify.HasValue && !tool.VerificationInfo.HasFlag(VerificationStatusInfo.ReturnVerified))
 			{
-				tool.InfoFlagSet(VerificationStatusInfo.ReturnVerificationNeeded | VerificationStatusInfo.BeingReturnedChecked);
+				tool.InfoFlagSet(VerificationStatusInfo.ReturnNeeded | VerificationStatusInfo.BeingReturned);
 			}
 		}
 
 		public static void VerificationUpdate_ToolReturnCancelled(this ToolDisplay tool)
 		{
-			tool.InfoFlagClear(VerificationStatusInfo.BeingReturnedChecked);
+			tool.InfoFlagClear(VerificationStatusInfo.BeingReturned);
 			// Same rule as the issue side, keyed on ReturnVerificationPreviouslyDeclined.
-			if(tool.VerificationInfo.HasFlag(VerificationStatusInfo.ReturnVerified) || !tool.VerificationInfo.HasFlag(VerificationStatusInfo.ReturnVerificationPreviouslyDeclined))
+			if(tool.VerificationInfo.HasFlag(VerificationStatusInfo.ReturnVerified) || !tool.VerificationInfo.HasFlag(VerificationStatusInfo.PreviouslyDeclinedReturn))
 			{
-				tool.InfoFlagClear(VerificationStatusInfo.ReturnVerificationNeeded);
+				tool.InfoFlagClear(VerificationStatusInfo.ReturnNeeded);
 			}
 		}
 
@@ -281,12 +281,12 @@ namespace ToolControlGUI.Tools.Verifications
 			if(tool.MasterTool.IssueVerify == verificationId)
 			{
 				tool.InfoFlagSet(VerificationStatusInfo.IssueVerified);
-				tool.InfoFlagClear(VerificationStatusInfo.IssueVerificationDeclined | VerificationStatusInfo.IssueVerificationNeeded);
+				tool.InfoFlagClear(VerificationStatusInfo.IssueDeclined | VerificationStatusInfo.IssueNeeded);
 			}
 			if(tool.MasterTool.ReturnVerify == verificationId)
 			{
 				tool.InfoFlagSet(VerificationStatusInfo.ReturnVerified);
-				tool.InfoFlagClear(VerificationStatusInfo.ReturnVerificationDeclined | VerificationStatusInfo.ReturnVerificationNeeded);
+				tool.InfoFlagClear(VerificationStatusInfo.ReturnDeclined | VerificationStatusInfo.ReturnNeeded);
 			}
 		}
 
@@ -295,13 +295,13 @@ namespace ToolControlGUI.Tools.Verifications
 			if(verificationId.HasValue)
 			{
 				// A decline is only recorded in a direction that currently needs verification.
-				if(tool.VerificationInfo.HasFlag(VerificationStatusInfo.IssueVerificationNeeded) && tool.MasterTool.IssueVerify == verificationId)
+				if(tool.VerificationInfo.HasFlag(VerificationStatusInfo.IssueNeeded) && tool.MasterTool.IssueVerify == verificationId)
 				{
-					tool.InfoFlagSet(VerificationStatusInfo.IssueVerificationDeclined);
+					tool.InfoFlagSet(VerificationStatusInfo.IssueDeclined);
 				}
-				if(tool.VerificationInfo.HasFlag(VerificationStatusInfo.ReturnVerificationNeeded) && tool.MasterTool.ReturnVerify == verificationId)
+				if(tool.VerificationInfo.HasFlag(VerificationStatusInfo.ReturnNeeded) && tool.MasterTool.ReturnVerify == verificationId)
 				{
-					tool.InfoFlagSet(VerificationStatusInfo.ReturnVerificationDeclined);
+					tool.InfoFlagSet(VerificationStatusInfo.ReturnDeclined);
 				}
 			}
 		}

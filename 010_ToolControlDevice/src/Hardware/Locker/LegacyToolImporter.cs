@@ -18,7 +18,7 @@ namespace ToolControlDevice.Hardware.Locker
         #region Methods
         public static string ImportTrainingData(LegacyData legacyData, IDeviceInfo info)
         {
-            var behavior = IssueBehavior.AlwaysIssue;
+            var behavior = IssueBehavior.Durable;
             var changes = new List<WcfToolChangeUpdate>();
             foreach (var tool in legacyData.ToolList)
             {

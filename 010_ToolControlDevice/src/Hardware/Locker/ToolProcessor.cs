@@ -105,7 +105,7 @@ namespace ToolControlDevice.Hardware.Locker
                             WorkOrder = info.WorkOrder, 
                             GenericId = info.LocationGeneric?.Id, 
                             IssuedTime = timestamp, 
-                            IssueBehavior = IssueBehavior.Base,
+                            IssueBehavior = IssueBehavior.Durable,
                             Quantity = decimal.One
                         }, info.CurrentEmployeeId ?? -1, decimal.One, decimal.Zero)));
 

@@ -216,7 +216,7 @@ namespace ToolControlDevice.Hardware.Toolbox
 
                 DeviceStatusHelper.UpdateToolboxStatusState(
                     DrawerStates.Any(ds => ds.GeneratesBadDrawerStateStatus),
-                    ToolStatuses.ToolBoxDrawerCondition,
+                    ToolStatuses.BadDrawerState,
                     mInfo,
                     mInfo.Device.ToolId.Value,
                     true);
@@ -283,7 +283,7 @@ namespace ToolControlDevice.Hardware.Toolbox
 
                 DeviceStatusHelper.UpdateToolboxStatusState(
                     DrawerStates.Any(ds => ds.GeneratesBadDrawerStateStatus),
-                    ToolStatuses.ToolBoxDrawerCondition,
+                    ToolStatuses.BadDrawerState,
                     mInfo,
                     mInfo.Device.ToolId.Value,
                     true);
@@ -356,7 +356,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                     state.Refresh();
                 }
                 DeviceStatusHelper.UpdateToolboxStatusState(true,
-                    ToolStatuses.ToolBoxDrawerCondition,
+                    ToolStatuses.BadDrawerState,
                     mInfo,
                     mInfo.Device.ToolId.Value,
                     true);
@@ -364,7 +364,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             }
 
             DeviceStatusHelper.UpdateToolboxStatusState(isUnsecured,
-                ToolStatuses.ToolBoxUnsecured,
+                ToolStatuses.UnlockedWithKey,
                 mInfo,
                 mInfo.Device.ToolId.Value,
                 true);

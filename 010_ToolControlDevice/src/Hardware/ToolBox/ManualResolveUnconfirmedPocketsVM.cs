@@ -267,7 +267,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             {
                 // Only cached tools still showing a needs-verify-for-return status are added, and
                 // any tool already queued by Id is skipped, so no tool is verified twice.
-                var forceList = mForcedValidateCache.Where(t => t.ToolData.GetToolStatusDisplay(ToolStatuses.NeedsVerifyForReturn) != null
+                var forceList = mForcedValidateCache.Where(t => t.ToolData.GetToolStatusDisplay(ToolStatuses.NeedsVerification) != null
                                                              && !mVerifies.Any(v => v.ToolData.Id == t.ToolData.Id)).ToList();
                 var orgCount = mVerifies.Count;
 
@@ -280,7 +280,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                 else
                 {
                     mVerifies.AddRange(forceList.Where(
-                        t => t.ToolData.GetToolStatusDisplay(ToolStatuses.NeedsVerifyForReturn)?.Employee.Id == mInfo.CurrentEmployee.Id));
+                        t => t.ToolData.GetToolStatusDisplay(ToolStatuses.NeedsVerification)?.Employee.Id == mInfo.CurrentEmployee.Id));
                 }
 
                 Common.Log.Write($"Added {mVerifies.Count - orgCount} extra tools with needs verify status to list");
@@ -312,7 +312,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             // Return verification is needed when the tool is flagged for it, or when it is not yet
             // return-verified and either requires it or has a return verification while issued to
             // the current employee.
-            bool needReturnVerification = verifyTool.ToolData.NeededVerifications.HasFlag(VerificationStatusInfo.ReturnVerificationNeeded) || 
+            bool needReturnVerification = verifyTool.ToolData.NeededVerifications.HasFlag(VerificationStatusInfo.ReturnNeeded) || 
                                           (!verifyTool.ReturnVerified &&
                                            (verifyTool.RequiresVerifyToReturn || 
                                             (verifyTool.ToolData.MasterTool.ReturnVerify != null &&
@@ -326,7 +326,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                 status = verifyTool.Issued ? EnumStrings.ToolStatuses_NotReturned : null;
             }
 
-            if(verifyTool.RequiresVerifyToIssue || verifyTool.ToolData.NeededVerifications.HasFlag(VerificationStatusInfo.IssueVerificationNeeded))
+            if(verifyTool.RequiresVerifyToIssue || verifyTool.ToolData.NeededVerifications.HasFlag(VerificationStatusInfo.IssueNeeded))
             {
                 // When issue and return use the same verification, it is asked once. A different
                 // issue verification is queued as the second step.

@@ -100,7 +100,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             {
                 // Fields are set directly so no change notifications fire during construction and
                 // the mutual-exclusion setters are bypassed; Wrong takes precedence over issued.
-                mIsWrong = detectData.ToolData.GetToolStatusDisplay(ToolStatuses.Wrong) != null;
+                mIsWrong = detectData.ToolData.GetToolStatusDisplay(ToolStatuses.WrongTool) != null;
                 mIsAbsent = detectData.ToolData.IsIssued && !mIsWrong;
 
 

@@ -101,14 +101,14 @@ namespace ToolControlDevice.Hardware.Toolbox
                             td.ToolData.Return(mInfo.CurrentEmployee.Id, true);
                             if (!td.Confirmed)
                             {
-                                td.ToolData.ActivateStatus(ToolStatuses.Unknown, mInfo.CurrentEmployee);
+                                td.ToolData.ActivateStatus(ToolStatuses.NeedsConfirm, mInfo.CurrentEmployee);
                             }
                             if (td.RequiresVerifyToReturn && !td.ReturnVerified)
                             {
                                 // The flag is OR-ed in so that an issue verify already pending on
                                 // the tool is kept.
-                                td.ToolData.NeededVerifications |= VerificationStatusInfo.ReturnVerify;
-                                td.ToolData.ActivateStatus(ToolStatuses.VerificationRequired, mInfo.CurrentEmployee, (int)td.ToolData.NeededVerifications);
+                                td.ToolData.NeededVerifications |= VerificationStatusInfo.ReturnNeeded;
+                                td.ToolData.ActivateStatus(ToolStatuses.NeedsVerification, mInfo.CurrentEmployee, (int)td.ToolData.NeededVerifications);
                             }
                             returnUpdates.Add(td.ToolData.WcfUpdate(eventTransportStamp, mInfo.CurrentEmployee));
                         }
@@ -680,8 +680,8 @@ namespace ToolControlDevice.Hardware.Toolbox
                             }
                             else if (ddr.RequiresVerifyToIssue)
                             {
-                                ddr.ToolData.NeededVerifications |= VerificationStatusInfo.IssueVerify;
-                                ddr.ToolData.ActivateStatus(ToolStatuses.VerificationRequired, mInfo.CurrentEmployee, (int)ddr.ToolData.NeededVerifications);
+                                ddr.ToolData.NeededVerifications |= VerificationStatusInfo.IssueNeeded;
+                                ddr.ToolData.ActivateStatus(ToolStatuses.NeedsVerification, mInfo.CurrentEmployee, (int)ddr.ToolData.NeededVerifications);
                             }
                             ddr.IssueVerified = false;
                             ddr.RequiresVerifyToIssue = false;
@@ -706,7 +706,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                                     }
                                     // A return clears any Unknown status left by an earlier
                                     // unconfirmed finalize.
-                                    ddr.ToolData.GetToolStatusDisplay(ToolStatuses.Unknown)?.Clear();
+                                    ddr.ToolData.GetToolStatusDisplay(ToolStatuses.NeedsConfirm)?.Clear();
                                     ddr.ReturnVerified = false;
                                     ddr.RequiresVerifyToReturn = false;
                                 }

@@ -10,7 +10,7 @@ namespace ToolControlGUI.Shared.FileManagement.Attachments
         private readonly FileInfo mAttachmentInfo;
 
         public AttachmentGetSuccessVM(IDisplayManagerInfo info, FileInfo attachmentInfo) 
-            : base(info, HelpMenuKey.None)
+            : base(info, HelpMenuKey.Undefined)
         {
             mAttachmentInfo = attachmentInfo;
 

@@ -415,7 +415,7 @@ namespace ToolControlDevice.Hardware.Locker.UserControls
                     dbConnection.Open();
                     // The database write happens before the cached value is updated, so a failed
                     // write leaves the cache unchanged.
-                    new DeviceParametersDb(dbConnection).UpdateSingleParameter(ParameterNamesDevice.RfidLoopbackTag, newTag);
+                    new DeviceParametersDb(dbConnection).UpdateSingleParameter(ParameterNamesDevice.RfidDiagnosticTag, newTag);
                 }
                 deviceInfo.DeviceParameters.RfidDiagnosticTag = newTag;
 

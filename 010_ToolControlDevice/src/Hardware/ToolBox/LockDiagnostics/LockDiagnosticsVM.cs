@@ -344,7 +344,7 @@ namespace ToolControlDevice.Hardware.Toolbox.LockDiagnostics
         }
 
         public LockDiagnosticsVM(IDeviceInfo info, ToolboxHardware boxHardware, Action<object> callback) :
-            base(GUIStrings.Diagnostics + ": " + GUIStrings.LockBoard, info, HelpMenuKey.LockDiagnostics, disablePanicButtonAndDeviceOnlineCheck: false)
+            base(GUIStrings.Diagnostics + ": " + GUIStrings.LockBoard, info, HelpMenuKey.DeviceLockDiagnostics, disablePanicButtonAndDeviceOnlineCheck: false)
         {
 
             Common.Log.Write("Launching lock diagnostics");
