@@ -140,7 +140,7 @@ namespace ToolControlDevice.Hardware.Boot
             {
                 switch (command)
                 {
-                    case HardwareCommands.BootByteForBootResponse:
+                    case HardwareCommands.FlashEraseResponse:
                         if (mCurrentState == BootLoaderStates.Erasing)
                         {
                             Log.Write($"{mIdentifier}: Received flash erase response");
@@ -155,7 +155,7 @@ namespace ToolControlDevice.Hardware.Boot
                             SendNextProgramLine();
                         }
                         break;
-                    case HardwareCommands.BootFlashProgrammingCommandResponse:
+                    case HardwareCommands.FlashProgramResponse:
                         if (mCurrentState == BootLoaderStates.Programming)
                         {
                             SendNextProgramLine();
@@ -168,7 +168,7 @@ namespace ToolControlDevice.Hardware.Boot
                             SendBootStatusCommand();
                         }
                         break;
-                    case HardwareCommands.BootStatusCommandResponse:
+                    case HardwareCommands.ReportBootStatus:
                         ProcessBootStatus(new BootStatusResponse(payload));
                         break;
                 }
@@ -212,20 +212,20 @@ namespace ToolControlDevice.Hardware.Boot
             switch (mPreviousCommand)
             {
                 // Update our retryMonitor on successful communication
-                case HardwareCommands.BootStatusCommand:
-                    if(command == HardwareCommands.BootStatusCommandResponse)
+                case HardwareCommands.GetBootStatus:
+                    if(command == HardwareCommands.ReportBootStatus)
                     {
                         mRetryMonitor.CommandWasSuccessful();
                     }
                     break;
-                case HardwareCommands.BootFlashProgrammingCommand:
-                    if (command == HardwareCommands.BootFlashProgrammingCommandResponse)
+                case HardwareCommands.FlashProgram:
+                    if (command == HardwareCommands.FlashProgramResponse)
                     {
                         mRetryMonitor.CommandWasSuccessful();
                     }
                     break;
-                case HardwareCommands.BootByteForBoot:
-                    if (command == HardwareCommands.BootByteForBootResponse)
+                case HardwareCommands.FlashErase:
+                    if (command == HardwareCommands.FlashEraseResponse)
                     {
                         mRetryMonitor.CommandWasSuccessful();
                     }
@@ -240,18 +240,18 @@ namespace ToolControlDevice.Hardware.Boot
         private void SendBootEraseCommand()
         {
             // The erase can take longer than a normal command, so it uses its own timeout.
-            SendCommandToDevice(HardwareCommands.BootByteForBoot, new byte[] { BOOT_ERASE_CONFIRM_BYTE }, mEraseTimeoutMillisecs);
+            SendCommandToDevice(HardwareCommands.FlashErase, new byte[] { BOOT_ERASE_CONFIRM_BYTE }, mEraseTimeoutMillisecs);
         }
 
         private void SendBootProgramCompleteCommand()
         {
-            SendCommandToDevice(HardwareCommands.BootFlashProgrammingCommand,
+            SendCommandToDevice(HardwareCommands.FlashProgram,
                 new byte[SREC_FINISHED_PAYLOAD_LENGTH], mStandardTimeoutMillisecs);
         }
 
         private void SendProgramLineCommand(byte[] programLine)
         {
-            SendCommandToDevice(HardwareCommands.BootFlashProgrammingCommand, programLine, mStandardTimeoutMillisecs);
+            SendCommandToDevice(HardwareCommands.FlashProgram, programLine, mStandardTimeoutMillisecs);
         }
     }
 }

@@ -33,7 +33,7 @@ namespace ToolControlDevice.Hardware.Boot
         protected IHardwareInterface mHardwareInterface;
         protected CommunicationRetryer mRetryMonitor;
 
-        protected HardwareCommands mPreviousCommand = HardwareCommands.NoCommand;
+        protected HardwareCommands mPreviousCommand = HardwareCommands.Reserved;
 
         protected Bootloader(string identity, IHardwareInterface hwInterface, UInt16 version, UInt16 checksum,
             int standardTimeoutMillisecs, int commandRetryAttempts)
@@ -182,7 +182,7 @@ namespace ToolControlDevice.Hardware.Boot
             {
                 // Programming is considered only while the device is in application mode.
                 // Otherwise the mode is switched first and the status checked afterwards.
-                if (reportedBootStatus.BootModeStatus == BootStatusResponse.BootModeStatusValues.InApplicationMode)
+                if (reportedBootStatus.BootModeStatus == BootStatusResponse.BootModeStatusValues.ApplicationMode)
                 {
                     // Device is in application mode, check version & checksum to figure out next operation
                     if (BootStatusIsValid(reportedBootStatus))
@@ -220,12 +220,12 @@ namespace ToolControlDevice.Hardware.Boot
 
         protected void SendBootExecuteCommand()
         {
-            SendCommandToDevice(HardwareCommands.RebootDeviceIntoBootMode, new byte[] { BOOT_EXECUTE_CONFIRM_BYTE }, 0);
+            SendCommandToDevice(HardwareCommands.BootLoaderExecute, new byte[] { BOOT_EXECUTE_CONFIRM_BYTE }, 0);
         }
 
         protected void SendBootStatusCommand()
         {
-            SendCommandToDevice(HardwareCommands.BootStatusCommand, new byte[0], mStandardTimeoutMillisecs);
+            SendCommandToDevice(HardwareCommands.GetBootStatus, new byte[0], mStandardTimeoutMillisecs);
         }
 
         #endregion

@@ -107,23 +107,23 @@ namespace ToolControlDevice.Hardware.CameraBoard {
         {
             switch( command )
             {
-                case HardwareCommands.CAM_Image_Capture:
+                case HardwareCommands.DrawerROIData:
                     ToolDetectionReceivedEvent?.Invoke( this.CameraId, new ToolDetectionRoiData( payload ) );
                     break;
                 // Received but not used.
                 case HardwareCommands.CAM_Image_Capture_No_ROI:
 
                     break;
-                case HardwareCommands.CAM_Image_Close_Check:
+                case HardwareCommands.ArchiveImageTransferComplete:
                     ImageSetCompleteEvent?.Invoke( this.CameraId );
                     break;
-                case HardwareCommands.CAM_Image_Request_Close_Image:
+                case HardwareCommands.ArchiveJPEG:
                     ImagePieceReceivedEvent?.Invoke( this.CameraId, payload );
                     break;
-                case HardwareCommands.CAM_Tag_Capture:
+                case HardwareCommands.ReportTagData:
                     this.TagDetectionReceivedEvent?.Invoke( this.CameraId, new TagDetectionRoiData( payload ) );
                     break;
-                case HardwareCommands.Response:
+                case HardwareCommands.ResponseCmd:
                     //If this is an ACK or NACK, or it's a response to a command that's waiting for the response 
                     if( this.mActiveCommandProvider != null ) {
                         // A response that does not match leaves the command pending and the retry

@@ -125,7 +125,7 @@ namespace ToolControlDevice.Hardware.CameraBoard
         /// <param name="payload"></param>
         private void OnHardwareMessageReceived(HardwareCommands command, byte[] payload)
         {
-            if (command == HardwareCommands.HealthStatus)
+            if (command == HardwareCommands.CameraHealth)
             {
                 if (HealthInfo == null)
                 {
@@ -137,7 +137,7 @@ namespace ToolControlDevice.Hardware.CameraBoard
                 return;
             }
 
-            if (command == HardwareCommands.ReadCalibrationInfoResponse)
+            if (command == HardwareCommands.ReportCalibrationData)
             {
                 // The calibration response is the completion signal. The timer is stopped first so
                 // it cannot race with a timeout result.

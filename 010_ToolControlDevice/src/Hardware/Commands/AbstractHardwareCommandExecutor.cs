@@ -152,16 +152,16 @@ namespace ToolControlDevice.Hardware.Commands
 					}
 					break;
 
-				case HardwareCommands.DrawerStateChangedEvent:
+				case HardwareCommands.BoxStatus:
 					mDrawerStateChangeEventProvider?.ProcessBoxStatusCommand(payload);
 					break;
-				case HardwareCommands.LockBoardHealthResponse:
+				case HardwareCommands.LockBoardHealth:
 					mHealthTracker?.ExtractFromHealthPayload(payload);
 					break;
 
 				// Seven bytes: drawer, open code, open speed as 16-bit little-endian, close code,
 				// close speed as 16-bit little-endian. Other lengths are silently ignored.
-				case HardwareCommands.CameraHealthInfo:
+				case HardwareCommands.CameraHealth:
 					if (payload.Length == 7)
 					{
 						var index = 0;
@@ -176,7 +176,7 @@ namespace ToolControlDevice.Hardware.Commands
 					break;
 
 				// There is no length check here, so a payload shorter than 5 bytes throws.
-				case HardwareCommands.InSRDrawerScan:
+				case HardwareCommands.BadDrawerScanFault:
 					var scanIndex = 0;
 					var scannedDrawerNumber = payload[scanIndex++] + 1;
 					var masterLine = payload[scanIndex++] | (payload[scanIndex++] << 8);
@@ -185,22 +185,22 @@ namespace ToolControlDevice.Hardware.Commands
 					Log.Write($"Bad drawer scan reported for drawer {scannedDrawerNumber}.  Master line {masterLine}.  Caboose line {cabooseLine}");
 					break;
 
-				case HardwareCommands.BatteryControlStatus:
+				case HardwareCommands.BatteryControlStatusResponse:
 					mBatteryStatusProvider?.ProcessBatteryControlStatusResponse(payload);
 					break;
 
-				case HardwareCommands.FrontDoorButtonPressed:
+				case HardwareCommands.FrontButtonPress:
 					Log.Write("debug - front button press");
 					break;
 
-				case HardwareCommands.DoorStatusReport:
+				case HardwareCommands.DoorStatus:
 					mDoorStatusProvider?.ProcessDoorStatus(payload);
 					break;
 
 				// Boot replies are meant to go straight to the bootloader, so seeing them here is
 				// only logged.
-				case HardwareCommands.BootExecute:
-				case HardwareCommands.BootStatusQuery:
+				case HardwareCommands.BootLoaderExecute:
+				case HardwareCommands.GetBootStatus:
 				case HardwareCommands.BootDownload:
 				case HardwareCommands.FlashProgram:
 					//These messages are valid in the protocol, but the app dispatches these responses to the

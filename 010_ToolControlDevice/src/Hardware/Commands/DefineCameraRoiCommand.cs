@@ -10,7 +10,7 @@ namespace ToolControlDevice.Hardware.Commands
 	public class DefineCameraRoiCommand : AbstractCommandProvider
 	{
 		public DefineCameraRoiCommand(int cameraRegionID, SilData silData, Action<CommandResults> callback) :
-			base(HardwareCommands.CameraRoiDefinition, callback, logSuccessResponse: false)
+			base(HardwareCommands.DefineROI, callback, logSuccessResponse: false)
 		{
 
 			// The region is sent rotated 90 degrees clockwise, so the rotated width, height and

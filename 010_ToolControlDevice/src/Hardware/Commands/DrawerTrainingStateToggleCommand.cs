@@ -10,7 +10,7 @@ namespace ToolControlDevice.Hardware.Commands
 		/// number is sent.
 		/// </summary>
 		public DrawerTrainingStateToggleCommand(int drawerNumber, bool startTraining, Action<CommandResults> callback) :
-			base(HardwareCommands.DrawerTrainingStateToggle, callback, timeoutMillisecs: startTraining ? 12000 : 4000)
+			base(HardwareCommands.TrainDrawerROIs, callback, timeoutMillisecs: startTraining ? 12000 : 4000)
 		{
 			var index = 0;
 			mPayload = new byte[2];

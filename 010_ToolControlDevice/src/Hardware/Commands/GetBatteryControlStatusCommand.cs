@@ -8,7 +8,7 @@ namespace ToolControlDevice.Hardware.Commands
     public class GetBatteryControlStatusCommand : AbstractCommandProvider
     {
         public GetBatteryControlStatusCommand(System.Action<CommandResults> callback)
-            : base(HardwareCommands.BatteryControlStatus, callback, true, HardwareTimeouts.SHORT) // short timeout by default
+            : base(HardwareCommands.RequestBatteryControlStatus, callback, true, HardwareTimeouts.SHORT) // short timeout by default
         {
             mPayload = new byte[0];
         }

@@ -33,7 +33,7 @@ namespace ToolControlDevice.Hardware.Commands
 
         public HardwareCommands GetHardwareCommand()
         {
-            return HardwareCommands.GetLockState;
+            return HardwareCommands.RequestLockStatus;
         }
 
         public byte[] GetCommandPayload()
@@ -76,7 +76,7 @@ namespace ToolControlDevice.Hardware.Commands
 
         private void LogResult(byte[] responsePayload)
         {
-            Log.Write($"{HardwareCommands.GetLockState}: {mResult} {mIsLocked} (payload {responsePayload.ToHexString()})");
+            Log.Write($"{HardwareCommands.RequestLockStatus}: {mResult} {mIsLocked} (payload {responsePayload.ToHexString()})");
         }
 
         /// <summary>

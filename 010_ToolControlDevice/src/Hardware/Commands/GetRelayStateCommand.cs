@@ -35,7 +35,7 @@ namespace ToolControlDevice.Hardware.Commands
 
         public HardwareCommands GetHardwareCommand()
         {
-            return HardwareCommands.SetRelayState;
+            return HardwareCommands.RelayState;
         }
 
 
@@ -93,7 +93,7 @@ namespace ToolControlDevice.Hardware.Commands
 
         private void LogResult(byte[] responsePayload)
         {
-            Log.Write($"{HardwareCommands.SetRelayState}: {mResult} {mIsOpen} (payload {responsePayload.ToHexString()})");
+            Log.Write($"{HardwareCommands.RelayState}: {mResult} {mIsOpen} (payload {responsePayload.ToHexString()})");
         }
     }
 }

@@ -34,7 +34,7 @@ namespace ToolControlDevice.Hardware.Commands
 
         public HardwareCommands GetHardwareCommand()
         {
-            return HardwareCommands.GetSmbRegister;
+            return HardwareCommands.ReadChargerRegister;
         }
 
 
@@ -90,7 +90,7 @@ namespace ToolControlDevice.Hardware.Commands
 
         private void LogResult(byte[] responsePayload)
         {
-            Log.Write($"{HardwareCommands.GetSmbRegister}: {mResult} {mRegisterValue} (payload {responsePayload.ToHexString()})");
+            Log.Write($"{HardwareCommands.ReadChargerRegister}: {mResult} {mRegisterValue} (payload {responsePayload.ToHexString()})");
         }
     }
 }

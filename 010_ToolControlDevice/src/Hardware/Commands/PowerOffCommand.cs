@@ -7,7 +7,7 @@ namespace ToolControlDevice.Hardware.Commands
     public class PowerOffCommand : AbstractCommandProvider
     {
         public PowerOffCommand(int shutdownDelaySeconds, Action<CommandResults> callback)
-            : base(HardwareCommands.PowerOff, callback, true, HardwareTimeouts.SHORT) // short timeout by default
+            : base(HardwareCommands.SetPowerState, callback, true, HardwareTimeouts.SHORT) // short timeout by default
         {
             // The delay is sent as its two low bytes, low byte first, so it wraps above 65535
             // seconds.

@@ -9,7 +9,7 @@ namespace ToolControlDevice.Hardware.Commands
     /// </summary>
     public class RebootCommand : AbstractCommandProvider
     {
-        public RebootCommand(Action<CommandResults> callback) : base(HardwareCommands.RebootDeviceIntoBootMode, callback, false)
+        public RebootCommand(Action<CommandResults> callback) : base(HardwareCommands.BootLoaderExecute, callback, false)
         {
             mPayload = new byte[] { 0xA3 };
         }

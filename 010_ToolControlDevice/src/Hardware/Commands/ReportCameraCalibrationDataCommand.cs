@@ -34,7 +34,7 @@ namespace ToolControlDevice.Hardware.Commands
 
         public HardwareCommands GetHardwareCommand()
         {
-            return HardwareCommands.ReportCameraCalibrationData;
+            return HardwareCommands.ReportCalibrationData;
         }
 
 
@@ -83,7 +83,7 @@ namespace ToolControlDevice.Hardware.Commands
 
         private void LogResult(byte[] responsePayload)
         {
-            Log.Write($"{HardwareCommands.ReportCameraCalibrationData}: {mResult} (payload length {responsePayload.Length})");
+            Log.Write($"{HardwareCommands.ReportCalibrationData}: {mResult} (payload length {responsePayload.Length})");
         }
 
 

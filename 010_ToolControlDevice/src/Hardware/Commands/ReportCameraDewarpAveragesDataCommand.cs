@@ -34,7 +34,7 @@ namespace ToolControlDevice.Hardware.Commands
 
         public HardwareCommands GetHardwareCommand()
         {
-            return HardwareCommands.ReportDewarpAverages;
+            return HardwareCommands.ReportDewarpTableAverages;
         }
 
 
@@ -97,7 +97,7 @@ namespace ToolControlDevice.Hardware.Commands
 
         private void LogResult(byte[] responsePayload)
         {
-            Log.Write($"{HardwareCommands.ReportDewarpAverages}: {mResult} (payload {responsePayload.ToHexString()})");
+            Log.Write($"{HardwareCommands.ReportDewarpTableAverages}: {mResult} (payload {responsePayload.ToHexString()})");
         }
 
 

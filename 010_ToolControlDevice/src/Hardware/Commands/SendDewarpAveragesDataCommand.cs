@@ -22,7 +22,7 @@ namespace ToolControlDevice.Hardware.Commands
         public const double MIN_DEWARP_VALUE = -128.0;
 
         public SendDewarpAveragesDataCommand(double[] dewarpColumns, double[] dewarpRows, Action<CommandResults> callback = null) :
-            base(HardwareCommands.SendDewarpAverages, callback, true, HardwareTimeouts.LONG) // long timeout due to erase flash
+            base(HardwareCommands.SendDewarpTableAverages, callback, true, HardwareTimeouts.LONG) // long timeout due to erase flash
         {
             // The sizes must be exact, because the payload is a fixed 1568 bytes with no length
             // fields.

@@ -11,7 +11,7 @@ namespace ToolControlDevice.Hardware.Commands
 		/// The payload is 1 to enter eject mode and 0 to leave it.
 		/// </summary>
 		public SetBatteryEjectModeCommand(bool isEjectMode, Action<CommandResults> callback) :
-			base(HardwareCommands.SetBatteryEjectMode, callback, true, HardwareTimeouts.SHORT) // short timeout by default
+			base(HardwareCommands.BatteryEjectMode, callback, true, HardwareTimeouts.SHORT) // short timeout by default
 		{
 			mCommandedState = isEjectMode ? 1 : 0;
 			mPayload = new byte[] { (byte) mCommandedState };

@@ -13,7 +13,7 @@ namespace ToolControlDevice.Hardware.Commands
     public class SetCameraIdCommand : AbstractCommandProvider
     {
         public SetCameraIdCommand(CameraHardwareSlots slotId, int serialNumber, Action<CommandResults> callback) :
-                base(HardwareCommands.SetCameraId, callback, true)
+                base(HardwareCommands.SetCameraID, callback, true)
         {
             byte nonEmptySlotNum;
             // Unconfigured is sent as 0x7F, and every other slot is sent as its enum value minus

@@ -17,7 +17,7 @@ namespace ToolControlDevice.Hardware.Commands
         /// </summary>
         public SetCameraSystemConfigCommand(int numCameras, int numDrawers, byte[] drawerPositionsOneIndexed,
             Action<CommandResults> callback) :
-                base(HardwareCommands.SetCameraSystemConfig, callback, true)
+                base(HardwareCommands.SetSystemConfiguration, callback, true)
         {
             if(numCameras > MAX_NUM_CAMERAS)
             {

@@ -14,7 +14,7 @@ namespace ToolControlDevice.Hardware.Commands
         public const int MIN_LOCK_UNLOCK_DELAY_VALUE = 100;
 
         public SetLockDelayCommand(int unlockDelay, int lockDelay, Action<CommandResults> callback) :
-            base(HardwareCommands.SetLockDelay, callback, true)
+            base(HardwareCommands.SetLockSwitchCount, callback, true)
         {
             if (unlockDelay < MIN_LOCK_UNLOCK_DELAY_VALUE || unlockDelay > MAX_LOCK_UNLOCK_DELAY_VALUE)
             {

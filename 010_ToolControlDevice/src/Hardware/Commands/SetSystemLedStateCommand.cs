@@ -6,7 +6,7 @@ namespace ToolControlDevice.Hardware.Commands
     public class SetSystemLedStateCommand : AbstractCommandProvider
     {
         public SetSystemLedStateCommand(bool isFrontLeds, bool isOn, Action<CommandResults> callback) :
-            base(HardwareCommands.SystemLED, callback, true)
+            base(HardwareCommands.SetSystemLEDs, callback, true)
         {
             // Byte 0 is the on/off state, and byte 1 selects the front LEDs (0x41) or the others
             // (0x40).
