@@ -132,14 +132,14 @@ namespace ToolControlDevice.Hardware.BatteryStatus
             // for lower than #2
             WcfBattery device;
             // UPS2 is rejected before any field is read, and the call returns false.
-            if (deviceId == PeripheralIds.BatteryUPS2) 
+            if (deviceId == PeripheralIds.BatteryUPS02) 
             {
                 // we don't have a UPS #2, so this must be unexpected
                 Log.Write(Log.Type.ERROR, "Unexpected health report for UPS #2 - " + BitConverter.ToString(payload));
                 device = null;
                 return false;
             }
-            else if (deviceId == PeripheralIds.BatteryUPS1) 
+            else if (deviceId == PeripheralIds.BatteryUPS01) 
             {
                 device = this.UPS_Battery;
             }
@@ -147,7 +147,7 @@ namespace ToolControlDevice.Hardware.BatteryStatus
             {
                 // External n maps to array index n, which is right after the UPS at index 0. Ids
                 // outside the array leave device null, but the shared fields are still parsed.
-                int index = (int)deviceId - (int)PeripheralIds.BatteryExternal1 + 1;
+                int index = (int)deviceId - (int)PeripheralIds.Battery01 + 1;
                 if (index >= 0 && index < this.BatteryStatuses.Length)
                 {
                     device = this.BatteryStatuses[index];
@@ -180,7 +180,7 @@ namespace ToolControlDevice.Hardware.BatteryStatus
                     case PeripheralHealthCodes.FirmwareVersion:
                         this.FirmwareVersion = rawValue;
                         break;
-                    case PeripheralHealthCodes.SystemClockConfigRegisterValue:
+                    case PeripheralHealthCodes.SystemClockRegister:
                         this.SystemClockRegister = rawValue;
                         break;
                     case PeripheralHealthCodes.ConnectedBatteryStatusBitmap:
@@ -239,7 +239,7 @@ namespace ToolControlDevice.Hardware.BatteryStatus
                             this.ChargerDisabled[chargeCounter] = ((tmp & 0x1) == 0x1);
                         }
                         break;
-                    case PeripheralHealthCodes.BatteryTemperature:
+                    case PeripheralHealthCodes.Temperature:
                         {
                             if (device == null)
                             {
@@ -255,7 +255,7 @@ namespace ToolControlDevice.Hardware.BatteryStatus
                             device.TemperatureDegF = (temp_C - 273.15)*(9.0/5.0) + 32.0;
                         }
                         break;
-                    case PeripheralHealthCodes.BatteryCharge:
+                    case PeripheralHealthCodes.ChargeLevel:
                         if (device == null)
                         {
                             LogUnexpectedHealthCode(code, rawValue);
@@ -263,7 +263,7 @@ namespace ToolControlDevice.Hardware.BatteryStatus
                         }
                         device.ChargeLevel = rawValue;
                         break;
-                    case PeripheralHealthCodes.BatteryChargeCapacity:
+                    case PeripheralHealthCodes.ChargeCapacity:
                         if (device == null)
                         {
                             LogUnexpectedHealthCode(code, rawValue);
@@ -271,7 +271,7 @@ namespace ToolControlDevice.Hardware.BatteryStatus
                         }
                         device.ChargeCapacity = rawValue;
                         break;
-                    case PeripheralHealthCodes.BatteryManufacturingDate:
+                    case PeripheralHealthCodes.ManufactureDate:
                         if (device == null)
                         {
                             LogUnexpectedHealthCode(code, rawValue);
@@ -294,7 +294,7 @@ namespace ToolControlDevice.Hardware.BatteryStatus
                             Log.Write(Log.Type.WARNING, String.Format("Invalid battery date recorded {0} year {1} month {2} day {3}", rawValue, batteryYear, batteryMonth, batteryDay));
                         }
                         break;
-                    case PeripheralHealthCodes.BatterySerialNumber:
+                    case PeripheralHealthCodes.SerialNumber:
                         if (device == null)
                         {
                             LogUnexpectedHealthCode(code, rawValue);
@@ -317,7 +317,7 @@ namespace ToolControlDevice.Hardware.BatteryStatus
             }
 
             // indicate if it was the full report, which is the only thing we're connected to
-            if (deviceId == PeripheralIds.BatteryControl)
+            if (deviceId == PeripheralIds.BatteryControlBoard)
                 fullBatteryStatusUpdate = true;
             else
                 fullBatteryStatusUpdate = false;

@@ -16,14 +16,14 @@ namespace ToolControlDevice.Hardware.Commands
             CameraHardwareSlots camSlot, bool isOn, Action<CommandResults> callback) :
                 base(HardwareCommands.SetCameraPowerState, callback, true)
         {
-            mPayload = new byte[] { (byte)(isOn ? SetCameraPowerStateMode.TurnOnCameraPower : SetCameraPowerStateMode.TurnOffCameraPower),
+            mPayload = new byte[] { (byte)(isOn ? SetCameraPowerStateMode.On : SetCameraPowerStateMode.Off),
                 MapCameraNumberToPowerCommand(camSlot, systemConfiguration)};
         }
 
         public SetCameraPowerStateCommand(bool isOn, Action<CommandResults> callback) :
                base(HardwareCommands.SetCameraPowerState, callback, true)
         {
-            mPayload = new byte[] { (byte)(isOn ? SetCameraPowerStateMode.TurnOnCameraPower : SetCameraPowerStateMode.TurnOffCameraPower), 0xFF};
+            mPayload = new byte[] { (byte)(isOn ? SetCameraPowerStateMode.On : SetCameraPowerStateMode.Off), 0xFF};
         }
 
         public SetCameraPowerStateCommand(SetCameraPowerStateMode mode, Action<CommandResults> callback) :

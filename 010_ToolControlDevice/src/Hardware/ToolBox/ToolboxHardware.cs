@@ -484,7 +484,7 @@ public class ToolboxHardware : NotifyPropertyChangedBase, IMainHwInterface
     public void LogIn(Action<ConditionCodes> resultCallback)
     {
         HardwareLayer.SetSystemModeManaged(new ToolBoxOpenHelper(Info,
-            SystemModes.Normal, resultCallback));
+            SystemModes.Production, resultCallback));
     }
 
     public void LogOut(bool useLowPowerMode, bool wasLoggedInWithErrorState,

@@ -50,7 +50,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                     mWaitingForImages = false;
                 }
 
-                var logoutHelper = new ToolBoxSecureHelper(info, useLowPowerLogout ? SystemModes.PwrDown : SystemModes.LockerIdle, (ConditionCodes x) => OnBoxLockerResult(x), false, true);
+                var logoutHelper = new ToolBoxSecureHelper(info, useLowPowerLogout ? SystemModes.Powerdown : SystemModes.LockerIdle, (ConditionCodes x) => OnBoxLockerResult(x), false, true);
                 mHAL.SetSystemModeManaged(logoutHelper);
             }
             else

@@ -46,7 +46,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
                     new SimpleCommand
                     {   
                         CanExecuteDelegate = x=>true, 
-                        ExecuteDelegate = x => SetSystemModeCommandExecute(SystemModes.MaintenanceUnlock)
+                        ExecuteDelegate = x => SetSystemModeCommandExecute(SystemModes.MaintenanceUnlocked)
                     }
                 ),
                 new ScreenObjectSelectorDisplay(
