@@ -438,7 +438,7 @@ namespace ToolControlGUI.Reports.DataGridControl
                 }
             }
 
-            return ConditionViewTypes.None;
+            return ConditionViewTypes.NoCondition;
         }
 
         #endregion

@@ -75,7 +75,7 @@ namespace ToolControlGUI.Tools.InProcess
         
         public string ToolDescriptionString => mToolCountString ?? "";
         public string IssuedToolDescriptionString { get; }
-        public ConditionViewTypes ConditionViewCondition => ConditionViewTypes.Good;
+        public ConditionViewTypes ConditionViewCondition => ConditionViewTypes.NoCondition;
         public string ConditionSort => ConditionViewCondition.SortCode();
         public bool IsPersonalTool => false;
         public string LocationInfo => null;

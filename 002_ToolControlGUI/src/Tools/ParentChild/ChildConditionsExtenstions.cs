@@ -79,13 +79,13 @@ namespace ToolControlGUI.Tools.ParentChild
             switch (condition)
             {
                 case ChildConditions.BelowMinQuantity:
-                    return ConditionViewTypes.Yellow;
+                    return ConditionViewTypes.KitBelowMinQuantity;
                 case ChildConditions.Orphan:
-                    return ConditionViewTypes.Red;
+                    return ConditionViewTypes.KitOrphan;
                 case ChildConditions.NeedsInstance:
-                    return ConditionViewTypes.Orange;
+                    return ConditionViewTypes.KitNeedsInstance;
                 case ChildConditions.OK:
-                    return ConditionViewTypes.None;
+                    return ConditionViewTypes.NoCondition;
                 default:
                     throw new NotImplementedException(condition.ToString());
             }
