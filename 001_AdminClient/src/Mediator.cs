@@ -177,7 +177,7 @@ namespace AdminClient
                 mListenerList.AddRange(results.ScannerInterfaces);
             }
 
-            if (results.Result.Condition == ConditionCodes.NoError)
+            if (results.Result.Condition == ConditionCodes.Success)
             {
                 this.ServiceInterface = results.ServiceInterface;
                 this.StreamInterface = results.StreamInterface;
@@ -192,7 +192,7 @@ namespace AdminClient
 
                 ShowLogIn();
             }
-            else if (results.Result.Condition == ConditionCodes.ServiceVersionDifferent)
+            else if (results.Result.Condition == ConditionCodes.IncorrectSoftwareVersion)
             {
                 // A different service version shuts the client down, without offering the retry
                 // dialog.

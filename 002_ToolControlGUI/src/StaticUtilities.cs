@@ -489,7 +489,7 @@ namespace ToolControlGUI
             }
             catch (Exception e)
             {
-                var info2 = new ConditionInfo(ConditionCodes.GeneralException, location, e.Message);
+                var info2 = new ConditionInfo(ConditionCodes.UnhandledException, location, e.Message);
                 Common.Log.Write(Common.Log.Type.Error, string.Format("{0}: {1}", info2.DevInfo(), e));
                 new ErrorMessageOverlayVM(info2, info, exceptionCallback).Launch();
             }
@@ -511,7 +511,7 @@ namespace ToolControlGUI
             }
             catch (Exception e)
             {
-                var info = new ConditionInfo(ConditionCodes.GeneralException, location, e.Message);
+                var info = new ConditionInfo(ConditionCodes.UnhandledException, location, e.Message);
                 Common.Log.Write(Common.Log.Type.Error, string.Format("{0}: {1}", info.DevInfo(), e));
                 MessageBox.Show(DisplayStringForConditionInfo(info));
             }
@@ -548,7 +548,7 @@ namespace ToolControlGUI
             }
             catch (Exception e)
             {
-                var info = new ConditionInfo(ConditionCodes.GeneralException, location, e.Message);
+                var info = new ConditionInfo(ConditionCodes.UnhandledException, location, e.Message);
                 Common.Log.Write(Common.Log.Type.Error, string.Format("{0}: {1}", info.DevInfo(), e));
                 if (errorCallback != null)
                 {
@@ -574,7 +574,7 @@ namespace ToolControlGUI
             catch (Exception e)
             {
                 throw new ToolControlException(
-                    new ConditionInfo(ConditionCodes.GeneralException, location, e.Message));
+                    new ConditionInfo(ConditionCodes.UnhandledException, location, e.Message));
             }
         }
     }

@@ -106,7 +106,7 @@ namespace ToolControlDevice {
         private void OnUserLogInEvent(LogInCompleteData data) {
             // Only a successful login sets the flag. A failed login leaves the current state
             // alone.
-            if (data.Result == ConditionCodes.LogInCompleteSuccess) {
+            if (data.Result == ConditionCodes.Success) {
                 Set(Condition.UserLoggedIn);
             }
         }

@@ -84,7 +84,7 @@ namespace ToolControlDevice
                     // nothing to set up and the station shuts down.
                     Common.Log.Write(Common.Log.Type.Error, "Device setup was called with no tasks.  Will post message and shutdown");
                     mMediator.EventManager.GetEvent<OverlayRequestEvent>().Publish(new ErrorMessageOverlayVM(
-                        new ToolControlException(new ConditionInfo(ConditionCodes.Undefined, ConditionLocations.CDevicePreconditionsMet)),
+                        new ToolControlException(new ConditionInfo(ConditionCodes.UndefinedError, ConditionLocations.CDevicePreconditionsMet)),
                         mMediator, () => Shutdown("Unhandled device setup condition")));
                 }
             }

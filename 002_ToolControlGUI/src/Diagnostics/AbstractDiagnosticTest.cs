@@ -81,7 +81,7 @@ namespace ToolControlGUI.Diagnostics
         {
             if (CurrentState != DiagnosticsTestStateValues.InfoOnly)
             {
-                if (result != null && result.Condition == ConditionCodes.Normal)
+                if (result != null && result.Condition == ConditionCodes.Success)
                 {
                     CurrentState = DiagnosticsTestStateValues.Success;
                 }

@@ -28,7 +28,7 @@ namespace ToolControlGUI.Diagnostics
             catch (Exception ex)
             {
                 Common.Log.Write(ex);
-                result = new ConditionInfo(ConditionCodes.Exception, ConditionLocations.DiagnosticTest_RunTest);
+                result = new ConditionInfo(ConditionCodes.UnhandledException, ConditionLocations.DiagnosticTest_RunTest);
             }
             
             //Log Finish

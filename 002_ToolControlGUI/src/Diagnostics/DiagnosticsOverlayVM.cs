@@ -426,7 +426,7 @@ namespace ToolControlGUI.Diagnostics
                         // Device files and the service log both stream over StreamInterface, so
                         // that connection is required before any work starts.
                         if ((mDeviceLocationId.HasValue || IncludeServiceLog) && mInfo.StreamInterface == null) // client streaming connection
-                            throw new ToolControlException(new ConditionInfo(ConditionCodes.CommsNotEstablished, ConditionLocations.DiagnosticsOverlayVM_OnDestinationFileSelected, GUIStrings.ServiceConnectionRequired));
+                            throw new ToolControlException(new ConditionInfo(ConditionCodes.NoServiceConnection, ConditionLocations.DiagnosticsOverlayVM_OnDestinationFileSelected, GUIStrings.ServiceConnectionRequired));
 
                         ProgressLog = GUIStrings.ServiceConnection + ": " + GUIStrings.Verified;
 
@@ -502,7 +502,7 @@ namespace ToolControlGUI.Diagnostics
                                 catch (ToolControlException ex)
                                 {
                                     // Transferred file did not exist.
-                                    if (ex.Condition.Condition == ConditionCodes.TransferFileNotFound)
+                                    if (ex.Condition.Condition == ConditionCodes.FileDoesNotExist)
                                         Log.Write("File does not exist");
                                     else
                                         Log.Write(ex.Condition.DevInfo());

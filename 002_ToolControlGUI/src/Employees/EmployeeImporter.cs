@@ -119,7 +119,7 @@ namespace ToolControlGUI.Employees
 			// unsupported interface type is.
 			if (!mInfo.GuiType.SupportsEmployeeSpreadsheetImport())
 			{
-				throw new ToolControlException(new ConditionInfo(ConditionCodes.UnsupportedInterfaceTypeForOperation, ConditionLocations.EmployeeImportExecute, mInfo.GuiType.ToString()), null);
+				throw new ToolControlException(new ConditionInfo(ConditionCodes.UnsupportedGuiType, ConditionLocations.EmployeeImportExecute, mInfo.GuiType.ToString()), null);
 			}
 
 			// All employees are imported into the home location given at construction.

@@ -592,7 +592,7 @@ namespace ToolControlGUI.Employees
                 //If an error occurred, make note of it and do not set the path.
                 if (photoGetter.InvalidImageFile)
                 {
-                    new ErrorMessageOverlayVM(new ConditionInfo(ConditionCodes.InvalidFileFormat, ConditionLocations.EmployeeInfoEditorChangeImage, GUIStrings.ImageFileFormatErrorMessage), mInfo).Launch();
+                    new ErrorMessageOverlayVM(new ConditionInfo(ConditionCodes.FileFormatError, ConditionLocations.EmployeeInfoEditorChangeImage, GUIStrings.ImageFileFormatErrorMessage), mInfo).Launch();
                 }
                 else
                 {

@@ -851,7 +851,7 @@ namespace ToolControlGUI.History
 
 			if (mInfo.StreamInterface == null)
 			{
-				new ErrorMessageOverlayVM(new ConditionInfo(ConditionCodes.UNINITIALIZED, ConditionLocations.HistoryVm_ChangeFilterMode), mInfo, null, GUIStrings.ServiceConnectionRequired).Launch();
+				new ErrorMessageOverlayVM(new ConditionInfo(ConditionCodes.NoServiceConnection, ConditionLocations.HistoryVm_ChangeFilterMode), mInfo, null, GUIStrings.ServiceConnectionRequired).Launch();
 			}
 			else
 			{
@@ -871,7 +871,7 @@ namespace ToolControlGUI.History
 				}
 				catch (Exception x)
 				{
-					var ex = new ConditionInfo(ConditionCodes.GENERIC_EXCEPTION, ConditionLocations.HistoryVm_ChangeFilterMode, x.Message);
+					var ex = new ConditionInfo(ConditionCodes.UnhandledException, ConditionLocations.HistoryVm_ChangeFilterMode, x.Message);
 					Log.Write(Log.Type.ALERT, $"{ex.DevInfo()}: {x}");
 					new MessageOverlayVM(ExceptionHelper.DisplayStringForConditionInfo(ex), mInfo).Launch();
 				}

@@ -119,7 +119,7 @@ namespace ToolControlGUI.Licensing
             }
             else
             {
-                return ConditionCodes.CannotFindLicense;
+                return ConditionCodes.LicenseNotInstalled;
             }
         }
 
@@ -127,7 +127,7 @@ namespace ToolControlGUI.Licensing
         {
             if (LicenseInfo == null)
             {
-                throw new ToolControlException(new ConditionInfo(ConditionCodes.File_Transfer_UI_LicenseFileMissing, ConditionLocations.UI_Licensing_LicenseInfoVM_SaveToFile));
+                throw new ToolControlException(new ConditionInfo(ConditionCodes.LicenseNotInstalled, ConditionLocations.UI_Licensing_LicenseInfoVM_SaveToFile));
             }
 
             // The id parts edited in the UI are joined, validated and written back before saving;
@@ -137,7 +137,7 @@ namespace ToolControlGUI.Licensing
             var errors = LicensingHelper.Validate(LicenseInfo);
             if (errors.Count > 0)
             {
-                throw new ToolControlException(new ConditionInfo(ConditionCodes.ValidationError, ConditionLocations.UI_Licensing_LicenseInfoVM_SaveToFile, string.Join(Environment.NewLine, errors)));
+                throw new ToolControlException(new ConditionInfo(ConditionCodes.ValidationFailure, ConditionLocations.UI_Licensing_LicenseInfoVM_SaveToFile, string.Join(Environment.NewLine, errors)));
             }
 
             XmlReaderSafe.WriteToXmlFile(LicenseInfo, fileName);
@@ -153,7 +153,7 @@ namespace ToolControlGUI.Licensing
         {
             if (LicenseInfo == null)
             {
-                throw new ToolControlException(new ConditionInfo(ConditionCodes.File_Transfer_UI_LicenseFileMissing, ConditionLocations.UI_Licensing_LicenseInfoVM_SaveToFile));
+                throw new ToolControlException(new ConditionInfo(ConditionCodes.LicenseNotInstalled, ConditionLocations.UI_Licensing_LicenseInfoVM_SaveToFile));
             }
 
             UpdateInstallationIdFromArray();
@@ -225,7 +225,7 @@ namespace ToolControlGUI.Licensing
             var errors = LicensingHelper.ValidateInstallationId(update);
             if (errors.Count > 0)
             {
-                throw new ToolControlException(new ConditionInfo(ConditionCodes.ValidationError, ConditionLocations.UI_Licensing_LicenseInfoVM_SaveToFile, string.Join(Environment.NewLine, errors)));
+                throw new ToolControlException(new ConditionInfo(ConditionCodes.ValidationFailure, ConditionLocations.UI_Licensing_LicenseInfoVM_SaveToFile, string.Join(Environment.NewLine, errors)));
             }
             ((LicenseInfoLegacy)LicenseInfo).InstallationId = update;
         }

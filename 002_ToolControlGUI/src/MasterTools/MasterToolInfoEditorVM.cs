@@ -404,7 +404,7 @@ namespace ToolControlGUI.MasterTools
                 ImageSource mod = imageGetter.ImageSource;
                 if (imageGetter.InvalidImageFile)
                 {
-                    new ErrorMessageOverlayVM(new ConditionInfo(ConditionCodes.ImageFileFormatError, ConditionLocations.MasterToolPhotoChangeCommand, GUIStrings.ImageFileFormatErrorMessage), mInfo).Launch();
+                    new ErrorMessageOverlayVM(new ConditionInfo(ConditionCodes.FileFormatError, ConditionLocations.MasterToolPhotoChangeCommand, GUIStrings.ImageFileFormatErrorMessage), mInfo).Launch();
                     return;
                 }
                 // The stamp is trimmed to whole seconds, so it holds no sub-second part, e.g.

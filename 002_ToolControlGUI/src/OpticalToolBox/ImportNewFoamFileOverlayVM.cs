@@ -75,7 +75,7 @@ namespace ToolControlGUI.OpticalToolBox
                     if (filePaths.Length > 14)
                     {
                         Log.Write(Log.Type.USER_ACTION, $"User selected too many file paths (Max: {14})");
-                        throw new ToolControlException(new ConditionInfo(ConditionCodes.FAIL_FAIL, ConditionLocations.ImportNewFoamFileOverlayVmFoamFilesSelected, $"{GUIStrings.ExceedsMaxLength}: {filePaths.Length} > {14}"));
+                        throw new ToolControlException(new ConditionInfo(ConditionCodes.FoamFileError, ConditionLocations.ImportNewFoamFileOverlayVmFoamFilesSelected, $"{GUIStrings.ExceedsMaxLength}: {filePaths.Length} > {14}"));
                     }
                     
                     List<string> fileNames = filePaths.Select(dfp => Path.GetFullPath(dfp)).ToList();
@@ -93,7 +93,7 @@ namespace ToolControlGUI.OpticalToolBox
                         if (!rxr.IsMatch(fn))
                         {
                             Log.Write("Invalid foam file name: " + fileName);
-                            throw new ToolControlException(new ConditionInfo(ConditionCodes.FAIL_FAIL, ConditionLocations.ImportNewFoamFileOverlayVmFoamFilesSelected, fileName));
+                            throw new ToolControlException(new ConditionInfo(ConditionCodes.FoamFileError, ConditionLocations.ImportNewFoamFileOverlayVmFoamFilesSelected, fileName));
                         }
 
                         // The digits are taken from the whole lower-cased file name, so any digit
@@ -105,7 +105,7 @@ namespace ToolControlGUI.OpticalToolBox
                         if (drawerNumber <= 0 || drawerNumber > 14)
                         {
                             Log.Write(Log.Type.USER_ACTION, $"Invalid foam file drawer number: {drawerNumber}");
-                            throw new ToolControlException(new ConditionInfo(ConditionCodes.FAIL_FAIL, ConditionLocations.ImportNewFoamFileOverlayVmFoamFilesSelected, $"{GUIStrings.Drawer}: {drawerNumber}"));
+                            throw new ToolControlException(new ConditionInfo(ConditionCodes.FoamFileError, ConditionLocations.ImportNewFoamFileOverlayVmFoamFilesSelected, $"{GUIStrings.Drawer}: {drawerNumber}"));
                         }
 
                         mDrawerNumbers.Add(drawerNumber);
@@ -134,7 +134,7 @@ namespace ToolControlGUI.OpticalToolBox
                         {
                             Log.Write($"Foam file parsing error count: {errors.Count}");
                             Log.Write(string.Join(Environment.NewLine, errors.Select(er => er.LogInfo() + "\n\t" + er.Condition.DisplayString())));
-                            throw new ToolControlException(new ConditionInfo(ConditionCodes.FAIL_FAIL, ConditionLocations.ImportNewFoamFileOverlayVmFoamFileErrorsFound, filePath));
+                            throw new ToolControlException(new ConditionInfo(ConditionCodes.FoamFileError, ConditionLocations.ImportNewFoamFileOverlayVmFoamFileErrorsFound, filePath));
                         }
 
                         // The index i keeps mDrawerNumbers and mSelectedPaths aligned, because

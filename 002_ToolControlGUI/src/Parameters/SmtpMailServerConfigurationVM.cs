@@ -199,7 +199,7 @@ namespace ToolControlGUI.Parameters
          {
             throw new ToolControlException(
                new ConditionInfo(
-                  ConditionCodes.Service_NotConnected,
+                  ConditionCodes.NoServiceConnection,
                   ConditionLocations.SmtpMailServerConfigurationVM_SendTestEmail,
                   GUIStrings.ServiceConnectionError));
          }

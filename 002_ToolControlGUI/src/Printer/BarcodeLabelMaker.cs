@@ -78,7 +78,7 @@ namespace ToolControlGUI.Printer
                 {
                     if(!IsPrintSupported(info.Printers, out string printerName))
                     {
-                        throw new ToolControlException(new ConditionInfo(ConditionCodes.UserError_BarcodePrint_InvalidPrinterTypesForBarcode, ConditionLocations.WCF_BarcodeLabelMaker));
+                        throw new ToolControlException(new ConditionInfo(ConditionCodes.PrinterNotConfigured, ConditionLocations.WCF_BarcodeLabelMaker));
                     }
 
                     // The whole batch is refused if any one barcode exceeds the limit; nothing
@@ -122,7 +122,7 @@ namespace ToolControlGUI.Printer
                         zpl.AddBarcode(25, 75, 100, barcode);
                         if(!zpl.SendCmdAndClearFields())
                         {
-                            throw new ToolControlException(new ConditionInfo(ConditionCodes.UserError_BarcodePrint_Failed, ConditionLocations.WCF_BarcodeLabelMaker));
+                            throw new ToolControlException(new ConditionInfo(ConditionCodes.PrinterCommunicationError, ConditionLocations.WCF_BarcodeLabelMaker));
                         }
                     }
                 },

@@ -76,7 +76,7 @@ namespace ToolControlGUI.Printer
 				// Initialize Printer
 				if (!IsPrintSupported(info.Printers, out string printerName))
 				{
-					throw new ToolControlException(new ConditionInfo(ConditionCodes.PrinterNotAvailable,
+					throw new ToolControlException(new ConditionInfo(ConditionCodes.PrinterNotConfigured,
 						ConditionLocations.BtnClick_PrintReceipt, null));
 				}
 
@@ -98,7 +98,7 @@ namespace ToolControlGUI.Printer
 				// Send ZPL Command to printer
 				if (!mgr.SendCmdAndClearFields())
 				{
-					throw new ToolControlException(new ConditionInfo(ConditionCodes.ReceiptPrinterFailure, 
+					throw new ToolControlException(new ConditionInfo(ConditionCodes.PrinterCommunicationError, 
 						ConditionLocations.BtnClick_PrintReceipt, null));
 				}
 

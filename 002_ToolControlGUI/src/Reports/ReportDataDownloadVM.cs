@@ -226,7 +226,7 @@ namespace ToolControlGUI.Reports
             if (mRequest.ReportXmlString == null)
             {
                 if(mReport == null)
-                    throw new ToolControlException(new ConditionInfo(ConditionCodes.ReportRequestFailed_MissingReportInfo, ConditionLocations.ReportServiceQueryRequest, nameof(mReport)));
+                    throw new ToolControlException(new ConditionInfo(ConditionCodes.ObjectIsNull, ConditionLocations.ReportServiceQueryRequest, nameof(mReport)));
                 mRequest.ReportXmlString = mReport.DataContractSerializeReportNodes();
             }
             
@@ -259,7 +259,7 @@ namespace ToolControlGUI.Reports
             }
             catch (Exception e)
             {
-                if (e is ToolControlException ex  && ex.Condition.Condition == ConditionCodes.WcfConnection_Fail)
+                if (e is ToolControlException ex  && ex.Condition.Condition == ConditionCodes.NoServiceConnection)
                     mServiceConnectionFailure = true;
                 Log.Write($"Request for data for report Id={mRequest.ReportId} failed.");
                 // After a cancel the overlay is already finished, so the error is only logged and

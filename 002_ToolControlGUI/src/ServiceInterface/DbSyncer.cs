@@ -147,7 +147,7 @@ namespace ToolControlGUI.ServiceInterface
             if (mService == null)
             {
                 throw new ToolControlException(
-                    new ConditionInfo(ConditionCodes.ServiceConnectionRequired, location, GUIStrings.ServiceConnectionRequired));
+                    new ConditionInfo(ConditionCodes.NoServiceConnection, location, GUIStrings.ServiceConnectionRequired));
             }
 
             object data = streamFunc.Invoke();

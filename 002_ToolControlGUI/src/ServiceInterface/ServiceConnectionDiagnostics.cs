@@ -26,11 +26,11 @@ namespace ToolControlGUI.ServiceInterface
                 ConditionCodes errorCode = TcpPingTestInner(url, port, timeoutMsecs);
 
                 monitor.Finish(errorCode, null, true);
-                result = errorCode == ConditionCodes.Cc_Success;
+                result = errorCode == ConditionCodes.Success;
             }
             catch (Exception e)
             {
-                monitor.Finish(ConditionCodes.Cc_UnknownException, e.Message, true);
+                monitor.Finish(ConditionCodes.UnhandledException, e.Message, true);
             }
             return result;
         }
@@ -52,11 +52,11 @@ namespace ToolControlGUI.ServiceInterface
                 // EndConnect is called only on success, so failed attempts never rethrow their
                 // connect error.
                 s.EndConnect(result2);
-                result = ConditionCodes.Cc_Success;
+                result = ConditionCodes.Success;
             }
             else if (s.IsBound)
             {
-                result = ConditionCodes.Cc_ServerConnectionRefused;
+                result = ConditionCodes.ConnectionRefusedByHost;
             }
             else
             {
@@ -77,7 +77,7 @@ namespace ToolControlGUI.ServiceInterface
                 monitor.UpdateDetails(message);
                 monitor.Finish(errorState, null, true);
 
-                if (errorState == ConditionCodes.Cc_Success)
+                if (errorState == ConditionCodes.Success)
                 {
                     result = true;
                 }
@@ -90,17 +90,17 @@ namespace ToolControlGUI.ServiceInterface
                 {
                     if (socketException.ErrorCode == 11001) //Unable to reach host, usually with bad dns address
                     {
-                        monitor.Finish(ConditionCodes.Cc_DnsUnreachable, null, true);
+                        monitor.Finish(ConditionCodes.NoSuchHostFound, null, true);
                     }
                     else
                     {
                         monitor.UpdateDetails(GUIStrings.ErrorCode + socketException.ErrorCode);
-                        monitor.Finish(ConditionCodes.Cc_SocketException, null, true);
+                        monitor.Finish(ConditionCodes.UnknownSocketError, null, true);
                     }
                 }
                 else
                 {
-                    monitor.Finish(ConditionCodes.Cc_UnknownException, e.Message, true);
+                    monitor.Finish(ConditionCodes.UnhandledException, e.Message, true);
                 }
             }
             return result;
@@ -119,12 +119,12 @@ namespace ToolControlGUI.ServiceInterface
                 if (reply.Status == System.Net.NetworkInformation.IPStatus.Success)
                 {
                     message = $"{GUIStrings.PingReplyFrom} {reply.Address} : {reply.RoundtripTime} ms";
-                    result = ConditionCodes.Cc_Success;
+                    result = ConditionCodes.Success;
                 }
                 else
                 {
                     message = reply.Status.ToString();
-                    result = ConditionCodes.Cc_ServerConnectionRefused;
+                    result = ConditionCodes.ConnectionRefusedByHost;
                 }
             }
             return result;

@@ -20,11 +20,11 @@ namespace ToolControlGUI.ServiceInterface
             {
                 if (displayErrorIfNoConnection)
                 {
-                    new ErrorMessageOverlayVM(new ConditionInfo(ConditionCodes.Cc_NoServiceConnection, location), info, ()=> exceptionCallback?.Invoke(ConditionCodes.Cc_NoServiceConnection), GUIStrings.ServiceConnectionRequired).Launch();
+                    new ErrorMessageOverlayVM(new ConditionInfo(ConditionCodes.NoServiceConnection, location), info, ()=> exceptionCallback?.Invoke(ConditionCodes.NoServiceConnection), GUIStrings.ServiceConnectionRequired).Launch();
                 }
                 else
                 {
-                    exceptionCallback?.Invoke(ConditionCodes.Cc_NoServiceConnection);
+                    exceptionCallback?.Invoke(ConditionCodes.NoServiceConnection);
                 }
             }
             else

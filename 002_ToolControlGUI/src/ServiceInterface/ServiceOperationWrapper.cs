@@ -77,7 +77,7 @@ namespace ToolControlGUI.ServiceInterface
         /// Returns a condition instead of throwing. A repeat of previousResultCode is not logged
         /// again, but it is still returned.
         /// </summary>
-        public static ConditionInfo TryServiceOp(IDisplayManagerInfo info, ConditionLocations location, Action operation, ConditionCodes previousResultCode = ConditionCodes.Cc_Success, bool throwIfNoInterface = true)
+        public static ConditionInfo TryServiceOp(IDisplayManagerInfo info, ConditionLocations location, Action operation, ConditionCodes previousResultCode = ConditionCodes.Success, bool throwIfNoInterface = true)
         {
             try
             {
@@ -94,9 +94,9 @@ namespace ToolControlGUI.ServiceInterface
             catch (Exception e)
             {
                 Common.Log.Write(e);
-                return new ConditionInfo(ConditionCodes.Cc_UnknownException, location);
+                return new ConditionInfo(ConditionCodes.UnhandledException, location);
             }
-            return new ConditionInfo(ConditionCodes.Cc_Success, location);
+            return new ConditionInfo(ConditionCodes.Success, location);
         }
 
         public static void TryServiceOp_Exception(IDisplayManagerInfo info, ConditionLocations location, Action operation, bool throwIfNoInterface = true)
@@ -112,13 +112,13 @@ namespace ToolControlGUI.ServiceInterface
 
             GuiTypes? guiType = info?.GuiType;
 
-            ConditionCodes resultCode = ConditionCodes.Cc_Success;
+            ConditionCodes resultCode = ConditionCodes.Success;
             string details = null;
             // When throwIfNoInterface is false and there is no interface, the operation still
             // runs.
             if (info?.ServiceInterface == null && throwIfNoInterface) //Cannot do anything if a wcf connection has not been established, yet...
             {
-                resultCode = ConditionCodes.Cc_NoServiceConnection;
+                resultCode = ConditionCodes.NoServiceConnection;
                 details = GUIStrings.ServiceConnectionRequired;
             }
             else
@@ -129,7 +129,7 @@ namespace ToolControlGUI.ServiceInterface
                 }
                 catch (ToolControlException e) //This includes faults
                 {
-                    if (!skipAdminLogin && e.Condition.Condition == ConditionCodes.Cc_AdminLoginRequired) //Might try to go back and log in - this catches infinite logins
+                    if (!skipAdminLogin && e.Condition.Condition == ConditionCodes.NotLoggedIn) //Might try to go back and log in - this catches infinite logins
                     {
                         // The prompt appears only on GUI types that support it and never for the
                         // locked placeholder employee.
@@ -180,15 +180,15 @@ namespace ToolControlGUI.ServiceInterface
                 }
                 catch (UriFormatException)
                 {
-                    resultCode = ConditionCodes.Cc_WcfBadWcfUrl;
+                    resultCode = ConditionCodes.InvalidUriFormat;
                 }
                 catch (SecurityNegotiationException)
                 {
-                    resultCode = ConditionCodes.Cc_WcfCannotNegotiateSecurity;
+                    resultCode = ConditionCodes.HttpsCertificateNegotiationError;
                 }
                 catch (MessageSecurityException)
                 {
-                    resultCode = ConditionCodes.Cc_WcfSecurity;
+                    resultCode = ConditionCodes.PossibleCertificateError;
                 }
                 catch (EndpointNotFoundException e)
                 {
@@ -199,11 +199,11 @@ namespace ToolControlGUI.ServiceInterface
                         // valid name with no data record. Any other code is kept in details.
                         if (errorCode == 11001) //DNS name unreachable address - WCF generally prefers IP addresses
                         {
-                            resultCode = ConditionCodes.Cc_DnsUnreachable;
+                            resultCode = ConditionCodes.NoSuchHostFound;
                         }
                         else if (errorCode == 10061) //Server connection refused - no service hosted at that address is likely
                         {
-                            resultCode = ConditionCodes.Cc_ServerConnectionRefused;
+                            resultCode = ConditionCodes.ConnectionRefusedByHost;
                         }
                         else if (errorCode == 11004) //Server is up, IP address good, but no one hosting the service upon it
                         {
@@ -212,30 +212,30 @@ namespace ToolControlGUI.ServiceInterface
                         else
                         {
                             details = errorCode.ToString();
-                            resultCode = ConditionCodes.Cc_SocketException;
+                            resultCode = ConditionCodes.UnknownSocketError;
                         }
                     }
                     else
                     {
                         Common.Log.Write(e);
-                        resultCode = ConditionCodes.Cc_EndpointException;
+                        resultCode = ConditionCodes.UnknownEndpointNotFoundError;
                     }
                 }
                 catch (CommunicationObjectFaultedException) //This should only occur if we are bodging deep WCF stuff - probably won't occur ever really
                 {
-                    resultCode = ConditionCodes.Cc_WcfCommunicationObjectFaultedException;
+                    resultCode = ConditionCodes.ServiceConnectionFault;
                     eManager?.GetEvent<ServiceConnectionFaultedEvent>().Publish(new object()); //Disconnect the display instance or something
                 }
                 catch (CommunicationObjectAbortedException) //This should only occur if we are bodging deep WCF stuff - probably won't occur ever really
                 {
                     // Aborted is reported with the same code as faulted and also raises the
                     // faulted event.
-                    resultCode = ConditionCodes.Cc_WcfCommunicationObjectFaultedException;
+                    resultCode = ConditionCodes.ServiceConnectionFault;
                     eManager?.GetEvent<ServiceConnectionFaultedEvent>().Publish(new object()); //Disconnect the display instance or something
                 }
                 catch (ServerTooBusyException)
                 {
-                    resultCode = ConditionCodes.Cc_WcfServerTooBusy;
+                    resultCode = ConditionCodes.ServiceTooBusy;
                 }
                 catch (CommunicationException e)
                 {
@@ -246,18 +246,18 @@ namespace ToolControlGUI.ServiceInterface
                         // 10054 is connection reset by the peer.
                         if (errorCode == 10054)
                         {
-                            resultCode = ConditionCodes.Cc_WcfCommunicationHostExitedGracefully;
+                            resultCode = ConditionCodes.HostConnectionReset;
                         }
                         else
                         {
                             details = errorCode.ToString();
-                            resultCode = ConditionCodes.Cc_WcfCommunicationException;
+                            resultCode = ConditionCodes.CommunicationException;
                         }
                     }
                     else
                     {
                         Common.Log.Write(e);
-                        resultCode = ConditionCodes.Cc_WcfCommunicationException;
+                        resultCode = ConditionCodes.CommunicationException;
                     }
 
                 }
@@ -278,7 +278,7 @@ namespace ToolControlGUI.ServiceInterface
             {
                 action.Invoke();
                 // The success location is fixed, not the location passed in.
-                resultCallback?.Invoke(new ConditionInfo(ConditionCodes.Cc_Success, ConditionLocations.Gui_Request_ResultNotification));
+                resultCallback?.Invoke(new ConditionInfo(ConditionCodes.Success, ConditionLocations.Gui_Request_ResultNotification));
             }
             catch (FaultException<CustomFault> e) //Faults outside of the function require the callback ....
             {
@@ -298,7 +298,7 @@ namespace ToolControlGUI.ServiceInterface
             catch (Exception e)
             {
                 Common.Log.Write(e);
-                ConditionInfo ci = new ConditionInfo(ConditionCodes.Cc_UnknownException, location, e.Message);
+                ConditionInfo ci = new ConditionInfo(ConditionCodes.UnhandledException, location, e.Message);
                 resultCallback?.Invoke(ci);
                 throw new FaultException<CustomFault>(new CustomFault(ci, null));
             }
@@ -322,7 +322,7 @@ namespace ToolControlGUI.ServiceInterface
             }
             catch (FaultException<CustomFault> e)
             {
-                if (e.Detail.Condition.Condition == ConditionCodes.Cc_TransactionValidationFailed && e.Detail.ValidationErrors != null)
+                if (e.Detail.Condition.Condition == ConditionCodes.ValidationFailure && e.Detail.ValidationErrors != null)
                 {
                     throw new ToolControlValidationException(e.Detail.Condition.Location, e.Detail.ValidationErrors.ToList());
                 }

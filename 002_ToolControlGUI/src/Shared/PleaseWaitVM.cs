@@ -110,7 +110,7 @@ namespace ToolControlGUI.Shared
 				}
 				catch (Exception)
 				{
-					condition = ConditionCodes.Fail;
+					condition = ConditionCodes.UndefinedError;
 					throw;
 				}
 				finally

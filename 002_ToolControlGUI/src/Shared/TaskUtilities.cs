@@ -30,7 +30,7 @@ namespace ToolControlGUI.Shared
             }
             catch (Exception e)
             {
-                ConditionInfo info2 = new ConditionInfo(ConditionCodes.Fatal, location, e.Message);
+                ConditionInfo info2 = new ConditionInfo(ConditionCodes.UnhandledException, location, e.Message);
                 Log.Write(Log.Type.Error, $"{info2.DevInfo()}: {e}");
                 new MessageOverlayVM(
                     messageText: DisplayStringForConditionInfo(info2),

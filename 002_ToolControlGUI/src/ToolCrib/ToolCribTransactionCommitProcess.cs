@@ -86,7 +86,7 @@ namespace ToolControlGUI.ToolCrib {
 			if(previousFinishType == OverlayFinishTypes.Cancelled) {
 				Log.Write("User Cancelled - aborting commit");
 				mFinishedCallback?.Invoke(new CommitProcessResults {
-					Result = new ConditionInfo(ConditionCodes.UserCancelled, ConditionLocations.ToolCribTransactionCommitProcess)
+					Result = new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.ToolCribTransactionCommitProcess)
 				});
 				return;
 			}
@@ -109,7 +109,7 @@ namespace ToolControlGUI.ToolCrib {
 			// unless the last finish type counts as cancelled.
 			mFinishedCallback?.Invoke(new CommitProcessResults {
 				Result = new ConditionInfo(
-					previousFinishType.IsCancelled() ? ConditionCodes.UserCancelled : ConditionCodes.Success,
+					previousFinishType.IsCancelled() ? ConditionCodes.ProcessCancelled : ConditionCodes.Success,
 					ConditionLocations.ToolCribTransactionCommitProcess),
 				SignatureString = mSignatureString,
 				UpdateList = mUpdates
@@ -262,7 +262,7 @@ namespace ToolControlGUI.ToolCrib {
 				// aborts.
 				if (mPreCommitIsValidHook?.Invoke() == false) {
 					mFinishedCallback?.Invoke(new CommitProcessResults {
-						Result = new ConditionInfo(ConditionCodes.VerificationFailed_CommitProcess, ConditionLocations.CommitProcessAbortedOnToolVerifyFail)
+						Result = new ConditionInfo(ConditionCodes.ValidationFailure, ConditionLocations.CommitProcessAbortedOnToolVerifyFail)
 					});
 					return;
 				}
@@ -302,7 +302,7 @@ namespace ToolControlGUI.ToolCrib {
 		protected virtual void CommitFailedHandler() {
 			mCommitFailedHook?.Invoke();
 			mFinishedCallback?.Invoke(new CommitProcessResults {
-				Result = new ConditionInfo(ConditionCodes.Failure, ConditionLocations.CommitProcessAbortedOnToolVerifyFail),
+				Result = new ConditionInfo(ConditionCodes.UndefinedError, ConditionLocations.CommitProcessAbortedOnToolVerifyFail),
 				SignatureString = mSignatureString
 			});
 		}

@@ -371,7 +371,7 @@ namespace ToolControlGUI.Tools
                             // The limit is checked against the whole request, not against this
                             // batch.
                             if (MaxMassItems != null && mEditRequest.EditTargets.Count > MaxMassItems)
-                                throw new ToolControlException(new ConditionInfo(ConditionCodes.ValidationError, ConditionLocations.MassToolEditMaxItems) { Details = $"{GUIStrings.ExceededMassToolEditItems} {MaxMassItems}" });
+                                throw new ToolControlException(new ConditionInfo(ConditionCodes.ValidationFailure, ConditionLocations.MassToolEditMaxItems) { Details = $"{GUIStrings.ExceededMassToolEditItems} {MaxMassItems}" });
                             SendUpdate(deviceIdGroup.Key, batch);
                         }
                         catch (ToolControlValidationException vale)
@@ -384,7 +384,7 @@ namespace ToolControlGUI.Tools
                         {
                             // Any other exception is wrapped so the callers, which only catch
                             // ToolControlException, record it as a failure.
-                            throw new ToolControlException(new ConditionInfo(ConditionCodes.InternalServiceError, ConditionLocations.MassToolEdit, e.Message), e);
+                            throw new ToolControlException(new ConditionInfo(ConditionCodes.UnhandledException, ConditionLocations.MassToolEdit, e.Message), e);
                         }
                     }
                 }

@@ -95,7 +95,7 @@ namespace ToolControlGUI.Tools
 
 			if (isDeviceOffline)
 			{
-				new ErrorMessageOverlayVM(new ConditionInfo(ConditionCodes.Error, ConditionLocations.MassMoveHomeLocation_OnHomeLocationPicked), Info, null,
+				new ErrorMessageOverlayVM(new ConditionInfo(ConditionCodes.UndefinedError, ConditionLocations.MassMoveHomeLocation_OnHomeLocationPicked), Info, null,
 					GUIStrings.Failed + ": " + GUIStrings.DeviceIsOffline).Launch();
 				OnFinished();
 			}

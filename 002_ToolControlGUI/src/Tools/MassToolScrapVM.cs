@@ -180,7 +180,7 @@ namespace ToolControlGUI.Tools
 						// processing further kits.
 						if (userCanceled)
 						{
-							return ConditionCodes.UserCanceled;
+							return ConditionCodes.ProcessCancelled;
 						}
 					}
 					else if (kitDeactivationMode == true)

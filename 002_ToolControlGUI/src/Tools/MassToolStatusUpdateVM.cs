@@ -94,7 +94,7 @@ namespace ToolControlGUI.Tools
                 statusType = new WcfStatusTypeGetter(connection).GetByPrimaryKey(mEditRequest.EditId);
                 if (statusType == null)
                 {
-                    throw new ToolControlException(new ConditionInfo(ConditionCodes.UnexpectedError, ConditionLocations.MassToolStatusUpdateVM_GetUserPromptToConfirm, $"status type {mEditRequest.EditId} not found"));
+                    throw new ToolControlException(new ConditionInfo(ConditionCodes.UndefinedError, ConditionLocations.MassToolStatusUpdateVM_GetUserPromptToConfirm, $"status type {mEditRequest.EditId} not found"));
                 }
             }
 

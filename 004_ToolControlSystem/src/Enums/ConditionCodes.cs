@@ -738,5 +738,205 @@ public enum ConditionCodes
     /// <summary>
     /// The generated licence installation id fails validation.
     /// </summary>
-    InvalidInstallationId
+    InvalidInstallationId,
+
+    /// <summary>
+    ///     Service address resolves, but no service is hosted on it (socket error 11004).
+    /// </summary>
+    Cc_EndpointNotFound,
+
+    /// <summary>
+    ///     A service call or connection attempt timed out.
+    /// </summary>
+    Cc_ServiceConnectionTimeout,
+
+    /// <summary>
+    ///     A service call was cancelled before it completed.
+    /// </summary>
+    Cc_WcfCancelException,
+
+    /// <summary>
+    ///     The service channel rejected the call as an invalid operation.
+    /// </summary>
+    Cc_WcfInvalidOperation,
+
+    /// <summary>
+    ///     The service cannot supply the requested item yet; the caller carries on without it.
+    /// </summary>
+    ServiceNotReady,
+
+    /// <summary>
+    ///     The service reports it was reconfigured, so the stored service secret no longer applies.
+    /// </summary>
+    ServiceReconfigured_0001,
+
+    /// <summary>
+    ///     Applying an update sent by the service failed.
+    /// </summary>
+    FailedUpdate,
+
+    /// <summary>
+    ///     The device could not get a valid license from the service while joining.
+    /// </summary>
+    DeviceLicenseInvalid,
+
+    /// <summary>
+    ///     The service refused the device access to its license file.
+    /// </summary>
+    DeviceLicenseUnauthorized,
+
+    /// <summary>
+    ///     The file getter could not use a file given by an explicit local path.
+    /// </summary>
+    InvalidLicense,
+
+    /// <summary>
+    ///     The service answered a file request without any data.
+    /// </summary>
+    BadData,
+
+    /// <summary>
+    ///     The service refused a file transfer because the device key is missing.
+    /// </summary>
+    FileTransferDeviceKeyAbsent,
+
+    /// <summary>
+    ///     The service rejected a file transfer request as invalid; a retry cannot succeed.
+    /// </summary>
+    FileTransferRequestInvalid,
+
+    /// <summary>
+    ///     A stored file exists but could not be read or parsed.
+    /// </summary>
+    FileTransferError,
+
+    /// <summary>
+    ///     The file exceeds the size allowed for the upload.
+    /// </summary>
+    FileTooLarge,
+
+    /// <summary>
+    ///     Support files installed by a separate installer are missing.
+    /// </summary>
+    MissingRequiredFiles,
+
+    /// <summary>
+    ///     Tools must be at a device location before the operation can run.
+    /// </summary>
+    NeedsLocationForTools,
+
+    /// <summary>
+    ///     Camera: the initializer was disposed or failed before it reported a result.
+    /// </summary>
+    IllegalState,
+
+    /// <summary>
+    ///     Camera: no camera answered on the unconfigured slot.
+    /// </summary>
+    CameraUnassignedCombinationNotDetected,
+
+    /// <summary>
+    ///     Camera: one or more cameras failed to initialize; the details list them.
+    /// </summary>
+    CalibrationError,
+
+    /// <summary>
+    ///     Camera: the master card application version does not match.
+    /// </summary>
+    MasterCardAppVersionMismatch,
+
+    /// <summary>
+    ///     Camera setup finished, but the application has to be restarted.
+    /// </summary>
+    HelpGreenRestartApplication,
+
+    /// <summary>
+    ///     Toolbox: a system mode change around the camera settings update failed.
+    /// </summary>
+    NoPower,
+
+    /// <summary>
+    ///     Camera: the camera did not connect over USB after it was powered on.
+    /// </summary>
+    UsbCommunicationsFailed,
+
+    /// <summary>
+    ///     The hardware does not support setting the system mode, so it needs an upgrade.
+    /// </summary>
+    UpgradeNeeded,
+
+    /// <summary>
+    ///     The hardware layer reports a pairing error on a device that is not connected.
+    /// </summary>
+    HalNotConnectedDeviceWithPairingError,
+
+    /// <summary>
+    ///     The RFID reader could not be configured.
+    /// </summary>
+    InvalidConfiguration,
+
+    /// <summary>
+    ///     LockBoard: the board did not answer the initial boot status query.
+    /// </summary>
+    DeviceIsInErrorState,
+
+    /// <summary>
+    ///     LockBoard: the command was rejected because of the door state.
+    /// </summary>
+    LockDeviceInDoorStateError,
+
+    /// <summary>
+    ///     LockBoard: the command was rejected because of the current system mode.
+    /// </summary>
+    LockBadSystemModeState,
+
+    /// <summary>
+    ///     The toolbox could not be secured because a drawer is open.
+    /// </summary>
+    DrawerOpen,
+
+    /// <summary>
+    ///     Drawer training: a tool in the foam file has no pocket in the drawer.
+    /// </summary>
+    NoPocketSignatureForItem,
+
+    /// <summary>
+    ///     Drawer training: the number of regions changed, so the old signature cannot be merged.
+    /// </summary>
+    DetectedRegionCountChangedWithIncrementalMergeEnabled,
+
+    /// <summary>
+    ///     Login ended without success: a step was declined, cancelled or unavailable.
+    /// </summary>
+    CompleteFail,
+
+    /// <summary>
+    ///     Login was requested for a user who is already logged in.
+    /// </summary>
+    UserAlreadyLoggedIn,
+
+    /// <summary>
+    ///     Login succeeded, but with a hardware error.
+    /// </summary>
+    OperationSucceededWithErrors,
+
+    /// <summary>
+    ///     Login refused: the employee is not permitted at this device.
+    /// </summary>
+    DeviceDoesNotHavePermission,
+
+    /// <summary>
+    ///     Login refused for a condition that carries its own description.
+    /// </summary>
+    ConditionWithCustomDescription,
+
+    /// <summary>
+    ///     Login refused: the employee has to check tools in first.
+    /// </summary>
+    EmployeeCheckedOutTool,
+
+    /// <summary>
+    ///     Login refused: the employee has to check tools out first.
+    /// </summary>
+    EmployeeCheckedInTool
 }

@@ -33,7 +33,7 @@ namespace ToolControlDevice.FileManagement
             catch (System.Exception ex)
             {
                 Log.Write(ex);
-                throw new ToolControlException(new ConditionInfo(ConditionCodes.InternalError, ConditionLocations.FailedToReceiveDeviceKey));
+                throw new ToolControlException(new ConditionInfo(ConditionCodes.UndefinedError, ConditionLocations.FailedToReceiveDeviceKey));
             }
         }
 
@@ -46,7 +46,7 @@ namespace ToolControlDevice.FileManagement
             catch (System.Exception ex)
             {
                 Log.Write(ex);
-                throw new ToolControlException(new ConditionInfo(ConditionCodes.InternalError, ConditionLocations.FailedToDeleteDeviceKey));
+                throw new ToolControlException(new ConditionInfo(ConditionCodes.UndefinedError, ConditionLocations.FailedToDeleteDeviceKey));
             }
         }
 

@@ -69,21 +69,21 @@ namespace ToolControlDevice.Login
 			mLogInProcessListIndex = processStartIndex;
 			mCallback = callback;
 			mLogInData = loginStartData;
-			AdvanceLogInProcess(ConditionCodes.OutsideCondition);
+			AdvanceLogInProcess(ConditionCodes.Success);
 		}
 
 		private void AdvanceLogInProcess(ConditionCodes currentResult)
 		{
 			// The index is bumped before the step runs, so a step that finishes synchronously
 			// re-enters here at the next step.
-			if (currentResult == ConditionCodes.OutsideCondition && mLogInProcessListIndex < mLogInProcessList.Count)
+			if (currentResult == ConditionCodes.Success && mLogInProcessListIndex < mLogInProcessList.Count)
 			{
 				mLogInProcessList[mLogInProcessListIndex++]();
 				return;
 			}
 
 			// If a non zero result is returned, assume a cancellation. 
-			if (currentResult != ConditionCodes.OutsideCondition && currentResult != ConditionCodes.UserAlreadyLoggedIn)
+			if (currentResult != ConditionCodes.Success && currentResult != ConditionCodes.UserAlreadyLoggedIn)
 				mInfo.SetSelectedLanguage();
 			// Otherwise an error has occurred and we need to relay that back to the caller
 
@@ -116,7 +116,7 @@ namespace ToolControlDevice.Login
 				return;
 			}
 
-			AdvanceLogInProcess(ConditionCodes.OutsideCondition);
+			AdvanceLogInProcess(ConditionCodes.Success);
 		}
 
 		private void OnBiometricResponse()
@@ -142,7 +142,7 @@ namespace ToolControlDevice.Login
 				mInfo.EventManager.GetEvent<OverlayRequestEvent>().Publish(new DialogOverlayVM(bannerMessage, OnBannerResponse));
 			}
 			else
-				AdvanceLogInProcess(ConditionCodes.OutsideCondition);
+				AdvanceLogInProcess(ConditionCodes.Success);
 		}
 
 		private void OnBannerResponse(bool response)
@@ -150,7 +150,7 @@ namespace ToolControlDevice.Login
 			if (response)
 			{
 				Common.Log.Write("Banner acknowledged");
-				AdvanceLogInProcess(ConditionCodes.OutsideCondition);
+				AdvanceLogInProcess(ConditionCodes.Success);
 			}
 			else
 			{
@@ -178,7 +178,7 @@ namespace ToolControlDevice.Login
 				mLogInData.LocationGeneric = locationGeneric;
 				mLogInData.WorkOrder = workOrder;
 				mLogInData.WorkLocationParentId = workLocationParentId;
-				AdvanceLogInProcess(ConditionCodes.OutsideCondition);
+				AdvanceLogInProcess(ConditionCodes.Success);
 			}
 			else
 			{
@@ -211,7 +211,7 @@ namespace ToolControlDevice.Login
 			if (response)
 			{
 				mLogInData.HardwareBypassed = true;
-				AdvanceLogInProcess(ConditionCodes.OutsideCondition);
+				AdvanceLogInProcess(ConditionCodes.Success);
 			}
 			else
 			{

@@ -71,11 +71,11 @@ namespace ToolControlDevice.ServiceInterface
         protected override void OnDoWork(DoWorkEventArgs e)
         {
             var result = ServiceOperationWrapper.TryServiceOp(JoinService);
-            if (result == ConditionCodes.ServiceJoinCancelled)
+            if (result == ConditionCodes.ProcessCancelled)
             {
                 e.Cancel = true;
             }
-            else if (result != ConditionCodes.ServiceSuccessful)
+            else if (result != ConditionCodes.Success)
             {
                 DoWorkErrorHandler(result);
             }
@@ -146,7 +146,7 @@ namespace ToolControlDevice.ServiceInterface
                 // update installs.
                 throw new ToolControlException(
                     new ConditionInfo(
-                        ConditionCodes.ServiceInterfaceSoftwareUpdate,
+                        ConditionCodes.PendingSoftwareUpdate,
                         ConditionLocations.DoWorkServiceJoin));
             }
 
@@ -160,7 +160,7 @@ namespace ToolControlDevice.ServiceInterface
                 RestartToLeaveOldService();
                 throw new ToolControlException(
                     new ConditionInfo(
-                        ConditionCodes.ServiceJoinRestartRequired,
+                        ConditionCodes.RestartRequired,
                         ConditionLocations.DoWorkServiceJoin));
             }
 
@@ -187,7 +187,7 @@ namespace ToolControlDevice.ServiceInterface
             {
                 throw new ToolControlException(
                     new ConditionInfo(
-                        ConditionCodes.ServiceJoinCancelled,
+                        ConditionCodes.ProcessCancelled,
                         ConditionLocations.DownloadFromServiceBackupGUI));
             }
             

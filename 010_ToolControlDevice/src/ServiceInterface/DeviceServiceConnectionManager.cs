@@ -118,7 +118,7 @@ namespace ToolControlDevice.ServiceInterface
 
     private bool mInitialConnectionAttemptMade = false;
     private readonly object mLockObject = new object();
-    private ConditionCodes mLastConnectionAttemptResultCode = ConditionCodes.GenericSuccess;
+    private ConditionCodes mLastConnectionAttemptResultCode = ConditionCodes.Success;
     private volatile bool mCancel = false;
     private string mSoftwareUpdatePending;
 
@@ -188,7 +188,7 @@ namespace ToolControlDevice.ServiceInterface
     {
       // After a log rollover, the next time sync is again allowed to log as if the previous
       // attempt had succeeded.
-      mLastConnectionAttemptResultCode = ConditionCodes.GenericSuccess;
+      mLastConnectionAttemptResultCode = ConditionCodes.Success;
     }
 
     public void Dispose()
@@ -432,7 +432,7 @@ namespace ToolControlDevice.ServiceInterface
       ((ICommunicationObject)DeviceService).Closed += OnChannelClosed;
       ((ICommunicationObject)DeviceService).Faulted += OnChannelClosed;
       // The last argument is true only when the previous connection attempt succeeded.
-      TimeSyncer.TimeSyncWithService(mInfo.DeviceParameters.ServiceParameters, mServiceName, mLastConnectionAttemptResultCode == ConditionCodes.GenericSuccess);
+      TimeSyncer.TimeSyncWithService(mInfo.DeviceParameters.ServiceParameters, mServiceName, mLastConnectionAttemptResultCode == ConditionCodes.Success);
 
       // The device reports its own software version. If the service reports any other version, the
       // connection is not marked as established.
@@ -468,7 +468,7 @@ namespace ToolControlDevice.ServiceInterface
       // The previous result code is passed in so TryServiceOp can compare it with the new result.
       mLastConnectionAttemptResultCode = TryServiceOp(ConnectToService, mLastConnectionAttemptResultCode);
 
-      if(mLastConnectionAttemptResultCode == ConditionCodes.ServiceDeviceDeactivated)
+      if(mLastConnectionAttemptResultCode == ConditionCodes.DeactivatedDevice)
       {
         Common.Log.Write(Common.Log.Type.Important, "Service connection attempt notified device of deactivation. Requesting shutdown.");
         // Setting cancel here makes the background loop close the channel and exit, so no further
@@ -477,7 +477,7 @@ namespace ToolControlDevice.ServiceInterface
         mInfo.EventManager.GetEvent<ShutdownRequestEvent>().Publish(new ShutdownRequestInfo(ShutdownTypes.Deactivated, "ConnectToServiceWrapConditions"));
         //Dont bother to retry connection attempts, going idle
       }
-      else if (!mInitialConnectionAttemptMade && mLastConnectionAttemptResultCode != ConditionCodes.GenericSuccess)
+      else if (!mInitialConnectionAttemptMade && mLastConnectionAttemptResultCode != ConditionCodes.Success)
       {
         //Publish a generic communication error->  Case 2250 - Devices are displaying mixed information when using old software (as opposed to service version mismatch)
         //publish when connection attempts fail, but dont re-publish if the most recent connection attempt failed for a different reason.
@@ -1020,7 +1020,7 @@ namespace ToolControlDevice.ServiceInterface
         try
         {
           flushSuccess = FlushFileTransfer(dbConnection);
-          UpdateCommunicationError(ConditionLocations.FileTransfer, new ConditionInfo(ConditionCodes.GenericSuccess, ConditionLocations.FileTransfer));
+          UpdateCommunicationError(ConditionLocations.FileTransfer, new ConditionInfo(ConditionCodes.Success, ConditionLocations.FileTransfer));
         }
         catch (ToolControlException tcEx)
         {
@@ -1029,7 +1029,7 @@ namespace ToolControlDevice.ServiceInterface
           // non-recoverable codes.
           StartFileTransferConditionWaitTimer();
           ConditionCodes condCode = tcEx.Condition.Condition;
-          if (condCode == ConditionCodes.FileTransferDenied || condCode == ConditionCodes.FileTransferDeviceKeyAbsent)
+          if (condCode == ConditionCodes.Forbidden || condCode == ConditionCodes.FileTransferDeviceKeyAbsent)
           {
             //These conditions should NOT impact device status, and should cause the transfer to be discarded
             //Service result will be passed to device --> result should be handled with a dialog or notification
@@ -1045,7 +1045,7 @@ namespace ToolControlDevice.ServiceInterface
         catch (Exception)
         {
           StartFileTransferConditionWaitTimer();
-          UpdateCommunicationError(ConditionLocations.FileTransfer, new ConditionInfo(ConditionCodes.Generic, ConditionLocations.FileTransfer));
+          UpdateCommunicationError(ConditionLocations.FileTransfer, new ConditionInfo(ConditionCodes.UndefinedError, ConditionLocations.FileTransfer));
           flushSuccess = true;
         }
       }
@@ -1116,9 +1116,9 @@ namespace ToolControlDevice.ServiceInterface
         {
           // These codes mean a retry cannot succeed, so execution falls through to the delete. Any
           // other code rethrows and keeps the request.
-          if (tcEx.Condition.Condition == ConditionCodes.FileTransferFileNotFound ||
+          if (tcEx.Condition.Condition == ConditionCodes.FileDoesNotExist ||
             tcEx.Condition.Condition == ConditionCodes.FileTransferRequestInvalid ||
-            tcEx.Condition.Condition == ConditionCodes.Generic)
+            tcEx.Condition.Condition == ConditionCodes.UndefinedError)
           {
             Common.Log.Write(Common.Log.Type.Error, "Service threw " + tcEx.Message + ", deleting transfer request: " + priorityFileTransfer.LogInfo());
           }
@@ -1202,12 +1202,12 @@ namespace ToolControlDevice.ServiceInterface
               else
               {
                 //If loop completed without ever catching a exception or modifying event logs, all event logs transmitted
-                UpdateCommunicationError(ConditionLocations.EventLogAndUpdateData, new ConditionInfo(ConditionCodes.GenericSuccess, ConditionLocations.EventLogAndUpdateData));
+                UpdateCommunicationError(ConditionLocations.EventLogAndUpdateData, new ConditionInfo(ConditionCodes.Success, ConditionLocations.EventLogAndUpdateData));
                 return;
               }
             }
 
-            UpdateCommunicationError(ConditionLocations.EventLogAndUpdateData, new ConditionInfo(ConditionCodes.GenericSuccess, ConditionLocations.EventLogAndUpdateData));
+            UpdateCommunicationError(ConditionLocations.EventLogAndUpdateData, new ConditionInfo(ConditionCodes.Success, ConditionLocations.EventLogAndUpdateData));
           }
         }
         catch (CommunicationObjectFaultedException)
@@ -1230,7 +1230,7 @@ namespace ToolControlDevice.ServiceInterface
         catch (Exception ex)
         {
           StartPendingUpdateEventLogConditionWaitTimer();
-          ConditionInfo cInfo = new ConditionInfo(ConditionCodes.Generic, ConditionLocations.EventLogAndUpdateData, ex.Message);
+          ConditionInfo cInfo = new ConditionInfo(ConditionCodes.UndefinedError, ConditionLocations.EventLogAndUpdateData, ex.Message);
           UpdateCommunicationError(ConditionLocations.EventLogAndUpdateData, cInfo);
         }
       }
@@ -1293,7 +1293,7 @@ namespace ToolControlDevice.ServiceInterface
         // any location has an error.
         if (mCommunicationErrors.ContainsKey(cLocation))
         {
-          if (cInfo.Condition == ConditionCodes.GenericSuccess)
+          if (cInfo.Condition == ConditionCodes.Success)
           {
             mCommunicationErrors.Remove(cLocation);
           }
@@ -1306,7 +1306,7 @@ namespace ToolControlDevice.ServiceInterface
         {
           //If unknown condition passed an no GenericSuccess, log this error
           //Otherwise if GenericSuccess passed, ignore because there are no errors to resolve
-          if (cInfo.Condition != ConditionCodes.GenericSuccess)
+          if (cInfo.Condition != ConditionCodes.Success)
           {
             mCommunicationErrors.Add(cLocation, cInfo);
           }

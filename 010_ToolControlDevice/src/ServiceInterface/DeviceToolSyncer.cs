@@ -107,7 +107,7 @@ namespace ToolControlDevice.ServiceInterface
                                         break;
                                     default:
                                         Log.Write(Log.Type.MAJOR, "Unexpected field identified as NotUnique");
-                                        throw new ToolControlException(new ConditionInfo(ConditionCodes.INVALID, ConditionLocations.DEVICE_COULD_NOT_DETECT_FIELD_TYPE_FOR_NON_UNIQUE_FIELD, validationError.Field.ToString()));
+                                        throw new ToolControlException(new ConditionInfo(ConditionCodes.UndefinedError, ConditionLocations.DEVICE_COULD_NOT_DETECT_FIELD_TYPE_FOR_NON_UNIQUE_FIELD, validationError.Field.ToString()));
                                 }
 
                                 // once the conflict has been corrected, we need to				
@@ -128,7 +128,7 @@ namespace ToolControlDevice.ServiceInterface
                             else
                             {
                                 Log.Write(Log.Type.MAJOR, "Could not find toolID to correct validation error");
-                                throw new ToolControlException(new ConditionInfo(ConditionCodes.INVALID, ConditionLocations.COULD_NOT_FIND_TOOL_ID_TO_AUTOCORRECT_INVENTORY_MISMATCH, validationError.ItemId.ToString()));
+                                throw new ToolControlException(new ConditionInfo(ConditionCodes.UndefinedError, ConditionLocations.COULD_NOT_FIND_TOOL_ID_TO_AUTOCORRECT_INVENTORY_MISMATCH, validationError.ItemId.ToString()));
                             }
                         }
                         else

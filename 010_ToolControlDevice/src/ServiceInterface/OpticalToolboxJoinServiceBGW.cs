@@ -53,7 +53,7 @@ namespace ToolControlDevice.ServiceInterface
             {
                 // A file that is missing from the backup is only logged, so the restore carries
                 // on. Any other failure is rethrown and stops the download.
-                if (ex.Condition.Condition == ConditionCodes.FileNotInBackup)
+                if (ex.Condition.Condition == ConditionCodes.FileDoesNotExist)
                 {
                     //known issue: device might not be backing up file regularly yet due to deps order, etc.
                     Log.Write(Log.Type.Warning, $"{fileInfo.Type} ({fileInfo.TypeIndex}): {ex}");

@@ -261,7 +261,7 @@ namespace ToolControlDevice.StateManagers
                 case ConditionCodes.ConditionWithCustomDescription:
                     mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.InventoryConditionBad, null));
                     break;
-                case ConditionCodes.EmployeeDoesNotHavePermission:
+                case ConditionCodes.InvalidPermissions:
                     mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.NotAuthorized, null));
                     break;
                 case ConditionCodes.EmployeeCheckedOutTool:

@@ -149,7 +149,7 @@ namespace ToolControlGUI.HardwareInterfaces.RFIDeas
                     // The comparison is case-sensitive, so a name ending in ".HWG+" is rejected.
                     if (toPush.Extension != ".hwg+")
                     {
-                        throw new ToolControlException(new ConditionInfo(ConditionCodes.IncorrectFileType, ConditionLocations.RFIDeasBadgeParametersDialog_UploadFormatFile, toPush.Name));
+                        throw new ToolControlException(new ConditionInfo(ConditionCodes.FileFormatError, ConditionLocations.RFIDeasBadgeParametersDialog_UploadFormatFile, toPush.Name));
                     }
 
                     //verify size

@@ -121,7 +121,7 @@ namespace ToolControlGUI.HardwareInterfaces.WebCam
                 catch (Exception e)
                 {
                     Log.Write(e);
-                    var condition = new ConditionInfo(ConditionCodes.Error, ConditionLocations.WebCameraDiagnosticsVM_CameraActivate);
+                    var condition = new ConditionInfo(ConditionCodes.UndefinedError, ConditionLocations.WebCameraDiagnosticsVM_CameraActivate);
                     CameraStatus = condition.ToString();
                     new ErrorMessageOverlayVM(condition,Info)
                         .Launch();

@@ -39,7 +39,7 @@ namespace ToolControlGUI.Locations.WorkLocations
             if (scanData.ScanValue.Length > 50)
             {
                 var ex = new ToolControlException(new ConditionInfo(
-                    ConditionCodes.ScannedValueError,
+                    ConditionCodes.ValidationFailure,
                     ConditionLocations.Unknown,
                     $"{LocalizedText.GUIStrings.WorkOrder}: {LocalizedText.GUIStrings.ExceedsMaxLength}"));
                 Log.Write(Log.Type.Critical, ex.LogInfo());

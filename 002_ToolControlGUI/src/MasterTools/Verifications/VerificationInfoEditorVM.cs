@@ -275,7 +275,7 @@ namespace ToolControlGUI.MasterTools.Verifications
 
                 if (getter.InvalidImageFile)
                 {
-                    new ErrorMessageOverlayVM(new ConditionInfo(ConditionCodes.InvalidImageFileFormat, ConditionLocations.VerificationInfoEditorVM_ChangePhotoCommand, GUIStrings.ImageFileFormatErrorMessage), mInfo).Launch();
+                    new ErrorMessageOverlayVM(new ConditionInfo(ConditionCodes.FileFormatError, ConditionLocations.VerificationInfoEditorVM_ChangePhotoCommand, GUIStrings.ImageFileFormatErrorMessage), mInfo).Launch();
                 }
                 else
                 {

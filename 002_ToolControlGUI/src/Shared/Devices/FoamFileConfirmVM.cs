@@ -90,7 +90,7 @@ public class FoamFileConfirmVM : AbstractStandardDeviceOverlayVM
         }
         else
         {
-            throw new ToolControlException(new ConditionInfo(ConditionCodes.UnhandledCase, ConditionLocations.FoamFileConfirmVM, $"index {displayIndex} out of range"), null);
+            throw new ToolControlException(new ConditionInfo(ConditionCodes.InvalidArgument, ConditionLocations.FoamFileConfirmVM, $"index {displayIndex} out of range"), null);
         }
     }
 

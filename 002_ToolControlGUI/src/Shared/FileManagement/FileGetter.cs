@@ -70,7 +70,7 @@ namespace ToolControlGUI.Shared.FileManagement
                         // point where change to open from service instead
                         if (!string.IsNullOrWhiteSpace(filePathOverride))
                         {
-                            throw new ToolControlException(new ConditionInfo(ConditionCodes.ReadFailed, ConditionLocations.Wcf_PullFile));
+                            throw new ToolControlException(new ConditionInfo(ConditionCodes.FileFormatError, ConditionLocations.Wcf_PullFile));
                         }
                     }
                     catch (Exception E)
@@ -137,7 +137,7 @@ namespace ToolControlGUI.Shared.FileManagement
                                 Log.Write(Log.Type.Error, $"Failed to save file: {E}");
                                 // Any cleanup or save error is reported as WriteFailed after the
                                 // full error is logged.
-                                throw new ToolControlException(new ConditionInfo(ConditionCodes.WriteFailed, ConditionLocations.Gui_FileTransfer));
+                                throw new ToolControlException(new ConditionInfo(ConditionCodes.ErrorSavingFileToCache, ConditionLocations.Gui_FileTransfer));
                             }
 
                             PersistedStream.Close();
@@ -148,7 +148,7 @@ namespace ToolControlGUI.Shared.FileManagement
             else
             {
                 // Without a service channel there is no way to fetch the file.
-                throw new ToolControlException(new ConditionInfo(ConditionCodes.ServiceUnavailable, ConditionLocations.Gui_FileTransfer, GUIStrings.ServiceConnectionRequired));
+                throw new ToolControlException(new ConditionInfo(ConditionCodes.NoServiceConnection, ConditionLocations.Gui_FileTransfer, GUIStrings.ServiceConnectionRequired));
             }
 
             return true;

@@ -44,7 +44,7 @@ namespace ToolControlGUI.Shared.Images
                     {
                         // Only the invalid data condition marks the file invalid; other service
                         // errors are just logged.
-                        if (ex.Condition.Condition == ConditionCodes.InvalidFileData)
+                        if (ex.Condition.Condition == ConditionCodes.FileFormatError)
                         {
                             InvalidImageFile = true;
                         }

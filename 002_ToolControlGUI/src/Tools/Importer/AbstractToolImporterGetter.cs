@@ -102,7 +102,7 @@ namespace ToolControlGUI.Tools.Importer
 				{
 					// Closing the dialog without a choice counts as a failure and throws after the
 					// wait.
-					error = new ConditionInfo(ConditionCodes.Failure, conditionLocation);
+					error = new ConditionInfo(ConditionCodes.UndefinedError, conditionLocation);
 					resetEvt.Set();
 				}).Launch();
 				resetEvt.WaitOne();

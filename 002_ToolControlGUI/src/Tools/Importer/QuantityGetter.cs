@@ -47,7 +47,7 @@ namespace ToolControlGUI.Tools.Importer
 					else
 					{
 						CreatePromptAndWaitForResult($"{GUIStrings.Quantity}: {GUIStrings.CannotBeBlank}",
-							new List<(string, Action)> { (GUIStrings.BlankQuantityAssumeOne, () => { qty = 1; mSetBlankQtyToOne = true; }), (GUIStrings.Cancel, () => { throw new ToolControlException(new ConditionInfo(ConditionCodes.Failure, ConditionLocations.ToolsImporterGetQuantity_9008)); }) }, ConditionLocations.ToolsImporterGetQuantity_9008);
+							new List<(string, Action)> { (GUIStrings.BlankQuantityAssumeOne, () => { qty = 1; mSetBlankQtyToOne = true; }), (GUIStrings.Cancel, () => { throw new ToolControlException(new ConditionInfo(ConditionCodes.UndefinedError, ConditionLocations.ToolsImporterGetQuantity_9008)); }) }, ConditionLocations.ToolsImporterGetQuantity_9008);
 					}
 				}
 				else if (valQty.GetType() == typeof(double))

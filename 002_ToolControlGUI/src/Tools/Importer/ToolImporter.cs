@@ -254,7 +254,7 @@ namespace ToolControlGUI.Tools.Importer
                     Common.Log.Write(ex);
                     // Unexpected errors are logged with full detail, but the user only sees the
                     // row number.
-                    throw new ToolControlException(new ConditionInfo(ConditionCodes.Error, ConditionLocations.ToolImporterExecuteImport, $"({GUIStrings.Row}: {table.Rows.IndexOf(row) + 1})"));
+                    throw new ToolControlException(new ConditionInfo(ConditionCodes.UndefinedError, ConditionLocations.ToolImporterExecuteImport, $"({GUIStrings.Row}: {table.Rows.IndexOf(row) + 1})"));
                 }
             }
             // Runs after all rows, so references to parents that appear later in the file can

@@ -118,7 +118,7 @@ namespace ToolControlGUI.Tools.ToolResponsibility
             catch (Exception ex)
             {
                 Log.Write(ex);
-                var newEx = new ToolControlException(new ConditionInfo(ConditionCodes.C2_UnhandledExceptionOnServer,
+                var newEx = new ToolControlException(new ConditionInfo(ConditionCodes.UnhandledException,
                                                                        ConditionLocations.R374_ToolResponsibilityTransferVM_Activate), null);
                 UpdateProgress(newEx.Message);
                 LaunchFailureScreen(newEx);
@@ -159,7 +159,7 @@ namespace ToolControlGUI.Tools.ToolResponsibility
             catch (Exception ex)
             {
                 Log.Write(ex);
-                var newEx = new ToolControlException(new ConditionInfo(ConditionCodes.C2_UnhandledExceptionOnServer, ConditionLocations.R585_ToolResponsibilityTransferVM_TransferRequestAction), null);
+                var newEx = new ToolControlException(new ConditionInfo(ConditionCodes.UnhandledException, ConditionLocations.R585_ToolResponsibilityTransferVM_TransferRequestAction), null);
                 Log.Write(newEx);
                 UpdateProgress(newEx.Message);
                 if (mSourceLocation.LocationType.IsDevice() && mSourceLocation.LocationType.IsValidToolHome())
@@ -196,7 +196,7 @@ namespace ToolControlGUI.Tools.ToolResponsibility
             catch (Exception ex)
             {
                 Log.Write(ex);
-                var newEx = new ToolControlException(new ConditionInfo(ConditionCodes.C2_UnhandledExceptionOnServer, ConditionLocations.R586_ToolResponsibilityTransferVM_RevertRequestAction), null);
+                var newEx = new ToolControlException(new ConditionInfo(ConditionCodes.UnhandledException, ConditionLocations.R586_ToolResponsibilityTransferVM_RevertRequestAction), null);
                 UpdateProgress(newEx.Message);
                 LaunchFailureScreen(newEx);
             }
@@ -235,7 +235,7 @@ namespace ToolControlGUI.Tools.ToolResponsibility
 
             UpdateProgress(GUIStrings.Finished);
             if (mTransferCompleteCallback != null)
-                mTransferCompleteCallback(new ConditionInfo(ConditionCodes.R0_OK, ConditionLocations.R374_ToolResponsibilityTransferVM_Activate));
+                mTransferCompleteCallback(new ConditionInfo(ConditionCodes.Success, ConditionLocations.R374_ToolResponsibilityTransferVM_Activate));
 
             // With a progress callback the caller owns the display, so the view finishes directly
             // instead of showing an overlay.

@@ -54,7 +54,7 @@ namespace ToolControlDevice.Hardware.BatteryControlBoard
             {
                 if (!SerialPortIsAvailable())
                 {
-                    FinishProcess(new ConditionInfo(ConditionCodes.OpenFailure, ConditionLocations.BatteryControlSerialPort, BATTERY_CONTROL_SERIAL_PORT));
+                    FinishProcess(new ConditionInfo(ConditionCodes.SerialPortNotAvailable, ConditionLocations.BatteryControlSerialPort, BATTERY_CONTROL_SERIAL_PORT));
                     return;
                 }
 
@@ -66,7 +66,7 @@ namespace ToolControlDevice.Hardware.BatteryControlBoard
             catch (Exception ex)
             {
                 Common.Log.Write(ex);
-                FinishProcess(new ConditionInfo(ConditionCodes.Error, ConditionLocations.BatteryControlSerialPort, ex.Message));
+                FinishProcess(new ConditionInfo(ConditionCodes.UndefinedError, ConditionLocations.BatteryControlSerialPort, ex.Message));
             }
         }
 

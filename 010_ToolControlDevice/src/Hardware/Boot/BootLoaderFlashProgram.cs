@@ -118,17 +118,17 @@ namespace ToolControlDevice.Hardware.Boot
             catch (FileNotFoundException e)
             {
                 Log.Write($"{mIdentifier}: {e.Message}");
-                Finished(ConditionCodes.FileNotFound);
+                Finished(ConditionCodes.ProgramFileMissing);
             }
             catch (FormatException e)
             {
                 Log.Write($"{mIdentifier}: {e}");
-                Finished(ConditionCodes.InvalidFormat);
+                Finished(ConditionCodes.ProgramFileFormatError);
             }
             catch (Exception e)
             {
                 Log.Write($"{mIdentifier}: {e}");
-                Finished(ConditionCodes.Exception);
+                Finished(ConditionCodes.UnhandledException);
             }
         }
 
@@ -176,7 +176,7 @@ namespace ToolControlDevice.Hardware.Boot
             catch (Exception e)
             {
                 Log.Write($"{mIdentifier}: {e}");
-                Finished(ConditionCodes.InvalidResponse);
+                Finished(ConditionCodes.BadResponse);
             }
         }
 
@@ -195,13 +195,13 @@ namespace ToolControlDevice.Hardware.Boot
                 else
                 {
                     Log.Write(Log.Type.Error, $"{mIdentifier}: Missing programming file {mSRecordFileName}");
-                    Finished(ConditionCodes.FileNotFound);
+                    Finished(ConditionCodes.ProgramFileMissing);
                 }
             }
             else
             {
                 Log.Write(Log.Type.Error, "Exhausted programming attempts, failing");
-                Finished(ConditionCodes.FlashProgramFailed);
+                Finished(ConditionCodes.ProgrammingAttemptsExceeded);
             }
         }
 

@@ -93,7 +93,7 @@ namespace ToolControlDevice.Hardware.Boot
 
         public void CancelBootProcess()
         {
-            Finished(ConditionCodes.BootAborted);
+            Finished(ConditionCodes.ProcessCancelled);
         }
 
         protected enum BootLoaderStates : int
@@ -143,7 +143,7 @@ namespace ToolControlDevice.Hardware.Boot
 
         private void OnRetryMonitorFailed()
         {
-            Finished(ConditionCodes.CommunicationError);
+            Finished(ConditionCodes.ResponseTimeout);
         }
 
         protected virtual void OnHardwareInterfaceConnectionChanged(object sender, bool isConnected)
@@ -152,7 +152,7 @@ namespace ToolControlDevice.Hardware.Boot
 
         protected virtual void Finished(ConditionCodes results)
         {
-            if (results != ConditionCodes.NoError)
+            if (results != ConditionCodes.Success)
             {
                 Log.Write($"{mIdentifier}: Result {results} {LogCurrentState()}");
             }
@@ -208,12 +208,12 @@ namespace ToolControlDevice.Hardware.Boot
                 if (BootStatusIsValid(reportedBootStatus))
                 {
                     mCurrentState = BootLoaderStates.Idle;
-                    Finished(ConditionCodes.NoError);
+                    Finished(ConditionCodes.Success);
                 }
                 else
                 {
                     Log.Write(Log.Type.Error, $"{mIdentifier}: Invalid boot status");
-                    Finished(ConditionCodes.InvalidBootStatus);
+                    Finished(ConditionCodes.InvalidFinalBootStatus);
                 }
             }
         }

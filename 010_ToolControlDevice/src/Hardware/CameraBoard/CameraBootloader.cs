@@ -72,7 +72,7 @@ namespace ToolControlDevice.Hardware.CameraBoard
                     mTimeoutTimer.StopTimer();
                     if (mCurrentState == Bootloader.BootLoaderStates.FinalBootStatusQuery)
                     {
-                        Finished(ConditionCodes.OperationSuccessful);
+                        Finished(ConditionCodes.Success);
                     }
                 }
             }
@@ -133,11 +133,11 @@ namespace ToolControlDevice.Hardware.CameraBoard
             // status failure.
             if (mCurrentState == Bootloader.BootLoaderStates.InitialBootStatusQuery)
             {
-                Finished(ConditionCodes.OperationFailedInitialStatus);
+                Finished(ConditionCodes.InitialConnectionTimeout);
             }
             else
             {
-                Finished(ConditionCodes.OperationFailedFinalStatus);
+                Finished(ConditionCodes.InvalidFinalBootStatus);
             }
         }
 

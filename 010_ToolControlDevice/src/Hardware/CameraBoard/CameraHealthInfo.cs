@@ -326,11 +326,11 @@ namespace ToolControlDevice.Hardware.CameraBoard
             {
                 if (master.SyncTestFlags != SyncTestFailureFlags.None)
                 {
-                    return new ToolControlSystem.ConditionInfo(ToolControlSystem.Enums.ConditionCodes.CameraValidationFailed, ToolControlSystem.Enums.ConditionLocations.CameraSetup, master.SyncTestFlags.ToString());
+                    return new ToolControlSystem.ConditionInfo(ToolControlSystem.Enums.ConditionCodes.CameraSyncTestFailed, ToolControlSystem.Enums.ConditionLocations.CameraSetup, master.SyncTestFlags.ToString());
                 }
                 if (master.SystemStatus != CameraSystemStatusFlags.None)
                 {
-                    return new ToolControlSystem.ConditionInfo(ToolControlSystem.Enums.ConditionCodes.CameraCommunicationFailure, ToolControlSystem.Enums.ConditionLocations.CameraSetup, master.SystemStatus.ToString());
+                    return new ToolControlSystem.ConditionInfo(ToolControlSystem.Enums.ConditionCodes.CameraHardwareCommunicationFailed, ToolControlSystem.Enums.ConditionLocations.CameraSetup, master.SystemStatus.ToString());
                 }
             }
 

@@ -202,7 +202,7 @@ namespace ToolControlDevice.Hardware.CameraBoard
             }
             else
             {
-                FinishProcess(new ToolControlSystem.ConditionInfo(ConditionCodes.CameraConnectionTimeout, ConditionLocations.CameraSetup, null));
+                FinishProcess(new ToolControlSystem.ConditionInfo(ConditionCodes.CameraInitialStatusReportTimeout, ConditionLocations.CameraSetup, null));
             }
         }
     }

@@ -23,7 +23,7 @@ namespace ToolControlDevice.Hardware.Commands
 			mHardware = hardware;
 			mLocation = location;
 			// A null list gives an empty queue, which completes straight away with
-			// ConditionCodes.None.
+			// ConditionCodes.Success.
 			Commands = new Queue<IHardwareCommandProvider>(commands ?? new List<IHardwareCommandProvider>());
 		}
 
@@ -42,7 +42,7 @@ namespace ToolControlDevice.Hardware.Commands
 			{
 				// A timeout is reported as Warning and any other failure as Alarm; the remaining
 				// commands are not sent.
-				mCallback?.Invoke(new ConditionInfo((result == CommandResults.Timeout) ? ConditionCodes.Warning : ConditionCodes.Alarm, mLocation, result.ToString()));
+				mCallback?.Invoke(new ConditionInfo((result == CommandResults.Timeout) ? ConditionCodes.HardwareCommandTimeout : ConditionCodes.HardwareCommandFailed, mLocation, result.ToString()));
 			}
 			else if (Commands.Count > 0)
 			{
@@ -52,7 +52,7 @@ namespace ToolControlDevice.Hardware.Commands
 			}
 			else
 			{
-				mCallback?.Invoke(new ConditionInfo(ConditionCodes.None, mLocation, null));
+				mCallback?.Invoke(new ConditionInfo(ConditionCodes.Success, mLocation, null));
 			}
 		}
 	}

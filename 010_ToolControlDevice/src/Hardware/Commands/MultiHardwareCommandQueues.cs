@@ -34,7 +34,7 @@ namespace ToolControlDevice.Hardware.Commands
                 {
                     mQueueCompleteCountdown--;
 
-                    if (result.Condition != ConditionCodes.None)
+                    if (result.Condition != ConditionCodes.Success)
                     {
                         // The first failure ends the wait, and later results are then ignored
                         // because the countdown is already zero.

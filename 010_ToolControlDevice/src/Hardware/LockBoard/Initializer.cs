@@ -23,7 +23,7 @@ public class Initializer : IHardwareInitializer
 	{
 		// Disposing reports an error result, but FinishProcess only calls back once, so an
 		// initializer that has already finished sends nothing more.
-		FinishProcess(new ConditionInfo(ConditionCodes.Error, ConditionLocations.LockBoard));
+		FinishProcess(new ConditionInfo(ConditionCodes.UndefinedError, ConditionLocations.LockBoard));
 		mHardwareInterface = null;
 	}
 
@@ -47,7 +47,7 @@ public class Initializer : IHardwareInitializer
 		catch (Exception ex)
 		{
 			Log.Write(ex);
-			FinishProcess(new ConditionInfo(ConditionCodes.Error, ConditionLocations.LockBoard));
+			FinishProcess(new ConditionInfo(ConditionCodes.UndefinedError, ConditionLocations.LockBoard));
 		}
 	}
 
@@ -128,7 +128,7 @@ public class Initializer : IHardwareInitializer
 		ConditionCodes conditionCode = ConditionCodes.Success;
 		if (result != CommandResults.Success)
 		{
-			conditionCode = ConditionCodes.Error;
+			conditionCode = ConditionCodes.UndefinedError;
 		}
 		FinishProcess(new ConditionInfo(conditionCode, ConditionLocations.LockBoard, null));
 	}

@@ -128,7 +128,7 @@ namespace ToolControlDevice.Hardware.LockBoard
 				}
 				else
 				{
-					Finished(ConditionCodes.NotResponding);
+					Finished(ConditionCodes.ResponseTimeout);
 				}
 			}
 		}

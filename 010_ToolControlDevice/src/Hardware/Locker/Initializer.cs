@@ -60,7 +60,7 @@ namespace ToolControlDevice.Hardware.Locker
             mCurrentInitializer.StatusUpdated -= OnInitializerStatusUpdated;
 
             // The reader starts only after the battery board reports NoError.
-            if (result.Condition == ConditionCodes.NoError)
+            if (result.Condition == ConditionCodes.Success)
                 StartRFIDReaderInitialization();
             else
                 FinishProcess(result);

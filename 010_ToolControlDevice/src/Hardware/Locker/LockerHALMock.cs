@@ -242,7 +242,7 @@ namespace ToolControlDevice.Hardware.Locker
 
         private void OnTagReaderInitializeResult(ConditionInfo result)
         {
-            if(result.Condition == ConditionCodes.NoError)
+            if(result.Condition == ConditionCodes.Success)
             {
                 TagReaderInterface = this;
             }

@@ -407,7 +407,7 @@ namespace ToolControlDevice.Hardware.Locker
         {
             if (result != CommandResults.Success)
             {
-                CompleteDoorUnlockRequest(ConditionCodes.UnspecifiedDeviceError);
+                CompleteDoorUnlockRequest(ConditionCodes.HardwareCommandFailed);
             }
         }
 
@@ -440,21 +440,21 @@ namespace ToolControlDevice.Hardware.Locker
                     {
                         if (!mLockEnergizeDetected)
                         {
-                            CompleteDoorUnlockRequest(ConditionCodes.NoDoorEnergizeChangeDetected);
+                            CompleteDoorUnlockRequest(ConditionCodes.LockerFailedToEnergize);
                         }
                         else if (!mUnlockDetected)
                         {
-                            CompleteDoorUnlockRequest(ConditionCodes.NoDoorUnlockDetected);
+                            CompleteDoorUnlockRequest(ConditionCodes.LockerDidNotUnlock);
                         }
                         else
                         {
-                            CompleteDoorUnlockRequest(ConditionCodes.LockerDidNotOpenPostUnlock);
+                            CompleteDoorUnlockRequest(ConditionCodes.LockerDoorNotOpened);
                         }
                     }
                 }
                 else
                 {
-                    CompleteDoorUnlockRequest(ConditionCodes.UnspecifiedDeviceError);
+                    CompleteDoorUnlockRequest(ConditionCodes.HardwareCommandFailed);
                 }
     
                 mUnlockInProcess = false;
@@ -697,7 +697,7 @@ namespace ToolControlDevice.Hardware.Locker
         {
             if (HardwareLayer?.BatteryStatusInterface == null)
             {
-                resultCallback?.Invoke(ConditionCodes.HardwareInterfaceNotImplemented);
+                resultCallback?.Invoke(ConditionCodes.HardwareNotAvailable);
             }
             else
             {
@@ -709,7 +709,7 @@ namespace ToolControlDevice.Hardware.Locker
         {
             if (result != CommandResults.Success)
             {
-                resultCallback?.Invoke(ConditionCodes.SendBatteryControllerRequestReturnedFailure);
+                resultCallback?.Invoke(ConditionCodes.HardwareCommandFailed);
             }
             else
             {
@@ -769,7 +769,7 @@ namespace ToolControlDevice.Hardware.Locker
                 }
                 else
                 {
-                    mLogInCallback?.Invoke(ConditionCodes.HardwareInterfaceNotImplemented);
+                    mLogInCallback?.Invoke(ConditionCodes.HardwareNotAvailable);
                     mLogInCallback = null;
                 }
             }

@@ -65,7 +65,7 @@ namespace ToolControlDevice.Hardware.RfidReader
 
                 var status = reader.TryConnect(TAG_READER_IP_ADDRESS);
 
-                if (status == ConditionCodes.Normal)
+                if (status == ConditionCodes.Success)
                 {
                     success = true;
                     mReader = reader;
@@ -83,7 +83,7 @@ namespace ToolControlDevice.Hardware.RfidReader
                 // Post error
                 StatusUpdated?.Invoke(
                     $"{LocalizedText.GUIStrings.Timeout}: {LocalizedText.GUIStrings.RfidReader}");
-                mCallback?.Invoke(new ConditionInfo(ConditionCodes.DeviceFailedToInitialize, ConditionLocations.RfidReader));
+                mCallback?.Invoke(new ConditionInfo(ConditionCodes.HardwareNotAvailable, ConditionLocations.RfidReader));
             }
             else
             {
@@ -123,7 +123,7 @@ namespace ToolControlDevice.Hardware.RfidReader
                 // exception.
                 mLockerHAL.TagReaderInterface = mReader; // Hand off to the locker driver
 
-                mCallback?.Invoke(new ConditionInfo(ConditionCodes.Normal, ConditionLocations.Startup));
+                mCallback?.Invoke(new ConditionInfo(ConditionCodes.Success, ConditionLocations.Startup));
             }
             catch(Exception ex)
             {

@@ -90,11 +90,11 @@ namespace ToolControlDevice.Hardware.RfidReader
                 mReader = Reader.Create(readerUriStr);
                 mReader.Connect();
 
-                return ConditionCodes.Normal;
+                return ConditionCodes.Success;
             }
             catch (Exception)
             {
-                return ConditionCodes.CommunicationFailed;
+                return ConditionCodes.HardwareNotAvailable;
             }
         }
 

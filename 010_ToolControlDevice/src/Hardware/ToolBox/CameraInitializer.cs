@@ -214,11 +214,11 @@ namespace ToolControlDevice.Hardware.Toolbox
 
             // An unconfigured camera that reported overrides any other outcome, because the drawer
             // configuration must be run first.
-            if (mLastReportedCameraStatuses.Any(s => s.ReportedResult == ConditionCodes.NewDrawerConfiguration))
+            if (mLastReportedCameraStatuses.Any(s => s.ReportedResult == ConditionCodes.UnconfiguredCamera))
             {
                 Common.Log.Write(Common.Log.Type.Error, "Detected unconfigured camera connected during init");
 
-                result.Condition = ConditionCodes.NewDrawerConfiguration;
+                result.Condition = ConditionCodes.UnconfiguredCamera;
                 result.Details = "*System requires drawer configuration process to proceed";
             }
 
@@ -243,7 +243,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                     // system configuration.
                     if (!mFirstReportedCalibrationData.IsConsistentSystemConfig(calibrationInfo))
                     {
-                        result.Condition = ConditionCodes.InconsistentCalibrationData;
+                        result.Condition = ConditionCodes.CameraSystemDataDoesNotMatch;
                     }
                 }
             }

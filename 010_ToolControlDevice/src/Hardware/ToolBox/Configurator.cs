@@ -143,7 +143,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             }
             else
             {
-                FinishProcess(new ConditionInfo(ConditionCodes.CameraPowerControlFailed,
+                FinishProcess(new ConditionInfo(ConditionCodes.LockBoardPowerDownAllCamerasFailure,
                     ConditionLocations.Configurator,
                     null));
             }
@@ -224,7 +224,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                 if (StatusUpdated != null)
                     StatusUpdated.Invoke(result.ToString());
 
-                FinishProcess(new ConditionInfo(ConditionCodes.SomethingUnexpected,
+                FinishProcess(new ConditionInfo(ConditionCodes.UndefinedError,
                                                 ConditionLocations.ConfiguratorCameraPowerOn,
                                                 mCurrentTargetHardwareSlot.ToString()));
             }
@@ -265,7 +265,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             // slot are still readable.
             mConnectedCameraHw = new CameraHW(sender.HardwareInterface, (int)sender.AssignedCameraSlot);
             sender.Dispose();
-            if (result.Condition == ConditionCodes.Ok)
+            if (result.Condition == ConditionCodes.Success)
             {
                 SendSystemConfigToConnectedCamera();
             }
@@ -295,7 +295,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             }
             else
             {
-                FinishProcess(new ConditionInfo(ConditionCodes.SomethingUnexpected, ConditionLocations.ConfiguratorCameraInit, null));
+                FinishProcess(new ConditionInfo(ConditionCodes.UndefinedError, ConditionLocations.ConfiguratorCameraInit, null));
             }
         }
 
@@ -326,7 +326,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             }
             else
             {
-                FinishProcess(new ConditionInfo(ConditionCodes.SomethingUnexpected, ConditionLocations.ConfiguratorSetCameraId, null));
+                FinishProcess(new ConditionInfo(ConditionCodes.UndefinedError, ConditionLocations.ConfiguratorSetCameraId, null));
             }
         }
 
@@ -355,7 +355,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             }
             else
             {
-                FinishProcess(new ConditionInfo(ConditionCodes.SomethingUnexpected, ConditionLocations.ConfiguratorCameraPowerOff, null));
+                FinishProcess(new ConditionInfo(ConditionCodes.UndefinedError, ConditionLocations.ConfiguratorCameraPowerOff, null));
             }
         }
 
@@ -369,7 +369,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             // Caboose is the last slot, so its power-off completes the run with Ok.
             if (mCurrentTargetHardwareSlot == CameraHardwareSlots.Caboose)
             {
-                FinishProcess(new ConditionInfo(ConditionCodes.Ok, ConditionLocations.Configurator, null));
+                FinishProcess(new ConditionInfo(ConditionCodes.Success, ConditionLocations.Configurator, null));
             }
             else
             {

@@ -91,11 +91,11 @@ namespace ToolControlDevice.Hardware.Toolbox
 
             // The PI lock board path skips the battery and legacy lock board and goes straight to
             // the cameras.
-            if (result.Condition == ConditionCodes.NoError)
+            if (result.Condition == ConditionCodes.Success)
             {
                 StartCameraInitialization();
             }
-            else if (result.Condition == ConditionCodes.NewHardwareDetected)
+            else if (result.Condition == ConditionCodes.LegacyHardwareDetected)
             {
                 Log.Write("Legacy hardware detected ... retrying");
 
@@ -134,7 +134,7 @@ namespace ToolControlDevice.Hardware.Toolbox
         {
             mCurrentInitializer.StatusUpdated -= OnInitializerStatusUpdated;
 
-            if (result.Condition == ConditionCodes.NoError)
+            if (result.Condition == ConditionCodes.Success)
             {
                 StartLockBoardInitialization();
             }
@@ -159,7 +159,7 @@ namespace ToolControlDevice.Hardware.Toolbox
         {
             mCurrentInitializer.StatusUpdated -= OnInitializerStatusUpdated;
 
-            if (result.Condition == ConditionCodes.NoError)
+            if (result.Condition == ConditionCodes.Success)
             {
                 StartCameraInitialization();
             }
@@ -197,7 +197,7 @@ namespace ToolControlDevice.Hardware.Toolbox
 
             mHardwareResult.ToolDetectEventProvider = new ToolDetectAggregator(camSet);
 
-            if (result.Condition == ConditionCodes.NoError)
+            if (result.Condition == ConditionCodes.Success)
             {
                 // Settings are checked only when every camera initialized successfully.
                 CheckForCorrectSettings(mHardwareResult.CameraCalibrationDataSet, cam.CameraHealthDataSet);
@@ -234,7 +234,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             }
             else
             {
-                FinishProcess(new ConditionInfo(ConditionCodes.NoError, ConditionLocations.InitializeCameraBoard));
+                FinishProcess(new ConditionInfo(ConditionCodes.Success, ConditionLocations.InitializeCameraBoard));
             }
         }
 
@@ -280,7 +280,7 @@ namespace ToolControlDevice.Hardware.Toolbox
 
         private void OnSendCorrectCameraSettingsResult(ConditionInfo result)
         {
-            if (result.Condition == ConditionCodes.NoError)
+            if (result.Condition == ConditionCodes.Success)
             {
                 SendIdleCommand();
             }
@@ -301,7 +301,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             if (result == CommandResults.Success)
             {
                 //success
-                FinishProcess(new ConditionInfo(ConditionCodes.NoError,ConditionLocations.InitializeCameraBoard));
+                FinishProcess(new ConditionInfo(ConditionCodes.Success,ConditionLocations.InitializeCameraBoard));
             }
             else
             {

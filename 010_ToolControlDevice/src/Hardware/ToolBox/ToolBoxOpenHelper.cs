@@ -51,11 +51,11 @@ namespace ToolControlDevice.Hardware.Toolbox
             // tolerated error from a plain cancel.
             if (continueWithError)
             {
-                mCallback?.Invoke(ConditionCodes.CONTINUE_ON_ERROR);
+                mCallback?.Invoke(ConditionCodes.ContinueWithError);
             }
             else
             { 
-                mCallback?.Invoke(ConditionCodes.CANCEL_OPERATION); 
+                mCallback?.Invoke(ConditionCodes.ProcessCancelled); 
             }
         }
     }

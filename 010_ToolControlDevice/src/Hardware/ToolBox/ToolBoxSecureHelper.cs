@@ -60,7 +60,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                 {
                     mFinished = true;
                     if(continueWithError)
-                        mCallback?.Invoke(ConditionCodes.ErrorPolicyGraceful);
+                        mCallback?.Invoke(ConditionCodes.ContinueWithError);
                     else
                         mCallback?.Invoke(ConditionCodes.DrawerOpen);
                 }

@@ -113,7 +113,7 @@ public class ToolboxHardware : NotifyPropertyChangedBase, IMainHwInterface
         // NoDeviceConnectionError.
         if (HardwareLayer?.BatteryStatusInterface == null)
         {
-            resultCallback?.Invoke(ConditionCodes.NoDeviceConnectionError);
+            resultCallback?.Invoke(ConditionCodes.HardwareNotAvailable);
             return;
         }
 
@@ -125,11 +125,11 @@ public class ToolboxHardware : NotifyPropertyChangedBase, IMainHwInterface
     {
         if (result == CommandResults.Success)
         {
-            resultCallback?.Invoke(ConditionCodes.NoError);
+            resultCallback?.Invoke(ConditionCodes.Success);
         }
         else
         {
-            resultCallback?.Invoke(ConditionCodes.BatteryControlCommandError);
+            resultCallback?.Invoke(ConditionCodes.HardwareCommandFailed);
         }
     }
 
@@ -201,7 +201,7 @@ public class ToolboxHardware : NotifyPropertyChangedBase, IMainHwInterface
     private void OnInitializeComplete(ConditionInfo result)
     {
         // A pairing error on an unconnected device still counts as able to set the system mode.
-        if (result.Condition == ConditionCodes.NoError ||
+        if (result.Condition == ConditionCodes.Success ||
             result.Condition == ConditionCodes.HalNotConnectedDeviceWithPairingError)
         {
             HardwareLayer.SupportsSetSystemMode = true;
@@ -500,7 +500,7 @@ public class ToolboxHardware : NotifyPropertyChangedBase, IMainHwInterface
     {
         // Any condition other than NoError is reported as Error, with the logout data passed along
         // either way.
-        if (data.Result == ConditionCodes.NoError)
+        if (data.Result == ConditionCodes.Success)
         {
             finalCallback?.Invoke(CommandResults.Success, data);
         }

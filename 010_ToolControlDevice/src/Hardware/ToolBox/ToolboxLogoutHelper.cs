@@ -59,7 +59,7 @@ namespace ToolControlDevice.Hardware.Toolbox
 
                 // Without set-mode support every wait flag is still false, so the callback runs at
                 // once, inside the constructor.
-                CheckForCompletion(ConditionCodes.NONE);
+                CheckForCompletion(ConditionCodes.Success);
             }
         }
 
@@ -81,7 +81,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                 mImageSet = imageSet;
                 mWaitingForImages = false;
 
-                CheckForCompletion(ConditionCodes.NONE);
+                CheckForCompletion(ConditionCodes.Success);
             }
         }
 
@@ -95,13 +95,13 @@ namespace ToolControlDevice.Hardware.Toolbox
                 {
                     // Any non-NONE result ends the process at once, even if images are still
                     // pending, so the image set may be null.
-                    if (result == ConditionCodes.NONE)
+                    if (result == ConditionCodes.Success)
                     {
                         if (mWaitingForImages == false &&
                             mWaitingForSetModeResponse == false &&
                             mWaitingForFinalToolDetect == false)
                         {
-                            CompleteProcess(ConditionCodes.NONE);
+                            CompleteProcess(ConditionCodes.Success);
                         }
                     }
                     else

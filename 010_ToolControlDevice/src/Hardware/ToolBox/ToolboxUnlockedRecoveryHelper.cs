@@ -43,11 +43,11 @@ namespace ToolControlDevice.Hardware.Toolbox
                     //Return the error
                     if (continueWithError)
                     {
-                        mCallback?.Invoke(ConditionCodes.CONTINUE_ON_ERROR);
+                        mCallback?.Invoke(ConditionCodes.ContinueWithError);
                     }
                     else 
                     {
-                        mCallback?.Invoke(ConditionCodes.CANCEL_OPERATION); 
+                        mCallback?.Invoke(ConditionCodes.ProcessCancelled); 
                     }
                 }
             }

@@ -57,7 +57,7 @@ namespace ToolControlGUI.Shared.FileManagement.Attachments
             }
             catch (Exception e)
             {
-                throw new ToolControlException(new ConditionInfo(ConditionCodes.Exception, location), e);
+                throw new ToolControlException(new ConditionInfo(ConditionCodes.UnhandledException, location), e);
             }
         }
     }

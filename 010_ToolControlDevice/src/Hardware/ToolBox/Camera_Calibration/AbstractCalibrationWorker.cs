@@ -125,7 +125,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
             {
                 // On failure the task stays incomplete and no next step is scheduled. The
                 // condition only goes to the caller's callback.
-                if (result == ConditionCodes.None)
+                if (result == ConditionCodes.Success)
                 {
                     task.IsComplete = true;
                     // Each finder is the camera controller's ValidFinder, passed in controller

@@ -62,18 +62,18 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
 		/// </summary>
 		private void OnActionComplete(CommandResults result)  // some of our commands return result 
 		{
-			var code = ConditionCodes.GeneralError;
+			var code = ConditionCodes.UndefinedError;
 			switch (result)
 			{
 				case CommandResults.Success:
 					code = ConditionCodes.Success;
 					break;
 				case CommandResults.Timeout:
-					code = ConditionCodes.TimeoutError;
+					code = ConditionCodes.HardwareCommandTimeout;
 					break;
 				case CommandResults.Error:
 				case CommandResults.FatalError:
-					code = ConditionCodes.HardwareError;
+					code = ConditionCodes.HardwareCommandFailed;
 					break;
 			}
 

@@ -58,7 +58,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
         protected override void CancelCommandExecute()
         {
             this.WriteToLog("User Cancelled");
-            this.mVerifiedCallback?.Invoke(ConditionCodes.DEVICE_BYPASSED);
+            this.mVerifiedCallback?.Invoke(ConditionCodes.ProcessCancelled);
             base.CancelCommandExecute();
         }
 
@@ -206,7 +206,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
                              // ValidFinders is set only after a fully verified pass, in the same
                              // order as the controllers.
                              this.ValidFinders = this.CameraControllers.Select(c => c.ValidFinder).ToArray();
-                             this.mVerifiedCallback?.Invoke(ConditionCodes.COMPONENT_IDENTIFICATION_SUCCESS);
+                             this.mVerifiedCallback?.Invoke(ConditionCodes.Success);
                          }
                      }
                  }

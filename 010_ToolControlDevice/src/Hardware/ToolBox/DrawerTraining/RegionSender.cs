@@ -98,7 +98,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
             // check share one lock.
             lock (mLockObject)
             {
-                if (result.Condition != ConditionCodes.Ok)
+                if (result.Condition != ConditionCodes.Success)
                 {
                     // Only the first failure is kept; failures caused by the cancel below cannot
                     // overwrite it.
@@ -125,7 +125,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
             if (allFinished)
             {
                 // The callback is invoked outside the lock.
-                mCallback?.Invoke(mFirstErrorResponse ?? new ConditionInfo(ConditionCodes.Ok, ConditionLocations.SingleCameraRegionSender_StartSending));
+                mCallback?.Invoke(mFirstErrorResponse ?? new ConditionInfo(ConditionCodes.Success, ConditionLocations.SingleCameraRegionSender_StartSending));
             }
         }
     }
@@ -179,7 +179,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
             if (CurrentState != CurrentStates.Finished && CurrentState != CurrentStates.Failed)
             {
                 CurrentState = CurrentStates.Failed;
-                Finished(new ConditionInfo(ConditionCodes.DrawerTrainingCancelled, ConditionLocations.SingleCameraRegionSender_StartSending));
+                Finished(new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.SingleCameraRegionSender_StartSending));
             }
         }
 
@@ -213,7 +213,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                     break;
 
                 case CurrentStates.Finished:
-                    Finished(new ConditionInfo(ConditionCodes.Ok, ConditionLocations.SingleCameraRegionSender_StartSending));
+                    Finished(new ConditionInfo(ConditionCodes.Success, ConditionLocations.SingleCameraRegionSender_StartSending));
                     break;
 
                 case CurrentStates.Failed:
@@ -283,7 +283,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                 CurrentState = CurrentStates.Failed;
 
                 Finished(new ConditionInfo(
-                    result == Commands.CommandResults.Timeout ? ConditionCodes.DrawerTrainingFailedTimeout : ConditionCodes.DrawerTrainingFailedNoConnection,
+                    result == Commands.CommandResults.Timeout ? ConditionCodes.HardwareCommandTimeout : ConditionCodes.HardwareCommandFailed,
                     ConditionLocations.SingleCameraRegionSender_StartSending,
                     $"Camera {mCameraId}, {prevState.ToString()}, {SentRegions}/{RegionCount} regions sent"));
             }

@@ -157,7 +157,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                             ReportProgress(0, "Cancelling process");
                             mBoxLocker.Cancel();
                         }
-                        throw new ToolControlException(new ConditionInfo(ConditionCodes.ProcessAborted, ConditionLocations.ToolBox, String.Format("{0}", mCurrentState)));
+                        throw new ToolControlException(new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.ToolBox, String.Format("{0}", mCurrentState)));
                     }
 
                     // The one-second timeout bounds how long a cancel request or the Complete
@@ -626,7 +626,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
 
                 // An aborted lock is turned into cancellation of this worker, and OnDoWork then
                 // throws ProcessAborted.
-                if (result == ConditionCodes.ProcessAborted)
+                if (result == ConditionCodes.ProcessCancelled)
                 {
                     CancelAsync();
                 }
@@ -718,7 +718,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                 systemLog.Write(result);
                 // As with locking, an aborted unlock becomes cancellation of this worker. Any
                 // other failure is thrown unless a cancel is already pending.
-                if (result == ConditionCodes.ProcessAborted)
+                if (result == ConditionCodes.ProcessCancelled)
                 {
                     CancelAsync();
                 }

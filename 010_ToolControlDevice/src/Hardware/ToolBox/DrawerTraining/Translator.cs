@@ -333,7 +333,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                     if (CancellationPending)
                     {
                         Common.Log.Write(Common.Log.Type.WARN, "User cancelled process");
-                        throw new ToolControlSystem.ToolControlException(new ToolControlSystem.ConditionInfo(ToolControlSystem.Enums.ConditionCodes.GUI_NB_OVERRIDE, ToolControlSystem.Enums.ConditionLocations.DRAWER_TRAINING, "to do"));
+                        throw new ToolControlSystem.ToolControlException(new ToolControlSystem.ConditionInfo(ToolControlSystem.Enums.ConditionCodes.ProcessCancelled, ToolControlSystem.Enums.ConditionLocations.DRAWER_TRAINING, "to do"));
                     }
 
                     if (foamItem.IsSentToCameras())

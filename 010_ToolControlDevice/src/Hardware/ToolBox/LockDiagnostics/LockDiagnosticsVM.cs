@@ -214,7 +214,7 @@ namespace ToolControlDevice.Hardware.Toolbox.LockDiagnostics
             catch (Exception e)
             {
                 Common.Log.Write(e);
-                StatusInfo = new ConditionInfo(ConditionCodes.DatabaseAccessFailure, ConditionLocations.SaveLockDelay);
+                StatusInfo = new ConditionInfo(ConditionCodes.DatabaseFailure, ConditionLocations.SaveLockDelay);
                 IsStatusError = true;
             }
         }
@@ -568,7 +568,7 @@ namespace ToolControlDevice.Hardware.Toolbox.LockDiagnostics
                     break;
                 case CommandResults.Timeout:
                     IsStatusError = true;
-                    StatusInfo = new ConditionInfo(ConditionCodes.HardwareCommunicationFailure, operationAttempted);
+                    StatusInfo = new ConditionInfo(ConditionCodes.HardwareCommandTimeout, operationAttempted);
                     break;
                 case CommandResults.Error:
                 case CommandResults.FatalError:
@@ -592,7 +592,7 @@ namespace ToolControlDevice.Hardware.Toolbox.LockDiagnostics
                     commandResult = ConditionCodes.LockBadSystemModeState;
                     break;
                 default:
-                    commandResult = ConditionCodes.HardwareCommandExecutionFailure;
+                    commandResult = ConditionCodes.HardwareCommandFailed;
                     break;
             }
             return new ConditionInfo(commandResult, operationAttempted);
