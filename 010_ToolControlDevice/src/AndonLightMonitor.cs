@@ -83,10 +83,10 @@ namespace ToolControlDevice {
                     mAndonBehavior = StatusTypeAndonCustomBehaviors.Blink;
                 }
                 else if ((deviceStatusFlags & ToolStatusDb.DeviceStatusFlags.AndonCustomBehavior) != 0) {
-                    mAndonBehavior = StatusTypeAndonCustomBehaviors.On;
+                    mAndonBehavior = StatusTypeAndonCustomBehaviors.Solid;
                 }
                 else {
-                    mAndonBehavior = StatusTypeAndonCustomBehaviors.Off;
+                    mAndonBehavior = StatusTypeAndonCustomBehaviors.None;
                 }               
                 
                 var issuedToolCount = new IssuedToolDb(dbConnection).GetCountOfIssuedFromDevice(mDeviceLocationId);
@@ -106,7 +106,7 @@ namespace ToolControlDevice {
         private void OnUserLogInEvent(LogInCompleteData data) {
             // Only a successful login sets the flag. A failed login leaves the current state
             // alone.
-            if (data.Result == ConditionCodes.LogInCompleteSuccess) {
+            if (data.Result == ConditionCodes.Success) {
                 Set(Condition.UserLoggedIn);
             }
         }
@@ -199,12 +199,12 @@ namespace ToolControlDevice {
                                 break;
                             }
                             
-                            case StatusTypeAndonCustomBehaviors.On: {
+                            case StatusTypeAndonCustomBehaviors.Solid: {
                                 state.Blue = LightState.On;
                                 break;
                             }
                             
-                            case StatusTypeAndonCustomBehaviors.Off: {
+                            case StatusTypeAndonCustomBehaviors.None: {
                                 state.Blue = LightState.Off;
                                 break;
                             }

@@ -786,7 +786,7 @@ namespace ToolControlGUI.Locations
                     }
                     else
                     {
-                        result = new ValidationError(this.mSelectedLocationId, ValidationErrorTypes.NOT_INT_32, FieldTypes.InactivityTimeout, this.InactivityTimeoutText, null);
+                        result = new ValidationError(this.mSelectedLocationId, ValidationErrorTypes.MustBeIntegerValue, FieldTypes.InactivityTimeout, this.InactivityTimeoutText, null);
                     }
                     break;
 
@@ -798,7 +798,7 @@ namespace ToolControlGUI.Locations
                     }
                     else
                     {
-                        result = new ValidationError(this.mSelectedLocationId, ValidationErrorTypes.NOT_INT_32, FieldTypes.DrawerOpenTimeout, this.DrawerOpenTimeoutText, null);
+                        result = new ValidationError(this.mSelectedLocationId, ValidationErrorTypes.MustBeIntegerValue, FieldTypes.DrawerOpenTimeout, this.DrawerOpenTimeoutText, null);
                     }
                     break;
 
@@ -810,7 +810,7 @@ namespace ToolControlGUI.Locations
                     }
                     else
                     {
-                        result = new ValidationError(this.mSelectedLocationId, ValidationErrorTypes.NOT_INT_32, FieldTypes.CribSessionTimeout, this.CribSessionTimeoutText, null);
+                        result = new ValidationError(this.mSelectedLocationId, ValidationErrorTypes.MustBeIntegerValue, FieldTypes.CribSessionTimeout, this.CribSessionTimeoutText, null);
                     }
                     break;
 
@@ -823,7 +823,7 @@ namespace ToolControlGUI.Locations
                     }
                     else
                     {
-                        result = new ValidationError(this.mSelectedLocationId, ValidationErrorTypes.NOT_INT_32, FieldTypes.AdminSessionTimeout, this.AdminSessionTimeoutText_Minutes, null);
+                        result = new ValidationError(this.mSelectedLocationId, ValidationErrorTypes.MustBeIntegerValue, FieldTypes.AdminSessionTimeout, this.AdminSessionTimeoutText_Minutes, null);
                     }
                     break;
                 case "PortalSessionTimeoutText":
@@ -834,7 +834,7 @@ namespace ToolControlGUI.Locations
                     }
                     else
                     {
-                        result = new ValidationError(this.mSelectedLocationId, ValidationErrorTypes.NOT_INT_32, FieldTypes.PortalSessionTimeout, this.PortalSessionTimeoutText, null);
+                        result = new ValidationError(this.mSelectedLocationId, ValidationErrorTypes.MustBeIntegerValue, FieldTypes.PortalSessionTimeout, this.PortalSessionTimeoutText, null);
                     }
                     break;
                 case "ArchiveImageQuality":
@@ -845,7 +845,7 @@ namespace ToolControlGUI.Locations
                     }
                     else
                     {
-                        result = new ValidationError(this.mSelectedLocationId, ValidationErrorTypes.NOT_INT_32, FieldTypes.ArchiveImageQuality, this.ArchiveImageQuality, null);
+                        result = new ValidationError(this.mSelectedLocationId, ValidationErrorTypes.MustBeIntegerValue, FieldTypes.ArchiveImageQuality, this.ArchiveImageQuality, null);
                     }
                     break;
 

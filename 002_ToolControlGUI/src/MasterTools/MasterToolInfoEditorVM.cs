@@ -303,7 +303,7 @@ namespace ToolControlGUI.MasterTools
             WcfMasterTool masterTool = new WcfMasterTool()
             {
                 Id = -1,
-                IssueBehavior = IssueBehavior.NoAction
+                IssueBehavior = IssueBehavior.Durable
             };
             masterTool.UserDefinedFields = GetUdfDefaultsForNewObject();
 
@@ -404,7 +404,7 @@ namespace ToolControlGUI.MasterTools
                 ImageSource mod = imageGetter.ImageSource;
                 if (imageGetter.InvalidImageFile)
                 {
-                    new ErrorMessageOverlayVM(new ConditionInfo(ConditionCodes.ImageFileFormatError, ConditionLocations.MasterToolPhotoChangeCommand, GUIStrings.ImageFileFormatErrorMessage), mInfo).Launch();
+                    new ErrorMessageOverlayVM(new ConditionInfo(ConditionCodes.FileFormatError, ConditionLocations.MasterToolPhotoChangeCommand, GUIStrings.ImageFileFormatErrorMessage), mInfo).Launch();
                     return;
                 }
                 // The stamp is trimmed to whole seconds, so it holds no sub-second part, e.g.

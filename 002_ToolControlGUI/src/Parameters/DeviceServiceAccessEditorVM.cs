@@ -150,7 +150,7 @@ namespace ToolControlGUI.Parameters
                     else
                     {
                         // Field is not a number
-                        error = new ValidationError(-1, ValidationErrorTypes.NumberOutOfRange, FieldTypes.DeviceServiceAccessAllowedAttempts,
+                        error = new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.DeviceServiceAccessAllowedAttempts,
                                                           AllowedAttempts);
                     }
                     break;
@@ -163,7 +163,7 @@ namespace ToolControlGUI.Parameters
                     else
                     {
                         // Field is not a number
-                        error = new ValidationError(-1, ValidationErrorTypes.NumberOutOfRange, FieldTypes.DeviceServiceAccessLockoutDuration,
+                        error = new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.DeviceServiceAccessLockoutDuration,
                                                           LockoutDurationMinutes);
                     }
                     break;

@@ -151,7 +151,7 @@ namespace ToolControlGUI.Parameters
                         {
                         new ValidationError(
                                    columnIndex: -1,
-                                   errorType: ValidationErrorTypes.Null,
+                                   errorType: ValidationErrorTypes.FieldCannotBeBlank,
                                    fieldType: FieldTypes.Password)
                         });
                   },
@@ -199,7 +199,7 @@ namespace ToolControlGUI.Parameters
          {
             throw new ToolControlException(
                new ConditionInfo(
-                  ConditionCodes.Service_NotConnected,
+                  ConditionCodes.NoServiceConnection,
                   ConditionLocations.SmtpMailServerConfigurationVM_SendTestEmail,
                   GUIStrings.ServiceConnectionError));
          }
