@@ -182,12 +182,6 @@ namespace ToolControlDatabase.Update
             return value != null && value != DBNull.Value && Convert.ToBoolean(value);
         }
 
-        public static DateTime? NullableDateTime(DbDataReader reader, string column)
-        {
-            object value = reader[column];
-            return value == null || value == DBNull.Value ? (DateTime?)null : Convert.ToDateTime(value);
-        }
-
         public static decimal? NullableDecimal(DbDataReader reader, string column)
         {
             object value = reader[column];

@@ -39,11 +39,6 @@ namespace ToolControlDatabase.Update
             DbRowHelper.Update(mDbConnection, "Devices", V("SerialNumber", SqlDbType.Char, device.SerialNumber), Values(device));
         }
 
-        public void Delete(string serialNumber)
-        {
-            DbRowHelper.Delete(mDbConnection, "Devices", V("SerialNumber", SqlDbType.Char, serialNumber));
-        }
-
         /// <summary>
         /// The device with the serial number, or null.
         /// </summary>
@@ -66,11 +61,6 @@ namespace ToolControlDatabase.Update
         public WcfDevice GetForCurrentDevice()
         {
             return new WcfDeviceGetter(mDbConnection).GetForCurrentDevice();
-        }
-
-        public List<WcfDevice> GetListOfAll()
-        {
-            return new WcfDeviceGetter(mDbConnection).GetAll();
         }
 
         /// <summary>

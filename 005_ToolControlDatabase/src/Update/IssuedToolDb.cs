@@ -52,15 +52,6 @@ namespace ToolControlDatabase.Update
             Execute("DELETE FROM IssuedTools WHERE ToolID IN (SELECT ID FROM Tools WHERE Deactivated = 1)");
         }
 
-        /// <summary>
-        /// Removes the issues of kit children whose parent tool is deactivated.
-        /// </summary>
-        public void DeleteAllWithParentsAssignedToDeactivatedTools()
-        {
-            Execute(@"DELETE FROM IssuedTools WHERE ToolID IN
-                (SELECT tpc.ChildId FROM ToolsParentChild tpc INNER JOIN Tools t ON t.ID = tpc.ParentId WHERE t.Deactivated = 1)");
-        }
-
         public WcfIssuedTool GetById(int toolId)
         {
             return new WcfIssuedToolGetter(mDbConnection).GetByPrimaryKey(toolId);

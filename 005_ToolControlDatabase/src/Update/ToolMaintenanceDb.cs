@@ -66,12 +66,6 @@ namespace ToolControlDatabase.Update
             Execute("DELETE FROM ToolMaintenance WHERE ToolID IN (SELECT ID FROM Tools WHERE Deactivated = 1)");
         }
 
-        public void DeleteAllWithParentsAssignedToDeactivatedTools()
-        {
-            Execute(@"DELETE FROM ToolMaintenance WHERE ToolID IN
-                (SELECT tpc.ChildId FROM ToolsParentChild tpc INNER JOIN Tools t ON t.ID = tpc.ParentId WHERE t.Deactivated = 1)");
-        }
-
         /// <summary>
         /// Gives a copy of the maintenance to every active tool of the master tool that does not
         /// have the plan yet.

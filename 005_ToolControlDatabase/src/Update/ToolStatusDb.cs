@@ -71,15 +71,6 @@ namespace ToolControlDatabase.Update
             Execute("DELETE FROM ToolStatus WHERE ToolID IN (SELECT ID FROM Tools WHERE Deactivated = 1)");
         }
 
-        /// <summary>
-        /// Removes the statuses of kit children whose parent tool is deactivated.
-        /// </summary>
-        public void DeleteAllWithParentsAssignedToDeactivatedTools()
-        {
-            Execute(@"DELETE FROM ToolStatus WHERE ToolID IN
-                (SELECT tpc.ChildId FROM ToolsParentChild tpc INNER JOIN Tools t ON t.ID = tpc.ParentId WHERE t.Deactivated = 1)");
-        }
-
         public List<WcfToolStatus> GetListOfAllForToolId(int toolId)
         {
             return new WcfToolStatusGetter(mDbConnection).FilterByToolId(toolId);

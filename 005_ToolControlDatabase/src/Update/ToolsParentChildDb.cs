@@ -49,14 +49,6 @@ namespace ToolControlDatabase.Update
         }
 
         /// <summary>
-        /// Removes the links of deactivated child tools.
-        /// </summary>
-        public void DeleteAllAssignedToDeactivatedTools()
-        {
-            Execute("DELETE FROM ToolsParentChild WHERE ChildId IN (SELECT ID FROM Tools WHERE Deactivated = 1)");
-        }
-
-        /// <summary>
         /// Removes the links whose parent tool is deactivated.
         /// </summary>
         public void DeleteAllWithParentsAssignedToDeactivatedTools()
