@@ -8,6 +8,7 @@ using ToolControlDatabase.Getters;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
+using static ToolControlDatabase.Update.DbRowHelper;
 
 namespace ToolControlDatabase.Update
 {
@@ -44,12 +45,12 @@ namespace ToolControlDatabase.Update
 
         public void Delete(int toolId)
         {
-            Execute("DELETE FROM IssuedTools WHERE ToolID = @toolId", ("@toolId", toolId));
+            Execute(mDbConnection, "DELETE FROM IssuedTools WHERE ToolID = @toolId", V("@toolId", SqlDbType.Int, toolId));
         }
 
         public void DeleteAllAssignedToDeactivatedTools()
         {
-            Execute("DELETE FROM IssuedTools WHERE ToolID IN (SELECT ID FROM Tools WHERE Deactivated = 1)");
+            Execute(mDbConnection, "DELETE FROM IssuedTools WHERE ToolID IN (SELECT ID FROM Tools WHERE Deactivated = 1)");
         }
 
         public WcfIssuedTool GetById(int toolId)
@@ -108,8 +109,8 @@ namespace ToolControlDatabase.Update
         /// </summary>
         public int GetCountOfIssuedFromDevice(int deviceLocationId)
         {
-            return Count(@"SELECT COUNT(*) FROM IssuedTools it INNER JOIN Tools t ON t.ID = it.ToolID
-                WHERE t.DeviceLocationID = @locationId AND t.Deactivated = 0", deviceLocationId);
+            return Convert.ToInt32(Scalar(mDbConnection, @"SELECT COUNT(*) FROM IssuedTools it INNER JOIN Tools t ON t.ID = it.ToolID
+                WHERE t.DeviceLocationID = @locationId AND t.Deactivated = 0", V("@locationId", SqlDbType.Int, deviceLocationId)));
         }
 
         /// <summary>
@@ -118,10 +119,10 @@ namespace ToolControlDatabase.Update
         /// </summary>
         public int GetCountOfIssuedAndManagedOutFromDevice(int deviceLocationId)
         {
-            return Count(@"SELECT COUNT(*) FROM Tools t
+            return Convert.ToInt32(Scalar(mDbConnection, @"SELECT COUNT(*) FROM Tools t
                 WHERE t.DeviceLocationID = @locationId AND t.Deactivated = 0 AND
                 (EXISTS (SELECT 1 FROM IssuedTools it WHERE it.ToolID = t.ID) OR
-                 EXISTS (SELECT 1 FROM ToolStatus ts INNER JOIN StatusTypes st ON st.ID = ts.StatusID WHERE ts.ToolID = t.ID AND st.HideIssuedTool = 1))", deviceLocationId);
+                 EXISTS (SELECT 1 FROM ToolStatus ts INNER JOIN StatusTypes st ON st.ID = ts.StatusID WHERE ts.ToolID = t.ID AND st.HideIssuedTool = 1))", V("@locationId", SqlDbType.Int, deviceLocationId)));
         }
 
         public List<DashboardIssuedToolDisplay> GetDashboardIssuedToolsForDevice(int deviceLocationId)
@@ -167,15 +168,6 @@ namespace ToolControlDatabase.Update
             }
         }
 
-        private int Count(string sql, int locationId)
-        {
-            using (var command = DalFactory.GetDbCommand(sql, mDbConnection))
-            {
-                command.Parameters.Add(DalFactory.GetDbParameter("@locationId", SqlDbType.Int, locationId));
-                return Convert.ToInt32(command.ExecuteScalar());
-            }
-        }
-
         private void Write(string sql, WcfIssuedTool issuedTool)
         {
             using (var command = DalFactory.GetDbCommand(sql, mDbConnection))
@@ -190,18 +182,6 @@ namespace ToolControlDatabase.Update
                 command.Parameters.Add(DalFactory.GetDbParameter("@inTransit", SqlDbType.Bit, issuedTool.InTransit));
                 command.Parameters.Add(DalFactory.GetDbParameter("@quantity", SqlDbType.Decimal, issuedTool.Quantity));
                 command.Parameters.Add(DalFactory.GetDbParameter("@issueBehavior", SqlDbType.Int, (int)issuedTool.IssueBehavior));
-                command.ExecuteNonQuery();
-            }
-        }
-
-        private void Execute(string sql, params (string name, int value)[] parameters)
-        {
-            using (var command = DalFactory.GetDbCommand(sql, mDbConnection))
-            {
-                foreach (var (name, value) in parameters)
-                {
-                    command.Parameters.Add(DalFactory.GetDbParameter(name, SqlDbType.Int, value));
-                }
                 command.ExecuteNonQuery();
             }
         }

@@ -9,6 +9,7 @@ using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
+using static ToolControlDatabase.Update.DbRowHelper;
 
 namespace ToolControlDatabase.Update
 {
@@ -47,15 +48,15 @@ namespace ToolControlDatabase.Update
         /// </summary>
         public void Add(WcfIdRelation parentChild)
         {
-            Execute(@"INSERT INTO LocationsClosure (Ancestor, Descendant, Depth)
+            Execute(mDbConnection, @"INSERT INTO LocationsClosure (Ancestor, Descendant, Depth)
                 SELECT Ancestor, @child, Depth + 1 FROM LocationsClosure WHERE Descendant = @parent AND @parent <> @child;
                 INSERT INTO LocationsClosure (Ancestor, Descendant, Depth) VALUES (@child, @child, 0);",
-                ("@parent", parentChild.Id1), ("@child", parentChild.Id2));
+                V("@parent", SqlDbType.Int, parentChild.Id1), V("@child", SqlDbType.Int, parentChild.Id2));
         }
 
         public void AddSelfRelation(int locationId)
         {
-            Execute("INSERT INTO LocationsClosure (Ancestor, Descendant, Depth) VALUES (@id, @id, 0)", ("@id", locationId));
+            Execute(mDbConnection, "INSERT INTO LocationsClosure (Ancestor, Descendant, Depth) VALUES (@id, @id, 0)", V("@id", SqlDbType.Int, locationId));
         }
 
         /// <summary>
@@ -71,14 +72,14 @@ namespace ToolControlDatabase.Update
         /// </summary>
         public void MoveSubTree(int locationId, int newParentId)
         {
-            Execute(@"DELETE FROM LocationsClosure
+            Execute(mDbConnection, @"DELETE FROM LocationsClosure
                 WHERE Descendant IN (SELECT Descendant FROM LocationsClosure WHERE Ancestor = @id)
                   AND Ancestor NOT IN (SELECT Descendant FROM LocationsClosure WHERE Ancestor = @id);
                 INSERT INTO LocationsClosure (Ancestor, Descendant, Depth)
                 SELECT above.Ancestor, below.Descendant, above.Depth + below.Depth + 1
                 FROM LocationsClosure above, LocationsClosure below
                 WHERE above.Descendant = @parent AND below.Ancestor = @id;",
-                ("@id", locationId), ("@parent", newParentId));
+                V("@id", SqlDbType.Int, locationId), V("@parent", SqlDbType.Int, newParentId));
         }
 
         /// <summary>
@@ -103,7 +104,7 @@ namespace ToolControlDatabase.Update
         /// </summary>
         public void ReplaceTree(List<WcfLocationClosure> links)
         {
-            Execute("DELETE FROM LocationsClosure");
+            Execute(mDbConnection, "DELETE FROM LocationsClosure");
             Add(links);
         }
 
@@ -113,10 +114,8 @@ namespace ToolControlDatabase.Update
 
         public List<WcfLocationClosure> GetCompleteLinkList()
         {
-            var links = new List<WcfLocationClosure>();
-            Read("SELECT Ancestor, Descendant, Depth FROM LocationsClosure", dr =>
-                links.Add(new WcfLocationClosure { Ancestor = Convert.ToInt32(dr[0]), Descendant = Convert.ToInt32(dr[1]), Depth = Convert.ToInt32(dr[2]) }));
-            return links;
+            return ReadRows(mDbConnection, "SELECT Ancestor, Descendant, Depth FROM LocationsClosure", dr =>
+                new WcfLocationClosure { Ancestor = Convert.ToInt32(dr[0]), Descendant = Convert.ToInt32(dr[1]), Depth = Convert.ToInt32(dr[2]) });
         }
 
         /// <summary>
@@ -124,10 +123,8 @@ namespace ToolControlDatabase.Update
         /// </summary>
         public List<WcfIdRelation> GetParentChildList()
         {
-            var links = new List<WcfIdRelation>();
-            Read("SELECT Ancestor, Descendant FROM LocationsClosure WHERE Depth = 1", dr =>
-                links.Add(new WcfIdRelation { Id1 = Convert.ToInt32(dr[0]), Id2 = Convert.ToInt32(dr[1]) }));
-            return links;
+            return ReadRows(mDbConnection, "SELECT Ancestor, Descendant FROM LocationsClosure WHERE Depth = 1", dr =>
+                new WcfIdRelation { Id1 = Convert.ToInt32(dr[0]), Id2 = Convert.ToInt32(dr[1]) });
         }
 
         /// <summary>
@@ -135,8 +132,8 @@ namespace ToolControlDatabase.Update
         /// </summary>
         public bool DoesRelationExist(WcfIdRelation parentChild)
         {
-            return Count("SELECT COUNT(*) FROM LocationsClosure WHERE Ancestor = @ancestor AND Descendant = @descendant AND Depth = 1",
-                ("@ancestor", parentChild.Id1), ("@descendant", parentChild.Id2)) > 0;
+            return Convert.ToInt32(Scalar(mDbConnection, "SELECT COUNT(*) FROM LocationsClosure WHERE Ancestor = @ancestor AND Descendant = @descendant AND Depth = 1",
+                V("@ancestor", SqlDbType.Int, parentChild.Id1), V("@descendant", SqlDbType.Int, parentChild.Id2))) > 0;
         }
 
         /// <summary>
@@ -144,13 +141,13 @@ namespace ToolControlDatabase.Update
         /// </summary>
         public bool IsDescendant(WcfIdRelation ancestorDescendant)
         {
-            return Count("SELECT COUNT(*) FROM LocationsClosure WHERE Ancestor = @ancestor AND Descendant = @descendant",
-                ("@ancestor", ancestorDescendant.Id1), ("@descendant", ancestorDescendant.Id2)) > 0;
+            return Convert.ToInt32(Scalar(mDbConnection, "SELECT COUNT(*) FROM LocationsClosure WHERE Ancestor = @ancestor AND Descendant = @descendant",
+                V("@ancestor", SqlDbType.Int, ancestorDescendant.Id1), V("@descendant", SqlDbType.Int, ancestorDescendant.Id2))) > 0;
         }
 
         public bool IsAParent(int locationId)
         {
-            return Count("SELECT COUNT(*) FROM LocationsClosure WHERE Ancestor = @id AND Depth = 1", ("@id", locationId)) > 0;
+            return Convert.ToInt32(Scalar(mDbConnection, "SELECT COUNT(*) FROM LocationsClosure WHERE Ancestor = @id AND Depth = 1", V("@id", SqlDbType.Int, locationId))) > 0;
         }
 
         /// <summary>
@@ -166,9 +163,7 @@ namespace ToolControlDatabase.Update
         /// </summary>
         public List<int> GetListOfChildrenIds(int locationId)
         {
-            var ids = new List<int>();
-            Read("SELECT Descendant FROM LocationsClosure WHERE Ancestor = @id AND Depth > 0", dr => ids.Add(Convert.ToInt32(dr[0])), ("@id", locationId));
-            return ids;
+            return ReadInts(mDbConnection, "SELECT Descendant FROM LocationsClosure WHERE Ancestor = @id AND Depth > 0", V("@id", SqlDbType.Int, locationId));
         }
 
         /// <summary>
@@ -280,8 +275,8 @@ namespace ToolControlDatabase.Update
             var joins = new List<string> { $"INNER JOIN LocationsClosure AS {getter.Alias}_tree ON {getter.Alias}_tree.Ancestor = {getter.Alias}.ID" };
             var filters = new List<string> { $"{getter.Alias}_tree.Descendant = @locationId" };
             var parameters = new List<DbParameter> { DalFactory.GetDbParameter("@locationId", SqlDbType.Int, locationId) };
-            var depths = new Dictionary<int, int>();
-            Read("SELECT Ancestor, Depth FROM LocationsClosure WHERE Descendant = @id", dr => depths[Convert.ToInt32(dr[0])] = Convert.ToInt32(dr[1]), ("@id", locationId));
+            var depths = ReadRows(mDbConnection, "SELECT Ancestor, Depth FROM LocationsClosure WHERE Descendant = @id",
+                dr => (Ancestor: Convert.ToInt32(dr[0]), Depth: Convert.ToInt32(dr[1])), V("@id", SqlDbType.Int, locationId)).ToDictionary(d => d.Ancestor, d => d.Depth);
             return getter.GetFiltered(filters, parameters, joins).OrderBy(l => depths[l.Id]).ToList();
         }
 
@@ -301,9 +296,7 @@ namespace ToolControlDatabase.Update
 
         private List<int> GetChildIds(int locationId)
         {
-            var ids = new List<int>();
-            Read("SELECT Descendant FROM LocationsClosure WHERE Ancestor = @id AND Depth = 1", dr => ids.Add(Convert.ToInt32(dr[0])), ("@id", locationId));
-            return ids;
+            return ReadInts(mDbConnection, "SELECT Descendant FROM LocationsClosure WHERE Ancestor = @id AND Depth = 1", V("@id", SqlDbType.Int, locationId));
         }
 
         #endregion Tree Queries
@@ -345,8 +338,7 @@ namespace ToolControlDatabase.Update
         /// </summary>
         public List<LocationTreeDisplay> GetWorkLocationRootDisplay(int employeeId)
         {
-            var ids = new List<int>();
-            Read(HeldProfileLocationsQuery + " WHERE p.[" + Permissions.DepositWL + "] = 1", dr => ids.Add(Convert.ToInt32(dr[0])), ("@employeeId", employeeId));
+            List<int> ids = ReadInts(mDbConnection, HeldProfileLocationsQuery + " WHERE p.[" + Permissions.DepositWL + "] = 1", V("@employeeId", SqlDbType.Int, employeeId));
             return new WcfLocationGetter(mDbConnection).FilterByPrimaryKeys(ids.Distinct()).Where(l => !l.Deactivated)
                 .Select(l => new LocationTreeDisplay(l)).ToList();
         }
@@ -378,7 +370,7 @@ namespace ToolControlDatabase.Update
         /// </summary>
         public bool PermissionCheck(int employeeId, Permissions permission)
         {
-            return Count("SELECT COUNT(*) FROM (" + HeldProfileLocationsQuery + " WHERE p.[" + permission + "] = 1) allowed", ("@employeeId", employeeId)) > 0;
+            return Convert.ToInt32(Scalar(mDbConnection, "SELECT COUNT(*) FROM (" + HeldProfileLocationsQuery + " WHERE p.[" + permission + "] = 1) allowed", V("@employeeId", SqlDbType.Int, employeeId))) > 0;
         }
 
         /// <summary>
@@ -386,9 +378,9 @@ namespace ToolControlDatabase.Update
         /// </summary>
         public bool ProfileCheck(int employeeId, int locationId)
         {
-            return Count("SELECT COUNT(*) FROM (" + HeldProfileLocationsQuery + @") held
+            return Convert.ToInt32(Scalar(mDbConnection, "SELECT COUNT(*) FROM (" + HeldProfileLocationsQuery + @") held
                 INNER JOIN LocationsClosure tree ON tree.Ancestor = held.LocationId
-                WHERE tree.Descendant = @locationId", ("@employeeId", employeeId), ("@locationId", locationId)) > 0;
+                WHERE tree.Descendant = @locationId", V("@employeeId", SqlDbType.Int, employeeId), V("@locationId", SqlDbType.Int, locationId))) > 0;
         }
 
         /// <summary>
@@ -432,50 +424,5 @@ namespace ToolControlDatabase.Update
         }
 
         #endregion Permissions
-
-        #region Helpers
-
-        private void Execute(string sql, params (string name, int value)[] parameters)
-        {
-            using (var command = DalFactory.GetDbCommand(sql, mDbConnection))
-            {
-                AddParameters(command, parameters);
-                command.ExecuteNonQuery();
-            }
-        }
-
-        private int Count(string sql, params (string name, int value)[] parameters)
-        {
-            using (var command = DalFactory.GetDbCommand(sql, mDbConnection))
-            {
-                AddParameters(command, parameters);
-                return Convert.ToInt32(command.ExecuteScalar());
-            }
-        }
-
-        private void Read(string sql, Action<DbDataReader> readRow, params (string name, int value)[] parameters)
-        {
-            using (var command = DalFactory.GetDbCommand(sql, mDbConnection))
-            {
-                AddParameters(command, parameters);
-                using (var dr = command.ExecuteReader())
-                {
-                    while (dr.Read())
-                    {
-                        readRow(dr);
-                    }
-                }
-            }
-        }
-
-        private static void AddParameters(DbCommand command, (string name, int value)[] parameters)
-        {
-            foreach (var (name, value) in parameters)
-            {
-                command.Parameters.Add(DalFactory.GetDbParameter(name, SqlDbType.Int, value));
-            }
-        }
-
-        #endregion Helpers
     }
 }

@@ -68,15 +68,10 @@ namespace ToolControlDatabase.Update
                     {
                         return null;
                     }
-                    return new WcfTag(Convert.ToString(dr["Tag"]), ToNullableInt(dr["ToolID"]), ToNullableInt(dr["LocationID"]),
-                        ToNullableInt(dr["MasterToolID"]), ToNullableInt(dr["TrackingID"]));
+                    return new WcfTag(Convert.ToString(dr["Tag"]), DbRowHelper.NullableInt(dr, "ToolID"), DbRowHelper.NullableInt(dr, "LocationID"),
+                        DbRowHelper.NullableInt(dr, "MasterToolID"), DbRowHelper.NullableInt(dr, "TrackingID"));
                 }
             }
-        }
-
-        private static int? ToNullableInt(object value)
-        {
-            return value == DBNull.Value ? (int?)null : Convert.ToInt32(value);
         }
     }
 }

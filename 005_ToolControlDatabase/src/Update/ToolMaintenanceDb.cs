@@ -6,6 +6,7 @@ using System.Linq;
 using ToolControlDatabase.Getters;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
+using static ToolControlDatabase.Update.DbRowHelper;
 
 namespace ToolControlDatabase.Update
 {
@@ -44,13 +45,13 @@ namespace ToolControlDatabase.Update
 
         public void Delete(WcfToolMaintenance maintenance)
         {
-            Execute("DELETE FROM ToolMaintenance WHERE ToolID = @toolId AND MasterMaintenanceID = @masterMaintenanceId",
-                ("@toolId", maintenance.ToolId), ("@masterMaintenanceId", maintenance.MasterMaintenanceId));
+            Execute(mDbConnection, "DELETE FROM ToolMaintenance WHERE ToolID = @toolId AND MasterMaintenanceID = @masterMaintenanceId",
+                V("@toolId", SqlDbType.Int, maintenance.ToolId), V("@masterMaintenanceId", SqlDbType.Int, maintenance.MasterMaintenanceId));
         }
 
         public void DeleteAllForToolId(int toolId)
         {
-            Execute("DELETE FROM ToolMaintenance WHERE ToolID = @toolId", ("@toolId", toolId));
+            Execute(mDbConnection, "DELETE FROM ToolMaintenance WHERE ToolID = @toolId", V("@toolId", SqlDbType.Int, toolId));
         }
 
         /// <summary>
@@ -58,12 +59,12 @@ namespace ToolControlDatabase.Update
         /// </summary>
         public void DeleteForToolInstances(int masterMaintenanceId)
         {
-            Execute("DELETE FROM ToolMaintenance WHERE MasterMaintenanceID = @masterMaintenanceId", ("@masterMaintenanceId", masterMaintenanceId));
+            Execute(mDbConnection, "DELETE FROM ToolMaintenance WHERE MasterMaintenanceID = @masterMaintenanceId", V("@masterMaintenanceId", SqlDbType.Int, masterMaintenanceId));
         }
 
         public void DeleteAllAssignedToDeactivatedTools()
         {
-            Execute("DELETE FROM ToolMaintenance WHERE ToolID IN (SELECT ID FROM Tools WHERE Deactivated = 1)");
+            Execute(mDbConnection, "DELETE FROM ToolMaintenance WHERE ToolID IN (SELECT ID FROM Tools WHERE Deactivated = 1)");
         }
 
         /// <summary>
@@ -151,18 +152,6 @@ namespace ToolControlDatabase.Update
                 command.Parameters.Add(DalFactory.GetDbParameter("@issues", SqlDbType.Int, (int?)maintenance.Issues));
                 command.Parameters.Add(DalFactory.GetDbParameter("@dueDate", SqlDbType.DateTime, maintenance.DueDate));
                 command.Parameters.Add(DalFactory.GetDbParameter("@warningDate", SqlDbType.DateTime, maintenance.WarningDate));
-                command.ExecuteNonQuery();
-            }
-        }
-
-        private void Execute(string sql, params (string name, int value)[] parameters)
-        {
-            using (var command = DalFactory.GetDbCommand(sql, mDbConnection))
-            {
-                foreach (var (name, value) in parameters)
-                {
-                    command.Parameters.Add(DalFactory.GetDbParameter(name, SqlDbType.Int, value));
-                }
                 command.ExecuteNonQuery();
             }
         }

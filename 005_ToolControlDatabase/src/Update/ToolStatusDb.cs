@@ -8,6 +8,7 @@ using ToolControlDatabase.Getters;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
+using static ToolControlDatabase.Update.DbRowHelper;
 
 namespace ToolControlDatabase.Update
 {
@@ -57,18 +58,18 @@ namespace ToolControlDatabase.Update
 
         public void Delete(WcfToolStatus status)
         {
-            Execute("DELETE FROM ToolStatus WHERE ToolID = @toolId AND StatusID = @statusId",
-                ("@toolId", status.ToolID), ("@statusId", status.StatusID));
+            Execute(mDbConnection, "DELETE FROM ToolStatus WHERE ToolID = @toolId AND StatusID = @statusId",
+                V("@toolId", SqlDbType.Int, status.ToolID), V("@statusId", SqlDbType.Int, status.StatusID));
         }
 
         public void DeleteAllForToolId(int toolId)
         {
-            Execute("DELETE FROM ToolStatus WHERE ToolID = @toolId", ("@toolId", toolId));
+            Execute(mDbConnection, "DELETE FROM ToolStatus WHERE ToolID = @toolId", V("@toolId", SqlDbType.Int, toolId));
         }
 
         public void DeleteAllAssignedToDeactivatedTools()
         {
-            Execute("DELETE FROM ToolStatus WHERE ToolID IN (SELECT ID FROM Tools WHERE Deactivated = 1)");
+            Execute(mDbConnection, "DELETE FROM ToolStatus WHERE ToolID IN (SELECT ID FROM Tools WHERE Deactivated = 1)");
         }
 
         public List<WcfToolStatus> GetListOfAllForToolId(int toolId)
@@ -167,18 +168,6 @@ namespace ToolControlDatabase.Update
                     }
                 }
                 return alerts;
-            }
-        }
-
-        private void Execute(string sql, params (string name, int value)[] parameters)
-        {
-            using (var command = DalFactory.GetDbCommand(sql, mDbConnection))
-            {
-                foreach (var (name, value) in parameters)
-                {
-                    command.Parameters.Add(DalFactory.GetDbParameter(name, SqlDbType.Int, value));
-                }
-                command.ExecuteNonQuery();
             }
         }
     }

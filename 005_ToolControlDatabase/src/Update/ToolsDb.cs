@@ -7,6 +7,7 @@ using ToolControlDatabase.DisplayClasses;
 using ToolControlDatabase.Getters;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
+using static ToolControlDatabase.Update.DbRowHelper;
 
 namespace ToolControlDatabase.Update
 {
@@ -92,8 +93,8 @@ namespace ToolControlDatabase.Update
         /// </summary>
         public void Deactivate(WcfTool tool)
         {
-            Execute(@"UPDATE Tools SET Deactivated = 1, CustomerID = NULL, ColorTag = NULL WHERE ID = @id;
-                DELETE FROM Tags WHERE ToolID = @id;", ("@id", SqlDbType.Int, tool.ID));
+            Execute(mDbConnection, @"UPDATE Tools SET Deactivated = 1, CustomerID = NULL, ColorTag = NULL WHERE ID = @id;
+                DELETE FROM Tags WHERE ToolID = @id;", V("@id", SqlDbType.Int, tool.ID));
         }
 
         /// <summary>
@@ -101,12 +102,12 @@ namespace ToolControlDatabase.Update
         /// </summary>
         public void Delete(int toolId)
         {
-            Execute("DELETE FROM Tags WHERE ToolID = @id; DELETE FROM Tools WHERE ID = @id;", ("@id", SqlDbType.Int, toolId));
+            Execute(mDbConnection, "DELETE FROM Tags WHERE ToolID = @id; DELETE FROM Tools WHERE ID = @id;", V("@id", SqlDbType.Int, toolId));
         }
 
         public void ClearTagNotAssignedToTool(int toolId, string tag)
         {
-            Execute("DELETE FROM Tags WHERE Tag = @tag AND (ToolID IS NULL OR ToolID <> @id)", ("@tag", SqlDbType.NVarChar, tag), ("@id", SqlDbType.Int, toolId));
+            Execute(mDbConnection, "DELETE FROM Tags WHERE Tag = @tag AND (ToolID IS NULL OR ToolID <> @id)", V("@tag", SqlDbType.NVarChar, tag), V("@id", SqlDbType.Int, toolId));
         }
 
         /// <summary>
@@ -117,13 +118,13 @@ namespace ToolControlDatabase.Update
             UniqueFieldHelper.ClearOthers(mDbConnection, "Tools", "CustomerID", customerId, toolId);
             if (colorTag.HasValue)
             {
-                Execute("UPDATE Tools SET ColorTag = NULL WHERE ColorTag = @colorTag AND ID <> @id", ("@colorTag", SqlDbType.Int, colorTag.Value), ("@id", SqlDbType.Int, toolId));
+                Execute(mDbConnection, "UPDATE Tools SET ColorTag = NULL WHERE ColorTag = @colorTag AND ID <> @id", V("@colorTag", SqlDbType.Int, colorTag.Value), V("@id", SqlDbType.Int, toolId));
             }
         }
 
         public void UpdatePocket(int toolId, int? pocketId)
         {
-            Execute("UPDATE Tools SET PocketID = @pocketId WHERE ID = @id", ("@pocketId", SqlDbType.Int, pocketId), ("@id", SqlDbType.Int, toolId));
+            Execute(mDbConnection, "UPDATE Tools SET PocketID = @pocketId WHERE ID = @id", V("@pocketId", SqlDbType.Int, pocketId), V("@id", SqlDbType.Int, toolId));
         }
 
         /// <summary>
@@ -131,12 +132,12 @@ namespace ToolControlDatabase.Update
         /// </summary>
         public void RemoveToolFromPocket(int pocketId)
         {
-            Execute("UPDATE Tools SET PocketID = NULL WHERE PocketID = @pocketId", ("@pocketId", SqlDbType.Int, pocketId));
+            Execute(mDbConnection, "UPDATE Tools SET PocketID = NULL WHERE PocketID = @pocketId", V("@pocketId", SqlDbType.Int, pocketId));
         }
 
         public void UpdateQuantity(int toolId, decimal quantity)
         {
-            Execute("UPDATE Tools SET Quantity = @quantity WHERE ID = @id", ("@quantity", SqlDbType.Decimal, quantity), ("@id", SqlDbType.Int, toolId));
+            Execute(mDbConnection, "UPDATE Tools SET Quantity = @quantity WHERE ID = @id", V("@quantity", SqlDbType.Decimal, quantity), V("@id", SqlDbType.Int, toolId));
         }
 
         /// <summary>
@@ -144,12 +145,12 @@ namespace ToolControlDatabase.Update
         /// </summary>
         public void UpdateToolResponsibility(int toolId, int adminLocationId)
         {
-            Execute("UPDATE Tools SET HomeLocationID = @locationId WHERE ID = @id", ("@locationId", SqlDbType.Int, adminLocationId), ("@id", SqlDbType.Int, toolId));
+            Execute(mDbConnection, "UPDATE Tools SET HomeLocationID = @locationId WHERE ID = @id", V("@locationId", SqlDbType.Int, adminLocationId), V("@id", SqlDbType.Int, toolId));
         }
 
         private void WriteTag(WcfTool tool)
         {
-            Execute("DELETE FROM Tags WHERE ToolID = @id", ("@id", SqlDbType.Int, tool.ID));
+            Execute(mDbConnection, "DELETE FROM Tags WHERE ToolID = @id", V("@id", SqlDbType.Int, tool.ID));
             if (!string.IsNullOrEmpty(tool.Tag))
             {
                 new TagDb(mDbConnection).Add(new WcfTag(tool.Tag, tool.ID, null, null, null));
@@ -172,18 +173,6 @@ namespace ToolControlDatabase.Update
             command.Parameters.Add(DalFactory.GetDbParameter("@quantity", SqlDbType.Decimal, tool.Quantity));
             command.Parameters.Add(DalFactory.GetDbParameter("@quantityThreshold", SqlDbType.Decimal, tool.QuantityThreshold));
             command.Parameters.Add(DalFactory.GetDbParameter("@colorTag", SqlDbType.Int, tool.ColorTag));
-        }
-
-        private void Execute(string sql, params (string name, SqlDbType type, object value)[] parameters)
-        {
-            using (var command = DalFactory.GetDbCommand(sql, mDbConnection))
-            {
-                foreach (var (name, type, value) in parameters)
-                {
-                    command.Parameters.Add(DalFactory.GetDbParameter(name, type, value));
-                }
-                command.ExecuteNonQuery();
-            }
         }
 
         #endregion Writing

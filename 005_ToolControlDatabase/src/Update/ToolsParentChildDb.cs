@@ -6,6 +6,7 @@ using System.Linq;
 using ToolControlDatabase.Getters;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
+using static ToolControlDatabase.Update.DbRowHelper;
 
 namespace ToolControlDatabase.Update
 {
@@ -28,14 +29,14 @@ namespace ToolControlDatabase.Update
         /// </summary>
         public void Add(WcfToolsParentChild link)
         {
-            Execute("DELETE FROM ToolsParentChild WHERE ChildId = @childId", ("@childId", link.ChildId));
+            Execute(mDbConnection, "DELETE FROM ToolsParentChild WHERE ChildId = @childId", V("@childId", SqlDbType.Int, link.ChildId));
             if (link.ParentId == -1)
             {
                 return;
             }
             int topParentId = link.TopParentId ?? GetTopParentId(link.ParentId);
-            Execute("INSERT INTO ToolsParentChild (ParentId, ChildId, LocationGenericsId, TopParentId) VALUES (@parentId, @childId, @locationGenericsId, @topParentId)",
-                ("@parentId", link.ParentId), ("@childId", link.ChildId), ("@locationGenericsId", link.LocationGenericsId), ("@topParentId", topParentId));
+            Execute(mDbConnection, "INSERT INTO ToolsParentChild (ParentId, ChildId, LocationGenericsId, TopParentId) VALUES (@parentId, @childId, @locationGenericsId, @topParentId)",
+                V("@parentId", SqlDbType.Int, link.ParentId), V("@childId", SqlDbType.Int, link.ChildId), V("@locationGenericsId", SqlDbType.Int, link.LocationGenericsId), V("@topParentId", SqlDbType.Int, topParentId));
         }
 
         public void Add(List<WcfToolsParentChild> links)
@@ -45,7 +46,7 @@ namespace ToolControlDatabase.Update
 
         public void Delete(WcfToolsParentChild link)
         {
-            Execute("DELETE FROM ToolsParentChild WHERE ChildId = @childId", ("@childId", link.ChildId));
+            Execute(mDbConnection, "DELETE FROM ToolsParentChild WHERE ChildId = @childId", V("@childId", SqlDbType.Int, link.ChildId));
         }
 
         /// <summary>
@@ -53,7 +54,7 @@ namespace ToolControlDatabase.Update
         /// </summary>
         public void DeleteAllWithParentsAssignedToDeactivatedTools()
         {
-            Execute("DELETE FROM ToolsParentChild WHERE ParentId IN (SELECT ID FROM Tools WHERE Deactivated = 1)");
+            Execute(mDbConnection, "DELETE FROM ToolsParentChild WHERE ParentId IN (SELECT ID FROM Tools WHERE Deactivated = 1)");
         }
 
         public List<int> GetChildIdListForParentId(int parentId)
@@ -83,7 +84,7 @@ namespace ToolControlDatabase.Update
                 }
                 if (link.TopParentId != top)
                 {
-                    Execute("UPDATE ToolsParentChild SET TopParentId = @topParentId WHERE ChildId = @childId", ("@topParentId", top), ("@childId", link.ChildId));
+                    Execute(mDbConnection, "UPDATE ToolsParentChild SET TopParentId = @topParentId WHERE ChildId = @childId", V("@topParentId", SqlDbType.Int, top), V("@childId", SqlDbType.Int, link.ChildId));
                 }
             }
         }
@@ -95,18 +96,6 @@ namespace ToolControlDatabase.Update
                 command.Parameters.Add(DalFactory.GetDbParameter("@parentId", SqlDbType.Int, parentId));
                 object result = command.ExecuteScalar();
                 return result == null || result == DBNull.Value ? parentId : Convert.ToInt32(result);
-            }
-        }
-
-        private void Execute(string sql, params (string name, int? value)[] parameters)
-        {
-            using (var command = DalFactory.GetDbCommand(sql, mDbConnection))
-            {
-                foreach (var (name, value) in parameters)
-                {
-                    command.Parameters.Add(DalFactory.GetDbParameter(name, SqlDbType.Int, value));
-                }
-                command.ExecuteNonQuery();
             }
         }
     }
