@@ -101,9 +101,10 @@ namespace ToolControlDatabase.Update
             {
                 return new List<Tuple<int, WcfRoi>>();
             }
+            var parameters = new List<DbParameter> { DalFactory.GetDbParameter("@now", SqlDbType.DateTime, DateTime.UtcNow) };
             return GetToolRois(drawer, @"EXISTS (SELECT 1 FROM ToolMaintenance tm INNER JOIN MasterMaintenance mm ON mm.ID = tm.MasterMaintenanceID
-                WHERE tm.ToolID = t.ID AND tm.DueDate <= @now AND mm.MaintenanceTypeID IN (" + string.Join(", ", maintenanceTypeIds) + "))",
-                DalFactory.GetDbParameter("@now", SqlDbType.DateTime, DateTime.UtcNow));
+                WHERE tm.ToolID = t.ID AND tm.DueDate <= @now AND mm.MaintenanceTypeID IN (" + InList("@type", maintenanceTypeIds, parameters) + "))",
+                parameters.ToArray());
         }
 
         /// <summary>
@@ -123,7 +124,9 @@ namespace ToolControlDatabase.Update
             {
                 return new List<Tuple<int, WcfRoi>>();
             }
-            return GetToolRois(drawer, "EXISTS (SELECT 1 FROM ToolStatus ts WHERE ts.ToolID = t.ID AND ts.StatusID IN (" + string.Join(", ", statusTypeIds) + "))");
+            var parameters = new List<DbParameter>();
+            return GetToolRois(drawer, "EXISTS (SELECT 1 FROM ToolStatus ts WHERE ts.ToolID = t.ID AND ts.StatusID IN (" + InList("@status", statusTypeIds, parameters) + "))",
+                parameters.ToArray());
         }
 
         /// <summary>
@@ -186,6 +189,16 @@ namespace ToolControlDatabase.Update
                 }
                 return rois;
             }
+        }
+
+        /// <summary>
+        /// The parameter names of an IN list ("@name0, @name1, ..."); their parameters are added to
+        /// parameters.
+        /// </summary>
+        private static string InList(string name, int[] ids, List<DbParameter> parameters)
+        {
+            parameters.AddRange(ids.Select((id, i) => DalFactory.GetDbParameter(name + i, SqlDbType.Int, id)));
+            return string.Join(", ", ids.Select((id, i) => name + i));
         }
 
         private static void AddParameters(DbCommand command, WcfRoi roi)
