@@ -1149,7 +1149,7 @@ namespace ToolControlDatabase.DisplayClasses
                 //deck
                 if (HomeLocation != null)
                     hotLinkOptions.Add(new HotLinkOption(
-                        HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool,
+                        HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Location,
                         HomeLocation.Id, HomeLocation.Id, -1, -1));
 
                 // Uses HomeLocation.Id without a null check, unlike the other options here.
