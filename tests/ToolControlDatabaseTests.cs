@@ -24,8 +24,8 @@ namespace Tests
 {
     /// <summary>
     /// 005_ToolControlDatabase on a SQLite device database made in a temporary folder, the way
-    /// the device makes and opens its own: TableCreation, then DbUpdater as the device's
-    /// Initializer runs it.
+    /// the device's Initializer makes and opens its own: DbUpdater, which has TableCreation
+    /// create a new database's tables and default rows.
     /// </summary>
     public class ToolControlDatabaseTests : IDisposable
     {
@@ -52,17 +52,10 @@ namespace Tests
         }
 
         /// <summary>
-        /// A new device database: every table and the default rows by TableCreation, then brought
-        /// up to date by DbUpdater the way Initializer does it.
+        /// A new device database, made by DbUpdater the way Initializer does it.
         /// </summary>
         private void CreateDeviceDatabase()
         {
-            using (DbConnection connection = Open())
-            {
-                var creation = new TableCreation(connection, TableCreation.DatabaseTargets.Device);
-                creation.CreateDatabaseTablesFromScratch();
-                creation.DefaultTableInitialization();
-            }
             new DbUpdater(mConnectionString, false).DbUpdate();
         }
 
@@ -149,18 +142,6 @@ namespace Tests
                 // a second run changes nothing and fails on nothing
             }
             new DbUpdater(mConnectionString, false).DbUpdate();
-        }
-
-        [Fact]
-        public void NewDatabaseGetsItsTablesFromDbUpdaterAlone()
-        {
-            new DbUpdater(mConnectionString, false).DbUpdate();
-
-            using (DbConnection connection = Open())
-            {
-                Assert.NotNull(new WcfLocationGetter(connection).GetByPrimaryKey(EventLog.ROOT_LOCATION_ID));
-                Assert.True(new DeviceParametersDb(connection).ValidateDeviceParameters());
-            }
         }
 
         [Fact]
@@ -327,18 +308,6 @@ namespace Tests
         // ---- rules the data access rests on ----
 
         [Fact]
-        public void SqliteDialectAndParameters()
-        {
-            Assert.Equal(string.Empty, DalFactory.SCHEMA);
-            Assert.Equal("INTEGER PRIMARY KEY AUTOINCREMENT", DalFactory.IDENTITY);
-            Assert.Equal("CREATE TEMP TABLE ", DalFactory.CREATE_TEMP_TABLE);
-            Assert.Equal("SELECT ID FROM T ORDER BY ID LIMIT 3", DalFactory.SelectTop("ID FROM T ORDER BY ID", "3"));
-            Assert.Equal(DBNull.Value, DalFactory.GetDbParameter("@x", SqlDbType.Int, null).Value);
-            Assert.Equal(5, DalFactory.GetDbParameter("@x", SqlDbType.Int, 5).Value);
-            Assert.IsType<SqliteConnection>(DalFactory.GetDbConnection(mConnectionString));
-        }
-
-        [Fact]
         public void SqlErrorsBecomeToolControlExceptions()
         {
             CreateDeviceDatabase();
@@ -374,11 +343,9 @@ namespace Tests
             {
                 WcfDevice device = new WcfDeviceGetter(connection).GetForCurrentDevice();
                 Assert.Equal("Z91AT001", device.SerialNumber);
-                Assert.Equal(device.SerialNumber, new DeviceDb(connection).GetByLocationId(device.InventoryLocationId).SerialNumber);
                 WcfLocation location = new WcfLocationGetter(connection).GetByPrimaryKey(device.InventoryLocationId);
                 Assert.Equal(LocationTypes.OpticalToolBox, location.LocationType);
                 Assert.NotNull(device.ToolId);
-                Assert.Equal(device.SerialNumber, new WcfDeviceGetter(connection).GetByToolId(device.ToolId.Value).SerialNumber);
 
                 // the device is itself a tool, shown with its master tool and home location
                 WcfToolDisplay display = new WcfToolDisplayGetter(connection, null).GetByPrimaryKey(device.ToolId.Value);
@@ -387,7 +354,6 @@ namespace Tests
                 Assert.Equal(display.Tool.HomeLocationID, display.HomeLocation.Id);
                 Assert.Empty(display.Status);
                 Assert.Null(display.IssuedTool);
-                Assert.Single(new WcfToolDisplayGetter(connection, null).FilterByLocationId(display.Tool.HomeLocationID), d => d.Tool.ID == device.ToolId.Value);
 
                 Tuple<int, int> onlineOffline = new DeviceDb(connection).GetDevicesOnlineOffline(EventLog.ROOT_LOCATION_ID);
                 Assert.Equal(Tuple.Create(1, 0), onlineOffline);

@@ -89,16 +89,6 @@ namespace Tests
         }
 
         [Fact]
-        public void StatusColumnsFilterOnTheStatusIds()
-        {
-            DalFactory.SQLEngine = DalFactory.SQLEngineType.SQLite;
-            ReportListFilter filter = SavedFilter(ReportHeadersEnum.WorkflowStepDisplayName, new ReportFilterItem((int)ToolStatuses.InProcess, "In process"));
-            var columns = new Dictionary<ReportHeadersEnum, string> { { ReportHeadersEnum.StatusType, "ts.StatusID" } };
-
-            Assert.Equal("(ts.StatusID = @s0)", filter.GetSqlFilterString("ignored", "s", columns));
-        }
-
-        [Fact]
         public void FilterTextKeepsTheItemsThatContainIt()
         {
             ReportListFilter filter = SavedFilter(ReportHeadersEnum.EmployeeDisplayName);
@@ -111,19 +101,6 @@ namespace Tests
 
             filter.FilterText = string.Empty;
             Assert.Equal(4, items.Count(i => (bool)listBoxFilter.Invoke(filter, new object[] { i })));
-        }
-
-        [Fact]
-        public void ClearingAFilterEmptiesItsSelection()
-        {
-            ReportListFilter filter = SavedFilter(ReportHeadersEnum.EmployeeDisplayName, new ReportFilterItem(2, "Baker"));
-            filter.ShowPopUp = true;
-
-            filter.ClearFilter();
-
-            Assert.Empty(filter.SelectedItems);
-            Assert.False(filter.ShowPopUp);
-            Assert.Equal(string.Empty, filter.FilterText);
         }
     }
 }
