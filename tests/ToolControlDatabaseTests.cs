@@ -80,6 +80,30 @@ namespace Tests
         }
 
         /// <summary>
+        /// An employee with an admin login (the EmployeeAccess table, which only the service
+        /// database has, is added by TableCreation's own script).
+        /// </summary>
+        private static WcfEmployee AddEmployeeWithPassword(DbConnection connection, string lastName, string userName, string password, bool forcePwChange = false)
+        {
+            string script = (string)typeof(TableCreation)
+                .GetField("EmployeeAccessTableCreateScript", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(new TableCreation(connection, TableCreation.DatabaseTargets.Device));
+            DbModificationHelper.ExecuteSqlString(script, connection);
+
+            WcfEmployee employee = NewEmployee(connection, lastName, userName);
+            new EmployeeDb(connection, false).Add(employee);
+            string salt = SaltedHasher.GetSalt();
+            new EmployeeAccessDb(connection).Add(new WcfEmployeeAccess
+            {
+                EmployeeId = employee.Id,
+                PwSalt = salt,
+                PwHash = SaltedHasher.GetHash(password, salt),
+                ForcePwChange = forcePwChange
+            });
+            return employee;
+        }
+
+        /// <summary>
         /// Validates, applies and logs one update the way the callers of IDbUpdateManager do.
         /// </summary>
         private static List<WcfEventLog> Apply(IDbUpdateManager updater, LogInfo logInfo)
@@ -226,22 +250,7 @@ namespace Tests
 
             using (DbConnection connection = Open())
             {
-                // The admin login table exists on the service database only; it is added here by
-                // TableCreation's own script.
-                string script = (string)typeof(TableCreation)
-                    .GetField("EmployeeAccessTableCreateScript", BindingFlags.NonPublic | BindingFlags.Instance)
-                    .GetValue(new TableCreation(connection, TableCreation.DatabaseTargets.Device));
-                DbModificationHelper.ExecuteSqlString(script, connection);
-
-                WcfEmployee employee = NewEmployee(connection, "Jones", "bjones");
-                new EmployeeDb(connection, false).Add(employee);
-                string salt = SaltedHasher.GetSalt();
-                new EmployeeAccessDb(connection).Add(new WcfEmployeeAccess
-                {
-                    EmployeeId = employee.Id,
-                    PwSalt = salt,
-                    PwHash = SaltedHasher.GetHash("correct horse", salt)
-                });
+                WcfEmployee employee = AddEmployeeWithPassword(connection, "Jones", "bjones", "correct horse");
 
                 var authenticator = new Authenticator();
                 Assert.Equal(AuthenticationResult.Authenticated, authenticator.AuthenticateUser("bjones", "correct horse", connection, out int employeeId));
@@ -263,20 +272,7 @@ namespace Tests
 
             using (DbConnection connection = Open())
             {
-                string script = (string)typeof(TableCreation)
-                    .GetField("EmployeeAccessTableCreateScript", BindingFlags.NonPublic | BindingFlags.Instance)
-                    .GetValue(new TableCreation(connection, TableCreation.DatabaseTargets.Device));
-                DbModificationHelper.ExecuteSqlString(script, connection);
-                WcfEmployee employee = NewEmployee(connection, "Kay", "ckay");
-                new EmployeeDb(connection, false).Add(employee);
-                string salt = SaltedHasher.GetSalt();
-                new EmployeeAccessDb(connection).Add(new WcfEmployeeAccess
-                {
-                    EmployeeId = employee.Id,
-                    PwSalt = salt,
-                    PwHash = SaltedHasher.GetHash("temp", salt),
-                    ForcePwChange = true
-                });
+                WcfEmployee employee = AddEmployeeWithPassword(connection, "Kay", "ckay", "temp", forcePwChange: true);
 
                 Assert.Equal(AuthenticationResult.PasswordChangeRequired, new Authenticator().AuthenticateUser("ckay", "temp", connection, out int id));
                 Assert.Equal(employee.Id, id);
