@@ -285,7 +285,7 @@ namespace ToolControlDevice
                 connection.Open();
                 // Creates the device tables for this serial number before the in-memory parameter
                 // is set, so a failed creation leaves the parameter unchanged.
-                var tableCreation = new TableCreation(connection, TableCreation.DatabaseTargets.Mdf);
+                var tableCreation = new TableCreation(connection, TableCreation.DatabaseTargets.Device);
                 tableCreation.NewDeviceTableSetup(newSerialNumber);
             }
             mMediator.DeviceParameters.SerialNumber = newSerialNumber;

@@ -83,6 +83,17 @@ namespace ToolControlDatabase.Update
         }
 
         /// <summary>
+        /// Puts the new location id in the place of the old one throughout the tree, so the old
+        /// location's links belong to the new one.
+        /// </summary>
+        public void RemapSubTree(int oldLocationId, int newLocationId)
+        {
+            Execute(mDbConnection, @"UPDATE LocationsClosure SET Ancestor = @new WHERE Ancestor = @old;
+                UPDATE LocationsClosure SET Descendant = @new WHERE Descendant = @old;",
+                V("@old", SqlDbType.Int, oldLocationId), V("@new", SqlDbType.Int, newLocationId));
+        }
+
+        /// <summary>
         /// Moves the direct children of the location, with their subtrees, to the location's
         /// parent.
         /// </summary>
