@@ -305,7 +305,7 @@ namespace AdminClient
 
         private static DbConnectionStringBuilder GetDbConnectionString(AdminPreferences preferences)
         {
-            DalFactory.SQLEngine = DalFactory.SQLEngineType.SqliteOnNetSQL;
+            DalFactory.SQLEngine = DalFactory.SQLEngineType.SQLite;
 
             if (preferences.StoreDatabaseInMemory)
             {

@@ -305,13 +305,13 @@ namespace ToolControlDevice
 
 
         /// <summary>
-        /// Selects LiteDB as the engine and builds the connection string before the file check, so
+        /// Selects SQLite as the engine and builds the connection string before the file check, so
         /// the out value is always set. Only a missing file is reported; every other DbInitResults
         /// value is never returned here.
         /// </summary>
         private DbInitResults DbInitSQLITE(out string dbConnectionString)
         {
-            DalFactory.SQLEngine = DalFactory.SQLEngineType.LiteDB;
+            DalFactory.SQLEngine = DalFactory.SQLEngineType.SQLite;
             dbConnectionString = DalFactory.CreateSqlDatabaseConnectionString("IGNORE-ME", "Device", null, null);
 
             string dbPath =
