@@ -377,7 +377,7 @@ namespace AdminClient
         /// </summary>
         private void OnInactivityTimeoutEvent()
         {
-            EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.Stopping));
+            EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.SessionTimeExpired));
 
             if (this.mCurrentScreenManager?.IsChanged == true)
             {

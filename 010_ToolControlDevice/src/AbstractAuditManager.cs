@@ -153,7 +153,7 @@ namespace ToolControlDevice {
             // From here on, badge scans count as auditor scans.
             mIgnoreBadgeScans = false;
             AuditSelectionDone = true;
-            mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.audit_prompt_for_primary_badge));
+            mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.ScanBadgeOfPrimaryAuditor));
         }
 
         private void OnBadgeScan(UserScanData scanData) {
@@ -173,8 +173,8 @@ namespace ToolControlDevice {
                 Log.Write("Badge not found in the database for primary auditor badge scan.");
                 mMediator.EventManager.GetEvent<OverlayRequestEvent>()
                          .Publish(new TimedTextOverlayVM(GUIStrings.Audit, GUIStrings.Invalid + ": " + GUIStrings.Badge, 3000));
-                mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.generic_error));
-                mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(PrimaryScanned ? SoundFiles.audit_prompt_for_badge : SoundFiles.audit_prompt_for_primary_badge));
+                mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.IncorrectBadgeScan));
+                mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(PrimaryScanned ? SoundFiles.ScanSecondBadge : SoundFiles.ScanBadgeOfPrimaryAuditor));
             }
             else if (!PrimaryScanned) {
                 // Passes the raw scanned value, not the looked-up employee. The match is checked
@@ -197,7 +197,7 @@ namespace ToolControlDevice {
 
                 if (DualAuditors) {
                     // Keep going, get the secondary badge
-                    mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.audit_prompt_for_badge));
+                    mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.ScanSecondBadge));
                 }
                 else {
                     if (!mDeviceAuditCompleted) {
@@ -212,8 +212,8 @@ namespace ToolControlDevice {
                 Log.Write("Badge does not match primary auditor badge.");
                 mMediator.EventManager.GetEvent<OverlayRequestEvent>().Publish(new TimedTextOverlayVM(
                     GUIStrings.Audit, GUIStrings.ScanBadge + ": " + GUIStrings.PrimaryAuditor, 3000));
-                mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.generic_error));
-                mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.audit_prompt_for_primary_badge));
+                mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.IncorrectBadgeScan));
+                mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.ScanBadgeOfPrimaryAuditor));
             }
         }
 
@@ -230,8 +230,8 @@ namespace ToolControlDevice {
                         Log.Write("Employee does not have audit permission for secondary auditor badge scan.");
                         mMediator.EventManager.GetEvent<OverlayRequestEvent>()
                                  .Publish(new TimedTextOverlayVM(GUIStrings.Audit, GUIStrings.PermissionError, 3000));
-                        mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.generic_error));
-                        mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.audit_prompt_for_badge));
+                        mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.IncorrectBadgeScan));
+                        mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.ScanSecondBadge));
                         return;
                     }
 
@@ -241,8 +241,8 @@ namespace ToolControlDevice {
                         Log.Write("Secondary auditor cannot be the same as the primary auditor.");
                         mMediator.EventManager.GetEvent<OverlayRequestEvent>().Publish(new TimedTextOverlayVM(
                             GUIStrings.Audit, GUIStrings.Badge + ": " + GUIStrings.AlreadyInUse, 3000));
-                        mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.generic_error));
-                        mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.audit_prompt_for_badge));
+                        mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.IncorrectBadgeScan));
+                        mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.ScanSecondBadge));
                         return;
                     }
                     
@@ -268,8 +268,8 @@ namespace ToolControlDevice {
                     Log.Write("Badge does not match secondary auditor badge.");
                     mMediator.EventManager.GetEvent<OverlayRequestEvent>().Publish(new TimedTextOverlayVM(
                         GUIStrings.Audit, GUIStrings.ScanBadge + ": " + GUIStrings.SecondaryAuditor, 3000));
-                    mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.generic_error));
-                    mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.audit_prompt_for_badge));
+                    mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.IncorrectBadgeScan));
+                    mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.ScanSecondBadge));
                 }
             }
         }
@@ -294,7 +294,7 @@ namespace ToolControlDevice {
         protected void ConfirmAudit() {
             mDeviceAuditCompleted = true;
             mIgnoreBadgeScans = false;
-            mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.audit_prompt_for_primary_badge));
+            mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.ScanBadgeOfPrimaryAuditor));
         }
 
         protected abstract void BeginDeviceAudit(List<AuditScreenObject> audits);
@@ -310,7 +310,7 @@ namespace ToolControlDevice {
         protected virtual void CancelCommandExecute() {
             Log.Write("User input");
             mMediator.SaveEventLogToDatabase(AuditLogBuilder.Failed(mMediator.EventInfo,GUIStrings.Audit + ": " + GUIStrings.Cancelled));
-            mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.generic_cancel_press));
+            mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.AuditCanceled));
             mCallback?.Invoke(false);
             Dispose();
         }

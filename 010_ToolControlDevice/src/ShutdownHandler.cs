@@ -194,7 +194,7 @@ namespace ToolControlDevice
 
             if (mShutdownInfo.ShutdownMode == ShutdownTypes.SoftwareUpdate)
             {
-                mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.SoftwareUpdateWarning));
+                mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.SoftwareUpdate));
 
                 mMediator.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM(
                     GUIStrings.SoftwareUpdateWarning + " " + GUIStrings.SystemRestartWarning));

@@ -102,7 +102,7 @@ namespace ToolControlGUI.Printer
 						ConditionLocations.BtnClick_PrintReceipt, null));
 				}
 
-				info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.ReceiptPrinting));
+				info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.PleaseTakeYourReceipt));
 			}, ConditionLocations.BtnClick_PrintReceipt);
 			execute();
 		}

@@ -26,7 +26,7 @@ namespace ToolControlGUI.Shared
 		{
 			// The prompt is queued for speech before the overlay is shown.
 			if (mSpeakUserPrompt)
-				Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.LocalizedText, UserPromptText, SoundInfo.PlayOptions.Once));
+				Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.None, UserPromptText, SoundInfo.PlayOptions.Once));
 			base.Activate();
 		}
 

@@ -174,14 +174,14 @@ namespace ToolControlGUI.ToolCrib
             {
                 if (tool.CanCancelIssue())
                 {
-                    mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.CancelingThisIssue, null, SoundInfo.PlayOptions.Once));
+                    mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.DuplicateScanIssueCancelled, null, SoundInfo.PlayOptions.Once));
                     // The issue cancel is passed 0 and the return cancel 1; the two paths are not
                     // symmetric.
                     tool.IssueCancel(0m);
                 }
                 else if (tool.CanCancelReturn())
                 {
-                    mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.CancelingThisReturn, null, SoundInfo.PlayOptions.Once));
+                    mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.DuplicateScanReturnCancelled, null, SoundInfo.PlayOptions.Once));
                     tool.ReturnCancel(1m);
                 }
                 else if (tool.CanReturn())
@@ -193,7 +193,7 @@ namespace ToolControlGUI.ToolCrib
                     tool.IssueOne(mResponsibleEmployee, mInfo.EventInfo);
                 }
                 else
-                    mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.OutOfCrib, null, SoundInfo.PlayOptions.Once));
+                    mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.ZeroQuantityAvailable, null, SoundInfo.PlayOptions.Once));
             }
             else
             {
@@ -205,7 +205,7 @@ namespace ToolControlGUI.ToolCrib
                     }
                     else
                     {
-                        mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.NoToolsToReturn, null, SoundInfo.PlayOptions.Once));
+                        mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.NoQuantityToReturn, null, SoundInfo.PlayOptions.Once));
                     }
                 }
                 else
@@ -216,7 +216,7 @@ namespace ToolControlGUI.ToolCrib
                     }
                     else
                     {
-                        mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.OutOfCrib, null, SoundInfo.PlayOptions.Once));
+                        mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.ZeroQuantityAvailable, null, SoundInfo.PlayOptions.Once));
                     }
                 }
             }
@@ -235,14 +235,14 @@ namespace ToolControlGUI.ToolCrib
                 switch (sessionToolsCanBeReturned.Count)
                 {
                     case 0:
-                        mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.NoToolsToReturn, null, SoundInfo.PlayOptions.Once));
+                        mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.NoQuantityToReturn, null, SoundInfo.PlayOptions.Once));
                         break;
                     case 1:
                         ret = sessionToolsCanBeReturned.First();
                         ret.Return(mResponsibleEmployee);
                         break;
                     default:
-                        mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.GoToTheComputerToReturnThoseTypesOfTools, null, SoundInfo.PlayOptions.Once));
+                        mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.SelectToolToReturn, null, SoundInfo.PlayOptions.Once));
                         break;
                 }
             }
@@ -252,14 +252,14 @@ namespace ToolControlGUI.ToolCrib
                 switch (sessionToolsCanBeIssued.Count)
                 {
                     case 0:
-                        mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.OutOfCrib, null, SoundInfo.PlayOptions.Once));
+                        mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.ZeroQuantityAvailable, null, SoundInfo.PlayOptions.Once));
                         break;
                     case 1:
                         ret = sessionToolsCanBeIssued.First();
                         ret.Issue(mResponsibleEmployee);
                         break;
                     default:
-                        mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.GoToTheComputerToIssueThoseTypesOfTools, null, SoundInfo.PlayOptions.Once));
+                        mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.SelectToolToIssue, null, SoundInfo.PlayOptions.Once));
                         break;
                 }
             }
@@ -292,12 +292,12 @@ namespace ToolControlGUI.ToolCrib
                     // Descending in return mode, ascending otherwise, so the opposite end of the
                     // Id order comes first.
                     ToolInstancesCollectionView.SortDescriptions.Add(new SortDescription(nameof(ToolInstanceDisplay.GroupingLabel) + ".Id", ListSortDirection.Descending));
-                    soundFile = SoundFiles.ReturnModeOn;
+                    soundFile = SoundFiles.ToolReturnMode;
                 }
                 else
                 {
                     ToolInstancesCollectionView.SortDescriptions.Add(new SortDescription(nameof(ToolInstanceDisplay.GroupingLabel) + ".Id", ListSortDirection.Ascending));
-                    soundFile = SoundFiles.ReturnModeOff;
+                    soundFile = SoundFiles.ToolIssueMode;
                 }
             });
             mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(soundFile, null, SoundInfo.PlayOptions.Once));

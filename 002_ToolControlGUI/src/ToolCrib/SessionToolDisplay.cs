@@ -51,7 +51,7 @@ namespace ToolControlGUI.ToolCrib
                                         // quantity; the increase is then capped at what is
                                         // available.
                                         if (value - quantityIssuing > QuantityAvailable)
-                                            mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.AddedToDatabase));
+                                            mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.InsufficientQuantityAvailable));
                                         var change = Math.Min(value - quantityIssuing, QuantityAvailable);
                                         // Copies are issued one at a time, and the loop stops at
                                         // the first refusal, which happens when nothing is

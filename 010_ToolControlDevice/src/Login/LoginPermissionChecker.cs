@@ -95,7 +95,7 @@ namespace ToolControlDevice.Login
 				{
 					Log.Write($@"Badge {request.ScanValue} from {request.ScanSource} did not match any employee");
 					mInfo.SaveEventLogToDatabase(ToolControlOperations.EventLog.Events.Device.AccessLogBuilder.UnlockedFailedUnauthorizedUser(mInfo.EventInfo, null, request.ScanValue));
-					mInfo.EventManager.GetEvent<ToolControlGUI.SoundRequestEvent>().Publish(new ToolControlGUI.SoundInfo(ToolControlSystem.Enums.SoundFiles.Denied));
+					mInfo.EventManager.GetEvent<ToolControlGUI.SoundRequestEvent>().Publish(new ToolControlGUI.SoundInfo(ToolControlSystem.Enums.SoundFiles.AccessDenied));
 					return;
 				}
 
@@ -108,7 +108,7 @@ namespace ToolControlDevice.Login
 				{
 					Log.Write($@"Employee {employee.Id} ({employee.DisplayName}) did not have permission to access the device");
 					mInfo.SaveEventLogToDatabase(ToolControlOperations.EventLog.Events.Device.AccessLogBuilder.UnlockedFailedUnauthorizedUser(mInfo.EventInfo, employee.Id, request.ScanValue));
-					mInfo.EventManager.GetEvent<ToolControlGUI.SoundRequestEvent>().Publish(new ToolControlGUI.SoundInfo(ToolControlSystem.Enums.SoundFiles.Denied));
+					mInfo.EventManager.GetEvent<ToolControlGUI.SoundRequestEvent>().Publish(new ToolControlGUI.SoundInfo(ToolControlSystem.Enums.SoundFiles.AccessDenied));
 					return;
 				}
 
@@ -120,7 +120,7 @@ namespace ToolControlDevice.Login
 				{
 					Log.Write($@"Employee {employee.Id} ({employee.DisplayName}) denied access due to issued tools from another device");
 					mInfo.SaveEventLogToDatabase(ToolControlOperations.EventLog.Events.Device.AccessLogBuilder.UnlockedFailedUnauthorizedUser(mInfo.EventInfo, employee.Id, request.ScanValue));
-					mInfo.EventManager.GetEvent<ToolControlGUI.SoundRequestEvent>().Publish(new ToolControlGUI.SoundInfo(ToolControlSystem.Enums.SoundFiles.denied_otherDevice));
+					mInfo.EventManager.GetEvent<ToolControlGUI.SoundRequestEvent>().Publish(new ToolControlGUI.SoundInfo(ToolControlSystem.Enums.SoundFiles.AccessDeniedToolsOut));
 					return;
 				}
 

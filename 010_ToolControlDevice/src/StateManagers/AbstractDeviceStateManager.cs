@@ -186,7 +186,7 @@ namespace ToolControlDevice.StateManagers
         protected AutoLogoutMonitor mAutoLogoutMonitor;
         private void OnInactivityTimeout()
         {
-            mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.Timesup, null));
+            mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.SessionTimeExpired, null));
             // Logout only happens when the derived class allows it; otherwise only the time-up
             // sound plays.
             if (LogOutCommand.CanExecute(null)) LogOutCommand.Execute(null);

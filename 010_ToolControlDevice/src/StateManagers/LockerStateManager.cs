@@ -47,7 +47,7 @@ namespace ToolControlDevice.StateManagers
         } }
         bool mSupportsLogout = false;
         public override string CurrentStatus => "to do: fill out locker hardware status for log overflow printing";
-        protected override SoundFiles DeviceOpenNagSound => SoundFiles.DoorOpen; 
+        protected override SoundFiles DeviceOpenNagSound => SoundFiles.DoorOpenTooLong; 
         private LockerStates CurrentState
         {
             get => mCurrentState;
@@ -262,10 +262,10 @@ namespace ToolControlDevice.StateManagers
                     mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.InventoryConditionBad, null));
                     break;
                 case ConditionCodes.EmployeeDoesNotHavePermission:
-                    mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.NotAuthorized, null));
+                    mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.AccessDenied, null));
                     break;
                 case ConditionCodes.EmployeeCheckedOutTool:
-                    mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.NeedToCheckToolsIn, null));
+                    mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.AccessDeniedToolsOut, null));
                     break;
                 case ConditionCodes.EmployeeCheckedInTool:
                     mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.CheckToolsOut, null));

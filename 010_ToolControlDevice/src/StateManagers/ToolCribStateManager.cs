@@ -307,7 +307,7 @@ namespace ToolControlDevice.StateManagers
                 mMediator.SaveEventLogToDatabase(AccessLogBuilder.ToolCribAttendantLogout(mMediator.EventInfo));
                 mAttendantPermissions = null;
                 mMediator.SetCurrentEmployee(EmployeeDefaults.EmployeeLocked);
-                mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.badge_reject_force));
+                mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.AttendantLogout));
                 // With nobody logged in, an update that was deferred earlier is offered again.
                 OnSoftwareUpdatePending(mSoftwareUpdatePending);
             }
@@ -318,7 +318,7 @@ namespace ToolControlDevice.StateManagers
                 mAttendantPermissions = permissions;
                 mMediator.SaveEventLogToDatabase(AccessLogBuilder.ToolCribAttendantLogin(mMediator.EventInfo));
                 mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(
-                    new SoundInfo(SoundFiles.badge_grant,
+                    new SoundInfo(SoundFiles.AttendantAccessGranted,
                     string.Format(EnumStrings.SoundFiles_AttendantAccessGranted, employee.FirstName + " " + employee.LastName)));
             }
 
@@ -406,7 +406,7 @@ namespace ToolControlDevice.StateManagers
                         // Require the employee to have attendant permission
                         if (!empPermissions[(int)Permissions.ManageToolCribAttendant])
                         {
-                            mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.badge_reject));
+                            mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.AccessDenied));
                             return;
                         }
 
@@ -428,7 +428,7 @@ namespace ToolControlDevice.StateManagers
                         }
 
                         else
-                            mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.badge_reject));
+                            mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.AccessDenied));
                     }
                 }
             });

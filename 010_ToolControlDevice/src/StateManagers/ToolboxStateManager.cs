@@ -28,7 +28,7 @@ namespace ToolControlDevice.StateManagers
         public override bool SupportsLogout { get { return HardwareInterface?.SupportsLogout ?? false; } protected set { } }
         public override string LogOutMessage { get { return LocalizedText.GUIStrings.LogoutClick; } }
         public override string CurrentStatus { get { return "to do: fill out toolbox hardware status for log overflow printing"; } }
-        protected override SoundFiles DeviceOpenNagSound => SoundFiles.ToolboxOpenNag;
+        protected override SoundFiles DeviceOpenNagSound => SoundFiles.DrawerOpenTooLong;
 
         //state management
         private enum ToolboxStates
@@ -190,7 +190,7 @@ namespace ToolControlDevice.StateManagers
                 {
                     ToolListManager.ToggleCurrentUserAllUsersCommand.Execute(null); //switch tool list to @all users
                     ((IDeviceInfo)mMediator).SaveEventLogToDatabase(AuditLogBuilder.Started(mMediator.EventInfo));
-                    mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.ToolboxAuditStarted));
+                    mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.StartingAuditMode));
                     mMediator.EventManager.GetEvent<OverlayRequestEvent>().Publish(new ToolboxAuditManager(mMediator, OnAuditCompleted));
                 }
             }
@@ -474,7 +474,7 @@ namespace ToolControlDevice.StateManagers
             if (success)
             {
                 ((IDeviceInfo)mMediator).SaveEventLogToDatabase(AuditLogBuilder.Completed(mMediator.EventInfo));
-                mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.ToolboxAuditCompleted));
+                mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.AuditComplete));
             }
 
             LogOutCommandExecute();

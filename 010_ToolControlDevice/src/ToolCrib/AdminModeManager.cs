@@ -357,7 +357,7 @@ namespace ToolControlDevice.ToolCrib
             {
                 Log.Write($"Login cancelled, leaving admin mode");
                 // Play the cancel sound, we are exiting admin mode
-                Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.Cancel, null, SoundInfo.PlayOptions.MustFinish));
+                Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.LoginCancelled, null, SoundInfo.PlayOptions.MustFinish));
                 Exit();
                 return;
             }

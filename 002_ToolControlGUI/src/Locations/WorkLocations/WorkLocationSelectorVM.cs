@@ -270,7 +270,7 @@ namespace ToolControlGUI.Locations.WorkLocations
                 mActivated = true;
                 if (mSpeakUserPrompt)
                 {
-                    Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.Sil_SelectWorkLocation, PromptText, SoundInfo.PlayOptions.Once));
+                    Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.SelectLocation, PromptText, SoundInfo.PlayOptions.Once));
                 }
                 Info.EventManager.GetEvent<UserScanClearDataEvent>().Publish(null);
                 // The handler runs on a background thread, so UI-bound properties are set from off

@@ -34,8 +34,8 @@ namespace ToolControlGUI.Shared.Devices
 
             var blockInfo = new List<SessionSummaryOverlayVM.SummaryBlockInfo>()
             {
-                new SessionSummaryOverlayVM.SummaryBlockInfo(GUIStrings.ToolIssue, SoundFiles.SLM_SessionSummary_Issue_Short, SoundFiles.SLM_SessionSummary_Issue_Full, issuedTotal + issuedPersonalTotal, issuedTotal, issuedPersonalTotal),
-                new SessionSummaryOverlayVM.SummaryBlockInfo(GUIStrings.ToolReturn, SoundFiles.SLM_SessionSummary_Return_Short, SoundFiles.SLM_SessionSummary_Return_Full, returnedTotal + returnedPersonalTotal, returnedTotal, returnedPersonalTotal),
+                new SessionSummaryOverlayVM.SummaryBlockInfo(GUIStrings.ToolIssue, SoundFiles.Issue1, SoundFiles.IssueMore, issuedTotal + issuedPersonalTotal, issuedTotal, issuedPersonalTotal),
+                new SessionSummaryOverlayVM.SummaryBlockInfo(GUIStrings.ToolReturn, SoundFiles.Return1, SoundFiles.ReturnMore, returnedTotal + returnedPersonalTotal, returnedTotal, returnedPersonalTotal),
             };
 
             // The confirm block only appears when something was confirmed; a null or empty list
@@ -49,7 +49,7 @@ namespace ToolControlGUI.Shared.Devices
                 // Personal tools are counted independently of the two lines above, so a
                 // ToolDisplay flagged as personal is counted twice in the block total.
                 int confirmedPersonalTotal = confirmedTools.Count(t => t.IsPersonalTool);
-                blockInfo.Add(new SessionSummaryOverlayVM.SummaryBlockInfo(GUIStrings.Confirm, SoundFiles.SLM_SessionSummary_Confirm_Short, SoundFiles.SLM_SessionSummary_Confirm_Full, confirmedTotalAdd + confirmedTotalSub + confirmedPersonalTotal, confirmedTotalAdd, confirmedTotalSub, confirmedPersonalTotal));
+                blockInfo.Add(new SessionSummaryOverlayVM.SummaryBlockInfo(GUIStrings.Confirm, SoundFiles.Confirm1, SoundFiles.ConfirmMore, confirmedTotalAdd + confirmedTotalSub + confirmedPersonalTotal, confirmedTotalAdd, confirmedTotalSub, confirmedPersonalTotal));
             }
 
             // Every status change across all update lines is counted, not the number of tools
@@ -102,7 +102,7 @@ namespace ToolControlGUI.Shared.Devices
 
             var summaryOverlay = new SessionSummaryOverlayVM(blockInfo: new List<SessionSummaryOverlayVM.SummaryBlockInfo>()
                                                                         {
-                                                                            new SessionSummaryOverlayVM.SummaryBlockInfo(GUIStrings.DroppedOff, SoundFiles.SLM_SessionSummary_About_DroppingOff, SoundFiles.SLM_SessionSummary_About_DroppingOff_Full, tools.Count(), totalDurable, totalExpendable, personalTotal),
+                                                                            new SessionSummaryOverlayVM.SummaryBlockInfo(GUIStrings.DroppedOff, SoundFiles.DroppedOff1, SoundFiles.DroppedOffMore, tools.Count(), totalDurable, totalExpendable, personalTotal),
                                                                         },
                                                                     info,
                                                                     changedTotal: changedTotal,
@@ -126,8 +126,8 @@ namespace ToolControlGUI.Shared.Devices
 
             var summaryOverlay = new SessionSummaryOverlayVM(blockInfo: new List<SessionSummaryOverlayVM.SummaryBlockInfo>()
                                                                         {
-                                                                            new SessionSummaryOverlayVM.SummaryBlockInfo(GUIStrings.Bags_ShortLabel, SoundFiles.SLM_SessionSummary_About_PickingUp, SoundFiles.SLM_SessionSummary_About_PickingUp_Full, bags.Count(), customText: GUIStrings.CustomPickedUpBags),
-                                                                            new SessionSummaryOverlayVM.SummaryBlockInfo(GUIStrings.Tools, SoundFiles.SLM_SessionSummary_About_PickingUp, SoundFiles.SLM_SessionSummary_About_PickingUp_Full, bags.Sum(bag => bag.NumberOfToolsInBag), customText: GUIStrings.CustomPickedUpTools)
+                                                                            new SessionSummaryOverlayVM.SummaryBlockInfo(GUIStrings.Bags_ShortLabel, SoundFiles.PickedUp1, SoundFiles.PickedUpMore, bags.Count(), customText: GUIStrings.CustomPickedUpBags),
+                                                                            new SessionSummaryOverlayVM.SummaryBlockInfo(GUIStrings.Tools, SoundFiles.PickedUp1, SoundFiles.PickedUpMore, bags.Sum(bag => bag.NumberOfToolsInBag), customText: GUIStrings.CustomPickedUpTools)
                                                                         },
                                                                     info,
                                                                     changedTotal: 0,
@@ -168,7 +168,7 @@ namespace ToolControlGUI.Shared.Devices
 
             var summaryOverlay = new SessionSummaryOverlayVM(blockInfo: new List<SessionSummaryOverlayVM.SummaryBlockInfo>()
                                                                         {
-                                                                            new SessionSummaryOverlayVM.SummaryBlockInfo(GUIStrings.Delivered, SoundFiles.SLM_SessionSummary_About_Delivering, SoundFiles.SLM_SessionSummary_About_Delivering_Full, tools.Count(), totalDurable, totalExpendable, personalTotal),
+                                                                            new SessionSummaryOverlayVM.SummaryBlockInfo(GUIStrings.Delivered, SoundFiles.Delivered1, SoundFiles.DeliveredMore, tools.Count(), totalDurable, totalExpendable, personalTotal),
                                                                         },
                                                                     info,
                                                                     changedTotal: changedTotal,
@@ -204,7 +204,7 @@ namespace ToolControlGUI.Shared.Devices
 
             var summaryOverlay = new SessionSummaryOverlayVM(blockInfo: new List<SessionSummaryOverlayVM.SummaryBlockInfo>()
                                                                         {
-                                                                            new SessionSummaryOverlayVM.SummaryBlockInfo(GUIStrings.Received, SoundFiles.SLM_SessionSummary_About_Received, SoundFiles.SLM_SessionSummary_About_Received_Full, totalDurable + totalExpendable + personalToolCount, totalDurable, totalExpendable, personalToolCount),
+                                                                            new SessionSummaryOverlayVM.SummaryBlockInfo(GUIStrings.Received, SoundFiles.Received1, SoundFiles.ReceivedMore, totalDurable + totalExpendable + personalToolCount, totalDurable, totalExpendable, personalToolCount),
                                                                         },
                                                                     info,
                                                                     changedTotal: 0,
@@ -231,7 +231,7 @@ namespace ToolControlGUI.Shared.Devices
             int notReturned = 0;
             var summaryOverlay = new SessionSummaryOverlayVM(new List<SessionSummaryOverlayVM.SummaryBlockInfo>()
                                                              {
-                                                                 new SessionSummaryOverlayVM.SummaryBlockInfo(GUIStrings.Deleted, SoundFiles.SLM_SessionSummary_About_Deleting_PersonalTools_Short, SoundFiles.SLM_SessionSummary_About_Deleting_PersonalTools_Full, tools.Count, durable, expendable, totalCount),
+                                                                 new SessionSummaryOverlayVM.SummaryBlockInfo(GUIStrings.Deleted, SoundFiles.Deleted1, SoundFiles.DeletedMore, tools.Count, durable, expendable, totalCount),
                                                              },
                                                              info,
                                                              changedTotal: notReturned,

@@ -43,7 +43,7 @@ namespace ToolControlGUI.ToolCrib.Signatures
         {
             if (CaptureMode)
             {
-                Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.Sound_Standard_SignatureRequired));
+                Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.SignatureRequired));
             }
             base.Activate();
         }

@@ -47,7 +47,7 @@ namespace ToolControlGUI.Tools.ParentChild
 
             // A null location is the quantity-children pass, so there is no location name to
             // announce.
-            if (locationGeneric != null) Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.NO_TTS_, locationGeneric.DisplayName));
+            if (locationGeneric != null) Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.None, locationGeneric.DisplayName));
         }
 
         /// <summary>

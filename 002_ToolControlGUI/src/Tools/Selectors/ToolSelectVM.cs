@@ -128,7 +128,7 @@ namespace ToolControlGUI.Tools.Selectors
             if(mSpeakUserInstructions)
             {
                 Info.EventManager.GetEvent<SoundRequestEvent>().Publish(
-                    new SoundInfo(SoundFiles.NONE, (ItemsIsEmpty ? NoItemsToFilter : UserInstructions), SoundInfo.PlayOptions.Once));
+                    new SoundInfo(SoundFiles.None, (ItemsIsEmpty ? NoItemsToFilter : UserInstructions), SoundInfo.PlayOptions.Once));
             }
 
             base.Activate();

@@ -147,7 +147,7 @@ namespace ToolControlGUI.Tools.ToolDropOff {
                 if (!PickUpCollection.Contains(bag)) {
                     PickUpCollection.Add(bag);
                     var toolCount = bag.ToolsInBag.Count;
-                    mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.BeginToolOut,
+                    mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.Issue1,
                                                                                            $"Contains {toolCount} {(toolCount == 1 ? "tool" : "tools")}",
                                                                                            SoundInfo.PlayOptions.Once));
                 }
@@ -160,7 +160,7 @@ namespace ToolControlGUI.Tools.ToolDropOff {
                 if (!CandidateCollection.Contains(bag)) {
                     // The cancel sound plays before the add and only when the bag was not already
                     // a candidate.
-                    mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.PlaceToolOnVend,
+                    mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.Return1,
                                                                                            "Cancel",
                                                                                            SoundInfo.PlayOptions.Once));
                     CandidateCollection.Add(bag);
@@ -222,7 +222,7 @@ namespace ToolControlGUI.Tools.ToolDropOff {
                         // The sound index rises one slot per bag from BeginToolOut, with
                         // SuccessfulToolIssue as the floor. For example, 2 bags gives BeginToolOut
                         // + 1.
-                        var soundFile = (SoundFiles)Math.Max(((int)SoundFiles.BeginToolOut + pickUpCount - 1), (int)SoundFiles.SuccessfulToolIssue);
+                        var soundFile = (SoundFiles)Math.Max(((int)SoundFiles.Issue1 + pickUpCount - 1), (int)SoundFiles.IssueMore);
                         mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(soundFile,
                                                                                                $"{GUIStrings.ToolIssue} {pickUpCount}",
                                                                                                SoundInfo.PlayOptions.Once));

@@ -71,7 +71,7 @@ namespace ToolControlGUI.Tools.ToolDropOff
             EditInstanceCommand = new SimpleCommand { CanExecuteDelegate = x => true, ExecuteDelegate = x => { EditInstanceCommandExecute(x); } };
 
             // Plays the prompt sound before the overlay is shown.
-            mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new Common.SoundInfo(ToolControlSystem.Enums.SoundFiles.ConfirmTrackingBagContents, "Confirm tracking container contents", SoundInfo.PlayOptions.Once));
+            mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new Common.SoundInfo(ToolControlSystem.Enums.SoundFiles.ConfirmTrackingContainerContents, "Confirm tracking container contents", SoundInfo.PlayOptions.Once));
 
             mInfo.EventManager.GetEvent<OverlayRequestEvent>().Publish(this);
 

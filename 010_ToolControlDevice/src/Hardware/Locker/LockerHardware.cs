@@ -251,7 +251,7 @@ namespace ToolControlDevice.Hardware.Locker
                                     if (newStatus.UnlockingInProcess)
                                     {
                                         Log.Write(Log.Type.Important, "Door opened and closed while lock was still energized");
-                                        Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.TwoShortBeeps));
+                                        Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.DoorClosedUnlocking));
                                     }
                                     else if (!newStatus.IsLocked)
                                     {

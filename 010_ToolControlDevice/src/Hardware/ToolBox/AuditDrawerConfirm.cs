@@ -51,16 +51,16 @@ namespace ToolControlDevice.Hardware.Toolbox
                 switch (audit.ToolType)
                 {
                     case AuditToolTypes.ISSUED:
-                        mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.AuditConfirmIssued));
+                        mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.VerifyIssuedToolsInDrawer));
                         break;
                     case AuditToolTypes.MAINTENANCED:
-                        mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.AuditConfirmMaintenance));
+                        mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.VerifyToolsWithMaintenances));
                         break;
                     case AuditToolTypes.ALERTED:
-                        mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.AuditConfirmStatus));
+                        mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.VerifyToolsWithStatus));
                         break;
                     case AuditToolTypes.STATUSED:
-                        mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.AuditConfirmStatus));
+                        mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.VerifyToolsWithStatus));
                         break;
                 }
                 // Both buttons confirm the whole drawer at once. Confirm logs DrawerConfirmed and

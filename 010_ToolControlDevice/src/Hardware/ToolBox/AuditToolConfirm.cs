@@ -73,14 +73,14 @@ namespace ToolControlDevice.Hardware.Toolbox
             switch (mAudit.ToolType)
             {
                 case AuditToolTypes.ISSUED:
-                    mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.AuditToolIssued));
+                    mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.VerifyIssuedTool));
                     break;
                 case AuditToolTypes.MAINTENANCED:
-                    mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.AuditToolMaintenance));
+                    mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.VerifyToolMaintenance));
                     break;
                 case AuditToolTypes.ALERTED:
                 case AuditToolTypes.STATUSED:
-                    mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.AuditToolStatus));
+                    mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.VerifyToolStatus));
                     break;
             }
 

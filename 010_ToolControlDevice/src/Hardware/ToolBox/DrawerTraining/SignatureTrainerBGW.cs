@@ -347,7 +347,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                     ReportProgress(0, string.Format(LocalText.GUIStrings.OpenTargetDrawerPrompt, mTrainingRequest.DrawerNumber) 
                                         + "\n" + LocalText.GUIStrings.RemovePalletsTrainingPrompt);
                     
-                    mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.TCEmptyPallets));
+                    mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.TrainPalletsAbsent));
 
                     break;
 
@@ -358,13 +358,13 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                     {
                         ReportProgress(0, string.Format(LocalText.GUIStrings.OpenTargetDrawerPrompt, mTrainingRequest.DrawerNumber)
                                                              + "\n" + LocalText.GUIStrings.ReplaceEmptyPalletsTrainingPrompt);
-                        mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.TCReplacePalletsIn));
+                        mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.TrainPalletsInPlace));
                     }
                     else
                     {
                         ReportProgress(0, string.Format(LocalText.GUIStrings.OpenTargetDrawerPrompt, mTrainingRequest.DrawerNumber)
                                         + "\n" + LocalText.GUIStrings.AbsentTrainingPrompt);
-                        mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.TCVacateTheDrawer));
+                        mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.TrainToolsAbsent));
                     }
                     break;
 
@@ -374,7 +374,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                     ReportProgress(25, 
                                         string.Format(LocalText.GUIStrings.OpenTargetDrawerPrompt, mTrainingRequest.DrawerNumber) 
                                         + "\n" + (mCurrentPresentSignatureStep == 1 ? LocalText.GUIStrings.PresentTrainingPrompt1 : LocalText.GUIStrings.PresentTrainingPrompt2));
-                    mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(mCurrentPresentSignatureStep == 1 ? SoundFiles.TCReplaceEntireSelection : SoundFiles.TCSlightlyChangeEntireSelection));
+                    mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(mCurrentPresentSignatureStep == 1 ? SoundFiles.TrainToolsPresent : SoundFiles.TrainToolsReposition));
 
 
                     break;
