@@ -33,7 +33,7 @@ namespace ToolControlGUI.Tools
                         switch (index)
                         {
                             case 1:
-                                return GetColorBrush(TagColors.ConsumableTag);
+                                return GetColorBrush(TagColors.Green);
                             case 2:
                                 return GetColorBrush((TagColors)(bytes[0] & 0xF));
                             case 3:
@@ -49,7 +49,7 @@ namespace ToolControlGUI.Tools
                             case 8:
                                 return GetColorBrush((TagColors)(bytes[3] & 0xF));
                             case 9:
-                                return GetColorBrush(TagColors.Gray1);
+                                return GetColorBrush(TagColors.Cyan);
                         }
                     }
                 }
@@ -71,12 +71,12 @@ namespace ToolControlGUI.Tools
         {
             switch (color)
             {
-                case TagColors.ToolTag:        return Brushes.Red;         
-                case TagColors.BackTool:       return Brushes.Yellow;      
-                case TagColors.ConsumableTag:  return Brushes.Green;       
-                case TagColors.Gray1:          return Brushes.Cyan;        
-                case TagColors.Gray2:          return Brushes.Blue;        
-                case TagColors.Gray3:          return Brushes.Magenta;   
+                case TagColors.Red:        return Brushes.Red;         
+                case TagColors.Yellow:       return Brushes.Yellow;      
+                case TagColors.Green:  return Brushes.Green;       
+                case TagColors.Cyan:          return Brushes.Cyan;        
+                case TagColors.Blue:          return Brushes.Blue;        
+                case TagColors.Magenta:          return Brushes.Magenta;   
             }
             return Brushes.Transparent;
         }

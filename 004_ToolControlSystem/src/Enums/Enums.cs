@@ -739,7 +739,12 @@ namespace ToolControlSystem.Enums {
         Green = Yellow + 1,
         Cyan = Green + 1,
         Blue = Cyan + 1,
-        Magenta = Blue + 1
+        Magenta = Blue + 1,
+        /// <summary>
+        /// No colour: a stripe of the tag that is not set yet. Zero, as an unused nibble of a tag
+        /// value reads.
+        /// </summary>
+        Blank = 0
     }
 
     [TypeConverter(typeof(LocalizedEnumConverter))]
