@@ -167,7 +167,7 @@ namespace ToolControlDevice
                     ArchiveImageCloseSaved = true,
                     ArchiveImageOpenSaved = true,
                     ArchiveImageQuality = 75,
-                    AudioAlertLevel = AudioAlertLevel.Low,
+                    AudioAlertLevel = AudioAlertLevel.LoggedIn,
                     CompleteDrawerOpenForce = false,
                     DrawerOpenTimeoutSeconds = 0,
                     InactivityTimeoutSeconds = 0,

@@ -101,7 +101,7 @@ namespace ToolControlDevice {
 
             // The nag flag starts as on only when the alert level is Urgent, which matches the
             // logged-out state. SetCurrentEmployee changes it on each login and logout.
-            this.mSoundManager = new SoundManager(this, @"en\Wavs", this.DeviceConfig.AudioAlertLevel == AudioAlertLevel.Urgent);
+            this.mSoundManager = new SoundManager(this, @"en\Wavs", this.DeviceConfig.AudioAlertLevel == AudioAlertLevel.Continuous);
             this.Overlay = new OverlayManager(this.EventManager, this.GuiType);
             this.CurrentEmployeeIdCardVM = (this.GuiType == GuiTypes.PowerTool)
                 ? new EmployeeIdCardVM(this, Application.Current.FindResource("Attendant_Image") as BitmapImage)
@@ -495,11 +495,11 @@ namespace ToolControlDevice {
             // Change the audio nag setting based on who is logged in.
             if (currentEmployee.Id == EmployeeDefaults.EmployeeLocked.Id) {
                 // we are logged out, set to low level sound
-                this.mSoundManager.ChangeNagSetting(this.DeviceConfig.AudioAlertLevel == AudioAlertLevel.Urgent);
+                this.mSoundManager.ChangeNagSetting(this.DeviceConfig.AudioAlertLevel == AudioAlertLevel.Continuous);
             } else {
                 // For a logged-in user, any level other than Off turns nagging on. When logged
                 // out, only Urgent does.
-                this.mSoundManager.ChangeNagSetting(this.DeviceConfig.AudioAlertLevel != AudioAlertLevel.Off);
+                this.mSoundManager.ChangeNagSetting(this.DeviceConfig.AudioAlertLevel != AudioAlertLevel.SinglePlay);
             }
 
             //We have changed the logged-in employee.  Fire the appropriate updates.

@@ -23,11 +23,11 @@ namespace ToolControlDevice.Hardware.Commands
 			}
 
 			// Tool images option flags
-			bool saveToolImages = (imageOptions == ImageStorageOptions.StoreAllImages) ||
-				(imageOptions == ImageStorageOptions.StoreToolImagesOnly);
+			bool saveToolImages = (imageOptions == ImageStorageOptions.Both) ||
+				(imageOptions == ImageStorageOptions.Close);
 			// StoreAllImages sets both flags; the other options set at most one.
-			bool saveRepairImages = (imageOptions == ImageStorageOptions.StoreAllImages) ||
-				(imageOptions == ImageStorageOptions.StoreRepairImagesOnly);
+			bool saveRepairImages = (imageOptions == ImageStorageOptions.Both) ||
+				(imageOptions == ImageStorageOptions.Open);
 
 			// Camera payload options:   
 			mPayload[iV++] = (byte) (saveToolImages ? 1 : 0);
