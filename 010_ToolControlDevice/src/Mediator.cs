@@ -99,7 +99,7 @@ namespace ToolControlDevice {
             this.EventManager.GetEvent<DateChangedEvent>().Subscribe(this.OnDateChanged);
             this.EventManager.GetEvent<LicenseRefreshedEvent>().Subscribe(this.OnLicenseRefreshed);
 
-            // The nag flag starts as on only when the alert level is Urgent, which matches the
+            // The nag flag starts as on only when the alert level is Continuous, which matches the
             // logged-out state. SetCurrentEmployee changes it on each login and logout.
             this.mSoundManager = new SoundManager(this, @"en\Wavs", this.DeviceConfig.AudioAlertLevel == AudioAlertLevel.Continuous);
             this.Overlay = new OverlayManager(this.EventManager, this.GuiType);
@@ -497,8 +497,8 @@ namespace ToolControlDevice {
                 // we are logged out, set to low level sound
                 this.mSoundManager.ChangeNagSetting(this.DeviceConfig.AudioAlertLevel == AudioAlertLevel.Continuous);
             } else {
-                // For a logged-in user, any level other than Off turns nagging on. When logged
-                // out, only Urgent does.
+                // For a logged-in user, any level other than SinglePlay turns nagging on. When logged
+                // out, only Continuous does.
                 this.mSoundManager.ChangeNagSetting(this.DeviceConfig.AudioAlertLevel != AudioAlertLevel.SinglePlay);
             }
 

@@ -219,8 +219,8 @@ namespace ToolControlGUI.Tools.ToolDropOff {
                         // call leaves the selection in place.
                         PickUpCollection.Clear();
 
-                        // The sound index rises one slot per bag from BeginToolOut, with
-                        // SuccessfulToolIssue as the floor. For example, 2 bags gives BeginToolOut
+                        // The sound index rises one slot per bag from Issue1, with
+                        // IssueMore as the floor. For example, 2 bags gives Issue1
                         // + 1.
                         var soundFile = (SoundFiles)Math.Max(((int)SoundFiles.Issue1 + pickUpCount - 1), (int)SoundFiles.IssueMore);
                         mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(soundFile,

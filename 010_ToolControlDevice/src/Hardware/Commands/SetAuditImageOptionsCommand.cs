@@ -25,7 +25,7 @@ namespace ToolControlDevice.Hardware.Commands
 			// Tool images option flags
 			bool saveToolImages = (imageOptions == ImageStorageOptions.Both) ||
 				(imageOptions == ImageStorageOptions.Close);
-			// StoreAllImages sets both flags; the other options set at most one.
+			// Both sets both flags; the other options set at most one.
 			bool saveRepairImages = (imageOptions == ImageStorageOptions.Both) ||
 				(imageOptions == ImageStorageOptions.Open);
 

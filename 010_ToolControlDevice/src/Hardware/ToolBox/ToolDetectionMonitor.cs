@@ -741,8 +741,8 @@ namespace ToolControlDevice.Hardware.Toolbox
 
             if (anyWrong)
             {
-                // The sound file is picked by counting from WrongToolDrawer1 using the drawer
-                // number, so drawer 3 plays the second entry after WrongToolDrawer1. This assumes
+                // The sound file is picked by counting from Incorrect1 using the drawer
+                // number, so drawer 3 plays the second entry after Incorrect1. This assumes
                 // the enum has consecutive values for each drawer.
                 mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo((SoundFiles)((int)SoundFiles.Incorrect1 + drawerNumber - 1)));
                 mInfo.EventManager.GetEvent<OverlayRequestEvent>().Publish(new ToolLocatorDeviceVM(mDrawerChangeEventProvider, wrongRoiList, drawerNumber, mInfo.Device.SerialNumber, $"Incorrect tool in {GUIStrings.DrawerAbbrev} {drawerNumber}", mInfo, false)); ;
