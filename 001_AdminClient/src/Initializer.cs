@@ -27,7 +27,7 @@ namespace AdminClient
             {
                 initEx = ex;
             }
-            LogExtensions.InitializeLog(new FileTypesLocator(FileTypes.Logging, false).Directory);
+            LogExtensions.InitializeLog(new FileTypesLocator(FileTypes.Log, false).Directory);
             if (initEx != null)
             {
                 throw initEx;

@@ -149,15 +149,15 @@ namespace ToolControlGUI
                 case GuiTypes.AdminClient:
                     // Only AdminClient distinguishes a local-user update package. The flag is
                     // ignored for all other types.
-                    return isAdminClientLocalUser ? FileTypes.AdminClientLocalUser : FileTypes.AdminClient;
+                    return isAdminClientLocalUser ? FileTypes.UpdateAdminClientLocalUser : FileTypes.UpdateAdminClient;
                 case GuiTypes.Device:
-                    return FileTypes.Device;
+                    return FileTypes.UpdateDevice;
                 case GuiTypes.ToolCrib:
-                    return FileTypes.ToolCrib;
+                    return FileTypes.UpdateToolCrib;
                 case GuiTypes.ToolKiosk:
-                    return FileTypes.ToolKiosk;
+                    return FileTypes.UpdateKiosk;
                 case GuiTypes.Portal:
-                    return FileTypes.Portal;
+                    return FileTypes.UpdatePortal;
                 default:
                     throw new NotImplementedException(guiType.ToString());
             }

@@ -251,7 +251,7 @@ namespace ToolControlDevice
         void InitializeLog()
         {
 
-            Log.SelfHost(new FileTypesLocator(FileTypes.DeviceLog).Directory);
+            Log.SelfHost(new FileTypesLocator(FileTypes.Log).Directory);
             Log.Write("{0}\n{1}\n{0}\n", "***********************************************************************", LogExtensions.CommonIdInfoString);
             Log.Flush(); // flush if log was already initalized by some other code
         }
@@ -285,7 +285,7 @@ namespace ToolControlDevice
         {
             try
             {
-                using (StreamReader file = new StreamReader(new FileTypesLocator(FileTypes.DeviceServiceAccessBackup).FullPath))
+                using (StreamReader file = new StreamReader(new FileTypesLocator(FileTypes.DeviceServiceAccessCode).FullPath))
                 {
                     string result = file.ReadLine();
                     if (string.IsNullOrEmpty(result))

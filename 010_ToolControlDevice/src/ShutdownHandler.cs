@@ -232,7 +232,7 @@ namespace ToolControlDevice
                             {
                                 Type = (mGuiType == GuiTypes.BusinessTier)
                                         ? FileTypes.DeviceBusinessSoftwareUpdate
-                                        : FileTypes.DeviceSoftwareUpdate,
+                                        : FileTypes.UpdateDevice,
                                 FileName = mShutdownInfo.SoftwareUpdateVersion
                             });
 

@@ -12,7 +12,7 @@ namespace ToolControlGUI.AdminClient
         /// </summary>
         private static string GetFilePath(bool restoreFromDefaultIfDoesNotExist = false)
         {
-            FileTypesLocator locator = new FileTypesLocator(FileTypes.AdminPreferences, restoreFromDefaultIfDoesNotExist);
+            FileTypesLocator locator = new FileTypesLocator(FileTypes.AdminClientPreferences, restoreFromDefaultIfDoesNotExist);
             return locator.FullPath;
         }
 

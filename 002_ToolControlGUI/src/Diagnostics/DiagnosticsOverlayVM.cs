@@ -450,7 +450,7 @@ namespace ToolControlGUI.Diagnostics
 
                             var deviceFilesRequest = new FileTransferGuiRequester(new WcfFileTransferRequest
                             {
-                                Type = FileTypes.ToolControlSystemLog,
+                                Type = FileTypes.Log,
                                 StartTime = startDateUtc,
                                 EndTime = endDateUtc
                             }, mDeviceLocationId.Value);
@@ -515,7 +515,7 @@ namespace ToolControlGUI.Diagnostics
                         if (mDeviceLocationId.HasValue && IncludeDeviceWindowsEventLogs)
                         {
                             Log.Write($"Requesting device windows event logs for {filePath}");
-                            var wineReq = new WcfFileTransferRequest { Type = FileTypes.DeviceWindowsEventLog };
+                            var wineReq = new WcfFileTransferRequest { Type = FileTypes.WindowsEventsLog };
                             // One request object is reused for every event log type. Only its
                             // TypeIndex changes between Execute calls, and
                             // mDeviceWindowsEventLogRequest ends up holding the update from the
@@ -553,7 +553,7 @@ namespace ToolControlGUI.Diagnostics
                             Log.Write($"Requesting device config log for {filePath}");
                             var deviceDbRequester = new FileTransferGuiRequester(new WcfFileTransferRequest
                             {
-                                Type = FileTypes.DeviceConfigurationLog,
+                                Type = FileTypes.DeviceConfigLog,
                                 FileName = "DeviceConfig.log"
                             }, mDeviceLocationId.Value);
                             deviceDbRequester.Execute(mInfo);
@@ -700,7 +700,7 @@ namespace ToolControlGUI.Diagnostics
                             }
                             switch (fileReceived.Type)
                             {
-                                case FileTypes.ToolControlSystemLogZipped:
+                                case FileTypes.UploadedDeviceLog:
                                     // Only handle the log transfer we requested.
                                     if (mDeviceFilesRequest != null && string.Equals(mDeviceFilesRequest.SerialNumber, fileReceived.SerialNumber) && mDeviceFilesRequest.EndTime == fileReceived.EndTime && mDeviceFilesRequest.StartTime == fileReceived.StartTime)
                                     {
@@ -718,7 +718,7 @@ namespace ToolControlGUI.Diagnostics
                                     }
                                     break;
 
-                                case FileTypes.DatabaseBackupZipped:
+                                case FileTypes.UploadedDeviceDb:
                                     if (waitForDeviceDb && string.Equals(mDeviceDbRequest.SerialNumber, fileReceived.SerialNumber))
                                     {
                                         Log.Write($"Adding transferred device database to {DestinationFilePath}");
@@ -729,7 +729,7 @@ namespace ToolControlGUI.Diagnostics
                                     }
                                     break;
 
-                                case FileTypes.DeviceConfigurationLogZipped:
+                                case FileTypes.UploadedDeviceConfigLog:
                                     if (waitForDeviceConfigLog && string.Equals(mDeviceConfigLogRequest.SerialNumber, fileReceived.SerialNumber))
                                     {
                                         Log.Write($"Adding transferred device config log to {DestinationFilePath}");
@@ -740,7 +740,7 @@ namespace ToolControlGUI.Diagnostics
                                     }
                                     break;
 
-                                case FileTypes.DeviceWindowsEventLogZipped:
+                                case FileTypes.UploadedWindowsEventLog:
                                     if (waitForWindowsEventLogs && string.Equals(mDeviceWindowsEventLogRequest.SerialNumber, fileReceived.SerialNumber))
                                     {
                                         WindowsEventLogTypes type = (WindowsEventLogTypes)fileReceived.TypeIndex;

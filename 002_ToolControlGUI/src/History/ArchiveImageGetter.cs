@@ -45,7 +45,7 @@ namespace ToolControlGUI.History
                 FileInfo = new ToolControlSystem.Wcf.WcfFileTransferRequest
                 {
                     FileName = imageFileName,
-                    Type = ToolControlSystem.Enums.FileTypes.HistoryImage
+                    Type = ToolControlSystem.Enums.FileTypes.ArchiveImage
                 };
             }
         }

@@ -37,7 +37,7 @@ namespace ToolControlGUI.History
                 // timestamp and serial number.
                 FileInfo = new ToolControlSystem.Wcf.WcfFileTransferRequest
                 {
-                    Type = ToolControlSystem.Enums.FileTypes.HistoryImage,
+                    Type = ToolControlSystem.Enums.FileTypes.ArchiveImage,
                     FileName = ToolControlOperations.FileTransfer.ArchiveImageFileOps.GetFileName(mTimeStamp, mSerialNumber),
                     TimeStampTicks = mTimeStamp.Ticks
                 };

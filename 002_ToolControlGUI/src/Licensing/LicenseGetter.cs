@@ -83,7 +83,7 @@ namespace ToolControlGUI.Licensing
             }
             FileInfo = new WcfFileTransferRequest()
             {
-                Type = FileTypes.ToolControlLicense
+                Type = FileTypes.LicenseFile
             };
 
         }

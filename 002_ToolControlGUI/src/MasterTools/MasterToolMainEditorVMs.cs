@@ -189,7 +189,7 @@ namespace ToolControlGUI.MasterTools
             {
                 this.FileInfo = new WcfFileTransferRequest
                 {
-                    Type = FileTypes.MasterToolImage,
+                    Type = FileTypes.InventoryImage,
                     TypeIndex = masterTool.Id,
                     TimeStampTicks = masterTool.ImageUpdated == null? 0 : masterTool.ImageUpdated.Value.Ticks,
                 };

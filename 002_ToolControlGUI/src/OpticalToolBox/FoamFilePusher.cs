@@ -12,7 +12,7 @@ namespace ToolControlGUI.OpticalToolBox
     {
         public FoamFilePusher(string filePath, int drawer, string serialNumber, IFileStreamService streamInterface) : base(new WcfFileTransferRequest()
         {
-            Type = FileTypes.OpticalToolBox_FoamPlanImport,
+            Type = FileTypes.FoamFile,
             TypeIndex = drawer,
             SerialNumber = serialNumber
         }, filePath, streamInterface)

@@ -48,7 +48,7 @@ namespace ToolControlGUI.OpticalToolBox
         {
             FileInfo = new WcfFileTransferRequest()
             {
-                Type = FileTypes.OpticalToolBox_TrainedImage,
+                Type = FileTypes.TrainedDrawerImage,
                 TypeIndex = mDrawer,
                 SerialNumber = mSerialNumber
             };

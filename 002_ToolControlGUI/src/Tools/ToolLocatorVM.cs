@@ -95,7 +95,7 @@ namespace ToolControlGUI.Tools
 
             var tempZipPath = new FileTypesLocator(new WcfFileTransferRequest
             {
-                                    Type = FileTypes.Silhouette,
+                                    Type = FileTypes.FoamFileAligned,
                                     TypeIndex = DrawerNumber,
                                     SerialNumber = mDeviceSerialNumber
                                 },
@@ -149,7 +149,7 @@ namespace ToolControlGUI.Tools
             {
                 string tempZipPath = new FileTypesLocator(new WcfFileTransferRequest
                 {
-                                        Type = FileTypes.Silhouette,
+                                        Type = FileTypes.FoamFileAligned,
                                         TypeIndex = DrawerNumber,
                                         SerialNumber = mDeviceSerialNumber
                                     },

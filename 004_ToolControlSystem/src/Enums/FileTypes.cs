@@ -85,5 +85,7 @@ namespace ToolControlSystem.Enums
         Archive = 89,
         LogPackage = 90,
         SessionFile = 91,                   // a device session's recording
+        VerificationImageCapture = 92,      // a camera image taken while a tool is verified
+        WebCamUserPreferences = 93,         // the web camera chosen on a machine with several
     }
 }

@@ -266,6 +266,7 @@ namespace ToolControlOperations.FileTransfer
 
                 case FileTypes.ArchiveImage:
                 case FileTypes.PortalImage:
+                case FileTypes.VerificationImageCapture:
                     fileName = fileInfo.FileName;
                     var baseStr = Path.Combine(fileServer, FileDirectoryConstants.ARCHIVE_IMAGES);
                     // The archive helper derives subfolders from the file name; the check below
@@ -446,6 +447,10 @@ namespace ToolControlOperations.FileTransfer
                     fileName = "adminClientPreferences.xml";
                     directory = ProgramDataDir;
                     defaultFile = "adminClientPreferences_Default.xml";
+                    break;
+                case FileTypes.WebCamUserPreferences:
+                    fileName = "webCamUserPreferences.json";
+                    directory = ProgramDataDir;
                     break;
                 case FileTypes.ServiceID:
                     fileName = "srvc.txt";

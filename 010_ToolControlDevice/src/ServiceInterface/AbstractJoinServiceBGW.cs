@@ -433,7 +433,7 @@ namespace ToolControlDevice.ServiceInterface
 
             // Tablet GUIs get the tablet installer; every other GUI type gets the standard one.
             new UpdateFileGetter(
-                    mInfo.GuiType == GuiTypes.Tablet ? FileTypes.TabletUpdateInstaller : FileTypes.UpdateInstaller,
+                    mInfo.GuiType == GuiTypes.Tablet ? FileTypes.TabletUpdateInstaller : FileTypes.UpdateDevice,
                     mStreamService)
                 .Execute();
 

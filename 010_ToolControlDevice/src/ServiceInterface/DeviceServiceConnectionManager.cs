@@ -492,7 +492,7 @@ namespace ToolControlDevice.ServiceInterface
 
     private void HandleSoftwareMismatch(string newSoftwareVersion)
     {
-      new UpdateFileGetter(mInfo.GuiType == GuiTypes.CorrectionStation ? FileTypes.StationExe : FileTypes.DeviceExe, StreamService).Execute();
+      new UpdateFileGetter(mInfo.GuiType == GuiTypes.CorrectionStation ? FileTypes.StationExe : FileTypes.UpdateDevice, StreamService).Execute();
       // After the update file is fetched, the background thread stops and no new connections are
       // made.
       mCancel = true;
@@ -1072,7 +1072,7 @@ namespace ToolControlDevice.ServiceInterface
 
           switch (priorityFileTransfer.Type)
           {
-            case FileTypes.ImageFile:
+            case FileTypes.FoamFile:
               if (priorityFileTransfer.DownloadFromService)
               {
                 //Inform the service that the transfer is complete on this device

@@ -166,7 +166,7 @@ namespace ToolControlGUI.HardwareInterfaces.RFIDeas
                     mTimeStamp = time;
 
                     // DownloadFromService false sends the file from this client to the service.
-                    BaseFilePusher pusher = new BaseFilePusher(new WcfFileTransferRequest { DownloadFromService = false, StartTime = time, Type = FileTypes.RFIDeasBadgeFormat, TypeIndex = 0 }, fileName, Info.StreamInterface);
+                    BaseFilePusher pusher = new BaseFilePusher(new WcfFileTransferRequest { DownloadFromService = false, StartTime = time, Type = FileTypes.BadgeScannerConfig, TypeIndex = 0 }, fileName, Info.StreamInterface);
                     pusher.Push();
 
                     // Marking the editor as changed disables both commands until the save

@@ -66,17 +66,17 @@ namespace ToolControlGUI.Shared.FileManagement
             // needs a case here or it throws.
             switch (FileInfo.Type)
             {
-                case FileTypes.AdminUpdate:
+                case FileTypes.UpdateAdminClient:
                     return StreamInterface.DownloadAdminUpdate();
-                case FileTypes.AdminUpdateLocalUser:
+                case FileTypes.UpdateAdminClientLocalUser:
                     return StreamInterface.DownloadAdminUpdateLocalUser();
-                case FileTypes.DeviceUpdate:
+                case FileTypes.UpdateDevice:
                     return StreamInterface.DownloadDeviceUpdate();
-                case FileTypes.ToolCribUpdate:
+                case FileTypes.UpdateToolCrib:
                     return StreamInterface.DownloadToolCribUpdate();
-                case FileTypes.KioskUpdate:
+                case FileTypes.UpdateKiosk:
                     return StreamInterface.DownloadKioskUpdate();
-                case FileTypes.PortalUpdate:
+                case FileTypes.UpdatePortal:
                     return StreamInterface.DownloadPortalUpdate();
                 default:
                     throw new NotSupportedException();

@@ -89,7 +89,7 @@ namespace ToolControlGUI.ToolCrib.Signatures
                 deviceSerialNumber = deviceGetter.GetByInventoryLocationId(deviceLocationId).SerialNumber;
             }
 
-            return new WcfFileTransferRequest { Type = FileTypes.ToolControlSignatureData, TypeIndex = sessionId, SerialNumber = deviceSerialNumber };
+            return new WcfFileTransferRequest { Type = FileTypes.EmployeeSignature, TypeIndex = sessionId, SerialNumber = deviceSerialNumber };
         }
 
         /// <summary>

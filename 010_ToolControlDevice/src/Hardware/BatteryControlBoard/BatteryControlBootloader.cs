@@ -29,7 +29,7 @@ namespace ToolControlDevice.Hardware.BatteryControlBoard
                 hardwareInterface,
                 firmwareVersions.BatteryControlVersion,
                 firmwareVersions.BatteryControlChecksum,
-                new FileTypesLocator(new WcfFileTransferRequest() { Type = FileTypes.BatteryControlBootFile }).FullPath,
+                new FileTypesLocator(new WcfFileTransferRequest() { Type = FileTypes.BatteryFirmware }).FullPath,
                 COMMAND_RETRY_TIMEOUT_MILLISECONDS,
                 DELAY_AFTER_BOOT_BEFORE_STATUS_QUERY_MILLISECONDS,
                 COMMAND_RETRY_ATTEMPTS)

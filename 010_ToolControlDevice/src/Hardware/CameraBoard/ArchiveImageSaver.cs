@@ -39,7 +39,7 @@ namespace ToolControlDevice.Hardware.CameraBoard
             {
                 transferRequest = new WcfFileTransferRequest()
                 {
-                    Type = FileTypes.ARCHIVE_IMAGE,
+                    Type = FileTypes.ArchiveImage,
                     FileName = ArchiveImageFileOps.GetFileName(timeStamp, deviceInfo.Device.SerialNumber, image.Drawer, image.IsClosedImage),
                     DownloadFromService = false,
                     TimeStampTicks = timeStamp.Ticks,

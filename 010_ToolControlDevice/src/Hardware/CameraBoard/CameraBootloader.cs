@@ -50,7 +50,7 @@ namespace ToolControlDevice.Hardware.CameraBoard
                    hardwareInterface, 
                    firmwareVersions.CameraVersion, 
                    firmwareVersions.CameraChecksum, 
-                   new FileTypesLocator(new ToolControlSystem.Wcf.WcfFileTransferRequest() { Type = FileTypes.CameraDeviceFlash }, null, false).FullPath, 
+                   new FileTypesLocator(new ToolControlSystem.Wcf.WcfFileTransferRequest() { Type = FileTypes.CameraFirmware }, null, false).FullPath, 
                    COMMAND_RETRY_TIMEOUT_MILLISECONDS, 
                    ERASE_RETRY_TIMEOUT_MILLISECONDS, 
                    COMMAND_RETRY_ATTEMPTS)

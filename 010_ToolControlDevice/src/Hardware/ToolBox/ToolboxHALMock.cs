@@ -331,7 +331,7 @@ namespace ToolControlDevice.Hardware.ToolBox
                             Bitmap bitmap = null;
                             var WcfFileTransferRequest = new ToolControlSystem.Wcf.WcfFileTransferRequest()
                             {
-                                Type = ToolControlSystem.Enums.FileTypes.InventoryStitchedImage,
+                                Type = ToolControlSystem.Enums.FileTypes.TrainedDrawerImage,
                                 TypeIndex = drawerNum,
                                 DownloadFromService = false,
                                 SerialNumber = mSerialNumber

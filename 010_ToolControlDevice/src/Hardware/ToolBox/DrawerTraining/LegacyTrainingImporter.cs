@@ -228,7 +228,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                     {
                         FileTypesLocator locatorT = new FileTypesLocator(new ToolControlSystem.Wcf.WcfFileTransferRequest(){Type = FileTypes.FoamFileNew, TypeIndex = drawerNumber,
                             SerialNumber = info.Device.SerialNumber, DownloadFromService = false}, null, false);
-                        FileTypesLocator locatorA = new FileTypesLocator(new ToolControlSystem.Wcf.WcfFileTransferRequest(){Type = FileTypes.FoamFileOriginal, TypeIndex = drawerNumber,
+                        FileTypesLocator locatorA = new FileTypesLocator(new ToolControlSystem.Wcf.WcfFileTransferRequest(){Type = FileTypes.FoamFile, TypeIndex = drawerNumber,
                             SerialNumber = info.Device.SerialNumber, DownloadFromService = false}, null, false);
                         if (File.Exists(locatorA.FullPath))
                         {
@@ -282,7 +282,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
         /// </summary>
         private static ParsedFoamFile ParseFoamFile(int drawer, string deviceSerialNumber)
         {
-            FileTypesLocator foamFl = new FileTypesLocator(new ToolControlSystem.Wcf.WcfFileTransferRequest(){Type = FileTypes.FoamFileAdjusted, 
+            FileTypesLocator foamFl = new FileTypesLocator(new ToolControlSystem.Wcf.WcfFileTransferRequest(){Type = FileTypes.FoamFileAligned, 
                 TypeIndex = drawer, 
                 SerialNumber = deviceSerialNumber}, null, false);
             string foamFileFullPath = foamFl.FullPath;
@@ -307,7 +307,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
             if (File.Exists(Path.Combine(sourceFileDirectory, imageFileOriginal)))
             {
                 Log.Write(string.Format("Found imported trained drawer image for drawer {0}", drawerNumber));
-                WcfFileTransferRequest locatorData = new WcfFileTransferRequest() { Type = FileTypes.ImageWrongTool, TypeIndex = drawerNumber,
+                WcfFileTransferRequest locatorData = new WcfFileTransferRequest() { Type = FileTypes.TrainedDrawerImage, TypeIndex = drawerNumber,
                     SerialNumber = deviceSerialNumber, DownloadFromService = false, TimeStampTicks = timeStamp.Ticks };
                 FileTypesLocator imageLocator = new FileTypesLocator(locatorData, null, false);
                 if (!Directory.Exists(imageLocator.Directory))
@@ -332,7 +332,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
             if (File.Exists(Path.Combine(sourceFileDirectory, imageFileOriginal)))
             {
                 Log.Write(string.Format("Found imported {0} foam file for drawer {1}", isAlignedFoamFile ? "aligned" : "unaligned", drawerNumber));
-                WcfFileTransferRequest locatorData = new WcfFileTransferRequest() { Type = isAlignedFoamFile ? FileTypes.FoamFileAdjusted : FileTypes.FoamFileOriginal, TypeIndex = drawerNumber,
+                WcfFileTransferRequest locatorData = new WcfFileTransferRequest() { Type = isAlignedFoamFile ? FileTypes.FoamFileAligned : FileTypes.FoamFile, TypeIndex = drawerNumber,
                     SerialNumber = deviceSerialNumber, DownloadFromService = false, TimeStampTicks = timeStamp.Ticks };
                 FileTypesLocator locator = new FileTypesLocator(locatorData, null, false);
                 if (!Directory.Exists(locator.Directory))

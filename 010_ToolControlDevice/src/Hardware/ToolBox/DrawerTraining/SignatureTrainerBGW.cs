@@ -660,7 +660,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
             DateTime imageTime= DateTime.UtcNow; //create separate timestamps for the pending request and the local file so no surprises if more than one application using the same service requests this
             WcfFileTransferRequest fileRequest = new WcfFileTransferRequest()
             {
-                Type = FileTypes.Drawer,
+                Type = FileTypes.TrainedDrawerImage,
                 TypeIndex = mTrainingRequest.DrawerNumber,
                 SerialNumber = mInfo.Device.SerialNumber,
                 DownloadFromService = false, //this file is being uploaded

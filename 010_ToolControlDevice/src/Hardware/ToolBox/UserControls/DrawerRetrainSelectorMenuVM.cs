@@ -83,7 +83,7 @@ namespace ToolControlDevice.Hardware.Toolbox.UserControls
         {
             var request = new WcfFileTransferRequest
             {
-                Type = FileTypes.FoamImage,
+                Type = FileTypes.TrainedDrawerImage,
                 TypeIndex = drawerNumber,
                 SerialNumber = mDeviceInfo.Device.SerialNumber
             };
