@@ -47,7 +47,7 @@ namespace ToolControlGUI
             {
                 // Unknown and AdminClient hardware fall back to the Device GUI, not to
                 // AdminClient.
-                case DeviceHardwareTypes.Unknown:
+                case DeviceHardwareTypes.Unrecognized:
                 case DeviceHardwareTypes.AdminClient:
                 case DeviceHardwareTypes.TC_V4_i5:
                 case DeviceHardwareTypes.TC_V3_i3:
@@ -59,7 +59,7 @@ namespace ToolControlGUI
                 case DeviceHardwareTypes.SM_V2:
                 case DeviceHardwareTypes.SM_V3:
                     return GuiTypes.ToolKiosk;
-                case DeviceHardwareTypes.Portal_Default:
+                case DeviceHardwareTypes.Portal:
                 case DeviceHardwareTypes.Portal_700CEv2:
                     return GuiTypes.Portal;
                 default:
@@ -72,13 +72,13 @@ namespace ToolControlGUI
             switch (guiType)
             {
                 case GuiTypes.Device:
-                    return new WcfLocation(LocationTypes.StorageLocation);
+                    return new WcfLocation(LocationTypes.OpticalToolBox);
                 case GuiTypes.ToolKiosk:
-                    return new WcfLocation(LocationTypes.DisablingLocation);
+                    return new WcfLocation(LocationTypes.ToolKiosk);
                 case GuiTypes.Portal:
                     return new WcfLocation(LocationTypes.Portal);
                 case GuiTypes.ToolCrib:
-                    return new WcfLocation(LocationTypes.VendorLocation);
+                    return new WcfLocation(LocationTypes.ToolCrib);
                 case GuiTypes.AdminClient:
                     throw new NotSupportedException();
                 default:
@@ -90,18 +90,18 @@ namespace ToolControlGUI
         {
             switch (locationType)
             {
-                case LocationTypes.DisablingLocation:
+                case LocationTypes.ToolKiosk:
                     return GuiTypes.ToolKiosk;
-                case LocationTypes.StorageLocation:
-                case LocationTypes.AdminLocation:
+                case LocationTypes.OpticalToolBox:
+                case LocationTypes.RfidCabinet:
                     return GuiTypes.Device;
-                case LocationTypes.VendorLocation:
+                case LocationTypes.ToolCrib:
                     return GuiTypes.ToolCrib;
                 case LocationTypes.Portal:
                     return GuiTypes.Portal;
                 case LocationTypes.WorkLocation:
-                case LocationTypes.UserLocation:
-                case LocationTypes.SynchronizingLocation:
+                case LocationTypes.OrgLocation:
+                case LocationTypes.ToolCribSub:
                     // These location kinds never host a GUI, so they are rejected separately from
                     // values that are simply unhandled.
                     throw new NotSupportedException(locationType.ToString());
@@ -382,11 +382,11 @@ namespace ToolControlGUI
             switch (type)
             {
                 case GuiTypes.AdminClient:
-                    return CustomizationTypes.AdminCilent;
+                    return CustomizationTypes.AdminDashboard;
                 case GuiTypes.ToolCrib:
-                    return CustomizationTypes.ToolCrib;
+                    return CustomizationTypes.ToolCribDashboard;
                 case GuiTypes.Portal:
-                    return CustomizationTypes.Portal;
+                    return CustomizationTypes.PortalDashboard;
                 case GuiTypes.Device:
                 case GuiTypes.ToolKiosk:
                     // Device and ToolKiosk have no dashboard customization, so callers must check
@@ -489,7 +489,7 @@ namespace ToolControlGUI
             }
             catch (Exception e)
             {
-                var info2 = new ConditionInfo(ConditionCodes.GeneralException, location, e.Message);
+                var info2 = new ConditionInfo(ConditionCodes.UnhandledException, location, e.Message);
                 Common.Log.Write(Common.Log.Type.Error, string.Format("{0}: {1}", info2.DevInfo(), e));
                 new ErrorMessageOverlayVM(info2, info, exceptionCallback).Launch();
             }
@@ -511,7 +511,7 @@ namespace ToolControlGUI
             }
             catch (Exception e)
             {
-                var info = new ConditionInfo(ConditionCodes.GeneralException, location, e.Message);
+                var info = new ConditionInfo(ConditionCodes.UnhandledException, location, e.Message);
                 Common.Log.Write(Common.Log.Type.Error, string.Format("{0}: {1}", info.DevInfo(), e));
                 MessageBox.Show(DisplayStringForConditionInfo(info));
             }
@@ -548,7 +548,7 @@ namespace ToolControlGUI
             }
             catch (Exception e)
             {
-                var info = new ConditionInfo(ConditionCodes.GeneralException, location, e.Message);
+                var info = new ConditionInfo(ConditionCodes.UnhandledException, location, e.Message);
                 Common.Log.Write(Common.Log.Type.Error, string.Format("{0}: {1}", info.DevInfo(), e));
                 if (errorCallback != null)
                 {
@@ -574,7 +574,7 @@ namespace ToolControlGUI
             catch (Exception e)
             {
                 throw new ToolControlException(
-                    new ConditionInfo(ConditionCodes.GeneralException, location, e.Message));
+                    new ConditionInfo(ConditionCodes.UnhandledException, location, e.Message));
             }
         }
     }

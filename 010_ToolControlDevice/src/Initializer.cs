@@ -144,12 +144,12 @@ namespace ToolControlDevice
                     ServiceUseHttps = false,
                     FileSyncTimeStamp = null,
 
-                    HardwareConfig = DeviceHardwareTypes.Unknown,
+                    HardwareConfig = DeviceHardwareTypes.Unrecognized,
 
                     LockDelayCount = 5000,
                     Locked = true,
                     ProperShutdown = true,
-                    RechargeableHardwareConfig = BatteryControlConfig.None,
+                    RechargeableHardwareConfig = BatteryControlConfig.NoBatteriesOrUPS,
                     RfidDiagnosticTag = null,
                     ServiceLockoutFailedAttempts = 0,
                     UnlockDelayCount = 5000,
@@ -196,7 +196,7 @@ namespace ToolControlDevice
                 }
                 else
                 {
-                    initResults.Parameters.HardwareConfig = DeviceHardwareTypes.Thick;
+                    initResults.Parameters.HardwareConfig = DeviceHardwareTypes.Toolbox;
                 }
             }
             else
@@ -214,31 +214,31 @@ namespace ToolControlDevice
                 {
                     initResults.Parameters.HardwareConfig = DeviceHardwareTypes.ToolCrib;
                 }
-                else if (typeFromDeviceSerialNumber == LocationTypes.REMControlledLocationThick)
+                else if (typeFromDeviceSerialNumber == LocationTypes.OpticalToolBox)
                 {
                     if (deviceInfo.IsEmulator)
                     {
-                        initResults.Parameters.HardwareConfig = DeviceHardwareTypes.ThickEmulator;
+                        initResults.Parameters.HardwareConfig = DeviceHardwareTypes.EmulatorToolbox;
                     }
                     else
                     {
-                        initResults.Parameters.HardwareConfig = DeviceHardwareTypes.Thick;
+                        initResults.Parameters.HardwareConfig = DeviceHardwareTypes.Toolbox;
                     }
                 }
-                else if (typeFromDeviceSerialNumber == LocationTypes.REMControlledLocationThin)
+                else if (typeFromDeviceSerialNumber == LocationTypes.RfidCabinet)
                 {
                     if (deviceInfo.IsEmulator)
                     {
-                        initResults.Parameters.HardwareConfig = DeviceHardwareTypes.ThinEmulator;
+                        initResults.Parameters.HardwareConfig = DeviceHardwareTypes.EmulatorLocker;
                     }
                     else
                     {
-                        initResults.Parameters.HardwareConfig = DeviceHardwareTypes.Thin;
+                        initResults.Parameters.HardwareConfig = DeviceHardwareTypes.Locker;
                     }
                 }
                 else
                 {
-                    initResults.Parameters.HardwareConfig = DeviceHardwareTypes.Unknown;
+                    initResults.Parameters.HardwareConfig = DeviceHardwareTypes.Unrecognized;
                 }
             }
 

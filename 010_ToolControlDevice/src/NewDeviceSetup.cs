@@ -84,7 +84,7 @@ namespace ToolControlDevice
                     // nothing to set up and the station shuts down.
                     Common.Log.Write(Common.Log.Type.Error, "Device setup was called with no tasks.  Will post message and shutdown");
                     mMediator.EventManager.GetEvent<OverlayRequestEvent>().Publish(new ErrorMessageOverlayVM(
-                        new ToolControlException(new ConditionInfo(ConditionCodes.Undefined, ConditionLocations.CDevicePreconditionsMet)),
+                        new ToolControlException(new ConditionInfo(ConditionCodes.UndefinedError, ConditionLocations.CDevicePreconditionsMet)),
                         mMediator, () => Shutdown("Unhandled device setup condition")));
                 }
             }
@@ -205,14 +205,14 @@ namespace ToolControlDevice
             string endMessage;
             switch (mMediator.DeviceLocation.LocationType)
             {
-                case LocationTypes.Toolbox:
+                case LocationTypes.OpticalToolBox:
                     // The toolbox import reads foam and drawer image subfolders that sit beside
                     // the selected legacy file.
                     endMessage = LegacyTrainingImporter.ImportTrainingData(legacyData, mMediator, Path.Combine(importPath, "AlignedFoamFiles"), 
                         Path.Combine(importPath, "UnalignedFoamFiles"), 
                         Path.Combine(importPath, "DrawerImages"));
                     break;
-                case LocationTypes.Locker:
+                case LocationTypes.RfidCabinet:
                     endMessage = LegacyToolImporter.ImportTrainingData(legacyData, mMediator);
                     break;
                 default:
@@ -285,7 +285,7 @@ namespace ToolControlDevice
                 connection.Open();
                 // Creates the device tables for this serial number before the in-memory parameter
                 // is set, so a failed creation leaves the parameter unchanged.
-                var tableCreation = new TableCreation(connection, TableCreation.DatabaseTargets.Mdf);
+                var tableCreation = new TableCreation(connection, TableCreation.DatabaseTargets.Device);
                 tableCreation.NewDeviceTableSetup(newSerialNumber);
             }
             mMediator.DeviceParameters.SerialNumber = newSerialNumber;

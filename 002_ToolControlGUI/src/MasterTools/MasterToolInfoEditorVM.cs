@@ -35,7 +35,7 @@ namespace ToolControlGUI.MasterTools
     {
         public string NewImageFilePath { get; set; }
 
-        public MasterToolInfoEditorVM(IDisplayManagerInfo info) : base(info, UserDefinedFieldTargets.Tools)
+        public MasterToolInfoEditorVM(IDisplayManagerInfo info) : base(info, UserDefinedFieldTargets.MasterTool)
         {
             ChangePhotoCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.MasterToolPhotoChangeCommand, HandlerType.DisplayOverlay_Background)
             {
@@ -303,7 +303,7 @@ namespace ToolControlGUI.MasterTools
             WcfMasterTool masterTool = new WcfMasterTool()
             {
                 Id = -1,
-                IssueBehavior = IssueBehavior.NoAction
+                IssueBehavior = IssueBehavior.Durable
             };
             masterTool.UserDefinedFields = GetUdfDefaultsForNewObject();
 
@@ -404,7 +404,7 @@ namespace ToolControlGUI.MasterTools
                 ImageSource mod = imageGetter.ImageSource;
                 if (imageGetter.InvalidImageFile)
                 {
-                    new ErrorMessageOverlayVM(new ConditionInfo(ConditionCodes.ImageFileFormatError, ConditionLocations.MasterToolPhotoChangeCommand, GUIStrings.ImageFileFormatErrorMessage), mInfo).Launch();
+                    new ErrorMessageOverlayVM(new ConditionInfo(ConditionCodes.FileFormatError, ConditionLocations.MasterToolPhotoChangeCommand, GUIStrings.ImageFileFormatErrorMessage), mInfo).Launch();
                     return;
                 }
                 // The stamp is trimmed to whole seconds, so it holds no sub-second part, e.g.
@@ -478,7 +478,7 @@ namespace ToolControlGUI.MasterTools
         {
             if (!string.IsNullOrWhiteSpace(MasterTool?.Tag))
             {
-                BarcodeLabelMaker.Print(mInfo, MasterTool.Tag, FieldTypes.MasterTool, MasterTool.PartNumber);
+                BarcodeLabelMaker.Print(mInfo, MasterTool.Tag, FieldTypes.PartNumber, MasterTool.PartNumber);
             }
         }
 

@@ -151,8 +151,8 @@ namespace ToolControlGUI.Parameters
                         {
                         new ValidationError(
                                    columnIndex: -1,
-                                   errorType: ValidationErrorTypes.Null,
-                                   fieldType: FieldTypes.SmtpServerPassword)
+                                   errorType: ValidationErrorTypes.FieldCannotBeBlank,
+                                   fieldType: FieldTypes.Password)
                         });
                   },
                   ConditionLocations.SmtpMailServerConfigurationVM_OnPasswordChanged_BlankPassword)();
@@ -199,7 +199,7 @@ namespace ToolControlGUI.Parameters
          {
             throw new ToolControlException(
                new ConditionInfo(
-                  ConditionCodes.Service_NotConnected,
+                  ConditionCodes.NoServiceConnection,
                   ConditionLocations.SmtpMailServerConfigurationVM_SendTestEmail,
                   GUIStrings.ServiceConnectionError));
          }

@@ -114,13 +114,13 @@ namespace ToolControlGUI.UserDefinedFields
                     case UserDefinedFieldDataTypes.Integer:
                         if(!int.TryParse(mFieldValueString, out int result))
                         {
-                            return new ValidationError(-1, ValidationErrorTypes.IsInvalidInteger, FieldTypes.UserDefinedField, FieldTitle);
+                            return new ValidationError(-1, ValidationErrorTypes.MustBeIntegerValue, FieldTypes.UserDefinedFields, FieldTitle);
                         }
                         break;
                     case UserDefinedFieldDataTypes.Decimal:
                         if(!decimal.TryParse(mFieldValueString, out decimal result2))
                         {
-                            return new ValidationError(-1, ValidationErrorTypes.IsInvalidDecimal, FieldTypes.UserDefinedField, FieldTitle);
+                            return new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.UserDefinedFields, FieldTitle);
                         }
                         break;
                     default:
@@ -142,7 +142,7 @@ namespace ToolControlGUI.UserDefinedFields
             {
                 case UserDefinedFieldDataTypes.Integer:
                     return new UserDefinedFieldDisplayNumeric<int?>(udf, index);
-                case UserDefinedFieldDataTypes.String:
+                case UserDefinedFieldDataTypes.Text:
                     return new UserDefinedFieldDisplay<string>(udf, index);
                 case UserDefinedFieldDataTypes.Date:
                     return new UserDefinedFieldDisplay<DateTime?>(udf, index);

@@ -42,10 +42,10 @@ namespace ToolControlGUI.Locations.ToolQuantityMonitors
         /// </summary>
         private void SaveCommandExecute()
         {
-            var min = StringToDecimal(Minimum, FieldTypes.QtyMonitorMinimum);
-            var max = StringToDecimal(Maximum, FieldTypes.QtyMonitorMaximum);
-            var reorderPoint = StringToDecimal(ReorderPoint, FieldTypes.QtyMonitorReorderPoint);
-            var reorderQty = StringToDecimal(ReorderQuantity, FieldTypes.QtyMonitorReorderQuantity);
+            var min = StringToDecimal(Minimum, FieldTypes.Minimum);
+            var max = StringToDecimal(Maximum, FieldTypes.Maximum);
+            var reorderPoint = StringToDecimal(ReorderPoint, FieldTypes.ReorderPoint);
+            var reorderQty = StringToDecimal(ReorderQuantity, FieldTypes.ReorderQuantity);
             var validation = WcfToolQuantityMonitorValidator.Validate(QuantityMonitor, min, max, reorderPoint,
                 reorderQty);
             if (validation.Count > 0)
@@ -75,7 +75,7 @@ namespace ToolControlGUI.Locations.ToolQuantityMonitors
                 return result;
             }
             throw new ToolControlValidationException(ConditionLocations.ValidateToolAssemblyTerminalGui,
-                new List<ValidationError>{new ValidationError(-1, ValidationErrorTypes.NonValidNumber,
+                new List<ValidationError>{new ValidationError(-1, ValidationErrorTypes.Invalid,
                     fieldType, value)});
         }
         public System.Windows.Input.ICommand CancelCommand { get; }

@@ -57,7 +57,7 @@ namespace ToolControlGUI.Tools.Importer
 				else
 				{
 
-					throw new ToolControlValidationException(conditionLocation, new List<ValidationError> { new ValidationError(-1, ValidationErrorTypes.DoesNotExist, FieldTypes.Text, itemName, $"{GUIStrings.Create}: {itemName}") });
+					throw new ToolControlValidationException(conditionLocation, new List<ValidationError> { new ValidationError(-1, ValidationErrorTypes.NotFound, FieldTypes.Text, itemName, $"{GUIStrings.Create}: {itemName}") });
 				}
 			}
 			return item.Id;
@@ -102,7 +102,7 @@ namespace ToolControlGUI.Tools.Importer
 				{
 					// Closing the dialog without a choice counts as a failure and throws after the
 					// wait.
-					error = new ConditionInfo(ConditionCodes.Failure, conditionLocation);
+					error = new ConditionInfo(ConditionCodes.UndefinedError, conditionLocation);
 					resetEvt.Set();
 				}).Launch();
 				resetEvt.WaitOne();

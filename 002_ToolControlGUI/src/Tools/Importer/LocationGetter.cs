@@ -37,7 +37,7 @@ namespace ToolControlGUI.Tools.Importer
             mDeviceLocationChildren = locationTreeDb.GetLocationTreeDisplay(mDeviceLocationId, false);
 
             LocationGenericDb locationGenericDb = new LocationGenericDb(dbConnection, false);
-            mLocationGenerics = locationGenericDb.GetListOfAll(LocationGenericTypes.Location);
+            mLocationGenerics = locationGenericDb.GetListOfAll(LocationGenericTypes.LocationTemplate);
             // With createWithoutPrompts the permission check is skipped entirely.
             mCanAddLocations = createWithoutPrompts || locationTreeDb.PermissionCheck(info.CurrentEmployee.Id, mDeviceLocationId, Permissions.Keywords | Permissions.CreateLocations | Permissions.CreateLocationsChild);
             mCanAddLocationGenerics = createWithoutPrompts || locationTreeDb.PermissionCheck(info.CurrentEmployee.Id, mDeviceLocationId, Permissions.CreatePermissions | Permissions.CreateLocationGenerics);
@@ -107,7 +107,7 @@ namespace ToolControlGUI.Tools.Importer
                     {
                         throw new ToolControlValidationException(ConditionLocations.HomeLocationId, new List<ValidationError>()
                         {
-                            new ValidationError(-1, ValidationErrorTypes.NoAccess, FieldTypes.Database, mDeviceLocationId.ToString(), GUIStrings.Create + ": " + locationName)
+                            new ValidationError(-1, ValidationErrorTypes.UserNotAuthorized, FieldTypes.Database, mDeviceLocationId.ToString(), GUIStrings.Create + ": " + locationName)
                         });
                     }
 
@@ -115,7 +115,7 @@ namespace ToolControlGUI.Tools.Importer
                     LocationGuiUpdater locationUpdater = new LocationGuiUpdater(new WcfLocationUpdate()
                     {
                         ParentId = homeLocationId,
-                        Location = new WcfLocation(LocationTypes.GroupFinalLocation)
+                        Location = new WcfLocation(LocationTypes.ToolCribSub)
                         {
                             Name = subPath
                         }
@@ -160,7 +160,7 @@ namespace ToolControlGUI.Tools.Importer
                 mCanAddLocationGenerics, item =>
                 {
                     // Create and save the location generic in the database
-                    LocationGenericGuiUpdater locationGenericUpdater = new LocationGenericGuiUpdater(new WcfLocationGeneric(-1, item, LocationGenericTypes.Location));
+                    LocationGenericGuiUpdater locationGenericUpdater = new LocationGenericGuiUpdater(new WcfLocationGeneric(-1, item, LocationGenericTypes.LocationTemplate));
                     locationGenericUpdater.Execute(mInfo);
 
                     return locationGenericUpdater.Update;

@@ -47,7 +47,7 @@ namespace ToolControlGUI.Tools.Importer
 					else
 					{
 						CreatePromptAndWaitForResult($"{GUIStrings.Quantity}: {GUIStrings.CannotBeBlank}",
-							new List<(string, Action)> { (GUIStrings.BlankQuantityAssumeOne, () => { qty = 1; mSetBlankQtyToOne = true; }), (GUIStrings.Cancel, () => { throw new ToolControlException(new ConditionInfo(ConditionCodes.Failure, ConditionLocations.ToolsImporterGetQuantity_9008)); }) }, ConditionLocations.ToolsImporterGetQuantity_9008);
+							new List<(string, Action)> { (GUIStrings.BlankQuantityAssumeOne, () => { qty = 1; mSetBlankQtyToOne = true; }), (GUIStrings.Cancel, () => { throw new ToolControlException(new ConditionInfo(ConditionCodes.UndefinedError, ConditionLocations.ToolsImporterGetQuantity_9008)); }) }, ConditionLocations.ToolsImporterGetQuantity_9008);
 					}
 				}
 				else if (valQty.GetType() == typeof(double))
@@ -61,12 +61,12 @@ namespace ToolControlGUI.Tools.Importer
 					// Parsed with the current culture's number format.
 					if (!decimal.TryParse((string)valQty, out qty))
 					{
-						error = new ValidationError(-1, ValidationErrorTypes.InvalidFormat, FieldTypes.Integer, valQty.ToString());
+						error = new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.Integer, valQty.ToString());
 					}
 				}
 				else
 				{
-					error = new ValidationError(-1, ValidationErrorTypes.InvalidFormat, FieldTypes.Integer, valQty.GetType().ToString());
+					error = new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.Integer, valQty.GetType().ToString());
 				}
 				if (error == null)
 				{

@@ -33,7 +33,7 @@ namespace ToolControlDevice.Hardware.Boot
         protected IHardwareInterface mHardwareInterface;
         protected CommunicationRetryer mRetryMonitor;
 
-        protected HardwareCommands mPreviousCommand = HardwareCommands.NoCommand;
+        protected HardwareCommands mPreviousCommand = HardwareCommands.Reserved;
 
         protected Bootloader(string identity, IHardwareInterface hwInterface, UInt16 version, UInt16 checksum,
             int standardTimeoutMillisecs, int commandRetryAttempts)
@@ -93,7 +93,7 @@ namespace ToolControlDevice.Hardware.Boot
 
         public void CancelBootProcess()
         {
-            Finished(ConditionCodes.BootAborted);
+            Finished(ConditionCodes.ProcessCancelled);
         }
 
         protected enum BootLoaderStates : int
@@ -143,7 +143,7 @@ namespace ToolControlDevice.Hardware.Boot
 
         private void OnRetryMonitorFailed()
         {
-            Finished(ConditionCodes.CommunicationError);
+            Finished(ConditionCodes.ResponseTimeout);
         }
 
         protected virtual void OnHardwareInterfaceConnectionChanged(object sender, bool isConnected)
@@ -152,7 +152,7 @@ namespace ToolControlDevice.Hardware.Boot
 
         protected virtual void Finished(ConditionCodes results)
         {
-            if (results != ConditionCodes.NoError)
+            if (results != ConditionCodes.Success)
             {
                 Log.Write($"{mIdentifier}: Result {results} {LogCurrentState()}");
             }
@@ -182,7 +182,7 @@ namespace ToolControlDevice.Hardware.Boot
             {
                 // Programming is considered only while the device is in application mode.
                 // Otherwise the mode is switched first and the status checked afterwards.
-                if (reportedBootStatus.BootModeStatus == BootStatusResponse.BootModeStatusValues.InApplicationMode)
+                if (reportedBootStatus.BootModeStatus == BootStatusResponse.BootModeStatusValues.ApplicationMode)
                 {
                     // Device is in application mode, check version & checksum to figure out next operation
                     if (BootStatusIsValid(reportedBootStatus))
@@ -208,24 +208,24 @@ namespace ToolControlDevice.Hardware.Boot
                 if (BootStatusIsValid(reportedBootStatus))
                 {
                     mCurrentState = BootLoaderStates.Idle;
-                    Finished(ConditionCodes.NoError);
+                    Finished(ConditionCodes.Success);
                 }
                 else
                 {
                     Log.Write(Log.Type.Error, $"{mIdentifier}: Invalid boot status");
-                    Finished(ConditionCodes.InvalidBootStatus);
+                    Finished(ConditionCodes.InvalidFinalBootStatus);
                 }
             }
         }
 
         protected void SendBootExecuteCommand()
         {
-            SendCommandToDevice(HardwareCommands.RebootDeviceIntoBootMode, new byte[] { BOOT_EXECUTE_CONFIRM_BYTE }, 0);
+            SendCommandToDevice(HardwareCommands.BootLoaderExecute, new byte[] { BOOT_EXECUTE_CONFIRM_BYTE }, 0);
         }
 
         protected void SendBootStatusCommand()
         {
-            SendCommandToDevice(HardwareCommands.BootStatusCommand, new byte[0], mStandardTimeoutMillisecs);
+            SendCommandToDevice(HardwareCommands.GetBootStatus, new byte[0], mStandardTimeoutMillisecs);
         }
 
         #endregion
