@@ -194,7 +194,7 @@ namespace ToolControlDevice
 
             if (mShutdownInfo.ShutdownMode == ShutdownTypes.SoftwareUpdate)
             {
-                mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.SoftwareUpdateWarning));
+                mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.SoftwareUpdate));
 
                 mMediator.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM(
                     GUIStrings.SoftwareUpdateWarning + " " + GUIStrings.SystemRestartWarning));
@@ -232,7 +232,7 @@ namespace ToolControlDevice
                             {
                                 Type = (mGuiType == GuiTypes.BusinessTier)
                                         ? FileTypes.DeviceBusinessSoftwareUpdate
-                                        : FileTypes.DeviceSoftwareUpdate,
+                                        : FileTypes.UpdateDevice,
                                 FileName = mShutdownInfo.SoftwareUpdateVersion
                             });
 

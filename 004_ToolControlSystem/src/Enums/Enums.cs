@@ -694,6 +694,27 @@ namespace ToolControlSystem.Enums {
         ShutdownInProcess = 652,
         RescanBadgeForBypassUnlock = 653,
         CageIsNotEmpty = 654,
+        None = 655,
+        Activity = 656,
+        CH_GeneralCheckRequest = 657,
+        CheckToolsOut = 658,
+        CheckedOutAnother = 659,
+        ConfirmTrackingContainerContents = 660,
+        DeclinedToViewToolStatus = 661,
+        Error = 662,
+        InputRequired = 663,
+        InventoryConditionBad = 664,
+        LockStatusLocked = 665,
+        LockStatusUnlocked = 666,
+        MNU_ITEM_RETURNED = 667,
+        NotAtThisTool = 668,
+        ParentLocationMessage = 669,
+        QuantityExceeds = 670,
+        ReviewToolStatus = 671,
+        Success = 672,
+        Welcome = 673,
+        sil_scan_invalid_op = 674,
+        snd_cannotPerformRequest = 675,
 
     }
 
@@ -718,7 +739,12 @@ namespace ToolControlSystem.Enums {
         Green = Yellow + 1,
         Cyan = Green + 1,
         Blue = Cyan + 1,
-        Magenta = Blue + 1
+        Magenta = Blue + 1,
+        /// <summary>
+        /// No colour: a stripe of the tag that is not set yet. Zero, as an unused nibble of a tag
+        /// value reads.
+        /// </summary>
+        Blank = 0
     }
 
     [TypeConverter(typeof(LocalizedEnumConverter))]

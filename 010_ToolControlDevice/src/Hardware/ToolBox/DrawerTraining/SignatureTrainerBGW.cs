@@ -347,7 +347,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                     ReportProgress(0, string.Format(LocalText.GUIStrings.OpenTargetDrawerPrompt, mTrainingRequest.DrawerNumber) 
                                         + "\n" + LocalText.GUIStrings.RemovePalletsTrainingPrompt);
                     
-                    mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.TCEmptyPallets));
+                    mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.TrainPalletsAbsent));
 
                     break;
 
@@ -358,13 +358,13 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                     {
                         ReportProgress(0, string.Format(LocalText.GUIStrings.OpenTargetDrawerPrompt, mTrainingRequest.DrawerNumber)
                                                              + "\n" + LocalText.GUIStrings.ReplaceEmptyPalletsTrainingPrompt);
-                        mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.TCReplacePalletsIn));
+                        mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.TrainPalletsInPlace));
                     }
                     else
                     {
                         ReportProgress(0, string.Format(LocalText.GUIStrings.OpenTargetDrawerPrompt, mTrainingRequest.DrawerNumber)
                                         + "\n" + LocalText.GUIStrings.AbsentTrainingPrompt);
-                        mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.TCVacateTheDrawer));
+                        mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.TrainToolsAbsent));
                     }
                     break;
 
@@ -374,7 +374,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                     ReportProgress(25, 
                                         string.Format(LocalText.GUIStrings.OpenTargetDrawerPrompt, mTrainingRequest.DrawerNumber) 
                                         + "\n" + (mCurrentPresentSignatureStep == 1 ? LocalText.GUIStrings.PresentTrainingPrompt1 : LocalText.GUIStrings.PresentTrainingPrompt2));
-                    mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(mCurrentPresentSignatureStep == 1 ? SoundFiles.TCReplaceEntireSelection : SoundFiles.TCSlightlyChangeEntireSelection));
+                    mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(mCurrentPresentSignatureStep == 1 ? SoundFiles.TrainToolsPresent : SoundFiles.TrainToolsReposition));
 
 
                     break;
@@ -660,7 +660,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
             DateTime imageTime= DateTime.UtcNow; //create separate timestamps for the pending request and the local file so no surprises if more than one application using the same service requests this
             WcfFileTransferRequest fileRequest = new WcfFileTransferRequest()
             {
-                Type = FileTypes.Drawer,
+                Type = FileTypes.TrainedDrawerImage,
                 TypeIndex = mTrainingRequest.DrawerNumber,
                 SerialNumber = mInfo.Device.SerialNumber,
                 DownloadFromService = false, //this file is being uploaded
