@@ -318,7 +318,7 @@ namespace ToolControlDevice
                      new FileTypesLocator(
                          new WcfFileTransferRequest()
                          {
-                             Type = FileTypes.ToolControlDatabaseDirectory,
+                             Type = FileTypes.DatabaseFile,
                              FileName = "Device"
                          }).FullPath;
 

@@ -76,7 +76,6 @@ namespace ToolControlSystem.Enums
         DeviceRecoveryInfo = 79,
         UpdateAdminClientLocalUser = 80,
         BadgeScannerConfig = 81,
-        ToolControlDatabaseDirectory = 82,  // the local database folder of a device or client
         ServiceID = 84,
         ServiceLog = 85,
         TransactionLog = 86,
