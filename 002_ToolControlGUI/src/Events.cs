@@ -12,7 +12,6 @@ using ToolControlGUI.Shared.Devices;
 using ToolControlGUI.Tools.Verifications;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
-using ToolControlSystem.HardwareTypes;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlGUI

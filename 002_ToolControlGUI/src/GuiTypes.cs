@@ -9,6 +9,9 @@ namespace ToolControlGUI
         Device,
         ToolCrib,
         ToolKiosk,
-        Portal
+        Portal,
+        Tablet,
+        CorrectionStation,
+        BusinessTier
     }
 }

@@ -30,7 +30,6 @@ using ToolControlOperations;
 using ToolControlOperations.EventLog.Events.Device;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Extensions.Wcf;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
@@ -603,7 +602,7 @@ namespace ToolControlDevice {
             {
                 // If the license lookup throws, the result is logged and treated as unlicensed.
                 LicenseInfo licenseInfo = new LicenseGetter(null, this.GuiType).LicenseInfo;
-                isLicensed = licenseInfo?.AdvancedFeaturesEnabled ?? false;
+                isLicensed = licenseInfo?.CustomerApiEnabled ?? false;
             }
             catch(Exception e) {
                 Log.Write(e);

@@ -179,7 +179,7 @@ namespace ToolControlDevice
                                     {
                                         ToolID = issuedTool.ToolId,
                                         DateApplied = utcTime,
-                                        StatusID = (int)ToolControlSystem.Enums.ToolStatuses.PastDue,
+                                        StatusID = (int)ToolControlSystem.Enums.ToolStatuses.IssuedPastDue,
                                         EmployeeID = issuedTool.EmployeeId,
                                     },
                                     changedFromComponentId: null,
@@ -194,7 +194,7 @@ namespace ToolControlDevice
                                     {
                                         ToolID = toolId,
                                         DateApplied = utcTime,
-                                        StatusID = (int)ToolControlSystem.Enums.ToolStatuses.PastDue,
+                                        StatusID = (int)ToolControlSystem.Enums.ToolStatuses.IssuedPastDue,
                                     },
                                     changedFromComponentId: null,
                                     isClearing: true));
@@ -203,7 +203,7 @@ namespace ToolControlDevice
                         else
                         {
                             var toolIdsWithExistingPastDueStatus = new ToolControlDatabase.Update.ToolStatusDb(connection)
-                                .GetListOfAllForStatusType(ToolControlSystem.Enums.ToolStatuses.PastDue)
+                                .GetListOfAllForStatusType(ToolControlSystem.Enums.ToolStatuses.IssuedPastDue)
                                 .Select(ts => ts.ToolID);
 
                             foreach (var toolId in toolIdsWithExistingPastDueStatus)
@@ -213,7 +213,7 @@ namespace ToolControlDevice
                                     {
                                         ToolID = toolId,
                                         DateApplied = utcTime,
-                                        StatusID = (int)ToolControlSystem.Enums.ToolStatuses.PastDue,
+                                        StatusID = (int)ToolControlSystem.Enums.ToolStatuses.IssuedPastDue,
                                     },
                                     changedFromComponentId: null,
                                     isClearing: true));

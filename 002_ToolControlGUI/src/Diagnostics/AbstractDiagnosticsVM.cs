@@ -1,6 +1,5 @@
 using ToolControlGUI.Shared;
 using ToolControlSystem;
-using ToolControlSystem.ServiceConnections;
 
 namespace ToolControlGUI.Diagnostics
 {

@@ -5,8 +5,6 @@ using ToolControlGUI.Shared;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.ResultClasses;
-using ToolControlSystem.ServiceConnections;
 using ToolControlSystem.Wcf;
 using ToolControlDatabase;
 using ToolControlDatabase.Queries;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Extensions;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
 using Microsoft.Practices.Composite.Events;

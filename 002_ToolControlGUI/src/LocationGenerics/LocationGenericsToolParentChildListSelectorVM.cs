@@ -9,7 +9,6 @@ using ToolControlGUI.Shared.SelectorLists;
 using ToolControlGUI.Shared.SelectorButtons;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Helpers;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;

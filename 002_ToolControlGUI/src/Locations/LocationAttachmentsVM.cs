@@ -16,7 +16,7 @@ namespace ToolControlGUI.Locations
       public override Permissions EditPermission { get; protected set; }
 
       public LocationAttachmentsVM(IDisplayManagerInfo info)
-         : base(info, WcfAttachmentInfoTransferRequest.ObjectTypes.Locations, Permissions.AdminLocations_Attachments_Edit)
+         : base(info, WcfAttachmentInfoTransferRequest.ObjectTypes.Location, Permissions.AdminLocations_Attachments_Edit)
       { }
 
       public void CreateNew(LocationTypes type, int homeLocationId, bool[] permissions)

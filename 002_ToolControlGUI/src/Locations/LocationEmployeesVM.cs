@@ -32,7 +32,7 @@ namespace ToolControlGUI.Locations
             {
                 get
                 {
-                    return LocalizedText.GUIStrings.Employee;
+                    return ToolControlSystem.LocalizedText.GUIStrings.Employee;
                 }
             }
             public ICollectionView ProfilePickerView { get; private set; }

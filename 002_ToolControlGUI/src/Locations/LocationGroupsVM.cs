@@ -24,7 +24,7 @@ namespace ToolControlGUI.Locations
 
 		private CollectionViewSource mProfilePickerCollection;
 
-		public string HeaderText => LocalizedText.GUIStrings.Group;
+		public string HeaderText => ToolControlSystem.LocalizedText.GUIStrings.Group;
 
 		public ICollectionView ProfilePickerView { get; private set; }
 

@@ -6,7 +6,6 @@ using ToolControlGUI.MasterTools.MasterMaintenances;
 using ToolControlSystem.Wcf;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.Images;
-using ToolControlSystem.Extensions;
 using ToolControlGUI.Shared.FileManagement.Attachments;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
@@ -49,7 +48,7 @@ namespace ToolControlGUI.MasterTools
             QuantityMonitorEditor = new ToolControlGUI.Locations.ToolQuantityMonitors.MasterToolQuantityMonitorEditorVM(info);
             AddChildEditor(QuantityMonitorEditor);
 
-            AttachmentsVM = new AttachmentsVM(info, WcfAttachmentInfoTransferRequest.ObjectTypes.MasterTools, Permissions.MasterTools_Edit);
+            AttachmentsVM = new AttachmentsVM(info, WcfAttachmentInfoTransferRequest.ObjectTypes.MasterTool, Permissions.MasterTools_Edit);
             AddChildEditor(AttachmentsVM);
 
             SignatureConstantsVM = new PocketSignatureConstantsVM(info);

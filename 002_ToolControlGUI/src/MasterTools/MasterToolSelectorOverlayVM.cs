@@ -9,7 +9,7 @@ namespace ToolControlGUI.MasterTools
 {
     public class MasterToolSelectorOverlayVM : AbstractFilteredSelectorOverlayVM
     {
-        public override string Title => LocalizedText.GUIStrings.Tool;
+        public override string Title => ToolControlSystem.LocalizedText.GUIStrings.Tool;
 
         public MasterToolSelectorOverlayVM(IDisplayManagerInfo info, Action<IScreenObject> callback)
             : base(info, callback)

@@ -31,10 +31,10 @@ namespace ToolControlGUI.MasterTools
                 DetailsControl = new MasterToolMainEditorVM(info, allowEdits),
                 FilterChoices = new List<string>
                 {
-                    LocalizedText.GUIStrings.PartNumber,
-                    LocalizedText.GUIStrings.Description,
-                    LocalizedText.GUIStrings.Tag,
-                    LocalizedText.GUIStrings.IssueBehavior,
+                    ToolControlSystem.LocalizedText.GUIStrings.PartNumber,
+                    ToolControlSystem.LocalizedText.GUIStrings.Description,
+                    ToolControlSystem.LocalizedText.GUIStrings.Tag,
+                    ToolControlSystem.LocalizedText.GUIStrings.IssueBehavior,
                 },
                 BatchObjectUpdateEvent = info.EventManager.GetEvent<MasterToolUpdateEvent>(),
                 AddPermission = Permissions.Tools_Create
@@ -56,8 +56,8 @@ namespace ToolControlGUI.MasterTools
         protected override void FilterChoiceIndexChanged(int newIndex)
         {
             // Choices are matched by localized text, so each label must be unique in the dropdown.
-            int idxTag = FilterDropDownChoices.IndexOf(LocalizedText.GUIStrings.Tag);
-            int idxBehavior = FilterDropDownChoices.IndexOf(LocalizedText.GUIStrings.IssueBehavior);
+            int idxTag = FilterDropDownChoices.IndexOf(ToolControlSystem.LocalizedText.GUIStrings.Tag);
+            int idxBehavior = FilterDropDownChoices.IndexOf(ToolControlSystem.LocalizedText.GUIStrings.IssueBehavior);
 
             // Clearing the filter text as well keeps the joined behaviour names from being used as
             // a text filter.
@@ -69,7 +69,7 @@ namespace ToolControlGUI.MasterTools
 
             if (newIndex == idxTag)
             {
-                UserScanRequestVM tagRequest = new UserScanRequestVM(LocalizedText.GUIStrings.TagScanPrompt, OnTagScanReceived, mInfo);
+                UserScanRequestVM tagRequest = new UserScanRequestVM(ToolControlSystem.LocalizedText.GUIStrings.TagScanPrompt, OnTagScanReceived, mInfo);
                 tagRequest.Launch();
                 // The scan callback restores the Part Number choice afterwards, whether or not a
                 // tag came back.
@@ -83,7 +83,7 @@ namespace ToolControlGUI.MasterTools
 
                 List<NameId> nameIds = GetSelectableIssueBehaviors();
 
-                Shared.SelectorLists.MultiItemSelectVM multiSelect = new Shared.SelectorLists.MultiItemSelectVM(mInfo, LocalizedText.GUIStrings.Select + " " + LocalizedText.GUIStrings.IssueBehavior,
+                Shared.SelectorLists.MultiItemSelectVM multiSelect = new Shared.SelectorLists.MultiItemSelectVM(mInfo, ToolControlSystem.LocalizedText.GUIStrings.Select + " " + ToolControlSystem.LocalizedText.GUIStrings.IssueBehavior,
                     nameIds.Select(b => new Shared.SelectorLists.SelectableScreenObject(b)),
                     OnBehaviorsSelectedCallback);
                 multiSelect.Launch();
@@ -167,12 +167,12 @@ namespace ToolControlGUI.MasterTools
                                 new CommitToolOverlayVM(mInfo, mInfo.CurrentEmployee, toolId.Value).Launch();
                                 if (goBackAFter)
                                 {
-                                    new MessageOverlayVM(LocalizedText.GUIStrings.LocationFilterExcludesItem, mInfo).Launch();
+                                    new MessageOverlayVM(ToolControlSystem.LocalizedText.GUIStrings.LocationFilterExcludesItem, mInfo).Launch();
                                 }
                             }
                             else
                             {
-                                new MessageOverlayVM(LocalizedText.GUIStrings.InsufficientPermissions + ": " + LocalizedText.GUIStrings.View + " " + LocalizedText.GUIStrings.Tool, mInfo).Launch();
+                                new MessageOverlayVM(ToolControlSystem.LocalizedText.GUIStrings.InsufficientPermissions + ": " + ToolControlSystem.LocalizedText.GUIStrings.View + " " + ToolControlSystem.LocalizedText.GUIStrings.Tool, mInfo).Launch();
                             }
                         }
                     }
@@ -185,7 +185,7 @@ namespace ToolControlGUI.MasterTools
 
             // Switching away from Tag re-runs FilterChoiceIndexChanged, so a new scan is not
             // requested again.
-            SelectedFilterChoiceIndex = FilterDropDownChoices.IndexOf(LocalizedText.GUIStrings.PartNumber);
+            SelectedFilterChoiceIndex = FilterDropDownChoices.IndexOf(ToolControlSystem.LocalizedText.GUIStrings.PartNumber);
         }
 
         protected bool MasterToolsListViewFilter(object item)
@@ -198,7 +198,7 @@ namespace ToolControlGUI.MasterTools
                 return false;
             }
 
-            if (mSelectedFilterChoiceIndex == FilterDropDownChoices.IndexOf(LocalizedText.GUIStrings.IssueBehavior))
+            if (mSelectedFilterChoiceIndex == FilterDropDownChoices.IndexOf(ToolControlSystem.LocalizedText.GUIStrings.IssueBehavior))
             {
                 // With the behaviour choice, only the selected behaviours match; an empty
                 // selection shows nothing.
@@ -207,11 +207,11 @@ namespace ToolControlGUI.MasterTools
 
             if (mMultiFilter?.IsActive ?? false)
             {
-                if (mSelectedFilterChoiceIndex == FilterDropDownChoices.IndexOf(LocalizedText.GUIStrings.PartNumber))
+                if (mSelectedFilterChoiceIndex == FilterDropDownChoices.IndexOf(ToolControlSystem.LocalizedText.GUIStrings.PartNumber))
                 {
                     return mMultiFilter.IsMatch(masterTool.PartNumber);
                 }
-                else if (mSelectedFilterChoiceIndex == FilterDropDownChoices.IndexOf(LocalizedText.GUIStrings.Description))
+                else if (mSelectedFilterChoiceIndex == FilterDropDownChoices.IndexOf(ToolControlSystem.LocalizedText.GUIStrings.Description))
                 {
                     return mMultiFilter.IsMatch(masterTool.Description);
                 }
@@ -230,9 +230,9 @@ namespace ToolControlGUI.MasterTools
         {
             // Clearing the behaviour filter resets the choice to Part Number, which empties the
             // selected behaviours.
-            if (SelectedFilterChoiceIndex == FilterDropDownChoices.IndexOf(LocalizedText.GUIStrings.IssueBehavior))
+            if (SelectedFilterChoiceIndex == FilterDropDownChoices.IndexOf(ToolControlSystem.LocalizedText.GUIStrings.IssueBehavior))
             {
-                SelectedFilterChoiceIndex = FilterDropDownChoices.IndexOf(LocalizedText.GUIStrings.PartNumber);
+                SelectedFilterChoiceIndex = FilterDropDownChoices.IndexOf(ToolControlSystem.LocalizedText.GUIStrings.PartNumber);
             }
             else
             {

@@ -5,7 +5,6 @@ using ToolControlGUI.Shared;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.ServiceParameters;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlGUI.Parameters

@@ -2,7 +2,6 @@ using System;
 using ToolControlGUI.Shared;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.LocalizedConfiguration;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlGUI.Parameters

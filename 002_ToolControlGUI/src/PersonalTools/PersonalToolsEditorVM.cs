@@ -110,7 +110,7 @@ namespace ToolControlGUI.PersonalTools
 
         public void LaunchInOverlay()
         {
-            StandardOverlayVM overlay = new StandardOverlayVM(mInfo, LocalizedText.GUIStrings.Editing + ": " + LocalizedText.GUIStrings.PersonalTool, this);
+            StandardOverlayVM overlay = new StandardOverlayVM(mInfo, ToolControlSystem.LocalizedText.GUIStrings.Editing + ": " + ToolControlSystem.LocalizedText.GUIStrings.PersonalTool, this);
             overlay.Launch();
             // The callback is set only after Launch, so a delete triggered before this point
             // closes nothing.
@@ -248,7 +248,7 @@ namespace ToolControlGUI.PersonalTools
 
         private void CompleteProcessCommandExecute()
         {
-            DialogOverlayVM dialog = new DialogOverlayVM(LocalizedText.GUIStrings.AreYouSure, mInfo,
+            DialogOverlayVM dialog = new DialogOverlayVM(ToolControlSystem.LocalizedText.GUIStrings.AreYouSure, mInfo,
                     mInfo.ErrorHandlerFactory.Get<bool>(answer =>
                     {
                         if (answer)
@@ -265,7 +265,7 @@ namespace ToolControlGUI.PersonalTools
             // CanFinish doubles as the dirty flag: true means edits have not been saved yet.
             if (CanFinish)
             {
-                DialogOverlayVM dialog = new DialogOverlayVM(LocalizedText.GUIStrings.UnsavedChangesWarning + " " + LocalizedText.GUIStrings.SavePrompt, mInfo,
+                DialogOverlayVM dialog = new DialogOverlayVM(ToolControlSystem.LocalizedText.GUIStrings.UnsavedChangesWarning + " " + ToolControlSystem.LocalizedText.GUIStrings.SavePrompt, mInfo,
                     mInfo.ErrorHandlerFactory.Get<bool>(answer =>
                     {
                         if (answer)
@@ -277,7 +277,7 @@ namespace ToolControlGUI.PersonalTools
                         }
                         else
                         {
-                            MessageOverlayVM msgOverlay = new MessageOverlayVM(LocalizedText.GUIStrings.Cancelled, mInfo);
+                            MessageOverlayVM msgOverlay = new MessageOverlayVM(ToolControlSystem.LocalizedText.GUIStrings.Cancelled, mInfo);
                             msgOverlay.Launch();
                         }
                     }, ConditionLocations.PersonalTool_OverlayVM_BtnCompleteProcess_CheckForUnsavedChanges)
@@ -305,7 +305,7 @@ namespace ToolControlGUI.PersonalTools
             // longer in process while the server still has it in process.
             ToolInProcess = null;
 
-            MessageOverlayVM message = new MessageOverlayVM(LocalizedText.GUIStrings.Success, mInfo);
+            MessageOverlayVM message = new MessageOverlayVM(ToolControlSystem.LocalizedText.GUIStrings.Success, mInfo);
             message.Launch();
         }
 
@@ -319,7 +319,7 @@ namespace ToolControlGUI.PersonalTools
 
         private void DeleteToolCommandExecute()
         {
-            DialogOverlayVM makeSure = new DialogOverlayVM(LocalizedText.GUIStrings.AreYouSure, mInfo,
+            DialogOverlayVM makeSure = new DialogOverlayVM(ToolControlSystem.LocalizedText.GUIStrings.AreYouSure, mInfo,
                 mInfo.ErrorHandlerFactory.Get<bool>(accepted =>
                 {
                     if (accepted)

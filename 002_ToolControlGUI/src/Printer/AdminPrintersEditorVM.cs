@@ -1,6 +1,5 @@
 using ToolControlGUI.AdminClient;
 using ToolControlGUI.Shared;
-using ToolControlSystem.AdminClient;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;

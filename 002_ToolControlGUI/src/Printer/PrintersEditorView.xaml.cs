@@ -2,7 +2,6 @@ using System.Windows.Controls;
 using ToolControlGUI.Shared;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Helper;
 
 namespace ToolControlGUI.Printer
 {

@@ -6,7 +6,6 @@ using ToolControlSystem;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
-using ToolControlSystem.ListOrganizers;
 using ToolControlSystem.LocalizedEnums;
 using ToolControlSystem.LocalizedText;
 

@@ -15,7 +15,6 @@ using ToolControlReports;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 using ToolControlSystem;
-using ToolControlSystem.ListOrganizers;
 using ToolControlSystem.LocalizedText;
 
 namespace ToolControlGUI.Reports

@@ -1,9 +1,6 @@
 using System;
-using ToolControlSystem.Conversions;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Guardian;
 using ToolControlSystem.Interfaces;
-using ToolControlSystem.ResultClasses;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlGUI.ServiceInterface

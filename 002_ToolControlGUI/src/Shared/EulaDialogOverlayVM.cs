@@ -17,8 +17,8 @@ namespace ToolControlGUI.Shared
             mPath = path;
             mCancelCallback = cancelCallback;
 
-            YesText = LocalizedText.GUIStrings.IAccept;
-            NoText = LocalizedText.GUIStrings.Cancel;
+            YesText = ToolControlSystem.LocalizedText.GUIStrings.IAccept;
+            NoText = ToolControlSystem.LocalizedText.GUIStrings.Cancel;
 
             NameTextFocused = true;
         }
@@ -62,7 +62,7 @@ namespace ToolControlGUI.Shared
                     var domainName = "";
                     // If the domain name cannot be read, the localized error text is stored in its
                     // place so acceptance can still be recorded.
-                    try { domainName = System.Environment.UserDomainName; } catch { domainName = LocalizedText.GUIStrings.Error; }
+                    try { domainName = System.Environment.UserDomainName; } catch { domainName = ToolControlSystem.LocalizedText.GUIStrings.Error; }
                     var doc = new EulaDocument(NameText, System.DateTime.UtcNow, domainName);
                     // The base finish runs only after the file write succeeds; if the write
                     // throws, the handler shows a message box and the dialog stays open.

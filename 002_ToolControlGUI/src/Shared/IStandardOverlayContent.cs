@@ -1,4 +1,3 @@
-using ToolControlSystem.Messages;
 using System;
 
 namespace ToolControlGUI.Shared

@@ -8,8 +8,7 @@ using ToolControlSystem.Enums;
 
 using System.Windows.Controls;
 
-using static ToolControlSystem.LocalizedText;
-using ToolControlSystem.Items;
+using ToolControlSystem.LocalizedText;
 
 
 namespace ToolControlGUI.Shared

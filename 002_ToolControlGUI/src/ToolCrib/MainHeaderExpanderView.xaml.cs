@@ -8,7 +8,6 @@ using ToolControlSystem;
 using ToolControlSystem.Enums;
 using static ToolControlGUI.Shared.DeviceMainControlVM;
 using ToolControlGUI.ServiceInterface;
-using ToolControlSystem.Reports;
 using ToolControlGUI.Settings;
 using ToolControlSystem.LocalizedText;
 using ToolControlGUI.Reports.IndividualReportDashboards;

@@ -10,7 +10,6 @@ using ToolControlGUI.Shared;
 using ToolControlGUI.Tools;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using static ToolControlSystem.Diagnostics.ErrorHandling.ErrorHandlerFactory;
 using ToolControlSystem.Wcf;
 using Common;
 
@@ -117,36 +116,36 @@ namespace ToolControlGUI.ToolCrib
 
             // Part number and description searches count every unit as a hit; a tag search can hit
             // on the master tool's tag or, below, on the unit's own tag.
-            if (mFilterData.searchLabel.Equals(LocalizedText.GUIStrings.PartNumber) ||
-                mFilterData.searchLabel.Equals(LocalizedText.GUIStrings.Description) ||
-                (mFilterData.searchLabel.Equals(LocalizedText.GUIStrings.Tag) && (toolDisplay.MasterTool.Tag?.Contains(mFilterData.seachData) ?? false)))
+            if (mFilterData.searchLabel.Equals(ToolControlSystem.LocalizedText.GUIStrings.PartNumber) ||
+                mFilterData.searchLabel.Equals(ToolControlSystem.LocalizedText.GUIStrings.Description) ||
+                (mFilterData.searchLabel.Equals(ToolControlSystem.LocalizedText.GUIStrings.Tag) && (toolDisplay.MasterTool.Tag?.Contains(mFilterData.seachData) ?? false)))
             {
                 return true;
             }
-            if (mFilterData.searchLabel.Equals(LocalizedText.GUIStrings.Employee) &&
+            if (mFilterData.searchLabel.Equals(ToolControlSystem.LocalizedText.GUIStrings.Employee) &&
                 (toolDisplay.IssuedTool?.Employee?.DisplayName.Contains(mFilterData.seachData) ?? false))
             {
                 return true;
             }
-            if (mFilterData.searchLabel.Equals(LocalizedText.GUIStrings.WorkLocation) &&
+            if (mFilterData.searchLabel.Equals(ToolControlSystem.LocalizedText.GUIStrings.WorkLocation) &&
                 (toolDisplay.IssuedTool?.Location?.Name.Contains(mFilterData.seachData) ?? false))
             {
                 return true;
             }
-            if (mFilterData.searchLabel.Equals(LocalizedText.GUIStrings.WorkOrder) &&
+            if (mFilterData.searchLabel.Equals(ToolControlSystem.LocalizedText.GUIStrings.WorkOrder) &&
                 (toolDisplay.IssuedTool?.WorkOrder?.Contains(mFilterData.seachData) ?? false))
             {
                 return true;
             }
-            if (mFilterData.searchLabel.Equals(LocalizedText.GUIStrings.Tag) && (toolDisplay.ToolInfo.Tag?.Contains(mFilterData.seachData) ?? false))
+            if (mFilterData.searchLabel.Equals(ToolControlSystem.LocalizedText.GUIStrings.Tag) && (toolDisplay.ToolInfo.Tag?.Contains(mFilterData.seachData) ?? false))
             {
                 return true;
             }
-            if (mFilterData.searchLabel.Equals(LocalizedText.GUIStrings.CustomerId) && (toolDisplay.ToolInfo.CustomerID?.Contains(mFilterData.seachData) ?? false))
+            if (mFilterData.searchLabel.Equals(ToolControlSystem.LocalizedText.GUIStrings.CustomerId) && (toolDisplay.ToolInfo.CustomerID?.Contains(mFilterData.seachData) ?? false))
             {
                 return true;
             }
-            if (mFilterData.searchLabel.Equals(LocalizedText.GUIStrings.SerialNumber) && (toolDisplay.ToolInfo.SerialNumber?.Contains(mFilterData.seachData) ?? false))
+            if (mFilterData.searchLabel.Equals(ToolControlSystem.LocalizedText.GUIStrings.SerialNumber) && (toolDisplay.ToolInfo.SerialNumber?.Contains(mFilterData.seachData) ?? false))
             {
                 return true;
             }

@@ -18,7 +18,6 @@ using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedEnums;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.SymbolCodeSystem;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlGUI.ToolCrib {

@@ -13,7 +13,6 @@ using ToolControlSystem;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.Messages;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlGUI.Tools

@@ -9,7 +9,6 @@ using ToolControlDatabase.DisplayClasses;
 using ToolControlGUI.Printing;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Tools.Filters;
-using ToolControlSystem.Infos;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.DisplayClasses;
 using System.Xml.Linq;

@@ -13,11 +13,9 @@ using ToolControlGUI.Tools.Filters;
 using ToolControlGUI.UserDefinedFields;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.FilterColections;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
-using Utilities = ToolControlSystem.Utilities;
 
 namespace ToolControlGUI.Tools
 {

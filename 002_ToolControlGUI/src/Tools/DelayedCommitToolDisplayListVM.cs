@@ -9,7 +9,6 @@ using ToolControlGUI.Tools.ParentChild;
 using ToolControlGUI.Tools.ToolStatus;
 using ToolControlGUI.ToolCrib;
 using ToolControlSystem;
-using ToolControlSystem.Base_Info_Providers;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 

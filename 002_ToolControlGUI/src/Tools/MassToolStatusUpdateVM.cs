@@ -4,7 +4,6 @@ using System.Linq;
 using ToolControlSystem;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
-using ToolControlSystem.QueryOptions;
 using ToolControlSystem.Wcf;
 using ToolControlDatabase;
 using ToolControlDatabase.Getters;

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Data;
 using System.Windows.Media;
-using ToolControlSystem.CustomFormat;
 using ToolControlSystem.Enums;
 using System.Globalization;
 using System.Text;

@@ -6,9 +6,6 @@ using ToolControlGUI.Tools.Verifications;
 using ToolControlOperations.CommandQueues;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Extensions;
-using ToolControlSystem.Printers;
-using ToolControlSystem.TagPrinting;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlGUI.Tools

@@ -8,7 +8,6 @@ using ToolControlGUI.Factories.ScanCompareStrategies;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Tools.Sharpening;
 using ToolControlGUI.Tools.UserDefinedFields;
-using ToolControlSystem.Custom;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;

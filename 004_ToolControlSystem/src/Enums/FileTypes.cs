@@ -86,5 +86,47 @@ namespace ToolControlSystem.Enums
         SessionFile = 91,                   // a device session's recording
         VerificationImageCapture = 92,      // a camera image taken while a tool is verified
         WebCamUserPreferences = 93,         // the web camera chosen on a machine with several
+        /// <summary>
+        /// Kinds that the device's file transfer and the diagnostics device list name but that have
+        /// no location in FileTypesLocator, so a request for one fails there as unsupported.
+        /// </summary>
+        EventLogZip = 94,
+        EventLogCsv = 95,
+        DynamicCsvEventLogTemp = 96,
+        Tuning = 97,
+        Setup = 98,
+        ShiftDowntimeStats = 99,
+        ShiftToolingStats = 100,
+        ShiftToolingStatsV2 = 101,
+        DeviceDowntime = 102,
+        Maintenance = 103,
+        MaintenanceLogo = 104,
+        Printer = 105,
+        GeneralSettings = 106,
+        DeviceSetup = 107,
+        SmtpSettings = 108,
+        IesLog = 109,
+        DataMatrix = 110,
+        OperatorStatus = 111,
+        OperatorStatusZip = 112,
+        DynamicCsvEventLog = 113,
+        CrashCounting = 114,
+        VibrationMonitoring = 115,
+        OrientationMonitoring = 116,
+        MotorLoadMonitoring = 117,
+        PneumaticLoadMonitoring = 118,
+        HpvLoadMonitoring = 119,
+        SpindleTimeStudyMatrix = 120,
+        SpindleComparisonData = 121,
+        DeviceBootConfigLog = 122,
+        DeviceConfigUeLog = 123,
+        ProgramTransactionRecord = 124,
+        LedgerRadixFile = 125,
+        LedgerToolFile = 126,
+        LedgerRetrieveFile = 127,
+        Issue = 128,
+        DeviceBusinessSoftwareUpdate = 129,
+        StationExe = 130,
+        TabletUpdateInstaller = 131,
     }
 }

@@ -15,9 +15,9 @@ namespace ToolControlDevice.Login
 		{
 			Common.Log.Write("Creating LogInScanManager");
 			mListenerList = new List<IDisposable>();
-			// A missing parameter chain counts as not ZebraOnly, so the RFID reader is added by
+			// A missing parameter chain counts as not SdkDisabled, so the RFID reader is added by
 			// default.
-			if (deviceParameters?.ServiceParameters?.CardScannerConfig != ToolControlSystem.Enums.CardScannerConfig.ZebraOnly)
+			if (deviceParameters?.ServiceParameters?.CardScannerConfig != ToolControlSystem.Enums.CardScannerConfig.SdkDisabled)
 				mListenerList.Add(new RFIDeasBadgeScanner(info.EventManager));
 
 			mListenerList.Add(new KeyboardListener(info.EventManager));

@@ -27,9 +27,7 @@ using ToolControlSystem;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 using ToolControlSystemSettings;
-using ToolControlSystem.Attributes.GenericAttributes;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Session;
 using ToolControlDevice.Login;
 
 namespace ToolControlDevice.OverlayControls
@@ -64,7 +62,7 @@ namespace ToolControlDevice.OverlayControls
 
         public JoinServiceOverlayVM(IDeviceInfo info, string deviceSerialNumber, JoinServiceInfo joinInfo, Action<object> callback,
             bool launchedAtStartup)
-            : base(LocalizedText.GUIStrings.ServiceConnection, info)
+            : base(ToolControlSystem.LocalizedText.GUIStrings.ServiceConnection, info)
         {
             // The serial number is passed to the join worker, so a blank one is rejected before
             // any event is published.

@@ -13,10 +13,8 @@ using ToolControlGUI.Tools;
 using ToolControlOperations;
 using ToolControlSession;
 using ToolControlSystem;
-using ToolControlSystem.Attributes.GenericAttributes;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Session;
 using ToolControlToolChange;
 
 namespace ToolControlDevice.OverlayControls
@@ -28,10 +26,10 @@ namespace ToolControlDevice.OverlayControls
     public class MainMenuVM : AbstractMenuVM
     {
         public MainMenuVM(IMediator info, System.Action systemChangesMenuProvider, System.Action troubleshootingMenuProvider)
-        : base(info, LocalizedText.GUIStrings.MainMenu)
+        : base(info, ToolControlSystem.LocalizedText.GUIStrings.MainMenu)
         {
             //Show Inventory
-            mMenuOptionsCollection.Add(new MainMenuItem(LocalizedText.GUIStrings.Inventory,
+            mMenuOptionsCollection.Add(new MainMenuItem(ToolControlSystem.LocalizedText.GUIStrings.Inventory,
                 () =>
                 {
                     info.HardwareLayer.ToolListManager.ShowInventoryCommand.Execute(ToolControlGUI.Tools.Filters.FilterInventoryPreActivateModes.None);
@@ -39,19 +37,19 @@ namespace ToolControlDevice.OverlayControls
                 );
 
             //Start Audit
-            mMenuOptionsCollection.Add(new MainMenuItem(LocalizedText.GUIStrings.Audit, Permissions.Audit,
+            mMenuOptionsCollection.Add(new MainMenuItem(ToolControlSystem.LocalizedText.GUIStrings.Audit, Permissions.Audit,
                 () => LaunchAudit(info), ToolControlSystem.Enums.ConditionLocations.GUI_MainMenu_Audit_Button)
                 );
 
             //IT Menu
-            mMenuOptionsCollection.Add(new MainMenuItem(LocalizedText.GUIStrings.ITMenu,
+            mMenuOptionsCollection.Add(new MainMenuItem(ToolControlSystem.LocalizedText.GUIStrings.ITMenu,
                     () => new ITControlsMenuVM(mDeviceInfo),
                     ToolControlSystem.Enums.ConditionLocations.GUI_MainMenu_ITMenu_Button));
 
             //System Changes
             if (systemChangesMenuProvider != null)
             {
-                mMenuOptionsCollection.Add(new MainMenuItem(LocalizedText.GUIStrings.SystemChanges, 
+                mMenuOptionsCollection.Add(new MainMenuItem(ToolControlSystem.LocalizedText.GUIStrings.SystemChanges, 
                     systemChangesMenuProvider,
                     ToolControlSystem.Enums.ConditionLocations.GUI_MainMenu_SystemChanges_Button));
             }
@@ -59,13 +57,13 @@ namespace ToolControlDevice.OverlayControls
             //Troubleshooting
             if (troubleshootingMenuProvider != null)
             {
-                mMenuOptionsCollection.Add(new MainMenuItem(LocalizedText.GUIStrings.Troubleshooting,
+                mMenuOptionsCollection.Add(new MainMenuItem(ToolControlSystem.LocalizedText.GUIStrings.Troubleshooting,
                     troubleshootingMenuProvider,
                     ToolControlSystem.Enums.ConditionLocations.GUI_MainMenu_Troubleshooting_Button));
             }
 
             //Volume adjust
-            mMenuOptionsCollection.Add(new MainMenuItem(LocalizedText.GUIStrings.Volume, 
+            mMenuOptionsCollection.Add(new MainMenuItem(ToolControlSystem.LocalizedText.GUIStrings.Volume, 
                 Permissions.Generic,
                 () =>
                 {
@@ -73,7 +71,7 @@ namespace ToolControlDevice.OverlayControls
                 }, ToolControlSystem.Enums.ConditionLocations.GUI_MainMenu_Volume_Button));
 
             //Launch About Dialog
-            mMenuOptionsCollection.Add(new MainMenuItem(LocalizedText.GUIStrings.About,
+            mMenuOptionsCollection.Add(new MainMenuItem(ToolControlSystem.LocalizedText.GUIStrings.About,
                     () => new AboutOverlayVM(mDeviceInfo),
                     ToolControlSystem.Enums.ConditionLocations.GUI_MainMenu_About_Button));
 
@@ -125,8 +123,8 @@ namespace ToolControlDevice.OverlayControls
 
             var selectObjects = new List<ScreenObjectSelectorDisplay>
             {
-                new ScreenObjectSelectorDisplay(new NameId(0, LocalizedText.GUIStrings.Shutdown), ShutdownCommand),
-                new ScreenObjectSelectorDisplay(new NameId(1, LocalizedText.GUIStrings.Restart), RestartCommand)
+                new ScreenObjectSelectorDisplay(new NameId(0, ToolControlSystem.LocalizedText.GUIStrings.Shutdown), ShutdownCommand),
+                new ScreenObjectSelectorDisplay(new NameId(1, ToolControlSystem.LocalizedText.GUIStrings.Restart), RestartCommand)
             };
 
             mDeviceInfo.EventManager.GetEvent<OverlayRequestEvent>()

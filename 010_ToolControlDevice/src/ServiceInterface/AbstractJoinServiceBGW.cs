@@ -20,11 +20,8 @@ using ToolControlGUI.Shared.FileManagement;
 using ToolControlGUI.Shared.SelectorButtons;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.HardwareClasses;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.Update;
-using ToolControlSystem.Update.PendingUpdateType;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlDevice.ServiceInterface
@@ -111,12 +108,12 @@ namespace ToolControlDevice.ServiceInterface
         {
             if (IsRestore)
             {
-                ReportProgress(0, LocalizedText.GUIStrings.Start + ": " +
-                                  LocalizedText.GUIStrings.Restore);
+                ReportProgress(0, ToolControlSystem.LocalizedText.GUIStrings.Start + ": " +
+                                  ToolControlSystem.LocalizedText.GUIStrings.Restore);
             }
             else
             {
-                ReportProgress(0, LocalizedText.GUIStrings.Start);
+                ReportProgress(0, ToolControlSystem.LocalizedText.GUIStrings.Start);
             }
 
             // The returned proxy is also cast to IChannel below, so it must implement both
@@ -226,15 +223,15 @@ namespace ToolControlDevice.ServiceInterface
             // cancel. Every branch sets proceedEvent exactly once.
             if (mServiceJoinResponseInfo.BackupIsAvailable)
             {
-                ReportProgress(0, LocalizedText.GUIStrings.Backup + ": " +
-                                  LocalizedText.GUIStrings.Available);
+                ReportProgress(0, ToolControlSystem.LocalizedText.GUIStrings.Backup + ": " +
+                                  ToolControlSystem.LocalizedText.GUIStrings.Available);
 
                 mInfo.EventManager.GetEvent<OverlayRequestEvent>().Publish(
-                    new DialogOverlayVM(LocalizedText.GUIStrings.Backup + ": " +
-                                        LocalizedText.GUIStrings.Restore,
+                    new DialogOverlayVM(ToolControlSystem.LocalizedText.GUIStrings.Backup + ": " +
+                                        ToolControlSystem.LocalizedText.GUIStrings.Restore,
                         (response) => OnBackupRestoreResponse(response, cancelCallback, proceedEvent),
-                        LocalizedText.GUIStrings.Yes,
-                        LocalizedText.GUIStrings.No));
+                        ToolControlSystem.LocalizedText.GUIStrings.Yes,
+                        ToolControlSystem.LocalizedText.GUIStrings.No));
             }
             else
             {
@@ -247,18 +244,18 @@ namespace ToolControlDevice.ServiceInterface
             if (response)
             {
                 mIsRestore = true;
-                ReportProgress(0, LocalizedText.GUIStrings.Backup + ": " +
-                                  LocalizedText.GUIStrings.Restore);
+                ReportProgress(0, ToolControlSystem.LocalizedText.GUIStrings.Backup + ": " +
+                                  ToolControlSystem.LocalizedText.GUIStrings.Restore);
                 proceedEvent.Set();
             }
             else
             {
                 mInfo.EventManager.GetEvent<OverlayRequestEvent>().Publish(
-                    new DialogOverlayVM(LocalizedText.GUIStrings.Backup + ": " +
-                                        LocalizedText.GUIStrings.Replace,
+                    new DialogOverlayVM(ToolControlSystem.LocalizedText.GUIStrings.Backup + ": " +
+                                        ToolControlSystem.LocalizedText.GUIStrings.Replace,
                         (response2) => OnBackupReplaceResponse(response2, cancelCallback, proceedEvent),
-                        LocalizedText.GUIStrings.Yes,
-                        LocalizedText.GUIStrings.No));
+                        ToolControlSystem.LocalizedText.GUIStrings.Yes,
+                        ToolControlSystem.LocalizedText.GUIStrings.No));
             }
         }
 
@@ -266,8 +263,8 @@ namespace ToolControlDevice.ServiceInterface
         {
             if (response)
             {
-                ReportProgress(0, LocalizedText.GUIStrings.Backup + ": " +
-                                  LocalizedText.GUIStrings.Replace);
+                ReportProgress(0, ToolControlSystem.LocalizedText.GUIStrings.Backup + ": " +
+                                  ToolControlSystem.LocalizedText.GUIStrings.Replace);
             }
             else
             {
@@ -281,8 +278,8 @@ namespace ToolControlDevice.ServiceInterface
 
         private void ConnectToServiceAsync(IChannel serviceChannel)
         {
-            ReportProgress(0, LocalizedText.GUIStrings.ServiceConnection + ": " +
-                              LocalizedText.GUIStrings.Connecting);
+            ReportProgress(0, ToolControlSystem.LocalizedText.GUIStrings.ServiceConnection + ": " +
+                              ToolControlSystem.LocalizedText.GUIStrings.Connecting);
             
             // The channel is opened asynchronously so cancellation can be checked about once a
             // second while the connection is in progress.
@@ -306,8 +303,8 @@ namespace ToolControlDevice.ServiceInterface
         
         private WcfDeviceJoinServiceInfo JoinServiceInitiate(IDeviceService serviceInterface)
         {
-            ReportProgress(0, LocalizedText.GUIStrings.ServiceConnection + ": " +
-                              LocalizedText.GUIStrings.JoinRequest);
+            ReportProgress(0, ToolControlSystem.LocalizedText.GUIStrings.ServiceConnection + ": " +
+                              ToolControlSystem.LocalizedText.GUIStrings.JoinRequest);
 
             // This sends the device's own version string. CredentialType 0 sends the badge with no
             // hash; any other value sends the username and its hashed login.
@@ -401,8 +398,8 @@ namespace ToolControlDevice.ServiceInterface
             
             Log.Write("Adding PendingUpdate for backups");
             
-            ReportProgress(0, LocalizedText.GUIStrings.Backup + ": " +
-                              LocalizedText.GUIStrings.Parameters);
+            ReportProgress(0, ToolControlSystem.LocalizedText.GUIStrings.Backup + ": " +
+                              ToolControlSystem.LocalizedText.GUIStrings.Parameters);
             
             //    Parameters
             using (var dbConnection = DalFactory.GetDbConnection(mInfo.DbConnectionString))
@@ -426,8 +423,8 @@ namespace ToolControlDevice.ServiceInterface
         
         private void DownloadSoftwareUpdate(string newSoftwareVersion)
         {
-            ReportProgress(0, LocalizedText.GUIStrings.Downloading + ": " + 
-                              LocalizedText.GUIStrings.SoftwareUpdate + " (" + newSoftwareVersion + ")");
+            ReportProgress(0, ToolControlSystem.LocalizedText.GUIStrings.Downloading + ": " + 
+                              ToolControlSystem.LocalizedText.GUIStrings.SoftwareUpdate + " (" + newSoftwareVersion + ")");
 
             Log.Write("Downloading software update " + newSoftwareVersion);
 
@@ -465,8 +462,8 @@ namespace ToolControlDevice.ServiceInterface
 
         private bool DownloadLicenseFile()
         {
-            ReportProgress(0, LocalizedText.GUIStrings.License + ": " +
-                              LocalizedText.GUIStrings.Downloading);
+            ReportProgress(0, ToolControlSystem.LocalizedText.GUIStrings.License + ": " +
+                              ToolControlSystem.LocalizedText.GUIStrings.Downloading);
             try
             {
                 return new LicenseGetter(mStreamService, mInfo.GuiType).ForceGetFromService() != null;
@@ -496,7 +493,7 @@ namespace ToolControlDevice.ServiceInterface
                 {
                     dbConnection.Open();
 
-                    ReportProgress(0, LocalizedText.GUIStrings.Restore + ": " + LocalizedText.GUIStrings.Preparing);
+                    ReportProgress(0, ToolControlSystem.LocalizedText.GUIStrings.Restore + ": " + ToolControlSystem.LocalizedText.GUIStrings.Preparing);
 
                     var prepper = new DevicePreServiceJoinPrepper();
                     prepper.ClearTablesBeforeSync(dbConnection,
@@ -505,7 +502,7 @@ namespace ToolControlDevice.ServiceInterface
                         mServiceJoinResponseInfo.JoiningLocationId,
                         false);
 
-                    ReportProgress(0, LocalizedText.GUIStrings.Restore + ": " + LocalizedText.GUIStrings.Downloading);
+                    ReportProgress(0, ToolControlSystem.LocalizedText.GUIStrings.Restore + ": " + ToolControlSystem.LocalizedText.GUIStrings.Downloading);
                     new DbSyncerRestore(mServiceJoinResponseInfo.JoiningLocationId).SyncWithService(mStreamService, dbConnection);
                 }
 

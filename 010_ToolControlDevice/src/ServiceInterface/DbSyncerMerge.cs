@@ -12,7 +12,6 @@ using ToolControlDatabase.Update;
 using ToolControlDevice.Events;
 using ToolControlOperations.EventLog;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Helpers;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 

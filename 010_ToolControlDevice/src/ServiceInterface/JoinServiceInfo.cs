@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Text;
 using ToolControlGUI.ToolVerify;
-using ToolControlSystem.DataClasses;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
 

@@ -26,7 +26,7 @@ namespace ToolControlDevice.StateManagers
         /// assignments.
         /// </summary>
         public override bool SupportsLogout { get { return HardwareInterface?.SupportsLogout ?? false; } protected set { } }
-        public override string LogOutMessage { get { return LocalizedText.GUIStrings.LogoutClick; } }
+        public override string LogOutMessage { get { return ToolControlSystem.LocalizedText.GUIStrings.LogoutClick; } }
         public override string CurrentStatus { get { return "to do: fill out toolbox hardware status for log overflow printing"; } }
         protected override SoundFiles DeviceOpenNagSound => SoundFiles.DrawerOpenTooLong;
 

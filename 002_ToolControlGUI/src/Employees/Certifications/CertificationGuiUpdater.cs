@@ -3,7 +3,6 @@ using Microsoft.Practices.Composite.Events;
 using ToolControlDatabase.UpdateManagers;
 using ToolControlGUI.Shared;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Exceptions;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;

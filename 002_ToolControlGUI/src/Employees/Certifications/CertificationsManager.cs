@@ -8,7 +8,6 @@ using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.Configs;
 using ToolControlGUI.UserController;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Helpers;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Windows.Input;
 using ToolControlGUI.Shared;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Exceptions;
 using ToolControlSystem.LocalizedText;
 using System.Windows.Controls;
 

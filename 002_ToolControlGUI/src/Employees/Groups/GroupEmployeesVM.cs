@@ -9,7 +9,6 @@ using ToolControlGUI.AdminClient;
 using ToolControlGUI.Shared;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.EventArgs;
 
 namespace ToolControlGUI.Employees.Groups
 {
@@ -30,7 +29,7 @@ namespace ToolControlGUI.Employees.Groups
         public event Action Changed;
         public event Action ConflictingUpdate;
 
-        public string HeaderText => LocalizedText.GUIStrings.Employee;
+        public string HeaderText => ToolControlSystem.LocalizedText.GUIStrings.Employee;
 
         public System.ComponentModel.ICollectionView ProfilePickerView { get; private set; }
 

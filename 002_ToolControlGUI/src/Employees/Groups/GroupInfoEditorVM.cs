@@ -180,7 +180,7 @@ namespace ToolControlGUI.Employees.Groups
                 permission: Permissions.Create,
                 callback: OnHomeLocationPicked,
                 startIndex: Group.HomeLocationId,
-                msg: LocalizedText.GUIStrings.SelectHomeLocation);
+                msg: ToolControlSystem.LocalizedText.GUIStrings.SelectHomeLocation);
             overlay.Launch();
         }
 

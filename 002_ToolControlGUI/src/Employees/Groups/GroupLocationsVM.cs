@@ -10,7 +10,6 @@ using ToolControlGUI.AdminClient;
 using ToolControlGUI.Locations;
 using ToolControlGUI.Shared;
 using ToolControlSystem;
-using ToolControlSystem.EventArgs;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlGUI.Employees.Groups
@@ -155,7 +154,7 @@ namespace ToolControlGUI.Employees.Groups
             // Unlike the member tab, this tab discards pending edits; the user is only warned.
             if (IsChanged)
             {
-                var overlay = new ToolControlGUI.Shared.MessageOverlayVM(LocalizedText.GUIStrings.UpdateWhileEditingLoseChanges, mInfo);
+                var overlay = new ToolControlGUI.Shared.MessageOverlayVM(ToolControlSystem.LocalizedText.GUIStrings.UpdateWhileEditingLoseChanges, mInfo);
                 overlay.Launch();
             }
 

@@ -101,7 +101,7 @@ namespace ToolControlGUI.Employees.Groups
                         info: Info,
                         permission: Permissions.Create,
                         callback: callback,
-                        msg: LocalizedText.GUIStrings.SelectHomeLocation);
+                        msg: ToolControlSystem.LocalizedText.GUIStrings.SelectHomeLocation);
                     overlay.Launch();
                 }
             }

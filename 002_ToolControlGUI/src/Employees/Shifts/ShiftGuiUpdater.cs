@@ -2,7 +2,6 @@ using Microsoft.Practices.Composite.Events;
 using ToolControlDatabase.UpdateManagers;
 using ToolControlGUI.Shared;
 using ToolControlSystem.Enums;
-using ToolControlSystem.EventArgs;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
 

@@ -15,7 +15,6 @@ using ToolControlGUI.Shared.SelectorButtons;
 using ToolControlOperations.EventLog;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Exceptions;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;

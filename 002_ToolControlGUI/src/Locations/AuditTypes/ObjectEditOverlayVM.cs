@@ -11,7 +11,6 @@ using ToolControlSystem;
 using ToolControlSystem.Wcf;
 using ToolControlSystem.Enums;
 using ToolControlSystem.DisplayClasses;
-using ToolControlSystem.Filters;
 using ToolControlSystem.Interfaces;
 
 using ToolControlDatabase;
@@ -342,7 +341,7 @@ namespace ToolControlGUI.Locations.AuditTypes
             {
                 Instructions = new CustomText.CustomTextVM(
                     AuditType.CustomText,
-                    LocalizedText.GUIStrings.Name,
+                    ToolControlSystem.LocalizedText.GUIStrings.Name,
                     mInfo,
                     false);
             }

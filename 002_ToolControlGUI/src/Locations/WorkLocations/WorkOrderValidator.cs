@@ -41,7 +41,7 @@ namespace ToolControlGUI.Locations.WorkLocations
                 var ex = new ToolControlException(new ConditionInfo(
                     ConditionCodes.ValidationFailure,
                     ConditionLocations.Unknown,
-                    $"{LocalizedText.GUIStrings.WorkOrder}: {LocalizedText.GUIStrings.ExceedsMaxLength}"));
+                    $"{ToolControlSystem.LocalizedText.GUIStrings.WorkOrder}: {ToolControlSystem.LocalizedText.GUIStrings.ExceedsMaxLength}"));
                 Log.Write(Log.Type.Critical, ex.LogInfo());
 
                 new ErrorMessageOverlayVM(ex, info).Launch();

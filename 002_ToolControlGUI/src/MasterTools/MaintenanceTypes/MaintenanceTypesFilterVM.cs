@@ -1,4 +1,3 @@
-using ToolControlSystem.Attributes;
 using ToolControlDatabase;
 using ToolControlDatabase.Getters;
 using ToolControlGUI.Shared.SelectorLists;

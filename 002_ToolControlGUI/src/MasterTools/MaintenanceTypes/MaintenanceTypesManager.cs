@@ -20,7 +20,7 @@ namespace ToolControlGUI.MasterTools.MaintenanceTypes
             : base( info, 
                    new AdminDisplayManagerConfig { 
                                          DetailsControl          = new MaintenanceTypesMainEditorVM( info ),
-                                         FilterChoices           = new List<string>{ LocalizedText.GUIStrings.Name }, 
+                                         FilterChoices           = new List<string>{ ToolControlSystem.LocalizedText.GUIStrings.Name }, 
                                          SupportsDeactivate      = false,
                                          ObjectUpdateEvent       = info.EventManager.GetEvent<MaintenanceTypeUpdateEvent>(),
                                          AddPermission           = ToolControlSystem.Enums.Permissions.MaintTypes_AddEdit,

@@ -14,7 +14,6 @@ using ToolControlSystem.Wcf;
 using System.ComponentModel;
 using System.Windows.Data;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Helpers;
 using ToolControlSystem.Interfaces;
 
 

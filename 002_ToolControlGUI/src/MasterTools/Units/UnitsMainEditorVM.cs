@@ -5,7 +5,6 @@ using ToolControlGUI.AdminClient;
 using ToolControlGUI.MasterTools.MaintenanceTypes;
 using ToolControlSystem;
 using ToolControlSystem.Wcf;
-using ToolControlSystem.Helpers;
 
 
 namespace ToolControlGUI.MasterTools.Units

@@ -19,7 +19,7 @@ namespace ToolControlGUI.MasterTools.Units
             : base( info, 
                    new AdminDisplayManagerConfig { 
                                          DetailsControl          = new UnitsMainEditorVM( info ),
-                                         FilterChoices           = new List<string>{ LocalizedText.GUIStrings.Name }, 
+                                         FilterChoices           = new List<string>{ ToolControlSystem.LocalizedText.GUIStrings.Name }, 
                                          SupportsDeactivate      = false,
                                          ObjectUpdateEvent       = info.EventManager.GetEvent<UnitUpdateEvent>(),
                                          AddPermission           = ToolControlSystem.Enums.Permissions.Units_AddEdit,

@@ -8,7 +8,6 @@ using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
-using ToolControlSystem.Wcf.Updates;
 
 namespace ToolControlGUI.MasterTools.Verifications
 {

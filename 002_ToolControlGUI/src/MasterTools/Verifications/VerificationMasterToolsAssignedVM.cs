@@ -17,7 +17,6 @@ using ToolControlSystem.Wcf;
 
 using ToolControlDatabase.Validators;
 
-using ToolControlSystem.ActiveDirectory;
 using ToolControlGUI.Base.ApplicationButton;
 using ToolControlGUI.Shared.VerificationDrops;
 

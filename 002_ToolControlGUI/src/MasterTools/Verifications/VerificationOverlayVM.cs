@@ -13,8 +13,6 @@ using ToolControlSystem.LocalizedEnums;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 using Microsoft.Practices.Composite.Events;
-using ToolControlSystem.Tasks;
-using ToolControlSystem.Wcf.Outputs;
 
 namespace ToolControlGUI.MasterTools.Verifications
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows.Controls;
 using ToolControlGUI.Shared;
 using ToolControlSystem.Enums;
-using ToolControlSystem.GuiSerializer;
 using ToolControlSystem.LocalizedText;
 using ToolControlReports;
 using ToolControlSystem;

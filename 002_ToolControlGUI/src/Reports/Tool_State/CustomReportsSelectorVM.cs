@@ -8,7 +8,6 @@ using System.Windows.Input;
 using System.ComponentModel;
 using ToolControlGUI.Shared;
 using ToolControlSystem.Enums;
-using ToolControlSystem.GuiSerializer;
 using ToolControlSystem.LocalizedText;
 using ToolControlReports;
 using ToolControlSystem;

@@ -9,7 +9,6 @@ using ToolControlReports.Nodes;
 using ToolControlGUI.Reports.DataGridControl;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.TransactionEventing.EventData;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlGUI.Reports.Tool_State

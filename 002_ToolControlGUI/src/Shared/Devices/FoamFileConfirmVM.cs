@@ -11,7 +11,7 @@ using ToolControlOperations.FoamFiles;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
-using static ToolControlSystem.LocalizedText;
+using ToolControlSystem.LocalizedText;
 
 namespace ToolControlGUI.Shared.Devices;
 

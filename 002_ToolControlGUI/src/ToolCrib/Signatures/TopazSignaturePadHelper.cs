@@ -11,7 +11,6 @@ using ToolControlGUI.Shared;
 using ToolControlGUI.Tools;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
-using ToolControlSystem.Reports;
 using ToolControlSystem.Wcf;
 using ToolControlGUI.Reports;
 using Topaz;

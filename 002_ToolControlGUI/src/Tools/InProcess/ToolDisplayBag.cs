@@ -4,7 +4,6 @@ using System.Linq;
 using ToolControlDatabase.DisplayClasses;
 using ToolControlGUI.ServiceInterface;
 using ToolControlSystem;
-using ToolControlSystem.DataFilters;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;

@@ -12,7 +12,6 @@ using ToolControlGUI.Shared.GridOverlays;
 using ToolControlGUI.Shared.SelectorLists;
 using ToolControlGUI.Tools.Selectors;
 using ToolControlSystem;
-using ToolControlSystem.DataFilters;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
@@ -20,7 +19,6 @@ using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 using Common;
 using ToolControlGUI.Shared.Speech;
-using CheckState = ToolControlSystem.Enums.CheckState;
 
 
 namespace ToolControlGUI.Tools.InProcess

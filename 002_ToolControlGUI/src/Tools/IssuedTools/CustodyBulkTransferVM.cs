@@ -15,7 +15,6 @@ using ToolControlGUI.Tools.Selectors;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.Logger;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlGUI.Tools.IssuedTools

@@ -7,7 +7,6 @@ using ToolControlDatabase.DisplayClasses;
 using ToolControlGUI.Shared;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Extensions;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlGUI.Tools.ParentChild;

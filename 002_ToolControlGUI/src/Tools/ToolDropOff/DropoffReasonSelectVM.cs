@@ -3,7 +3,6 @@ using System;
 using System.Linq;
 using ToolControlDatabase.DisplayClasses;
 using ToolControlGUI.Shared;
-using ToolControlSystem.MasterToolDataSet;
 
 namespace ToolControlGUI.Tools.ToolDropOff
 {
@@ -22,7 +21,7 @@ namespace ToolControlGUI.Tools.ToolDropOff
             mInfo = info;
             mCallback = callback;
             mTool = returnTool;
-            ToolChangeVM = new ToolChangeVM(info, info.CurrentEmployee, true, (int)ToolControlSystem.Enums.StatusTypeSupportedDevices.ToolDropoff);
+            ToolChangeVM = new ToolChangeVM(info, info.CurrentEmployee, true, (int)ToolControlSystem.Enums.StatusTypeSupportedDevices.DropOffBoxTool);
             SelectedToolChanged(mTool);
 
             mInfo.EventManager.GetEvent<OverlayRequestEvent>()

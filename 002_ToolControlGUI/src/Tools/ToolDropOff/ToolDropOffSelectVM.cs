@@ -194,7 +194,7 @@ namespace ToolControlGUI.Tools.ToolDropOff {
         private void StartAcquireTagScan() {
             mInfo.EventManager.GetEvent<OverlayRequestEvent>().Publish(
                 new UserScanRequestVM(
-                    LocalizedText.GUIStrings.TagScanPrompt,
+                    ToolControlSystem.LocalizedText.GUIStrings.TagScanPrompt,
                     OnTagScanReceived,
                     mInfo.EventManager));
         }

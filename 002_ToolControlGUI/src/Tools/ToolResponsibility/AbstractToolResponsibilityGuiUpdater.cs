@@ -5,8 +5,6 @@ using ToolControlDatabase.UpdateManagers;
 using ToolControlSystem;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.New;
-using ToolControlSystem.Verifiers;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlGUI.Tools.ToolResponsibility

@@ -5,7 +5,6 @@ using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.Verifiers;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlGUI.Tools.ToolResponsibility

@@ -3,7 +3,6 @@ using System;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
-using ToolControlSystem.Verifiers;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlGUI.Tools.ToolResponsibility

@@ -44,7 +44,7 @@ namespace ToolControlDevice.Hardware.BatteryControlBoard
             // returns to Idle throws.
             if (mCurrentState == Boot.Bootloader.BootLoaderStates.Idle)
             {
-                SendStatusMessage(LocalizedText.GUIStrings.Connecting);
+                SendStatusMessage(ToolControlSystem.LocalizedText.GUIStrings.Connecting);
                 mCurrentState = Boot.Bootloader.BootLoaderStates.InitialBootStatusQuery;
                 SendBootStatusCommand();
             }
@@ -65,9 +65,9 @@ namespace ToolControlDevice.Hardware.BatteryControlBoard
             // The wording shows whether the reboot comes straight after the first status check or
             // after programming has been verified.
             if (mCurrentState == Boot.Bootloader.BootLoaderStates.InitialBootStatusQuery)
-                connectingString = LocalizedText.GUIStrings.ResettingDevice + " - " + LocalizedText.GUIStrings.WaitingForBoot;
+                connectingString = ToolControlSystem.LocalizedText.GUIStrings.ResettingDevice + " - " + ToolControlSystem.LocalizedText.GUIStrings.WaitingForBoot;
             else
-                connectingString = LocalizedText.GUIStrings.ProgramValidated + " - " + LocalizedText.GUIStrings.WaitingForBoot;
+                connectingString = ToolControlSystem.LocalizedText.GUIStrings.ProgramValidated + " - " + ToolControlSystem.LocalizedText.GUIStrings.WaitingForBoot;
 
             SendStatusMessage(connectingString);
             // Runs on a worker thread so the caller is not blocked for the 2000 ms wait between

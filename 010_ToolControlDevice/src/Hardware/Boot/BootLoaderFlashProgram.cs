@@ -68,7 +68,7 @@ namespace ToolControlDevice.Hardware.Boot
                 if (mLinesProgrammed == 0)
                 {
                     mLastReportedProgrammingPercentage = 0;
-                    SendStatusMessage($"{LocalizedText.GUIStrings.Programming}: {mLastReportedProgrammingPercentage}%");
+                    SendStatusMessage($"{ToolControlSystem.LocalizedText.GUIStrings.Programming}: {mLastReportedProgrammingPercentage}%");
                 }
                 else
                 {
@@ -78,7 +78,7 @@ namespace ToolControlDevice.Hardware.Boot
                     if (percentDone >= mLastReportedProgrammingPercentage + STATUS_UPDATE_PERCENT_CHANGE)
                     {
                         mLastReportedProgrammingPercentage = (int)percentDone;
-                        SendStatusMessage($"{LocalizedText.GUIStrings.Programming}: {mLastReportedProgrammingPercentage}%");
+                        SendStatusMessage($"{ToolControlSystem.LocalizedText.GUIStrings.Programming}: {mLastReportedProgrammingPercentage}%");
                     }
                 }
             }
@@ -163,7 +163,7 @@ namespace ToolControlDevice.Hardware.Boot
                         else if (mCurrentState == BootLoaderStates.ProgrammingFinalize)
                         {
                             Log.Write($"{mIdentifier}: Received final flash programming response");
-                            SendStatusMessage($"{LocalizedText.GUIStrings.Programming} 100%");
+                            SendStatusMessage($"{ToolControlSystem.LocalizedText.GUIStrings.Programming} 100%");
                             mCurrentState = BootLoaderStates.InitialBootStatusQuery;
                             SendBootStatusCommand();
                         }
@@ -189,7 +189,7 @@ namespace ToolControlDevice.Hardware.Boot
                 if (File.Exists(mSRecordFileName))
                 {
                     mCurrentState = BootLoaderStates.Erasing;
-                    SendStatusMessage(LocalizedText.GUIStrings.Erasing);
+                    SendStatusMessage(ToolControlSystem.LocalizedText.GUIStrings.Erasing);
                     SendBootEraseCommand();
                 }
                 else

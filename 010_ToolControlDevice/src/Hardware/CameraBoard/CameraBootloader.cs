@@ -6,10 +6,8 @@ using ToolControlDevice.Hardware.Interfaces;
 using ToolControlGUI.Common;
 using ToolControlOperations.FileTransfer;
 using ToolControlSystem;
-using ToolControlSystem.Common;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.Messages.CameraBootStatus;
 
 #endregion
 

@@ -48,7 +48,7 @@ namespace ToolControlDevice.Hardware.RfidReader
         private void TryConnectTagReader()
         {
             StatusUpdated?.Invoke(
-                $"{LocalizedText.GUIStrings.Initializing}: {LocalizedText.GUIStrings.RfidReader}");
+                $"{ToolControlSystem.LocalizedText.GUIStrings.Initializing}: {ToolControlSystem.LocalizedText.GUIStrings.RfidReader}");
 
             const int maxTimeToTryInSec = 80;
             const int retryDelayInSec = 10;  // Don't try too often or it will block the socket
@@ -82,7 +82,7 @@ namespace ToolControlDevice.Hardware.RfidReader
             {
                 // Post error
                 StatusUpdated?.Invoke(
-                    $"{LocalizedText.GUIStrings.Timeout}: {LocalizedText.GUIStrings.RfidReader}");
+                    $"{ToolControlSystem.LocalizedText.GUIStrings.Timeout}: {ToolControlSystem.LocalizedText.GUIStrings.RfidReader}");
                 mCallback?.Invoke(new ConditionInfo(ConditionCodes.HardwareNotAvailable, ConditionLocations.RfidReader));
             }
             else
@@ -98,7 +98,7 @@ namespace ToolControlDevice.Hardware.RfidReader
         {
             try
             {
-                StatusUpdated?.Invoke($"{LocalizedText.GUIStrings.Initializing}: {LocalizedText.GUIStrings.RfidReader} {LocalizedText.GUIStrings.Settings}");
+                StatusUpdated?.Invoke($"{ToolControlSystem.LocalizedText.GUIStrings.Initializing}: {ToolControlSystem.LocalizedText.GUIStrings.RfidReader} {ToolControlSystem.LocalizedText.GUIStrings.Settings}");
 
                 // The region must be valid before power and protocol parameters are written. An
                 // exception here is caught below and reported as InvalidConfiguration.

@@ -1,5 +1,4 @@
 using ToolControlHardware.Communication.Commands;
-using ToolControlSystem.CustomException;
 using ToolControlSystem.Enums;
 
 namespace ToolControlDevice.Hardware.Toolbox

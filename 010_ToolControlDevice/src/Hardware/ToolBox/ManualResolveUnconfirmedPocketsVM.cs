@@ -16,14 +16,11 @@ using System.Windows.Threading;
 using System.Diagnostics;
 using ToolControlGUI.MasterTools.ToolInformation;
 using ToolControlSystem.Interfaces;
-using ToolControlSystem.Tables.Interfaces;
-using ToolControlSystem.Tables.BusinessLayer;
 using ToolControlDevice.Hardware.DrawerState;
 using ToolControlGUI.OpticalToolBox;
 using ToolControlSystem.Enums;
 using ToolControlGUI.Tools;
 using ToolControlGUI.MasterTools.Verifications;
-using ToolControlSystem.Results;
 using ToolControlSystem.Wcf;
 using System.Windows.Media;
 

@@ -54,8 +54,8 @@ namespace ToolControlDevice.Hardware.Toolbox
         public int Id => PocketData?.Cache?.PocketID ?? -1;
 
         /// <summary>
-        /// Exchanges the tools between two pockets and records each tool's new pocket ID; Wrong and
-        /// DamagedReported statuses are swapped with them. Both pockets need loaded signatures and
+        /// Exchanges the tools between two pockets and records each tool's new pocket ID; WrongTool and
+        /// RepairRequested statuses are swapped with them. Both pockets need loaded signatures and
         /// tools.
         /// </summary>
         public void SwapPockets(ToolDetectData otherPocket)
@@ -67,8 +67,8 @@ namespace ToolControlDevice.Hardware.Toolbox
             ToolData.NewPocketId = PocketData.Cache.PocketID;
             otherPocket.ToolData.NewPocketId = otherPocket.PocketData.Cache.PocketID;
 
-            ToolData.SwapStatus(otherPocket.ToolData, ToolControlSystem.Enums.ToolStatuses.Wrong);
-            ToolData.SwapStatus(otherPocket.ToolData, ToolControlSystem.Enums.ToolStatuses.DamagedReported);
+            ToolData.SwapStatus(otherPocket.ToolData, ToolControlSystem.Enums.ToolStatuses.WrongTool);
+            ToolData.SwapStatus(otherPocket.ToolData, ToolControlSystem.Enums.ToolStatuses.RepairRequested);
         }
 
         public bool Confirmed = true;

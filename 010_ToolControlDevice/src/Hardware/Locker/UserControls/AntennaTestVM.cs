@@ -21,7 +21,6 @@ using ToolControlOperations.EventLog.DbChange;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedEnums;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.TestModes;
 
 using ThingMagic;
 
@@ -90,7 +89,7 @@ namespace ToolControlDevice.Hardware.Locker.UserControls
         {
             // Switching to diagnostics mode on activation must be paired with the switch back to
             // normal in OnFinished.
-            mInfo.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(ToolControlSystem.Enums.DeviceOperatingModes.Diagnostics);
+            mInfo.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.Diagnostics);
         }
 
         #endregion // Public methods
@@ -101,7 +100,7 @@ namespace ToolControlDevice.Hardware.Locker.UserControls
         /// </summary>
         protected override void OnFinished()
         {
-            mInfo.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(ToolControlSystem.Enums.DeviceOperatingModes.Normal);
+            mInfo.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.Normal);
             base.OnFinished();
             // The callback runs after base.OnFinished so the caller regains control only once this
             // overlay is torn down.

@@ -45,7 +45,7 @@ namespace ToolControlDevice.Hardware.Locker.UserControls
             mHal = hal;
             mCallback = callback;
             // Entering diagnostics mode here is undone by the switch back to normal in OnFinished.
-            mInfo.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(ToolControlSystem.Enums.DeviceOperatingModes.Diagnostics);
+            mInfo.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.Diagnostics);
             SendUnlockCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.LockerDiagnostics_Unlock, isNotifiedOnPact: true)
             {
                 CanExecuteDelegate = x => !ProcessActive,
@@ -108,7 +108,7 @@ namespace ToolControlDevice.Hardware.Locker.UserControls
                 // remove the subscriber to stop listening for door status updates when we leave this view
                 mHal.DoorStatusInterface.DoorStatusUpdated -= OnDoorStatusUpdated;
             }
-            mInfo.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(ToolControlSystem.Enums.DeviceOperatingModes.Normal);
+            mInfo.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.Normal);
             base.OnFinished();
             mCallback?.Invoke(null); // go back to lock diag page
         }

@@ -94,7 +94,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
 
         protected virtual int[] GetCameraIds(bool isRightStrip) { return isRightStrip ? CalibrationConstants.CAL_STRIP_RIGHT.CameraIds : CalibrationConstants.CAL_STRIP_LEFT.CameraIds; }
 
-        protected virtual string GetInstructions(WorkerTask theTask) { return $"{mTitle} - {LocalizedText.GUIStrings.Drawer} {theTask.DrawerId} - {(theTask.IsRightStrip ? LocalizedText.GUIStrings.Right : LocalizedText.GUIStrings.Left)}"; }
+        protected virtual string GetInstructions(WorkerTask theTask) { return $"{mTitle} - {ToolControlSystem.LocalizedText.GUIStrings.Drawer} {theTask.DrawerId} - {(theTask.IsRightStrip ? ToolControlSystem.LocalizedText.GUIStrings.Right : ToolControlSystem.LocalizedText.GUIStrings.Left)}"; }
 
         protected void DetermineNextStep()
         {

@@ -8,8 +8,6 @@ using System.Windows;
 using ToolControlDevice.Hardware.CameraBoard;
 using ToolControlDevice.Hardware.CameraBoard.CameraCalibrationData;
 using ToolControlDevice.Hardware.Commands;
-using ToolControlSystem.CommunityData.Profiles;
-using ToolControlSystem.Manifests.HardwareDefinition;
 using Point = System.Windows.Point;
 
 namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration

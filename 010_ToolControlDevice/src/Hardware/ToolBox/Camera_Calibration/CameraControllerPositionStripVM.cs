@@ -48,7 +48,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
             };
 
             mButtonChoices.Add(new ScreenObjectSelectorDisplay(new NameId(-1, "⬤") as IScreenObject, LaunchFidSearchOvelayCommand, 
-                engOnly: true, desc: LocalizedText.GUIStrings.EngineeringData, help: LocalizedText.GUIStrings.EngineeringData));
+                engOnly: true, desc: ToolControlSystem.LocalizedText.GUIStrings.EngineeringData, help: ToolControlSystem.LocalizedText.GUIStrings.EngineeringData));
         }
 
         protected override IFinder GetFinder(CalibrationImage calImage)

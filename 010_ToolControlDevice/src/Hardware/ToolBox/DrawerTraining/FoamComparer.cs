@@ -9,7 +9,6 @@ using ToolControlOperations.FoamFiles;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
-using ToolLocationType = ToolControlSystem.Enums.ToolLocationType;
 
 namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
 {

@@ -12,8 +12,6 @@ using Common.ExtensionMethods;
 using ToolControlSystem.Wcf;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
-using ToolControlSystem.Conditions;
-using ToolControlSystem.Conditions.LightConditions.Arguments;
 using ToolControlHardware.Hardware.Toolbox;
 using ToolControlOperations.FileTransfer;
 using ToolControlOperations.FoamFiles;
