@@ -62,7 +62,7 @@ namespace ToolControlGUI.ToolCrib
 
             // Groups the tools already loaded into session rows; each row calls back into
             // ToolRequestedRefresh when one of its tools changes.
-            SessionTools.AddRange(Tools.GroupBy(t => GetGroupingInfo(t)).Select(gt => new SessionToolDisplay(gt.ToList(), employee, mInfo,  mToolDisplayCache, t => { ToolRequestedRefresh(t); })).ToList(), deferNotification: false);
+            SessionTools.AddRange(Tools.GroupBy(t => GetGroupingInfo(t)).Select(gt => new SessionToolDisplay(gt.ToList(), employee, mInfo,  mToolDisplayCache, t => { ToolRequestedRefresh(t); })).ToList(), isAsync: false);
 
             var headers = ToolDisplayFormatting.GetColumnHeaderList(info.UserDefinedFieldCache.GetUserDefinedFieldCache(UserDefinedFieldTargets.Tool), mToolDisplayCache.DisplayFormattingParameters.Item1)
                 .Concat(new List<string>() { GUIStrings.PartNumber });
