@@ -146,11 +146,11 @@ namespace ToolControlDevice
                 foreach (var updatesForTool in statusUpdates.GroupBy(su => su.ToolStatus.ToolID))
                 {
                     wcfToolChanges.Add(new WcfToolChangeUpdate(
-                        toolId: updatesForTool.Key,
+                        id: updatesForTool.Key,
                         tool: null,
-                        issuedToolUpdate: null,
-                        toolStatusUpdates: updatesForTool.ToArray(),
-                        toolMaintenanceUpdates: null));
+                        issuedTool: null,
+                        toolStatuses: updatesForTool.ToArray(),
+                        toolMaintenances: null));
                 }
 
                 ToolChangeLocalUpdater localUpdater = new ToolChangeLocalUpdater(wcfToolChanges, mInfo.DeviceLocation.Id);
@@ -201,11 +201,11 @@ namespace ToolControlDevice
                 List<WcfToolChangeUpdate> wcfToolChanges = new List<WcfToolChangeUpdate>
                 {
                     new WcfToolChangeUpdate(
-                        toolId: toolId,
+                        id: toolId,
                         tool: null,
-                        issuedToolUpdate: null,
-                        toolStatusUpdates: statusUpdates.ToArray(),
-                        toolMaintenanceUpdates: null)
+                        issuedTool: null,
+                        toolStatuses: statusUpdates.ToArray(),
+                        toolMaintenances: null)
                 };
 
                 ToolChangeLocalUpdater localUpdater = new ToolChangeLocalUpdater(wcfToolChanges, mInfo.DeviceLocation.Id);
@@ -222,8 +222,8 @@ namespace ToolControlDevice
                     DateApplied = timeUTC,
                     StatusID = (int)statusType
                 },
-                changedFromComponentId: null,
-                isClearing);
+                employeeId: null,
+                clearing: isClearing);
         }
     }
 }

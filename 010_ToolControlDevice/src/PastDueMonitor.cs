@@ -182,8 +182,8 @@ namespace ToolControlDevice
                                         StatusID = (int)ToolControlSystem.Enums.ToolStatuses.PastDue,
                                         EmployeeID = issuedTool.EmployeeId,
                                     },
-                                    changedFromComponentId: null,
-                                    isClearing: false));
+                                    employeeId: null,
+                                    clearing: false));
                             }
 
                             var toolsNeedingPastDueStatusCleared = issuedToolDb.GetToolIdsNeedingPastDueStatusCleared(checkTimeUTC);
@@ -196,8 +196,8 @@ namespace ToolControlDevice
                                         DateApplied = utcTime,
                                         StatusID = (int)ToolControlSystem.Enums.ToolStatuses.PastDue,
                                     },
-                                    changedFromComponentId: null,
-                                    isClearing: true));
+                                    employeeId: null,
+                                    clearing: true));
                             }
                         }
                         else
@@ -215,8 +215,8 @@ namespace ToolControlDevice
                                         DateApplied = utcTime,
                                         StatusID = (int)ToolControlSystem.Enums.ToolStatuses.PastDue,
                                     },
-                                    changedFromComponentId: null,
-                                    isClearing: true));
+                                    employeeId: null,
+                                    clearing: true));
                             }
                         }
                     }
@@ -230,11 +230,11 @@ namespace ToolControlDevice
                         foreach (var statusUpdate in statusUpdates)
                         {
                             wcfToolChanges.Add(new ToolControlSystem.Wcf.WcfToolChangeUpdate(
-                                toolId: statusUpdate.ToolStatus.ToolID,
+                                id: statusUpdate.ToolStatus.ToolID,
                                 tool: null,
-                                issuedToolUpdate: null,
-                                toolStatusUpdates: new ToolControlSystem.Wcf.WcfToolStatusUpdate[] { statusUpdate },
-                                toolMaintenanceUpdates: null));
+                                issuedTool: null,
+                                toolStatuses: new ToolControlSystem.Wcf.WcfToolStatusUpdate[] { statusUpdate },
+                                toolMaintenances: null));
                         }
 
                         new ToolControlGUI.Tools.ToolChangeLocalUpdater(wcfToolChanges, mInfo.DeviceLocation.Id)

@@ -68,7 +68,7 @@ namespace ToolControlGUI.Tools
                     {
                         // A parent update without a tool change is added, so only its kit list
                         // changes.
-                        parentUpdate = new WcfToolChangeUpdate(parentId, toolChange: null);
+                        parentUpdate = new WcfToolChangeUpdate(parentId, tool: null);
                         updates.Add(parentUpdate);
                     }
                     else if (parentUpdate.ToolChange != null && parentUpdate.ToolChange.Deactivated)
