@@ -22,7 +22,7 @@ namespace ToolControlSystem
         /// </summary>
         private ValidationError() { }
 
-        public ValidationError(int itemId, ValidationErrorTypes type, FieldTypes field, string violationValue, string details = null)
+        public ValidationError(int itemId, ValidationErrorTypes type, FieldTypes field, string violationValue = null, string details = null)
         {
             ItemId = itemId;
             Type = type;

@@ -146,13 +146,13 @@ namespace ToolControlGUI.Parameters
                Info.ErrorHandlerFactory.Get(() =>
                   {
                      throw new ToolControlValidationException(
-                        sLocation: ConditionLocations.SmtpMailServerConfigurationVM_OnPasswordChanged_BlankPassword,
-                        validationErrors: new System.Collections.Generic.List<ValidationError>()
+                        location: ConditionLocations.SmtpMailServerConfigurationVM_OnPasswordChanged_BlankPassword,
+                        errors: new System.Collections.Generic.List<ValidationError>()
                         {
                         new ValidationError(
-                                   columnIndex: -1,
-                                   errorType: ValidationErrorTypes.FieldCannotBeBlank,
-                                   fieldType: FieldTypes.Password)
+                                   itemId: -1,
+                                   type: ValidationErrorTypes.FieldCannotBeBlank,
+                                   field: FieldTypes.Password)
                         });
                   },
                   ConditionLocations.SmtpMailServerConfigurationVM_OnPasswordChanged_BlankPassword)();

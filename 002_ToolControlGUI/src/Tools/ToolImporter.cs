@@ -178,8 +178,8 @@ namespace ToolControlGUI.Tools
 
                     for (var k = 0; k < iterateCount; k++)
                     {
-                        var part = new WcfDefaultTool(-1, partNumber, description, -1, currentIssueBehavior);
-                        var tool = new WcfTool(-1, false, -1, -1, homeLocationId, mDeviceLocationId, null, null, customerId, serialNumber, userDefinedField1, userDefinedField2, toolQuantity, null, null, tag, null);
+                        var part = new WcfNewToolMasterInfo(-1, partNumber, description, -1, currentIssueBehavior, null);
+                        var tool = new WcfTool(-1, false, -1, -1, homeLocationId, mDeviceLocationId, null, null, customerId, serialNumber, userDefinedField1, userDefinedField2, toolQuantity, null, null, tag);
                         var update = new WcfToolChangeUpdate(-1, tool, null, null, null, part, null, null, null);
 
                         updates.Add(update);

@@ -584,11 +584,11 @@ namespace ToolControlDevice.ServiceInterface
                   List<WcfDefaultTool> existingServiceValues = defaultToolDb.GetListOfAllByPartNumberIssueBehavior(priorityDefaultTool.PartNumber, priorityDefaultTool.IssueBehavior);
                   // Max throws if the list is empty. The local default tool is expected to be in
                   // this list, so the list is never empty in practice.
-                  int maxExistingDefaultId = existingServiceValues.Max(e => e.ID);
+                  int maxExistingDefaultId = existingServiceValues.Max(e => e.Id);
 
                   WcfDefaultTool newOrUpdatedDefaultTool = null;
                   //If local id doesn't exist on service, need to add
-                  if (maxExistingDefaultId == priorityDefaultTool.ID)
+                  if (maxExistingDefaultId == priorityDefaultTool.Id)
                   {
                     newOrUpdatedDefaultTool = FaultExceptionToToolControlWrapper(() => DeviceService.AddDefaultTool(priorityDefaultTool));
                   }
@@ -596,7 +596,7 @@ namespace ToolControlDevice.ServiceInterface
                   {
                     //Max ID doesn't match, take the corresponding service values for remap
                     //This occurs even if the current tool is the max id, if current updates synchronously we don't modify the service.
-                    newOrUpdatedDefaultTool = existingServiceValues.First(e => e.ID == maxExistingDefaultId);
+                    newOrUpdatedDefaultTool = existingServiceValues.First(e => e.Id == maxExistingDefaultId);
                   }
 
                   //Will always remap, even if it's a no-op
@@ -606,7 +606,7 @@ namespace ToolControlDevice.ServiceInterface
                     // The remap is enlisted in the ambient transaction, so partial remaps roll
                     // back if Complete is not reached.
                     dbConnection.EnlistTransaction(System.Transactions.Transaction.Current);
-                    new Update.DevicePartNumberSyncDb(dbConnection).RemapDefaultTool(priorityDefaultTool.ID, newOrUpdatedDefaultTool);
+                    new Update.DevicePartNumberSyncDb(dbConnection).RemapDefaultTool(priorityDefaultTool.Id, newOrUpdatedDefaultTool);
                     transactionScope.Complete();
                   }
 

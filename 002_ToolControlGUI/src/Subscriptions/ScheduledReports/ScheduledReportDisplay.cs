@@ -174,9 +174,9 @@ namespace ToolControlGUI.Subscriptions.ScheduledReports
                         HotLinkMenuGroupTypes.JumpLink,
                         HotLinkObjectTypes.Employee,
                         OriginalReport.DestEmployeeId.Value,
-                        me: -1,
-                        otherEmployeeId: -1,
-                        currentLocationId: -1)
+                        subId: -1,
+                        homeLocationId2: -1,
+                        homeLocationId: -1)
                     );
                 }
 
@@ -186,21 +186,21 @@ namespace ToolControlGUI.Subscriptions.ScheduledReports
                         HotLinkMenuGroupTypes.JumpLink,
                         HotLinkObjectTypes.Group,
                         OriginalReport.DestGroupId.Value,
-                        me: -1,
-                        otherEmployeeId: -1,
-                        currentLocationId: -1)
+                        subId: -1,
+                        homeLocationId2: -1,
+                        homeLocationId: -1)
                     );
                 }
 
                 // The location id is passed twice here, positionally, where the other options pass
-                // -1 by name as currentLocationId.
+                // -1 by name as homeLocationId.
                 result.Add(new HotLinkOption(
                     HotLinkMenuGroupTypes.JumpLink,
                     HotLinkObjectTypes.Location,
                     OriginalReport.LocationId,
                     OriginalReport.LocationId,
-                    me: -1,
-                    otherEmployeeId: -1)
+                    subId: -1,
+                    homeLocationId2: -1)
                 );
             }
 

@@ -330,26 +330,30 @@ namespace ToolControlGUI.Tools.Importer
             // Creates one update per unit of quantity. For example, quantity 3 gives three
             // separate tools with identical fields, and quantity 0 gives none.
             return Enumerable.Range(0, quantity).Select(_ => new WcfToolChangeUpdate(
-                toolChangeId: -1,
+                id: -1,
                 tool: new WcfTool(
                     id: -1,
-                    active: false,
-                    partNumberId: -1,
-                    toolChangeId: -1,
+                    deactivated: false,
+                    masterToolId: -1,
+                    defaultToolId: -1,
                     homeLocationId: homeLocationID,
-                    locationId: mDeviceLocationId,
+                    deviceLocationId: mDeviceLocationId,
+                    pocketId: null,
+                    parentToolId: null,
                     customerId: customerID,
                     serialNumber: serialNumber,
-                    userDefinedField01: udf01,
-                    userDefinedField02: udf02,
-                    trackedQuantity: toolInstanceQty,
+                    user01: udf01,
+                    user02: udf02,
+                    quantity: toolInstanceQty,
+                    quantityThreshold: null,
+                    colorTag: null,
                     tag: tag),
-                issuedToolUpdate: null,
+                issuedTool: null,
                 newToolMasterInfo: new WcfNewToolMasterInfo(
                     id: -1,
                     partNumber: partNumber,
                     description: description,
-                    trackingType: -1,
+                    masterIdDefault: -1,
                     issueBehavior: issueBehavior,
                     unitsId: unitsId
                 )

@@ -24,8 +24,8 @@ namespace ToolControlDevice.Hardware.Locker
             {
                 // A blank or whitespace tool name falls back to the part number so the default
                 // tool always gets a name.
-                var genericData = new WcfDefaultTool(-1, tool.PartNumber, (string.IsNullOrWhiteSpace(tool.ToolName) ? tool.PartNumber : tool.ToolName), -1, behavior);
-                var changeTool = new WcfTool(-1, false, -1, -1, info.DeviceLocation.Id, info.DeviceLocation.Id, default(int?), default(int?), null, null, tool.UserDefined01, tool.UserDefined02, 1, default(decimal?), default(int?), tool.Tag, null);
+                var genericData = new WcfNewToolMasterInfo(-1, tool.PartNumber, (string.IsNullOrWhiteSpace(tool.ToolName) ? tool.PartNumber : tool.ToolName), -1, behavior, null);
+                var changeTool = new WcfTool(-1, false, -1, -1, info.DeviceLocation.Id, info.DeviceLocation.Id, default(int?), default(int?), null, null, tool.UserDefined01, tool.UserDefined02, 1, default(decimal?), default(int?), tool.Tag);
                 changes.Add(new WcfToolChangeUpdate(-1, changeTool, null, null, null, genericData, null, null, default(int?)));
             }
 

@@ -405,7 +405,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
             string legacy_tag = legacyTool.Tag;
             WcfTool tool = new WcfTool(catID, skipLocal, goodConditionID, issuedConditionID,
                 issuedOutOfBoxConditionID, alertConditionID, null, null, null, null,
-                legacy_userDefined01, legacy_userDefined02, 1.0m, null, legacy_colorTag, legacy_tag, null);
+                legacy_userDefined01, legacy_userDefined02, 1.0m, null, legacy_colorTag, legacy_tag);
             return tool;
         }
     }
