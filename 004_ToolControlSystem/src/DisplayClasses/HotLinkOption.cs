@@ -15,9 +15,10 @@ namespace ToolControlSystem.DisplayClasses {
         public int HomeLocationId2 { get; set; }
 
         /// <summary>
-        /// SubId and HomeLocationId2 default to -1 when the option has no secondary id.
+        /// SubId and HomeLocationId2 default to -1 when the option has no secondary id, and
+        /// HomeLocationId to -1 when the object has none (employee, group, personal tool).
         /// </summary>
-        public HotLinkOption(HotLinkMenuGroupTypes groupType, HotLinkObjectTypes objectType, int id, int homeLocationId, int subId = -1, int homeLocationId2 = -1)
+        public HotLinkOption(HotLinkMenuGroupTypes groupType, HotLinkObjectTypes objectType, int id, int homeLocationId = -1, int subId = -1, int homeLocationId2 = -1)
         {
             GroupMenuType = groupType;
             ObjectType = objectType;
