@@ -45,7 +45,7 @@ namespace ToolControlDevice.ServiceInterface
 
             for (int i = 0; i < deviceDefaultToolsTotal; i += partNumbersPerSync)
             {
-                var deviceDefaultToolBatch = localDefaults.Skip(i).Take(partNumbersPerSync).ToList();
+                var deviceDefaultToolBatch = localDefaults.Skip(i).Take(partNumbersPerSync).Select(d => new WcfNewToolMasterInfo(d, null)).ToList();
 
                 var partNumberSyncInfos = ServiceOperationWrapper.FaultExceptionToToolControlWrapper(() => service.SyncDevicePartNumbers(deviceDefaultToolBatch));
 
