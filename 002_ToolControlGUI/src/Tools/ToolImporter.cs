@@ -346,7 +346,7 @@ namespace ToolControlGUI.Tools
                             {
                                 Name = subPath,
                             },
-                        }, false, -2);
+                        }, false, mInfo.UserDefinedFieldCache, -2);
                         updater.Execute(mInfo);
 
                         // Records the new location in the cached tree, so later rows and later

@@ -46,7 +46,7 @@ namespace ToolControlDevice.ServiceInterface
                     DeviceDefaultTool = item,
                     ServiceDefaultTool =
                         new WcfDefaultTool(defaultToolDb.GetNextAvailableLocalId(), item.PartNumber, item.Description, masterTool.Id, item.IssueBehavior),
-                    MasterToolUpdate = new WcfMasterToolUpdate(masterTool) { MasterMaintenances = new WcfMasterMaintenance[0], Certifications = new int[0], KitTemplate = new WcfKitMasterTool[0] }
+                    MasterToolUpdate = new WcfMasterToolUpdate(masterTool) { MasterMaintenances = new WcfMasterMaintenance[0], Certifications = new int[0], KitTemplate = new WcfMasterToolParentChild[0] }
                 };
 
                 devicePartNumberSyncRemapDb.RemapDevicePartNumber(syncInfo);
@@ -61,7 +61,7 @@ namespace ToolControlDevice.ServiceInterface
                 // needs both ids to repoint references.
                 int oldMasterId = item.Id;
                 item.Id = masterToolDb.GetNextAvailableLocalId();
-                WcfMasterToolUpdate update = new WcfMasterToolUpdate(item) { MasterMaintenances = new WcfMasterMaintenance[0], Certifications = new int[0], KitTemplate = new WcfKitMasterTool[0] }; 
+                WcfMasterToolUpdate update = new WcfMasterToolUpdate(item) { MasterMaintenances = new WcfMasterMaintenance[0], Certifications = new int[0], KitTemplate = new WcfMasterToolParentChild[0] }; 
                 devicePartNumberSyncRemapDb.RemapMasterTool(oldMasterId, update);
             }
 

@@ -81,7 +81,7 @@ namespace ToolControlDevice.ServiceInterface
                     StatusID = 17
                   },
                   null,
-                  value)
+                  clearing: value)
               }
               ));
 
@@ -717,7 +717,7 @@ namespace ToolControlDevice.ServiceInterface
                 // The tool is deactivated locally before the service is told. If that call fails,
                 // the update stays queued, and the next retry repeats the local deactivation
                 // first.
-                new ToolUpdater(toolUpdate, false, false).ManageUpdate(new ToolControlDatabase.ChangeLogging.LogInfo(dbConnection, -1, DateTime.UtcNow));
+                new ToolUpdater(toolUpdate, mInfo.UserDefinedFieldCache, false, false).ManageUpdate(new ToolControlDatabase.ChangeLogging.LogInfo(dbConnection, -1, DateTime.UtcNow));
 
                 FaultExceptionToToolControlWrapper(() =>
                 {
@@ -771,7 +771,7 @@ namespace ToolControlDevice.ServiceInterface
                     dbConnection.EnlistTransaction(System.Transactions.Transaction.Current);
                     requestedTools.ForEach(t =>
                     {
-                      var updater = new ToolUpdater(t, false, false);
+                      var updater = new ToolUpdater(t, mInfo.UserDefinedFieldCache, false, false);
                       updater.ManageUpdate(logInfo);
                     });
 

@@ -338,11 +338,10 @@ namespace ToolControlDevice.ToolCrib
                 authType = auth.Mode;
             }
             Info.EventManager.GetEvent<OverlayRequestEvent>().Publish(new LoginOverlayVM(
-                authType,
-                GUIStrings.EnterLoginCredentials,
-                Info.ServiceInterface,
+                Info,
                 x => LogInCallback(x),
-                Info.CurrentEmployee.UserName));
+                Info.CurrentEmployee.UserName,
+                mode: authType));
         }
 
         /// <summary>

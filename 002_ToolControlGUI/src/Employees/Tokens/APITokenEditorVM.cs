@@ -49,7 +49,7 @@ namespace ToolControlGUI.Employees.Tokens
                 db.Open();
                 // Editing is allowed only if the employee holds the edit-users permission at the
                 // root location.
-                this.CanEditInfo = new ProfileDb(db, false).GetEmployeeCombinedPermissions(this.Info.CurrentEmployee.Id, EventLog.ROOT_LOCATION_ID)[Permissions.SecurityEditUsers];
+                this.CanEditInfo = new ProfileDb(db, false).GetEmployeeCombinedPermissions(this.Info.CurrentEmployee.Id, EventLog.ROOT_LOCATION_ID)[(int)Permissions.SecurityEditUsers];
             }
 
             this.UpdateCollectionView();

@@ -326,7 +326,7 @@ namespace ToolControlGUI.Tools.IssuedTools
             }
 
             // Begins an asynchronous selection that ends in OnWorkLocationSelectComplete
-            new WorkLocationSelectManager(this.mInfo, toolDeviceLocationId, this.mInfo.CurrentEmployee, toolAdminLocationId, this.OnWorkLocationSelectComplete, true, Permissions.NoPermission);
+            new WorkLocationSelectManager(this.mInfo, toolDeviceLocationId, this.mInfo.CurrentEmployee, toolAdminLocationId, this.OnWorkLocationSelectComplete, true);
         }
 
         private void OnWorkLocationSelectComplete(WcfEmployee employee, int? workLocationParentId, WcfLocation workLocation, WcfLocationGeneric locationGeneric, string workOrder)

@@ -28,7 +28,7 @@ namespace ToolControlDevice.Hardware.Toolbox
         public event Action<string> StatusUpdated;
         private Action<ConditionInfo> mCallback;
 
-        private List<Initializer> mCameraInitializers = new List<Initializer>();
+        private List<CameraBoard.Initializer> mCameraInitializers = new List<CameraBoard.Initializer>();
         private FirmwareVersions mFirmwareVersions;
         private List<CameraInitStatus> mLastReportedCameraStatuses;
         //the first report that a camera is connectd and working. used for knowing if 4 cameras are supposed to be connected
@@ -85,7 +85,7 @@ namespace ToolControlDevice.Hardware.Toolbox
         private void AddInitializer(CameraHardwareSlots camSlot)
         {
             var hardwareInterface = new HardwareInterface(camSlot);
-            var initializer = new Initializer(mFirmwareVersions, hardwareInterface);
+            var initializer = new CameraBoard.Initializer(mFirmwareVersions, hardwareInterface);
 
             mCameraInitializers.Add(initializer);
             initializer.StatusUpdatedAlt += OnCameraInitializerStatusUpdated;
@@ -116,7 +116,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             }
         }
 
-        private void OnCameraInitializerResultReported(ConditionInfo result, Initializer sender)
+        private void OnCameraInitializerResultReported(ConditionInfo result, CameraBoard.Initializer sender)
         {
             lock(mResultsLock)
             {
@@ -134,7 +134,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             statusForCamera.WaitingForResults = false;
         }
 
-        private void ProcessInitResult(ConditionInfo result, Initializer sender)
+        private void ProcessInitResult(ConditionInfo result, CameraBoard.Initializer sender)
         {
             // Each slot has exactly one status entry, created in Start, so First does not fail for
             // a slot that has an initializer.

@@ -243,7 +243,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                 mCurrentActiveHardwareInterface = sender as HardwareInterface;
                 // The initializer is disposed in OnCameraInitializationResult once it reports
                 // back.
-                var initializer = new Initializer(mFirmwareVersions, mCurrentActiveHardwareInterface, 20);
+                var initializer = new CameraBoard.Initializer(mFirmwareVersions, mCurrentActiveHardwareInterface, 20);
                 initializer.StatusUpdatedAlt += OnCameraInitializerStatusUpdated;
                 initializer.Start(OnCameraInitializationResult);
             }
@@ -255,7 +255,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                 StatusUpdated.Invoke(status);
         }
 
-        private void OnCameraInitializationResult(ConditionInfo result, Initializer sender)
+        private void OnCameraInitializationResult(ConditionInfo result, CameraBoard.Initializer sender)
         {
             // The flag is cleared before the result is checked, so a later connect can start a new
             // initialization even after a failure here.

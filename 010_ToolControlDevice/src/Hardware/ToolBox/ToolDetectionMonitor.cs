@@ -439,7 +439,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                 // The device's detection tolerance is read on every refresh, so a change to it
                 // applies on the next drawer event.
                 int tolerance = new DeviceDb(conn).GetById(mInfo.Device.SerialNumber).DetectionTolerance;
-                ToolDisplayCache toolDataCache = new ToolDisplayCache(conn, false);
+                ToolDisplayCache toolDataCache = new ToolDisplayCache(conn, mInfo.UserDefinedFieldCache);
 
                 foreach (ToolDetectData ddr in drawerCache)
                 {

@@ -91,7 +91,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
 			// failure the remaining steps are never run.
 			ThreadHelper.BackgroundTaskWithDisplayHandler(mLocation, mInfo, () =>
 			{
-				switch (result?.ConditionCode ?? ConditionCodes.Success)
+				switch (result?.Condition ?? ConditionCodes.Success)
 				{
 					case ConditionCodes.Success:
 						if (mActions.Count > 0)
