@@ -1,10 +1,10 @@
-using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using ToolControlDatabase.Getters;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
+using static ToolControlDatabase.Update.DbRowHelper;
 
 namespace ToolControlDatabase.Update
 {
@@ -25,25 +25,9 @@ namespace ToolControlDatabase.Update
             mUseDbIdentity = useDbIdentity;
         }
 
-        private const string Columns = "MasterToolID, MaintenanceTypeID, OverdueDays, OverdueMaintCycles, OverdueUses, OverdueIssues, WarningDays, WarningMaintCycles, WarningUses, WarningIssues, InitialOverdueDays";
-
         public void Add(WcfMasterMaintenance maintenance)
         {
-            using (var command = DalFactory.GetDbCommand("INSERT INTO MasterMaintenance (" + (mUseDbIdentity ? string.Empty : "ID, ") + Columns + ")\n" +
-                (mUseDbIdentity ? DalFactory.OutputInsertedValue("ID") : string.Empty) +
-                "\nVALUES (" + (mUseDbIdentity ? string.Empty : "@id, ") + "@" + Columns.Replace(", ", ", @") + ");\n" +
-                (mUseDbIdentity ? DalFactory.SELECT_LAST_INSERTED_ROW : string.Empty), mDbConnection))
-            {
-                AddParameters(command, maintenance);
-                if (mUseDbIdentity)
-                {
-                    maintenance.Id = Convert.ToInt32(command.ExecuteScalar());
-                }
-                else
-                {
-                    command.ExecuteNonQuery();
-                }
-            }
+            maintenance.Id = Insert(mDbConnection, "MasterMaintenance", mUseDbIdentity, "ID", maintenance.Id, Values(maintenance));
         }
 
         /// <summary>
@@ -57,21 +41,12 @@ namespace ToolControlDatabase.Update
 
         public void Update(WcfMasterMaintenance maintenance)
         {
-            using (var command = DalFactory.GetDbCommand("UPDATE MasterMaintenance SET " + string.Join(", ", Array.ConvertAll(Columns.Split(','), c => c.Trim() + " = @" + c.Trim())) +
-                " WHERE ID = @id", mDbConnection))
-            {
-                AddParameters(command, maintenance);
-                command.ExecuteNonQuery();
-            }
+            DbRowHelper.Update(mDbConnection, "MasterMaintenance", V("ID", SqlDbType.Int, maintenance.Id), Values(maintenance));
         }
 
         public void Delete(WcfMasterMaintenance maintenance)
         {
-            using (var command = DalFactory.GetDbCommand("DELETE FROM MasterMaintenance WHERE ID = @id", mDbConnection))
-            {
-                command.Parameters.Add(DalFactory.GetDbParameter("@id", SqlDbType.Int, maintenance.Id));
-                command.ExecuteNonQuery();
-            }
+            DbRowHelper.Delete(mDbConnection, "MasterMaintenance", V("ID", SqlDbType.Int, maintenance.Id));
         }
 
         public WcfMasterMaintenance GetById(int id)
@@ -84,20 +59,22 @@ namespace ToolControlDatabase.Update
             return new WcfMasterMaintenanceGetter(mDbConnection).FilterByMasterToolId(masterToolId);
         }
 
-        private static void AddParameters(DbCommand command, WcfMasterMaintenance maintenance)
+        private static DbValue[] Values(WcfMasterMaintenance maintenance)
         {
-            command.Parameters.Add(DalFactory.GetDbParameter("@id", SqlDbType.Int, maintenance.Id));
-            command.Parameters.Add(DalFactory.GetDbParameter("@MasterToolID", SqlDbType.Int, maintenance.MasterToolId));
-            command.Parameters.Add(DalFactory.GetDbParameter("@MaintenanceTypeID", SqlDbType.Int, maintenance.MaintenanceTypeId));
-            command.Parameters.Add(DalFactory.GetDbParameter("@OverdueDays", SqlDbType.Int, maintenance.OverdueDays));
-            command.Parameters.Add(DalFactory.GetDbParameter("@OverdueMaintCycles", SqlDbType.Int, maintenance.OverdueMaintCycles));
-            command.Parameters.Add(DalFactory.GetDbParameter("@OverdueUses", SqlDbType.Int, maintenance.OverdueUses));
-            command.Parameters.Add(DalFactory.GetDbParameter("@OverdueIssues", SqlDbType.Int, maintenance.OverdueIssues));
-            command.Parameters.Add(DalFactory.GetDbParameter("@WarningDays", SqlDbType.Int, maintenance.WarningDays));
-            command.Parameters.Add(DalFactory.GetDbParameter("@WarningMaintCycles", SqlDbType.Int, maintenance.WarningMaintCycles));
-            command.Parameters.Add(DalFactory.GetDbParameter("@WarningUses", SqlDbType.Int, maintenance.WarningUses));
-            command.Parameters.Add(DalFactory.GetDbParameter("@WarningIssues", SqlDbType.Int, maintenance.WarningIssues));
-            command.Parameters.Add(DalFactory.GetDbParameter("@InitialOverdueDays", SqlDbType.Int, maintenance.InitialOverdueDays));
+            return new[]
+            {
+                V("MasterToolID", SqlDbType.Int, maintenance.MasterToolId),
+                V("MaintenanceTypeID", SqlDbType.Int, maintenance.MaintenanceTypeId),
+                V("OverdueDays", SqlDbType.Int, maintenance.OverdueDays),
+                V("OverdueMaintCycles", SqlDbType.Int, maintenance.OverdueMaintCycles),
+                V("OverdueUses", SqlDbType.Int, maintenance.OverdueUses),
+                V("OverdueIssues", SqlDbType.Int, maintenance.OverdueIssues),
+                V("WarningDays", SqlDbType.Int, maintenance.WarningDays),
+                V("WarningMaintCycles", SqlDbType.Int, maintenance.WarningMaintCycles),
+                V("WarningUses", SqlDbType.Int, maintenance.WarningUses),
+                V("WarningIssues", SqlDbType.Int, maintenance.WarningIssues),
+                V("InitialOverdueDays", SqlDbType.Int, maintenance.InitialOverdueDays)
+            };
         }
     }
 }

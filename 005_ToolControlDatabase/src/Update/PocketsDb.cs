@@ -1,10 +1,10 @@
-using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using ToolControlDatabase.Getters;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
+using static ToolControlDatabase.Update.DbRowHelper;
 
 namespace ToolControlDatabase.Update
 {
@@ -25,25 +25,9 @@ namespace ToolControlDatabase.Update
             mUseDbIdentity = useDbIdentity;
         }
 
-        private const string Columns = "LocationID, Drawer, Tolerance, ROIID, MasterToolID, FoamFilePartNumber, FoamFileSNumber";
-
         public void Add(WcfPocket pocket)
         {
-            using (var command = DalFactory.GetDbCommand("INSERT INTO Pockets (" + (mUseDbIdentity ? string.Empty : "ID, ") + Columns + ")\n" +
-                (mUseDbIdentity ? DalFactory.OutputInsertedValue("ID") : string.Empty) +
-                "\nVALUES (" + (mUseDbIdentity ? string.Empty : "@ID, ") + "@" + Columns.Replace(", ", ", @") + ");\n" +
-                (mUseDbIdentity ? DalFactory.SELECT_LAST_INSERTED_ROW : string.Empty), mDbConnection))
-            {
-                AddParameters(command, pocket);
-                if (mUseDbIdentity)
-                {
-                    pocket.ID = Convert.ToInt32(command.ExecuteScalar());
-                }
-                else
-                {
-                    command.ExecuteNonQuery();
-                }
-            }
+            pocket.ID = Insert(mDbConnection, "Pockets", mUseDbIdentity, "ID", pocket.ID, Values(pocket));
         }
 
         /// <summary>
@@ -57,21 +41,12 @@ namespace ToolControlDatabase.Update
 
         public void Update(WcfPocket pocket)
         {
-            using (var command = DalFactory.GetDbCommand("UPDATE Pockets SET " + string.Join(", ", Array.ConvertAll(Columns.Split(','), c => c.Trim() + " = @" + c.Trim())) +
-                " WHERE ID = @ID", mDbConnection))
-            {
-                AddParameters(command, pocket);
-                command.ExecuteNonQuery();
-            }
+            DbRowHelper.Update(mDbConnection, "Pockets", V("ID", SqlDbType.Int, pocket.ID), Values(pocket));
         }
 
         public void Delete(int pocketId)
         {
-            using (var command = DalFactory.GetDbCommand("DELETE FROM Pockets WHERE ID = @id", mDbConnection))
-            {
-                command.Parameters.Add(DalFactory.GetDbParameter("@id", SqlDbType.Int, pocketId));
-                command.ExecuteNonQuery();
-            }
+            DbRowHelper.Delete(mDbConnection, "Pockets", V("ID", SqlDbType.Int, pocketId));
         }
 
         public WcfPocket GetById(int pocketId)
@@ -95,16 +70,18 @@ namespace ToolControlDatabase.Update
             return new WcfPocketGetter(mDbConnection).GetByDrawerAndSNumber(drawer, sNumber);
         }
 
-        private static void AddParameters(DbCommand command, WcfPocket pocket)
+        private static DbValue[] Values(WcfPocket pocket)
         {
-            command.Parameters.Add(DalFactory.GetDbParameter("@ID", SqlDbType.Int, pocket.ID));
-            command.Parameters.Add(DalFactory.GetDbParameter("@LocationID", SqlDbType.Int, pocket.LocationID));
-            command.Parameters.Add(DalFactory.GetDbParameter("@Drawer", SqlDbType.Int, pocket.Drawer));
-            command.Parameters.Add(DalFactory.GetDbParameter("@Tolerance", SqlDbType.Int, pocket.Tolerance));
-            command.Parameters.Add(DalFactory.GetDbParameter("@ROIID", SqlDbType.Int, pocket.ROIID));
-            command.Parameters.Add(DalFactory.GetDbParameter("@MasterToolID", SqlDbType.Int, pocket.MasterToolID));
-            command.Parameters.Add(DalFactory.GetDbParameter("@FoamFilePartNumber", SqlDbType.NVarChar, pocket.FoamFilePartNumber));
-            command.Parameters.Add(DalFactory.GetDbParameter("@FoamFileSNumber", SqlDbType.Int, pocket.FoamFileSNumber));
+            return new[]
+            {
+                V("LocationID", SqlDbType.Int, pocket.LocationID),
+                V("Drawer", SqlDbType.Int, pocket.Drawer),
+                V("Tolerance", SqlDbType.Int, pocket.Tolerance),
+                V("ROIID", SqlDbType.Int, pocket.ROIID),
+                V("MasterToolID", SqlDbType.Int, pocket.MasterToolID),
+                V("FoamFilePartNumber", SqlDbType.NVarChar, pocket.FoamFilePartNumber),
+                V("FoamFileSNumber", SqlDbType.Int, pocket.FoamFileSNumber)
+            };
         }
     }
 }
