@@ -97,6 +97,15 @@ namespace ToolControlOperations.FoamFiles
 			};
 		}
 
+		/// <summary>
+		/// The pixels the silhouette covers: the lengths of all its strips. None when it has no run
+		/// codes.
+		/// </summary>
+		public int CountPixels()
+		{
+			return RunCodes?.Sum(row => row.Sum(strip => strip.Length)) ?? 0;
+		}
+
 		public string LogInfo()
 		{
 			return $"ULC <{Ulc?.X}, {Ulc?.Y}> SIZE {Width} x {Height}";

@@ -98,6 +98,11 @@ namespace ToolControlHardware.Communication.Commands {
     /// a 16-bit field; 0xFFFE still fits in two bytes.
     /// </summary>
     ResponseCmd = 0xFFFE,
+    /// <summary>
+    /// Lock state request of the second lock board, named by ToolboxHALMock; no board here
+    /// confirms its number.
+    /// </summary>
+    LB_2_Get_Lock_State = 54,
   };
 
   /// <summary>
@@ -176,9 +181,15 @@ namespace ToolControlHardware.Communication.Commands {
     BoxLocked = 0x26, // Command was processed, but hardware did not complete the locking sequence
     NotSupported = 0x27, // Feature is not supported on current hardware
     /// <summary>
-    /// 0xFF is the highest code in this set, above the 0x00-0x27 range used by the others.
+    /// 0xFF is the highest code in this set, above the 0x00-0x29 range used by the others.
     /// </summary>
-    Unhandled = 0xFF // Camera hungup
+    Unhandled = 0xFF, // Camera hungup
+    /// <summary>
+    /// Lock board rejections named by the toolbox's lock diagnostics; no board here confirms
+    /// their numbers.
+    /// </summary>
+    LockBoardResponseDeviceInDoorStateError = 0x28,
+    LockBoardResponseSystemModeStateError = 0x29
   };
 
   public static class SetCameraPowerStateDataFields {
@@ -246,6 +257,21 @@ namespace ToolControlHardware.Communication.Commands {
     MaintenanceLocked = 2,
     Suspend = 3,
     Sleep = 4,
-    Powerdown = 5
+    Powerdown = 5,
+    /// <summary>
+    /// The modes below are named by the toolbox code and its ToolboxHALMock; no board here
+    /// confirms their numbers.
+    /// </summary>
+    Idle = 6,
+    Closed = 7,
+    Training = 8,
+    Calibration = 9,
+    UNMANAGED = 10,
+    Powered = 11,
+    Unpowered = 12,
+    PoweredLocked = 13,
+    ToolBoxSecuredRequest = 14,
+    ToolBoxUnlockRequest = 15,
+    ToolBoxLockRequest = 16
   }
 }

@@ -2,7 +2,6 @@ using System.Linq;
 using ToolControlDevice.Hardware.Commands;
 using ToolControlGUI;
 using ToolControlHardware.Communication.Commands;
-using ToolControlHardware.Hardware.CameraBoard.Commands;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlGUI.Shared;
@@ -31,7 +30,7 @@ namespace ToolControlDevice.Hardware.Toolbox
 
         private void SendMaintMode()
         {
-            mHal.SetSystemModeManaged(new ToolBoxOpenHelper(mInfo, SystemModes.Maint, OnSendMaintModeResult, false));
+            mHal.SetSystemModeManaged(new ToolBoxOpenHelper(mInfo, SystemModes.MaintenanceUnlocked, OnSendMaintModeResult, false));
         }
 
         /// <summary>

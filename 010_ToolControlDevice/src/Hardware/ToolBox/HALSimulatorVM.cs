@@ -8,7 +8,7 @@ using ToolControlDevice.Hardware.DrawerState;
 using ToolControlDevice.Hardware.ToolBox;
 using ToolControlSystem;
 using ToolControlGUI;
-using ToolControlDevice.Events;
+using static ToolControlDevice.Events;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Events;
 using ToolControlDevice;

@@ -67,7 +67,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             {   
                 //change lock board system mode first
                 SetSystemModeInterface.SendCommandToDevice(
-                    new SetSystemModeCommand((SystemModes)LockBoardSystemMode.NoPowerReady, PullThePlugIfNeeded));
+                    new SetSystemModeCommand(SystemModes.Powerdown, PullThePlugIfNeeded));
             }
             else
             {
@@ -175,7 +175,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             {
                 //change camera system mode first
                 this.SetSystemModeInterface.SendCommandToDevice(
-                    new SetSystemModeCommand((SystemModes)LockBoardSystemMode.NoPowerReady, this.OnStartCameraShutoffResponse));
+                    new SetSystemModeCommand(SystemModes.Powerdown, this.OnStartCameraShutoffResponse));
             }
             else
             {

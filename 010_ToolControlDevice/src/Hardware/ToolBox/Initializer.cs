@@ -99,7 +99,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             {
                 Log.Write("Legacy hardware detected ... retrying");
 
-                if(mDeviceParameters.RechargeableHardwareConfig != RechargeableHardwareConfig.NonRechargeable)
+                if(mDeviceParameters.RechargeableHardwareConfig != BatteryControlConfig.NoBatteriesOrUPS)
                 {
                     StartBatteryControlBoardInitialization();
                 }
@@ -271,11 +271,10 @@ namespace ToolControlDevice.Hardware.Toolbox
                     new System.Collections.Generic.List<IHardwareCommandProvider>()
                     {
                         new SetAuditImageOptionsCommand(mDeviceConfig.GetImageStorageOptions(), false),
-                        new SetCameraOperationalOptionsCommand(mDeviceParameters.AdvancedFeaturesLicenseEnabled)
+                        new SetCameraOperationalOptionsCommand(mDeviceParameters.AdvancedFeaturesLicenseEnabled, null)
                     })).ToList();
 
-            var cameraSetCommandContainer = new MultiHardwareCommandQueues(cameraHwCommandQueues);
-            cameraSetCommandContainer.SendCommandQueuesToDevices(OnSendCorrectCameraSettingsResult);
+            var cameraSetCommandContainer = new MultiHardwareCommandQueues(cameraHwCommandQueues, OnSendCorrectCameraSettingsResult);
         }
 
         private void OnSendCorrectCameraSettingsResult(ConditionInfo result)

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using ToolControlDevice.Hardware.Cnc.Omnitrax;
 using ToolControlDatabase;
 using ToolControlSystem.LocalizedEnums;
 using Microsoft.Practices.Composite.Presentation.Events;
@@ -14,7 +13,6 @@ using Common;
 using System.Collections.Concurrent;
 using System.Windows.Threading;
 using System.Diagnostics;
-using ToolControlGUI.MasterTools.ToolInformation;
 using ToolControlSystem.Interfaces;
 using ToolControlDevice.Hardware.DrawerState;
 using ToolControlGUI.OpticalToolBox;
@@ -309,7 +307,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             // Return verification is needed when the tool is flagged for it, or when it is not yet
             // return-verified and either requires it or has a return verification while issued to
             // the current employee.
-            bool needReturnVerification = verifyTool.ToolData.NeededVerifications.HasFlag(VerificationStatusInfo.ReturnNeeded) || 
+            bool needReturnVerification = verifyTool.ToolData.VerificationInfo.HasFlag(VerificationStatusInfo.ReturnNeeded) || 
                                           (!verifyTool.ReturnVerified &&
                                            (verifyTool.RequiresVerifyToReturn || 
                                             (verifyTool.ToolData.MasterTool.ReturnVerify != null &&
@@ -323,7 +321,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                 status = verifyTool.Issued ? EnumStrings.ToolStatuses_NotReturned : null;
             }
 
-            if(verifyTool.RequiresVerifyToIssue || verifyTool.ToolData.NeededVerifications.HasFlag(VerificationStatusInfo.IssueNeeded))
+            if(verifyTool.RequiresVerifyToIssue || verifyTool.ToolData.VerificationInfo.HasFlag(VerificationStatusInfo.IssueNeeded))
             {
                 // When issue and return use the same verification, it is asked once. A different
                 // issue verification is queued as the second step.

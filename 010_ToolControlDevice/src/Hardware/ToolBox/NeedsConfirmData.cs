@@ -1,4 +1,3 @@
-using ToolControlHardware.Communication.Commands.Status;
 using Newtonsoft.Json;
 
 namespace ToolControlDevice.Hardware.Toolbox

@@ -17,6 +17,16 @@ namespace ToolControlDevice.Hardware.Toolbox
         private readonly Action<ConditionCodes> mCallback;
         private MessageOverlayVM mUserMessageOverlay = null;
 
+        /// <summary>
+        /// With retryForever the failure dialog offers no cancel, so only a successful mode change
+        /// (or continue/shutdown where allowed) ends the helper.
+        /// </summary>
+        public ToolBoxSecureHelper(IDisplayManagerInfo info, ToolControlHardware.Communication.Commands.SystemModes secureMode, Action<ConditionCodes> callback, bool allowContinueWithError = false, bool allowShutdown = false, bool retryForever = false)
+            : base(secureMode, info, allowShutdown, allowContinueWithError, !retryForever)
+        {
+            mCallback = callback;
+        }
+
         protected override void Setup()
         {
         }

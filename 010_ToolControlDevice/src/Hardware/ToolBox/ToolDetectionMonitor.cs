@@ -5,9 +5,8 @@ using System.Diagnostics;
 using System.Linq;
 using ToolControlDatabase;
 using ToolControlDatabase.DisplayClasses;
-using ToolControlDatabase.Service;
 using ToolControlDatabase.Update;
-using ToolControlDevice.Events;
+using static ToolControlDevice.Events;
 using ToolControlDevice.Hardware.CameraBoard;
 using ToolControlDevice.Hardware.DrawerState;
 using ToolControlDevice.OverlayControls;
@@ -107,8 +106,8 @@ namespace ToolControlDevice.Hardware.Toolbox
                             {
                                 // The flag is OR-ed in so that an issue verify already pending on
                                 // the tool is kept.
-                                td.ToolData.NeededVerifications |= VerificationStatusInfo.ReturnNeeded;
-                                td.ToolData.ActivateStatus(ToolStatuses.NeedsVerification, mInfo.CurrentEmployee, (int)td.ToolData.NeededVerifications);
+                                td.ToolData.VerificationInfo |= VerificationStatusInfo.ReturnNeeded;
+                                td.ToolData.ActivateStatus(ToolStatuses.NeedsVerification, mInfo.CurrentEmployee, (int)td.ToolData.VerificationInfo);
                             }
                             returnUpdates.Add(td.ToolData.WcfUpdate(eventTransportStamp, mInfo.CurrentEmployee));
                         }
@@ -680,8 +679,8 @@ namespace ToolControlDevice.Hardware.Toolbox
                             }
                             else if (ddr.RequiresVerifyToIssue)
                             {
-                                ddr.ToolData.NeededVerifications |= VerificationStatusInfo.IssueNeeded;
-                                ddr.ToolData.ActivateStatus(ToolStatuses.NeedsVerification, mInfo.CurrentEmployee, (int)ddr.ToolData.NeededVerifications);
+                                ddr.ToolData.VerificationInfo |= VerificationStatusInfo.IssueNeeded;
+                                ddr.ToolData.ActivateStatus(ToolStatuses.NeedsVerification, mInfo.CurrentEmployee, (int)ddr.ToolData.VerificationInfo);
                             }
                             ddr.IssueVerified = false;
                             ddr.RequiresVerifyToIssue = false;

@@ -7,7 +7,7 @@ using System.Windows.Media;
 using Common;
 using ToolControlDatabase;
 using ToolControlDatabase.Update;
-using ToolControlDevice.Events;
+using static ToolControlDevice.Events;
 using ToolControlDevice.Hardware.CameraBoard;
 using ToolControlDevice.Hardware.Commands;
 using ToolControlDevice.Hardware.DrawerState;
@@ -16,9 +16,7 @@ using ToolControlDevice.Hardware.ToolBox;
 using ToolControlDevice.Hardware.Toolbox.UserControls;
 using ToolControlDevice.Login;
 using ToolControlDevice.OverlayControls;
-using ToolControlDevice.Services;
 using ToolControlGUI;
-using ToolControlGUI.Resources;
 using ToolControlGUI.Shared;
 using ToolControlHardware.Communication.Commands;
 using ToolControlSystem;
@@ -96,12 +94,12 @@ public class ToolboxHardware : NotifyPropertyChangedBase, IMainHwInterface
         if (mCurrentOperatingMode == DeviceOperatingModes.Normal)
         {
             Info.EventManager.GetEvent<LogInScanRouteRequestEvent>()
-                .Publish(new LogInScanRouteRequest(true, "special mode block", nameof(ToolboxHardware)));
+                .Publish(new LogInScanRouteRequest(true, "special mode block", nameof(ToolboxHardware), null));
         }
         else if (newMode == DeviceOperatingModes.Normal)
         {
             Info.EventManager.GetEvent<LogInScanRouteRequestEvent>()
-                .Publish(new LogInScanRouteRequest(false, "special mode block", nameof(ToolboxHardware)));
+                .Publish(new LogInScanRouteRequest(false, "special mode block", nameof(ToolboxHardware), null));
         }
 
         mCurrentOperatingMode = newMode;

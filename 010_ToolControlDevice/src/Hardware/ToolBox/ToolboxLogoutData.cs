@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Common;
 using ToolControlDevice.Hardware.CameraBoard;
-using ToolControlDevice.Operations;
 using ToolControlGUI;
 using ToolControlSystem.Enums;
 

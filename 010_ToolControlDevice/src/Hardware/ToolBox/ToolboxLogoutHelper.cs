@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Common;
 using ToolControlDevice.Hardware.CameraBoard;
-using ToolControlDevice.Operations;
 using ToolControlGUI;
 using ToolControlHardware.Communication.Commands;
 using ToolControlSystem.Enums;
@@ -50,7 +49,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                     mWaitingForImages = false;
                 }
 
-                var logoutHelper = new ToolBoxSecureHelper(info, useLowPowerLogout ? SystemModes.Powerdown : SystemModes.LockerIdle, (ConditionCodes x) => OnBoxLockerResult(x), false, true);
+                var logoutHelper = new ToolBoxSecureHelper(info, useLowPowerLogout ? SystemModes.Powerdown : SystemModes.Idle, (ConditionCodes x) => OnBoxLockerResult(x), false, true);
                 mHAL.SetSystemModeManaged(logoutHelper);
             }
             else

@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Drawing;
 using System.Linq;
-using static ToolControlDevice.Hardware.Commands.HardwareCommands;
 
 namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
 {
@@ -230,7 +229,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
             // appear in camera order ahead of the title and per-task lines.
             if (mLogStartingInfo) { 
                 // build the log string out of the results
-                foreach (var data in mStartingDewarpCorrected.Reverse())
+                foreach (var data in Enumerable.Reverse(mStartingDewarpCorrected))
                 {
                     mLogInfo.Insert(0, data.LogInfo().PrependAllLines("\t"));
                     mLogInfo.Insert(0, $"Starting Dewarp {data.CameraId}:" + Environment.NewLine);

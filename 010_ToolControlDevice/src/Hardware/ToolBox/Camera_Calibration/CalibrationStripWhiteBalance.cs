@@ -6,7 +6,6 @@ using ToolControlDevice.Hardware.CameraBoard;
 using ToolControlGUI;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using static ToolControlDevice.Hardware.Commands.HardwareCommands;
 
 namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
 {

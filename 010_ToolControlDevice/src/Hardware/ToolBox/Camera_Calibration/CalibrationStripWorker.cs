@@ -6,7 +6,6 @@ using ToolControlDevice.Hardware.CameraBoard;
 using ToolControlDevice.Hardware.Commands;
 using ToolControlDevice.Hardware.Interfaces;
 using ToolControlGUI;
-using ToolControlGUI.Dialogs.RBGSelectors;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
@@ -133,7 +132,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
                     mLastExposures[cameraId] = CalibrationStripRight[cameraId - CalibrationConstants.CAL_STRIP_RIGHT.CameraIds[0] + 1].CalImage.ShutterWidth;
 
                 mLogInfo.AppendLine($"  CameraID = {cameraId + 1}");
-                var cameraQueue = new HardwareCommandQueue(exec);
+                var cameraQueue = new HardwareCommandQueue(exec, ConditionLocations.PerformCalibration);
 
                 if (mFullCalibration)
                 {

@@ -9,7 +9,6 @@ using ToolControlGUI.Shared.Images;
 using ToolControlGUI.Shared.SelectorLists;
 using ToolControlSystem;
 using static ToolControlDevice.Hardware.CameraBoard.CameraCalibrationData;
-using static ToolControlDevice.Hardware.Commands.Command;
 
 namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
 {

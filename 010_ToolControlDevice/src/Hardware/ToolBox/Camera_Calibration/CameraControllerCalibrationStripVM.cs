@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Windows.Input;
 using Common;
+using ToolControlDevice.Hardware.CameraBoard;
 using ToolControlDevice.Hardware.Commands;
 using ToolControlGUI;
 using ToolControlGUI.Shared;
@@ -23,6 +24,38 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
         private FidSearcher mFidSearcher;
         private CalibrationStripWhiteBalance mWhiteBalance;
         protected int mWhiteBalanceIterations;
+
+        /// <summary>
+        /// A null column start or count widens the default window by the expansion on both sides,
+        /// so a full calibration can find a strip that is not yet where the cameras expect it; a
+        /// coarse exposure of 0 keeps the default shutter width. Only a full calibration runs the
+        /// white balance passes.
+        /// </summary>
+        public CameraControllerCalibrationStripVM(CameraHW camera, double pixelSpacing, IDisplayManagerInfo info, bool fullCalibration, int coarseExposurePercent,
+            int? rowStartImageSpace, int rowCount, int? columnStart, int? colCount) :
+            base(camera,
+                info,
+                new CameraCalibrationData.CameraChipConfigData()
+                {
+                    ShutterWidth = coarseExposurePercent > 0 ? coarseExposurePercent : (int?)null,
+                    RowSize = rowCount,
+                    RowStartImageSpace = rowStartImageSpace,
+                    ColumnStart = columnStart ?? mConfigDefaults.ColumnStart.Value - WINDOW_COLUMN_EXPANSION,
+                    ColumnSize = colCount ?? mConfigDefaults.ColumnSize.Value + 2 * WINDOW_COLUMN_EXPANSION
+                })
+        {
+            mExpectedFidSpacing = pixelSpacing;
+            mWhiteBalanceIterations = fullCalibration ? WHITE_BALANCE_ITERATIONS : 0;
+
+            LaunchFidSearchOvelayCommand = new ToolControlSystem.SimpleCommand()
+            {
+                CanExecuteDelegate = x => LaunchFidSearchOvelayCommandCanExecute(),
+                ExecuteDelegate = x => LaunchFidSearchOvelayCommandExecute(),
+            };
+
+            mButtonChoices.Add(new ToolControlGUI.Shared.SelectorLists.ScreenObjectSelectorDisplay(new ToolControlSystem.DisplayClasses.NameId(-1, "⬤") as ToolControlSystem.Interfaces.IScreenObject, LaunchFidSearchOvelayCommand,
+                engOnly: true, desc: GUIStrings.EngineeringData, help: GUIStrings.EngineeringData));
+        }
 
         /*  Is Valid Override  */
 

@@ -1,4 +1,5 @@
 using ToolControlDevice.Hardware.CameraBoard;
+using ToolControlDevice.Hardware.Commands;
 using ToolControlGUI;
 using ToolControlGUI.Shared.SelectorLists;
 using ToolControlSystem;

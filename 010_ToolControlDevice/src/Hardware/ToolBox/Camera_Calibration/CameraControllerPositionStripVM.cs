@@ -1,6 +1,6 @@
 using System;
 using ToolControlDevice.Hardware.CameraBoard;
-using ToolControlDevice.Hardware.CameraBoard.CameraCalibrationData;
+using static ToolControlDevice.Hardware.CameraBoard.CameraCalibrationData;
 using ToolControlDevice.Hardware.Commands;
 using ToolControlGUI;
 using ToolControlGUI.Shared;

@@ -1,6 +1,6 @@
 using System;
 using ToolControlDevice.Hardware.CameraBoard;
-using ToolControlDevice.Hardware.CameraBoard.CameraCalibrationData;
+using static ToolControlDevice.Hardware.CameraBoard.CameraCalibrationData;
 using ToolControlDevice.Hardware.Commands;
 
 namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
@@ -12,6 +12,24 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
     {
         private const int WINDOW_ROW_EXPANSION = 288;
         private int mDrawerPosition;
+
+        /// <summary>
+        /// The window is the default one grown by the row expansion, half above and half below;
+        /// the first and last cameras of a strip look through half-width windows at its ends.
+        /// </summary>
+        public CameraControllerWhiteStripVM(CameraHW camera, int drawerPosition, ToolControlGUI.IDisplayManagerInfo info, bool isFirst, bool isLast) :
+            base(camera,
+                info,
+                new CameraChipConfigData()
+                {
+                    RowSize = mConfigDefaults.RowSize.Value + WINDOW_ROW_EXPANSION,
+                    RowStartImageSpace = mConfigDefaults.RowStartImageSpace.Value - WINDOW_ROW_EXPANSION / 2,
+                    ColumnStart = GetColumnStart(isFirst),
+                    ColumnSize = GetColumnSize(isFirst || isLast)
+                })
+        {
+            mDrawerPosition = drawerPosition;
+        }
 
         protected override IFinder GetFinder(CalibrationImage calImage)
         {

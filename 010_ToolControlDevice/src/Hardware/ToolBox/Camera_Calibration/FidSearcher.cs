@@ -7,7 +7,6 @@ using System.Text;
 namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
 {
     using ToolControlDevice.Hardware.Commands;
-    using ToolControlDevice.Hardware.Toolbox.Database;
 
     /// <summary>
     /// Finds round fiducial marks. The image is reduced to one brightness value per pixel,

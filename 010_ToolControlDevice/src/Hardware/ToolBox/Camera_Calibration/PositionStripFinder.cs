@@ -6,10 +6,8 @@ using System.Runtime.Remoting.Messaging;
 using System.Text;
 using System.Windows;
 using System.Windows.Media;
-using ToolControlDevice.CustomExceptions;
 using ToolControlDevice.Hardware.Commands;
 using ToolControlGUI.Shared.Images;
-using ToolControlGUI.Shared.Views.CameraCalibration;
 using Point = System.Windows.Point;
 
 

@@ -1,12 +1,10 @@
 using System;
 using System.Linq;
 using System.Text;
-using ToolControlDevice.CustomExceptions;
 using ToolControlDevice.Hardware.Commands;
 using ToolControlGUI.Shared.Images;
 using System.Runtime.CompilerServices;
 using System.Runtime.Remoting.Channels;
-using ToolControlGUI.Shared.Views.CameraCalibration;
 
 
 namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration

@@ -8,11 +8,10 @@ using System.Data.Common;
 
 using MigrationLegacy.LegacyClasses;
 using Common;
-using Common.ExtensionMethods;
+using static Common.ExtensionMethods;
 using ToolControlSystem.Wcf;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
-using ToolControlHardware.Hardware.Toolbox;
 using ToolControlOperations.FileTransfer;
 using ToolControlOperations.FoamFiles;
 using ToolControlDatabase;
@@ -356,7 +355,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
 
                     // The empty list passed here is the second item list, so only the given foam
                     // items are supplied.
-                    DeviceDrawerTrainingUpdater ddtu = new DeviceDrawerTrainingUpdater(foamItems, new List<FoamFileItem>(), drawerNumber, info.DeviceLocation.Id);
+                    DeviceDrawerTrainingUpdater ddtu = new DeviceDrawerTrainingUpdater(foamItems.Select(i => (i, -1)).ToList(), new List<FoamFileItem>(), drawerNumber, info.DeviceLocation.Id, info.UserDefinedFieldCache);
                     ddtu.ManageUpdate(logInfo);
                     ToolChangeLocalUpdater ll = new ToolChangeLocalUpdater(ddtu.NewToolsNeeded, info.EventInfo);
                     ll.Execute(logInfo);

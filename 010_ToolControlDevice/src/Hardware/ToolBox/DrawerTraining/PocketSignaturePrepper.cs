@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;
-using AlignedFoamFileProcessorBGW;
+using static ToolControlDevice.Hardware.Toolbox.DrawerTraining.AlignedFoamFileProcessorBGW;
 using ToolControlDatabase.Update;
 using ToolControlSystem;
 using ToolControlSystem.Enums;

@@ -14,10 +14,8 @@ using ToolControlSystem.Wcf;
 using ToolControlSystem.Enums;
 using ToolControlSystem;
 using ToolControlOperations.FileTransfer;
-using Events = ToolControlDatabase.Events;
 using LocalText = ToolControlSystem.LocalizedText;
 using ToolControlHardware.Communication.Commands;
-using GUIEvents = ToolControlGUI.Events;
 using ToolControlGUI;
 using System.ComponentModel;
 
@@ -155,7 +153,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                         if (mBoxLocker != null)
                         {
                             ReportProgress(0, "Cancelling process");
-                            mBoxLocker.Cancel();
+                            mBoxLocker.Cancel(false);
                         }
                         throw new ToolControlException(new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.ToolBox, String.Format("{0}", mCurrentState)));
                     }
@@ -410,7 +408,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                     // The query is materialized lazily and is run again for each FirstOrDefault.
                     // Each run creates new PocketSignatureFull objects from the rows.
                     IEnumerable<PocketSignatureFull> dbPocketSignatures =
-                          pocketSignatureDb.GetListForDrawer(mTrainingRequest.DrawerNumber).Select(ps => new PocketSignatureFull(ps));
+                          pocketSignatureDb.GetListForDrawer(mTrainingRequest.DrawerNumber).Select(ps => new PocketSignatureFull(ps, false));
 
                     //associate the dbPocketSigs with the updated request sig and update with new json
                     foreach (PocketSignatureFull updatedSignature in mTrainingRequest.RequestedSignatures)
@@ -452,7 +450,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
             }
 
             // Listeners are notified only after the transaction has committed.
-            mInfo.EventManager.GetEvent<ToolControlOperations.Events.DrawerTrainingSignaturesUpdatedEvent>().Publish(mTrainingRequest.DrawerNumber);
+            mInfo.EventManager.GetEvent<ToolControlDevice.Events.DrawerTrainingSignaturesUpdatedEvent>().Publish(mTrainingRequest.DrawerNumber);
 
             AdvanceToNextState(); //we are done
         }

@@ -365,7 +365,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                         dbConnection.Open();
                         var logInfo = new ToolControlDatabase.ChangeLogging.LogInfo(dbConnection, mDeviceInfo.CurrentEmployee.Id, DateTime.UtcNow);
 
-                        var drawerTrainingDbUpdater = new ToolControlDatabase.UpdateManagers.DeviceDrawerTrainingUpdater(mFoamChanges.AddedItems, mFoamChanges.RemovedItems, mDrawerNumber, mDeviceInfo.DeviceLocation.Id);
+                        var drawerTrainingDbUpdater = new ToolControlDatabase.UpdateManagers.DeviceDrawerTrainingUpdater(mFoamChanges.AddedItems.Select(i => (i, -1)).ToList(), mFoamChanges.RemovedItems, mDrawerNumber, mDeviceInfo.DeviceLocation.Id, mDeviceInfo.UserDefinedFieldCache);
                         drawerTrainingDbUpdater.ManageUpdate(logInfo);
 
                         //PART 1: create new tools

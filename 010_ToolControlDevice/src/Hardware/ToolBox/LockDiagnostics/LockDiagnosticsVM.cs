@@ -331,9 +331,9 @@ namespace ToolControlDevice.Hardware.Toolbox.LockDiagnostics
                 DeviceParametersDb paramWriter = new DeviceParametersDb(connection);
 
                 Common.Log.Write($"Saving {nameof(LockDelayTime)} of {LockDelayTime} to database");
-                paramWriter.UpdateSingleParameter(ParameterNamesDevice.LockDelayCount, intVal: LockDelayTime);
+                paramWriter.UpdateSingleParameter(ParameterNamesDevice.LockDelayCount, valueLong: LockDelayTime);
                 Common.Log.Write($"Saving {nameof(UnlockDelayTime)} of {UnlockDelayTime} to database");
-                paramWriter.UpdateSingleParameter(ParameterNamesDevice.UnlockDelayCount, intVal: UnlockDelayTime);
+                paramWriter.UpdateSingleParameter(ParameterNamesDevice.UnlockDelayCount, valueLong: UnlockDelayTime);
 
             }
             // The cache is updated only after both database writes succeed; if either throws, the

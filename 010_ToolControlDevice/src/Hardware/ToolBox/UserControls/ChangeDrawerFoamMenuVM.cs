@@ -1,14 +1,11 @@
 using System;
 
-using Common.ExtensionMethods;
+using static Common.ExtensionMethods;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 using ToolControlGUI;
-using ToolControlGUI.Interfaces;
 using ToolControlGUI.Shared;
 using ToolControlGUI.WpfResources.Converters;
-using ToolControlGUI.WpfResources.Commands;
-using ToolControlHardware.Hardware.Toolbox;
 using ToolControlOperations.FileTransfer;
 using ToolControlDevice.OverlayControls;
 

@@ -1,5 +1,4 @@
 using ToolControlDevice.Hardware.Interfaces;
-using ToolControlDevice.Hardware.Sentinel.UserControls;
 using ToolControlGUI;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
@@ -133,7 +132,7 @@ namespace ToolControlDevice.Hardware.Toolbox.UserControls
          ProcessIsActive = true;
          // Nothing resets ProcessIsActive after a shutdown request, so the buttons stay disabled
          // afterwards.
-         mInfo.EventManager.GetEvent<ShutdownRequestEvent>().Publish(new ShutdownRequestInfo(ShutdownTypes.Full, "Lock fail dialog", null));
+         mInfo.EventManager.GetEvent<ShutdownRequestEvent>().Publish(new ShutdownRequestInfo(ShutdownTypes.Full, "Lock fail dialog"));
       }
 
       private void ContinueCommandExecute()

@@ -1,4 +1,3 @@
-using FoamDetect;
 using Microsoft.Practices.Composite.Presentation.Events;
 using System;
 using System.Windows;

@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 
-using ToolControlGUI.Interfaces;
 
 namespace ToolControlDevice.Hardware.Toolbox.UserControls
 {
