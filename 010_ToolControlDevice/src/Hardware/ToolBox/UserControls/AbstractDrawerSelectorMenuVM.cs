@@ -21,6 +21,11 @@ namespace ToolControlDevice.Hardware.Toolbox.UserControls
         protected ToolboxHardware mToolboxHardware;
 
         /// <summary>
+        /// Set before the drawer list is built, so DrawerSelectFilter can read it.
+        /// </summary>
+        protected readonly IDeviceInfo mDeviceInfo;
+
+        /// <summary>
         /// Called from the base constructor, before the subclass constructor body runs, so
         /// overrides must not depend on fields the subclass sets itself.
         /// </summary>
@@ -32,6 +37,7 @@ namespace ToolControlDevice.Hardware.Toolbox.UserControls
             : base(info, titleString)
         {
             mToolboxHardware = toolboxHardware;
+            mDeviceInfo = info;
             NoItemsMessage = noItemsMessage;
 
             // Prevent entry if hardware doesn't support setting the system mode

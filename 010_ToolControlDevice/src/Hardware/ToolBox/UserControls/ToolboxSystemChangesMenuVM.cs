@@ -23,14 +23,14 @@ namespace ToolControlDevice.Hardware.Toolbox.UserControls
             MainMenuItem loadFoamItem = new MainMenuItem($"{GUIStrings.Change}: {GUIStrings.FoamFile}",
                 Permissions.SecureMaintenanceSettings, () =>
                 {
-                    new ChangeDrawerFoamMenuVM(mDeviceInfo, mToolboxHardware);
+                    new ChangeDrawerFoamMenuVM(info, mToolboxHardware);
                 }, ConditionLocations.ToolboxCustomFoam);
             mMenuOptionsCollection.Add(loadFoamItem);
 
             MainMenuItem loadHeightsItem = new MainMenuItem($"{GUIStrings.Change}: {GUIStrings.DrawerHeights}",
                 Permissions.SecureMaintenanceSettings, () =>
                 {
-                    new ConfigurationManagerVM(mDeviceInfo, mToolboxHardware);
+                    new ConfigurationManagerVM(info, mToolboxHardware);
                 }, ConditionLocations.ToolboxCustomDrawerHeights);
             mMenuOptionsCollection.Add(loadHeightsItem);
 

@@ -37,14 +37,14 @@ namespace ToolControlDevice.Hardware.Toolbox.UserControls
             MainMenuItem drawerRetrainItem = new MainMenuItem($"{GUIStrings.RetrainDrawer}",
                 Permissions.SecureMaintenanceSettings, () =>
                 {
-                    new DrawerRetrainSelectorMenuVM(mDeviceInfo, mToolboxHardware);
+                    new DrawerRetrainSelectorMenuVM(info, mToolboxHardware);
                 }, ConditionLocations.RetrainDrawerMenu);
             mMenuOptionsCollection.Add(drawerRetrainItem);
 
             MainMenuItem singleDrawerRecalItem = new MainMenuItem($"{GUIStrings.ToolboxCalibration}: {GUIStrings.SingleDrawer}", 
                 Permissions.Maintenance, () =>
                 {
-                    new SingleDrawerRecalSelectorMenuVM(mDeviceInfo, mToolboxHardware);
+                    new SingleDrawerRecalSelectorMenuVM(info, mToolboxHardware);
                 }, ConditionLocations.SingleDrawerRecalibrationMenu);
             mMenuOptionsCollection.Add(singleDrawerRecalItem);
 
