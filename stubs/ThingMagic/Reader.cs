@@ -93,6 +93,10 @@ namespace ThingMagic
     /// </summary>
     public class TagReadData
     {
+        /// <summary>
+        /// The tag's EPC as hex text.
+        /// </summary>
+        public string EpcString { get; }
     }
 
     /// <summary>

@@ -6,7 +6,7 @@ using ToolControlGUI.Shared;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
-using static ToolControlDevice.Hardware.BatteryStatus;
+using ToolControlDevice.Hardware.BatteryStatus;
 #pragma warning disable 1591
 namespace ToolControlDevice.Hardware
 {

@@ -11,5 +11,28 @@ namespace ToolControlDevice.Properties {
         }
         
         private static Settings defaultInstance = ((Settings)(global::System.Configuration.ApplicationSettingsBase.Synchronized(new Settings())));
+        
+        /// <summary>
+        /// This computer's address on the hardware network, where the camera boards and the lock
+        /// board connect.
+        /// </summary>
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("172.17.2.2")]
+        public string CameraIpAddress {
+            get {
+                return ((string)(this["CameraIpAddress"]));
+            }
+        }
+        
+        /// <summary>
+        /// The RFID tag reader's address.
+        /// </summary>
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("172.17.2.30")]
+        public string TagReaderIpAddress {
+            get {
+                return ((string)(this["TagReaderIpAddress"]));
+            }
+        }
     }
 }

@@ -98,6 +98,10 @@ namespace ToolControlHardware.Communication.Commands {
     /// a 16-bit field; 0xFFFE still fits in two bytes.
     /// </summary>
     ResponseCmd = 0xFFFE,
+    /// <summary>
+    /// Sent by a camera and not used by the device; no board here confirms the number.
+    /// </summary>
+    CAM_Image_Capture_No_ROI = 54,
   };
 
   /// <summary>
@@ -207,7 +211,13 @@ namespace ToolControlHardware.Communication.Commands {
     StatusHigh = 0x21,
     HardwareVersion = 0x40,
     ManufactureDate = 0x41,
-    SerialNumber = 0x42
+    SerialNumber = 0x42,
+    /// <summary>
+    /// The battery control board's report codes; no board here confirms their numbers.
+    /// </summary>
+    HealthReportMessageFormat,
+    ConnectedBatteryStatusBitmap,
+    UsbPortStatus
   }
   /// <summary>
   /// These codes match neither PeripheralIds nor PeripheralHealthCodes: chargers use 1-4 and
@@ -238,7 +248,13 @@ namespace ToolControlHardware.Communication.Commands {
     SpontaneousUnlock = 3,
     SpontaneousLock = 4,
     CameraUnresponsive = 5,
-    SMBusCommError = 6
+    SMBusCommError = 6,
+    /// <summary>
+    /// Reported by the lock board and only logged; no board here confirms their numbers.
+    /// </summary>
+    BoxClosedHotReboot,
+    DoorJiggleEnabled,
+    IndicatorLEDOutOfRange
   }
   public enum SystemModes {
     Production = 0,

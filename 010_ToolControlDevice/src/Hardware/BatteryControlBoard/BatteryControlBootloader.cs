@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Common;
 using ToolControlDevice.Hardware.Boot;
 using ToolControlHardware.Communication.Commands;
-using ToolControlHardware.Communication.Commands.Concrete;
 using ToolControlOperations.FileTransfer;
 using ToolControlSystem;
 using ToolControlSystem.Enums;

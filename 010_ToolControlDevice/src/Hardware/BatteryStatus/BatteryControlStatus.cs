@@ -92,7 +92,7 @@ namespace ToolControlDevice.Hardware.BatteryStatus
             this.SystemClockRegister = clone.SystemClockRegister;
             for(int bi=0; bi < this.BatteryStatuses.Length; bi++)
             {
-                this.BatteryStatuses[bi] = clone.BatteryStatuses[bi].Clone();
+                this.BatteryStatuses[bi] = clone.BatteryStatuses[bi].Clone<WcfBattery>();
             }
             for(int ci=0; ci < this.ChargerDisabled.Length; ci++)
             {

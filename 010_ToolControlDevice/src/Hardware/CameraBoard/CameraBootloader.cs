@@ -3,7 +3,6 @@
 using System;
 using ToolControlDevice.Hardware.Boot;
 using ToolControlDevice.Hardware.Interfaces;
-using ToolControlGUI.Common;
 using ToolControlOperations.FileTransfer;
 using ToolControlSystem;
 using ToolControlSystem.Enums;

@@ -49,7 +49,7 @@ namespace ToolControlDevice.Hardware.CameraBoard
                     throw new NotSupportedException("Camera slot " + slot.ToString() + " not supported");
             }
 
-            base.AtSocketCreated(new HardwareSocket(slot.ToString(), "172.17.2.2", port, CAMERA_SOCKET_RECEIVE_BUFFER_SIZE, true));
+            base.AtSocketCreated(new HardwareSocket(slot.ToString(), Properties.Settings.Default.CameraIpAddress, port, CAMERA_SOCKET_RECEIVE_BUFFER_SIZE, true));
         }
 
         /// <summary>

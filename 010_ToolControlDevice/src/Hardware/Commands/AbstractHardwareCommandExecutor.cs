@@ -11,7 +11,7 @@ using Common;
 namespace ToolControlDevice.Hardware.Commands
 {
 	/// <summary>
-	/// Only one command is tracked at a time. Each DebugData message is treated as the reply to the
+	/// Only one command is tracked at a time. Each ResponseCmd message is treated as the reply to the
 	/// most recently sent command.
 	/// </summary>
 	public abstract class AbstractHardwareCommandExecutor : IHardwareCommandExecuter
@@ -101,7 +101,7 @@ namespace ToolControlDevice.Hardware.Commands
 		{
 			switch (command)
 			{
-				case HardwareCommands.DebugData:
+				case HardwareCommands.ResponseCmd:
 					ProcessResponse(payload);
 					break;
 
@@ -120,11 +120,11 @@ namespace ToolControlDevice.Hardware.Commands
 							case ReportErrorStateErrors.DoorJiggleEnabled:
 								break;
 
-							case ReportErrorStateErrors.DoorLockMotorStallDetected:
+							case ReportErrorStateErrors.SpontaneousLock:
 								mLockStatusProvider?.ProcessSpontaneousLock();
 								break;
 
-							case ReportErrorStateErrors.DoorUnlockMotorStallDetected:
+							case ReportErrorStateErrors.SpontaneousUnlock:
 								mLockStatusProvider?.ProcessSpontaneousUnlock();
 								break;
 
@@ -201,7 +201,7 @@ namespace ToolControlDevice.Hardware.Commands
 				// only logged.
 				case HardwareCommands.BootLoaderExecute:
 				case HardwareCommands.GetBootStatus:
-				case HardwareCommands.BootDownload:
+				case HardwareCommands.FlashErase:
 				case HardwareCommands.FlashProgram:
 					//These messages are valid in the protocol, but the app dispatches these responses to the
 					//BootLoader directly.  If we receive these, we should warn that there is a problem here.

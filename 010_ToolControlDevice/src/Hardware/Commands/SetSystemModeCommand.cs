@@ -11,7 +11,7 @@ namespace ToolControlDevice.Hardware.Commands
         {
             mPayload = new byte[] { (byte)newMode };
             // Allows a longer timeout than the default for a mode change.
-            mTimeoutMillisecs = 6000;
+            TimeoutMillisecs = 6000;
         }
     }
 }

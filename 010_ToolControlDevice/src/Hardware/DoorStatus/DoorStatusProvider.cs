@@ -27,7 +27,7 @@ namespace ToolControlDevice.Hardware.DoorStatus
 		{
 			// automatically repeat door status request after this one
 			mHardwareInterface.CommandSend(
-				HardwareCommands.DebugData,
+				HardwareCommands.ResponseCmd,
 				new byte[] { 0x30, 0x00 });
 
 			if (payload.Length != 2)

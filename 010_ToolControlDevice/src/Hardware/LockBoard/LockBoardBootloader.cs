@@ -1,6 +1,5 @@
 using System;
 using ToolControlDevice.Hardware.Boot;
-using ToolControlDevice.Hardware.Boot.Bootloader;
 using ToolControlHardware.Communication.Commands;
 using ToolControlOperations.FileTransfer;
 using ToolControlSystem;
@@ -42,7 +41,7 @@ namespace ToolControlDevice.Hardware.LockBoard
 					new FileTypesLocator(new WcfFileTransferRequest { Type = (FileTypes)52 }).FullPath,
 					COMMAND_RETRY_TIMEOUT_MILLISECONDS,
 					COMMAND_RETRY_TIMEOUT_MILLISECONDS,
-					retryAttemps: COMMAND_RETRY_ATTEMPTS)
+					commandRetryAttempts: COMMAND_RETRY_ATTEMPTS)
 		{
 			mTimeoutTimer = new TimerWithStatusUpdate();
 		}

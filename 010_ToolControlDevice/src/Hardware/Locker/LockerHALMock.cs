@@ -2,7 +2,7 @@ using Common;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using ThingMagic.Gen2;
+using static ThingMagic.Gen2;
 using ToolControlDevice.Hardware.BatteryControlBoard;
 using ToolControlDevice.Hardware.BatteryStatus;
 using ToolControlDevice.Hardware.Commands;
@@ -14,7 +14,8 @@ using ToolControlSystem.Enums;
 
 namespace ToolControlDevice.Hardware.Locker
 {
-    public class LockerHALMock : ILockerHAL, ILockerHalBatteryControlBoard, IToolboxHalBatteryControlBoard
+    public class LockerHALMock : ILockerHAL, ILockerHalBatteryControlBoard, IToolboxHalBatteryControlBoard,
+        IHardwareCommandExecuter, ITagReader, IDoorStatusProvider, IBatteryStatusProvider
     {
         #region Property
 

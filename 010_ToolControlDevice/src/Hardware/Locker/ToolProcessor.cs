@@ -88,7 +88,7 @@ namespace ToolControlDevice.Hardware.Locker
                 UnknownTags = new List<string>();
             }
 
-            public List<WcfToolChangeUpdate> GetUpdateList(EventLogInfo info, string dbConnectionString)
+            public List<WcfToolChangeUpdate> GetUpdateList(EventLogInfo info, System.Data.Common.DbConnectionStringBuilder dbConnectionString)
             {
                 // One timestamp for every issue in this batch.
                 var timestamp = System.DateTime.UtcNow;

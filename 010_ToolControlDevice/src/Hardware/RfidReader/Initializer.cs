@@ -18,7 +18,7 @@ namespace ToolControlDevice.Hardware.RfidReader
 
         private Action<ConditionInfo> mCallback;
 
-        private const string TAG_READER_IP_ADDRESS = "172.17.2.30";
+        private static string TAG_READER_IP_ADDRESS => Properties.Settings.Default.TagReaderIpAddress;
 
         private ITagReader mReader;
         private ILockerHAL mLockerHAL;
