@@ -444,7 +444,9 @@ namespace Tests
                 links.UpdateMaintenanceTypesForAuditType(3, new[] { 2 });
                 Assert.Equal(new[] { 2 }, auditDb.GetMaintenanceTypeIdsForAuditTypeId(3).ToArray());
 
-                new AuditTypesLocationsDb(connection).UpdateAuditTypesForLocation(EventLog.ROOT_LOCATION_ID, new[] { 3 });
+                var logInfo = new LogInfo(connection, 7, DateTime.UtcNow);
+                WcfEventLog added = Assert.Single(new AuditTypesLocationsDb(logInfo).UpdateAuditTypesForLocation(EventLog.ROOT_LOCATION_ID, new[] { 3 }));
+                Assert.Equal((LogActions.AddedToConfiguredAuditTypes, 3), (added.Action, added.DataIDIs));
                 Assert.Equal("Daily", Assert.Single(auditDb.GetAuditTypesForLocation(EventLog.ROOT_LOCATION_ID)).Name);
 
                 auditDb.Delete(new WcfAuditType { Id = 3 });

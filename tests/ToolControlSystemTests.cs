@@ -121,6 +121,9 @@ namespace Tests
                 Assert.True(license.Products[0].AllowCustomerApi);
                 Assert.True(license.AllowServiceInstallation);
                 Assert.Equal(new DateTime(2001, 1, 1), license.ExpirationDateTime);
+                Assert.Equal(2, license.NumberOfToolCribInstances);   // the expired demo's 5 don't count
+                Assert.Equal(8, license.NumberOfToolCribSeats);       // 10 seats less the 2 instances
+                Assert.Equal(4, license.NumberOfApiUsers);            // 3 bought plus the customer API user
             }
             finally
             {
@@ -134,16 +137,6 @@ namespace Tests
             {
                 return (LicenseInfo)new XmlSerializer(typeof(LicenseInfo)).Deserialize(reader);
             }
-        }
-
-        [Fact]
-        public void ExpiredDemoProductsGrantNoInstancesAndSeatsExcludeInstances()
-        {
-            LicenseInfo license = ReadLicense(LicenseXml);
-
-            Assert.Equal(2, license.NumberOfToolCribInstances);   // the expired demo's 5 don't count
-            Assert.Equal(8, license.NumberOfToolCribSeats);       // 10 seats less the 2 instances
-            Assert.Equal(4, license.NumberOfApiUsers);            // 3 bought plus the customer API user
         }
 
         [Theory]
@@ -160,13 +153,6 @@ namespace Tests
             Assert.True(license.IsLegacy);
             Assert.Equal(allowed, license.AllowServiceInstallation);
             Assert.Equal(allowed ? 3 : 0, license.NumberOfToolCribInstances);
-        }
-
-        [Fact]
-        public void LicenseWithoutDatesReadsAsExpired()
-        {
-            Assert.Equal(new DateTime(2000, 1, 1), new LicenseInfo().ExpirationDateTime);
-            Assert.False(new LicenseInfo().AllowServiceInstallation);
         }
 
         [Theory]

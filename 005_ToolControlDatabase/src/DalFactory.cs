@@ -128,8 +128,18 @@ namespace ToolControlDatabase
         public static DbCommand GetDbCommand(string commandText, DbConnection dbConnection)
         {
             DbCommand command = dbConnection.CreateCommand();
-            command.CommandText = commandText;
+            command.CommandText = SQLEngine == SQLEngineType.SQLite ? SqliteParameterNames(commandText) : commandText;
             return command;
+        }
+
+        /// <summary>
+        /// SQL Server matches parameter names in any case, SQLite only in the same case, and the
+        /// statements name some parameters in another case than they bind them: on SQLite, the
+        /// names in the statement and in GetDbParameter are both lower-cased.
+        /// </summary>
+        private static string SqliteParameterNames(string sql)
+        {
+            return sql == null ? null : System.Text.RegularExpressions.Regex.Replace(sql, @"@[A-Za-z_]\w*", m => m.Value.ToLowerInvariant());
         }
 
         /// <summary>
@@ -142,7 +152,7 @@ namespace ToolControlDatabase
                 case SQLEngineType.SQLServer:
                     return new SqlParameter(name, type) { Value = value ?? DBNull.Value };
                 case SQLEngineType.SQLite:
-                    return new SqliteParameter(name, GetSqliteType(type)) { Value = value ?? DBNull.Value };
+                    return new SqliteParameter(SqliteParameterNames(name), GetSqliteType(type)) { Value = value ?? DBNull.Value };
                 default:
                     throw new NotImplementedException();
             }

@@ -3,7 +3,10 @@ using System.Data;
 using System.Data.Common;
 using System.Linq;
 using ToolControlDatabase.ChangeLogging;
+using ToolControlDatabase.Getters;
+using ToolControlOperations.EventLog;
 using ToolControlSystem.DisplayClasses;
+using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
 using static ToolControlDatabase.Update.DbRowHelper;
@@ -43,22 +46,58 @@ namespace ToolControlDatabase.Update
         }
 
         /// <summary>
-        /// Makes the audit types assigned directly to the location exactly the given ones. The
-        /// link table has no event-log actions of its own, so the returned list is empty.
+        /// Makes the audit types assigned directly to the location exactly the given ones. With a
+        /// LogInfo, the result holds one event-log entry per added or removed link, and otherwise
+        /// it is empty.
         /// </summary>
         public List<WcfEventLog> UpdateAuditTypesForLocation(int locationId, int[] auditTypeIds)
         {
-            LinkTableHelper.ReplaceLinks(mDbConnection, "AuditTypes_Locations", "LocationID", locationId, "AuditTypeID", auditTypeIds);
-            return new List<WcfEventLog>();
+            var (added, removed) = LinkTableHelper.ReplaceLinks(mDbConnection, "AuditTypes_Locations", "LocationID", locationId, "AuditTypeID", auditTypeIds);
+            return LogLinks(added.Select(id => (id, locationId)), removed.Select(id => (id, locationId)));
         }
 
         /// <summary>
-        /// Makes the locations the audit type is assigned to exactly the given ones.
+        /// Makes the locations the audit type is assigned to exactly the given ones, logged as
+        /// UpdateAuditTypesForLocation logs them.
         /// </summary>
         public List<WcfEventLog> UpdateLocationsForAuditType(int auditTypeId, int[] locationIds)
         {
-            LinkTableHelper.ReplaceLinks(mDbConnection, "AuditTypes_Locations", "AuditTypeID", auditTypeId, "LocationID", locationIds);
-            return new List<WcfEventLog>();
+            var (added, removed) = LinkTableHelper.ReplaceLinks(mDbConnection, "AuditTypes_Locations", "AuditTypeID", auditTypeId, "LocationID", locationIds);
+            return LogLinks(added.Select(id => (auditTypeId, id)), removed.Select(id => (auditTypeId, id)));
+        }
+
+        /// <summary>
+        /// As AuditTypesStatusTypesDb logs its links: one entry per link, the audit type as the
+        /// data id and the name of the location as the data.
+        /// </summary>
+        private List<WcfEventLog> LogLinks(IEnumerable<(int AuditTypeId, int LocationId)> added, IEnumerable<(int AuditTypeId, int LocationId)> removed)
+        {
+            var logItems = new List<WcfEventLog>();
+            if (mLogInfo == null)
+            {
+                return logItems;
+            }
+
+            var locationGetter = new WcfLocationGetter(mDbConnection);
+            var eventLogDb = new EventLogDb(mDbConnection, true);
+            foreach (var (link, action) in added.Select(l => (l, LogActions.AddedToConfiguredAuditTypes))
+                .Concat(removed.Select(l => (l, LogActions.RemovedFromConfiguredAuditTypes))))
+            {
+                var logItem = new WcfEventLog
+                {
+                    Action = action,
+                    EventTime = mLogInfo.LogTime,
+                    EmployeeId = mLogInfo.EmployeeId,
+                    ParentSourceID = EventLog.ROOT_LOCATION_ID,
+                    DataType = EventLogDataTypes.AuditType,
+                    DataIDIs = link.AuditTypeId,
+                    Data = locationGetter.GetByPrimaryKey(link.LocationId)?.Name
+                };
+                eventLogDb.AddEventLog(logItem);
+                logItems.Add(logItem);
+            }
+
+            return logItems;
         }
 
         /// <summary>

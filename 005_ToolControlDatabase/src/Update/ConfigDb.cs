@@ -248,9 +248,6 @@ namespace ToolControlDatabase.Update
         }
 
         /// <summary>
-        /// Deletes the settings row for one location, and does nothing if that location has none.
-        /// </summary>
-        /// <summary>
         /// The location's own configuration, or null when it has none (it then inherits one).
         /// </summary>
         public WcfConfig GetById(int locationId)
@@ -258,6 +255,9 @@ namespace ToolControlDatabase.Update
             return new ToolControlDatabase.Getters.WcfConfigGetter(mDbConnection).GetByPrimaryKey(locationId);
         }
 
+        /// <summary>
+        /// Deletes the settings row for one location, and does nothing if that location has none.
+        /// </summary>
         public void Delete(int locationId)
         {
             using (var command = DalFactory.GetDbCommand(@"DELETE FROM Configs WHERE Configs.LocationID = @locationId", mDbConnection))

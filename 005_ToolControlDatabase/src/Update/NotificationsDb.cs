@@ -21,12 +21,15 @@ namespace ToolControlDatabase.Update
         private const string Columns = "SourceLocationID, DestEmployeeID, DestGroupID, StatusID, AllStatuses, Alerts, SendEmail, SendText";
 
         private readonly DbConnection mDbConnection;
-        private readonly bool mUseDbIdentity;
 
+        /// <summary>
+        /// useDbIdentity is taken in the form the other table classes take it, but changes
+        /// nothing here: a notification row carries no id of its own (WcfNotification has none),
+        /// so the ID column is always filled by the database, on the service and on a device.
+        /// </summary>
         public NotificationsDb(DbConnection dbConnection, bool useDbIdentity = false)
         {
             mDbConnection = dbConnection;
-            mUseDbIdentity = useDbIdentity;
         }
 
         /// <summary>
@@ -94,18 +97,26 @@ namespace ToolControlDatabase.Update
         }
 
         /// <summary>
-        /// Deletes the employee's rules and returns them marked Delete (for logging).
+        /// Deletes the employee's rules and returns them marked Delete (for logging). isServiceDb
+        /// changes nothing here: the delete is the same on both databases, and the callers write
+        /// the returned rules to the event log only on the service.
         /// </summary>
         public List<WcfNotificationUpdate> DeleteForEmployee(int employeeId, bool isServiceDb)
         {
             return DeleteWhere("DestEmployeeID = @id", V("@id", SqlDbType.Int, employeeId));
         }
 
+        /// <summary>
+        /// As DeleteForEmployee, for a group's rules.
+        /// </summary>
         public List<WcfNotificationUpdate> DeleteForGroup(int groupId, bool isServiceDb)
         {
             return DeleteWhere("DestGroupID = @id", V("@id", SqlDbType.Int, groupId));
         }
 
+        /// <summary>
+        /// As DeleteForEmployee, for the rules whose source is the location.
+        /// </summary>
         public List<WcfNotificationUpdate> DeleteForLocation(int locationId, bool isServiceDb)
         {
             return DeleteWhere("SourceLocationID = @id", V("@id", SqlDbType.Int, locationId));

@@ -61,12 +61,6 @@ namespace ToolControlDatabase.UpdateManagers
       public List<WcfToolChangeUpdate> ToolUpdatesNeeded { get; }
 
       /// <summary>
-      /// The tool updates the training needs, new tools (id -1) among them, under the name the
-      /// device's training importers use.
-      /// </summary>
-      public List<WcfToolChangeUpdate> NewToolsNeeded => ToolUpdatesNeeded;
-
-      /// <summary>
       /// Tools that are no longer trained. They still need to be sent back so that they can be removed.
       /// </summary>
       public List<WcfTool> OrphanedTools { get; }

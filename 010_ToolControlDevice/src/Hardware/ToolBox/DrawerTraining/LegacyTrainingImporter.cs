@@ -358,7 +358,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                     // items are supplied.
                     DeviceDrawerTrainingUpdater ddtu = new DeviceDrawerTrainingUpdater(foamItems, new List<FoamFileItem>(), drawerNumber, info.DeviceLocation.Id);
                     ddtu.ManageUpdate(logInfo);
-                    ToolChangeLocalUpdater ll = new ToolChangeLocalUpdater(ddtu.NewToolsNeeded, info.EventInfo);
+                    ToolChangeLocalUpdater ll = new ToolChangeLocalUpdater(ddtu.ToolUpdatesNeeded, info.EventInfo);
                     ll.Execute(logInfo);
 
                     DrawerDataDb drawerDataDb = new DrawerDataDb(conn);
