@@ -22,6 +22,16 @@ namespace ToolControlGUI.LocationGenerics
 
         #region Construction
         /// <summary>
+        /// selectedCallback gets the item the user taps or creates; initialSelectedId is the item
+        /// selected at the start, if any.
+        /// </summary>
+        public LocationGenericsToolParentChildListSelectorVM(IDisplayManagerInfo info, Action<WcfLocationGeneric> selectedCallback, bool isReadOnly, int? initialSelectedId)
+            : base(info, GetListOfItems(info.DbConnectionString), isReadOnly, initialSelectedId)
+        {
+            mSelectedCallback = selectedCallback;
+        }
+
+        /// <summary>
         /// Loads only locations of the ToolParent type.
         /// </summary>
         private static IEnumerable<WcfLocationGeneric> GetListOfItems(System.Data.Common.DbConnectionStringBuilder dbConnectionString)

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using ToolControlGUI.Employees.Filters;
-using ToolControlGUI.Shared.Filters;
 using ToolControlGUI.Tools.Filters;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
@@ -34,7 +33,7 @@ namespace ToolControlGUI.Shared.SelectorLists
 
         private void SetAvailableFilters()
         {
-            UserFilterManager.SetAvailableFilters(new List<AbstractFilterCandidate>() {new EmployeeTextFilter(UserFilterManager, Info)});
+            UserFilterManager.SetAvailableFilters(new List<AbstractFilterCandidate>() {new EmployeeTextFilter(UserFilterManager, Info, false)});
         }
 
         private void FilterChanged()
