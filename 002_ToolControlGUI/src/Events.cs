@@ -6,7 +6,6 @@ using ToolControlDatabase.DisplayClasses;
 using ToolControlGUI.AdminClient;
 using ToolControlGUI.Diagnostics;
 using ToolControlGUI.HardwareInterfaces;
-using ToolControlGUI.HardwareInterfaces.Static;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.Devices;
 using ToolControlGUI.Tools.Verifications;

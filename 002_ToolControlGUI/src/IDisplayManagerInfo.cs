@@ -1,6 +1,5 @@
 using Common;
 using Microsoft.Practices.Composite.Events;
-using ToolControlGUI.Dialogs;
 using ToolControlGUI.Employees;
 using ToolControlGUI.HardwareInterfaces;
 using ToolControlGUI.Printer;

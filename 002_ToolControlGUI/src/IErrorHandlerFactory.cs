@@ -1,6 +1,5 @@
 using Common;
 using System;
-using ToolControlGUI.Dialogs;
 using ToolControlSystem.Enums;
 
 namespace ToolControlGUI

@@ -20,7 +20,7 @@ namespace ToolControlGUI.Shared
         public MessageOverlayVM(
             string messageText
           , IDisplayManagerInfo info
-          , System.Action callback
+          , System.Action callback = null
           , int displayTimeoutSecs = 0
           , bool speakMessage = false)
             : base(

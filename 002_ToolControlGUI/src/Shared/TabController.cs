@@ -26,7 +26,7 @@ namespace ToolControlGUI.Shared
 
         public void OnHotLinkRequestEvent(HotLinkNavigationInfo target, Action<HotLinkNavigationInfo> executeHotLink)
         {
-            mInfo.ErrorHandlerFactory(() =>
+            mInfo.ErrorHandlerFactory.Invoke(() =>
             {
                 if (target != null)
                 {
@@ -79,7 +79,7 @@ namespace ToolControlGUI.Shared
 
         private void OnUserUnsavedChangesResponse(TabItem oldTab, HotLinkNavigationInfo target, Action<HotLinkNavigationInfo> executeHotLinkCallback, bool? userSaveChangesChoice)
         {
-            mInfo.ErrorHandlerFactory(() =>
+            mInfo.ErrorHandlerFactory.Invoke(() =>
             {
                 // A null (dismissed) choice does nothing, so the hot link is dropped.
                 if (userSaveChangesChoice == true)
@@ -100,7 +100,7 @@ namespace ToolControlGUI.Shared
 
         private void OnUserUnsavedChangesResponse(System.Collections.Generic.List<AbstractOverlayVM> changedOverlays, HotLinkNavigationInfo target, Action<HotLinkNavigationInfo> executeHotLinkCallback, bool? userSaveChangesChoice)
         {
-            mInfo.ErrorHandlerFactory(() =>
+            mInfo.ErrorHandlerFactory.Invoke(() =>
             {
                 if (userSaveChangesChoice == true)
                 {
@@ -121,7 +121,7 @@ namespace ToolControlGUI.Shared
 
         public void OnTabControlSelectionChanged(object sender, SelectionChangedEventArgs e, Action<TabItem> setTabContentCallback)
         {
-            mInfo.ErrorHandlerFactory(() =>
+            mInfo.ErrorHandlerFactory.Invoke(() =>
             {
                 // Ignore all tunneling/bublling events
                 if (e.OriginalSource == mTabControl && sender.Equals(mTabControl))
@@ -159,7 +159,7 @@ namespace ToolControlGUI.Shared
 
         private void OnUserUnsavedChangesResponse(TabItem oldTab, TabItem newTab, bool? userSaveChangesChoice)
         {
-            mInfo.ErrorHandlerFactory(() =>
+            mInfo.ErrorHandlerFactory.Invoke(() =>
             {
                 // If the user didn't save (null), we need to change the tab back to the tab we're leaving.
                 if (!userSaveChangesChoice.HasValue)
