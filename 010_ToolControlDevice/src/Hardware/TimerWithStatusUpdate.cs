@@ -1,36 +1,48 @@
 using System;
 using System.Threading;
+using Common;
 
 namespace ToolControlDevice.Hardware
 {
     /// <summary>
-    /// A countdown of whole seconds for the hardware waits (connect, reboot, power settle): each
-    /// second the message goes to the status action with the seconds left, and when none are left
-    /// the expiry action runs once. Starting again replaces a running countdown; a stopped one
-    /// calls nothing more.
+    /// A timeout that counts down in whole seconds and reports the wait once a second, as
+    /// "message (seconds left)", through the status callback; at zero it calls the expired
+    /// callback once. StartTimer starts a new countdown at any time, also from inside either
+    /// callback; StopTimer ends it without calling anything.
     /// </summary>
     public class TimerWithStatusUpdate : IDisposable
     {
         private readonly object mLock = new object();
-        private Timer mTimer;
+        private readonly Timer mTimer;
         private int mGeneration;
         private int mSecondsLeft;
         private string mMessage;
         private Action<string> mStatusUpdate;
-        private Action mOnExpired;
+        private Action mExpired;
+        private bool mDisposed;
 
-        public void StartTimer(int seconds, string message, Action<string> statusUpdate, Action onExpired)
+        public TimerWithStatusUpdate()
         {
+            mTimer = new Timer(OnTick, null, Timeout.Infinite, Timeout.Infinite);
+        }
+
+        public void StartTimer(int seconds, string message, Action<string> statusUpdate, Action expired)
+        {
+            int generation;
             lock (mLock)
             {
-                StopTimer();
+                if (mDisposed)
+                {
+                    return;
+                }
+                generation = ++mGeneration;
                 mSecondsLeft = seconds;
                 mMessage = message;
                 mStatusUpdate = statusUpdate;
-                mOnExpired = onExpired;
-                int generation = mGeneration;
-                mTimer = new Timer(x => OnTick(generation), null, 0, 1000);
+                mExpired = expired;
+                mTimer.Change(1000, 1000);
             }
+            Report(generation, statusUpdate, message, seconds);
         }
 
         public void StopTimer()
@@ -38,42 +50,83 @@ namespace ToolControlDevice.Hardware
             lock (mLock)
             {
                 mGeneration++;
-                mTimer?.Dispose();
-                mTimer = null;
+                if (!mDisposed)
+                {
+                    mTimer.Change(Timeout.Infinite, Timeout.Infinite);
+                }
             }
         }
 
-        public void Dispose()
+        private void OnTick(object state)
         {
-            StopTimer();
+            int generation;
+            int secondsLeft;
+            string message;
+            Action<string> statusUpdate;
+            Action expired = null;
+            lock (mLock)
+            {
+                if (mDisposed)
+                {
+                    return;
+                }
+                generation = mGeneration;
+                secondsLeft = --mSecondsLeft;
+                message = mMessage;
+                statusUpdate = mStatusUpdate;
+                if (secondsLeft <= 0)
+                {
+                    // The countdown is over: later ticks of this countdown are dropped.
+                    mGeneration++;
+                    mTimer.Change(Timeout.Infinite, Timeout.Infinite);
+                    expired = mExpired;
+                }
+            }
+
+            if (expired != null)
+            {
+                try
+                {
+                    expired();
+                }
+                catch (Exception e)
+                {
+                    Log.Write(e);
+                }
+            }
+            else
+            {
+                Report(generation, statusUpdate, message, secondsLeft);
+            }
         }
 
-        private void OnTick(int generation)
+        private void Report(int generation, Action<string> statusUpdate, string message, int secondsLeft)
         {
-            Action<string> statusUpdate = null;
-            Action onExpired = null;
-            string status = null;
             lock (mLock)
             {
                 if (generation != mGeneration)
                 {
                     return;
                 }
-                if (mSecondsLeft > 0)
-                {
-                    status = $"{mMessage} ({mSecondsLeft})";
-                    statusUpdate = mStatusUpdate;
-                    mSecondsLeft--;
-                }
-                else
-                {
-                    onExpired = mOnExpired;
-                    StopTimer();
-                }
             }
+            try
+            {
+                statusUpdate?.Invoke($"{message} ({secondsLeft})");
+            }
+            catch (Exception e)
+            {
+                Log.Write(e);
+            }
+        }
 
-            statusUpdate?.Invoke(status);
-            onExpired?.Invoke();
+        public void Dispose()
+        {
+            lock (mLock)
+            {
+                mGeneration++;
+                mDisposed = true;
+                mTimer.Dispose();
+            }
         }
     }
 }
