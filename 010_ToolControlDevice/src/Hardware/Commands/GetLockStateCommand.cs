@@ -36,6 +36,11 @@ namespace ToolControlDevice.Hardware.Commands
             return HardwareCommands.RequestLockStatus;
         }
 
+        /// <summary>
+        /// The lock board request this command sends, which tells the lock state reply's length.
+        /// </summary>
+        public HardwareCommands LockBoardCommand => GetHardwareCommand();
+
         public byte[] GetCommandPayload()
         {
             return new byte[] { };
