@@ -15,6 +15,7 @@ namespace ToolControlDevice.Hardware.Toolbox
     using ToolControlGUI;
     using ToolControlGUI.Shared;
     using ToolControlGUI.Tools;
+    using ToolControlSystem;
     using ToolControlSystem.Enums;
     using ToolControlSystem.Wcf;
     using ToolControlDevice.OverlayControls;

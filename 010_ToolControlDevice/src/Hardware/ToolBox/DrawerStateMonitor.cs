@@ -13,6 +13,7 @@ using ToolControlGUI.Tools.ToolStatus;
 using ToolControlOperations;
 using ToolControlOperations.FoamFiles;
 using ToolControlOperations.EventLog.Events.Device;
+using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 

@@ -15,6 +15,13 @@ namespace ToolControlDevice.Hardware.Toolbox
     {
         bool SupportsSetSystemMode { get; set; }
 
+        // Both lock board interfaces (and the battery board's) name these; one property serves all.
+        new IHardwareCommandExecuter SetSystemModeInterface { get; set; }
+        new IHardwareCommandExecuter CameraPowerControllerInterface { get; set; }
+        new IHardwareCommandExecuter SystemPowerControllerInterface { get; set; }
+        new ToolControlDevice.Hardware.LockStatus.ILockStatusProvider LockStatusInterface { get; set; }
+        new ToolControlDevice.Hardware.DrawerState.IDrawerStateChangeEventProvider DrawerStateChangeProvider { get; set; }
+
         void SendSetSystemMode(SystemModes newMode, Action<CommandResults> callback);
 
         void SetSystemModeManaged(IDeviceChangeStateTransitionHelper helper);

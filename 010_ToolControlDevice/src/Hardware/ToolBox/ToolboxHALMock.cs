@@ -140,6 +140,14 @@ namespace ToolControlDevice.Hardware.ToolBox
             }
         }
         public event Action<BatteryStatus.BatteryControlStatus> BatteryStatusUpdated;
+
+        /// <summary>
+        /// Answered like any other command sent to the mock.
+        /// </summary>
+        public void SetBatteryEjectMode(bool isEjectMode, Action<Commands.CommandResults> resultCallback)
+        {
+            SendCommandToDevice(new Commands.SetBatteryEjectModeCommand(isEjectMode, resultCallback));
+        }
         public void TestBatteryStatusUpdated( BatteryStatus.BatteryControlStatus status )
         {
             BatteryStatusUpdated?.Invoke( status );
