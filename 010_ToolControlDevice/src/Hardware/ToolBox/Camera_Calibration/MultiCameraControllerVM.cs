@@ -35,16 +35,16 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
 
         public List<CameraController> CameraControllers { get; } = new List<CameraController>();
 
-        public MultiCameraControllerVM(IFinder[] finders, Action<ConditionCodes, MultiCameraControllerVM> verifiedCallback, string instructions)
-            : base(finders.Select(p => new CameraController(p)).Cast<AbstractImageOverlayVM>().ToList())
+        public MultiCameraControllerVM(List<CameraController> controllers, IDisplayManagerInfo info, string localizedTitle, Action<ConditionCodes, MultiCameraControllerVM> verifiedCallback = null)
+            : base(controllers.Cast<AbstractImageOverlayVM>().ToList(), info, localizedTitle)
         {
-            // The base class built the controllers from the finders, so the list order matches the
-            // finders array and the status arrays index into it the same way.
+            // The base class keeps the controllers as its attachments, so the list order matches
+            // the controllers given and the status arrays index into it the same way.
             this.CameraControllers.AddRange(this.BindableAttachments.Cast<CameraController>());
 
             // Set our class members
-            this.mVerifiedCallback = (verified) => verifiedCallback(verified, this);
-            this.mInitialInstructions = instructions;
+            this.mVerifiedCallback = (verified) => verifiedCallback?.Invoke(verified, this);
+            this.mInitialInstructions = localizedTitle;
 
             // Start validation before returning
             this.StartCommandExecute();

@@ -276,7 +276,7 @@ namespace ToolControlDevice.Hardware.Toolbox.LockDiagnostics
                 // mIsPendingClose.
                 mBoxHardware.Info.EventManager.GetEvent<OverlayRequestEvent>().Publish(
 
-                    new DialogUnsavedChangesVM(OnCancelResponse)
+                    new DialogUnsavedChangesVM(mBoxHardware.Info, OnCancelResponse)
                 );
             }
             else
