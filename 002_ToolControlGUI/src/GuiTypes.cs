@@ -12,6 +12,7 @@ namespace ToolControlGUI
         Portal,
         Tablet,
         CorrectionStation,
-        BusinessTier
+        BusinessTier,
+        EmployeeUi
     }
 }

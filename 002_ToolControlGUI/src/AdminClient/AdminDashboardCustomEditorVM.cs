@@ -3,6 +3,7 @@ using Microsoft.Practices.Composite.Presentation.Events;
 using System;
 using System.Windows.Input;
 using ToolControlDatabase;
+using ToolControlDatabase.Update;
 using ToolControlGUI.Customizations;
 using ToolControlGUI.Shared;
 using ToolControlOperations.EventLog;

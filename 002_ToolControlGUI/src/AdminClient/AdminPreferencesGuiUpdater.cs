@@ -3,7 +3,6 @@ using Microsoft.Practices.Composite.Events;
 using System.Collections.Generic;
 using System.Data.Common;
 using ToolControlDatabase.ChangeLogging;
-using ToolControlGUI.Pricing;
 using ToolControlGUI.Shared;
 using ToolControlSystem;
 using ToolControlSystem.Enums;

@@ -242,7 +242,7 @@ namespace ToolControlGUI.AdminClient
                         // items are skipped, so a deleted record simply disappears.
                         updates.ForEach(update => { if(update.item != null){ items.Add(update.item); }});
                         oldItems.ForEach(item => items.Remove(item));
-                    }, notifyCollectionReset: false);
+                    });
 
                     // The old instance was removed from the collection, so the selection is moved
                     // to the reloaded instance with the same id. If that id has no reloaded

@@ -12,7 +12,6 @@ using Common;
 using ToolControlSystem;
 using ToolControlGUI.UserDefinedFields;
 using ToolControlGUI.Tools;
-using ToolControlGUI.Dialogs;
 
 namespace ToolControlGUI.AdminClient
 {

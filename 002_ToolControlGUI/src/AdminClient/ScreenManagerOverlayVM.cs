@@ -43,7 +43,7 @@ namespace ToolControlGUI.AdminClient
             }
 
             SelectCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ScreenManagerOverlay_SelectCommand,
-                requestBlockerScreen: HandlerType.DisplayOverlay_Background, false)
+                handlerTypeOverride: HandlerType.DisplayOverlay_Background, false)
             {
                 CanExecuteDelegate = x => Manager.SelectedScreenObject != null,
                 ExecuteDelegate = x =>
@@ -53,7 +53,7 @@ namespace ToolControlGUI.AdminClient
             };
 
             CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ScreenManagerOverlay_CancelCommand,
-                requestBlockerScreen: HandlerType.DisplayOverlay_Background)
+                handlerTypeOverride: HandlerType.DisplayOverlay_Background)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x =>

@@ -24,7 +24,7 @@ namespace ToolControlGUI.AdminClient
         /// Constructs the XAML view model to support editing of system objects.
         /// </summary>
         public SystemObjectsEditorVM(IDisplayManagerInfo info)
-            : base(info, ObjectType.None, true)
+            : base(info, 0, true)
         {
             // Initialize the GUI command(s) that are available
             EditTemplatesCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ExecutingEditTemplates, HandlerType.DisplayOverlay_Background, true)

@@ -14,8 +14,9 @@ namespace ToolControlGUI.CustomText
         private readonly IDisplayManagerInfo mInfo;
         private readonly int mId;
 
-        public CustomTextVM(WcfCustomText customText, string fieldTitle, IDisplayManagerInfo info, bool isNew = false, int maximumLength = 255)
+        public CustomTextVM(WcfCustomText customText, string fieldTitle, IDisplayManagerInfo info, bool isNew = false, int maximumLength = 255, bool allowNewLines = false)
         {
+            AllowNewLines = allowNewLines;
             this.mInfo = info;
             this.FieldName = fieldTitle;
             IsNew = isNew;
@@ -50,6 +51,10 @@ namespace ToolControlGUI.CustomText
 
         public string FieldName { get; }
         public int MaximumLength { get; }
+        /// <summary>
+        /// Whether the text may hold line breaks.
+        /// </summary>
+        public bool AllowNewLines { get; }
 
         private bool mIsNew;
         public bool IsNew

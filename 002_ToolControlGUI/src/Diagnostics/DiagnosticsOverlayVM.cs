@@ -8,7 +8,6 @@ using System.Threading;
 using System.Windows.Input;
 using Common;
 using ToolControlDatabase.Getters;
-using ToolControlDatabase.Insert;
 using ToolControlGUI.ServiceInterface;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.FileManagement;

@@ -7,9 +7,7 @@ using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 using ToolControlDatabase;
-using ToolControlDatabase.Queries;
 using ToolControlDatabase.Update;
-using ToolControlDatabase.Data;
 
 namespace ToolControlGUI.Diagnostics
 {
@@ -99,7 +97,7 @@ namespace ToolControlGUI.Diagnostics
 
         private void OnStatusUpdated(DiagnosticTestMonitor update)
         {
-            Info.ErrorHandlerFactory(() =>
+            Info.ErrorHandlerFactory.Invoke(() =>
             {
                 if (update != null)
                 {

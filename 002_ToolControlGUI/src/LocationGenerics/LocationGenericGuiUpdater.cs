@@ -4,7 +4,6 @@ using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
 using ToolControlDatabase.UpdateManagers;
 using ToolControlGUI.Shared;
-using ToolControlGUI.Utilities;
 
 namespace ToolControlGUI.LocationGenerics
 {

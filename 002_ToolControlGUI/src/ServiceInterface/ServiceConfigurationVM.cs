@@ -1,3 +1,4 @@
+using System;
 using ToolControlGUI.AdminClient;
 using ToolControlGUI.Shared;
 using ToolControlSystem.Wcf;
@@ -17,6 +18,30 @@ namespace ToolControlGUI.ServiceInterface
         {
             DbConnectionInfo = info.DbConnectionInfo;
             ServiceInfo = info.ServiceInfo;
+        }
+
+        /// <summary>
+        /// The connection is only shown here, so the editing operations of the base editor are not
+        /// supported.
+        /// </summary>
+        protected override int GetLocationIdForNewSelection(IScreenObject newSelection)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override void CreateNewItem(Action<bool> OnCreateNewResult = null, int? previouslySelectedItemId = null)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override void GetUpdate(Action<IGuiUpdaterManager> callback)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override IGuiUpdaterManager GetUpdateForDeleteOrRestore(bool restore)
+        {
+            throw new NotSupportedException();
         }
     }
 

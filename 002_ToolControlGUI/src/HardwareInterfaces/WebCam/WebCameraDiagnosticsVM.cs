@@ -3,7 +3,6 @@ using System;
 using System.Windows.Media.Imaging;
 using System.Windows.Input;
 using ToolControlGUI.Shared;
-using ToolControlGUI.Shared.Events;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
