@@ -8,6 +8,10 @@ namespace ToolControlGUI.HardwareInterfaces
         RfIdeasBadgeReader,
         BadgeReaderSecondary,
         Keyboard,
-        Zebra
+        Zebra,
+        OneScan,
+        BarCode,
+        ValidatedDialog,
+        KeyPad
     }
 }

@@ -189,7 +189,7 @@ namespace ToolControlGUI.Shared.Importers
             // already triggers the confirmation.
             LargeImportWarning(table.Rows.Count, () =>
             {
-                new PleaseWaitVM(() => ExecuteImport(table, startingRow, mappedColumns), GUIStrings.Importing + ": " + DisplayName, mInfo, ImportExecuteLocation, callback).Launch();
+                new PleaseWaitVM(() => ExecuteImport(table, startingRow, mappedColumns), GUIStrings.Importing + ": " + DisplayName, mInfo, ImportExecuteLocation, callback, null).Launch();
             });
         }
 
