@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Input;
 using ToolControlSystem;
+using ToolControlSystem.Enums;
 using Common;
 
 namespace ToolControlGUI.Shared

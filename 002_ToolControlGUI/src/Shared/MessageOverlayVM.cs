@@ -17,12 +17,14 @@ namespace ToolControlGUI.Shared
         /// <param name="callback"></param>
         /// <param name="displayTimeoutSecs"></param>
         /// <param name="speakMessage"></param>
+        /// <param name="iconType">The icon shown beside the text; none when null.</param>
         public MessageOverlayVM(
             string messageText
           , IDisplayManagerInfo info
           , System.Action callback = null
           , int displayTimeoutSecs = 0
-          , bool speakMessage = false)
+          , bool speakMessage = false
+          , IconType? iconType = null)
             : base(
                   messageText
                 , info
@@ -37,7 +39,10 @@ namespace ToolControlGUI.Shared
                     callback?.Invoke();
                 }))
         {
+            this.Icon = iconType;
         }
+
+        public IconType? Icon { get; }
 
         protected override bool FinishCommandCanExecute()
         {

@@ -64,7 +64,7 @@ namespace ToolControlGUI.Shared
                             Log.Write("Unsaved changes on overlay(s), auto save/clear not supported, hot link request was cancelled");
                             ThreadHelper.BackgroundTaskWithDisplayHandler(ConditionLocations.ExceptionHandler_TabController_OnHtLinkRequest, mInfo, () =>
                             {
-                                new MessageOverlayVM(LocalizedText.GUIStrings.UnsavedChangesWarning, mInfo).Launch();
+                                new MessageOverlayVM(ToolControlSystem.LocalizedText.GUIStrings.UnsavedChangesWarning, mInfo).Launch();
                             });
                         }
                     }

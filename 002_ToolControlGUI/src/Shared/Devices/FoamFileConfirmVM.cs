@@ -5,8 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Input;
 using System.Windows.Media;
-using ToolControlGUI.DisplayManager;
-using ToolControlOperations.Devices;
 using ToolControlOperations.FoamFiles;
 using ToolControlSystem;
 using ToolControlSystem.Enums;

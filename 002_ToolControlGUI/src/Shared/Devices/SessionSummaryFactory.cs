@@ -57,16 +57,16 @@ namespace ToolControlGUI.Shared.Devices
             int changedTotal = theUpdate.SelectMany(u => u.ToolStatusChanges).Count();
             int maintenanceTotal = theUpdate.SelectMany(u => u.ToolMaintenanceChanges).Count();
 
-            var summaryOverlay = new SessionSummaryOverlayVM( blockInfo: blockInfo,
+            var summaryOverlay = new SessionSummaryOverlayVM( blocks: blockInfo,
                                                               info: info,
-                                                              changedTotal: changedTotal,
-                                                              maintenanceTotal: maintenanceTotal,
+                                                              statusChangeCount: changedTotal,
+                                                              maintenanceChangeCount: maintenanceTotal,
                                                               timeoutSeconds: timeoutSeconds,
                                                               callback: callback,
                                                               printReceiptCallback: printReceiptCallback,
-                                                              continueText: continueCallback != null ? GUIStrings.CONTINUE_ALL_CAPS : null,
-                                                              continueCallback: continueCallback,
-                                                              logoutText: continueCallback != null ? GUIStrings.LOGOUT_ALL_CAPS : null);
+                                                              optionalLeftCommandLabel: continueCallback != null ? GUIStrings.CONTINUE_ALL_CAPS : null,
+                                                              optionalLeftCommandCallback: continueCallback,
+                                                              optionalRightCommandLabel: continueCallback != null ? GUIStrings.LOGOUT_ALL_CAPS : null);
             return summaryOverlay;
         }
 
@@ -100,18 +100,18 @@ namespace ToolControlGUI.Shared.Devices
                 }
             }
 
-            var summaryOverlay = new SessionSummaryOverlayVM(blockInfo: new List<SessionSummaryOverlayVM.SummaryBlockInfo>()
+            var summaryOverlay = new SessionSummaryOverlayVM(blocks: new List<SessionSummaryOverlayVM.SummaryBlockInfo>()
                                                                         {
                                                                             new SessionSummaryOverlayVM.SummaryBlockInfo(GUIStrings.DroppedOff, SoundFiles.DroppedOff1, SoundFiles.DroppedOffMore, tools.Count(), totalDurable, totalExpendable, personalTotal),
                                                                         },
                                                                     info,
-                                                                    changedTotal: changedTotal,
-                                                                    maintenanceTotal: 0,
+                                                                    statusChangeCount: changedTotal,
+                                                                    maintenanceChangeCount: 0,
                                                                     timeoutSeconds: timeoutSeconds,
                                                                     callback: callback,
-                                                                    continueText: GUIStrings.CONTINUE_ALL_CAPS,
-                                                                    continueCallback: continueCallback,
-                                                                    logoutText: GUIStrings.LOGOUT_ALL_CAPS,
+                                                                    optionalLeftCommandLabel: GUIStrings.CONTINUE_ALL_CAPS,
+                                                                    optionalLeftCommandCallback: continueCallback,
+                                                                    optionalRightCommandLabel: GUIStrings.LOGOUT_ALL_CAPS,
                                                                     printReceiptCallback: printReceiptCallback);
 
             return summaryOverlay;
@@ -124,19 +124,19 @@ namespace ToolControlGUI.Shared.Devices
         public static SessionSummaryOverlayVM CreateToolPickUpSessionSummaryVM(List<ToolDisplayBag> bags, IDisplayManagerInfo info, Func<bool> continueCallback, Action printReceiptCallback = null, int timeoutSeconds = 10, Action callback = null)
         {
 
-            var summaryOverlay = new SessionSummaryOverlayVM(blockInfo: new List<SessionSummaryOverlayVM.SummaryBlockInfo>()
+            var summaryOverlay = new SessionSummaryOverlayVM(blocks: new List<SessionSummaryOverlayVM.SummaryBlockInfo>()
                                                                         {
-                                                                            new SessionSummaryOverlayVM.SummaryBlockInfo(GUIStrings.Bags_ShortLabel, SoundFiles.PickedUp1, SoundFiles.PickedUpMore, bags.Count(), customText: GUIStrings.CustomPickedUpBags),
-                                                                            new SessionSummaryOverlayVM.SummaryBlockInfo(GUIStrings.Tools, SoundFiles.PickedUp1, SoundFiles.PickedUpMore, bags.Sum(bag => bag.NumberOfToolsInBag), customText: GUIStrings.CustomPickedUpTools)
+                                                                            new SessionSummaryOverlayVM.SummaryBlockInfo(GUIStrings.Bags_ShortLabel, SoundFiles.PickedUp1, SoundFiles.PickedUpMore, bags.Count(), soundCustomFormat: GUIStrings.CustomPickedUpBags),
+                                                                            new SessionSummaryOverlayVM.SummaryBlockInfo(GUIStrings.Tools, SoundFiles.PickedUp1, SoundFiles.PickedUpMore, bags.Sum(bag => bag.NumberOfToolsInBag), soundCustomFormat: GUIStrings.CustomPickedUpTools)
                                                                         },
                                                                     info,
-                                                                    changedTotal: 0,
-                                                                    maintenanceTotal: 0,
+                                                                    statusChangeCount: 0,
+                                                                    maintenanceChangeCount: 0,
                                                                     timeoutSeconds: timeoutSeconds,
                                                                     callback: callback,
-                                                                    continueText: GUIStrings.CONTINUE_ALL_CAPS,
-                                                                    continueCallback: continueCallback,
-                                                                    logoutText: GUIStrings.LOGOUT_ALL_CAPS,
+                                                                    optionalLeftCommandLabel: GUIStrings.CONTINUE_ALL_CAPS,
+                                                                    optionalLeftCommandCallback: continueCallback,
+                                                                    optionalRightCommandLabel: GUIStrings.LOGOUT_ALL_CAPS,
                                                                     printReceiptCallback: printReceiptCallback);
 
             return summaryOverlay;
@@ -166,18 +166,18 @@ namespace ToolControlGUI.Shared.Devices
                 }
             }
 
-            var summaryOverlay = new SessionSummaryOverlayVM(blockInfo: new List<SessionSummaryOverlayVM.SummaryBlockInfo>()
+            var summaryOverlay = new SessionSummaryOverlayVM(blocks: new List<SessionSummaryOverlayVM.SummaryBlockInfo>()
                                                                         {
                                                                             new SessionSummaryOverlayVM.SummaryBlockInfo(GUIStrings.Delivered, SoundFiles.Delivered1, SoundFiles.DeliveredMore, tools.Count(), totalDurable, totalExpendable, personalTotal),
                                                                         },
                                                                     info,
-                                                                    changedTotal: changedTotal,
-                                                                    maintenanceTotal: 0,
+                                                                    statusChangeCount: changedTotal,
+                                                                    maintenanceChangeCount: 0,
                                                                     timeoutSeconds: timeoutSeconds,
                                                                     callback: callback,
-                                                                    continueText: GUIStrings.CONTINUE_ALL_CAPS,
-                                                                    continueCallback: continueCallback,
-                                                                    logoutText: GUIStrings.LOGOUT_ALL_CAPS,
+                                                                    optionalLeftCommandLabel: GUIStrings.CONTINUE_ALL_CAPS,
+                                                                    optionalLeftCommandCallback: continueCallback,
+                                                                    optionalRightCommandLabel: GUIStrings.LOGOUT_ALL_CAPS,
                                                                     printReceiptCallback: printReceiptCallback);
 
             return summaryOverlay;
@@ -202,18 +202,18 @@ namespace ToolControlGUI.Shared.Devices
                     ++totalExpendable;
             }
 
-            var summaryOverlay = new SessionSummaryOverlayVM(blockInfo: new List<SessionSummaryOverlayVM.SummaryBlockInfo>()
+            var summaryOverlay = new SessionSummaryOverlayVM(blocks: new List<SessionSummaryOverlayVM.SummaryBlockInfo>()
                                                                         {
                                                                             new SessionSummaryOverlayVM.SummaryBlockInfo(GUIStrings.Received, SoundFiles.Received1, SoundFiles.ReceivedMore, totalDurable + totalExpendable + personalToolCount, totalDurable, totalExpendable, personalToolCount),
                                                                         },
                                                                     info,
-                                                                    changedTotal: 0,
-                                                                    maintenanceTotal: 0,
+                                                                    statusChangeCount: 0,
+                                                                    maintenanceChangeCount: 0,
                                                                     timeoutSeconds: timeoutSeconds,
                                                                     callback: callback,
-                                                                    continueText: GUIStrings.CONTINUE_ALL_CAPS,
-                                                                    continueCallback: continueCallback,
-                                                                    logoutText: GUIStrings.LOGOUT_ALL_CAPS,
+                                                                    optionalLeftCommandLabel: GUIStrings.CONTINUE_ALL_CAPS,
+                                                                    optionalLeftCommandCallback: continueCallback,
+                                                                    optionalRightCommandLabel: GUIStrings.LOGOUT_ALL_CAPS,
                                                                     printReceiptCallback: printReceiptCallback);
             return summaryOverlay;
         }
@@ -234,13 +234,13 @@ namespace ToolControlGUI.Shared.Devices
                                                                  new SessionSummaryOverlayVM.SummaryBlockInfo(GUIStrings.Deleted, SoundFiles.Deleted1, SoundFiles.DeletedMore, tools.Count, durable, expendable, totalCount),
                                                              },
                                                              info,
-                                                             changedTotal: notReturned,
-                                                             maintenanceTotal: 0,
+                                                             statusChangeCount: notReturned,
+                                                             maintenanceChangeCount: 0,
                                                              timeoutSeconds: timeoutSeconds,
                                                              callback: callback,
-                                                             continueText: GUIStrings.CONTINUE_ALL_CAPS,
-                                                             continueCallback: continueCallback,
-                                                             logoutText: GUIStrings.LOGOUT_ALL_CAPS);
+                                                             optionalLeftCommandLabel: GUIStrings.CONTINUE_ALL_CAPS,
+                                                             optionalLeftCommandCallback: continueCallback,
+                                                             optionalRightCommandLabel: GUIStrings.LOGOUT_ALL_CAPS);
 
             return summaryOverlay;
         }

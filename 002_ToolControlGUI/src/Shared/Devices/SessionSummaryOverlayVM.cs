@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
-using ToolControlGUI.Shared.Audio;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 
@@ -32,7 +31,7 @@ namespace ToolControlGUI.Shared.Devices
             /// The three per-type counts are nullable, so a block may leave any of them unset;
             /// TotalCount drives whether the block is spoken.
             /// </summary>
-            public SummaryBlockInfo(string title, SoundFiles soundOne, SoundFiles soundMore, int totalCount, int? durableCount, int? consumableCount, int? personalCount, string soundCustomFormat = null)
+            public SummaryBlockInfo(string title, SoundFiles soundOne, SoundFiles soundMore, int totalCount, int? durableCount = null, int? consumableCount = null, int? personalCount = null, string soundCustomFormat = null)
             {
                 Title = title;
                 SoundOne = soundOne;

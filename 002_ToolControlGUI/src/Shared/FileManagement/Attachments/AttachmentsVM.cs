@@ -381,7 +381,7 @@ namespace ToolControlGUI.Shared.FileManagement.Attachments
             })).Launch();
         }
 
-        protected override void OnFilterRefresh() => ThreadHelper.RefreshOnUIThread(this.AttachmentsView, true);
+        protected override void OnFilterRefresh() => BaseThreadHelper.RefreshOnUIThread(this.AttachmentsView, true);
 
         public event Action Changed;
         public event Action ConflictingUpdate;

@@ -1,0 +1,10 @@
+namespace ToolControlGUI
+{
+    /// <summary>
+    /// The icon a message overlay shows beside its text.
+    /// </summary>
+    public enum IconType
+    {
+        Error
+    }
+}
