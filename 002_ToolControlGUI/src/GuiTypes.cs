@@ -13,6 +13,9 @@ namespace ToolControlGUI
         Tablet,
         CorrectionStation,
         BusinessTier,
-        EmployeeUi
+        EmployeeUi,
+        PC,
+        Dispenser,
+        ToolBoard
     }
 }
