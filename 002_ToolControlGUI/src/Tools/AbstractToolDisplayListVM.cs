@@ -4,29 +4,19 @@ using System.Linq;
 using System.Windows;
 using Common;
 using Common.Timers;
-using ToolControlDatabase.BasePartClasses;
 using ToolControlDatabase.DisplayClasses;
-using ToolControlGUI.Printing;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Tools.Filters;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.DisplayClasses;
 using System.Xml.Linq;
-using ToolControlGUIRuntime.Printing;
 using ToolControlSystem.Enums;
 using ToolControlDatabase;
-using ToolControlDatabase.Adders;
-using ToolControlDatabase.Updaters;
-using ToolControlGUI.Printing.Structs;
 using ToolControlDatabase.Getters;
 using System.Data.Common;
-using ToolControlDatabase.Exceptions;
-using ToolControlDatabase.ADO;
 using ToolControlSystem.Wcf;
 using System.ComponentModel;
-using ToolControlGUI.Tools.Models;
 using System.Windows.Controls;
-using ToolControlGUI.Shortcuts;
 using ToolControlGUI.UserDefinedFields;
 
 namespace ToolControlGUI.Tools
@@ -103,7 +93,7 @@ namespace ToolControlGUI.Tools
         /// The display name goes through the property setter, so listeners get a change
         /// notification for it.
         /// </summary>
-        public ToolListStats(string displayName, Action numManagedOutChanged)
+        public ToolListStats(string displayName, Action numManagedOutChanged = null)
         {
             DisplayName = displayName;
             mNumManagedOutChanged = numManagedOutChanged;

@@ -182,7 +182,7 @@ public abstract class AbstractToolListVM : NotifyPropertyChangedBase, IDisposabl
         // None always searches all users.
         mInfo.EventManager.GetEvent<OverlayRequestEvent>()
               .Publish(new ToolSearchVM(Tools, mInfo, mode,
-                                        ShowCurrentUser && mode != FilterInventoryPreActivateModes.None
+                                        ShowCurrentUser && mode != FilterInventoryPreActivateModes.NoFilter
                                             ? Employee.Id
                                             : (int?)null,
                                         Employee));
@@ -248,14 +248,14 @@ public abstract class AbstractToolListVM : NotifyPropertyChangedBase, IDisposabl
                                                                     && t.MasterTool
                                                                         .ReturnVerify
                                                                         .HasValue
-                                                                    || t.ToolStatuses.Any(
+                                                                    || t.ToolStatusesCollection.Any(
                                                                         ts => (ts.StatusType.Id
                                                                                    ==
-                                                                                   ToolStatusTypes.MissingItem
+                                                                                   (int)ToolStatuses.NeedsConfirm
                                                                                || ts.StatusType
                                                                                          .Id
-                                                                               == ToolStatusTypes
-                                                                                   .AwaitingVerification)
+                                                                               == (int)ToolStatuses
+                                                                                   .NeedsVerification)
                                                                              && (ts.Employee
                                                                                  == null
                                                                                  || ts.Employee
@@ -279,11 +279,11 @@ public abstract class AbstractToolListVM : NotifyPropertyChangedBase, IDisposabl
                 Tools.Count(t => (mIncludePreVerifyInCount
                                   && t.IsIssuedForEmployee(Employee.Id)
                                   && t.MasterTool.ReturnVerify.HasValue
-                                  || t.ToolStatuses.Any(ts => ts.StatusType.Id
-                                                              == ToolStatusTypes.MissingItem
+                                  || t.ToolStatusesCollection.Any(ts => ts.StatusType.Id
+                                                              == (int)ToolStatuses.NeedsConfirm
                                                               || ts.StatusType.Id
-                                                              == ToolStatusTypes
-                                                                  .AwaitingVerification)
+                                                              == (int)ToolStatuses
+                                                                  .NeedsVerification)
                                                      && !t.IsManagedOutOfBox))
                 + mAlternativeNeedsConfirmCount;
 
@@ -336,7 +336,7 @@ public abstract class AbstractToolListVM : NotifyPropertyChangedBase, IDisposabl
             using var dbConnection = DalFactory.GetDbConnection(mInfo.DbConnectionString);
             dbConnection.Open();
             ToolsDb toolsDb = new ToolsDb(dbConnection);
-            ToolDisplayCache displayCache = new ToolDisplayCache(dbConnection);
+            ToolDisplayCache displayCache = new ToolDisplayCache(dbConnection, mInfo.UserDefinedFieldCache);
 
             foreach (var toolId in updates) {
                 //either remove or modify the tool in the current list

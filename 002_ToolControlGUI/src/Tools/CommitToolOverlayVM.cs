@@ -17,8 +17,6 @@ using ToolControlDatabase;
 using ToolControlDatabase.DisplayClasses;
 using ToolControlDatabase.Getters;
 
-using ToolControlOperations.Inventory;
-using ToolControlOperations.Updaters;
 
 using ToolControlGUI.AdminClient;
 using ToolControlGUI.MasterTools;

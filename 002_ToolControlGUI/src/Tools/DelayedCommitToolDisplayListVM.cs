@@ -152,6 +152,6 @@ namespace ToolControlGUI.Tools
 		/// The current employee filter is applied only when shown users are enabled and a real
 		/// pre-activate mode is chosen.
 		/// </summary>
-		protected override void LaunchToolSearchVM( Filters.FilterInventoryPreActivateModes mode ) => new ToolSearchDelayedCommitVM( Tools, mInfo, mode, ShowCurrentUser && mode != Filters.FilterInventoryPreActivateModes.None ? (int?)Employee.Id : null, Employee ).Launch();
+		protected override void LaunchToolSearchVM( Filters.FilterInventoryPreActivateModes mode ) => new ToolSearchDelayedCommitVM( Tools, mInfo, mode, ShowCurrentUser && mode != Filters.FilterInventoryPreActivateModes.NoFilter ? (int?)Employee.Id : null, Employee ).Launch();
 	}
 }

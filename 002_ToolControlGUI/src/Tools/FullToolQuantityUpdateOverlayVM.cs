@@ -49,7 +49,7 @@ namespace ToolControlGUI.Tools
 		#region Private Functions
 		private void OnNewQuantitySet(decimal newQuantity)
 		{
-			mInfo.ErrorHandlerFactory( delegate
+			mInfo.ErrorHandlerFactory.Invoke( delegate
 			{
 				// Don't worry about updating xml dal or database changes if user didn't make changes.
 				if ( newQuantity == mTool.ToolInfo.Quantity )

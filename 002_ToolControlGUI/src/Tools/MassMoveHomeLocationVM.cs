@@ -74,7 +74,7 @@ namespace ToolControlGUI.Tools
 
 				// Check if the device is offline. Only matters for client gui.
 				var device = new WcfDeviceGetter(lDbConnection).GetByInventoryLocationId(deviceLocationId.Value);
-				if (mInfo.GuiType == GUITypes.ToolCrib)
+				if (mInfo.GuiType == GuiTypes.ToolCrib)
 				{
 					// With a tool crib GUI, the device counts as offline only when its tool
 					// carries a Device_Offline status.

@@ -3,7 +3,6 @@ using ToolControlDatabase.Update;
 using ToolControlGUI.Locations;
 using ToolControlGUI.ServiceInterface;
 using ToolControlGUI.Shared;
-using ToolControlOperations.OperationsClasses.LocationTracking;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;

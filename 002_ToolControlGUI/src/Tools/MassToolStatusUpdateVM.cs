@@ -41,7 +41,7 @@ namespace ToolControlGUI.Tools
             {
                 // The device parent is looked up once, before the loop, because every tool in the
                 // batch shares the same device location.
-                case (int)StatusTypes.NeedsConfirmStatusType:
+                case (int)ToolStatuses.NeedsConfirm:
                 {
                     int overrideDeviceParentId = GetDeviceParentIdForLogging();
 
@@ -55,7 +55,7 @@ namespace ToolControlGUI.Tools
                     break;
                 }
                     
-                case (int)StatusTypes.NeedsVerificationStatusType:
+                case (int)ToolStatuses.NeedsVerification:
                 {
                     int overrideDeviceParentId = GetDeviceParentIdForLogging();
 
@@ -110,12 +110,12 @@ namespace ToolControlGUI.Tools
         {
             switch (mEditRequest.EditId)
             {
-                case (int)StatusTypes.NeedsConfirmStatusType:
+                case (int)ToolStatuses.NeedsConfirm:
                     return $"{LocalizedText.GUIStrings.Warning}\n" +
                            $"{LocalizedText.GUIStrings.OverrideConfirmPrompt} {LocalizedEnums.EnumStrings.ToolStatuses_NeedsConfirm} ({mToolCount} {LocalizedText.GUIStrings.Tools}).\n" +
                            $"{LocalizedText.GUIStrings.NotRecommended}";
 
-                case (int)StatusTypes.NeedsVerificationStatusType:
+                case (int)ToolStatuses.NeedsVerification:
                     return $"{LocalizedText.GUIStrings.Warning}\n" +
                            $"{LocalizedText.GUIStrings.OverrideConfirmPrompt} {LocalizedEnums.EnumStrings.ToolStatuses_NeedsVerification} ({mToolCount} {LocalizedText.GUIStrings.Tools}).\n" +
                            $"{LocalizedText.GUIStrings.NotRecommended}";

@@ -1,9 +1,7 @@
 using System;
 using ToolControlDatabase.DisplayClasses;
-using ToolControlDatabase.Queries;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Tools.Verifications;
-using ToolControlOperations.CommandQueues;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;

@@ -14,7 +14,7 @@ namespace ToolControlGUI.Tools
             if (toolDisplay == null)
                 return;
 
-            var toolCommit = new CommitToolOverlayVM(info, info.CurrentEmployee, toolDisplay.Id, includeStatus: true);
+            var toolCommit = new CommitToolOverlayVM(info, info.CurrentEmployee, toolDisplay.Id, statusEditOnly: true);
             toolCommit.ToolChangeVM.StatusChange.AddStatusLaunch(true, finishType =>
             {
                 if (!finishType.IsCancelled())

@@ -1,3 +1,14 @@
+using System;
+using System.Linq;
+using Common;
+using ToolControlDatabase;
+using ToolControlDatabase.DisplayClasses;
+using ToolControlDatabase.Update;
+using ToolControlGUI.Locations;
+using ToolControlGUI.Shared;
+using ToolControlSystem;
+using ToolControlSystem.Enums;
+
 namespace ToolControlGUI.Tools;
 
 /// <summary>

@@ -1,3 +1,11 @@
+using System.Collections.Generic;
+using Microsoft.Practices.Composite.Events;
+using ToolControlDatabase.ChangeLogging;
+using ToolControlGUI.Shared;
+using ToolControlSystem;
+using ToolControlSystem.Enums;
+using ToolControlSystem.Interfaces;
+
 namespace ToolControlGUI.Tools;
 
 /// <summary>

@@ -1,3 +1,13 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Practices.Composite.Events;
+using ToolControlDatabase.ChangeLogging;
+using ToolControlDatabase.UpdateManagers;
+using ToolControlGUI.Shared;
+using ToolControlSystem;
+using ToolControlSystem.Enums;
+using ToolControlSystem.Interfaces;
+
 namespace ToolControlGUI.Tools;
 
 /// <summary>

@@ -1,3 +1,9 @@
+using System;
+using ToolControlDatabase.DisplayClasses;
+using ToolControlGUI.Shared;
+using ToolControlSystem.Enums;
+using ToolControlSystem.LocalizedText;
+
 namespace ToolControlGUI.Tools;
 
 /// <summary>

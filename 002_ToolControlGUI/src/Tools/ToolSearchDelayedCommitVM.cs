@@ -1,3 +1,8 @@
+using System.Collections.Generic;
+using ToolControlDatabase.DisplayClasses;
+using ToolControlGUI.Tools.Filters;
+using ToolControlSystem.Wcf;
+
 namespace ToolControlGUI.Tools;
 
 /// <summary>

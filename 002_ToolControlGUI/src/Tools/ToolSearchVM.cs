@@ -72,12 +72,12 @@ namespace ToolControlGUI.Tools
             {
                 new ToolDisplayAlertsFilter(UserFilterManager, info, mode == FilterInventoryPreActivateModes.Alerts),
                 new ToolDisplayIssuedFilter(UserFilterManager, info,
-                                  hideByDefault: mode == FilterInventoryPreActivateModes.IssuedTools && initialEmployeeId == null),
+                                  activated: mode == FilterInventoryPreActivateModes.IssuedTools && initialEmployeeId == null),
                 new ToolDisplayIssuedEmployeeFilter(UserFilterManager, info, initialEmployeeId),
                 new ToolDisplayManagedOutOfBoxFilter(UserFilterManager, info, mode == FilterInventoryPreActivateModes.ManagedOutOfBox),
                 new ToolDisplayStatusFilter(UserFilterManager, info,
-                    hideBySpecificStatusOnly: mode == FilterInventoryPreActivateModes.NeedsVerifyOrConfirm,
-                    viewAllToolsForAdministratorsOnly: mode == FilterInventoryPreActivateModes.ShowAllToolStatuses)
+                    showConfirmVerify: mode == FilterInventoryPreActivateModes.NeedsVerifyOrConfirm,
+                    showAllStatuses: mode == FilterInventoryPreActivateModes.ShowAllToolStatuses)
             });
 
             CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ToolSearch_CancelCommand_Execute)

@@ -70,7 +70,7 @@ namespace ToolControlGUI.Tools.Filters
         public Brush BackgroundColor { get; }
         #endregion
 
-        protected AbstractFilterCandidate(IFilterManager boss, IDisplayManagerInfo info, FilterKeys key, string caption, Brush color, string imagePath, bool activate)
+        protected AbstractFilterCandidate(IFilterManager boss, IDisplayManagerInfo info, FilterKeys key, string caption, Brush color, string imagePath, bool activate = false)
         {
             mImagePath = imagePath;
             BackgroundColor = color;

@@ -5,7 +5,6 @@ using System.Windows.Media;
 using ToolControlDatabase;
 using ToolControlDatabase.DisplayClasses;
 using ToolControlDatabase.Update;
-using ToolControlGUI.Interfaces;
 using ToolControlGUI.Shared.SelectorLists;
 using ToolControlGUI.Tools;
 using ToolControlSystem.Interfaces;

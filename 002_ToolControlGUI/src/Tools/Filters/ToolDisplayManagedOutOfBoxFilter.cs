@@ -1,6 +1,5 @@
 using System.Windows.Media;
 using ToolControlDatabase.DisplayClasses;
-using ToolControlGUI.Interfaces;
 using ToolControlGUI.Tools;
 using ToolControlSystem.LocalizedText;
 

@@ -5,7 +5,6 @@ using System.Windows.Media;
 using ToolControlDatabase;
 using ToolControlDatabase.DisplayClasses;
 using ToolControlDatabase.Getters;
-using ToolControlGUI.Interfaces;
 using ToolControlGUI.Shared.SelectorLists;
 using ToolControlGUI.Tools;
 using ToolControlSystem.Interfaces;
@@ -32,7 +31,7 @@ namespace ToolControlGUI.Tools.Filters
         /// Start-up modes are checked in order: confirm/verify first, then all statuses, then a
         /// single initial id; only the first that applies is used.
         /// </summary>
-        public ToolDisplayStatusFilter(IFilterManager boss, IDisplayManagerInfo info, int? initialStatusId, bool showConfirmVerify = false, bool showAllStatuses = false) : base(boss, info, FilterKeys.StatusTypes, GUIStrings.Status, Brushes.White, @"Info_Image")
+        public ToolDisplayStatusFilter(IFilterManager boss, IDisplayManagerInfo info, int? initialStatusId = null, bool showConfirmVerify = false, bool showAllStatuses = false) : base(boss, info, FilterKeys.StatusTypes, GUIStrings.Status, Brushes.White, @"Info_Image")
         {
             mInfo = info;
             if (showConfirmVerify)

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Data;
 using ToolControlDatabase.DisplayClasses;
 using ToolControlGUI.Shared.Importers;
-using ToolControlGUI.Tools.Importer.Integration;
 using ToolControlSystem;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;

@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.Common;
 using System.Linq;
 using ToolControlDatabase.Update;
-using ToolControlGUI.Classes;
 using ToolControlGUI.Locations;
 using ToolControlGUI.LocationGenerics;
 using ToolControlGUI.Shared.Importers;
@@ -48,7 +47,7 @@ namespace ToolControlGUI.Tools.Importer
             // The "create all" choice lasts only for one import run. It is reset here and always
             // starts true when prompts are off.
             mCreateAllLocations = mCreateWithoutPrompts;
-            mColumnIndex = FindMappedColumn((int)DeviceFields.HomeLocationId, mappedColumns);
+            mColumnIndex = FindMappedColumn((int)ToolImportMappableFields.Location, mappedColumns);
         }
 
         /// <summary>

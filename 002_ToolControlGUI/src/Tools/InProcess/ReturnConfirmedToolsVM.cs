@@ -6,7 +6,6 @@ namespace ToolControlGUI.Tools.InProcess
     using System.Linq;
     using ToolControlDatabase.DisplayClasses;
     using ToolControlGUI.Tools.Selectors;
-    using ToolControlGUI.ViewModels;
     using ToolControlSystem;
     using ToolControlSystem.Enums;
     using ToolControlSystem.LocalizedText;

@@ -2,13 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using ToolControlDatabase.Database;
-using ToolControlDatabase.DataClasses;
 using ToolControlDatabase.DisplayClasses;
-using ToolControlDatabase.Search;
 using ToolControlGUI.PersonalTools;
 using ToolControlGUI.ServiceInterface;
-using ToolControlGUI.Shared.GridOverlays;
 using ToolControlGUI.Shared.SelectorLists;
 using ToolControlGUI.Tools.Selectors;
 using ToolControlSystem;
@@ -18,7 +14,6 @@ using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 using Common;
-using ToolControlGUI.Shared.Speech;
 
 
 namespace ToolControlGUI.Tools.InProcess

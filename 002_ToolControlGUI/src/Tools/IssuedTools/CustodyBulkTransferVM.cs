@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using ToolControlDatabase;
-using ToolControlDatabase.Creators;
 using ToolControlDatabase.DisplayClasses;
 using ToolControlDatabase.Getters;
 using ToolControlDatabase.Update;

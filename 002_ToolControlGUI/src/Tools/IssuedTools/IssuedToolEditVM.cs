@@ -12,7 +12,6 @@ namespace ToolControlGUI.Tools.IssuedTools
     using ToolControlDatabase.Update;
     using ToolControlGUI.Locations.WorkLocations;
     using ToolControlGUI.Shared;
-    using ToolControlGUI.ViewModels;
     using ToolControlSystem;
     using ToolControlSystem.Enums;
     using ToolControlSystem.LocalizedText;

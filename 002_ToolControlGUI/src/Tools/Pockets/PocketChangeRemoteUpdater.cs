@@ -11,7 +11,6 @@ using Microsoft.Practices.Composite.Presentation.Events;
 using ToolControlDatabase.DisplayClasses;
 using ToolControlSystem.LocalizedText;
 using ToolControlDatabase;
-using ToolControlGUI.Shared.ToastOverlay;
 
 namespace ToolControlGUI.Tools.Pockets
 {

@@ -59,7 +59,7 @@ namespace ToolControlGUI.Tools.StatusTypes
             using (DbConnection conn = DalFactory.GetDbConnection(mInfo.DbConnectionString))
             {
                 conn.Open();
-                CanEditInfo = new ToolControlDatabase.Update.ProfileDb(conn).GetEmployeeCombinedPermissions(mInfo.CurrentEmployee.Id, EventLog.ROOT_LOCATION_ID)[(int)EmployeePermissions.StatusTypeInformation];
+                CanEditInfo = new ToolControlDatabase.Update.ProfileDb(conn).GetEmployeeCombinedPermissions(mInfo.CurrentEmployee.Id, EventLog.ROOT_LOCATION_ID)[(int)Permissions.ConfigureSystemPermission];
             }
 
             ChangeColorCommand = new AdvancedCommand(

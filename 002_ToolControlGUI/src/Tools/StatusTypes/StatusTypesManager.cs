@@ -3,7 +3,6 @@ using System.Linq;
 using ToolControlDatabase;
 using ToolControlDatabase.Getters;
 using ToolControlGUI.AdminClient;
-using ToolControlGUI.Shared.SqlInfo;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;

@@ -69,8 +69,8 @@ namespace ToolControlGUI.Tools.ToolStatus
                     clearEligibleCollection.Add(new ClearStatusPromptDisplay(
                         t, clearStatus, 
                         ((ToolStatuses)clearStatus.StatusType.Id).IsToolProcessStatus() 
-                            ? currentEmployeePermissions[(int) EmployeeProperties.CanClearProcessToolStatusPrompt] 
-                            : currentEmployeePermissions[(int)EmployeeProperties.StatusClearPermissionBlockStart + clearStatus.StatusType.Id - 1]));
+                            ? currentEmployeePermissions[(int) Permissions.DropOffOverride] 
+                            : currentEmployeePermissions[(int)Permissions.ResourcesClearToolStatusBase + clearStatus.StatusType.Id - 1]));
                 }
             }
 

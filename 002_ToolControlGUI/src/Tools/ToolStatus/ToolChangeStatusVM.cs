@@ -210,7 +210,7 @@ namespace ToolControlGUI.Tools.ToolStatus
         {
             // Disabled until ChangeTool has supplied permissions, and on GUI types not listed in
             // the devices table.
-            return mInfo.GuiType.IsInDevicesTable() && (mPermissions?[(int)SpecialEmployeeAccess.VIEW_SERVICE_DIAGNOSTICS] ?? false);
+            return mInfo.GuiType.IsInDevicesTable() && (mPermissions?[(int)Permissions.Diagnostics] ?? false);
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ToolControlDatabase.DisplayClasses;
 using ToolControlDatabase.Getters;
-using ToolControlGUI.Shared.SqlInfo;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
