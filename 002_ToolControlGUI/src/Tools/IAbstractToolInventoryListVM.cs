@@ -1,12 +1,10 @@
-using ToolControlGUI.Tools.Filters;
-
 namespace ToolControlGUI.Tools
 {
     /// <summary>
-    /// The device's inventory list as the shared screens see it (<see cref="IDisplayManagerInfo.ToolListManager"/>):
-    /// the tool grid with its header and filters, and the status filter buttons with their counts.
+    /// The device's inventory list as the shared screens see it (<see cref="IDisplayManagerInfo.ToolListManager"/>);
+    /// they read the header of its tool grid.
     /// </summary>
-    public interface IAbstractToolInventoryListVM : IToolListViewHiRes, IStatusFilterButtons
+    public interface IAbstractToolInventoryListVM : IToolGridDevice
     {
     }
 }
