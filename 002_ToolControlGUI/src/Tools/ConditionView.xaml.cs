@@ -11,11 +11,10 @@ namespace ToolControlGUI.Tools
 	public partial class ConditionView : UserControl
 	{
         /// <summary>
-        /// Default metadata is null for a bool property, so register a real default before
-        /// depending on reads without a binding.
+        /// A value-type property needs a default of its own type; false until bound.
         /// </summary>
         public static DependencyProperty ShowOkayProperty =
-			DependencyProperty.Register("ShowOkay", typeof(bool), typeof(ConditionView), new UIPropertyMetadata(null));
+			DependencyProperty.Register("ShowOkay", typeof(bool), typeof(ConditionView), new UIPropertyMetadata(false));
 		public bool ShowOkay
 		{
 			get { return (bool)GetValue(ShowOkayProperty); }
@@ -23,7 +22,7 @@ namespace ToolControlGUI.Tools
 		}
 
 		public static DependencyProperty ConditionViewConditionProperty =
-			DependencyProperty.Register("ConditionViewCondition", typeof(ConditionViewTypes), typeof(ConditionView), new UIPropertyMetadata(null));
+			DependencyProperty.Register("ConditionViewCondition", typeof(ConditionViewTypes), typeof(ConditionView), new UIPropertyMetadata(ConditionViewTypes.NoCondition));
 		public ConditionViewTypes ConditionViewCondition
 		{
 			get { return (ConditionViewTypes)GetValue(ConditionViewConditionProperty); }
