@@ -833,7 +833,9 @@ namespace ToolControlSystem.Enums {
         [NotLocalized]
         UserCustom8,
         [NotLocalized]
-        UserCustom9
+        UserCustom9,
+        InUse,
+        UsageCompleted
     }
 
     [TypeConverter(typeof(LocalizedEnumConverter))]

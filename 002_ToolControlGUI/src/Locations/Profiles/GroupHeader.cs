@@ -59,7 +59,7 @@ namespace ToolControlGUI.Locations.Profiles
 			{
 				var name = status.NameText.ToString();
 				groupHeader.Children.Add(new PermRow(setPermType++, $"{name} {GUIStrings.Set}", groupHeader, status.Protected));
-				groupHeader.Children.Add(new PermRow(clearPermType++, $"{name} {GUIStrings.Clear}", groupHeader, (status.Protected && (status.Id != (int)StatusTypeValues.InUse && status.Id != (int)StatusTypeValues.UsageCompleted))));
+				groupHeader.Children.Add(new PermRow(clearPermType++, $"{name} {GUIStrings.Clear}", groupHeader, (status.Protected && (status.Id != (int)ToolStatuses.InUse && status.Id != (int)ToolStatuses.UsageCompleted))));
 			}
 		}
 
