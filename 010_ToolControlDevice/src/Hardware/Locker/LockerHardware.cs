@@ -7,15 +7,13 @@ using Common;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
-using ToolControlDevice.Events;
+using static ToolControlDevice.Events;
 using ToolControlDevice.Hardware.Commands;
 using ToolControlDevice.Hardware.DoorStatus;
 using ToolControlDevice.Hardware.Locker.UserControls;
-using ToolControlDevice.Hardware.Toolbox.ToolDetectionMonitor;
+using static ToolControlDevice.Hardware.Toolbox.ToolDetectionMonitor;
 using ToolControlDevice.Login;
 using ToolControlDevice.OverlayControls;
-using ToolControlDevice.Session;
-using ToolControlDevice.Util;
 using ToolControlDevice.Hardware.BatteryStatus;
 using ToolControlDevice.Hardware.Interfaces;
 using ToolControlDatabase;
@@ -624,7 +622,7 @@ namespace ToolControlDevice.Hardware.Locker
         private void FinalizeLockerScanResults(List<WcfToolChangeUpdate> updateList)
         {
             Info.EventManager.GetEvent<OverlayRequestEvent>()
-                .Publish(new SessionSummaryOverlayVM(updateList, 5000, null, Info.EventManager));
+                .Publish(SessionSummaryFactory.CreateToolIssueSessionSummaryVM(updateList, Info));
 
             ToolChangeLocalUpdater handler = new ToolChangeLocalUpdater(updateList, Info.EventInfo);
             handler.Execute(Info.CurrentEmployee.Id, Info.EventManager, Info.DbConnectionString, true);

@@ -2,7 +2,7 @@ using System;
 using System.Windows.Input;
 
 using Common;
-using ToolControlDevice.Events;
+using static ToolControlDevice.Events;
 using ToolControlDevice.Hardware.Commands;
 using ToolControlDevice.Hardware.DoorStatus;
 using ToolControlGUI;

@@ -6,11 +6,8 @@ using Microsoft.Practices.Composite.Presentation.Events;
 using ToolControlDatabase;
 using ToolControlDevice.Hardware.Commands;
 using ToolControlDevice.Hardware.DoorStatus;
-using ToolControlDevice.Hardware.HandHeldController;
 using ToolControlGUI;
 using ToolControlDevice.OverlayControls;
-using ToolControlDevice.TestModes;
-using ToolControlGUI.DisplayManager;
 
 namespace ToolControlDevice.Hardware.Locker.UserControls
 {
