@@ -4,11 +4,12 @@ namespace ToolControlSystem.Enums
 {
     /// <summary>
     /// Report columns. The localized text of a header is the column name of the report table.
+    /// The first is 0, the default that a saved list filter's unused FilterStringColumn holds.
     /// </summary>
     [TypeConverter(typeof(LocalizedEnumConverter))]
     public enum ReportHeadersEnum
     {
-        ActionByDisplayName = 1,
+        ActionByDisplayName,
         ActionById,
         ArchivedDisplayName,
         BooleanDeleted,
