@@ -15,6 +15,18 @@ namespace GrapeCity.ActiveReports.Export.Word.Section
     }
 }
 
+namespace GrapeCity.ActiveReports.Export.Pdf.Section
+{
+    public class PdfExport : IDisposable
+    {
+        public void Export(SectionDocument document, string filePath) => document.WriteTo(filePath);
+
+        public void Dispose()
+        {
+        }
+    }
+}
+
 namespace GrapeCity.ActiveReports.Export.Html.Section
 {
     public class HtmlExport : IDisposable
