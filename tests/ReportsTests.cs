@@ -24,7 +24,7 @@ namespace Tests
             Directory.Delete(mFolder, true);
         }
 
-        private static List<string[]> ReadRows(string file)
+        internal static List<string[]> ReadRows(string file)
         {
             using (var document = SpreadsheetDocument.Open(file, false))
             {

@@ -1,25 +1,106 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using Microsoft.Data.Sqlite;
 using ToolControlDatabase;
+using ToolControlDatabase.Update;
+using ToolControlOperations.EventLog;
+using ToolControlReports;
 using ToolControlReports.Nodes;
+using ToolControlReports.Reports;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
+using ToolControlSystem.Wcf;
 using Xunit;
 
 namespace Tests
 {
     /// <summary>
-    /// 008_ToolControlReportsNodes: the list filter of a report column. Its item lists are built
+    /// 008_ToolControlReportsNodes: the list filter of a report column and the report engine on a
+    /// device database made by DbUpdater in a temporary folder. The filter's item lists are built
     /// by WPF views, which don't run here, so the filter is made as the data contract serializer
     /// makes a saved one (without a constructor) and given its selection.
     /// </summary>
-    public class ToolControlReportsTests
+    public class ToolControlReportsTests : IDisposable
     {
+        private const int Crib = 10;
+        private const int Locker = 11;
+        private const int Baker = 2;
+        private readonly string mTempDir = Path.Combine(Path.GetTempPath(), "ToolControlReportsTests-" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            try
+            {
+                if (Directory.Exists(mTempDir))
+                {
+                    Directory.Delete(mTempDir, true);
+                }
+            }
+            catch (IOException)
+            {
+                // a connection still closing; the temporary folder is left behind
+            }
+        }
+
+        /// <summary>
+        /// A device database with a crib and a locker under the root. The crib keeps hammers 100
+        /// and 101 and the deactivated 103, the locker keeps 102; Ann Baker has 101 and 102. The
+        /// request asks for the crib's tool inventory.
+        /// </summary>
+        private WcfReportRequestData StoredTools()
+        {
+            Directory.CreateDirectory(mTempDir);
+            DalFactory.SQLEngine = DalFactory.SQLEngineType.SQLite;
+            var connectionString = new SqliteConnectionStringBuilder { DataSource = Path.Combine(mTempDir, "Device.db"), Pooling = false };
+            new DbUpdater(connectionString, false).DbUpdate();
+            using (DbConnection connection = DalFactory.GetDbConnection(connectionString))
+            {
+                connection.Open();
+                foreach (var (id, name) in new[] { (Crib, "Crib"), (Locker, "Locker") })
+                {
+                    new LocationDb(connection).Add(new WcfLocation(LocationTypes.ToolCrib) { Id = id, Name = name });
+                    new LocationTreeDb(connection).Add(new WcfIdRelation { Id1 = EventLog.ROOT_LOCATION_ID, Id2 = id });
+                }
+                new EmployeeDb(connection, false).Add(new WcfEmployee { Id = Baker, LastName = "Baker", FirstName = "Ann", DisplayName = "Ann Baker", HomeLocationId = EventLog.ROOT_LOCATION_ID });
+                new MasterToolDb(connection, false).Add(new WcfMasterTool { Id = 5, PartNumber = "HM-1", Description = "Hammer", IssueBehavior = IssueBehavior.Durable });
+                var tools = new ToolsDb(connection);
+                tools.Add(new WcfTool(5, 0, Crib, Crib, id: 100));
+                tools.Add(new WcfTool(5, 0, Crib, Crib, id: 101));
+                tools.Add(new WcfTool(5, 0, Locker, Locker, id: 102));
+                tools.Add(new WcfTool(5, 0, Crib, Crib, id: 103) { Deactivated = true });
+                foreach (int toolId in new[] { 101, 102 })
+                {
+                    new IssuedToolDb(connection).Add(new WcfIssuedTool { ToolId = toolId, LoggingToolId = toolId, EmployeeId = Baker, IssuedTime = new DateTime(2024, 5, 1, 14, 30, 0), Quantity = 1 });
+                }
+            }
+            return new WcfReportRequestData(ReportTypes.ToolInventory, connectionString, "en-US", TimeZoneInfo.Utc.Id, Crib, null, 0);
+        }
+
+        /// <summary>
+        /// Tool ID, part number, storage location, and the employee a tool is issued to with a
+        /// filter on Ann Baker that is not selected yet.
+        /// </summary>
+        private static ReportTreeNode InventoryNodes()
+        {
+            var root = new ReportTreeNode();
+            root.Children.Add(new ReportTreeNode(root, ReportHeadersEnum.ToolID));
+            root.Children.Add(new ReportTreeNode(root, ReportHeadersEnum.PartNumber_US));
+            root.Children.Add(new ReportTreeNode(root, ReportHeadersEnum.ToolStorageLocation));
+            root.Children.Add(new ReportTreeNode(root, ReportHeadersEnum.EmployeeDisplayName, true, 1f,
+                SavedFilter(ReportHeadersEnum.EmployeeDisplayName, new ReportFilterItem(Baker, "Ann Baker"))));
+            return root;
+        }
+
+        private static ReportTreeNode Node(ReportTreeNode root, ReportHeadersEnum header)
+        {
+            return root.Children.Single(n => n.ColumnHeader == header);
+        }
         private static ReportListFilter SavedFilter(ReportHeadersEnum column, params ReportFilterItem[] selected)
         {
             var filter = (ReportListFilter)FormatterServices.GetUninitializedObject(typeof(ReportListFilter));
@@ -101,6 +182,76 @@ namespace Tests
 
             filter.FilterText = string.Empty;
             Assert.Equal(4, items.Count(i => (bool)listBoxFilter.Invoke(filter, new object[] { i })));
+        }
+
+        [Fact]
+        public void ToolInventoryReportShowsTheChosenColumnsOfTheLocationsToolsThroughItsFilters()
+        {
+            WcfReportRequestData request = StoredTools();
+            ReportTreeNode root = InventoryNodes();
+            root.Children.Remove(Node(root, ReportHeadersEnum.ToolStorageLocation));
+            AbstractReport report = new ToolInventoryReport(request, root);
+
+            Assert.Equal(new[] { ReportHeadersEnum.ToolID, ReportHeadersEnum.PartNumber_US, ReportHeadersEnum.EmployeeDisplayName },
+                report.GetReportHeaders(true, false, out string errorMessage).Select(h => h.Name).ToArray());
+            Assert.Null(errorMessage);
+            Assert.Equal(new[] { new[] { "100", "HM-1", null }, new[] { "101", "HM-1", "Ann Baker" } }, ReportFactory.GetReportData(request, report));
+
+            Node(root, ReportHeadersEnum.EmployeeDisplayName).FilterSelected = true;
+            Assert.Equal(new[] { new[] { "101", "HM-1", "Ann Baker" } }, ReportFactory.GetReportData(request, report));
+
+            // the deleted column brings in the deactivated tools
+            root.Children.Add(new ReportTreeNode(root, ReportHeadersEnum.BooleanDeleted));
+            Node(root, ReportHeadersEnum.EmployeeDisplayName).FilterSelected = false;
+            Assert.Equal(new[] { "False", "False", "True" }, ReportFactory.GetReportData(request, report).Select(r => r[3]));
+        }
+
+        [Fact]
+        public void SavedReportNodesAreReadBackAsTheReportTheyCameFrom()
+        {
+            WcfReportRequestData request = StoredTools();
+            ReportTreeNode root = InventoryNodes();
+            root.Children.Remove(Node(root, ReportHeadersEnum.PartNumber_US));
+            Node(root, ReportHeadersEnum.EmployeeDisplayName).FilterSelected = true;
+            AbstractReport report = ReportFactory.CreateReport(request, root);
+
+            string saved = report.DataContractSerializeReportNodes();
+            ReportTreeNode readBack = AbstractReport.DataContractDeserializeReportNodes(saved);
+
+            Assert.Equal(root.Children.Select(n => n.ColumnHeader), readBack.Children.Select(n => n.ColumnHeader));
+            Assert.All(readBack.Children, n => Assert.Same(readBack, n.Parent));
+            ReportTreeNode filterNode = Assert.Single(readBack.Children, n => n.FilterSelected);
+            Assert.Equal("Employee display name = Ann Baker", filterNode.FilteredByString);
+            request.ReportXmlString = saved;
+            Assert.Equal(ReportFactory.GetReportData(request, report), ReportFactory.GetReportData(request, null));
+        }
+
+        [Fact]
+        public void ReportIsExportedAsASpreadsheetOfItsShownColumns()
+        {
+            WcfReportRequestData request = StoredTools();
+            ReportTreeNode root = InventoryNodes();
+            Node(root, ReportHeadersEnum.EmployeeDisplayName).FilterSelected = true;
+            AbstractReport report = ReportFactory.CreateReport(request, root);
+            List<ReportHeader> headers = report.GetReportHeaders(true, false, out _);
+            headers[0].NotForDisplay = true;
+            var sectionReport = ReportFactory.CreateStandardSectionReport(report, headers, ReportFactory.GetReportData(request, report),
+                CultureInfo.InvariantCulture, TimeZoneInfo.Utc, new WcfLocation { Id = Crib, Name = "Crib" }, false);
+            string file = Path.Combine(mTempDir, "inventory.xlsx");
+
+            ReportFactory.ExportReport(sectionReport, ReportAttachmentTypes.Csv, file, false, false);
+
+            List<string[]> rows = ReportsTests.ReadRows(file);
+            Assert.Equal(new[] { "Tool inventory" }, rows[0]);
+            Assert.Equal(new[] { "Filtered by: Location = Crib; Employee display name = Ann Baker" }, rows[1]);
+            Assert.StartsWith("Run time: ", Assert.Single(rows[2]));
+            Assert.Equal(new[] { "Part number US", "Tool storage location", "Employee display name" }, rows[4]);
+            Assert.Equal(new[] { "HM-1", "Crib", "Ann Baker" }, rows[5]);
+            Assert.Equal(6, rows.Count);
+
+            // an existing file is replaced only when asked to
+            Assert.Throws<IOException>(() => ReportFactory.ExportReport(sectionReport, ReportAttachmentTypes.Csv, file, false, false));
+            ReportFactory.ExportReport(sectionReport, ReportAttachmentTypes.Csv, file, true, false);
         }
     }
 }

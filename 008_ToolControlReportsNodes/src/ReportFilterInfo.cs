@@ -13,6 +13,8 @@ namespace ToolControlReports.Nodes
     /// </summary>
     [DataContract]
     [KnownType(typeof(ReportListFilter))]
+    [KnownType(typeof(ReportDateTimeFilter))]
+    [KnownType(typeof(ReportIntFilter))]
     public abstract class ReportFilterInfo
     {
         /// <summary>
