@@ -1,5 +1,6 @@
 using System;
 using Common;
+using ToolControlDevice.Hardware.Commands;
 using ToolControlDevice.Hardware.Interfaces;
 using ToolControlDevice.Hardware.LockBoard;
 using ToolControlHardware;
@@ -13,10 +14,10 @@ namespace ToolControlDevice.Hardware.LockBoard_PI
     /// <summary>
     /// Finds out whether the lock board that connects is a Raspberry Pi lock board: it asks for the
     /// boot status, and a version and checksum that FirmwareConsts.IsLockBoardPi accepts make it
-    /// one. The Pi board is not flashed from here; it is handed to the HAL and the result is
-    /// Success. Any other board gives LegacyHardwareDetected, so the legacy battery control and
-    /// lock board initializers run instead; no connection within the wait gives
-    /// InitialConnectionTimeout.
+    /// one. The Pi board is not flashed from here; once it takes the lock delays it is handed to
+    /// the HAL and the result is Success. Any other board, or none connecting within the wait,
+    /// gives LegacyHardwareDetected, so the legacy battery control and lock board initializers run
+    /// instead (a legacy lock board may be powered only by its battery control board).
     /// </summary>
     public class Initializer : IHardwareInitializer
     {
@@ -26,9 +27,11 @@ namespace ToolControlDevice.Hardware.LockBoard_PI
         public event Action<string> StatusUpdated;
 
         private readonly IHalLockBoard_PI mHal;
+        private readonly WcfDeviceParameters mDeviceParameters;
         private readonly object mResultsLock = new object();
         private Action<ConditionInfo> mCallback;
         private HardwareInterface mHardwareInterface;
+        private LockBoardHW mLockBoard;
         private CommunicationRetryer mRetryMonitor;
         private TimerWithStatusUpdate mTimeoutTimer;
         private bool mResultsSent;
@@ -36,6 +39,7 @@ namespace ToolControlDevice.Hardware.LockBoard_PI
         public Initializer(IHalLockBoard_PI hal, FirmwareVersions versionInfo, WcfDeviceParameters deviceParameters)
         {
             mHal = hal;
+            mDeviceParameters = deviceParameters;
         }
 
         public void Start(Action<ConditionInfo> callback)
@@ -50,7 +54,7 @@ namespace ToolControlDevice.Hardware.LockBoard_PI
                 mRetryMonitor = new CommunicationRetryer(COMMAND_RETRY_ATTEMPTS, "LockBoardPi");
                 mTimeoutTimer = new TimerWithStatusUpdate();
                 mTimeoutTimer.StartTimer(CONNECTION_TIMEOUT_SECONDS, ToolControlSystem.LocalizedText.GUIStrings.Connecting, OnStatusUpdate,
-                    () => Finish(new ConditionInfo(ConditionCodes.InitialConnectionTimeout, ConditionLocations.LockBoard)));
+                    () => Finish(new ConditionInfo(ConditionCodes.LegacyHardwareDetected, ConditionLocations.LockBoard)));
                 mHardwareInterface.StartConnecting();
             }
             catch (Exception ex)
@@ -72,7 +76,7 @@ namespace ToolControlDevice.Hardware.LockBoard_PI
                 mTimeoutTimer.StopTimer();
                 mRetryMonitor.SendCommandWithRetry(() => mHardwareInterface.CommandSend(HardwareCommands.GetBootStatus, new byte[0]),
                     () => Finish(new ConditionInfo(ConditionCodes.ResponseTimeout, ConditionLocations.LockBoard)),
-                    Commands.HardwareTimeouts.SHORT);
+                    HardwareTimeouts.SHORT);
             }
         }
 
@@ -89,7 +93,7 @@ namespace ToolControlDevice.Hardware.LockBoard_PI
                 Log.Write("LockBoardPi: " + status.LogInfo());
                 if (FirmwareConsts.IsLockBoardPi(status.Version, status.StoredChecksum))
                 {
-                    Finish(new ConditionInfo(ConditionCodes.Success, ConditionLocations.LockBoard));
+                    SendLockDelays();
                 }
                 else
                 {
@@ -101,6 +105,20 @@ namespace ToolControlDevice.Hardware.LockBoard_PI
                 Log.Write(ex);
                 Finish(new ConditionInfo(ConditionCodes.BadResponse, ConditionLocations.LockBoard));
             }
+        }
+
+        /// <summary>
+        /// As the legacy lock board, the Pi gets the configured lock delays before it is used; it
+        /// is handed to the HAL only when it takes them.
+        /// </summary>
+        private void SendLockDelays()
+        {
+            mHardwareInterface.MessageReceived -= OnMessageReceived;
+            mHardwareInterface.ConnectionChangedEvent -= OnConnectionChanged;
+            mLockBoard = new LockBoardHW(mHardwareInterface);
+            mLockBoard.SendCommandToDevice(new SetLockDelayCommand(mDeviceParameters.UnlockDelayCount, mDeviceParameters.LockDelayCount,
+                result => Finish(new ConditionInfo(result == CommandResults.Success ? ConditionCodes.Success : ConditionCodes.UndefinedError,
+                    ConditionLocations.LockBoard))));
         }
 
         /// <summary>
@@ -127,18 +145,22 @@ namespace ToolControlDevice.Hardware.LockBoard_PI
             }
             if (result.Condition == ConditionCodes.Success)
             {
-                var lockBoard = new LockBoardHW(mHardwareInterface);
-                mHal.SetSystemModeInterface = lockBoard;
-                mHal.CameraPowerControllerInterface = lockBoard;
-                mHal.SystemPowerControllerInterface = lockBoard;
-                mHal.LockStatusInterface = lockBoard.LockStatusProvider;
-                mHal.DrawerStateChangeProvider = lockBoard.DrawerStateChangeEventProvider;
+                mHal.SetSystemModeInterface = mLockBoard;
+                mHal.CameraPowerControllerInterface = mLockBoard;
+                mHal.SystemPowerControllerInterface = mLockBoard;
+                mHal.LockStatusInterface = mLockBoard.LockStatusProvider;
+                mHal.DrawerStateChangeProvider = mLockBoard.DrawerStateChangeEventProvider;
+            }
+            else if (mLockBoard != null)
+            {
+                mLockBoard.Dispose();
             }
             else
             {
                 mHardwareInterface?.Dispose();
             }
             mHardwareInterface = null;
+            mLockBoard = null;
             mCallback?.Invoke(result);
         }
     }
