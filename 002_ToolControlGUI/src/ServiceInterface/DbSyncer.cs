@@ -198,7 +198,7 @@ namespace ToolControlGUI.ServiceInterface
             return StreamDbItems<List<WcfEmployeeToken>>(DbStreamDataTypes.EmployeeTokens, ConditionLocations.DbSyncerSyncEmployeeTokens);
         }
 
-        public List<WcfToolQuantityMonitor> SyncToolQuantityMonitors(int locationId, int? masterToolId)
+        public List<WcfToolQuantityMonitor> SyncToolQuantityMonitors(int locationId, int? masterToolId = null)
         {
             var request = new WcfDbToolQuantityMonitorStreamRequest
             {

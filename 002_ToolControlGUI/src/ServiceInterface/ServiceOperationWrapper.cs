@@ -99,6 +99,26 @@ namespace ToolControlGUI.ServiceInterface
             return new ConditionInfo(ConditionCodes.Success, location);
         }
 
+        /// <summary>
+        /// For the device's own service calls, which have no display manager (connecting, joining):
+        /// returns the condition code of the operation. A cancel by the user
+        /// (OperationCanceledException from the operation itself) gives ProcessCancelled.
+        /// </summary>
+        public static ConditionCodes TryServiceOp(Action operation, ConditionCodes previousResultCode = ConditionCodes.Success)
+        {
+            return TryServiceOp(null, ConditionLocations.Unknown, () =>
+            {
+                try
+                {
+                    operation.Invoke();
+                }
+                catch (OperationCanceledException)
+                {
+                    throw new ToolControlException(new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.Unknown));
+                }
+            }, previousResultCode, false).Condition;
+        }
+
         public static void TryServiceOp_Exception(IDisplayManagerInfo info, ConditionLocations location, Action operation, bool throwIfNoInterface = true)
         {
             // The admin-login prompt is not skipped for actions.
