@@ -26,6 +26,36 @@ namespace ToolControlGUI.Tools
         public ICommand ChangeStatusCommand { get; }
         public ICommand DeclineCommand { get; }
 
+        /// <summary>
+        /// Shows the tool with the given instructions; the status button runs statusExecute, and is
+        /// off when there is none. The decline button reads declineTextOverride, or Decline.
+        /// </summary>
+        protected AbstractToolDisplayAcceptancePromptVM(IDisplayManagerInfo info, ToolDisplay toolDisplay, Action<OverlayFinishTypes> onFinishedCallback,
+            Action statusExecute, string instructions, string declineTextOverride = null, int inactivityTimeoutSecs = 0)
+            : base(instructions, info, HelpMenuKey.Undefined, false, inactivityTimeoutSecs, false, onFinishedCallback)
+        {
+            ToolDisplay = toolDisplay;
+            Instructions = instructions;
+            DeclineButtonText = declineTextOverride ?? GUIStrings.Decline;
+            IdCard = new ToolIdCardVM(info);
+
+            AcceptCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.FinishClick)
+            {
+                CanExecuteDelegate = x => true,
+                ExecuteDelegate = x => AcceptCommandExecute()
+            };
+            ChangeStatusCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ToolChangeStatus_AddStatus)
+            {
+                CanExecuteDelegate = x => statusExecute != null,
+                ExecuteDelegate = x => statusExecute()
+            };
+            DeclineCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.CancelOverlayCommand)
+            {
+                CanExecuteDelegate = x => true,
+                ExecuteDelegate = x => DeclineCommandExecute()
+            };
+        }
+
         public string Instructions
         {
             get => mInstructions;
@@ -97,7 +127,7 @@ namespace ToolControlGUI.Tools
                 UserDefinedFieldTitle02 = userDefinedFields[1];
             }
 
-            IdCard.ChangeSelection(Tool.ID, locationPath);
+            IdCard.ChangeSelection(ToolDisplay.MasterTool, locationPath);
 
             // Publishing true suppresses the normal scan handling. OnFinished must publish false
             // and unsubscribe, or scans stay suppressed.

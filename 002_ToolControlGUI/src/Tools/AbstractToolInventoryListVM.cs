@@ -91,7 +91,7 @@ namespace ToolControlGUI.Tools
                                                    CanExecuteDelegate = x => true,
                                                    ExecuteDelegate = x => ToggleCurrentUserAllUsersCommandExecute()
                                                };
-            ShowInventoryCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.AbstractToolInventoryListVmShowInventoryCommand, HandlerType.DisplayOverlay_Background, allowMultipleInvokes: false)
+            ShowInventoryCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.AbstractToolInventoryListVmShowInventoryCommand, HandlerType.DisplayOverlay_Background)
                                                {
                                                    CanExecuteDelegate = x => true,
                                                    ExecuteDelegate = x => ShowInventoryCommandExecute((FilterInventoryPreActivateModes)x)

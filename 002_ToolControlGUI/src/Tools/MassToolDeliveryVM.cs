@@ -128,7 +128,7 @@ namespace ToolControlGUI.Tools
                 {
                     // Candidates are offered only when the current user passes the permission
                     // check on their home location.
-                    if (locationTreeBusiness.PermissionCheck(mInfo.CurrentEmployee.Id, id))
+                    if (locationTreeBusiness.ProfileCheck(mInfo.CurrentEmployee.Id, id))
                     {
                         managers.AddRange(modEmpLocManager[id]);
                         technicians.AddRange(modEmpLocTechnician[id]);

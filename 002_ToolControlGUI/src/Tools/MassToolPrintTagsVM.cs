@@ -122,8 +122,8 @@ namespace ToolControlGUI.Tools
         {
             BarcodeLabelMaker.Print(
                 mInfo,
-                labels: updates.Cast<PrintTagMassEditItem>().Select(item => (item.GetTag(), item.Update.Item3)).ToList(),
-                fieldType: mFieldType);
+                labelData: updates.Cast<PrintTagMassEditItem>().Select(item => (item.GetTag(), item.Update.Item3)).ToList(),
+                headerType: mFieldType);
         }
         protected override string GetUserPromptToConfirm()
         {

@@ -238,7 +238,7 @@ namespace ToolControlGUI.Tools
 				}
 
 				tObj.Deactivated = true;
-				return new MassEditItem<WcfToolChangeUpdate>(homeLocationId, deviceLocationId, new WcfToolChangeUpdate(target.Id, tObj), isSupported: false);
+				return new MassEditItem<WcfToolChangeUpdate>(homeLocationId, deviceLocationId, new WcfToolChangeUpdate(target.Id, tObj), deviceLocationRequired: false);
 			}
 
 			if (tObj != null && tObj.Deactivated)

@@ -17,7 +17,7 @@ namespace ToolControlGUI.Tools
         public static void AddCallbacks(IDisplayManagerInfo info, ToolDisplay tool, Func<int, ToolDisplay> toolGetter = null)
         {
             // toolGetter is passed through unchanged to the verification step and may be null.
-            tool.IssuedStateChange_VerificationUpdate = (theTool, beingIssued, silentMode) => theTool.IssuedStateChange(beingIssued, info, silentMode, toolGetter);
+            tool.IssuedStateChange_VerificationUpdate = (theTool, beingIssued, silentMode) => ToolVerificationExtensionMethods.IssuedStateChange(theTool, beingIssued, info, silentMode, toolGetter);
             tool.StatusOverlayRequest = () => (new SessionToolOverlayVM(info, info.CurrentEmployee, tool)).Launch();
             tool.SoundCallback = (sound, custom) => info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(sound, custom, SoundInfo.PlayOptions.Once));
             tool.MessageDisplayCallback = (message) => (new MessageOverlayVM(message, info)).Launch();

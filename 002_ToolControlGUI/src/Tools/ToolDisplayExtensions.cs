@@ -1,3 +1,4 @@
+using System.Linq;
 using ToolControlDatabase.DisplayClasses;
 using ToolControlSystem.Enums;
 
@@ -47,6 +48,18 @@ namespace ToolControlGUI.Tools
                 toolDisplay.ChangedCallbacks.Remove(nameof(LaunchQuickStatusSessionEditor));
                 toolEdit.Dispose();
             });
+        }
+
+        /// <summary>
+        /// Undoes the status changes made on the tool since it was loaded, as the drop-off tool
+        /// display does; protected statuses are left as they are.
+        /// </summary>
+        public static void UndoStatusChanges(this ToolDisplay toolDisplay)
+        {
+            foreach (var toolStatus in toolDisplay.ToolStatusesCollection.Where(ts => !ts.StatusType.Protected).ToList())
+            {
+                toolStatus.Undo();
+            }
         }
     }
 }

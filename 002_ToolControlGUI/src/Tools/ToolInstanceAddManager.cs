@@ -52,7 +52,7 @@ public class ToolInstanceAddManager
             Log.Write("User cancelled");
             return;
         }
-        new TextGetterVM(mInfo, mInfo.ErrorHandlerFactory.Get<string>(x => OnNumberOfNewInstancesEntered(x, selectedLocationId.Value), ConditionLocations.ToolInstanceAdd_OnNumberOfNewInstancesEntered_1), defaultText: "1");
+        new TextGetterVM(mInfo, mInfo.ErrorHandlerFactory.Get<string>(x => OnNumberOfNewInstancesEntered(x, selectedLocationId.Value), ConditionLocations.ToolInstanceAdd_OnNumberOfNewInstancesEntered_1), initialValue: "1");
     }
 
     /// <summary>

@@ -99,7 +99,7 @@ namespace ToolControlGUI.Tools
                                     TypeIndex = DrawerNumber,
                                     SerialNumber = mDeviceSerialNumber
                                 },
-                forceLocalUsage: false)
+                restoreFromDefaultIfDoesNotExist: false)
                 .FullPath;
 
             // Checked once at construction. Toggling is only offered if the silhouette file
@@ -153,7 +153,7 @@ namespace ToolControlGUI.Tools
                                         TypeIndex = DrawerNumber,
                                         SerialNumber = mDeviceSerialNumber
                                     },
-                    forceLocalUsage: false)
+                    restoreFromDefaultIfDoesNotExist: false)
                     .FullPath;
                 // If the file has gone since construction, no image is built, but the flag below
                 // still flips.

@@ -8,12 +8,25 @@ using ToolControlGUI.Shared.Importers;
 using ToolControlGUI.Shared.SelectorButtons;
 using ToolControlGUI.Shared.SelectorLists;
 using ToolControlSystem;
+using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
 
 namespace ToolControlGUI.Tools.Importer
 {
+	internal static class ScreenObjectListExtensions
+	{
+		/// <summary>
+		/// The item of that name, matched ignoring case as the spreadsheet's other names are, or
+		/// null.
+		/// </summary>
+		public static T GetByDisplayName<T>(this IEnumerable<T> items, string displayName) where T : IScreenObject
+		{
+			return items.FirstOrDefault(i => string.Equals(i.DisplayName, displayName, StringComparison.OrdinalIgnoreCase));
+		}
+	}
+
 	internal class AbstractToolImporterGetter : AbstractImporterGetter
 	{
 		protected IDisplayManagerInfo mInfo;
@@ -25,6 +38,11 @@ namespace ToolControlGUI.Tools.Importer
 			mInfo = info;
 			mCreateWithoutPrompts = createWithoutPrompts;
 		}
+
+		/// <summary>
+		/// The column mapped to the field, or -1 when none is.
+		/// </summary>
+		protected int FindMappedColumn(ToolImportMappableFields field, NameId[] mappedColumns) => FindMappedColumn((int)field, mappedColumns);
 
 		/// <summary>
 		/// Returns the Id of the item named in the cell, adding it to existingItems when missing

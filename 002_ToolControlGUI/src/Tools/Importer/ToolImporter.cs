@@ -191,7 +191,7 @@ namespace ToolControlGUI.Tools.Importer
             if (!isServer && nRows > 100)
             {
                 // The import does not start when this is shown, so startImport is never called.
-                new MessageOverlayVM(GUIStrings.ImportFileTooLargeForRemote, mInfo, onClose: null).Launch();
+                new MessageOverlayVM(GUIStrings.ImportFileTooLargeForRemote, mInfo, callback: null).Launch();
                 return;
             }
             base.LargeImportWarning(nRows, startImport);
@@ -294,7 +294,7 @@ namespace ToolControlGUI.Tools.Importer
 
         protected virtual void ShowGenericUserMessage(string messageText)
         {
-            new MessageOverlayVM(messageText, mInfo, onClose: null).Launch();
+            new MessageOverlayVM(messageText, mInfo, callback: null).Launch();
         }
 
         protected virtual void HandleKitTemplateUpdates(List<WcfToolChangeUpdate> toolUpdates)

@@ -65,7 +65,7 @@ namespace ToolControlGUI.Tools.Importer
                 var updater = new MasterTools.Units.UnitsGuiUpdater(new WcfUnit() { Id = -1, CustomText = new WcfCustomText(item) });
                 updater.Execute(mInfo);
                 return updater.Update;
-            }, getParentsCondition: ConditionLocations.NOL_PartNumAndWcAndM_UnitsParents);
+            }, conditionLocation: ConditionLocations.NOL_PartNumAndWcAndM_UnitsParents);
         }
     }
 }

@@ -52,7 +52,7 @@ namespace ToolControlGUI.Tools.InProcess
                     // login
                     if (!mIsLoggedIntoServiceInterface)
                     {
-                        Info.ServiceInterface.LogIn(0, Info.CurrentEmployee.GetBadge());
+                        Info.ServiceInterface.LogIn(0, Info.CurrentEmployee.GetBadge(), null);
                     }
 
                     // Complete

@@ -1,3 +1,4 @@
+using Common;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Linq;

@@ -191,7 +191,7 @@ namespace ToolControlGUI.Tools.InProcess
                             // The service calls are made under the current employee's badge, and
                             // the session is closed after ConfirmTools. If ConfirmTools throws,
                             // LogOut is skipped.
-                            Info.ServiceInterface.LogIn(0, Info.CurrentEmployee.GetBadge());
+                            Info.ServiceInterface.LogIn(0, Info.CurrentEmployee.GetBadge(), null);
                             Info.ServiceInterface.ConfirmTools(tipUpdates.Select(tip => tip.Id).ToList(),
                                 notInBagUpdates.Select(tip => tip.Id).ToList(), statusUpdates);
                             Info.ServiceInterface.LogOut();

@@ -125,7 +125,7 @@ namespace ToolControlGUI.Tools.IssuedTools
                 }
             },
             conditionLocation,
-            handlerType: HandlerType.DisplayOverlay_Background);
+            handlerTypeOverride: HandlerType.DisplayOverlay_Background);
         }
 
         private void LaunchToolPicker(string xfrSummary, IScreenObject xfrFromEmployee,
@@ -187,7 +187,7 @@ namespace ToolControlGUI.Tools.IssuedTools
                     .Launch();
             },
             ConditionLocations.TransferCustody_BulkTool_651,
-            handlerType: HandlerType.DisplayOverlay_Background);
+            handlerTypeOverride: HandlerType.DisplayOverlay_Background);
         }
 
         /// <summary>

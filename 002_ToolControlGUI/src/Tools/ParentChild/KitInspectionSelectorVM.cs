@@ -27,7 +27,7 @@ namespace ToolControlGUI.Tools.ParentChild
         readonly bool mIssuing;
 
         public KitInspectionSelectorVM(IDisplayManagerInfo info, ToolParentDisplay tool, Queue<(WcfLocationGeneric location, List<ToolInstanceDisplay> instanceDisplays)> locationQueue, Action<OverlayFinishTypes> callback, bool issuing) :
-            base(string.Empty, info, HelpMenuKey.Undefined, false, callback: callback)
+            base(string.Empty, info, HelpMenuKey.Undefined, false, onFinishedCallback: callback)
         {
             mInfo = info;
             mTool = tool;
@@ -52,9 +52,9 @@ namespace ToolControlGUI.Tools.ParentChild
 
             InspectAllLocationsCommand = new AdvancedCommand(
                 mInfo.ErrorHandlerFactory,
-                allowedLocations: ConditionLocations.INVALID_DEVICE_LOCATION_ID | ConditionLocations.ACTIVE_USER | ConditionLocations.SAVE_VALIDATE,
-                localizationCtx: HandlerType.DisplayOverlay_Background,
-                cancelMonitor: true)
+                location: ConditionLocations.INVALID_DEVICE_LOCATION_ID | ConditionLocations.ACTIVE_USER | ConditionLocations.SAVE_VALIDATE,
+                handlerTypeOverride: HandlerType.DisplayOverlay_Background,
+                writeToLog: true)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => InspectAllLocationsCommandExecute()
@@ -62,9 +62,9 @@ namespace ToolControlGUI.Tools.ParentChild
 
             InspectLocationCommand = new AdvancedCommand(
                 mInfo.ErrorHandlerFactory,
-                allowedLocations: ConditionLocations.INVALID_DEVICE_LOCATION_ID | ConditionLocations.ACTIVE_USER | ConditionLocations.SAVE_VALIDATE | ConditionLocations.CURRENT_LOCATION,
-                localizationCtx: HandlerType.DisplayOverlay_Background,
-                cancelMonitor: true)
+                location: ConditionLocations.INVALID_DEVICE_LOCATION_ID | ConditionLocations.ACTIVE_USER | ConditionLocations.SAVE_VALIDATE | ConditionLocations.CURRENT_LOCATION,
+                handlerTypeOverride: HandlerType.DisplayOverlay_Background,
+                writeToLog: true)
             {
                 CanExecuteDelegate = x => true,
                 ExecuteDelegate = x => InspectLocationCommandExecute((int?)x)

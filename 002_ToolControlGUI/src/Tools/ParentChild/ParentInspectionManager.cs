@@ -171,7 +171,7 @@ namespace ToolControlGUI.Tools.ParentChild
         /// This is recursive. Each call inspects the first child kit that is not issued and not yet
         /// inspected, then calls itself again, until no such kit remains.
         /// </summary>
-        public static void CheckForChildInspections(OverlayFinishTypes finishType, List<ToolInstanceDisplay> children, Action<OverlayFinishTypes> callback, bool? issuing, bool skipInspections)
+        public static void CheckForChildInspections(OverlayFinishTypes finishType, List<ToolInstanceDisplay> children, Action<OverlayFinishTypes> callback, bool? issuing, bool skipInspections = false)
         {
             // EndAppReturn bypasses nested inspections and goes straight to the callback.
             if (finishType != OverlayFinishTypes.EndAppReturn)

@@ -13,7 +13,7 @@ namespace ToolControlGUI.Tools.Pockets
             if (localLocationId == deviceLocationId)
                 return () =>
                 {
-                    new PocketChangeLocalUpdater(update).Execute(info.CurrentEmployee.Id, info.EventManager, info.DbConnectionString, updateTimestamp: true);
+                    new PocketChangeLocalUpdater(update).Execute(info.CurrentEmployee.Id, info.EventManager, info.DbConnectionString, saveEventLogs: true);
                 };
 
             return () =>

@@ -31,7 +31,7 @@ namespace ToolControlGUI.Tools.Pockets
         
         protected override IDbUpdateManager GetUpdater()
         {
-            return new PocketUpdater(Update);
+            return new PocketUpdater(Update, useDbIdentity: false, writePendingUpdates: true);
         }
 
         protected override void FireEvents(IEventAggregator eventAggregator)
@@ -79,8 +79,8 @@ namespace ToolControlGUI.Tools.Pockets
 
         protected override IDbUpdateManager GetUpdater()
         {
-            // modifyOnlyMode is passed to PocketUpdater; what it restricts is decided there.
-            return new PocketUpdater(mUpdate, modifyOnlyMode: true);
+            // PocketUpdater only modifies pockets already stored.
+            return new PocketUpdater(mUpdate, useDbIdentity: false, writePendingUpdates: true);
         }
 
         protected override void InternalUpdateToService(IDisplayManagerInfo info)

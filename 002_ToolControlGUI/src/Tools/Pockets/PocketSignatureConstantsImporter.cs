@@ -83,9 +83,9 @@ namespace ToolControlGUI.Tools.Pockets
             {
                 connection.Open();
                 var defaultToolGetter =
-                    new WcfDefaultToolGetter(connection: connection, userName: null, locale: null);
+                    new WcfDefaultToolGetter(dbConnection: connection, inheritedAlias: null, leftJoinToParent: null);
                 var masterToolGetter =
-                    new WcfMasterToolGetter(connection: connection, mInfo.UserDefinedFieldCache, userName: null, locale: null);
+                    new WcfMasterToolGetter(dbConnection: connection, mInfo.UserDefinedFieldCache, inheritedAlias: null, leftJoinToParent: null);
                 foreach (var row in tableRows)
                 {
                     try

@@ -120,12 +120,12 @@ namespace ToolControlGUI.Tools.ToolStatus
                     {
                         if (!mIsLoggedIntoServiceInterface)
                         {
-                            ((IDropOffDeviceService) Info.ServiceInterface).LogIn(0, Info.CurrentEmployee.GetBadge());
+                            ((IDropOffDeviceService) Info.ServiceInterface).LogIn(0, Info.CurrentEmployee.GetBadge(), null);
                         }
 
                         ((IDropOffDeviceService) Info.ServiceInterface).CompleteToolProcesses(
                             inProcessClears.Select(ipc => ipc.ToolInfo.Id).ToList(),
-                            isDeviceAPoller: Info.GuiType.IsInDevicesTable());
+                            null, isFromDevice: Info.GuiType.IsInDevicesTable());
 
                         // Mirrors the login above so a session opened here is closed here.
                         if (!mIsLoggedIntoServiceInterface)
