@@ -33,6 +33,10 @@ namespace ToolControlGUI
                 case HandlerType.DisplayOverlay_UI:
                     ThreadHelper.LaunchOnUIThreadWithDisplayHandler(location, mInfo, theAction);
                     break;
+                case HandlerType.LogError:
+                case HandlerType.SaveEventLog:
+                    ExceptionHelper.ExceptionHandlerErrorCallback(location, null, theAction);
+                    break;
                 default:
                     ExceptionHelper.ExceptionDisplayHandler(location, mInfo, theAction);
                     break;

@@ -27,6 +27,12 @@ namespace ToolControlGUI
     {
         DisplayOverlay,
         DisplayOverlay_Background,
-        DisplayOverlay_UI
+        DisplayOverlay_UI,
+        /// <summary>
+        /// The failure is only written to the log, with no overlay: the toolbox's drawer state
+        /// monitor runs these from hardware events and logout.
+        /// </summary>
+        LogError,
+        SaveEventLog
     } 
 }

@@ -38,7 +38,7 @@ namespace ToolControlDevice.Hardware.Toolbox.UserControls
             // can follow that overlay's result.
             mMenuOptionsCollection.Add(new MenuItemWrappedAccess(info, $"{GUIStrings.Change}: {GUIStrings.ServiceConnection}",
                             Permissions.FullServiceAccess, ConditionLocations.ToggleServiceConnection,
-                            (Action<Action<object>> cb) => new JoinServiceOverlayVM(info, info.Device.SerialNumber,null, cb, false)));
+                            (Action<object> cb) => new JoinServiceOverlayVM(info, info.Device.SerialNumber,null, cb, false)));
 
             Info.EventManager.GetEvent<OverlayRequestEvent>().Publish(this);
         }

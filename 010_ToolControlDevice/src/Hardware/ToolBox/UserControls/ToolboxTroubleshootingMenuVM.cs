@@ -23,7 +23,7 @@ namespace ToolControlDevice.Hardware.Toolbox.UserControls
 
             mMenuOptionsCollection.Add(new MenuItemWrappedAccess(info, $"{GUIStrings.Lock}: {GUIStrings.Diagnostics}",
                         Permissions.Maintenance, ConditionLocations.LockDiagnostics,
-                        (Action<Action<object>> cb) => new LockDiagnosticsVM(info, mToolboxHardware, cb)));
+                        (Action<object> cb) => new LockDiagnosticsVM(info, mToolboxHardware, cb)));
 
             MainMenuItem fullCalibrationItem = new MainMenuItem($"{GUIStrings.ToolboxCalibration}: {GUIStrings.Full}",
                 Permissions.Maintenance, () =>
