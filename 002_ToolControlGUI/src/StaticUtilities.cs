@@ -413,6 +413,12 @@ namespace ToolControlGUI
             }
         }
 
+        /// <summary>
+        /// Rows and columns of a page of the generic button selector: the 3 x 2 grid that the item
+        /// selector (MultiItemSelectControl) also starts from.
+        /// </summary>
+        public static (int numRows, int numCols) GetGenericSelectorButtonsNumRowsAndColumns(this GuiTypes type) => (3, 2);
+
         public static bool SupportsWirelessNetworkMenuOption(this GuiTypes type)
         {
             switch (type)

@@ -1,4 +1,5 @@
 using System;
+using System.Windows.Input;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 
@@ -16,18 +17,35 @@ namespace ToolControlGUI.Shared
 		private readonly ConditionLocations mConditionLocation;
 		private readonly bool mUseDisplayHandler;
 
+		private readonly Action mAfterCancelCallback;
+
 		public string WaitMessage { get; }
 		public override bool IsChanged { get; set; }
 
 		/// <summary>
 		/// This overload routes the work through the display handler for the given location instead
-		/// of plain exception logging.
+		/// of plain exception logging. With canCancel the user may close the overlay before the work
+		/// is done; afterCancelCallback then runs.
 		/// </summary>
-		public PleaseWaitVM(Action theWork, string waitMessage, IDisplayManagerInfo info, ConditionLocations location, Action successAction,
-			Action<ConditionCodes> exceptionAction, bool promptOnExit = true) : this(theWork, waitMessage, info, successAction, exceptionAction, promptOnExit)
+		public PleaseWaitVM(Action theWork, string waitMessage, IDisplayManagerInfo info, ConditionLocations location, Action successAction = null,
+			Action<ConditionCodes> exceptionAction = null, bool promptOnExit = true, bool canCancel = false, Action afterCancelCallback = null) : this(theWork, waitMessage, info, successAction, exceptionAction, promptOnExit)
 		{
 			mConditionLocation = location;
 			mUseDisplayHandler = true;
+			mAfterCancelCallback = afterCancelCallback;
+			CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, location, HandlerType.DisplayOverlay_Background)
+			{
+				CanExecuteDelegate = x => canCancel,
+				ExecuteDelegate = x => CancelCommandExecute()
+			};
+		}
+
+		public ICommand CancelCommand { get; }
+
+		private void CancelCommandExecute()
+		{
+			HardCancel(OverlayFinishTypes.Canceled);
+			mAfterCancelCallback?.Invoke();
 		}
 
 		public PleaseWaitVM(Action theWork, string waitMessage, IDisplayManagerInfo info, Action successAction,
