@@ -451,8 +451,8 @@ namespace ToolControlDevice.Hardware.ToolBox
                         default:
                             throw new NotImplementedException();
                     }
-                    // Inverted encoding: 0 means locked, 1 means unlocked.
-                    byte lockByte = (byte)( cmdResponse ? 0 : 1 );
+                    // 1 means locked and 0 unlocked, as GetLockStateCommand reads the byte.
+                    byte lockByte = (byte)( cmdResponse ? 1 : 0 );
                     // The LB_2 lock-state response is five bytes long, and the other boards'
                     // response is three. In both, the lock byte sits at index 2.
                     if( ( provider as Commands.GetLockStateCommand ).LockBoardCommand == ToolControlHardware.Communication.Commands.HardwareCommands.LB_2_Get_Lock_State )
