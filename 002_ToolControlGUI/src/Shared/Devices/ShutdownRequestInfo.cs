@@ -25,6 +25,15 @@ namespace ToolControlGUI.Shared.Devices
         }
 
         /// <summary>
+        /// A request of any mode that names the software version to install (or null), as the
+        /// update, repair and crib requests give it; the file type stays null.
+        /// </summary>
+        public ShutdownRequestInfo(ShutdownTypes mode, string sourceName, string softwareUpdateVersion) :
+            this(mode, sourceName, softwareUpdateVersion, null, false, null)
+        {
+        }
+
+        /// <summary>
         /// Update requests are always of the SoftwareUpdate mode and always wait for logout.
         /// </summary>
         public ShutdownRequestInfo(string sourceName, string softwareUpdateVersion, FileTypes updateFileType, System.Action shutdownCompleteCallback = null) : this(ShutdownTypes.SoftwareUpdate, sourceName, softwareUpdateVersion, updateFileType, false, shutdownCompleteCallback)
