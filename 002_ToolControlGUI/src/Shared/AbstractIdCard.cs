@@ -79,7 +79,10 @@ namespace ToolControlGUI.Shared
             Refresh();
         }
 
-        public void ChangeSelection(int id, bool[] permissions)
+        /// <summary>
+        /// An ID card is only shown, so the permissions change nothing.
+        /// </summary>
+        public void ChangeSelection(int id, bool[] permissions = null)
         {
             ChangeSelectionId(id);
         }
