@@ -578,7 +578,7 @@ namespace ToolControlGUI.Employees
         private void ChangePhotoExecute()
         {
             string filterStr = $"{GUIStrings.SelectNewValue}: {GUIStrings.EmployeeImage}";
-            FilePickerTypes fpt = FilePickerTypes.JPG;
+            FilePickerTypes fpt = FilePickerTypes.Image;
             new FilePickerOverlayVM(filterStr, fpt, true, OnNewPhotoSelected, mInfo).Launch();
         }
 

@@ -18,7 +18,8 @@ using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
-using ToolControlSystem.Wcf.WcfAttachmentInfoTransferRequest;
+using ToolControlSystem.DisplayClasses;
+using static ToolControlSystem.Wcf.WcfAttachmentInfoTransferRequest;
 
 namespace ToolControlGUI.Employees
 {

@@ -8,6 +8,8 @@ namespace ToolControlGUI.HardwareInterfaces
         RfIdeasBadgeReader,
         BadgeReaderSecondary,
         Keyboard,
-        Zebra
+        Zebra,
+        OneScan,
+        ValidatedDialog
     }
 }

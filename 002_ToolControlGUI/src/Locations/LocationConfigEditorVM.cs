@@ -8,7 +8,6 @@ using ToolControlDatabase.Validators;
 using ToolControlSystem.Enums;
 using ToolControlOperations;
 using ToolControlGUI.AdminClient;
-using ToolControlGUI.LocationProfilesConfig;
 using ToolControlGUI.Shared;
 
 namespace ToolControlGUI.Locations
@@ -289,7 +288,7 @@ namespace ToolControlGUI.Locations
             mHasEditPermissions = permissions[(int)GetHasEditPermissions(location.LocationType)];
             // The root location has no parent to inherit from, so removing its config is never
             // offered there.
-            this.CanRemoveConfig = (location.Id != EventLog.EventLog.ROOT_LOCATION_ID) && mHasEditPermissions;
+            this.CanRemoveConfig = (location.Id != ToolControlOperations.EventLog.EventLog.ROOT_LOCATION_ID) && mHasEditPermissions;
         }
 
         private void RefreshDisplay(WcfLocation location, DbConnection dbConnection, bool[] permissions, int homeLocationId)

@@ -29,7 +29,7 @@ namespace ToolControlGUI.Parameters
         }
 
         protected AbstractServiceParametersEditorVM(IDisplayManagerInfo info, Func<bool> isChangedCallback)
-            : base(info, EditorObject.ServiceParameters)
+            : base(info)
         {
             mGetParentIsChangedCallback = isChangedCallback;
 
@@ -101,5 +101,24 @@ namespace ToolControlGUI.Parameters
 
         public override void GetUpdate(Action<IGuiUpdaterManager> callback)
         { callback(new ServiceParameterGuiUpdater(GetUpdate())); }
+
+        /// <summary>
+        /// The parameters are one object that is edited in place: nothing is created, deleted or
+        /// restored, and no selection moves to a location.
+        /// </summary>
+        public override IGuiUpdaterManager GetUpdateForDeleteOrRestore(bool restore)
+        {
+            throw new NotSupportedException();
+        }
+
+        protected override int GetLocationIdForNewSelection(IScreenObject newSelection)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override void CreateNewItem(Action<bool> OnCreateNewResult, int? previouslySelectedItemId)
+        {
+            throw new NotSupportedException();
+        }
     }
 }

@@ -8,7 +8,6 @@ using System.Windows.Threading;
 using System.Security;
 using System.Security.Principal;
 using ToolControlSystem;
-using ToolControlSystem.Events;
 using ToolControlSystem.Wcf;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.LocalizedEnums;

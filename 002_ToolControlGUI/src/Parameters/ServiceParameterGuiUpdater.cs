@@ -1,7 +1,6 @@
 using ToolControlDatabase.UpdateManagers;
 using ToolControlGUI.Shared;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Events;
 using ToolControlSystem.Wcf;
 using ToolControlSystem.LocalizedText;
 

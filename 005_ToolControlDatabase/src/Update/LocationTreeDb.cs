@@ -323,6 +323,27 @@ namespace ToolControlDatabase.Update
                 .Select(l => new LocationTreeDisplay(l.Location, l.ParentId)).ToList();
         }
 
+        /// <summary>
+        /// The active organisation locations, tool cribs and their sub locations, from the root:
+        /// where a tool crib sub location may hang. With excludeSubTree the location and
+        /// everything below it are left out, as a location cannot move under itself.
+        /// </summary>
+        public List<LocationTreeDisplay> GetOrgLocationTreeForToolCribSub(int locationId, bool excludeSubTree)
+        {
+            var subTree = excludeSubTree ? new HashSet<int>(GetSubTree(locationId).Select(l => l.Location.Id)) : new HashSet<int>();
+            return GetOrgLocationTreeForToolKiosk().Where(l => !subTree.Contains(l.Id)).ToList();
+        }
+
+        /// <summary>
+        /// The active organisation locations, tool cribs and their sub locations, from the root:
+        /// the tree a kiosk delivery destination is picked from.
+        /// </summary>
+        public List<LocationTreeDisplay> GetOrgLocationTreeForToolKiosk()
+        {
+            return GetLocationTreeDisplay(EventLog.ROOT_LOCATION_ID, false).Where(l => l.LocationType == LocationTypes.OrgLocation
+                || l.LocationType == LocationTypes.ToolCrib || l.LocationType == LocationTypes.ToolCribSub).ToList();
+        }
+
         public LocationTreeDisplay GetSingleLocationTreeDisplay(int locationId)
         {
             var location = new WcfLocationGetter(mDbConnection).GetByPrimaryKey(locationId);

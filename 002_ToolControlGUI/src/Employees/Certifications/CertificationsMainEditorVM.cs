@@ -3,7 +3,6 @@ using System.Data.Common;
 using ToolControlDatabase;
 using ToolControlDatabase.Getters;
 using ToolControlGUI.AdminClient;
-using ToolControlGUI.Generic;
 using ToolControlGUI.Shared;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;

@@ -5,8 +5,6 @@ using ToolControlDatabase;
 using ToolControlDatabase.Getters;
 using ToolControlGUI.AdminClient;
 using ToolControlGUI.Shared;
-using ToolControlGUI.Shared.Configs;
-using ToolControlGUI.UserController;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;

@@ -235,8 +235,8 @@ namespace ToolControlGUI.Employees.EmployeeAccess
                 ToolControlSystem.LocalizedText.GUIStrings.EnterAdminLoginUserName,
                 mUserName,
                 OnUserNameResponse,
-                valueValidator: CannotBeBlankValidator,
-                characterLimit: 15)
+                validator: CannotBeBlankValidator,
+                maxLength: 15)
             .Launch();
         }
         private bool CannotBeBlankValidator(string value)
@@ -257,9 +257,8 @@ namespace ToolControlGUI.Employees.EmployeeAccess
                 mPasswordPromptText,
                 String.Empty,
                 OnPasswordResponse,
-                useNativeKeyboard:true,
-                characterLimit:256,
-                fontSize:15)
+                hideText: true,
+                maxLength: 256)
             .Launch();
         }
         private void OnPasswordResponse(string result)

@@ -33,7 +33,7 @@ namespace ToolControlGUI.Locations.Favorites
             : base(info)
         {
             // The collection is created on the UI thread so bound views can observe it there.
-            ToolControlGUI.Shared.ThreadHelper.LaunchOnUIThreadWithExceptionsOnCallingThread(() =>
+            ToolControlGUI.ThreadHelper.LaunchOnUIThreadWithExceptionsOnCallingThread(() =>
             {
                 mFavorites = new ToolControlSystem.ObservableCollectionRange<FavoriteDisplay>();
             });

@@ -17,7 +17,7 @@ namespace ToolControlGUI.Locations.ToolQuantityMonitors
         public LocationsToolQuantityMonitorEditorVM(IDisplayManagerInfo info) : base(info) { }
         protected override List<WcfToolQuantityMonitor> GetItems(int id)
         {
-            return new DbSyncer(mInfo).SyncToolQuantityMonitors(id);
+            return new DbSyncer(mInfo).SyncToolQuantityMonitors(id, null);
         }
         public override void ChangeSelection(int id, bool[] permissions)
         {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using ToolControlDatabase;
 using ToolControlDatabase.Update;
-using ToolControlGUI.Locations.Locations;
 using ToolControlGUI.ServiceInterface;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;

@@ -1,6 +1,5 @@
 using System;
 using ToolControlDatabase.Update;
-using ToolControlGUI.Locations.Locations;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;

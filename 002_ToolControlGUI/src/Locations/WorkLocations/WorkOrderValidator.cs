@@ -5,7 +5,6 @@ using Common;
 
 using ToolControlGUI.HardwareInterfaces;
 using ToolControlGUI.Shared;
-using ToolControlGUI.Ui_Design.Text;
 
 using ToolControlSystem;
 using ToolControlSystem.Enums;
@@ -61,11 +60,11 @@ namespace ToolControlGUI.Locations.WorkLocations
             switch (scanSource)
             {
                 case UserScanSources.OneScan:
-                case UserScanSources.BarCode:
+                case UserScanSources.Zebra:
                     return true;
 
                 case UserScanSources.ValidatedDialog:
-                case UserScanSources.KeyPad:
+                case UserScanSources.Keyboard:
                     return false;
 
                 default: throw new NotImplementedException(scanSource.ToString());
