@@ -10,6 +10,8 @@ namespace ToolControlGUI.HardwareInterfaces
         Keyboard,
         Zebra,
         OneScan,
-        ValidatedDialog
+        BarCode,
+        ValidatedDialog,
+        KeyPad
     }
 }

@@ -3,7 +3,6 @@ using ToolControlDatabase.Update;
 using ToolControlGUI.Locations;
 using ToolControlGUI.ServiceInterface;
 using ToolControlGUI.Shared;
-using ToolControlOperations.OperationsClasses.LocationTracking;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
@@ -129,7 +128,7 @@ namespace ToolControlGUI.Tools
                 {
                     // Candidates are offered only when the current user passes the permission
                     // check on their home location.
-                    if (locationTreeBusiness.PermissionCheck(mInfo.CurrentEmployee.Id, id))
+                    if (locationTreeBusiness.ProfileCheck(mInfo.CurrentEmployee.Id, id))
                     {
                         managers.AddRange(modEmpLocManager[id]);
                         technicians.AddRange(modEmpLocTechnician[id]);

@@ -1,3 +1,14 @@
+using System;
+using System.Linq;
+using Common;
+using ToolControlDatabase;
+using ToolControlDatabase.DisplayClasses;
+using ToolControlDatabase.Update;
+using ToolControlGUI.Locations;
+using ToolControlGUI.Shared;
+using ToolControlSystem;
+using ToolControlSystem.Enums;
+
 namespace ToolControlGUI.Tools;
 
 /// <summary>
@@ -41,7 +52,7 @@ public class ToolInstanceAddManager
             Log.Write("User cancelled");
             return;
         }
-        new TextGetterVM(mInfo, mInfo.ErrorHandlerFactory.Get<string>(x => OnNumberOfNewInstancesEntered(x, selectedLocationId.Value), ConditionLocations.ToolInstanceAdd_OnNumberOfNewInstancesEntered_1), defaultText: "1");
+        new TextGetterVM(mInfo, mInfo.ErrorHandlerFactory.Get<string>(x => OnNumberOfNewInstancesEntered(x, selectedLocationId.Value), ConditionLocations.ToolInstanceAdd_OnNumberOfNewInstancesEntered_1), initialValue: "1");
     }
 
     /// <summary>

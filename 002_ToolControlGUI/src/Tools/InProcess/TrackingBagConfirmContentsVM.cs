@@ -2,13 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using ToolControlDatabase.Database;
-using ToolControlDatabase.DataClasses;
 using ToolControlDatabase.DisplayClasses;
-using ToolControlDatabase.Search;
 using ToolControlGUI.PersonalTools;
 using ToolControlGUI.ServiceInterface;
-using ToolControlGUI.Shared.GridOverlays;
 using ToolControlGUI.Shared.SelectorLists;
 using ToolControlGUI.Tools.Selectors;
 using ToolControlSystem;
@@ -18,7 +14,6 @@ using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 using Common;
-using ToolControlGUI.Shared.Speech;
 
 
 namespace ToolControlGUI.Tools.InProcess
@@ -196,7 +191,7 @@ namespace ToolControlGUI.Tools.InProcess
                             // The service calls are made under the current employee's badge, and
                             // the session is closed after ConfirmTools. If ConfirmTools throws,
                             // LogOut is skipped.
-                            Info.ServiceInterface.LogIn(0, Info.CurrentEmployee.GetBadge());
+                            Info.ServiceInterface.LogIn(0, Info.CurrentEmployee.GetBadge(), null);
                             Info.ServiceInterface.ConfirmTools(tipUpdates.Select(tip => tip.Id).ToList(),
                                 notInBagUpdates.Select(tip => tip.Id).ToList(), statusUpdates);
                             Info.ServiceInterface.LogOut();

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using ToolControlDatabase;
-using ToolControlDatabase.Creators;
 using ToolControlDatabase.DisplayClasses;
 using ToolControlDatabase.Getters;
 using ToolControlDatabase.Update;
@@ -126,7 +125,7 @@ namespace ToolControlGUI.Tools.IssuedTools
                 }
             },
             conditionLocation,
-            handlerType: HandlerType.DisplayOverlay_Background);
+            handlerTypeOverride: HandlerType.DisplayOverlay_Background);
         }
 
         private void LaunchToolPicker(string xfrSummary, IScreenObject xfrFromEmployee,
@@ -188,7 +187,7 @@ namespace ToolControlGUI.Tools.IssuedTools
                     .Launch();
             },
             ConditionLocations.TransferCustody_BulkTool_651,
-            handlerType: HandlerType.DisplayOverlay_Background);
+            handlerTypeOverride: HandlerType.DisplayOverlay_Background);
         }
 
         /// <summary>

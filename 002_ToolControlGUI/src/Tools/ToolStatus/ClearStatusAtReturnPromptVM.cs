@@ -69,8 +69,8 @@ namespace ToolControlGUI.Tools.ToolStatus
                     clearEligibleCollection.Add(new ClearStatusPromptDisplay(
                         t, clearStatus, 
                         ((ToolStatuses)clearStatus.StatusType.Id).IsToolProcessStatus() 
-                            ? currentEmployeePermissions[(int) EmployeeProperties.CanClearProcessToolStatusPrompt] 
-                            : currentEmployeePermissions[(int)EmployeeProperties.StatusClearPermissionBlockStart + clearStatus.StatusType.Id - 1]));
+                            ? currentEmployeePermissions[(int) Permissions.DropOffOverride] 
+                            : currentEmployeePermissions[(int)Permissions.ResourcesClearToolStatusBase + clearStatus.StatusType.Id - 1]));
                 }
             }
 
@@ -120,12 +120,12 @@ namespace ToolControlGUI.Tools.ToolStatus
                     {
                         if (!mIsLoggedIntoServiceInterface)
                         {
-                            ((IDropOffDeviceService) Info.ServiceInterface).LogIn(0, Info.CurrentEmployee.GetBadge());
+                            ((IDropOffDeviceService) Info.ServiceInterface).LogIn(0, Info.CurrentEmployee.GetBadge(), null);
                         }
 
                         ((IDropOffDeviceService) Info.ServiceInterface).CompleteToolProcesses(
                             inProcessClears.Select(ipc => ipc.ToolInfo.Id).ToList(),
-                            isDeviceAPoller: Info.GuiType.IsInDevicesTable());
+                            null, isFromDevice: Info.GuiType.IsInDevicesTable());
 
                         // Mirrors the login above so a session opened here is closed here.
                         if (!mIsLoggedIntoServiceInterface)
