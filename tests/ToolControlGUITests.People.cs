@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.IO;
+using System.Linq;
+using Microsoft.Data.Sqlite;
+using ToolControlDatabase;
+using ToolControlDatabase.Update;
+using ToolControlGUI.Locations;
+using ToolControlOperations.EventLog;
+using ToolControlSystem.Enums;
+using ToolControlSystem.Wcf;
+using Xunit;
+
+namespace Tests
+{
+    public partial class ToolControlGUITests
+    {
+        // ---- employees, locations, parameters, user-defined fields ----
+
+        /// <summary>
+        /// A device database made by DbUpdater in a temporary folder, as the device makes its own.
+        /// </summary>
+        private static DbConnectionStringBuilder NewPeopleDatabase()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "ToolControlGUITests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            DalFactory.SQLEngine = DalFactory.SQLEngineType.SQLite;
+            var connectionString = new SqliteConnectionStringBuilder { DataSource = Path.Combine(folder, "Device.db"), Pooling = false };
+            new DbUpdater(connectionString, false).DbUpdate();
+            return connectionString;
+        }
+
+        [Fact]
+        public void LocationTreeIsBuiltFromStoredLocationsAndPickableWhereTheProfileAllows()
+        {
+            DbConnectionStringBuilder connectionString = NewPeopleDatabase();
+            const int plant = 2, line = 3, cell = 4, office = 5, baker = 7, profileId = 9;
+            using (DbConnection connection = DalFactory.GetDbConnection(connectionString))
+            {
+                connection.Open();
+                var tree = new LocationTreeDb(connection);
+                foreach (var (id, parent, name, type) in new[] { (plant, EventLog.ROOT_LOCATION_ID, "Plant", LocationTypes.OrgLocation),
+                    (line, plant, "Line", LocationTypes.OrgLocation), (cell, line, "Cell", LocationTypes.WorkLocation),
+                    (office, EventLog.ROOT_LOCATION_ID, "Office", LocationTypes.OrgLocation) })
+                {
+                    new LocationDb(connection).Add(new WcfLocation(type) { Id = id, Name = name });
+                    tree.Add(new WcfIdRelation { Id1 = parent, Id2 = id });
+                }
+                new EmployeeDb(connection, false).Add(new WcfEmployee { Id = baker, LastName = "Baker", FirstName = "Ann", HomeLocationId = plant });
+                new ProfileDb(connection).Add(new WcfProfile
+                {
+                    Id = profileId,
+                    Name = "Line lead",
+                    Permissions = Enum.GetValues(typeof(Permissions)).Cast<Permissions>().Select(p => new WcfPermission(p, p == Permissions.Add)).ToArray()
+                });
+                new EmployeeLocationProfilesDb(connection).Add(new WcfProfileToLocation { OwnerID = baker, LocationID = plant, ProfileID = profileId });
+
+                var nodes = TreeBuilder.BuildEnabledNodeTree(tree.GetLocationTreeDisplay(EventLog.ROOT_LOCATION_ID, false),
+                    node => tree.PermissionCheck(baker, node.Location.Id, Permissions.Add)).ToList();
+
+                LocationTreeNode root = Assert.Single(nodes);
+                Assert.Equal(EventLog.ROOT_LOCATION_ID, root.Location.Id);
+                Assert.Equal(new[] { "Office", "Plant" }, root.Children.Select(c => c.Location.Name).OrderBy(n => n));
+                LocationTreeNode plantNode = root.Children.Single(c => c.Location.Id == plant);
+                Assert.Equal(new[] { line, cell }, plantNode.Children.SelectMany(c => c.Traverse()).Select(n => n.Location.Id));
+                // The profile held at the plant allows Add there and below it, nowhere else.
+                Assert.Equal(new[] { plant, line, cell }, root.Traverse().Where(n => n.Location.Enabled).Select(n => n.Location.Id).OrderBy(id => id));
+            }
+        }
+    }
+}
