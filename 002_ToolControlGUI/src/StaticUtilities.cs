@@ -249,15 +249,6 @@ namespace ToolControlGUI
             }
         }
 
-        /// <summary>
-        /// The grid of choice buttons of the generic button selectors: the device's small touch
-        /// screen shows three by three, the larger screens four by four.
-        /// </summary>
-        public static (int NumRows, int NumCols) GetGenericSelectorButtonsNumRowsAndColumns(this GuiTypes guiType)
-        {
-            return guiType == GuiTypes.Device ? (3, 3) : (4, 4);
-        }
-
         public static bool NeverShowDualUserVerify(this GuiTypes guiType)
         {
             switch (guiType)
@@ -421,6 +412,12 @@ namespace ToolControlGUI
                     throw new NotImplementedException(type.ToString());
             }
         }
+
+        /// <summary>
+        /// Rows and columns of a page of the generic button selector: the 3 x 2 grid that the item
+        /// selector (MultiItemSelectControl) also starts from.
+        /// </summary>
+        public static (int numRows, int numCols) GetGenericSelectorButtonsNumRowsAndColumns(this GuiTypes type) => (3, 2);
 
         public static bool SupportsWirelessNetworkMenuOption(this GuiTypes type)
         {
