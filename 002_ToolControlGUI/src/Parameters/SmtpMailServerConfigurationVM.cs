@@ -56,8 +56,7 @@ namespace ToolControlGUI.Parameters
          ChangePasswordCommand = new AdvancedCommand(
             info.ErrorHandlerFactory,
             ConditionLocations.SmtpMailServerConfigurationVM_ChangePasswordCommand,
-            HandlerType.DisplayOverlay_Background,
-            checkFrontend: true)
+            HandlerType.DisplayOverlay_Background)
          {
             CanExecuteDelegate = x => ChangePasswordCanExecute(),
             ExecuteDelegate = x => ChangePasswordExecute()
@@ -66,8 +65,7 @@ namespace ToolControlGUI.Parameters
          SendTestEmailCommand = new AdvancedCommand(
             info.ErrorHandlerFactory,
             ConditionLocations.SmtpMailServerConfigurationVM_SendTestEmail,
-            HandlerType.DisplayOverlay_Background,
-            checkFrontend: true)
+            HandlerType.DisplayOverlay_Background)
          {
             CanExecuteDelegate = x => SendTestEmailCommandCanExecute(),
             ExecuteDelegate = x => SendTestEmailCommandExecute()
@@ -189,7 +187,7 @@ namespace ToolControlGUI.Parameters
                      $"{GUIStrings.SendTestEmail}{Environment.NewLine}{GUIStrings.From}: {Info.CurrentEmployee.DisplayName}",
                      Info.CurrentEmployee.Email);
                },
-               checkConnection: true);
+               throwIfNoInterface: true);
 
             // Only confirms that the request was sent; delivery itself is not checked here.
             new MessageOverlayVM(GUIStrings.TestEmailRequested, Info).Launch();

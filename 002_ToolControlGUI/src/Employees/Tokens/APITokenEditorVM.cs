@@ -149,8 +149,7 @@ namespace ToolControlGUI.Employees.Tokens
             ToolControlGUI.ServiceInterface.ServiceOperationWrapper.TryServiceOp_Exception(this.Info, ConditionLocations.ViewTokenCommandExecute1_E_2, () =>
                 {
                     new MessageOverlayVM(this.Info.ServiceInterface.GetEmployeeToken(token), this.Info).Launch();
-                },
-                displayHowBusy: true);
+                });
         }
 
         public ICommand AddCommand { get; set; }
@@ -204,8 +203,7 @@ namespace ToolControlGUI.Employees.Tokens
                         // Issue time is now in UTC; all three times are sent as epoch values.
                         WcfEmployeeToken token = new WcfEmployeeToken(id, DateTime.UtcNow.ToEpoch(), validFrom.Value.ToEpoch(), validTo.Value.ToEpoch());
                         this.Info.ServiceInterface.EmployeeTokenUpdate(token);
-                    },
-                    displayHowBusy: true);
+                    });
             }
 
             // The list is reloaded even after a cancel or a failed service call.
@@ -236,8 +234,7 @@ namespace ToolControlGUI.Employees.Tokens
                         // for issuing.
                         token.Delete();
                         this.Info.ServiceInterface.EmployeeTokenUpdate(token);
-                    },
-                    displayHowBusy: true);
+                    });
             }
 
             this.UpdateCollectionView();
