@@ -225,7 +225,7 @@ namespace ToolControlGUI.Tools.InProcess
             if (replyInfoFilter != null)
             {
                 replyInfoFilter.FilterValue = ToolProcessHistory.Id;
-                replyInfoFilter.ReportComparator = Comparators.EqualTo;
+                replyInfoFilter.ReportComparator = ReportComparatorOptions.Equal;
             }
             else
             {
