@@ -6,6 +6,7 @@ using ToolControlDatabase.DisplayClasses;
 using ToolControlDatabase.Getters;
 using ToolControlDatabase.Update;
 using ToolControlGUI.Shared;
+using ToolControlGUI.Tools.IssuedTools;
 using ToolControlGUI.Tools.ToolMaintenances;
 using ToolControlGUI.Tools.ToolStatus;
 using ToolControlSystem;
@@ -69,6 +70,18 @@ namespace ToolControlGUI.Tools
                 CanExecuteDelegate = x => CanEditInfo && x is ToolMaintenanceDisplay,
                 ExecuteDelegate = x => new ToolMaintenanceOverlayVM(mInfo, (ToolMaintenanceDisplay)x).Launch()
             };
+
+            ColorTagCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ToolChangeManager, HandlerType.DisplayOverlay_Background)
+            {
+                CanExecuteDelegate = x => CanEditInfo,
+                ExecuteDelegate = x => ColorTagCommandExecute()
+            };
+
+            IssuedToolCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ToolChangeManager, HandlerType.DisplayOverlay_Background)
+            {
+                CanExecuteDelegate = x => CanEditInfo && SelectedToolDisplay.IssuedTool != null,
+                ExecuteDelegate = x => new IssuedToolEditVM(mInfo, SelectedToolDisplay).Launch()
+            };
         }
 
         /// <summary>
@@ -122,6 +135,28 @@ namespace ToolControlGUI.Tools
         /// Opens the maintenance overlay for the tool maintenance given as parameter.
         /// </summary>
         public ICommand MaintenanceCommand { get; }
+
+        /// <summary>
+        /// Opens the colour tag editor; a tag it accepts becomes the tool's.
+        /// </summary>
+        public ICommand ColorTagCommand { get; }
+
+        /// <summary>
+        /// Opens the editor of the tool's issue (to whom, when, where); its changes stay on the tool.
+        /// </summary>
+        public ICommand IssuedToolCommand { get; }
+
+        private void ColorTagCommandExecute()
+        {
+            var tool = SelectedToolDisplay;
+            new ColorTagEditOverlayVM(mInfo, tool.Id, colorTag =>
+            {
+                if (colorTag != null)
+                {
+                    tool.ToolInfo.ColorTag = colorTag;
+                }
+            }).Launch();
+        }
 
         /// <summary>
         /// Shows the given tool. The statuses may change only when this editor may change them, and
