@@ -62,8 +62,8 @@ namespace ToolControlDatabase.Validators
 
                     if (oldTool == null)
                     {
-                        // A new record may not be created for an instance-issued tool.
-                        if (CheckIssueBehavior() == IssueBehavior.Durable)
+                        // A new record may not be created for a device, which is a tool of its own.
+                        if (CheckIssueBehavior() == IssueBehavior.Device)
                         {
                             errors.Add(new ValidationError(upd.Id, ValidationErrorTypes.Invalid, FieldTypes.IssueBehavior, CheckIssueBehavior().ToString(),
                                 "Cannot create new instance"));
