@@ -60,11 +60,11 @@ namespace ToolControlGUI.Locations.WorkLocations
             switch (scanSource)
             {
                 case UserScanSources.OneScan:
-                case UserScanSources.Zebra:
+                case UserScanSources.BarCode:
                     return true;
 
                 case UserScanSources.ValidatedDialog:
-                case UserScanSources.Keyboard:
+                case UserScanSources.KeyPad:
                     return false;
 
                 default: throw new NotImplementedException(scanSource.ToString());
