@@ -5,9 +5,15 @@ using System.IO;
 using System.Linq;
 using Microsoft.Data.Sqlite;
 using ToolControlDatabase;
+using ToolControlDatabase.ChangeLogging;
+using ToolControlDatabase.Getters;
 using ToolControlDatabase.Update;
+using ToolControlDatabase.UpdateManagers;
+using ToolControlDatabase.UserDefinedFields;
 using ToolControlGUI.Locations;
+using ToolControlGUI.UserDefinedFields;
 using ToolControlOperations.EventLog;
+using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 using Xunit;
@@ -66,6 +72,33 @@ namespace Tests
                 Assert.Equal(new[] { line, cell }, plantNode.Children.SelectMany(c => c.Traverse()).Select(n => n.Location.Id));
                 // The profile held at the plant allows Add there and below it, nowhere else.
                 Assert.Equal(new[] { plant, line, cell }, root.Traverse().Where(n => n.Location.Enabled).Select(n => n.Location.Id).OrderBy(id => id));
+            }
+        }
+
+        [Fact]
+        public void UserDefinedFieldValueIsKeptForAToolAndReadBack()
+        {
+            DbConnectionStringBuilder connectionString = NewPeopleDatabase();
+            using (DbConnection connection = DalFactory.GetDbConnection(connectionString))
+            {
+                connection.Open();
+                var colour = new WcfUserDefinedField { ID = 1, TargetTable = UserDefinedFieldTargets.MasterTool, DataType = UserDefinedFieldDataTypes.Text, NameText = new WcfCustomText("Colour") };
+                new UserDefinedFieldUpdater(colour).ManageUpdate(new LogInfo(connection, -1, DateTime.UtcNow));
+                var cache = new UdfCacheManager(connectionString);
+                List<WcfUserDefinedField> fields = cache.GetUserDefinedFieldCache(UserDefinedFieldTargets.MasterTool);
+                var hammer = new WcfMasterTool { Id = 5, PartNumber = "HM-1", Description = "Hammer", IssueBehavior = IssueBehavior.Durable, UserDefinedFields = new object[fields.Count] };
+
+                // The editor's display writes the typed value into the tool's value array.
+                var editor = new UdfDisplayContainer(fields);
+                editor.Refresh(hammer.UserDefinedFields);
+                ((UserDefinedFieldDisplay<string>)Assert.Single(editor.UserDefinedFields)).FieldValue = "Blue";
+                new MasterToolDb(connection, false, cache).Add(hammer);
+
+                var shown = new UdfDisplayContainer(fields);
+                shown.Refresh(new WcfMasterToolGetter(connection, cache).GetByPrimaryKey(5).UserDefinedFields);
+                var field = (UserDefinedFieldDisplay<string>)Assert.Single(shown.UserDefinedFields);
+                Assert.Equal("Colour", field.FieldTitle);
+                Assert.Equal("Blue", field.FieldValue);
             }
         }
     }
