@@ -12,6 +12,10 @@ namespace ToolControlGUI
         Portal,
         Tablet,
         CorrectionStation,
-        BusinessTier
+        BusinessTier,
+        EmployeeUi,
+        PC,
+        Dispenser,
+        ToolBoard
     }
 }
