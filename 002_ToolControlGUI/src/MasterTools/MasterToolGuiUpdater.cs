@@ -49,7 +49,7 @@ namespace ToolControlGUI.MasterTools
 
         protected override IDbUpdateManager GetUpdater()
         {
-            return new MasterToolUpdater(UpdateList, mDeviceDbLocationId, mUdfCache);
+            return new MasterToolUpdater(UpdateList, mDeviceDbLocationId, mUdfCache, false);
         }
 
         protected override void FireEvents(IEventAggregator eventAggregator)

@@ -1,8 +1,6 @@
 using Common;
 using ToolControlDatabase;
-using ToolControlDatabase.ConditionCalculators;
 using ToolControlDatabase.Getters;
-using ToolControlDatabase.Setters;
 using ToolControlDatabase.Validators;
 using ToolControlGUI.AdminClient;
 using ToolControlGUI.Shared;
@@ -265,8 +263,8 @@ namespace ToolControlGUI.MasterTools
         {
             // Both flags come from the same MasterToolEditInfo permission. A null array denies
             // everything, but a shorter array will throw.
-            CanEditInfo = permissions != null && permissions[(int)AdminPermissions.MasterToolEditInfo];
-            mCanEditPhoto = permissions != null && permissions[(int)AdminPermissions.MasterToolEditInfo];
+            CanEditInfo = permissions != null && permissions[(int)Permissions.MasterTools_Edit];
+            mCanEditPhoto = permissions != null && permissions[(int)Permissions.MasterTools_Edit];
         }
 
         /// <summary>
@@ -387,7 +385,7 @@ namespace ToolControlGUI.MasterTools
         private bool mCanEditPhoto;
         private void ChangePhotoExecute()
         {
-            FilePickerOverlayVM display = new FilePickerOverlayVM(GUIStrings.SelectNewValue + ": " + GUIStrings.MasterToolImage, FilePickerTypes.ImageFile, true, OnNewPhotoSelected, mInfo);
+            FilePickerOverlayVM display = new FilePickerOverlayVM(GUIStrings.SelectNewValue + ": " + GUIStrings.MasterToolImage, FilePickerTypes.Image, true, OnNewPhotoSelected, mInfo);
             display.Launch();
         }
 
@@ -400,7 +398,7 @@ namespace ToolControlGUI.MasterTools
             if (path != null)
             {
                 Log.Write("User selected path " + path);
-                ImageGetter imageGetter = new MasterToolImageGetter(MasterTool, mInfo.StreamInterface, path);
+                Shared.Images.AbstractImageGetter imageGetter = new MasterToolImageGetter(MasterTool, mInfo.StreamInterface, path);
                 ImageSource mod = imageGetter.ImageSource;
                 if (imageGetter.InvalidImageFile)
                 {

@@ -166,7 +166,7 @@ namespace ToolControlGUI.MasterTools
         {
             // Adding uses the deactivate/reactivate permission at the current location, not a
             // separate add permission.
-            return mSelectedId != -1 && mPermissions[(int)EmployeePermissions.ToolDeactivateReactivate];
+            return mSelectedId != -1 && mPermissions[(int)Permissions.DeactivateTool];
         }
 
         public void AddInstanceCommandExecute()
@@ -211,7 +211,7 @@ namespace ToolControlGUI.MasterTools
             // Permissions are checked at the tool's home location; a home outside the loaded
             // locations gives false.
             return mToolLocationPermissions?.TryGetValue(tool.ToolInfo.HomeLocationID, out toolPermissions) == true 
-                && toolPermissions != null && toolPermissions[(int)EmployeePermissions.ToolDeactivateReactivate]
+                && toolPermissions != null && toolPermissions[(int)Permissions.DeactivateTool]
                 && tool.MasterTool.IssueBehavior != IssueBehavior.Device;  //Individually tracked tools will not be able to issue if they are not in a location they set it to be deactivated in.
         }
 

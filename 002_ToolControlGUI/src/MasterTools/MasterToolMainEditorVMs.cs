@@ -10,7 +10,6 @@ using ToolControlGUI.Shared.FileManagement.Attachments;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlGUI.Tools.Pockets;
-using ToolControlGUI.Locations.PhysicalLocations;
 using ToolControlGUI.Locations.ToolQuantityMonitors;
 
 

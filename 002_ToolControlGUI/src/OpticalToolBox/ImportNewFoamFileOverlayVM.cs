@@ -18,7 +18,6 @@ using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
-using Keys = ToolControlOperations.Keys;
 using Point = System.Windows.Point;
 
 namespace ToolControlGUI.OpticalToolBox

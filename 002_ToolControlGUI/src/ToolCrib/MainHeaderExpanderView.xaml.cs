@@ -8,9 +8,7 @@ using ToolControlSystem;
 using ToolControlSystem.Enums;
 using static ToolControlGUI.Shared.DeviceMainControlVM;
 using ToolControlGUI.ServiceInterface;
-using ToolControlGUI.Settings;
 using ToolControlSystem.LocalizedText;
-using ToolControlGUI.Reports.IndividualReportDashboards;
 
 namespace ToolControlGUI.ToolCrib
 {

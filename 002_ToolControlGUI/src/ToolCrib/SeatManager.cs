@@ -183,7 +183,7 @@ namespace ToolControlGUI.ToolCrib
                         {
                             Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.InputRequired));
                         }
-                        else if (new ProfileDb(conn).GetEmployeeCombinedPermissions(employee.Id, Info.EventInfo.DeviceLocationId)[(int)OptionPermission.CribSheetSignOutPerSeat] && (TopazSignaturePadHelper.CheckConnection(Info, mConfig)))
+                        else if (new ProfileDb(conn).GetEmployeeCombinedPermissions(employee.Id, Info.EventInfo.DeviceLocationId)[(int)Permissions.ManageToolCribEmployee] && (TopazSignaturePadHelper.CheckConnection(Info, mConfig)))
                         {
                             // Unsubscribes before the location picker opens, so further badges
                             // cannot start a second pick. Every path below subscribes again.

@@ -9,7 +9,6 @@ using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 using ToolControlGUI.ToolCrib;
 using Common;
-using ToolControlGUI.DisplayManager;
 
 namespace ToolControlGUI.ToolCrib
 {

@@ -3,7 +3,6 @@ using ToolControlDatabase.Getters;
 using ToolControlDatabase.UpdateManagers;
 using ToolControlGUI.MasterTools.MaintenanceTypes;
 using ToolControlGUI.AdminClient;
-using ToolControlGUI.Security;
 using ToolControlGUI.Shared;
 using ToolControlSystem;
 using ToolControlSystem.Enums;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Input;
 using ToolControlDatabase;
 using ToolControlDatabase.Getters;
-using ToolControlDatabase.Labels;
 using ToolControlDatabase.Update;
 using ToolControlGUI.AdminClient;
 using ToolControlGUI.MasterTools.MaintenanceTypes;
@@ -68,13 +67,13 @@ namespace ToolControlGUI.MasterTools.MasterMaintenances
                 MaintenanceCollectionView = mToolCollection.View;
             });
 
-            AddMaintCommand = new AdvancedCommand( info.ErrorHandlerFactory, ConditionLocations.AddMasterToolMaintenance, HandlerType.DisplayOverlay_Background, permissionGranted: true)                
+            AddMaintCommand = new AdvancedCommand( info.ErrorHandlerFactory, ConditionLocations.AddMasterToolMaintenance, HandlerType.DisplayOverlay_Background)                
             {
                 CanExecuteDelegate = x => AddMaintCommandCanExecute(),
                 ExecuteDelegate = x => AddMaintCommandExecute(),
             };
 
-            DeleteMaintCommand = new AdvancedCommand( info.ErrorHandlerFactory, ConditionLocations.DeleteMasterToolMaintenance, HandlerType.DisplayOverlay_Background, permissionGranted: true)                
+            DeleteMaintCommand = new AdvancedCommand( info.ErrorHandlerFactory, ConditionLocations.DeleteMasterToolMaintenance, HandlerType.DisplayOverlay_Background)                
             {
                 CanExecuteDelegate = x => DeleteMaintCommandCanExecute(),
                 ExecuteDelegate = x => DeleteMaintCommandExecute( ( WcfMasterMaintenance )x )
@@ -148,6 +147,7 @@ namespace ToolControlGUI.MasterTools.MasterMaintenances
             new ScreenManagerOverlayVM( 
                         ToolControlSystem.LocalizedText.GUIStrings.NewItemTypeSelectPrompt,
                         new MaintenanceTypes.MaintenanceTypesManager( mInfo ),
+                        initialSelectedId: null,
                         callback: OnMaintTypePicked,
                         info: mInfo ).Launch();
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Input;
-using Microsoft.Practices.Composite.Presentation.Commands;
 using ToolControlGUI.Shared;
 using ToolControlSystem;
 using ToolControlSystem.Wcf;
@@ -8,7 +7,6 @@ using ToolControlDatabase.Validators;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 using ToolControlGUI.LocationGenerics;
-using ToolControlGUI.Base.ApplicationButton;
 using System.Collections.Generic;
 
 namespace ToolControlGUI.MasterTools.ParentChild

@@ -3,14 +3,12 @@ using ToolControlDatabase.Getters;
 using ToolControlDatabase.UpdateManagers;
 using ToolControlGUI.MasterTools.MaintenanceTypes;
 using ToolControlGUI.AdminClient;
-using ToolControlGUI.Security;
 using ToolControlGUI.Shared;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using Microsoft.Practices.Composite.Events;
 using ToolControlSystem.Wcf;
-using ToolControlDatabase.Update.Data_Sets.UpdateManagers;
 
 
 namespace ToolControlGUI.MasterTools.Units

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ToolControlGUI.AdminClient;
 using ToolControlSystem;
+using ToolControlSystem.Enums;
 using ToolControlDatabase.Getters;
 using ToolControlSystem.Wcf;
 using ToolControlSystem.Interfaces;

@@ -30,7 +30,7 @@ namespace ToolControlGUI.MasterTools.Verifications
 
         protected override IDbUpdateManager GetUpdater()
         {
-            return new VerificationUpdater(Update);
+            return new VerificationUpdater(Update, false);
         }
 
         protected override void FireEvents(IEventAggregator eventAggregator)

@@ -255,7 +255,7 @@ namespace ToolControlGUI.MasterTools.Verifications
         {
             // Present file selection overlay.
             new FilePickerOverlayVM(GUIStrings.SelectNewValue + ": " + GUIStrings.VerificationImage,
-                                            FilePickerTypes.Images,
+                                            FilePickerTypes.Image,
                                             true,
                                             OnNewPhotoSelected,
                                             mInfo).Launch();

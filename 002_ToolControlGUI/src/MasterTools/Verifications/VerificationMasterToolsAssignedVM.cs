@@ -4,21 +4,17 @@ using System.Linq;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.ComponentModel;
-using Microsoft.Practices.Composite.Presentation.Commands;
 using ToolControlGUI.Shared;
 using ToolControlDatabase;
 using ToolControlSystem;
 using System.Data.Common;
 using ToolControlDatabase.Getters;
 using ToolControlSystem.Enums;
-using ToolControlOperations.Issuing;
 using ToolControlSystem.Wcf;
 
 
 using ToolControlDatabase.Validators;
 
-using ToolControlGUI.Base.ApplicationButton;
-using ToolControlGUI.Shared.VerificationDrops;
 
 
 namespace ToolControlGUI.MasterTools.Verifications
@@ -237,7 +233,7 @@ namespace ToolControlGUI.MasterTools.Verifications
         /// A null permissions array means read-only. Otherwise the array must be long enough to be
         /// indexed by this permission.
         /// </summary>
-        void AssignPermissionsToProperties(bool[] permissions) { CanEditInfo = permissions != null && permissions[(int)Permission.VerificationsAssignedMasterTools]; }
+        void AssignPermissionsToProperties(bool[] permissions) { CanEditInfo = permissions != null && permissions[(int)Permissions.MasterToolsEditDelete]; }
 
 
         /// <summary>

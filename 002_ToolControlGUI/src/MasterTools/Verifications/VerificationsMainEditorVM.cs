@@ -1,7 +1,5 @@
 using ToolControlGUI.AdminClient;
 using ToolControlGUI.Shared;
-using ToolControlOperations.KitToolOverrides;
-using ToolControlOperations.TransferChange;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
@@ -10,7 +8,6 @@ using ToolControlSystem.Wcf;
 
 using System;
 using ToolControlOperations.EventLog;
-using ToolControlOperations.Users;
 
 
 namespace ToolControlGUI.MasterTools.Verifications
@@ -63,7 +60,7 @@ namespace ToolControlGUI.MasterTools.Verifications
             callback.Invoke(new VerificationGuiUpdater(update, InfoEditor.NewImageFilePath));
         }
 
-        public override bool CanAddRemoveSelectedItem() { return mPermissions != null && mPermissions[(int)Permission.AddRemove]; }
+        public override bool CanAddRemoveSelectedItem() { return mPermissions != null && mPermissions[(int)Permissions.MasterToolsEditDelete]; }
 
         /// <summary>
         /// Only deletion is supported. Both tool lists are empty rather than null, so every

@@ -33,6 +33,7 @@ namespace ToolControlGUI.MasterTools.Verifications
                 ConditionLocations.VerificationsManager_FilterChange_DbQuery, 
                 ConditionLocations.VerificationsManager_SelectionChange_DbQuery, 
                 ConditionLocations.VerificationsManager_Add_DbQuery, 
+                ConditionLocations.VerificationsManager_StateChange_DbQuery, 
                 true)
         {
         }

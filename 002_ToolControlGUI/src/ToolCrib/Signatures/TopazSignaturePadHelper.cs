@@ -4,7 +4,6 @@ using System.Data.Common;
 using System.IO;
 using System.Windows;
 using ToolControlSystem;
-using ToolControlSystem.Events;
 using ToolControlDatabase;
 using ToolControlGUI.ServiceInterface;
 using ToolControlGUI.Shared;
