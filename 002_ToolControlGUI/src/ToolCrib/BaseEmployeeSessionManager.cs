@@ -82,7 +82,7 @@ namespace ToolControlGUI.ToolCrib
                 mLocalLocationId = (new WcfDeviceGetter(conn, null, null)).GetForCurrentDevice()?.InventoryLocationId;
             }
 
-            CommitCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.AdvancedCommand_EmployeeSession_CommitCommand_BaseEmployeeSessionManager, HandlerType.DisplayOverlay_Background, shouldWait: true)
+            CommitCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.AdvancedCommand_EmployeeSession_CommitCommand_BaseEmployeeSessionManager, HandlerType.DisplayOverlay_Background)
             {
                 ExecuteDelegate = (x) => ExecuteCommit(),
                 CanExecuteDelegate = (x) => true

@@ -6,7 +6,6 @@ using ToolControlSystem.Interfaces;
 using ToolControlGUI.Shared;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using static ToolControlGUI.Shared.DeviceMainControlVM;
 using ToolControlGUI.ServiceInterface;
 using ToolControlSystem.LocalizedText;
 

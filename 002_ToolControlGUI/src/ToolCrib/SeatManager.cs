@@ -97,7 +97,7 @@ namespace ToolControlGUI.ToolCrib
             SessionEmployeeIdCardVM = new EmployeeIdCardVM(Info, null);
             LocationIdCardVM = new WorkLocationIdCardVM(Info);
 
-            EmployeeRequestLogoutCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.SeatManager_EmployeeRequestLogoutCommand, HandlerType.DisplayOverlay_Background, shouldWait: true)
+            EmployeeRequestLogoutCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.SeatManager_EmployeeRequestLogoutCommand, HandlerType.DisplayOverlay_Background)
             {
                 CanExecuteDelegate = (x) => mEmployeeSessionManager != null,
                 ExecuteDelegate = (x) =>
@@ -106,7 +106,7 @@ namespace ToolControlGUI.ToolCrib
                 }
             };
 
-            CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.SeatManager_CancelCommand, HandlerType.DisplayOverlay_Background, shouldWait: true)
+            CancelCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.SeatManager_CancelCommand, HandlerType.DisplayOverlay_Background)
             {
                 ExecuteDelegate = (x) =>
                 {
@@ -249,7 +249,7 @@ namespace ToolControlGUI.ToolCrib
             EmployeeSessionManager.Dispose();
             EmployeeSessionManager = null;
             Info.EventInfo.EndSession();
-            LocationIdCardVM.ChangeSelection(-1);
+            LocationIdCardVM.ChangeSelectionId(-1);
 
             SessionEmployeeIdCardVM.ChangeSelectionId(-1);
 

@@ -13,7 +13,6 @@ using System.Windows.Controls;
 using ToolControlDatabase;
 using ToolControlGUI.Tools.Filters;
 using System.Data.Common;
-using static ToolControlGUI.Tools.Filters.StatusToolDisplayList;
 using ToolControlGUI.Reports;
 using ToolControlGUI.Employees;
 using ToolControlSystem.LocalizedText;
@@ -251,7 +250,7 @@ namespace ToolControlGUI.ToolCrib
 
         protected override void LaunchDeviceStatus()
         {
-            new CommitToolOverlayVM(mInfo, mInfo.CurrentEmployee, mDeviceToolId, showStatusOnly: true).Launch();
+            new CommitToolOverlayVM(mInfo, mInfo.CurrentEmployee, mDeviceToolId, statusEditOnly: true).Launch();
         }
 
         protected override void AddToolCallbacksWithRefresh(ToolDisplay tool, bool deferListRefresh)

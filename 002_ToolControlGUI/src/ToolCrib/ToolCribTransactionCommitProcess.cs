@@ -341,7 +341,7 @@ namespace ToolControlGUI.ToolCrib {
 			// The manager is created only for what its constructor does; the local variable is not
 			// read afterwards.
 			var verificationManager = new ToolVerificationManager(info, requests,
-				vm => vm.Launch(), onFinishCallback: _ => callback(), finishType: previousFinishType);
+				vm => vm.Launch(), null, null, callback: _ => callback(), previousFinishType: previousFinishType);
 		}
 
 		/// <summary>
@@ -358,7 +358,7 @@ namespace ToolControlGUI.ToolCrib {
 				requests.Add(new VerificationRequest(tool, VerificationType.BeingReturned));
 			}
 			var verificationManager = new ToolVerificationManager(info, requests,
-				vm => vm.Launch(), onFinishCallback: callback, finishType: previousFinishType);
+				vm => vm.Launch(), null, null, callback: callback, previousFinishType: previousFinishType);
 
 		}
 	}
