@@ -5,7 +5,6 @@ using Common;
 
 using ToolControlGUI.HardwareInterfaces;
 using ToolControlGUI.Shared;
-using ToolControlGUI.Ui_Design.Text;
 
 using ToolControlSystem;
 using ToolControlSystem.Enums;
