@@ -10,7 +10,6 @@ using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlDatabase;
 using ToolControlDatabase.DisplayClasses;
-using ToolControlDatabase.Queries;
 using ToolControlDatabase.Update;
 
 namespace ToolControlGUI.Dashboard
@@ -58,7 +57,7 @@ namespace ToolControlGUI.Dashboard
                 IssuedItemsView = CollectionViewSource.GetDefaultView(IssuedItems);
             });
 
-            ClearSelectedCommand = new AdvancedCommand(info.ErrorHandlerFactory, clearSelectedCommandLocation, handlerType: HandlerType.DisplayOverlay_Background, finishIfNoDialog: true)
+            ClearSelectedCommand = new AdvancedCommand(info.ErrorHandlerFactory, clearSelectedCommandLocation, handlerTypeOverride: HandlerType.DisplayOverlay_Background)
             {
                 CanExecuteDelegate = (x => { return true; }),
                 ExecuteDelegate = (x => { ClearSelectedExecute(); })
@@ -168,7 +167,7 @@ namespace ToolControlGUI.Dashboard
             // completes.
             mIgnoreSelectionChanged = true;
             StatusItems.ClearAndAddRange(GetStatusList(issuedToolTemp));
-            StatusItemsView.RefreshOnUIThread(action: () =>
+            StatusItemsView.RefreshOnUIThread(callback: () =>
             {
                 // After the view refresh the selection is restored by ObjectId, because the
                 // rebuilt list holds new objects; if the id is gone the selection becomes null.

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using ToolControlDatabase.DisplayClasses;
 using ToolControlDatabase.Update;
 
-using ToolControlGUI.Helper;
-
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 

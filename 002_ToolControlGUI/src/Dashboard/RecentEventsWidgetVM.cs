@@ -7,8 +7,6 @@ using ToolControlDatabase;
 using ToolControlDatabase.DisplayClasses;
 using ToolControlDatabase.Update;
 
-using ToolControlGUI.Helper;
-
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
@@ -95,7 +93,7 @@ namespace ToolControlGUI.Dashboard
                 using (var dbConnection = DalFactory.GetDbConnection(mInfo.DbConnectionString))
                 {
                     dbConnection.Open();
-                    EventLogDb eventLogDb = new EventLogDb(dbConnection);
+                    EventLogDb eventLogDb = new EventLogDb(dbConnection, false);
 
                     // The queue is drained fully while the lock is held. A failed conversion
                     // leaves the remaining events queued for the next update.

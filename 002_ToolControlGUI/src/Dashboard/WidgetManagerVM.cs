@@ -14,7 +14,6 @@ using ToolControlDatabase.DisplayClasses;
 using ToolControlDatabase.Update;
 using ToolControlGUI.AdminClient;
 using ToolControlGUI.Customizations;
-using ToolControlGUI.Properties;
 using ToolControlGUI.ServiceInterface;
 using ToolControlGUI.Shared;
 using ToolControlOperations;
@@ -283,7 +282,7 @@ namespace ToolControlGUI.Dashboard
         /// </summary>
         private void Refresh(bool forceRefresh = false)
         {
-            mInfo.ErrorHandlerFactory(() =>
+            mInfo.ErrorHandlerFactory.Invoke(() =>
             {
                 if (!forceRefresh)
                 {
@@ -471,7 +470,7 @@ namespace ToolControlGUI.Dashboard
             // success and supplies a ConfigId.
             if (DashboardWidgetFactory.NewWidgetRequiresConfiguration(widgetType))
             {
-                AbstractDashboardWidget innerWidget = DashboardWidgetFactory.CustomWidgetFactory(widgetType, mInfo, mCurrentLocationIdOverride);
+                AbstractDashboardWidget innerWidget = DashboardWidgetFactory.CustomWidgetFactory(widgetType, mInfo, mCurrentLocationIdOverride, 0);
                 innerWidget.LaunchConfiguration(mEditingForCurrentEmployee,
                     success => OnNewWidgetCompleted(widgetWrapper, innerWidget, success));
             }

@@ -38,13 +38,13 @@ namespace ToolControlGUI.History
                 ValueChoices.Add(altValue);
             }
 
-            CancelCommand = new ToolControlGUI.Shared.AdvancedCommand(info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.HistoryFilterEditor_CancelButton, Shared.HandlerType.DisplayOverlay_Background, true)
+            CancelCommand = new ToolControlGUI.Shared.AdvancedCommand(info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.HistoryFilterEditor_CancelButton, HandlerType.DisplayOverlay_Background, true)
             {
                 CanExecuteDelegate = (x => true),
                 ExecuteDelegate = x => CancelExecute()
             };
 
-            AcceptCommand = new ToolControlGUI.Shared.AdvancedCommand(info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.HistoryFilterEditor_AcceptButton, Shared.HandlerType.DisplayOverlay_Background, true)
+            AcceptCommand = new ToolControlGUI.Shared.AdvancedCommand(info.ErrorHandlerFactory, ToolControlSystem.Enums.ConditionLocations.HistoryFilterEditor_AcceptButton, HandlerType.DisplayOverlay_Background, true)
             {
                 CanExecuteDelegate = (x => true),
                 ExecuteDelegate = x => AcceptExecute()

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -72,6 +73,14 @@ namespace ToolControlGUI.History
         private void PrimaryDataGrid_Loaded(object sender, RoutedEventArgs e)
         {
             (this.DataContext as HistoryVM).ColumnWidthsGetter = new Func<System.Collections.Generic.List<double>>(GetColumnWidth);
+        }
+
+        /// <summary>
+        /// The widths of the grid's columns, in the order of the view model's visible columns.
+        /// </summary>
+        private System.Collections.Generic.List<double> GetColumnWidth()
+        {
+            return PrimaryDataGrid.Columns.Select(c => c.ActualWidth).ToList();
         }
     }
 }

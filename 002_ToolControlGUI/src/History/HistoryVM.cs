@@ -981,7 +981,7 @@ namespace ToolControlGUI.History
 
 		private void ExportDataCommandExecute()
 		{
-			var overlayVm = new FilePickerOverlayVM(GUIStrings.FileSavePrompt, FilePickerTypes.Spreadsheet, false, filepath => mInfo.ErrorHandlerFactory(
+			var overlayVm = new FilePickerOverlayVM(GUIStrings.FileSavePrompt, FilePickerTypes.Spreadsheet, false, filepath => mInfo.ErrorHandlerFactory.Invoke(
 				() => ExportCommandExecute(filepath), ConditionLocations.HistoryVM_ExportDataCommandExecute), mInfo, FormatHelper.ExportDefaultFilenameGetter(GUIStrings.History));
 			overlayVm.Launch();
 		}

@@ -1,8 +1,6 @@
 using GrapeCity.ActiveReports.Export.Pdf;
-using GrapeCity.ActiveReports.Export.Text;
 using GrapeCity.ActiveReports.Export.Word.Section;
 using GrapeCity.ActiveReports;
-using GrapeCity.ActiveReports.Export.Excel.Section;
 using GrapeCity.ActiveReports.Export.Xml;
 using System.IO.Pipes;
 using System.Printing;

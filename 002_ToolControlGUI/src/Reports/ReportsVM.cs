@@ -8,7 +8,6 @@ using Common;
 using ToolControlDatabase;
 using ToolControlDatabase.Update;
 using ToolControlGUI.AdminClient;
-using ToolControlGUI.Enums;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.SelectorButtons;
 using ToolControlGUI.Subscriptions.ScheduledReports;
@@ -337,7 +336,7 @@ namespace ToolControlGUI.Reports
         
         public override void GetUpdate(Action<IGuiUpdaterManager> callback)
         {
-            if (Info.GuiType != GuiType.FullFeatured)
+            if (Info.GuiType != GuiTypes.AdminClient)
             {
                 new MessageOverlayVM(GUIStrings.Save + ": " + GUIStrings.NotSupported, Info).Launch();
                 return;

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Clifton.WpfTextBox;
 using ToolControlSystem.LocalizedText;
 using ToolControlGUI.Shared;
 

@@ -82,5 +82,15 @@ namespace ToolControlSystem.Enums
         UserDefinedString,
         WORKCENTER_NAME,
         WorkflowStepDisplayName,
+        Dates,
+        Locations,
+        Level,
+        ReportLevelAll,
+        Source,
+        SourceSystem,
+        TimeCategories,
+        ReportLevel4B,
+        CustomerOwnedEquipment,
+        CustomerOwnedEquipmentAll,
     }
 }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Data;
 
 using ToolControlReports;
-using ToolControlReports.Cells;
 using ToolControlReports.Nodes;
 using ToolControlSystem.LocalizedText;
 using Common;
@@ -14,7 +13,6 @@ using ToolControlGUI.Shared;
 using ToolControlSystem.Enums;
 using ToolControlDatabase;
 using ToolControlDatabase.Getters;
-using clsUtility;
 using ToolControlSystem.Wcf;
 
 namespace ToolControlGUI.Reports.DataGridControl
@@ -280,7 +278,7 @@ namespace ToolControlGUI.Reports.DataGridControl
             title = title ?? CurrentReport.Name;
             new FilePickerOverlayVM(GUIStrings.FileSavePrompt, FilePickerTypes.Spreadsheet, false, (filepath) =>
             {
-                mInfo.ErrorHandlerFactory(() =>
+                mInfo.ErrorHandlerFactory.Invoke(() =>
                 {
                     if (filepath == null)
                     {
@@ -404,7 +402,7 @@ namespace ToolControlGUI.Reports.DataGridControl
                     statusTypeIds.AddRange(row[toolStatusIndex].Split(',').Select(id => int.Parse(id)));
                 }
 
-                var viewType = ConditionViewHelper.UpdateConditionView(
+                var viewType = ToolControlSystem.ConditionViewHelper.UpdateConditionView(
                     alertStatusTypes.Intersect(statusTypeIds).Count() > 0,
                     mobStatusTypes.Intersect(statusTypeIds).Count() > 0,
                     row[issuedTimeIndex] != null,

@@ -1,5 +1,6 @@
 using System.Data;
 using System.Globalization;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -47,6 +48,15 @@ namespace ToolControlGUI.Reports.DataGridControl
         private void ReportDataGrid_Loaded(object sender, RoutedEventArgs e)
         {
             (this.DataContext as ReportDataGridVM).ColumnWidthsGetter = new System.Func<System.Collections.Generic.List<double>>(GetColumnWidth);
+        }
+
+        /// <summary>
+        /// The widths of the grid's columns in the order of the report table's columns; a hidden
+        /// column gives -1, which the spreadsheet export leaves out.
+        /// </summary>
+        private System.Collections.Generic.List<double> GetColumnWidth()
+        {
+            return ReportDataGrid.Columns.Select(c => c.Visibility == Visibility.Visible ? c.ActualWidth : -1d).ToList();
         }
 
         private void ReportDataGrid_AutoGeneratingColumn(object sender, DataGridAutoGeneratingColumnEventArgs e)

@@ -72,7 +72,7 @@ namespace ToolControlGUI.Reports.ToolState
                 ExecuteDelegate = x => ExportCommandExecute()
             };
 
-            CustomReportsSelectorManager = new CustomReportsSelectorManager(mInfo, mReportType, RequestReportRebuild);
+            CustomReportsSelectorManager = new CustomReportsSelectorManager(mInfo, mReportType, RequestReportRebuild, false);
 
             // The first report build is started in the background so that construction does not
             // wait on the database or the service.
@@ -291,7 +291,7 @@ namespace ToolControlGUI.Reports.ToolState
                         else
                         {
                             Canceled = false;
-                            DataGridData.HandleReportData(reportData, mCurrentReport, ReportDataGridVM.filterStyle.LEGACY_STYLE_EXCEL);
+                            DataGridData.HandleReportData(reportData, mCurrentReport);
                         }
                         
                     }, 15000)

@@ -17,14 +17,14 @@ namespace ToolControlGUI.Reports.ToolState
         {
             // Each First call throws if the tree lacks the named column, so the report tree must
             // contain every one of these headers.
-            ReportTreeNode dates = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportColumnNames.Dates);
-            ReportTreeNode locations = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportColumnNames.Locations);
+            ReportTreeNode dates = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.Dates);
+            ReportTreeNode locations = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.Locations);
             // For these groups, a specific child node is used as the filter rather than the group
             // itself.
-            ReportTreeNode status = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportColumnNames.Level).Children.First(x => x.ColumnHeader == ReportColumnNames.ReportLevelAll);
-            ReportTreeNode sources = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportColumnNames.Source).Children.First(x => x.ColumnHeader == ReportColumnNames.SourceSystem);
-            ReportTreeNode timeCategories = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportColumnNames.TimeCategories).Children.First(x => x.ColumnHeader == ReportColumnNames.ReportLevel4B);
-            ReportTreeNode customerOwnEquip = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportColumnNames.CustomerOwnedEquipment).Children.First(x => x.ColumnHeader == ReportColumnNames.CustomerOwnedEquipmentAll);
+            ReportTreeNode status = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.Level).Children.First(x => x.ColumnHeader == ReportHeadersEnum.ReportLevelAll);
+            ReportTreeNode sources = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.Source).Children.First(x => x.ColumnHeader == ReportHeadersEnum.SourceSystem);
+            ReportTreeNode timeCategories = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.TimeCategories).Children.First(x => x.ColumnHeader == ReportHeadersEnum.ReportLevel4B);
+            ReportTreeNode customerOwnEquip = mCurrentReport.RootNode.Children.First(x => x.ColumnHeader == ReportHeadersEnum.CustomerOwnedEquipment).Children.First(x => x.ColumnHeader == ReportHeadersEnum.CustomerOwnedEquipmentAll);
 
             return new List<ReportTreeNode>() { dates, locations, status, sources, timeCategories, customerOwnEquip };
         }

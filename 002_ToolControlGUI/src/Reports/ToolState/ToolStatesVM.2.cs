@@ -6,7 +6,6 @@ using Microsoft.Practices.Composite.Presentation.Events;
 using ToolControlDatabase;
 using ToolControlDatabase.Getters;
 using ToolControlGUI.AdminClient;
-using ToolControlGUI.Administration;
 using ToolControlGUI.Reports.DataGridControl;
 using ToolControlReports.Nodes;
 using ToolControlSystem.DisplayClasses;

@@ -91,7 +91,7 @@ namespace ToolControlGUI.Reports.ToolState
                 {
                     stateTypes.FilterSelected = true;
                     // First throws if the state list has no item with Id 1.
-                    lf.ToggleItem(lf.Items.First(x => x.Id == 1), suppressReport: false);
+                    lf.ToggleItem(lf.Items.First(x => x.Id == 1), invokeCallback: true);
                 }
                 var categories = FilterNodes.FirstOrDefault(x => (int)x.ColumnHeader == 192);
                 if (categories != null && categories.FilterInfo is ToolControlReports.Nodes.ReportListFilter lf1)
@@ -100,7 +100,7 @@ namespace ToolControlGUI.Reports.ToolState
                     if (selCat != null)
                     {
                         categories.FilterSelected = true;
-                        lf1.ToggleItem(selCat, suppressReport: false);
+                        lf1.ToggleItem(selCat, invokeCallback: true);
                     }
                 }
             }

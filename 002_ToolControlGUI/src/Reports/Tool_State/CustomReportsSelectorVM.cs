@@ -1,4 +1,3 @@
-using clsUtility;
 using Common;
 using System;
 using System.Collections.Generic;
@@ -17,8 +16,6 @@ using System.Windows;
 using ToolControlSystem.Wcf;
 using System.Data.Common;
 using Newtonsoft.Json;
-using ToolControlReports.Parameters;
-using clsDataSource;
 using ToolControlDatabase.Getters;
 using ToolControlDatabase;
 

@@ -40,7 +40,7 @@ namespace ToolControlGUI.Reports.Tool_State
 				ExecuteDelegate = (nullObj) => { PrintTagsCommandExecute(); },
 			};
 
-			CustomReportsSelectorManager = new CustomReportsSelectorManager(info, ReportTypes.ToolInventory, () => { UpdateReportData(CurrentLocationId, mCurrentLocationType, true); });
+			CustomReportsSelectorManager = new CustomReportsSelectorManager(info, ReportTypes.ToolInventory, () => { UpdateReportData(CurrentLocationId, mCurrentLocationType, true); }, true);
 		}
 
 		public void Dispose()

@@ -114,7 +114,7 @@ namespace ToolControlGUI.Subscriptions.Notifications
         {
             // Null until the first refresh builds the view, so filtering before any load does
             // nothing.
-            Notifications?.RefreshOnUIThread(throwException: true);
+            Notifications?.RefreshOnUIThread(isAsync: false);
         }
 
         /// <summary>
@@ -233,7 +233,7 @@ namespace ToolControlGUI.Subscriptions.Notifications
                 using (var connection = DalFactory.GetDbConnection(mInfo.DbConnectionString))
                 {
                     connection.Open();
-                    errors = WcfNotificationUpdateValidator.Validate(update, connection);
+                    errors = WcfNotificationUpdateValidator.Validate(update, connection, false);
                 }
 
                 if (errors.Count > 0)

@@ -111,8 +111,8 @@ namespace ToolControlGUI.Subscriptions.Notifications
                 connection.Open();
                 // Pickers list only employees and groups for the source location as filtered for
                 // the current employee, sorted by display name.
-                employees = new EmployeeLocationProfilesDb(connection).GetEmployeesProfilePickerForLocation(locationId, Info.CurrentEmployee.Id).OrderBy(e => e.DisplayName).ToList();
-                groups = new GroupsLocationsProfilesDb(connection).GetGroupsProfilePickerForLocation(locationId, Info.CurrentEmployee.Id).OrderBy(g => g.DisplayName).ToList();
+                employees = new EmployeeLocationProfilesDb(connection).GetEmployeesProfilePickerForLocation(locationId, Info.CurrentEmployee.Id, null).OrderBy(e => e.DisplayName).ToList();
+                groups = new GroupsLocationsProfilesDb(connection).GetGroupsProfilePickerForLocation(locationId, Info.CurrentEmployee.Id, null).OrderBy(g => g.DisplayName).ToList();
             }
 
             // The collection views are built on the UI thread after the connection is closed, so

@@ -225,7 +225,7 @@ namespace ToolControlGUI.Subscriptions.Notifications
                     using (DbConnection connection = DalFactory.GetDbConnection(Info.DbConnectionString))
                     {
                         connection.Open();
-                        validationErrors = WcfNotificationUpdateValidator.Validate(notification, connection);
+                        validationErrors = WcfNotificationUpdateValidator.Validate(notification, connection, false);
                     }
 
                     if (validationErrors.Count > 0)

@@ -58,7 +58,7 @@ namespace ToolControlGUI.Subscriptions.ScheduledReports
                 connection.Open();
 
                 elpItems = new EmployeeLocationProfilesDb(connection)
-                    .GetEmployeesProfilePickerForLocation(Info.CurrentLocation.Id, Info.CurrentEmployee.Id)
+                    .GetEmployeesProfilePickerForLocation(Info.CurrentLocation.Id, Info.CurrentEmployee.Id, null)
                     .Select(x => new ReportFilterItem() { Id = x.ObjectId, DisplayName = x.ObjectName })
                     .OrderBy(x => x.DisplayName).ToList();
 
@@ -383,7 +383,7 @@ namespace ToolControlGUI.Subscriptions.ScheduledReports
                 {
                     connection.Open();
 
-                    validationErrors = ToolControlDatabase.Validators.WcfScheduledReportValidator.Validate(result, connection);
+                    validationErrors = ToolControlDatabase.Validators.WcfScheduledReportValidator.Validate(result, connection, false);
                 }
 
                 // On validation errors nothing is handed back and the overlay stays open; the
