@@ -249,15 +249,6 @@ namespace ToolControlGUI
             }
         }
 
-        /// <summary>
-        /// The grid of choice buttons of the generic button selectors: the device's small touch
-        /// screen shows three by three, the larger screens four by four.
-        /// </summary>
-        public static (int NumRows, int NumCols) GetGenericSelectorButtonsNumRowsAndColumns(this GuiTypes guiType)
-        {
-            return guiType == GuiTypes.Device ? (3, 3) : (4, 4);
-        }
-
         public static bool NeverShowDualUserVerify(this GuiTypes guiType)
         {
             switch (guiType)
