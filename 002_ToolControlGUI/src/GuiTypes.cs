@@ -16,6 +16,7 @@ namespace ToolControlGUI
         EmployeeUi,
         PC,
         Dispenser,
-        ToolBoard
+        ToolBoard,
+        PowerTool
     }
 }

@@ -9,7 +9,7 @@ using System.Windows.Input;
 using ToolControlDatabase;
 using ToolControlDatabase.Update;
 using ToolControlOperations.EventLog.Events.Device;
-using ToolControlDevice.Events;
+using static ToolControlDevice.Events;
 using ToolControlDevice.Login;
 using ToolControlDevice.StateManagers;
 using ToolControlGUI;
@@ -224,9 +224,9 @@ namespace ToolControlDevice {
                 using (var connection = DalFactory.GetDbConnection(mMediator.DbConnectionString)) {
                     connection.Open();
                     var secondPerms = new ProfileDb(connection).GetEmployeeCombinedPermissions(employee.Id, mMediator.DeviceLocation.Id);
-                    // The permission array is indexed by the StationFunctionalityPermissions
+                    // The permission array is indexed by the Permissions
                     // value, so it must cover the Audit entry.
-                    if (!secondPerms[(int)StationFunctionalityPermissions.Audit]) {
+                    if (!secondPerms[(int)Permissions.Audit]) {
                         Log.Write("Employee does not have audit permission for secondary auditor badge scan.");
                         mMediator.EventManager.GetEvent<OverlayRequestEvent>()
                                  .Publish(new TimedTextOverlayVM(GUIStrings.Audit, GUIStrings.PermissionError, 3000));

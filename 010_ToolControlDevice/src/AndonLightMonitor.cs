@@ -4,7 +4,7 @@ using AndonLights;
 using Common;
 using ToolControlDatabase;
 using ToolControlDatabase.Update;
-using ToolControlDevice.Events;
+using static ToolControlDevice.Events;
 using ToolControlDevice.Login;
 using ToolControlGUI;
 using ToolControlSystem;

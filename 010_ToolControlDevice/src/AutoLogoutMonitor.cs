@@ -4,7 +4,7 @@ using System.Timers;
 
 using ToolControlGUI;
 using ToolControlGUI.Employees;
-using ToolControlDevice.Events;
+using static ToolControlDevice.Events;
 
 using ToolControlSystem;
 using ToolControlSystem.Wcf;
@@ -85,8 +85,8 @@ namespace ToolControlDevice
                         Reset();
                         break;
 
-                    case DeviceOperatingModes.SecondaryMaintenance:
-                    case DeviceOperatingModes.OwnerMaintenance:
+                    case DeviceOperatingModes.Audit:
+                    case DeviceOperatingModes.DrawerTraining:
                     case DeviceOperatingModes.Diagnostics:
                         mIsIgnoreMode = true;
                         Stop();

@@ -38,6 +38,6 @@ namespace ToolControlDevice
         void UpdateCurrentLocation(WcfLocation location = null );
         WcfEventLog SaveEventLogToDatabase(WcfEventLog log);
         List<WcfEventLog> SaveEventLogsToDatabase(List<WcfEventLog> logs);
-        void SetSelectedLanguage(Nullable<Languages> language);
+        void SetSelectedLanguage(Nullable<Languages> language = null);
     }
 }

@@ -57,7 +57,7 @@ public class Events
     
     public class SoftwareUpdatePendingEvent : CompositePresentationEvent<String> { }
 	
-	public class BatteryStatusUpdatedEvent : CompositePresentationEvent<BatteryStatus.BatteryControlStatus>
+	public class BatteryStatusUpdatedEvent : CompositePresentationEvent<Hardware.BatteryStatus.BatteryControlStatus>
 	{
 	}
 		

@@ -13,7 +13,7 @@ namespace ToolControlDevice
         public bool UserCanLogIn = false;
         public string UserMessage = null; // this message should already be localized
         public WcfDeviceParameters Parameters;
-        public string DbConnectionString = null;
+        public System.Data.Common.DbConnectionStringBuilder DbConnectionString = null;
         public WcfConfig Config;
 
         /// <summary>

@@ -68,7 +68,7 @@ namespace ToolControlDevice
                 string serviceAccessBackupFromFile;
                 bool allSucessful;
                 DbInitResults dbInitRes;
-                string dbConnectionString;
+                System.Data.Common.DbConnectionStringBuilder dbConnectionString;
 
                 serviceAccessBackupFromFile = ServiceAccessBackupFromFile();
 
@@ -309,7 +309,7 @@ namespace ToolControlDevice
         /// the out value is always set. Only a missing file is reported; every other DbInitResults
         /// value is never returned here.
         /// </summary>
-        private DbInitResults DbInitSQLITE(out string dbConnectionString)
+        private DbInitResults DbInitSQLITE(out System.Data.Common.DbConnectionStringBuilder dbConnectionString)
         {
             DalFactory.SQLEngine = DalFactory.SQLEngineType.SQLite;
             dbConnectionString = DalFactory.CreateSqlDatabaseConnectionString("IGNORE-ME", "Device", null, null);

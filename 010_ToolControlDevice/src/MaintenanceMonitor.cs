@@ -8,7 +8,7 @@ using Common;
 
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Events;
+using static ToolControlSystem.Events;
 using ToolControlSystem.Wcf;
 
 using ToolControlGUI;
@@ -65,7 +65,7 @@ namespace ToolControlDevice
             UpdateAllMaintenanceStatusChanges();
         }
 
-        private void OnMasterMaintenanceChangedEvent(int masterToolId)
+        private void OnMasterMaintenanceChangedEvent(List<int> masterToolIds)
         {
             UpdateAllMaintenanceStatusChanges();
         }
@@ -153,7 +153,7 @@ namespace ToolControlDevice
                         toolMaintenances: null));
                 }
 
-                ToolChangeLocalUpdater localUpdater = new ToolChangeLocalUpdater(wcfToolChanges, mInfo.DeviceLocation.Id);
+                ToolChangeLocalUpdater localUpdater = new ToolChangeLocalUpdater(wcfToolChanges, mInfo.DeviceLocation.Id, mInfo.UserDefinedFieldCache);
                 localUpdater.Execute(-1, mInfo.EventManager, mInfo.DbConnectionString, true);
             }
         }
@@ -208,7 +208,7 @@ namespace ToolControlDevice
                         toolMaintenances: null)
                 };
 
-                ToolChangeLocalUpdater localUpdater = new ToolChangeLocalUpdater(wcfToolChanges, mInfo.DeviceLocation.Id);
+                ToolChangeLocalUpdater localUpdater = new ToolChangeLocalUpdater(wcfToolChanges, mInfo.DeviceLocation.Id, mInfo.UserDefinedFieldCache);
                 localUpdater.Execute(-1, mInfo.EventManager, mInfo.DbConnectionString, true);
             }
         }

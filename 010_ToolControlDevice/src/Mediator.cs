@@ -13,7 +13,8 @@ using Microsoft.Win32;
 using ToolControlDatabase;
 using ToolControlDatabase.ChangeLogging;
 using ToolControlDatabase.Update;
-using ToolControlDevice.Events;
+using static ToolControlDevice.Events;
+using static ToolControlSystem.Events;
 using ToolControlDevice.Login;
 using ToolControlDevice.Printer;
 using ToolControlDevice.ServiceInterface;
@@ -23,9 +24,12 @@ using ToolControlGUI.Employees;
 using ToolControlGUI.History;
 using ToolControlGUI.Licensing;
 using ToolControlGUI.Locations;
+using ToolControlGUI.Locations.WorkLocations;
 using ToolControlGUI.Printer;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.Devices;
+using ToolControlGUI.Tools;
+using ToolControlGUI.UserDefinedFields;
 using ToolControlOperations;
 using ToolControlOperations.EventLog.Events.Device;
 using ToolControlSystem;
@@ -77,6 +81,8 @@ namespace ToolControlDevice {
             SystemEvents.SessionEnding += this.OnWindowsSessionEnding;
 
             this.DbConnectionString = initResults.DbConnectionString;
+            this.CustomizationOptions = new CustomizationManager(this, CustomizationManager.RefreshOptions.Database);
+            this.UserDefinedFieldCache = new UserDefinedFieldCacheManager(this, this.DbConnectionString == null);
             this.mInitializationErrorMessage = initResults.UserMessage;
             this.DeviceConfig = initResults.Config;
             this.DeviceParameters = initResults.Parameters;
@@ -141,7 +147,7 @@ namespace ToolControlDevice {
             // A null mutex means another instance already holds it. The user is told, and the
             // application closes once the message is dismissed. Nothing else is initialised.
             if (this.Mutex == null) {
-                this.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM(GUIStrings.InstanceAlreadyRunning, () => {
+                this.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM(GUIStrings.InstanceAlreadyRunning, this, () => {
                     Log.Write("Failed to acquire mutex, shutting down");
                     this.Dispose();
                     Application.Current.Shutdown();
@@ -154,7 +160,7 @@ namespace ToolControlDevice {
             this.mLogInScanManager = new LogInScanManager(this, this.DeviceParameters);
 
             if (this.mInitializationErrorMessage != null) {
-                this.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM(this.mInitializationErrorMessage, () => this.OnShutdownRequest(new ShutdownRequestInfo(ShutdownTypes.ForcedShutdown, "Initialization error"))));
+                this.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM(this.mInitializationErrorMessage, this, () => this.OnShutdownRequest(new ShutdownRequestInfo(ShutdownTypes.ForcedShutdown, "Initialization error"))));
                 return;
             }
 
@@ -201,7 +207,7 @@ namespace ToolControlDevice {
                 // run. It has to be checked before the line below overwrites it.
                 if (!this.DeviceParameters.ProperShutdown) {
                     Log.Write(Log.Type.Normal, "Improper shutdown detected.");
-                    var properShutdownFailedEvent = PowerLogBuilder.FailedImproper(this.EventInfo);
+                    var properShutdownFailedEvent = PowerLogBuilder.FailedImproper(this.EventInfo, null);
                     this.SaveEventLogToDatabase(properShutdownFailedEvent);
                 }
 
@@ -283,6 +289,8 @@ namespace ToolControlDevice {
                 this.mAndonLightMonitor = null;
             }
 
+            this.CustomizationOptions.Dispose();
+
             if (this.Overlay != null) {
                 this.Overlay.Dispose();
                 this.Overlay = null;
@@ -306,10 +314,15 @@ namespace ToolControlDevice {
         public Microsoft.Practices.Composite.Events.IEventAggregator EventManager { get; } = new Microsoft.Practices.Composite.Events.EventAggregator();
 
         public Mutex Mutex { get; }
-        public GuiTypes GuiType => this.DeviceParameters.HardwareConfig == DeviceHardwareTypes.PowerToolMeasureAndPositionZPlusBoltTrackerExternalLightsColumns ? GuiTypes.PowerTool : GuiTypes.Wf;
+        public GuiTypes GuiType => this.DeviceParameters.HardwareConfig == DeviceHardwareTypes.PowerToolMeasureAndPositionZPlusBoltTrackerExternalLightsColumns ? GuiTypes.PowerTool : GuiTypes.Device;
         public IErrorHandlerFactory ErrorHandlerFactory { get; }
 
-        public string DbConnectionString { get; }
+        public DbConnectionStringBuilder DbConnectionString { get; }
+        public CustomizationManager CustomizationOptions { get; }
+        public UserDefinedFieldCacheManager UserDefinedFieldCache { get; }
+        public string SystemIdentifier => this.DeviceParameters?.SerialNumber;
+        public bool IsOverlayShowing(AbstractOverlayVM ignoredOverlay = null) => this.Overlay?.IsOverlayShowing(ignoredOverlay) == true;
+        public IAbstractToolInventoryListVM ToolListManager => this.HardwareLayer?.ToolListManager;
 
         /// <summary>
         /// This returns null whenever there is no connection manager or it is not connected.
@@ -351,7 +364,7 @@ namespace ToolControlDevice {
                 {
                     this.mCurrentEmployee = value;
                     // The value must not be null here, or dereferencing .Id will throw.
-                    this.CurrentEmployeeIdCardVM.ChangeSelection(this.mCurrentEmployee.Id);
+                    this.CurrentEmployeeIdCardVM.ChangeSelection(this.mCurrentEmployee);
                     this.OnPropertyChanged(nameof(this.CurrentEmployee));
                     this.OnPropertyChanged(nameof(this.IsEmployeeLoggedIn));
                 }
@@ -371,7 +384,7 @@ namespace ToolControlDevice {
                 if (value != this.mSessionEmployee)
                 {
                     this.mSessionEmployee = value;
-                    this.SessionEmployeeIdCardVM.ChangeSelection(this.mSessionEmployee.Id);
+                    this.SessionEmployeeIdCardVM.ChangeSelection(this.mSessionEmployee);
                     this.OnPropertyChanged(nameof(this.SessionEmployee));
                 }
             }
@@ -461,6 +474,10 @@ namespace ToolControlDevice {
         public OverlayManager Overlay { get; private set; }
 
         public bool AdvancedFeaturesEnabled { get; private set; } = false;
+        /// <summary>
+        /// The licence's customer API flag, as RefreshAdvancedFeaturesIsLicensed reads it.
+        /// </summary>
+        public bool CustomerApiEnabled => this.AdvancedFeaturesEnabled;
         private bool mShuttingDown = false;
         private WcfLocation mCurrentLocation;
         private WcfLocation mDeviceLocation;
@@ -547,7 +564,7 @@ namespace ToolControlDevice {
 
             //set the session employee to locked
             this.SessionEmployee = EmployeeDefaults.EmployeeLocked;
-            this.LocationIdCardVM.ChangeSelection();
+            this.LocationIdCardVM.ChangeSelection(-1, null, null);
 
             // tell everyone we've logged out
             this.EventManager.GetEvent<LogOutCompleteEvent>().Publish(new object());
@@ -575,7 +592,7 @@ namespace ToolControlDevice {
                 // While a debugger is attached, an update-and-restart request only shows a message
                 // and does not set the flag. That leaves a later shutdown request free to run.
                 if (Debugger.IsAttached && requestInfo.ShutdownMode == ShutdownTypes.UpdateAndRestart) {
-                    this.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM("Software update shutdown suppressed due to debugging session"));
+                    this.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM("Software update shutdown suppressed due to debugging session", this));
                 } else {
                     this.mShuttingDown = true;
                     new ShutdownHandler(this, requestInfo).Shutdown();

@@ -60,7 +60,7 @@ namespace ToolControlDevice
                 if (mMediator.DeviceParameters.ResumeJoinServiceToken != null)
                 {
                     Common.Log.Write("Resume service join token found.  Prompting user to select action");
-                    mMediator.EventManager.GetEvent<OverlayRequestEvent>().Publish(new DialogOverlayVM(GUIStrings.ServiceJoinResumeAfterRestartPrompt,
+                    mMediator.EventManager.GetEvent<OverlayRequestEvent>().Publish(new DialogOverlayVM(GUIStrings.ServiceJoinResumeAfterRestartPrompt, mMediator,
                         OnRejoinServiceResponse));
                 }
                 else if (mMediator.DeviceParameters.ServiceUrl == null)
@@ -94,12 +94,12 @@ namespace ToolControlDevice
         {
             if (mMediator.GuiType == GuiTypes.ToolCrib)
             {
-                mMediator.EventManager.GetEvent<OverlayRequestEvent>().Publish(new DialogOverlayVM(GUIStrings.ToolCrib + ": " + GUIStrings.Initializing, 
+                mMediator.EventManager.GetEvent<OverlayRequestEvent>().Publish(new DialogOverlayVM(GUIStrings.ToolCrib + ": " + GUIStrings.Initializing, mMediator,
                     OnToolCribNewOrRestoreResponse, GUIStrings.New, GUIStrings.Restore));
             }
             else
             {
-                mMediator.EventManager.GetEvent<OverlayRequestEvent>().Publish(new DialogOverlayVM(GUIStrings.MissingDeviceSerialNumberStartupPrompt + "  " + GUIStrings.SelectOptionPrompt,
+                mMediator.EventManager.GetEvent<OverlayRequestEvent>().Publish(new DialogOverlayVM(GUIStrings.MissingDeviceSerialNumberStartupPrompt + "  " + GUIStrings.SelectOptionPrompt, mMediator,
                     OnDeviceNewOrImportResponse, GUIStrings.New, GUIStrings.Import));
             }
         }

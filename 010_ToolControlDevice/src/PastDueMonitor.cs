@@ -237,7 +237,7 @@ namespace ToolControlDevice
                                 toolMaintenances: null));
                         }
 
-                        new ToolControlGUI.Tools.ToolChangeLocalUpdater(wcfToolChanges, mInfo.DeviceLocation.Id)
+                        new ToolControlGUI.Tools.ToolChangeLocalUpdater(wcfToolChanges, mInfo.DeviceLocation.Id, mInfo.UserDefinedFieldCache)
                             .Execute(-1, mInfo.EventManager, mInfo.DbConnectionString, true);
                     }
                 }

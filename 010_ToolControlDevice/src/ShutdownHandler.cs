@@ -186,7 +186,7 @@ namespace ToolControlDevice
                     paramDb.UpdateSingleParameter(ParameterNamesDevice.ServiceConnection, null, null, -1, null, null, false);
                 }
                 mMediator.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM(
-                     GUIStrings.SystemDeactivatedWarning + " " + GUIStrings.SystemRestartWarning));
+                     GUIStrings.SystemDeactivatedWarning + " " + GUIStrings.SystemRestartWarning, mMediator));
                 // Blocks for 3 seconds so the overlay stays visible before the application goes
                 // down. The update path below does the same.
                 Thread.Sleep(3000);
@@ -197,7 +197,7 @@ namespace ToolControlDevice
                 mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.SoftwareUpdate));
 
                 mMediator.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM(
-                    GUIStrings.SoftwareUpdateWarning + " " + GUIStrings.SystemRestartWarning));
+                    GUIStrings.SoftwareUpdateWarning + " " + GUIStrings.SystemRestartWarning, mMediator));
                 
                 Thread.Sleep(3000);
             }

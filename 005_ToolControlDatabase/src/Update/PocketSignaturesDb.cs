@@ -13,7 +13,7 @@ namespace ToolControlDatabase.Update
     /// Data access for PocketSignatures (the trained detection signature of each pocket) of one
     /// device location.
     /// </summary>
-    public class PocketSignaturesDb
+    public class PocketSignaturesDb : ToolControlSystem.Interfaces.IDbUpdaterBulk<WcfPocketSignature>
     {
         private const string Columns = "ps.PocketID, ps.TimeUpdated, ps.TrainingType, ps.Signature, ps.Constants";
 
@@ -34,6 +34,14 @@ namespace ToolControlDatabase.Update
                 V("TrainingType", SqlDbType.Int, (int)signature.TrainingType),
                 V("Signature", SqlDbType.NVarChar, signature.Signature ?? string.Empty),
                 V("Constants", SqlDbType.NVarChar, signature.Constants));
+        }
+
+        /// <summary>
+        /// The signatures a join restores from the service, written one by one.
+        /// </summary>
+        public void Add(List<WcfPocketSignature> signatures)
+        {
+            signatures.ForEach(Add);
         }
 
         public void Update(WcfPocketSignature signature)

@@ -39,7 +39,7 @@ namespace ToolControlDevice.Hardware
             return new BatteryUpdater(batteries, mEventInfo);
         }
 
-        protected override void InternalUpdateToService(IDisplayManagerInfo info)
+        protected override void InternalUpdateToService(ToolControlGUI.IDisplayManagerInfo info)
         {
             // This updater only writes through GetUpdater. A call to the service path throws.
             throw new NotSupportedException();

@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Common;
-using Common.Wcf;
-using Common.WcfServiceInterfaces;
-using Common.Wrappers;
 using ToolControlDatabase.Update;
-using ToolControlDevice.Enums;
 using ToolControlDevice.Hardware.Interfaces;
 using ToolControlGUI;
 using ToolControlGUI.Locations;
@@ -139,7 +135,7 @@ namespace ToolControlDevice.Login
 			if (bannerMessage != null)
 			{
 				Common.Log.Write("Presenting banner to user");
-				mInfo.EventManager.GetEvent<OverlayRequestEvent>().Publish(new DialogOverlayVM(bannerMessage, OnBannerResponse));
+				mInfo.EventManager.GetEvent<OverlayRequestEvent>().Publish(new DialogOverlayVM(bannerMessage, mInfo, OnBannerResponse));
 			}
 			else
 				AdvanceLogInProcess(ConditionCodes.Success);
@@ -192,7 +188,7 @@ namespace ToolControlDevice.Login
 			{
 				// Accepting sets HardwareBypassed and continues without calling the hardware
 				// unlock.
-				mInfo.EventManager.GetEvent<OverlayRequestEvent>().Publish(new DialogOverlayVM("*A Hardware error prevents the system from unlocking.\n  Log in anyways?", (bool x) => OnLogInWithHwFailureResponse(x)));
+				mInfo.EventManager.GetEvent<OverlayRequestEvent>().Publish(new DialogOverlayVM("*A Hardware error prevents the system from unlocking.\n  Log in anyways?", mInfo, (bool x) => OnLogInWithHwFailureResponse(x)));
 			}
 			else
 				mHw.LogIn(OnHwLogInResponse);

@@ -1,14 +1,9 @@
 using Common;
-using Common.Enums;
-using Common.ExtensionMethods;
-using Common.Wcf;
-using Common.WcfServiceInterfaces;
-using Common.Wrappers;
+using static Common.ExtensionMethods;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ToolControlDevice.Device;
-using ToolControlDevice.Events;
+using static ToolControlDevice.Events;
 using ToolControlDevice.Hardware.Interfaces;
 using ToolControlGUI.HardwareInterfaces;
 using ToolControlSystem.Wcf;
@@ -94,7 +89,7 @@ namespace ToolControlDevice.Login
 				if (employee == null)
 				{
 					Log.Write($@"Badge {request.ScanValue} from {request.ScanSource} did not match any employee");
-					mInfo.SaveEventLogToDatabase(ToolControlOperations.EventLog.Events.Device.AccessLogBuilder.UnlockedFailedUnauthorizedUser(mInfo.EventInfo, null, request.ScanValue));
+					mInfo.SaveEventLogToDatabase(ToolControlOperations.EventLog.Events.Device.AccessLogBuilder.UnlockedFailedUnauthorizedUser(mInfo.EventInfo, null, ToolControlSystem.Enums.UserScanSourceDisplay.BadgeScanner, request.ScanValue));
 					mInfo.EventManager.GetEvent<ToolControlGUI.SoundRequestEvent>().Publish(new ToolControlGUI.SoundInfo(ToolControlSystem.Enums.SoundFiles.AccessDenied));
 					return;
 				}
@@ -107,7 +102,7 @@ namespace ToolControlDevice.Login
 				if (!hasPermission)
 				{
 					Log.Write($@"Employee {employee.Id} ({employee.DisplayName}) did not have permission to access the device");
-					mInfo.SaveEventLogToDatabase(ToolControlOperations.EventLog.Events.Device.AccessLogBuilder.UnlockedFailedUnauthorizedUser(mInfo.EventInfo, employee.Id, request.ScanValue));
+					mInfo.SaveEventLogToDatabase(ToolControlOperations.EventLog.Events.Device.AccessLogBuilder.UnlockedFailedUnauthorizedUser(mInfo.EventInfo, employee.Id, ToolControlSystem.Enums.UserScanSourceDisplay.BadgeScanner, request.ScanValue));
 					mInfo.EventManager.GetEvent<ToolControlGUI.SoundRequestEvent>().Publish(new ToolControlGUI.SoundInfo(ToolControlSystem.Enums.SoundFiles.AccessDenied));
 					return;
 				}
@@ -119,7 +114,7 @@ namespace ToolControlDevice.Login
 				if (!isDifferentDevice)
 				{
 					Log.Write($@"Employee {employee.Id} ({employee.DisplayName}) denied access due to issued tools from another device");
-					mInfo.SaveEventLogToDatabase(ToolControlOperations.EventLog.Events.Device.AccessLogBuilder.UnlockedFailedUnauthorizedUser(mInfo.EventInfo, employee.Id, request.ScanValue));
+					mInfo.SaveEventLogToDatabase(ToolControlOperations.EventLog.Events.Device.AccessLogBuilder.UnlockedFailedUnauthorizedUser(mInfo.EventInfo, employee.Id, ToolControlSystem.Enums.UserScanSourceDisplay.BadgeScanner, request.ScanValue));
 					mInfo.EventManager.GetEvent<ToolControlGUI.SoundRequestEvent>().Publish(new ToolControlGUI.SoundInfo(ToolControlSystem.Enums.SoundFiles.AccessDeniedToolsOut));
 					return;
 				}

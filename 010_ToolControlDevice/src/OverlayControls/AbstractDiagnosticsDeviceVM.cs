@@ -39,7 +39,7 @@ namespace ToolControlDevice.OverlayControls
 			OnPropertyChanged("TestInfo");
 		}	
 
-		public override bool MenuOptionSelectCommandCanExecute(IMenuButtonProvider option)
+		protected override bool MenuOptionSelectCommandCanExecute(IMenuButtonProvider option)
 		{
 			return !ProcessActive;
 		}

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using ToolControlDevice.OverlayControls;
 using ToolControlGUI.Shared;
-using ToolControlGUI.WpfResources.Event;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 

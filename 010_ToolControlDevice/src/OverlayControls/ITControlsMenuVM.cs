@@ -73,13 +73,13 @@ namespace ToolControlDevice.OverlayControls
                 if (e.HResult == -2147467259)
                 {
                     Common.Log.Write(e.Message);
-                    Info.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM("*File not found error")); 
+                    Info.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM("*File not found error", Info)); 
                 }
             }
             catch (Exception e)
             {
                 Common.Log.Write(string.Format("Failed to launch process {0}: {1}", startInfo.FileName, e));
-                Info.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM("*Failed to launch process"));
+                Info.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM("*Failed to launch process", Info));
             }
 
             return null;
@@ -99,13 +99,13 @@ namespace ToolControlDevice.OverlayControls
                 {
                     process.WaitForExit();
                     process.Close();
-                    Info.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM("*Changes will be implemented after the next power cycle"));
+                    Info.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM("*Changes will be implemented after the next power cycle", Info));
                 }
             }
             catch (Exception e)
             {
                 Common.Log.Write(string.Format("Failed to launch process {0}: {1}", startInfo.FileName, e));
-                Info.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM("*Failed to launch process"));
+                Info.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM("*Failed to launch process", Info));
             }
         }
 
@@ -145,7 +145,7 @@ namespace ToolControlDevice.OverlayControls
             catch (Exception e)
             {
                 Common.Log.Write(e);
-                Info.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM("*Failed to launch process"));
+                Info.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM("*Failed to launch process", Info));
             }
         }
 

@@ -3,30 +3,20 @@ using MigrationLegacy;
 using System;
 using System.ComponentModel;
 using System.IO;
-using ToolControlDevice.Events;
+using static ToolControlDevice.Events;
 using ToolControlDevice.Hardware.DrawerState;
 using ToolControlDevice.ServiceInterface;
 using ToolControlDevice.StateManagers;
-using ToolControlDevice.Tools;
 using ToolControlGUI;
-using ToolControlGUI.Animations;
-using ToolControlGUI.Session.Services;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.SelectorButtons;
 using ToolControlGUI.Shared.SelectorLists;
 using ToolControlGUI.Tools;
 using ToolControlHardware;
-using ToolControlHardware.Interfaces;
 using ToolControlOperations;
-using ToolControlSchema;
-using ToolControlSchemaProcessing.Construction;
-using ToolControlSchemaProcessing.Processing;
-using ToolControlSchemaProcessing.Serialization;
-using ToolControlSession;
 using ToolControlSystem;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
-using ToolControlSystemSettings;
 using ToolControlSystem.Enums;
 using ToolControlDevice.Login;
 
@@ -72,10 +62,10 @@ namespace ToolControlDevice.OverlayControls
             }
 
             //Prevent logins
-            Info.EventManager.GetEvent<LogInScanRouteRequestEvent>().Publish(new LogInScanRouteRequest(true, nameof(JoinServiceOverlayVM), "Prevent logins"));
+            Info.EventManager.GetEvent<LogInScanRouteRequestEvent>().Publish(new LogInScanRouteRequest(true, nameof(JoinServiceOverlayVM), "Prevent logins", null));
 
             mCallback = callback;
-            mDeviceInfo = info;
+            mInfo = info;
             mJoinInfo = joinInfo;
             mDeviceSerialNumber = deviceSerialNumber;
             mLaunchedAtStartup = launchedAtStartup;
@@ -206,7 +196,7 @@ namespace ToolControlDevice.OverlayControls
                 string url = mJoinInfo.ServiceURL;
                 AddStatusMessage(GUIStrings.Requesting + ": " + GUIStrings.Time + $@" ({url})" + "\n");
 
-                var remoteTime = SystemTimeHelper.GetRemoteMachineDateTime(url, true);
+                var remoteTime = SystemTimeHelper.GetRemoteMachineDateTime_Wmi(url, true);
 
                 if (remoteTime.HasValue)
                 {
@@ -218,7 +208,7 @@ namespace ToolControlDevice.OverlayControls
                     AddStatusMessage(localTime + $@" ({GUIStrings.Device})");
 
                     // The UTC value is passed here, not the local conversion shown above.
-                    bool syncDone = SystemTimeHelper.SetSystemTimeUtc(remoteTime.Value);
+                    bool syncDone = SystemTimeHelper.SetSystemTimeUtc_Kernel(remoteTime.Value);
 
                     if (syncDone)
                     {
@@ -391,7 +381,7 @@ namespace ToolControlDevice.OverlayControls
             ProcessActive = true;
 
             ClearStatusMessages();
-            ThreadHelper.BackgroundTaskWithDisplayHandler(ConditionLocations.GUI_DiagnosticsMenu_LoginTest_StartLoginTestButton, mDeviceInfo,
+            ThreadHelper.BackgroundTaskWithDisplayHandler(ConditionLocations.GUI_DiagnosticsMenu_LoginTest_StartLoginTestButton, mInfo,
                 () =>
                 {
                     try
@@ -430,7 +420,7 @@ namespace ToolControlDevice.OverlayControls
             ProcessActive = true;
 
             // The last argument is the inverse of launchedAtStartup.
-            mJoinBGW = JoinServiceBGWFactory.Get(mDeviceInfo, mDeviceSerialNumber, mJoinInfo, !mLaunchedAtStartup);
+            mJoinBGW = JoinServiceBGWFactory.Get(mInfo, mDeviceSerialNumber, mJoinInfo, !mLaunchedAtStartup);
 
             mJoinBGW.ProgressChanged += OnBGWProgressChanged;
             mJoinBGW.RunWorkerCompleted += OnBGWRunWorkerCompleted;
@@ -511,7 +501,7 @@ namespace ToolControlDevice.OverlayControls
         {
             Log.Flush();
             //Re-enable logins
-            Info.EventManager.GetEvent<LogInScanRouteRequestEvent>().Publish(new LogInScanRouteRequest(false, nameof(JoinServiceOverlayVM), "Re-enable logins"));
+            Info.EventManager.GetEvent<LogInScanRouteRequestEvent>().Publish(new LogInScanRouteRequest(false, nameof(JoinServiceOverlayVM), "Re-enable logins", null));
             base.OnFinished();
             mCallback?.Invoke(Successful);
         }

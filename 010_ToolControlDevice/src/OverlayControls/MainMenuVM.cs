@@ -1,21 +1,17 @@
 using System.Collections.Generic;
 using System.Windows.Input;
 using Common;
-using ToolControlAdmin;
 using ToolControlDevice.StateManagers;
 using ToolControlGUI;
-using ToolControlGUI.Session.Services;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.Devices;
 using ToolControlGUI.Shared.SelectorButtons;
 using ToolControlGUI.Shared.SelectorLists;
 using ToolControlGUI.Tools;
 using ToolControlOperations;
-using ToolControlSession;
 using ToolControlSystem;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
-using ToolControlToolChange;
 
 namespace ToolControlDevice.OverlayControls
 {
@@ -32,7 +28,7 @@ namespace ToolControlDevice.OverlayControls
             mMenuOptionsCollection.Add(new MainMenuItem(ToolControlSystem.LocalizedText.GUIStrings.Inventory,
                 () =>
                 {
-                    info.HardwareLayer.ToolListManager.ShowInventoryCommand.Execute(ToolControlGUI.Tools.Filters.FilterInventoryPreActivateModes.None);
+                    info.HardwareLayer.ToolListManager.ShowInventoryCommand.Execute(ToolControlGUI.Tools.Filters.FilterInventoryPreActivateModes.NoFilter);
                 }, ToolControlSystem.Enums.ConditionLocations.GUI_MainMenu_Inventory_Button)
                 );
 
@@ -43,7 +39,7 @@ namespace ToolControlDevice.OverlayControls
 
             //IT Menu
             mMenuOptionsCollection.Add(new MainMenuItem(ToolControlSystem.LocalizedText.GUIStrings.ITMenu,
-                    () => new ITControlsMenuVM(mDeviceInfo),
+                    () => new ITControlsMenuVM(info),
                     ToolControlSystem.Enums.ConditionLocations.GUI_MainMenu_ITMenu_Button));
 
             //System Changes
@@ -72,7 +68,7 @@ namespace ToolControlDevice.OverlayControls
 
             //Launch About Dialog
             mMenuOptionsCollection.Add(new MainMenuItem(ToolControlSystem.LocalizedText.GUIStrings.About,
-                    () => new AboutOverlayVM(mDeviceInfo),
+                    () => new AboutOverlayVM(info),
                     ToolControlSystem.Enums.ConditionLocations.GUI_MainMenu_About_Button));
 
             // The command properties have to be assigned before the overlay is published, so the
@@ -127,8 +123,8 @@ namespace ToolControlDevice.OverlayControls
                 new ScreenObjectSelectorDisplay(new NameId(1, ToolControlSystem.LocalizedText.GUIStrings.Restart), RestartCommand)
             };
 
-            mDeviceInfo.EventManager.GetEvent<OverlayRequestEvent>()
-                .Publish(new DialogMultiButtonVM(string.Empty, selectObjects));
+            Info.EventManager.GetEvent<OverlayRequestEvent>()
+                .Publish(new DialogMultiButtonVM(Info, string.Empty, selectObjects));
         }
 
         /// <summary>
@@ -137,13 +133,13 @@ namespace ToolControlDevice.OverlayControls
         /// </summary>
         private void ShutdownCommandExecute()
         {
-            mDeviceInfo.EventManager.GetEvent<ShutdownRequestEvent>()
+            Info.EventManager.GetEvent<ShutdownRequestEvent>()
                 .Publish(new ShutdownRequestInfo(ToolControlSystem.Enums.ShutdownTypes.Power_Off, "Main Menu Shutdown Command"));
         }
 
         private void RestartCommandExecute()
         {
-            mDeviceInfo.EventManager.GetEvent<ShutdownRequestEvent>()
+            Info.EventManager.GetEvent<ShutdownRequestEvent>()
                 .Publish(new ShutdownRequestInfo(ToolControlSystem.Enums.ShutdownTypes.Restart, "Main Menu Restart Command"));
         }
 

@@ -2,10 +2,10 @@ using ToolControlDevice.Hardware.DrawerState;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Tools;
 using ToolControlSystem.Wcf;
-using ToolControlDevice.Hardware.Toolbox.ToolDetectionMonitor;
+using static ToolControlDevice.Hardware.Toolbox.ToolDetectionMonitor;
 using System.Collections.Generic;
 using ToolControlSystem.Interfaces;
-using ToolControlDevice.Events;
+using static ToolControlDevice.Events;
 
 namespace ToolControlDevice.OverlayControls
 {

@@ -78,7 +78,7 @@ namespace ToolControlDevice.OverlayControls
         private void PlaySoundCommandExecute()
         {
             Log.Write("User input");
-            Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.None, null, SoundInfo.PlayOptions.None));
+            Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.None, null, SoundInfo.PlayOptions.Once));
         }
 
         protected override void CancelCommandExecute()

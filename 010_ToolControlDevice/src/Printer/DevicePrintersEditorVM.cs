@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Common;
-using ToolControlDevice.Events;
+using static ToolControlDevice.Events;
 using ToolControlGUI;
 using ToolControlGUI.Printer;
 using ToolControlGUI.Shared;
@@ -51,12 +51,12 @@ namespace ToolControlDevice.Printer
                     if (string.IsNullOrEmpty(mPrintersEditorVM.LabelZebraName))
                     {
                         new DeviceParametersDb(dbConnection).UpdateSingleParameter(
-                            ParameterNamesDevice.PrinterLabel, null, skipUpdatePendingList: true);
+                            ParameterNamesDevice.PrinterLabel, null);
                     }
                     else
                     {
                         new DeviceParametersDb(dbConnection).UpdateSingleParameter(
-                            ParameterNamesDevice.PrinterLabel, mPrintersEditorVM.LabelZebraName, idValue: 0);
+                            ParameterNamesDevice.PrinterLabel, mPrintersEditorVM.LabelZebraName, valueLong: 0);
 
                         events.Add(new PrinterConfig(){Name = mPrintersEditorVM.LabelZebraName, TypeInt = 0 });
                     }
@@ -79,7 +79,7 @@ namespace ToolControlDevice.Printer
             {
                 switch (info.Type)
                 {
-                    case SupportedPrinterTypes.ZebraDriver:
+                    case SupportedPrinterTypes.Label_Zebra:
                         parameters.PrinterLabel = new ToolControlSystem.DisplayClasses.NameId(info.TypeInt, info.Name);
                         break;
                     default:

@@ -13,7 +13,10 @@ namespace ToolControlDevice.ServiceInterface
     {
         protected readonly int mJoiningLocationId;
 
-        protected AbstractDeviceDbSyncer(int joiningLocationId)
+        /// <summary>
+        /// A join runs before the device has a display manager, so the syncer has none.
+        /// </summary>
+        protected AbstractDeviceDbSyncer(int joiningLocationId) : base(null)
         {
             mJoiningLocationId = joiningLocationId;
         }

@@ -229,6 +229,7 @@ namespace ToolControlDevice.ServiceInterface
                 mInfo.EventManager.GetEvent<OverlayRequestEvent>().Publish(
                     new DialogOverlayVM(ToolControlSystem.LocalizedText.GUIStrings.Backup + ": " +
                                         ToolControlSystem.LocalizedText.GUIStrings.Restore,
+                        mInfo,
                         (response) => OnBackupRestoreResponse(response, cancelCallback, proceedEvent),
                         ToolControlSystem.LocalizedText.GUIStrings.Yes,
                         ToolControlSystem.LocalizedText.GUIStrings.No));
@@ -253,6 +254,7 @@ namespace ToolControlDevice.ServiceInterface
                 mInfo.EventManager.GetEvent<OverlayRequestEvent>().Publish(
                     new DialogOverlayVM(ToolControlSystem.LocalizedText.GUIStrings.Backup + ": " +
                                         ToolControlSystem.LocalizedText.GUIStrings.Replace,
+                        mInfo,
                         (response2) => OnBackupReplaceResponse(response2, cancelCallback, proceedEvent),
                         ToolControlSystem.LocalizedText.GUIStrings.Yes,
                         ToolControlSystem.LocalizedText.GUIStrings.No));
@@ -346,7 +348,7 @@ namespace ToolControlDevice.ServiceInterface
             mInfo.EventManager.GetEvent<OverlayRequestEvent>().Publish(
                 new MessageOverlayVM(
                     "*A restart is required to continue the service join process.  " +
-                    "The process will automatically resume.", OnRequiredRestartAcknowledged));
+                    "The process will automatically resume.", mInfo, OnRequiredRestartAcknowledged));
         }
 
         private void OnRequiredRestartAcknowledged()
@@ -435,7 +437,7 @@ namespace ToolControlDevice.ServiceInterface
                 .Execute();
 
             mInfo.EventManager.GetEvent<OverlayRequestEvent>().Publish(new DialogOverlayVM(
-                string.Format(GUIStrings.VerifySoftwareUpdate, "9.2.4.0", newSoftwareVersion), 
+                string.Format(GUIStrings.VerifySoftwareUpdate, "9.2.4.0", newSoftwareVersion), mInfo,
                 (x) => OnSoftwareUpdateResponse(x, newSoftwareVersion)));
         }
 
@@ -447,7 +449,7 @@ namespace ToolControlDevice.ServiceInterface
                 {
                     Log.Write("Update accepted");
                     mInfo.EventManager.GetEvent<ShutdownRequestEvent>().Publish(
-                        new ShutdownRequestInfo(ShutdownTypes.RepairSoftware, "Join Service", updateVersion));
+                        new ShutdownRequestInfo("Join Service", updateVersion, FileTypes.UpdateDevice));
                 }
                 else
                 {
@@ -530,13 +532,14 @@ namespace ToolControlDevice.ServiceInterface
             {
                 dbConnection.Open();
 
-                prepper.SyncPrep(dbConnection, mServiceJoinResponseInfo.JoiningEmployeeId);
+                prepper.SyncPrep(dbConnection, mServiceJoinResponseInfo.JoiningEmployeeId, mInfo.DeviceLocation.Id, mInfo.UserDefinedFieldCache);
 
                 prepper.DeviceRemap(dbConnection, mDeviceSerialNumber,
                     mServiceJoinResponseInfo.JoiningLocationId,
                     mServiceJoinResponseInfo.JoiningToolId,
                     mServiceJoinResponseInfo.JoiningSerialNumber,
-                    mServiceJoinResponseInfo.JoiningEmployeeId);
+                    mServiceJoinResponseInfo.JoiningEmployeeId,
+                    mInfo.UserDefinedFieldCache);
 
                 // The device serial number is adopted from the service when it supplies one. Later
                 // steps, such as ClearTablesBeforeSync, use the remapped serial.
@@ -602,7 +605,7 @@ namespace ToolControlDevice.ServiceInterface
 
             // Tables sync block #2
             ReportProgress(0, GUIStrings.Synchronization + ": " + GUIStrings.PartNumbers);
-            new DevicePartNumberSyncer().SyncWithService(serviceInterface, mInfo.DbConnectionString);
+            new DevicePartNumberSyncer().SyncWithService(serviceInterface, mInfo.DbConnectionString, mInfo.DeviceLocation.Id, mInfo.UserDefinedFieldCache);
 
             if (mInfo.DeviceLocation.LocationType.HasDrawers())
             {
@@ -616,7 +619,7 @@ namespace ToolControlDevice.ServiceInterface
 
                     drawerSyncer.SyncWithService(serviceInterface, mInfo.DbConnectionString,
                         mServiceJoinResponseInfo.JoiningEmployeeId,
-                        mServiceJoinResponseInfo.JoiningLocationId, drawerNumber);
+                        mServiceJoinResponseInfo.JoiningLocationId, drawerNumber, mInfo.UserDefinedFieldCache);
                 }
             }
 
@@ -631,7 +634,8 @@ namespace ToolControlDevice.ServiceInterface
             toolSyncer.SyncWithService(
                 serviceInterface,
                 mInfo.DbConnectionString,
-                mServiceJoinResponseInfo.JoiningEmployeeId);
+                mServiceJoinResponseInfo.JoiningEmployeeId,
+                mInfo.UserDefinedFieldCache);
             
             // Update DeviceTool from ToolLog
             using (var dbConnection = DalFactory.GetDbConnection(mInfo.DbConnectionString))

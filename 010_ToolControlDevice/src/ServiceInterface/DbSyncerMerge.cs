@@ -1,15 +1,7 @@
 using System.Linq;
 using Common;
-using Common.Enums;
-using Common.Factories;
-using Common.Interfaces;
-using Common.Wcf;
-using Common.Wrappers;
-using ToolControlDatabase.Create;
-using ToolControlDatabase.Drop;
-using ToolControlDatabase.Read;
 using ToolControlDatabase.Update;
-using ToolControlDevice.Events;
+using static ToolControlDevice.Events;
 using ToolControlOperations.EventLog;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
@@ -38,7 +30,7 @@ namespace ToolControlDevice.ServiceInterface
 		{
 			SynchronizationStatusUpdated(GUIStrings.Devices);
 			mLog.Append("DevicesSync ");
-			var items = DeserializeStreamRequest<WcfDevice>(DbStreamDataTypes.Devices);
+			var items = (System.Collections.Generic.List<WcfDevice>)DeserializeStreamRequest(DbStreamDataTypes.Devices);
 
 			// Devices of the joining location are dropped and tool links are cleared before the
 			// bulk write.
@@ -52,7 +44,7 @@ namespace ToolControlDevice.ServiceInterface
 		{
 			SynchronizationStatusUpdated(ToolControlSystem.LocalizedEnums.EnumStrings.HotLinkTargetTypes_EmployeesTab);
 			mLog.Append("EmployeesSync ");
-			var items = DeserializeStreamRequest<WcfEmployee>(DbStreamDataTypes.Employees);
+			var items = (System.Collections.Generic.List<WcfEmployee>)DeserializeStreamRequest(DbStreamDataTypes.Employees);
 
 			// The joining employee is left out of the bulk write.
 			items.RemoveAll(e => e.Id == mJoiningEmployeeId);
@@ -68,7 +60,7 @@ namespace ToolControlDevice.ServiceInterface
 			SynchronizationStatusUpdated(ToolControlSystem.LocalizedEnums.EnumStrings.HotLinkTargetTypes_LocationsTab);
 			mLog.Append("LocationsSync ");
 			// Only locations for the joining location key are requested, not the full table.
-			var items = DeserializeStreamRequest<WcfLocation>(new WcfDbStreamRequest()
+			var items = (System.Collections.Generic.List<WcfLocation>)DeserializeStreamRequest(new WcfDbStreamRequest()
 			{
 				DataType = DbStreamDataTypes.Locations,
 				DataKey = mJoiningLocationId

@@ -20,7 +20,7 @@ namespace ToolControlDevice.ServiceInterface
         {
             SynchronizationStatusUpdated(GUIStrings.Batteries);
             mLog.Append("BatteriesSync ");
-            WriteItemsToDbBulk(DeserializeStreamRequest<WcfBattery>(new WcfDbStreamRequest
+            WriteItemsToDbBulk((System.Collections.Generic.List<WcfBattery>)DeserializeStreamRequest(new WcfDbStreamRequest
             {
                 DataType = DbStreamDataTypes.Batteries,
                 DataKey = mJoiningLocationId
@@ -31,7 +31,7 @@ namespace ToolControlDevice.ServiceInterface
         {
             SynchronizationStatusUpdated(GUIStrings.Devices);
             mLog.Append("DevicesSync ");
-            var devices = DeserializeStreamRequest<WcfDevice>(DbStreamDataTypes.Devices);
+            var devices = (System.Collections.Generic.List<WcfDevice>)DeserializeStreamRequest(DbStreamDataTypes.Devices);
             // Devices are pulled for the whole service, but only devices housed at the joining
             // location keep their tool link. Any other device's ToolId is cleared before the rows
             // are written.
@@ -43,7 +43,7 @@ namespace ToolControlDevice.ServiceInterface
         {
             SynchronizationStatusUpdated(string.Concat(GUIStrings.Device, " - ", GUIStrings.Parameters));
             mLog.Append("DeviceParameterSync ");
-            WriteItemsToDbBulk(DeserializeStreamRequest<WcfParameter>(new WcfDbStreamRequest
+            WriteItemsToDbBulk((System.Collections.Generic.List<WcfParameter>)DeserializeStreamRequest(new WcfDbStreamRequest
             {
                 DataType = DbStreamDataTypes.DeviceParameters,
                 DataKey = mJoiningLocationId
@@ -58,7 +58,7 @@ namespace ToolControlDevice.ServiceInterface
 
             // The list is kept after the bulk write so each restored record can queue a pending
             // update below.
-            var unprocessed = DeserializeStreamRequest<WcfIssuedTool>(new WcfDbStreamRequest
+            var unprocessed = (System.Collections.Generic.List<WcfIssuedTool>)DeserializeStreamRequest(new WcfDbStreamRequest
             {
                 DataType = DbStreamDataTypes.OpticalToolboxIssuedTools,
                 DataKey = mJoiningLocationId
@@ -91,7 +91,7 @@ namespace ToolControlDevice.ServiceInterface
         {
             SynchronizationStatusUpdated(GUIStrings.Pallets);
             mLog.Append("PalletsSync ");
-            WriteItemsToDbBulk(DeserializeStreamRequest<WcfPallet>(new WcfDbStreamRequest
+            WriteItemsToDbBulk((System.Collections.Generic.List<WcfPallet>)DeserializeStreamRequest(new WcfDbStreamRequest
             {
                 DataType = DbStreamDataTypes.Pallets,
                 DataKey = mJoiningLocationId
@@ -102,7 +102,7 @@ namespace ToolControlDevice.ServiceInterface
         {
             SynchronizationStatusUpdated(GUIStrings.Pockets);
             mLog.Append("PocketsSync ");
-            WriteItemsToDbBulk(DeserializeStreamRequest<WcfPocket>(new WcfDbStreamRequest
+            WriteItemsToDbBulk((System.Collections.Generic.List<WcfPocket>)DeserializeStreamRequest(new WcfDbStreamRequest
             {
                 DataType = DbStreamDataTypes.Pockets,
                 DataKey = mJoiningLocationId
@@ -113,7 +113,7 @@ namespace ToolControlDevice.ServiceInterface
         {
             SynchronizationStatusUpdated("*Pocket Signatures");
             mLog.Append("PocketSignaturesSync ");
-            WriteItemsToDbBulk(DeserializeStreamRequest<WcfPocketSignature>(new WcfDbStreamRequest
+            WriteItemsToDbBulk((System.Collections.Generic.List<WcfPocketSignature>)DeserializeStreamRequest(new WcfDbStreamRequest
             {
                 DataType = DbStreamDataTypes.PocketSignatures,
                 DataKey = mJoiningLocationId
@@ -129,7 +129,7 @@ namespace ToolControlDevice.ServiceInterface
         {
             SynchronizationStatusUpdated("*Drawer Data");
             mLog.Append("DrawerDataSync ");
-            WriteItemsToDbBulk(DeserializeStreamRequest<WcfDrawerData>(new WcfDbStreamRequest
+            WriteItemsToDbBulk((System.Collections.Generic.List<WcfDrawerData>)DeserializeStreamRequest(new WcfDbStreamRequest
             {
                 DataType = DbStreamDataTypes.DrawerData,
                 DataKey = mJoiningLocationId
@@ -140,7 +140,7 @@ namespace ToolControlDevice.ServiceInterface
         {
             SynchronizationStatusUpdated(GUIStrings.ROIs);
             mLog.Append("ROIsSync ");
-            WriteItemsToDbBulk(DeserializeStreamRequest<WcfRoi>(new WcfDbStreamRequest
+            WriteItemsToDbBulk((System.Collections.Generic.List<WcfRoi>)DeserializeStreamRequest(new WcfDbStreamRequest
             {
                 DataType = DbStreamDataTypes.ROIs,
                 DataKey = mJoiningLocationId
@@ -153,7 +153,7 @@ namespace ToolControlDevice.ServiceInterface
             mLog.Append("ToolMaintenancesSync ");
             var db = new ToolMaintenanceDb(mDbConnection);
 
-            var unprocessed = DeserializeStreamRequest<WcfToolMaintenance>(new WcfDbStreamRequest
+            var unprocessed = (System.Collections.Generic.List<WcfToolMaintenance>)DeserializeStreamRequest(new WcfDbStreamRequest
             {
                 DataType = DbStreamDataTypes.ToolMaintenance,
                 DataKey = mJoiningLocationId
@@ -184,7 +184,7 @@ namespace ToolControlDevice.ServiceInterface
             mLog.Append("ToolParentChildsSync ");
             var db = new ToolsParentChildDb(mDbConnection);
 
-            var unprocessed = DeserializeStreamRequest<WcfToolsParentChild>(new WcfDbStreamRequest
+            var unprocessed = (System.Collections.Generic.List<WcfToolsParentChild>)DeserializeStreamRequest(new WcfDbStreamRequest
             {
                 DataType = DbStreamDataTypes.ToolParentChilds,
                 DataKey = mJoiningLocationId
@@ -214,7 +214,7 @@ namespace ToolControlDevice.ServiceInterface
         {
             SynchronizationStatusUpdated(ToolControlSystem.LocalizedEnums.EnumStrings.HotLinkTargetTypes_ToolsTab);
             mLog.Append("ToolsSync ");
-            WriteItemsToDbBulk(DeserializeStreamRequest<WcfTool>(new WcfDbStreamRequest
+            WriteItemsToDbBulk((System.Collections.Generic.List<WcfTool>)DeserializeStreamRequest(new WcfDbStreamRequest
             {
                 DataType = DbStreamDataTypes.Tools,
                 DataKey = mJoiningLocationId
@@ -227,7 +227,7 @@ namespace ToolControlDevice.ServiceInterface
             mLog.Append("ToolStatusSync ");
             var db = new ToolStatusDb(mDbConnection);
 
-            var unprocessed = DeserializeStreamRequest<WcfToolStatus>(new WcfDbStreamRequest
+            var unprocessed = (System.Collections.Generic.List<WcfToolStatus>)DeserializeStreamRequest(new WcfDbStreamRequest
             {
                 DataType = DbStreamDataTypes.ToolStatus,
                 DataKey = mJoiningLocationId

@@ -15,7 +15,7 @@ namespace ToolControlDevice.ServiceInterface
         /// Sends one drawer's pocket and pallet layout to the service, then remaps local pockets
         /// from the service's reply.
         /// </summary>
-        public void SyncWithService(IDeviceService service, string dbConnectionString, int employeeId, int deviceLocationId, int drawerNumber)
+        public void SyncWithService(IDeviceService service, DbConnectionStringBuilder dbConnectionString, int employeeId, int deviceLocationId, int drawerNumber, IUserDefinedFieldCacheProvider udfCache)
         {
             Log.Write($"About to sync drawer {drawerNumber} to service");
 
@@ -25,7 +25,7 @@ namespace ToolControlDevice.ServiceInterface
             using (DbConnection conn = DalFactory.GetDbConnection(dbConnectionString))
             {
                 conn.Open();
-                var syncDb = new DeviceToolSyncDb(conn, employeeId);
+                var syncDb = new DeviceToolSyncDb(conn, employeeId, udfCache);
                 syncInfo = syncDb.GetDrawerSyncInfoForService(drawerNumber, deviceLocationId);
             }
 
@@ -45,7 +45,7 @@ namespace ToolControlDevice.ServiceInterface
                 using (DbConnection conn = DalFactory.GetDbConnection(dbConnectionString))
                 {
                     conn.Open();
-                    var syncDb = new DeviceToolSyncDb(conn, employeeId);
+                    var syncDb = new DeviceToolSyncDb(conn, employeeId, udfCache);
                     syncDb.RemapDevicePockets(deviceUpdatePocketInfo);
                 }
                 scope.Complete();

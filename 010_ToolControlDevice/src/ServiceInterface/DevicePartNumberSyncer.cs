@@ -20,7 +20,7 @@ namespace ToolControlDevice.ServiceInterface
         /// <summary>
         ///  Send all local part numbers to service in batches, remap them locally and return the distinct part number ids still to be synced
         /// </summary>
-        public List<int> SyncWithService(IDeviceService service, string dbConnectionString)
+        public List<int> SyncWithService(IDeviceService service, System.Data.Common.DbConnectionStringBuilder dbConnectionString, int deviceLocationId, IUserDefinedFieldCacheProvider udfCache)
         {
             // With 250 local tools the loop makes calls for items 0-99, 100-199 and 200-249.
             const int partNumbersPerSync = 100;
@@ -57,7 +57,7 @@ namespace ToolControlDevice.ServiceInterface
                     {
                         conn.Open();
 
-                        var devicePartNumberSyncDb = new DevicePartNumberSyncDb(conn);
+                        var devicePartNumberSyncDb = new DevicePartNumberSyncDb(conn, deviceLocationId, udfCache);
 
                         devicePartNumberSyncDb.RemapDevicePartNumbers(partNumberSyncInfos);
                     }

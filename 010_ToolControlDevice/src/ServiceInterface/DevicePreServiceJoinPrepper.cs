@@ -16,7 +16,7 @@ namespace ToolControlDevice.ServiceInterface
 {
     public class DevicePreServiceJoinPrepper
     {
-        public void SyncPrep(DbConnection dbConnection, int employeeId)
+        public void SyncPrep(DbConnection dbConnection, int employeeId, int deviceLocationId, ToolControlSystem.Interfaces.IUserDefinedFieldCacheProvider udfCache)
         {
             // This must run first. It copies each tool's master id from its default tool, so that
             // the remaps below, which renumber default and master tools, start from consistent
@@ -25,7 +25,7 @@ namespace ToolControlDevice.ServiceInterface
                 @"Update tools SET MasterToolID = (SELECT MasterIdDefault FROM DefaultTools WHERE ID = tools.DefaultToolID)", dbConnection))
                 command.ExecuteNonQuery();
 
-            DevicePartNumberSyncDb devicePartNumberSyncRemapDb = new DevicePartNumberSyncDb(dbConnection);
+            DevicePartNumberSyncDb devicePartNumberSyncRemapDb = new DevicePartNumberSyncDb(dbConnection, deviceLocationId, udfCache);
             DefaultToolDb defaultToolDb = new DefaultToolDb(dbConnection, false);
             MasterToolDb masterToolDb = new MasterToolDb(dbConnection, false);
             List<WcfDefaultTool> assignedDefaultToolList = defaultToolDb.GetListOfAssignedNonLocal();
@@ -65,10 +65,10 @@ namespace ToolControlDevice.ServiceInterface
                 devicePartNumberSyncRemapDb.RemapMasterTool(oldMasterId, update);
             }
 
-            DeviceToolSyncDb deviceToolSync = new DeviceToolSyncDb(dbConnection, employeeId);
+            DeviceToolSyncDb deviceToolSync = new DeviceToolSyncDb(dbConnection, employeeId, udfCache);
             // Tools are remapped only after default and master tools have their new ids, so the
             // tool rows can refer to ids that already exist.
-            List<WcfToolUpdate> syncInfoForDevice = deviceToolSync.GetDownShiftSyncInfoForDevice();
+            List<WcfToolUpdate> syncInfoForDevice = new List<WcfToolUpdate>(deviceToolSync.GetDownShiftSyncInfoForDevice());
             foreach (WcfToolUpdate shiftTool in syncInfoForDevice)
                 deviceToolSync.RemapTool(shiftTool);
 
@@ -498,7 +498,7 @@ namespace ToolControlDevice.ServiceInterface
         /// location to newLocationId, and gives its inventory tool the id newToolId. If no device
         /// exists under deviceSerialNumber, it only logs the fact and returns.
         /// </summary>
-        public void DeviceRemap(DbConnection dbConnection, string deviceSerialNumber, int newLocationId, int newToolId, string newDeviceSerialNumber, int employeeId)
+        public void DeviceRemap(DbConnection dbConnection, string deviceSerialNumber, int newLocationId, int newToolId, string newDeviceSerialNumber, int employeeId, ToolControlSystem.Interfaces.IUserDefinedFieldCacheProvider udfCache)
         {
             DeviceDb deviceDb = new DeviceDb(dbConnection);
             LocationDb locationDb = new LocationDb(dbConnection, false);
@@ -561,7 +561,7 @@ namespace ToolControlDevice.ServiceInterface
             toolDb.Update(inventoryTool);
             WcfToolUpdate toolUpdate = new WcfToolUpdate {ToolID = inventoryTool.ID, Tool = inventoryTool};
             toolUpdate.Tool.ID = newToolId;
-            DeviceToolSyncDb deviceToolSync = new DeviceToolSyncDb(dbConnection, employeeId);
+            DeviceToolSyncDb deviceToolSync = new DeviceToolSyncDb(dbConnection, employeeId, udfCache);
             deviceToolSync.RemapTool(toolUpdate);
 
             //Update the location entry

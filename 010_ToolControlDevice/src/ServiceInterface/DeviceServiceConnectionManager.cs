@@ -87,7 +87,7 @@ namespace ToolControlDevice.ServiceInterface
 
             // A failure to record the connection status is only logged, so the setter never throws
             // into the callers that change the connection state.
-            new ToolControlGUI.Tools.ToolChangeLocalUpdater(requests, mInfo.EventInfo).Execute(mInfo.CurrentEmployee.Id, mInfo.EventManager, mInfo.DbConnectionString, true);
+            new ToolControlGUI.Tools.ToolChangeLocalUpdater(requests, mInfo.EventInfo, mInfo.UserDefinedFieldCache).Execute(mInfo.CurrentEmployee.Id, mInfo.EventManager, mInfo.DbConnectionString, true);
           }
           catch (Exception ex)
           {
@@ -142,9 +142,8 @@ namespace ToolControlDevice.ServiceInterface
       mServicePort = servicePort;
       mUseHttps = useHttps;
       //Create Service Callback Handler
-      mCallbackHandler = new ServiceCallbacks(mInfo.DbConnectionString, mInfo.EventManager, serialNumber,
-                                              (cLoc, cInfo) => UpdateCommunicationError(cLoc, cInfo),
-                                              mInfo.EventInfo);
+      mCallbackHandler = new ServiceCallbacks(mInfo, serialNumber,
+                                              (cLoc, cInfo) => UpdateCommunicationError(cLoc, cInfo));
       //Subscribe to Events
       mInfo.EventManager.GetEvent<ServiceConnectionPulseEvent>().Subscribe(OnEventOrFileRequestUpdate, Microsoft.Practices.Composite.Presentation.Events.ThreadOption.BackgroundThread, true);
       mInfo.EventManager.GetEvent<EventUpdateEvent>().Subscribe(OnEventOrFileRequestUpdate, Microsoft.Practices.Composite.Presentation.Events.ThreadOption.BackgroundThread, true);
@@ -500,6 +499,11 @@ namespace ToolControlDevice.ServiceInterface
       mInfo.EventManager.GetEvent<Events.SoftwareUpdatePendingEvent>().Publish(newSoftwareVersion);
     }
 
+    private void OnEventOrFileRequestUpdate(bool faulted)
+    {
+      OnEventOrFileRequestUpdate((object[])null);
+    }
+
     private void OnEventOrFileRequestUpdate(object[] obj)
     {
       if (IsConnected)
@@ -574,7 +578,7 @@ namespace ToolControlDevice.ServiceInterface
                 else if (priorityDefaultTool.MasterIdDefault < 100000)
                 {
                   //Service hasn't synced master tool yet, can't sync default until it does.
-                  new DevicePartNumberSyncer().SyncWithService(DeviceService, mInfo.DbConnectionString).ForEach(id => mInfo.EventManager.GetEvent<MasterToolUpdateEvent>().Publish(id));
+                  new DevicePartNumberSyncer().SyncWithService(DeviceService, mInfo.DbConnectionString, mInfo.DeviceLocation.Id, mInfo.UserDefinedFieldCache).ForEach(id => mInfo.EventManager.GetEvent<MasterToolUpdateEvent>().Publish(new List<int> { id }));
                   //Will try again later, don't delete pending update yet
                 }
                 else
@@ -606,7 +610,7 @@ namespace ToolControlDevice.ServiceInterface
                     // The remap is enlisted in the ambient transaction, so partial remaps roll
                     // back if Complete is not reached.
                     dbConnection.EnlistTransaction(System.Transactions.Transaction.Current);
-                    new Update.DevicePartNumberSyncDb(dbConnection).RemapDefaultTool(priorityDefaultTool.Id, newOrUpdatedDefaultTool);
+                    new Update.DevicePartNumberSyncDb(dbConnection, mInfo.DeviceLocation.Id, mInfo.UserDefinedFieldCache).RemapDefaultTool(priorityDefaultTool.Id, newOrUpdatedDefaultTool);
                     transactionScope.Complete();
                   }
 
@@ -629,7 +633,7 @@ namespace ToolControlDevice.ServiceInterface
                 else
                 {
                   int responsibleEmployeeId = priorityPendingUpdate.ToolId;
-                  var deviceToolSyncDb = new Update.DeviceToolSyncDb(dbConnection, responsibleEmployeeId);
+                  var deviceToolSyncDb = new Update.DeviceToolSyncDb(dbConnection, responsibleEmployeeId, mInfo.UserDefinedFieldCache);
                   WcfDeviceDrawerSyncInfo devicePocketSyncInfo = deviceToolSyncDb.GetDrawerSyncInfoForService(drawerNumber, mInfo.DeviceLocation.Id);
 
                   FaultExceptionToToolControlWrapper(() =>
@@ -641,7 +645,7 @@ namespace ToolControlDevice.ServiceInterface
                     using (var transactionScope = new System.Transactions.TransactionScope())
                     {
                       dbConnection.EnlistTransaction(System.Transactions.Transaction.Current);
-                      new Update.DeviceToolSyncDb(dbConnection, responsibleEmployeeId).RemapDevicePockets(pocketSyncData);
+                      new Update.DeviceToolSyncDb(dbConnection, responsibleEmployeeId, mInfo.UserDefinedFieldCache).RemapDevicePockets(pocketSyncData);
                       transactionScope.Complete();
                     }
 
@@ -740,7 +744,7 @@ namespace ToolControlDevice.ServiceInterface
 
                   // Kit children are added ahead of the parent, so the parent update comes last in
                   // the request.
-                  requestList.AddRange(toolUpdate.KitTools?.Select(kt => DeviceService.GetToolUpdate(kt.ChildId)) ?? Enumerable.Empty<WcfToolUpdate>());
+                  requestList.AddRange(toolUpdate.KitTools?.Select(kt => DeviceService.GetToolUpdate(kt.ChildId.Value)) ?? Enumerable.Empty<WcfToolUpdate>());
                   requestList.Add(toolUpdate);
                   return requestList;
                 });
@@ -913,7 +917,7 @@ namespace ToolControlDevice.ServiceInterface
               combinedUpdates.ToolStatuses = new Update.ToolStatusDb(dbConnection).GetListOfAllForToolId(toolId).ToArray();
               break;
             case PendingUpdateTypes.ToolKit:
-              combinedUpdates.KitTools = new Update.ToolsParentChildDb(dbConnection).GetListOfAll(toolId).ToArray();
+              combinedUpdates.KitTools = new Update.ToolsParentChildDb(dbConnection).GetListOfAll().Where(kt => kt.ParentId == toolId).ToArray();
               break;
           }
         }
@@ -972,7 +976,7 @@ namespace ToolControlDevice.ServiceInterface
             // change together.
             if (idRemapRequired || remapNeeded)
             {
-              new Update.DeviceToolSyncDb(dbConnection, -1).RemapDeviceTools(updatesForRemap);
+              new Update.DeviceToolSyncDb(dbConnection, -1, mInfo.UserDefinedFieldCache).RemapDeviceTools(updatesForRemap, new List<WcfEventLog>());
               //Deletion->Create and Move->Delete/Create scenarios will request remap where userId is null
             }
             transactionScope.Complete();
@@ -983,7 +987,7 @@ namespace ToolControlDevice.ServiceInterface
             var updatedTool = updatesForRemap.First();
             // The id is read again after the remap because the master tool id may have changed.
             int updatedMasterToolId = new Update.ToolsDb(dbConnection, false).GetById(updatedTool.Tool.ID).MasterToolID;
-            mInfo.EventManager.GetEvent<MasterToolUpdateEvent>().Publish(updatedMasterToolId);
+            mInfo.EventManager.GetEvent<MasterToolUpdateEvent>().Publish(new List<int> { updatedMasterToolId });
             mInfo.EventManager.GetEvent<ToolUpdateEvent>().Publish(new List<int>() { updatedTool.Tool.ID, toolId });
           }
         }
@@ -1068,7 +1072,7 @@ namespace ToolControlDevice.ServiceInterface
       {
         try
         {
-          pubEvent = DeviceFileTransferrer.PerformFileTransferRequest(priorityFileTransfer, StreamService);
+          pubEvent = DeviceFileTransferrer.PerformFileTransferRequest(priorityFileTransfer, StreamService, null);
 
           switch (priorityFileTransfer.Type)
           {
@@ -1317,7 +1321,7 @@ namespace ToolControlDevice.ServiceInterface
         {
           if (mCommunicationErrorIsActive != true)
           {
-            ToolControlGUI.Tools.ToolStatus.DeviceStatusHelper.UpdateToolboxStatusState(true, ToolStatuses.CommunicationError, (IDisplayManagerInfo)mInfo, mInfo.Device.ToolId.Value, false);
+            ToolControlGUI.Tools.ToolStatus.DeviceStatusHelper.UpdateDeviceStatusState(true, ToolStatuses.CommunicationError, (IDisplayManagerInfo)mInfo, mInfo.Device.ToolId.Value, false);
             mCommunicationErrorIsActive = true;
           }
         }
@@ -1328,7 +1332,7 @@ namespace ToolControlDevice.ServiceInterface
           // status one way or the other.
           if (mCommunicationErrorIsActive ?? true) //If status hasn't yet been set, fire the clearing event
           {
-            ToolControlGUI.Tools.ToolStatus.DeviceStatusHelper.UpdateToolboxStatusState(false, ToolStatuses.CommunicationError, (IDisplayManagerInfo)mInfo, mInfo.Device.ToolId.Value, false);
+            ToolControlGUI.Tools.ToolStatus.DeviceStatusHelper.UpdateDeviceStatusState(false, ToolStatuses.CommunicationError, (IDisplayManagerInfo)mInfo, mInfo.Device.ToolId.Value, false);
             mCommunicationErrorIsActive = false;
           }
         }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.ServiceModel;
 using System.Transactions;
 using Common;
-using Common.StringUtilities;
 using ToolControlDatabase;
 using ToolControlDatabase.Update;
 using ToolControlSystem;
@@ -18,14 +17,14 @@ namespace ToolControlDevice.ServiceInterface
     public class DeviceToolSyncer
     {
         /// <param name="service">interface round the WCF service</param>
-        public void SyncWithService(IDeviceService service, string dbConnectionString, int employeeId)
+        public void SyncWithService(IDeviceService service, DbConnectionStringBuilder dbConnectionString, int employeeId, IUserDefinedFieldCacheProvider udfCache)
         {
             Log.Write("About to sync tools to service");
             List<WcfToolUpdate> tus;
             int count;
             using (var dbConnection = DalFactory.GetDbConnection(dbConnectionString)) {
                 dbConnection.Open();
-                var tm = new DeviceToolSyncDb(dbConnection, employeeId);
+                var tm = new DeviceToolSyncDb(dbConnection, employeeId, udfCache);
                 tus = tm.GetToolSyncInfoForService();
             }
             // The reading connection is closed before any service call, so no connection is held
@@ -48,8 +47,8 @@ namespace ToolControlDevice.ServiceInterface
                 using (var scope = new TransactionScope()) {
                     using (var dbConnection = DalFactory.GetDbConnection(dbConnectionString)) {
                         dbConnection.Open();
-                        var osm = new DeviceToolSyncDb(dbConnection, employeeId);
-                        osm.RemapDeviceTools(syncResults);
+                        var osm = new DeviceToolSyncDb(dbConnection, employeeId, udfCache);
+                        osm.RemapDeviceTools(syncResults, new List<WcfEventLog>());
                     }
 
                     scope.Complete();
@@ -111,13 +110,13 @@ namespace ToolControlDevice.ServiceInterface
                                 }
 
                                 // once the conflict has been corrected, we need to				
-                                // update the tool status with the recommissioned event						
+                                // update the tool status with the info conflict status						
                                 // so that it knows to run again						
                                 var lToolStatus = new List<WcfToolStatus>(tu.ToolStatuses ?? Array.Empty<WcfToolStatus>()) { new WcfToolStatus {
-                                    // Adds a Recommissioned status to any existing statuses so the
+                                    // Adds an InfoConflict status to any existing statuses so the
                                     // tool's changed state is processed again. It is stamped in
                                     // UTC with no employee.
-                                    StatusID = (int) ConstantsDb.StatusEvents.Recommissioned,						
+                                    StatusID = (int) ToolStatuses.InfoConflict,						
                                     DateApplied = DateTime.UtcNow,						
                                     EmployeeID = null,						
                                     ToolID = tu.ToolID,						

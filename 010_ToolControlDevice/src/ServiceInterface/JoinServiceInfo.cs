@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Text;
-using ToolControlGUI.ToolVerify;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
 

@@ -22,13 +22,13 @@ namespace ToolControlDevice.ServiceInterface
                     {
                         Log.Write("Attempting to sync time with service");
                     }
-                    DateTime? serviceTime = SystemTimeHelper.GetRemoteMachineDateTime(serviceName, fullLogs);
+                    DateTime? serviceTime = SystemTimeHelper.GetRemoteMachineDateTime_Wmi(serviceName, fullLogs);
                     if (serviceTime.HasValue)
                     {
                         Log.Write($"Service Time - {serviceTime:M/d/yyyy H:mm:ss}; Device Time - {DateTime.UtcNow:M/d/yyyy H:mm:ss}");
                         // The service time is applied as UTC. A failed set is logged, but the
                         // method does not throw.
-                        if (!SystemTimeHelper.SetSystemTimeUtc(serviceTime.Value))
+                        if (!SystemTimeHelper.SetSystemTimeUtc_Kernel(serviceTime.Value))
                         {
                             Log.Write("Failed to set system time");
                         }

@@ -5,12 +5,9 @@ using Microsoft.Practices.Composite.Presentation.Events;
 using ToolControlDatabase;
 using ToolControlDatabase.Update;
 using ToolControlDevice.Hardware;
-using ToolControlDevice.Hardware.FaultMessageHandling;
 using ToolControlDevice.Hardware.Interfaces;
 using ToolControlDevice.Login;
 using ToolControlDevice.OverlayControls;
-using ToolControlDevice.Shared;
-using ToolControlDevice.Shared.Audit;
 using ToolControlGUI;
 using ToolControlGUI.Employees;
 using ToolControlGUI.Shared;
@@ -134,7 +131,7 @@ namespace ToolControlDevice.StateManagers
         
         
         public BatteryStatusMonitor BatteryMonitor { get; }
-        private void OnBatteryStatusUpdated(BatteryStatus.BatteryControlStatus newStatus)
+        private void OnBatteryStatusUpdated(Hardware.BatteryStatus.BatteryControlStatus newStatus)
         {
             BatteryMonitor.BatteryStatusUpdated(newStatus);
         }
@@ -154,7 +151,7 @@ namespace ToolControlDevice.StateManagers
             if(result.Condition != ConditionCodes.Success)
                 mMediator.EventManager.GetEvent<ToolControlGUI.OverlayRequestEvent>().Publish(new ToolControlGUI.Shared.MessageOverlayVM(result.DevInfo(), null));
             // A failed initialization marks the toolbox sensor fault status; success clears it.
-            DeviceStatusHelper.UpdateToolboxStatusState(result.Condition != ConditionCodes.Success, ToolStatuses.DeviceHardwareError, mMediator, mMediator.Device.ToolId.Value, false);
+            DeviceStatusHelper.UpdateDeviceStatusState(result.Condition != ConditionCodes.Success, ToolStatuses.DeviceHardwareError, mMediator, mMediator.Device.ToolId.Value, false);
             mHardwareInitializeInProgress = false;
             // Replays an update that arrived while hardware was initializing, now that the
             // in-progress guard is cleared.
@@ -175,7 +172,7 @@ namespace ToolControlDevice.StateManagers
                 Log.Write($"Software update pending to version {newSoftwareVersion}");
                 if ((mMediator.SessionEmployee.Id == EmployeeDefaults.EmployeeLocked.Id) && !mHardwareInitializeInProgress)
                 {
-                    mMediator.EventManager.GetEvent<ShutdownRequestEvent>().Publish(new ShutdownRequestInfo(ShutdownTypes.SoftwareUpdate, "Device software update", mSoftwareUpdatePending));
+                    mMediator.EventManager.GetEvent<ShutdownRequestEvent>().Publish(new ShutdownRequestInfo("Device software update", mSoftwareUpdatePending, FileTypes.UpdateDevice));
                 } 
             }
         }
@@ -195,7 +192,7 @@ namespace ToolControlDevice.StateManagers
         {
             // The nag repeats until OnAutoLogoutTimeoutConditionCleared asks the sound service to
             // stop the same sound, so both must use DeviceOpenNagSound.
-            mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(DeviceOpenNagSound, null, SoundInfo.PlayOptions.RepeatUntilNoLongerNeeded));
+            mMediator.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(DeviceOpenNagSound, null, SoundInfo.PlayOptions.Nag));
 
         }
         private void OnAutoLogoutTimeoutConditionCleared()

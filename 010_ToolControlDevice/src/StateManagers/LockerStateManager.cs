@@ -8,7 +8,6 @@ using ToolControlDevice.Login;
 using ToolControlGUI;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.Devices;
-using ToolControlGUI.Tools.Requirements;
 using ToolControlGUI.Tools.ToolStatus;
 using ToolControlSystem;
 using ToolControlSystem.Enums;

@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Input;
 using Common;
-using MercuryAPI.TagProtocols;
 using Microsoft.Practices.Composite.Presentation.Events;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
@@ -16,28 +15,20 @@ using ToolControlDatabase.Update;
 using ToolControlDevice.Login;
 using ToolControlDevice.Printer;
 using ToolControlDevice.Hardware;
-using ToolControlDevice.Shift;
 using ToolControlDevice.ToolCrib;
 using ToolControlGUI;
 using ToolControlGUI.Dashboard;
 using ToolControlGUI.Diagnostics;
 using ToolControlGUI.Employees;
 using ToolControlGUI.HardwareInterfaces;
-using ToolControlGUI.Hardware.HARMONY;
-using ToolControlGUI.Hardware.ToolCrib;
-using ToolControlGUI.Hardware.ToolCrib.Aliens;
 using ToolControlGUI.Licensing;
 using ToolControlGUI.Locations;
-using ToolControlGUI.MobileInterface;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.SelectorButtons;
 using ToolControlGUI.Tools;
 using ToolControlGUI.ToolCrib.Signatures;
-using ToolControlGUI.UOM;
 using ToolControlGUI.WpfResources.Converters;
 using ToolControlOperations;
-using ToolControlOperations.DbOperations;
-using ToolControlOperations.Exceptions;
 using ToolControlOperations.EventLog.Events;
 using ToolControlOperations.EventLog.Events.Device;
 
@@ -47,7 +38,7 @@ namespace ToolControlDevice.StateManagers
     /// Top-level tool crib screen manager. It drives attendant login and logout, employee sessions
     /// and admin mode, and it acts as its own screen while nobody else's screen is active.
     /// </summary>
-    public class ToolCribStateManager : NotifyPropertyChangedBase, IToolCribScreenManager
+    public class ToolCribStateManager : NotifyPropertyChangedBase, IToolCribScreenManager, IStateManager
     {
         #region Public Members
 
@@ -68,6 +59,11 @@ namespace ToolControlDevice.StateManagers
         public bool IsSimulator => false;
 
         public ToolListVM ToolListManager { get; } = null;
+
+        /// <summary>
+        /// A tool crib has no hardware to monitor.
+        /// </summary>
+        public IDisposable HardwareMonitor => null;
 
         /// <summary>
         /// Only the manager that is this instance listens for badge scans. Moving to any other
@@ -478,6 +474,7 @@ namespace ToolControlDevice.StateManagers
                                 GUIStrings.VerifySoftwareUpdate,
                                 "9.2.4.0",
                                 newSoftwareVersion),
+                            mMediator,
                             x => OnSoftwareUpdateResponse(x, mSoftwareUpdatePending))
                     );
                 }

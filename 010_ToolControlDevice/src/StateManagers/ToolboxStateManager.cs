@@ -228,7 +228,7 @@ namespace ToolControlDevice.StateManagers
                 if(toolboxLogoutData.ImageSet != null)
                 {
                     var cameras = ((ToolboxHardware)HardwareInterface).HardwareLayer.CameraCalibrationDataSet;
-                    CameraBoard.CameraCalibrationData cameraCalibrationData;
+                    Hardware.CameraBoard.CameraCalibrationData cameraCalibrationData;
                     // Only the first camera's calibration is passed on. With no cameras, null is
                     // passed.
                     if (cameras != null && cameras.Count > 0)
@@ -236,7 +236,7 @@ namespace ToolControlDevice.StateManagers
                     else
                         cameraCalibrationData = null;
 
-                    int imageCount = ArchiveImageSaver.SaveImageSet(toolboxLogoutData.ImageSet, mMediator, startTime, cameraCalibrationData);
+                    int imageCount = Hardware.CameraBoard.ArchiveImageSaver.SaveImageSet(toolboxLogoutData.ImageSet, mMediator, startTime, cameraCalibrationData);
                     Log.Write($"Saved {imageCount} archive images");
                 }
                 else
@@ -407,7 +407,7 @@ namespace ToolControlDevice.StateManagers
                                 // Login scanning is blocked before the hardware is told to secure
                                 // itself. OnUnlockedRecoveryResult lifts the block with the same
                                 // reason text.
-                                mMediator.EventManager.GetEvent<Events.LogInScanRouteRequestEvent>().Publish(new LogInScanRouteRequest(true, "unsecured state block", nameof(ToolboxStateManager)));
+                                mMediator.EventManager.GetEvent<Events.LogInScanRouteRequestEvent>().Publish(new LogInScanRouteRequest(true, "unsecured state block", nameof(ToolboxStateManager), null));
 
                                 CurrentState = ToolboxStates.Unsecured;
                                 gotRequestedState = true;
@@ -435,7 +435,7 @@ namespace ToolControlDevice.StateManagers
             // blocked, since nothing here retries.
             if (result == ConditionCodes.Success) 
             {
-                mMediator.EventManager.GetEvent<Events.LogInScanRouteRequestEvent>().Publish(new LogInScanRouteRequest(false, "unsecured state block", nameof(ToolboxStateManager)));
+                mMediator.EventManager.GetEvent<Events.LogInScanRouteRequestEvent>().Publish(new LogInScanRouteRequest(false, "unsecured state block", nameof(ToolboxStateManager), null));
 
                 if (HardwareMonitor != null)
                 {

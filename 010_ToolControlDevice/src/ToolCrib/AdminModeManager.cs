@@ -18,7 +18,6 @@ using ToolControlGUI.Locations;
 using Common;
 using MigrationLegacy;
 using ToolControlGUI.History;
-using ToolControlHardware.DIOMappings;
 using ToolControlGUI.AdminClient;
 using System.Windows.Input;
 using System.Windows.Controls;
@@ -356,7 +355,7 @@ namespace ToolControlDevice.ToolCrib
             {
                 Log.Write($"Login cancelled, leaving admin mode");
                 // Play the cancel sound, we are exiting admin mode
-                Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.LoginCancelled, null, SoundInfo.PlayOptions.MustFinish));
+                Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(SoundFiles.LoginCancelled, null, SoundInfo.PlayOptions.Once));
                 Exit();
                 return;
             }

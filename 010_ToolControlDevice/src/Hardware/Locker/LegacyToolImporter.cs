@@ -31,7 +31,7 @@ namespace ToolControlDevice.Hardware.Locker
 
             // All tools are applied in one call; an empty ToolList still runs the updater and
             // reports a count of 0.
-            new ToolChangeLocalUpdater(changes, info.EventInfo).Execute(info.CurrentEmployee.Id, info.EventManager, info.DbConnectionString, true);
+            new ToolChangeLocalUpdater(changes, info.EventInfo, info.UserDefinedFieldCache).Execute(info.CurrentEmployee.Id, info.EventManager, info.DbConnectionString, true);
 
             return $"{GUIStrings.Import}: {changes.Count} {GUIStrings.Tools}";
         }

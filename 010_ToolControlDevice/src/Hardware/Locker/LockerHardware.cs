@@ -539,7 +539,7 @@ namespace ToolControlDevice.Hardware.Locker
 
             // read tags with progress indicator window
             int msec = HardwareLayer.TagReaderInterface.CurrentSettings.DefaultScanTimeMsecs;
-            Info.EventManager.GetEvent<OverlayRequestEvent>().Publish(new ProgressBarOverlayVM(GUIStrings.Scanning, null, Info.EventManager, msec, false));
+            Info.EventManager.GetEvent<OverlayRequestEvent>().Publish(new ProgressBarOverlayVM(GUIStrings.Scanning, null, Info, msec, false));
             RfidReadSet tagsRead = HardwareLayer.TagReaderInterface.ReadTags(msec);
             Log.Write(tagsRead.LogInfoCombineTags());
 
@@ -624,7 +624,7 @@ namespace ToolControlDevice.Hardware.Locker
             Info.EventManager.GetEvent<OverlayRequestEvent>()
                 .Publish(SessionSummaryFactory.CreateToolIssueSessionSummaryVM(updateList, Info));
 
-            ToolChangeLocalUpdater handler = new ToolChangeLocalUpdater(updateList, Info.EventInfo);
+            ToolChangeLocalUpdater handler = new ToolChangeLocalUpdater(updateList, Info.EventInfo, Info.UserDefinedFieldCache);
             handler.Execute(Info.CurrentEmployee.Id, Info.EventManager, Info.DbConnectionString, true);
 
             // for servers with locker emulation portion of device needs to update ondevice tracking of tools

@@ -61,7 +61,7 @@ namespace ToolControlDevice.Hardware.Locker.UserControls
         {
             // Clearing is destructive to the stored parameter, so it waits for a yes/no answer
             // before doing anything.
-            Info.EventManager.GetEvent<OverlayRequestEvent>().Publish(new DialogOverlayVM($"{GUIStrings.Clear}: {GUIStrings.Diagnostics} {GUIStrings.Tag}?", OnClearRfidDiagnosticsTagPromptUser));
+            Info.EventManager.GetEvent<OverlayRequestEvent>().Publish(new DialogOverlayVM($"{GUIStrings.Clear}: {GUIStrings.Diagnostics} {GUIStrings.Tag}?", Info, OnClearRfidDiagnosticsTagPromptUser));
         }
 
         private void OnClearRfidDiagnosticsTagPromptUser(bool response)
@@ -72,7 +72,7 @@ namespace ToolControlDevice.Hardware.Locker.UserControls
                 ClearStatusMessages();
                 // Passing null removes the diagnostics tag both in the database and in the cached
                 // device parameters, and logs the change only if a tag was set.
-                DiagnosticTagSelectMenuVM.SelectTag(null, mDeviceInfo);
+                DiagnosticTagSelectMenuVM.SelectTag(null, mInfo);
                 AddStatusMessage($"{GUIStrings.Diagnostics} {GUIStrings.Tag}: {GUIStrings.Cleared}");
             }
         }
@@ -262,7 +262,7 @@ namespace ToolControlDevice.Hardware.Locker.UserControls
             //  and tag operation responses will not be generated."
 
             // Scan for the defined Diagnostics RFID tag for the indicated antenna
-            Info.EventManager.GetEvent<OverlayRequestEvent>().Publish(new ProgressBarOverlayVM($"{GUIStrings.Scanning}: {GUIStrings.Port} {(int)antennaTarget}", null, Info.EventManager, settings.DefaultScanTimeMsecs, false));
+            Info.EventManager.GetEvent<OverlayRequestEvent>().Publish(new ProgressBarOverlayVM($"{GUIStrings.Scanning}: {GUIStrings.Port} {(int)antennaTarget}", null, Info, settings.DefaultScanTimeMsecs, false));
             // The progress overlay and the read use the same DefaultScanTimeMsecs so the bar ends
             // as the scan ends.
             RfidReadSet readSet  = mHal.TagReaderInterface.ReadTags(settings.DefaultScanTimeMsecs);
@@ -391,7 +391,7 @@ namespace ToolControlDevice.Hardware.Locker.UserControls
                 // Each button captures its own tag through the foreach variable.
                 mMenuOptionsCollection.Add(new MainMenuItem(tag, () => SelectTagExecute(tag), ConditionLocations.LockerDiagnostics_TagButton));
             }
-            mDeviceInfo.EventManager.GetEvent<OverlayRequestEvent>().Publish(this);
+            mInfo.EventManager.GetEvent<OverlayRequestEvent>().Publish(this);
         }
 
         protected override void OnFinished()
@@ -424,7 +424,7 @@ namespace ToolControlDevice.Hardware.Locker.UserControls
         private void SelectTagExecute(string tag)
         {
             Log.Write("User input: " + tag);
-            SelectTag(tag, mDeviceInfo);
+            SelectTag(tag, mInfo);
             OnFinished();
         }
     }

@@ -46,7 +46,7 @@ namespace ToolControlDevice.Hardware.Locker.UserControls
             mCallback = callback;
             // Entering diagnostics mode here is undone by the switch back to normal in OnFinished.
             mInfo.EventManager.GetEvent<ChangeDeviceOperatingModeEvent>().Publish(DeviceOperatingModes.Diagnostics);
-            SendUnlockCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.LockerDiagnostics_Unlock, isNotifiedOnPact: true)
+            SendUnlockCommand = new AdvancedCommand(Info.ErrorHandlerFactory, ConditionLocations.LockerDiagnostics_Unlock)
             {
                 CanExecuteDelegate = x => !ProcessActive,
                 ExecuteDelegate = x => SendUnlockCommandExecute()
@@ -85,7 +85,7 @@ namespace ToolControlDevice.Hardware.Locker.UserControls
                 // notify the user that they are leaving the cabinet with the door not secured.
                 Log.Write("Door not secured, asking for confirmation to leave anyway");
                 Info.EventManager.GetEvent<OverlayRequestEvent>().Publish(
-                    new DialogOverlayVM(GUIStrings.CabinetDoorNotSecured + "  " + GUIStrings.ContinueAnywayPrompt, OnUserCancelAnywayDialogResult));
+                    new DialogOverlayVM(GUIStrings.CabinetDoorNotSecured + "  " + GUIStrings.ContinueAnywayPrompt, Info, OnUserCancelAnywayDialogResult));
             }
             else base.CancelCommandExecute();
         }

@@ -24,7 +24,7 @@ namespace ToolControlDevice.Hardware.Locker.UserControls
 
 
             // The menu publishes itself, so constructing it is enough to display it.
-            mInfo.EventManager.GetEvent<OverlayRequestEvent>().Publish(this);
+            Info.EventManager.GetEvent<OverlayRequestEvent>().Publish(this);
         }
     }
 }

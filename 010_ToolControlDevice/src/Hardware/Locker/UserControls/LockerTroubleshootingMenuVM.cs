@@ -18,11 +18,11 @@ namespace ToolControlDevice.Hardware.Locker.UserControls
         {
             mMenuOptionsCollection.Add(new MenuItemWrappedAccess(info, $"{GUIStrings.Lock}: {GUIStrings.Diagnostics}",
                         Permissions.Maintenance, ConditionLocations.LockDiagnostics,
-                        (Action<Action<object>> cb) => new LockDiagnosticsVM(info, hal, cb)));
+                        (Action<object> cb) => new LockDiagnosticsVM(info, hal, cb)));
 
             mMenuOptionsCollection.Add(new MenuItemWrappedAccess(info, EnumStrings.LogActions_RfidAntennaTest,
                         Permissions.Maintenance, ConditionLocations.LockerAntennaTest_Start,
-                        (Action<Action<object>> cb) => new AntennaTestVM(info, hal, cb)));
+                        (Action<object> cb) => new AntennaTestVM(info, hal, cb)));
 
             Info.EventManager.GetEvent<OverlayRequestEvent>().Publish(this);
         }
