@@ -23,14 +23,14 @@ namespace ToolControlDevice.Hardware.Toolbox.UserControls
             MainMenuItem loadFoamItem = new MainMenuItem($"{GUIStrings.Change}: {GUIStrings.FoamFile}",
                 Permissions.SecureMaintenanceSettings, () =>
                 {
-                    new ChangeDrawerFoamMenuVM(mDeviceInfo, mToolboxHardware);
+                    new ChangeDrawerFoamMenuVM(info, mToolboxHardware);
                 }, ConditionLocations.ToolboxCustomFoam);
             mMenuOptionsCollection.Add(loadFoamItem);
 
             MainMenuItem loadHeightsItem = new MainMenuItem($"{GUIStrings.Change}: {GUIStrings.DrawerHeights}",
                 Permissions.SecureMaintenanceSettings, () =>
                 {
-                    new ConfigurationManagerVM(mDeviceInfo, mToolboxHardware);
+                    new ConfigurationManagerVM(info, mToolboxHardware);
                 }, ConditionLocations.ToolboxCustomDrawerHeights);
             mMenuOptionsCollection.Add(loadHeightsItem);
 
@@ -38,7 +38,7 @@ namespace ToolControlDevice.Hardware.Toolbox.UserControls
             // can follow that overlay's result.
             mMenuOptionsCollection.Add(new MenuItemWrappedAccess(info, $"{GUIStrings.Change}: {GUIStrings.ServiceConnection}",
                             Permissions.FullServiceAccess, ConditionLocations.ToggleServiceConnection,
-                            (Action<Action<object>> cb) => new JoinServiceOverlayVM(info, info.Device.SerialNumber,null, cb, false)));
+                            (Action<object> cb) => new JoinServiceOverlayVM(info, info.Device.SerialNumber,null, cb, false)));
 
             Info.EventManager.GetEvent<OverlayRequestEvent>().Publish(this);
         }
