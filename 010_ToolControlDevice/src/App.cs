@@ -1,6 +1,9 @@
 using System;
 using System.Linq;
+using System.Threading;
 using System.Windows;
+using Microsoft.Practices.Composite.Presentation.Events;
+using ToolControlGUI;
 using ToolControlGUI.Shared;
 
 namespace ToolControlDevice
@@ -15,6 +18,11 @@ namespace ToolControlDevice
         public static void Main(string[] args)
         {
             Application application = new Application();
+            // The views of the view models: 002's templates, then the device's own.
+            foreach (string dictionary in new[] { "ToolControlGUI;component/src/WpfResources/ViewTemplates.xaml", "ToolControlDevice;component/src/WpfResources/DeviceViewTemplates.xaml" })
+            {
+                application.Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("pack://application:,,,/" + dictionary) });
+            }
             bool isToolCrib = args.Contains("toolcrib", StringComparer.OrdinalIgnoreCase);
 
             Mediator mediator = new Initializer().Initialize(isToolCrib, false);
@@ -26,7 +34,26 @@ namespace ToolControlDevice
                 Content = new OverlayManagerView { Overlay = mediator.Overlay },
                 WindowState = WindowState.Maximized
             };
-            window.Loaded += (sender, e) => mediator.Initialize();
+
+            // A reinitialize request (a new serial number, a joined service, a restored database)
+            // builds the Mediator again on the same mutex and shows its overlays instead.
+            void OnWindowReinitializeRequest(ReinitCustomInfo info)
+            {
+                Mutex mutex = mediator.Mutex;
+                mediator.Dispose();
+                mediator = new Initializer().Initialize(isToolCrib, true, mutex);
+                window.DataContext = mediator;
+                window.Content = new OverlayManagerView { Overlay = mediator.Overlay };
+                Start();
+            }
+
+            void Start()
+            {
+                mediator.EventManager.GetEvent<WindowReinitializeRequestEvent>().Subscribe(OnWindowReinitializeRequest, ThreadOption.UIThread, true);
+                mediator.Initialize();
+            }
+
+            window.Loaded += (sender, e) => Start();
             window.Closed += (sender, e) => mediator.Dispose();
             application.Run(window);
         }

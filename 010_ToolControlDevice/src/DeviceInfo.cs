@@ -39,5 +39,6 @@ namespace ToolControlDevice
         WcfEventLog SaveEventLogToDatabase(WcfEventLog log);
         List<WcfEventLog> SaveEventLogsToDatabase(List<WcfEventLog> logs);
         void SetSelectedLanguage(Nullable<Languages> language = null);
+        bool AdvancedFeaturesEnabled { get; }
     }
 }

@@ -41,6 +41,9 @@ namespace ToolControlDevice
             // The working directory is set to the executable folder, so relative paths resolve the
             // same however the process was started.
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+            // The device's file locations (program data, database, log) are set before anything
+            // looks one up; an override file in that folder may move them.
+            FileTypesLocator.ConfigForDevice();
             // The entry assembly's file name becomes the mutex name, so two copies of the same
             // executable block each other.
             string mutexName = Path.GetFileName(Assembly.GetEntryAssembly().Location);

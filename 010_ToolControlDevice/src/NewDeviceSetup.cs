@@ -131,8 +131,8 @@ namespace ToolControlDevice
             {
                 // The picker looks for the "sn.bin" file; only its directory is used afterwards,
                 // as the root of the legacy data set.
-                mMediator.EventManager.GetEvent<OverlayRequestEvent>().Publish(new FilePickerOverlayVM(GUIStrings.Select + ": " + GUIStrings.Data, FilePickerTypes.LegacyData, true, 
-                    OnImportDataSelected, "sn.bin"));
+                mMediator.EventManager.GetEvent<OverlayRequestEvent>().Publish(new FilePickerOverlayVM(GUIStrings.Select + ": " + GUIStrings.Data, FilePickerTypes.LegacyDeviceImportData, true, 
+                    OnImportDataSelected, mMediator, "sn.bin"));
             }
         }
 
@@ -165,7 +165,7 @@ namespace ToolControlDevice
             var deviceInfo = SerialNumberValidator.GetDeviceInfoFromSerialNumber(sn);
 
             mMediator.EventManager.GetEvent<OverlayRequestEvent>().Publish(new DialogOverlayVM(GUIStrings.Confirm + ": " + GUIStrings.Import + ":\n"
-                                           + sn + "\n" + deviceInfo.DefaultDescription, x => OnLegacyImportDataConfirmResponse(x, importDirectoryPath, legacyData), 
+                                           + sn + "\n" + deviceInfo.DefaultDescription, mMediator, x => OnLegacyImportDataConfirmResponse(x, importDirectoryPath, legacyData), 
                                            GUIStrings.Yes, GUIStrings.No));
         }
 
@@ -180,7 +180,7 @@ namespace ToolControlDevice
             {
                 mMediator.EventManager.GetEvent<OverlayRequestEvent>().Publish(
                     new PleaseWaitVM(() => ImportLegacyData(importPath, legacyData), GUIStrings.Importing, mMediator, 
-                    null, true, ImportLegacyDataFailureRecovery));
+                    null, _ => ImportLegacyDataFailureRecovery(), true));
             }
         }
 
@@ -222,10 +222,10 @@ namespace ToolControlDevice
             }
 
             // Clear gui and wait for user to click ok then restart in either case.
-            mMediator.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM(endMessage,
+            mMediator.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM(endMessage, mMediator,
                 () =>
                 {
-                    mMediator.EventManager.GetEvent<WindowReinitializeRequestEvent>().Publish(new object());
+                    mMediator.EventManager.GetEvent<WindowReinitializeRequestEvent>().Publish(new ReinitCustomInfo());
                 }));
         }
 
@@ -247,8 +247,8 @@ namespace ToolControlDevice
         {
             // Entry is limited to 8 uppercase alphanumeric characters. Each fragment is checked as
             // it is typed, and the full value is checked on submit.
-            mMediator.EventManager.GetEvent<OverlayRequestEvent>().Publish(new TouchScreenKeyboardOverlayVM(TouchScreenKeyboardKeySets.AlphaNumUpperOnly, GUIStrings.SerialNumberEnter,
-                "", 8, OnSerialNumberEntered, SerialNumberValidator.IsValidSerialNumber, SerialNumberValidator.IsValidSerialNumberFragment));
+            mMediator.EventManager.GetEvent<OverlayRequestEvent>().Publish(new TouchScreenKeyboardOverlayVM(mMediator, TouchScreenKeyboardKeySets.SerialNumberEntry, GUIStrings.SerialNumberEnter,
+                "", OnSerialNumberEntered, 8, SerialNumberValidator.IsValidSerialNumber, SerialNumberValidator.IsValidSerialNumberFragment));
         }
 
         private void ValidateSerialNumber(string newSerialNumber, ConditionLocations location)
@@ -304,8 +304,8 @@ namespace ToolControlDevice
                     StoreNewSerialNumber(newSerialNumber);
 
                 }, GUIStrings.Initializing + ": " + GUIStrings.Database, mMediator, 
-                    () => mMediator.EventManager.GetEvent<WindowReinitializeRequestEvent>().Publish(new object()), true,
-                    () => Shutdown("Serial number entry invalid or cancelled")));
+                    () => mMediator.EventManager.GetEvent<WindowReinitializeRequestEvent>().Publish(new ReinitCustomInfo()),
+                    _ => Shutdown("Serial number entry invalid or cancelled"), true));
         }
 
         private void OnRejoinServiceResponse(bool response)
@@ -349,13 +349,13 @@ namespace ToolControlDevice
             Common.Log.Write($"Result success = {success}");
             if (!success)
             {
-                mMediator.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM(GUIStrings.ServiceConnectionRequired + "  " + GUIStrings.SystemShutdownWarning,
+                mMediator.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM(GUIStrings.ServiceConnectionRequired + "  " + GUIStrings.SystemShutdownWarning, mMediator,
                     () => Shutdown("Initialize join service failed")));
             }
             else
             {
                 // Reinitializing runs the startup checks again, including RequiresSetup.
-                mMediator.EventManager.GetEvent<WindowReinitializeRequestEvent>().Publish(new object()); // Clear gui and re-set startup tasks
+                mMediator.EventManager.GetEvent<WindowReinitializeRequestEvent>().Publish(new ReinitCustomInfo()); // Clear gui and re-set startup tasks
             }
         }
 
@@ -363,7 +363,7 @@ namespace ToolControlDevice
         {
             // The user must acknowledge the warning before the silent system shutdown request is
             // published.
-            mMediator.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM(GUIStrings.SystemShutdownWarning,
+            mMediator.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM(GUIStrings.SystemShutdownWarning, mMediator,
                 () => mMediator.EventManager.GetEvent<ShutdownRequestEvent>().Publish(new
                     ShutdownRequestInfo(ShutdownTypes.SystemSilent, reason))));
         }

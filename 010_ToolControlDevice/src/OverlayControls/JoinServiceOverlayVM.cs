@@ -88,7 +88,7 @@ namespace ToolControlDevice.OverlayControls
         /// Every menu option is locked while a test or join is running, and stays locked for good
         /// once the join has succeeded.
         /// </summary>
-        public override bool MenuOptionSelectCommandCanExecute(IMenuButtonProvider option)
+        protected override bool MenuOptionSelectCommandCanExecute(IMenuButtonProvider option)
         {
             return !ProcessActive && !Successful;
         }

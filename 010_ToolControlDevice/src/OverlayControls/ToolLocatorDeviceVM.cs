@@ -35,7 +35,7 @@ namespace ToolControlDevice.OverlayControls
             bool cancelOnDrawerClosed = true,
             List<IGenericUserFunction> specialFunctions = null,
             System.Action cancelCallback = null)
-            : base(rois, drawerNumber, serialNumber, userMessage, false, true, specialFunctions, cancelCallback: cancelCallback)
+            : base(info, rois, drawerNumber, serialNumber, userMessage, false, true, specialFunctions: specialFunctions, cancelCallback: cancelCallback)
         {
             mDrawerChangeProvider = drawerChangeProvider;
             mCancelOnDrawerClosed = cancelOnDrawerClosed;

@@ -354,7 +354,7 @@ namespace ToolControlDevice.ServiceInterface
         private void OnRequiredRestartAcknowledged()
         {
             Log.Write("User input");
-            mInfo.EventManager.GetEvent<WindowReinitializeRequestEvent>().Publish(new object());
+            mInfo.EventManager.GetEvent<WindowReinitializeRequestEvent>().Publish(new ReinitCustomInfo());
         }
         
         private void StoreCredentialsForRestart()

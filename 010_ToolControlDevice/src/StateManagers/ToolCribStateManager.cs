@@ -279,9 +279,11 @@ namespace ToolControlDevice.StateManagers
         {
             // License check
             mMediator.EventManager.GetEvent<OverlayRequestEvent>().Publish(new PleaseWaitVM(
-                () => LicenseCheck.Check(mMediator, mMediator.ErrorHandlerFactory.Get(() => AttendantEmployeeUpdate(employee, permissions)))
+                () => LicenseCheck.Check(mMediator, mMediator.ErrorHandlerFactory.Get(() => AttendantEmployeeUpdate(employee, permissions), ConditionLocations.ToolCribStateManager_OnUserScanEvent))
                 , GUIStrings.Verifying + ": " + GUIStrings.License
                 , mMediator
+                , null
+                , null
             ));
         }
 
@@ -493,7 +495,7 @@ namespace ToolControlDevice.StateManagers
                 {
                     Log.Write("Update accepted");
                     // Sends the stored pending version rather than the updateVersion parameter.
-                    mMediator.EventManager.GetEvent<ShutdownRequestEvent>().Publish(new ShutdownRequestInfo(ShutdownTypes.Update, "Tool crib state manager", mSoftwareUpdatePending));
+                    mMediator.EventManager.GetEvent<ShutdownRequestEvent>().Publish(new ToolControlGUI.Shared.Devices.ShutdownRequestInfo("Tool crib state manager", mSoftwareUpdatePending, FileTypes.UpdateDevice));
                 }
                 else
                 {

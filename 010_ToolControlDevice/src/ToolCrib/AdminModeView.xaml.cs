@@ -160,6 +160,7 @@ namespace ToolControlDevice.ToolCrib
                             // Filters are in place
                             AdminModeManager.Info.EventManager.GetEvent<OverlayRequestEvent>().Publish(new DialogOverlayVM(
                                 GUIStrings.FilteredViewWarning,
+                                AdminModeManager.Info,
                                 x =>
                                 {
                                     // A false answer from the dialog clears the filters, and a

@@ -391,7 +391,7 @@ namespace ToolControlDevice.Hardware.Locker.UserControls
                 // Each button captures its own tag through the foreach variable.
                 mMenuOptionsCollection.Add(new MainMenuItem(tag, () => SelectTagExecute(tag), ConditionLocations.LockerDiagnostics_TagButton));
             }
-            mInfo.EventManager.GetEvent<OverlayRequestEvent>().Publish(this);
+            Info.EventManager.GetEvent<OverlayRequestEvent>().Publish(this);
         }
 
         protected override void OnFinished()
@@ -424,7 +424,7 @@ namespace ToolControlDevice.Hardware.Locker.UserControls
         private void SelectTagExecute(string tag)
         {
             Log.Write("User input: " + tag);
-            SelectTag(tag, mInfo);
+            SelectTag(tag, (IDeviceInfo)Info);
             OnFinished();
         }
     }

@@ -1,0 +1,182 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.IO;
+using System.Linq;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using Common;
+using Microsoft.Data.Sqlite;
+using Microsoft.Practices.Composite.Events;
+using ToolControlDatabase;
+using ToolControlDatabase.Update;
+using ToolControlDevice;
+using ToolControlDevice.ServiceInterface;
+using ToolControlGUI;
+using ToolControlGUI.Employees;
+using ToolControlGUI.Printer;
+using ToolControlGUI.Shared;
+using ToolControlGUI.Tools;
+using ToolControlGUI.UserDefinedFields;
+using ToolControlOperations.EventLog;
+using ToolControlSystem;
+using ToolControlSystem.Enums;
+using ToolControlSystem.Interfaces;
+using ToolControlSystem.Wcf;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// 010's device program: its monitors, the badge login and the service syncer, on a device
+    /// database made by DbUpdater in a temporary folder, as the device makes its own.
+    /// </summary>
+    public partial class ToolControlDeviceTests
+    {
+        private const int DeviceLocation = 10;
+        private const int Baker = 2;
+
+        /// <summary>
+        /// What the device's parts are given instead of the Mediator: the device database, its
+        /// location and config, and the event manager they talk through.
+        /// </summary>
+        private class TestDeviceInfo : IDeviceInfo, IErrorHandlerFactory
+        {
+            public TestDeviceInfo(DbConnectionStringBuilder connectionString, WcfConfig config = null)
+            {
+                DbConnectionString = connectionString;
+                DeviceConfig = config ?? new WcfConfig();
+                UserDefinedFieldCache = new UserDefinedFieldCacheManager(this);
+            }
+
+            public List<WcfEventLog> SavedLogs { get; } = new List<WcfEventLog>();
+            public IEventAggregator EventManager { get; } = new EventAggregator();
+            public IErrorHandlerFactory ErrorHandlerFactory => this;
+            public IAdminClientService ServiceInterface => null;
+            public IFileStreamService StreamInterface => null;
+            public DbConnectionStringBuilder DbConnectionString { get; }
+            public WcfEmployee CurrentEmployee => EmployeeDefaults.EmployeeLocked;
+            public WcfLocation CurrentLocation => DeviceLocation;
+            public WcfServiceInfo ServiceInfo => null;
+            public Languages SelectedLanguage => Languages.English;
+            public EventLogInfo EventInfo { get; } = new EventLogInfo { DeviceLocationId = ToolControlDeviceTests.DeviceLocation };
+            public GuiTypes GuiType => GuiTypes.Device;
+            public bool IsEmployeeLoggedIn => false;
+            public EmployeeIdCardVM CurrentEmployeeIdCardVM => null;
+            public bool CustomerApiEnabled => false;
+            public List<PrinterConfig> Printers => null;
+            public CustomizationManager CustomizationOptions => null;
+            public bool IsOverlayShowing(AbstractOverlayVM ignoredOverlay = null) => false;
+            public string SystemIdentifier => "Device";
+            public IAbstractToolInventoryListVM ToolListManager => null;
+            public UserDefinedFieldCacheManager UserDefinedFieldCache { get; }
+            public WcfDevice Device => null;
+            public WcfEmployee SessionEmployee => EmployeeDefaults.EmployeeLocked;
+            public WcfLocation DeviceLocation { get; } = new WcfLocation(LocationTypes.RfidCabinet) { Id = ToolControlDeviceTests.DeviceLocation, Name = "Cabinet" };
+            public WcfConfig DeviceConfig { get; }
+            public WcfDeviceParameters DeviceParameters => null;
+            public void UpdateCurrentLocation(WcfLocation location = null) { }
+            public WcfEventLog SaveEventLogToDatabase(WcfEventLog log) { SavedLogs.Add(log); return log; }
+            public List<WcfEventLog> SaveEventLogsToDatabase(List<WcfEventLog> logs) { SavedLogs.AddRange(logs); return logs; }
+            public void SetSelectedLanguage(Languages? language = null) { }
+            public bool AdvancedFeaturesEnabled => false;
+
+            public void Invoke(Action theAction, ConditionLocations location, HandlerType? handlerTypeOverride = null) => theAction();
+            public Action Get(Action theAction, ConditionLocations location, HandlerType? handlerTypeOverride = null) => theAction;
+            public Action<T> Get<T>(Action<T> theAction, ConditionLocations location, HandlerType? handlerTypeOverride = null) => theAction;
+            public Action<T1, T2> Get<T1, T2>(Action<T1, T2> theAction, ConditionLocations location, HandlerType? handlerTypeOverride = null) => theAction;
+        }
+
+        /// <summary>
+        /// A device database with the device location, an employee with a badge, a hammer master
+        /// tool and one tool of it stored under a local id.
+        /// </summary>
+        private static SqliteConnectionStringBuilder DeviceDatabase(int toolId = 5)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "ToolControlDeviceTests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            DalFactory.SQLEngine = DalFactory.SQLEngineType.SQLite;
+            var connectionString = new SqliteConnectionStringBuilder { DataSource = Path.Combine(folder, "Device.db"), Pooling = false };
+            new DbUpdater(connectionString, false).DbUpdate();
+            using (DbConnection connection = DalFactory.GetDbConnection(connectionString))
+            {
+                connection.Open();
+                new LocationDb(connection).Add(new WcfLocation(LocationTypes.RfidCabinet) { Id = DeviceLocation, Name = "Cabinet" });
+                new LocationTreeDb(connection).Add(new WcfIdRelation { Id1 = EventLog.ROOT_LOCATION_ID, Id2 = DeviceLocation });
+                new EmployeeDb(connection, false).Add(new WcfEmployee { Id = Baker, LastName = "Baker", FirstName = "Ann", DisplayName = "Ann Baker", Badge = "B-1002", HomeLocationId = DeviceLocation });
+                new MasterToolDb(connection, false).Add(new WcfMasterTool { Id = 5, PartNumber = "HM-1", Description = "Hammer", IssueBehavior = IssueBehavior.Durable });
+                new ToolsDb(connection).Add(new WcfTool(5, 0, DeviceLocation, DeviceLocation, id: toolId));
+            }
+            return connectionString;
+        }
+
+        [Fact]
+        public void PastDueMonitor_MarksAToolIssuedLongerThanTheDueTimePastDue()
+        {
+            var connectionString = DeviceDatabase();
+            using (DbConnection connection = DalFactory.GetDbConnection(connectionString))
+            {
+                connection.Open();
+                new ServiceParametersDb(connection).UpdateServiceParameters(new WcfServiceParameters { IssuedToolsPastDueTimeLength = 60 });
+                new ToolsDb(connection).Add(new WcfTool(5, 0, DeviceLocation, DeviceLocation, id: 6));
+                new IssuedToolDb(connection).Add(new WcfIssuedTool { ToolId = 5, LoggingToolId = 5, EmployeeId = Baker, IssuedTime = DateTime.UtcNow.AddHours(-3), Quantity = 1 });
+                new IssuedToolDb(connection).Add(new WcfIssuedTool { ToolId = 6, LoggingToolId = 6, EmployeeId = Baker, IssuedTime = DateTime.UtcNow.AddMinutes(-5), Quantity = 1 });
+            }
+
+            var monitor = new PastDueMonitor(new TestDeviceInfo(connectionString));
+            monitor.Dispose();
+
+            using (DbConnection connection = DalFactory.GetDbConnection(connectionString))
+            {
+                connection.Open();
+                var pastDue = new ToolStatusDb(connection).GetListOfAllForStatusType(ToolStatuses.IssuedPastDue);
+                Assert.Equal(new[] { 5 }, pastDue.Select(s => s.ToolID));
+            }
+        }
+
+        /// <summary>
+        /// The central service as the device sees it through its contract: only UpdateTools
+        /// answers, giving each local tool the id the service assigns.
+        /// </summary>
+        private class ServiceAssigningToolIds : RealProxy
+        {
+            public ServiceAssigningToolIds() : base(typeof(IDeviceService))
+            {
+            }
+
+            public List<int> SentToolIds { get; } = new List<int>();
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                if (call.MethodName != nameof(IDeviceService.UpdateTools))
+                {
+                    throw new NotSupportedException(call.MethodName);
+                }
+                var updates = (List<WcfToolUpdate>)call.Args[0];
+                SentToolIds.AddRange(updates.Select(u => u.ToolID));
+                var assigned = updates.Select(u => new WcfToolUpdate { ToolID = u.ToolID, Tool = new WcfTool(u.Tool) { ID = u.ToolID + TableCreation.LOCAL_RESERVED_ID_LIMIT } }).ToList();
+                return new ReturnMessage(assigned, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        [Fact]
+        public void ToolSyncer_SendsTheLocalTools_AndStoresThemUnderTheIdsTheServiceAssigned()
+        {
+            var connectionString = DeviceDatabase(toolId: 5);
+            var service = new ServiceAssigningToolIds();
+            var info = new TestDeviceInfo(connectionString);
+
+            new DeviceToolSyncer().SyncWithService((IDeviceService)service.GetTransparentProxy(), connectionString, Baker, info.UserDefinedFieldCache);
+
+            Assert.Equal(new[] { 5 }, service.SentToolIds);
+            using (DbConnection connection = DalFactory.GetDbConnection(connectionString))
+            {
+                connection.Open();
+                var tools = new ToolsDb(connection);
+                Assert.Null(tools.GetById(5));
+                Assert.Equal(5, tools.GetById(5 + TableCreation.LOCAL_RESERVED_ID_LIMIT).MasterToolID);
+            }
+        }
+    }
+}

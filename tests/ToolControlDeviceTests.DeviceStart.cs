@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Xml.Serialization;
+using ToolControlDatabase;
+using ToolControlDatabase.Update;
+using ToolControlDevice;
+using ToolControlDevice.Login;
+using ToolControlGUI;
+using ToolControlGUI.Employees;
+using ToolControlGUI.HardwareInterfaces;
+using ToolControlOperations.FileTransfer;
+using ToolControlSystem.Enums;
+using ToolControlSystem.Wcf;
+using Xunit;
+using static ToolControlDevice.Events;
+
+namespace Tests
+{
+    /// <summary>
+    /// 010's start and its parts that use 010's Events: the database work of the Initializer,
+    /// the auto-logout monitor and the badge login.
+    /// </summary>
+    public partial class ToolControlDeviceTests
+    {
+        [Fact]
+        public void AutoLogoutMonitor_LogsTheEmployeeOutAfterTheIdleTimeItIsGiven_AndNotOnceLoggedOut()
+        {
+            var info = new TestDeviceInfo(DeviceDatabase(), new WcfConfig { InactivityTimeoutSeconds = 1 });
+            var monitor = new AutoLogoutMonitor(info);
+            var timedOut = new ManualResetEventSlim();
+            monitor.InactivityTimeoutEvent += () => timedOut.Set();
+            try
+            {
+                info.EventManager.GetEvent<CurrentEmployeeUpdatedEvent>().Publish(new WcfEmployee { Id = Baker });
+                Assert.True(timedOut.Wait(TimeSpan.FromSeconds(5)));
+
+                // a logout stops the countdown of the next session's login
+                timedOut.Reset();
+                info.EventManager.GetEvent<CurrentEmployeeUpdatedEvent>().Publish(new WcfEmployee { Id = Baker });
+                info.EventManager.GetEvent<CurrentEmployeeUpdatedEvent>().Publish(EmployeeDefaults.EmployeeLocked);
+                Assert.False(timedOut.Wait(TimeSpan.FromSeconds(2)));
+            }
+            finally
+            {
+                monitor.Dispose();
+            }
+        }
+
+        [Fact]
+        public void BadgeScan_StartsTheLoginOfItsEmployee_AnUnknownBadgeIsRefused()
+        {
+            var connectionString = DeviceDatabase();
+            using (DbConnection connection = DalFactory.GetDbConnection(connectionString))
+            {
+                connection.Open();
+                new ProfileDb(connection).Add(new WcfProfile
+                {
+                    Id = 9,
+                    Name = "Device user",
+                    Permissions = Enum.GetValues(typeof(Permissions)).Cast<Permissions>()
+                        .Select(p => new WcfPermission(p, p == Permissions.Device_LogIn || p == Permissions.Device_LDAPint8)).ToArray()
+                });
+                new EmployeeLocationProfilesDb(connection).Add(new WcfProfileToLocation { OwnerID = Baker, LocationID = DeviceLocation, ProfileID = 9 });
+            }
+            var info = new TestDeviceInfo(connectionString);
+            var started = new List<WcfEmployee>();
+            info.EventManager.GetEvent<LogInStartEvent>().Subscribe(started.Add);
+            var checker = new LoginPermissionChecker(info);
+            try
+            {
+                info.EventManager.GetEvent<UserScanReceivedEvent>().Publish(new UserScanData("B-1002", UserScanSources.RfIdeasBadgeReader));
+                Assert.Equal(Baker, Assert.Single(started).Id);
+
+                info.EventManager.GetEvent<UserScanReceivedEvent>().Publish(new UserScanData("B-9999", UserScanSources.RfIdeasBadgeReader));
+                Assert.Single(started);
+                WcfEventLog refused = Assert.Single(info.SavedLogs);
+                Assert.Equal(LogActions.UnlockedFailedUnauthorizedUser, refused.Action);
+            }
+            finally
+            {
+                checker.Dispose();
+            }
+        }
+
+        [Fact]
+        public void Initializer_UpdatesTheDeviceDatabaseInItsProgramDataFolder_AndStoresDefaultParameters()
+        {
+            string programData = Path.Combine(Path.GetTempPath(), "ToolControlDeviceTests-" + Guid.NewGuid().ToString("N"));
+            string overrideFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ProgramFolderPathOverride.xml");
+            using (var writer = new StreamWriter(overrideFile))
+            {
+                new XmlSerializer(typeof(FileTypesLocator.ProgramFolderOverrideFileSettings)).Serialize(writer, new FileTypesLocator.ProgramFolderOverrideFileSettings { OverridePath = programData });
+            }
+            try
+            {
+                // the empty database file the device is installed with
+                FileTypesLocator.ConfigForDevice();
+                string dbPath = new FileTypesLocator(new WcfFileTransferRequest { Type = FileTypes.DatabaseFile, FileName = "Device" }).FullPath;
+                Assert.StartsWith(programData, dbPath);
+                Directory.CreateDirectory(Path.GetDirectoryName(dbPath));
+                File.WriteAllBytes(dbPath, new byte[0]);
+
+                using (var mutex = new Mutex())
+                {
+                    try
+                    {
+                        new Initializer().Initialize(false, false, mutex).Dispose();
+                    }
+                    catch (Exception e) when (!(e is Xunit.Sdk.XunitException))
+                    {
+                        // The Mediator, built last, speaks and shows screens, which only Windows
+                        // has; the database work is done before it.
+                    }
+                }
+                using (DbConnection connection = DalFactory.GetDbConnection(DalFactory.CreateSqliteFileDatabaseConnectionString("Device")))
+                {
+                    connection.Open();
+                    // the schema made, a default row for every device parameter, no serial number
+                    Assert.Equal(Enum.GetNames(typeof(ParameterNamesDevice)).Length, new DeviceParametersDb(connection).GetListOfAll().Count);
+                    Assert.Null(new DeviceParametersDb(connection).GetDeviceParameters().SerialNumber);
+                }
+            }
+            finally
+            {
+                File.Delete(overrideFile);
+            }
+        }
+    }
+}
