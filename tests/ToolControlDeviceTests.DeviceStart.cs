@@ -87,7 +87,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Initializer_UpdatesTheDeviceDatabaseInItsProgramDataFolder_AndStoresDefaultParameters()
+        public void Initializer_CreatesAndUpdatesTheDeviceDatabaseInItsProgramDataFolder_AndStoresDefaultParameters()
         {
             string programData = Path.Combine(Path.GetTempPath(), "ToolControlDeviceTests-" + Guid.NewGuid().ToString("N"));
             string overrideFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ProgramFolderPathOverride.xml");
@@ -97,13 +97,6 @@ namespace Tests
             }
             try
             {
-                // the empty database file the device is installed with
-                FileTypesLocator.ConfigForDevice();
-                string dbPath = new FileTypesLocator(new WcfFileTransferRequest { Type = FileTypes.DatabaseFile, FileName = "Device" }).FullPath;
-                Assert.StartsWith(programData, dbPath);
-                Directory.CreateDirectory(Path.GetDirectoryName(dbPath));
-                File.WriteAllBytes(dbPath, new byte[0]);
-
                 using (var mutex = new Mutex())
                 {
                     try
@@ -116,11 +109,14 @@ namespace Tests
                         // has; the database work is done before it.
                     }
                 }
+                string dbPath = new FileTypesLocator(new WcfFileTransferRequest { Type = FileTypes.DatabaseFile, FileName = "Device" }).FullPath;
+                Assert.StartsWith(programData, dbPath);
+                Assert.True(File.Exists(dbPath));
                 using (DbConnection connection = DalFactory.GetDbConnection(DalFactory.CreateSqliteFileDatabaseConnectionString("Device")))
                 {
                     connection.Open();
                     // the schema made, a default row for every device parameter, no serial number
-                    Assert.Equal(Enum.GetNames(typeof(ParameterNamesDevice)).Length, new DeviceParametersDb(connection).GetListOfAll().Count);
+                    Assert.Subset(new HashSet<string>(new DeviceParametersDb(connection).GetListOfAll().Select(p => p.Name)), new HashSet<string>(Enum.GetNames(typeof(ParameterNamesDevice))));
                     Assert.Null(new DeviceParametersDb(connection).GetDeviceParameters().SerialNumber);
                 }
             }

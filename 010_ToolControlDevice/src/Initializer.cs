@@ -323,8 +323,10 @@ namespace ToolControlDevice
                          {
                              Type = FileTypes.DatabaseFile,
                              FileName = "Device"
-                         }).FullPath;
+                         }, null, true).FullPath;
 
+            // A new device gets its database from the empty Device_Default.db shipped beside
+            // the program, copied into place above; DbUpdate then creates the tables.
             //first we want to see if the db already exists
             if (!File.Exists(dbPath))
             {
