@@ -280,9 +280,9 @@ namespace ToolControlGUI.ToolCrib
 
         public bool Return(WcfEmployee employee)
         {
-            // When only one copy can cancel a return, it is used whoever holds it; otherwise
-            // copies issued to this employee are preferred.
-            var toolsIssued = Tools.Where(x => x.CanCancelReturn()).ToList();
+            // When only one copy can be returned, it is used whoever holds it; otherwise copies
+            // issued to this employee are preferred.
+            var toolsIssued = Tools.Where(x => x.CanReturn()).ToList();
             if (toolsIssued.Count == 1)
             {
                 toolsIssued.First().AdjustedIssuedQuantity -= 1;
