@@ -102,6 +102,11 @@ namespace ToolControlHardware.Communication.Commands {
     /// Sent by a camera and not used by the device; no board here confirms the number.
     /// </summary>
     CAM_Image_Capture_No_ROI = 54,
+    /// <summary>
+    /// Lock state request of the second lock board, named by ToolboxHALMock; no board here
+    /// confirms its number.
+    /// </summary>
+    LB_2_Get_Lock_State = 55,
   };
 
   /// <summary>
@@ -180,9 +185,15 @@ namespace ToolControlHardware.Communication.Commands {
     BoxLocked = 0x26, // Command was processed, but hardware did not complete the locking sequence
     NotSupported = 0x27, // Feature is not supported on current hardware
     /// <summary>
-    /// 0xFF is the highest code in this set, above the 0x00-0x27 range used by the others.
+    /// 0xFF is the highest code in this set, above the 0x00-0x29 range used by the others.
     /// </summary>
-    Unhandled = 0xFF // Camera hungup
+    Unhandled = 0xFF, // Camera hungup
+    /// <summary>
+    /// Lock board rejections named by the toolbox's lock diagnostics; no board here confirms
+    /// their numbers.
+    /// </summary>
+    LockBoardResponseDeviceInDoorStateError = 0x28,
+    LockBoardResponseSystemModeStateError = 0x29
   };
 
   public static class SetCameraPowerStateDataFields {
@@ -262,6 +273,21 @@ namespace ToolControlHardware.Communication.Commands {
     MaintenanceLocked = 2,
     Suspend = 3,
     Sleep = 4,
-    Powerdown = 5
+    Powerdown = 5,
+    /// <summary>
+    /// The modes below are named by the toolbox code and its ToolboxHALMock; no board here
+    /// confirms their numbers.
+    /// </summary>
+    Idle = 6,
+    Closed = 7,
+    Training = 8,
+    Calibration = 9,
+    UNMANAGED = 10,
+    Powered = 11,
+    Unpowered = 12,
+    PoweredLocked = 13,
+    ToolBoxSecuredRequest = 14,
+    ToolBoxUnlockRequest = 15,
+    ToolBoxLockRequest = 16
   }
 }

@@ -23,7 +23,7 @@ namespace ToolControlDevice.Hardware.Toolbox.UserControls
 
             mMenuOptionsCollection.Add(new MenuItemWrappedAccess(info, $"{GUIStrings.Lock}: {GUIStrings.Diagnostics}",
                         Permissions.Maintenance, ConditionLocations.LockDiagnostics,
-                        (Action<Action<object>> cb) => new LockDiagnosticsVM(info, mToolboxHardware, cb)));
+                        (Action<object> cb) => new LockDiagnosticsVM(info, mToolboxHardware, cb)));
 
             MainMenuItem fullCalibrationItem = new MainMenuItem($"{GUIStrings.ToolboxCalibration}: {GUIStrings.Full}",
                 Permissions.Maintenance, () =>
@@ -37,14 +37,14 @@ namespace ToolControlDevice.Hardware.Toolbox.UserControls
             MainMenuItem drawerRetrainItem = new MainMenuItem($"{GUIStrings.RetrainDrawer}",
                 Permissions.SecureMaintenanceSettings, () =>
                 {
-                    new DrawerRetrainSelectorMenuVM(mDeviceInfo, mToolboxHardware);
+                    new DrawerRetrainSelectorMenuVM(info, mToolboxHardware);
                 }, ConditionLocations.RetrainDrawerMenu);
             mMenuOptionsCollection.Add(drawerRetrainItem);
 
             MainMenuItem singleDrawerRecalItem = new MainMenuItem($"{GUIStrings.ToolboxCalibration}: {GUIStrings.SingleDrawer}", 
                 Permissions.Maintenance, () =>
                 {
-                    new SingleDrawerRecalSelectorMenuVM(mDeviceInfo, mToolboxHardware);
+                    new SingleDrawerRecalSelectorMenuVM(info, mToolboxHardware);
                 }, ConditionLocations.SingleDrawerRecalibrationMenu);
             mMenuOptionsCollection.Add(singleDrawerRecalItem);
 
