@@ -185,7 +185,7 @@ namespace ToolControlGUI.Parameters
                   Info.ServiceInterface.SendEmail(
                      $"{Info.ServiceInfo?.ServiceName}-{GUIStrings.Test}",
                      $"{GUIStrings.SendTestEmail}{Environment.NewLine}{GUIStrings.From}: {Info.CurrentEmployee.DisplayName}",
-                     Info.CurrentEmployee.Email);
+                     new[] { Info.CurrentEmployee.Email });
                },
                throwIfNoInterface: true);
 

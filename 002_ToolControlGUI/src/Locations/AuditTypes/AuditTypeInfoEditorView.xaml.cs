@@ -2,11 +2,8 @@ using System.Windows;
 using System.Windows.Controls;
 
 using ToolControlGUI.Shared;
-using ToolControlGUI.Ui_Design.Text;
 using ToolControlGUI.MasterTools.MaintenanceTypes;
 using ToolControlGUI.Tools.StatusTypes;
-using ToolControlGUI.Authentication;
-using ToolControlGUI.Ui_Design.Component;
 
 namespace ToolControlGUI.Locations.AuditTypes
 {

@@ -12,24 +12,13 @@ using ToolControlDatabase;
 using ToolControlDatabase.Getters;
 using ToolControlDatabase.Update;
 
-using ToolControlOperations.Login;
 using ToolControlOperations.EventLog;
 
 using ToolControlGUI.AdminClient;
-using ToolControlGUI.AdminClient.MddDataGrid;
-using ToolControlGUI.Administration.HelpText;
 using ToolControlGUI.Locations;
-using ToolControlGUI.Locations.LocationDetails;
-using ToolControlGUI.Locations.LocationsTree;
 using ToolControlGUI.Shared;
-using ToolControlGUI.Shared.ObjectSearch;
-using ToolControlGUI.Shared.SimpleLists;
-using ToolControlGUI.Shared.TreeView;
-using ToolControlGUI.Ui_Design.Text;
 using ToolControlGUI.CustomText;
 using ToolControlGUI.Tools.StatusTypes;
-using ToolControlGUI.Administration.SystemSettings;
-using ToolControlGUI.Locations.PrintTypes;
 
 
 namespace ToolControlGUI.Locations.AuditTypes
@@ -66,7 +55,7 @@ namespace ToolControlGUI.Locations.AuditTypes
             callback.Invoke(new AuditTypeGuiUpdater(data));
         }
 
-        public override bool CanAddRemoveSelectedItem() => mPermissions != null && mPermissions[(int)AdministratorPermissions.CAN_MODIFY_AUDIT_TYPES];
+        public override bool CanAddRemoveSelectedItem() => mPermissions != null && mPermissions[(int)Permissions.CAN_MODIFY_AUDIT_TYPES];
 
         /// <summary>
         /// Audit types can be deleted but not restored, so a restore request throws.

@@ -5,14 +5,6 @@ using ToolControlSystem;
 using ToolControlSystem.Wcf;
 using ToolControlSystem.DisplayClasses;
 using ToolControlGUI.AdminClient;
-using ToolControlGUI.Shared.TreeView;
-using ToolControlGUI.Administration.IntrusionTimes;
-using ToolControlGUI.Locations.LocationsTree;
-using ToolControlGUI.Locations.Maintenance;
-using ToolControlGUI.Locations.LocationDetails;
-using ToolControlGUI.Locations.Admins;
-using ToolControlGUI.Ui_Design.Text;
-using ToolControlGUI.Locations.PrintTypes;
 
 namespace ToolControlGUI.Locations.AuditTypes
 {

@@ -14,7 +14,6 @@ using ToolControlDatabase.Getters;
 using ToolControlDatabase.Update;
 
 using ToolControlGUI.AdminClient;
-using ToolControlGUI.Administration.FDR.Locations;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.SelectorLists;
 
@@ -194,16 +193,16 @@ namespace ToolControlGUI.Locations.AuditTypes
             switch (type)
             {
                 case LocationTypes.Building:
-                    return (permissions[(int)AdministratorPermissions.CAN_SET_BLDG_FLR_SECT_DD_PRFXS]);
+                    return (permissions[(int)Permissions.CAN_SET_BLDG_FLR_SECT_DD_PRFXS]);
 
                 case LocationTypes.Cart:
                 case LocationTypes.Drawer:
                 case LocationTypes.Workstation:
                 case LocationTypes.Storeroom:
-                    return (permissions[(int)AdministratorPermissions.CAN_MODIFY_LOCATION]);
+                    return (permissions[(int)Permissions.EditLocation]);
 
                 case LocationTypes.Toolboard:
-                    return (permissions[(int)AdministratorPermissions.CAN_MODIFY_TOOBOARD]);
+                    return (permissions[(int)Permissions.CAN_MODIFY_TOOBOARD]);
 
                 case LocationTypes.Reader:
                 case LocationTypes.ReaderGroup:

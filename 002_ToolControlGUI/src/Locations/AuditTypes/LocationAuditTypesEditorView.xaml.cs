@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using ToolControlGUI.Ui_Design.Text;
 
 namespace ToolControlGUI.Locations.AuditTypes
 {

@@ -17,16 +17,9 @@ using ToolControlDatabase;
 using ToolControlDatabase.Getters;
 using ToolControlDatabase.Update;
 
-using ToolControlGUI.Ui_Design.Text;
 using ToolControlGUI.AdminClient;
 using ToolControlGUI.Shared;
-using ToolControlGUI.Shared.ObjectSearch;
 using ToolControlGUI.Shared.SelectorLists;
-using ToolControlGUI.AdminClient.MddDataGrid;
-using ToolControlGUI.Shared.StatusTypes;
-using ToolControlGUI.Locations.Maintenance;
-using ToolControlGUI.Operations.Transactions.Reservations;
-using ToolControlGUI.Tools.ExpirationTimes;
 
 namespace ToolControlGUI.Locations.AuditTypes
 {
@@ -358,7 +351,7 @@ namespace ToolControlGUI.Locations.AuditTypes
         {
             // Editing is allowed only when a permissions array is given and it grants
             // CAN_MODIFY_AUDIT_TYPES.
-            CanEditInfo = (permissions != null) && (permissions[(int)AdministratorPermissions.CAN_MODIFY_AUDIT_TYPES]);
+            CanEditInfo = (permissions != null) && (permissions[(int)Permissions.CAN_MODIFY_AUDIT_TYPES]);
         }
         #endregion Non-Public Methods
     }

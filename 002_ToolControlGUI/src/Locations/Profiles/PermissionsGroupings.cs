@@ -22,7 +22,8 @@ namespace ToolControlGUI.Locations.Profiles
 
         public static readonly List<Permissions> LocationGroupPermissions = new List<Permissions>
         {
-            Permissions.AddNewLocationsFromList, Permissions.AdminData_HomeLocations_Search, Permissions.AdminLocations_Attachments_Edit,
+            Permissions.AddNewLocationsFromList, Permissions.AdminData_HomeLocations_Search, Permissions.CAN_MODIFY_AUDIT_TYPES,
+            Permissions.CAN_MODIFY_TOOBOARD, Permissions.CAN_SET_BLDG_FLR_SECT_DD_PRFXS, Permissions.AdminLocations_Attachments_Edit,
             Permissions.AdminLocations_HomeLocations_Search, Permissions.CreateLocationGenerics, Permissions.CreateLocations,
             Permissions.CreateLocationsChild, Permissions.DepositWL, Permissions.EDIT_COMPANY, Permissions.EDIT_PLANT_ETC,
             Permissions.EditLocation, Permissions.FavoritesEditor, Permissions.KioskDeliveryDestination_Access,
