@@ -6,11 +6,8 @@ using ToolControlSystem.Interfaces;
 using ToolControlGUI.Shared;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using static ToolControlGUI.Shared.DeviceMainControlVM;
 using ToolControlGUI.ServiceInterface;
-using ToolControlGUI.Settings;
 using ToolControlSystem.LocalizedText;
-using ToolControlGUI.Reports.IndividualReportDashboards;
 
 namespace ToolControlGUI.ToolCrib
 {
