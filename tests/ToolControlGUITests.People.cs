@@ -1,8 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Data.Common;
 using System.IO;
 using System.Linq;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using System.Threading;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
+using Microsoft.Practices.Composite.Presentation.Events;
 using Microsoft.Data.Sqlite;
 using ToolControlDatabase;
 using ToolControlDatabase.ChangeLogging;
@@ -10,11 +18,16 @@ using ToolControlDatabase.Getters;
 using ToolControlDatabase.Update;
 using ToolControlDatabase.UpdateManagers;
 using ToolControlDatabase.UserDefinedFields;
+using ToolControlGUI;
+using ToolControlGUI.Employees;
 using ToolControlGUI.Locations;
+using ToolControlGUI.Shared.Importers;
 using ToolControlGUI.UserDefinedFields;
 using ToolControlOperations.EventLog;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
+using ToolControlSystem.Interfaces;
+using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 using Xunit;
 
@@ -100,6 +113,93 @@ namespace Tests
                 Assert.Equal("Colour", field.FieldTitle);
                 Assert.Equal("Blue", field.FieldValue);
             }
+        }
+
+        /// <summary>
+        /// The employee importer without its file dialog: the test hands it the spreadsheet.
+        /// </summary>
+        private class SpreadsheetEmployeeImporter : EmployeeImporter
+        {
+            public SpreadsheetEmployeeImporter(IDisplayManagerInfo info, int homeLocationId)
+                : base(info, homeLocationId)
+            {
+            }
+
+            protected override void LaunchFileDialog()
+            {
+            }
+
+            public DataSet Load(string filePath) => LoadDataSetFromFile(filePath);
+        }
+
+        /// <summary>
+        /// The central service's side of the employee import: it keeps the updates it is sent.
+        /// </summary>
+        private class EmployeeUpdatesRecorder : RealProxy
+        {
+            public EmployeeUpdatesRecorder() : base(typeof(IAdminClientService))
+            {
+            }
+
+            public List<WcfEmployeeUpdate> Received { get; } = new List<WcfEmployeeUpdate>();
+
+            public ManualResetEventSlim Called { get; } = new ManualResetEventSlim();
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                Assert.Equal(nameof(IAdminClientService.EmployeeUpdates), call.MethodName);
+                var updates = (List<WcfEmployeeUpdate>)call.InArgs[0];
+                Received.AddRange(updates);
+                Called.Set();
+                return new ReturnMessage(updates, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        private static void WriteSpreadsheet(string path, string[][] rows)
+        {
+            using (SpreadsheetDocument document = SpreadsheetDocument.Create(path, SpreadsheetDocumentType.Workbook))
+            {
+                WorkbookPart workbook = document.AddWorkbookPart();
+                workbook.Workbook = new Workbook();
+                WorksheetPart sheet = workbook.AddNewPart<WorksheetPart>();
+                var data = new SheetData();
+                foreach (string[] row in rows)
+                {
+                    data.AppendChild(new Row(row.Select(text => new Cell { DataType = CellValues.InlineString, InlineString = new InlineString(new Text(text)) })));
+                }
+                sheet.Worksheet = new Worksheet(data);
+                workbook.Workbook.AppendChild(new Sheets(new Sheet { Id = workbook.GetIdOfPart(sheet), SheetId = 1, Name = "Employees" }));
+            }
+        }
+
+        [Fact]
+        public void EmployeesAreImportedFromASpreadsheetWithItsEmptyCellsLeftEmpty()
+        {
+            var service = new EmployeeUpdatesRecorder();
+            var info = new DeviceInfo(NewPeopleDatabase()) { GuiType = GuiTypes.AdminClient, ServiceInterface = (IAdminClientService)service.GetTransparentProxy() };
+            // The overlay manager's part: an overlay put up is activated.
+            info.EventManager.GetEvent<OverlayRequestEvent>().Subscribe(overlay => overlay.Activate(), ThreadOption.PublisherThread, true);
+            string path = Path.Combine(Path.GetTempPath(), "Employees-" + Guid.NewGuid().ToString("N") + ".xlsx");
+            WriteSpreadsheet(path, new[]
+            {
+                new[] { GUIStrings.LastName, GUIStrings.FirstName, GUIStrings.UserName, GUIStrings.Badge },
+                new[] { "Baker", "Ann", "abaker", "B-1" },
+                new[] { "Cole", "Ben", "bcole", "" }
+            });
+
+            var importer = new SpreadsheetEmployeeImporter(info, Crib);
+            AutoSpreadsheetImporter.AutoImport(info, importer.Load(path), importer);
+
+            Assert.True(service.Called.Wait(TimeSpan.FromSeconds(30)), string.Join("; ", info.Errors));
+            Assert.Empty(info.Errors);
+            Assert.Equal(new[] { "Baker", "Cole" }, service.Received.Select(u => u.Employee.LastName));
+            Assert.Equal(new[] { "abaker", "bcole" }, service.Received.Select(u => u.Employee.UserName));
+            Assert.All(service.Received, u => Assert.Equal(Crib, u.Employee.HomeLocationId));
+            Assert.Equal("B-1", service.Received[0].Employee.Badge);
+            // Every employee field is optional: an empty cell leaves its field empty.
+            Assert.Null(service.Received[1].Employee.Badge);
+            Assert.Null(service.Received[1].Employee.Email);
         }
     }
 }

@@ -56,7 +56,7 @@ namespace Tests
             public List<Exception> Errors { get; } = new List<Exception>();
             public IEventAggregator EventManager { get; } = new EventAggregator();
             public IErrorHandlerFactory ErrorHandlerFactory => this;
-            public IAdminClientService ServiceInterface => null;
+            public IAdminClientService ServiceInterface { get; set; }
             public IFileStreamService StreamInterface => null;
             public DbConnectionStringBuilder DbConnectionString { get; }
             public WcfEmployee CurrentEmployee => new WcfEmployee { Id = Baker };
@@ -64,7 +64,7 @@ namespace Tests
             public WcfServiceInfo ServiceInfo => null;
             public Languages SelectedLanguage => Languages.English;
             public EventLogInfo EventInfo => null;
-            public GuiTypes GuiType => GuiTypes.ToolCrib;
+            public GuiTypes GuiType { get; set; } = GuiTypes.ToolCrib;
             public bool IsEmployeeLoggedIn => true;
             public EmployeeIdCardVM CurrentEmployeeIdCardVM => null;
             public bool CustomerApiEnabled => false;
