@@ -25,6 +25,7 @@ using ToolControlGUI.Shared.Importers;
 using ToolControlGUI.UserDefinedFields;
 using ToolControlOperations.EventLog;
 using ToolControlSystem;
+using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedText;
@@ -51,10 +52,10 @@ namespace Tests
         }
 
         [Fact]
-        public void LocationTreeIsBuiltFromStoredLocationsAndPickableWhereTheProfileAllows()
+        public void LocationTreePickerShowsStoredLocationsAndLetsPickWhereTheProfileAllows()
         {
             DbConnectionStringBuilder connectionString = NewPeopleDatabase();
-            const int plant = 2, line = 3, cell = 4, office = 5, baker = 7, profileId = 9;
+            const int plant = 2, line = 3, cell = 4, office = 5, profileId = 9;
             using (DbConnection connection = DalFactory.GetDbConnection(connectionString))
             {
                 connection.Open();
@@ -66,26 +67,32 @@ namespace Tests
                     new LocationDb(connection).Add(new WcfLocation(type) { Id = id, Name = name });
                     tree.Add(new WcfIdRelation { Id1 = parent, Id2 = id });
                 }
-                new EmployeeDb(connection, false).Add(new WcfEmployee { Id = baker, LastName = "Baker", FirstName = "Ann", HomeLocationId = plant });
+                new EmployeeDb(connection, false).Add(new WcfEmployee { Id = Baker, LastName = "Baker", FirstName = "Ann", HomeLocationId = plant });
                 new ProfileDb(connection).Add(new WcfProfile
                 {
                     Id = profileId,
                     Name = "Line lead",
                     Permissions = Enum.GetValues(typeof(Permissions)).Cast<Permissions>().Select(p => new WcfPermission(p, p == Permissions.Add)).ToArray()
                 });
-                new EmployeeLocationProfilesDb(connection).Add(new WcfProfileToLocation { OwnerID = baker, LocationID = plant, ProfileID = profileId });
-
-                var nodes = TreeBuilder.BuildEnabledNodeTree(tree.GetLocationTreeDisplay(EventLog.ROOT_LOCATION_ID, false),
-                    node => tree.PermissionCheck(baker, node.Location.Id, Permissions.Add)).ToList();
-
-                LocationTreeNode root = Assert.Single(nodes);
-                Assert.Equal(EventLog.ROOT_LOCATION_ID, root.Location.Id);
-                Assert.Equal(new[] { "Office", "Plant" }, root.Children.Select(c => c.Location.Name).OrderBy(n => n));
-                LocationTreeNode plantNode = root.Children.Single(c => c.Location.Id == plant);
-                Assert.Equal(new[] { line, cell }, plantNode.Children.SelectMany(c => c.Traverse()).Select(n => n.Location.Id));
-                // The profile held at the plant allows Add there and below it, nowhere else.
-                Assert.Equal(new[] { plant, line, cell }, root.Traverse().Where(n => n.Location.Enabled).Select(n => n.Location.Id).OrderBy(id => id));
+                new EmployeeLocationProfilesDb(connection).Add(new WcfProfileToLocation { OwnerID = Baker, LocationID = plant, ProfileID = profileId });
             }
+            LocationTreeDisplay picked = null;
+
+            var picker = new LocationTreePickerOverlayVM(new DeviceInfo(connectionString), Permissions.Add, "Home", line, location => picked = location);
+
+            LocationTreeNode root = Assert.Single(picker.TreeView.ToList());
+            Assert.Equal(EventLog.ROOT_LOCATION_ID, root.Location.Id);
+            Assert.Equal(new[] { "Office", "Plant" }, root.Children.Select(c => c.Location.Name).OrderBy(n => n));
+            LocationTreeNode plantNode = root.Children.Single(c => c.Location.Id == plant);
+            Assert.Equal(new[] { line, cell }, plantNode.Children.SelectMany(c => c.Traverse()).Select(n => n.Location.Id));
+            // The profile held at the plant allows Add there and below it, nowhere else.
+            Assert.Equal(new[] { plant, line, cell }, root.Traverse().Where(n => n.Location.Enabled).Select(n => n.Location.Id).OrderBy(id => id));
+            // The start location is selected and the nodes above it are open.
+            Assert.Equal(new[] { line }, root.Traverse().Where(n => n.IsSelected).Select(n => n.Location.Id));
+            Assert.True(root.IsExpanded && plantNode.IsExpanded);
+            Assert.False(picker.AcceptCommand.CanExecute(root.Children.Single(c => c.Location.Id == office)));
+            picker.AcceptCommand.Execute(plantNode.Children.Single());
+            Assert.Equal(line, picked.Id);
         }
 
         [Fact]
