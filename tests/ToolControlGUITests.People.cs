@@ -1,8 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Data.Common;
 using System.IO;
 using System.Linq;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using System.Threading;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
+using Microsoft.Practices.Composite.Presentation.Events;
 using Microsoft.Data.Sqlite;
 using ToolControlDatabase;
 using ToolControlDatabase.ChangeLogging;
@@ -10,11 +18,17 @@ using ToolControlDatabase.Getters;
 using ToolControlDatabase.Update;
 using ToolControlDatabase.UpdateManagers;
 using ToolControlDatabase.UserDefinedFields;
+using ToolControlGUI;
+using ToolControlGUI.Employees;
 using ToolControlGUI.Locations;
+using ToolControlGUI.Shared.Importers;
 using ToolControlGUI.UserDefinedFields;
 using ToolControlOperations.EventLog;
 using ToolControlSystem;
+using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
+using ToolControlSystem.Interfaces;
+using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
 using Xunit;
 
@@ -38,10 +52,10 @@ namespace Tests
         }
 
         [Fact]
-        public void LocationTreeIsBuiltFromStoredLocationsAndPickableWhereTheProfileAllows()
+        public void LocationTreePickerShowsStoredLocationsAndLetsPickWhereTheProfileAllows()
         {
             DbConnectionStringBuilder connectionString = NewPeopleDatabase();
-            const int plant = 2, line = 3, cell = 4, office = 5, baker = 7, profileId = 9;
+            const int plant = 2, line = 3, cell = 4, office = 5, profileId = 9;
             using (DbConnection connection = DalFactory.GetDbConnection(connectionString))
             {
                 connection.Open();
@@ -53,26 +67,32 @@ namespace Tests
                     new LocationDb(connection).Add(new WcfLocation(type) { Id = id, Name = name });
                     tree.Add(new WcfIdRelation { Id1 = parent, Id2 = id });
                 }
-                new EmployeeDb(connection, false).Add(new WcfEmployee { Id = baker, LastName = "Baker", FirstName = "Ann", HomeLocationId = plant });
+                new EmployeeDb(connection, false).Add(new WcfEmployee { Id = Baker, LastName = "Baker", FirstName = "Ann", HomeLocationId = plant });
                 new ProfileDb(connection).Add(new WcfProfile
                 {
                     Id = profileId,
                     Name = "Line lead",
                     Permissions = Enum.GetValues(typeof(Permissions)).Cast<Permissions>().Select(p => new WcfPermission(p, p == Permissions.Add)).ToArray()
                 });
-                new EmployeeLocationProfilesDb(connection).Add(new WcfProfileToLocation { OwnerID = baker, LocationID = plant, ProfileID = profileId });
-
-                var nodes = TreeBuilder.BuildEnabledNodeTree(tree.GetLocationTreeDisplay(EventLog.ROOT_LOCATION_ID, false),
-                    node => tree.PermissionCheck(baker, node.Location.Id, Permissions.Add)).ToList();
-
-                LocationTreeNode root = Assert.Single(nodes);
-                Assert.Equal(EventLog.ROOT_LOCATION_ID, root.Location.Id);
-                Assert.Equal(new[] { "Office", "Plant" }, root.Children.Select(c => c.Location.Name).OrderBy(n => n));
-                LocationTreeNode plantNode = root.Children.Single(c => c.Location.Id == plant);
-                Assert.Equal(new[] { line, cell }, plantNode.Children.SelectMany(c => c.Traverse()).Select(n => n.Location.Id));
-                // The profile held at the plant allows Add there and below it, nowhere else.
-                Assert.Equal(new[] { plant, line, cell }, root.Traverse().Where(n => n.Location.Enabled).Select(n => n.Location.Id).OrderBy(id => id));
+                new EmployeeLocationProfilesDb(connection).Add(new WcfProfileToLocation { OwnerID = Baker, LocationID = plant, ProfileID = profileId });
             }
+            LocationTreeDisplay picked = null;
+
+            var picker = new LocationTreePickerOverlayVM(new DeviceInfo(connectionString), Permissions.Add, "Home", line, location => picked = location);
+
+            LocationTreeNode root = Assert.Single(picker.TreeView.ToList());
+            Assert.Equal(EventLog.ROOT_LOCATION_ID, root.Location.Id);
+            Assert.Equal(new[] { "Office", "Plant" }, root.Children.Select(c => c.Location.Name).OrderBy(n => n));
+            LocationTreeNode plantNode = root.Children.Single(c => c.Location.Id == plant);
+            Assert.Equal(new[] { line, cell }, plantNode.Children.SelectMany(c => c.Traverse()).Select(n => n.Location.Id));
+            // The profile held at the plant allows Add there and below it, nowhere else.
+            Assert.Equal(new[] { plant, line, cell }, root.Traverse().Where(n => n.Location.Enabled).Select(n => n.Location.Id).OrderBy(id => id));
+            // The start location is selected and the nodes above it are open.
+            Assert.Equal(new[] { line }, root.Traverse().Where(n => n.IsSelected).Select(n => n.Location.Id));
+            Assert.True(root.IsExpanded && plantNode.IsExpanded);
+            Assert.False(picker.AcceptCommand.CanExecute(root.Children.Single(c => c.Location.Id == office)));
+            picker.AcceptCommand.Execute(plantNode.Children.Single());
+            Assert.Equal(line, picked.Id);
         }
 
         [Fact]
@@ -100,6 +120,93 @@ namespace Tests
                 Assert.Equal("Colour", field.FieldTitle);
                 Assert.Equal("Blue", field.FieldValue);
             }
+        }
+
+        /// <summary>
+        /// The employee importer without its file dialog: the test hands it the spreadsheet.
+        /// </summary>
+        private class SpreadsheetEmployeeImporter : EmployeeImporter
+        {
+            public SpreadsheetEmployeeImporter(IDisplayManagerInfo info, int homeLocationId)
+                : base(info, homeLocationId)
+            {
+            }
+
+            protected override void LaunchFileDialog()
+            {
+            }
+
+            public DataSet Load(string filePath) => LoadDataSetFromFile(filePath);
+        }
+
+        /// <summary>
+        /// The central service's side of the employee import: it keeps the updates it is sent.
+        /// </summary>
+        private class EmployeeUpdatesRecorder : RealProxy
+        {
+            public EmployeeUpdatesRecorder() : base(typeof(IAdminClientService))
+            {
+            }
+
+            public List<WcfEmployeeUpdate> Received { get; } = new List<WcfEmployeeUpdate>();
+
+            public ManualResetEventSlim Called { get; } = new ManualResetEventSlim();
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                Assert.Equal(nameof(IAdminClientService.EmployeeUpdates), call.MethodName);
+                var updates = (List<WcfEmployeeUpdate>)call.InArgs[0];
+                Received.AddRange(updates);
+                Called.Set();
+                return new ReturnMessage(updates, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        private static void WriteSpreadsheet(string path, string[][] rows)
+        {
+            using (SpreadsheetDocument document = SpreadsheetDocument.Create(path, SpreadsheetDocumentType.Workbook))
+            {
+                WorkbookPart workbook = document.AddWorkbookPart();
+                workbook.Workbook = new Workbook();
+                WorksheetPart sheet = workbook.AddNewPart<WorksheetPart>();
+                var data = new SheetData();
+                foreach (string[] row in rows)
+                {
+                    data.AppendChild(new Row(row.Select(text => new Cell { DataType = CellValues.InlineString, InlineString = new InlineString(new Text(text)) })));
+                }
+                sheet.Worksheet = new Worksheet(data);
+                workbook.Workbook.AppendChild(new Sheets(new Sheet { Id = workbook.GetIdOfPart(sheet), SheetId = 1, Name = "Employees" }));
+            }
+        }
+
+        [Fact]
+        public void EmployeesAreImportedFromASpreadsheetWithItsEmptyCellsLeftEmpty()
+        {
+            var service = new EmployeeUpdatesRecorder();
+            var info = new DeviceInfo(NewPeopleDatabase()) { GuiType = GuiTypes.AdminClient, ServiceInterface = (IAdminClientService)service.GetTransparentProxy() };
+            // The overlay manager's part: an overlay put up is activated.
+            info.EventManager.GetEvent<OverlayRequestEvent>().Subscribe(overlay => overlay.Activate(), ThreadOption.PublisherThread, true);
+            string path = Path.Combine(Path.GetTempPath(), "Employees-" + Guid.NewGuid().ToString("N") + ".xlsx");
+            WriteSpreadsheet(path, new[]
+            {
+                new[] { GUIStrings.LastName, GUIStrings.FirstName, GUIStrings.UserName, GUIStrings.Badge },
+                new[] { "Baker", "Ann", "abaker", "B-1" },
+                new[] { "Cole", "Ben", "bcole", "" }
+            });
+
+            var importer = new SpreadsheetEmployeeImporter(info, Crib);
+            AutoSpreadsheetImporter.AutoImport(info, importer.Load(path), importer);
+
+            Assert.True(service.Called.Wait(TimeSpan.FromSeconds(30)), string.Join("; ", info.Errors));
+            Assert.Empty(info.Errors);
+            Assert.Equal(new[] { "Baker", "Cole" }, service.Received.Select(u => u.Employee.LastName));
+            Assert.Equal(new[] { "abaker", "bcole" }, service.Received.Select(u => u.Employee.UserName));
+            Assert.All(service.Received, u => Assert.Equal(Crib, u.Employee.HomeLocationId));
+            Assert.Equal("B-1", service.Received[0].Employee.Badge);
+            // Every employee field is optional: an empty cell leaves its field empty.
+            Assert.Null(service.Received[1].Employee.Badge);
+            Assert.Null(service.Received[1].Employee.Email);
         }
     }
 }

@@ -2,10 +2,10 @@ using ToolControlDevice.Hardware.DrawerState;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Tools;
 using ToolControlSystem.Wcf;
-using ToolControlDevice.Hardware.Toolbox.ToolDetectionMonitor;
+using static ToolControlDevice.Hardware.Toolbox.ToolDetectionMonitor;
 using System.Collections.Generic;
 using ToolControlSystem.Interfaces;
-using ToolControlDevice.Events;
+using static ToolControlDevice.Events;
 
 namespace ToolControlDevice.OverlayControls
 {
@@ -35,7 +35,7 @@ namespace ToolControlDevice.OverlayControls
             bool cancelOnDrawerClosed = true,
             List<IGenericUserFunction> specialFunctions = null,
             System.Action cancelCallback = null)
-            : base(rois, drawerNumber, serialNumber, userMessage, false, true, specialFunctions, cancelCallback: cancelCallback)
+            : base(info, rois, drawerNumber, serialNumber, userMessage, false, true, specialFunctions: specialFunctions, cancelCallback: cancelCallback)
         {
             mDrawerChangeProvider = drawerChangeProvider;
             mCancelOnDrawerClosed = cancelOnDrawerClosed;
