@@ -70,18 +70,18 @@ namespace ToolControlDevice.Hardware.Toolbox
 
                 // Only the ROIs are highlighted; the tool ids in Item1 are not used by the
                 // drawer-level confirm.
+                // The audit's instructions are shown as the message details. CustomText.ToString()
+                // throws if the audit has no custom text set.
                 mToolLocator = new ToolLocatorVM(
+                    mMediator,
                     items.Select(x=>x.Item2).ToList(),
                     drawerData.DrawerNumber,
                     mMediator.Device.SerialNumber,
                     String.Format("{0}: {1} {2}", ToolControlSystem.LocalizedText.GUIStrings.Issued, ToolControlSystem.LocalizedText.GUIStrings.Drawer,drawerData.DrawerNumber),
                     true,
                     true,
+                    mAudit.CustomText.ToString(),
                     functions);
-
-                // CustomText.ToString() throws if the audit has no custom text set.
-                mToolLocator.Instructions = mAudit.CustomText.ToString();
-                mToolLocator.ToolInfo = string.Empty;
                
                 //Push our overlay
                 mMediator.EventManager.GetEvent<OverlayRequestEvent>().Publish(mToolLocator); 

@@ -107,17 +107,17 @@ namespace ToolControlDevice.Hardware.Toolbox
             functions.Add(new GenericUserCommandVM(ToolControlSystem.LocalizedText.GUIStrings.Exception, ToolControlSystem.LocalizedText.GUIStrings.Exception, (Brush)Application.Current.FindResource("StdAlertBrush"), () => OnConfirmed(new ConfirmationData() { Confirmed = false, Drawer = mDrawer }), mMediator, ToolControlSystem.Enums.ConditionLocations.AUDIT_TOOL_CONFIRM_CAPTION));
 
 
+            // The audit's instructions and the tool's details are shown as the message details.
             mToolLocator = new ToolLocatorVM(
+            mMediator,
             rois,
             mDrawer,
             mMediator.Device.SerialNumber,
             String.Format("{0}: {1} {2}", ToolControlSystem.LocalizedText.GUIStrings.Issued, ToolControlSystem.LocalizedText.GUIStrings.Drawer, mDrawer),
             true,
             true,
+            mAudit.CustomText.ToString() + Environment.NewLine + moreInfo,
             functions);
-
-            mToolLocator.ToolInfo = moreInfo.ToString();
-            mToolLocator.Instructions = mAudit.CustomText.ToString();
 
             //Push our overlay
             mMediator.EventManager.GetEvent<OverlayRequestEvent>().Publish(mToolLocator);

@@ -45,7 +45,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             }
             else
             {
-                mInfo.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM("Failed to enter maintenance mode", null));
+                mInfo.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM("Failed to enter maintenance mode", mInfo));
             }
         }
 
@@ -73,7 +73,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             }
             else
             {
-                mInfo.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM("Failed to send command", null));
+                mInfo.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM("Failed to send command", mInfo));
             }
         }
     }

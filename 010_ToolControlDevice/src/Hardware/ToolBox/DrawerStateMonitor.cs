@@ -86,7 +86,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                     // Drawer ids are one-based from list order, which OnDrawerStateChanged relies
                     // on when it indexes with DrawerNumber - 1.
                     DrawerStates.AddRange(differences.Select(((dh, idx) =>
-                        new DrawerStateDisplay(idx + 1, dh))));
+                        new DrawerStateDisplay(idx + 1, dh))).ToList());
 
                     using (var cn = DalFactory.GetDbConnection(mInfo.DbConnectionString))
                     {
@@ -215,7 +215,7 @@ namespace ToolControlDevice.Hardware.Toolbox
 
                 stateDisplay.Refresh();
 
-                DeviceStatusHelper.UpdateToolboxStatusState(
+                DeviceStatusHelper.UpdateDeviceStatusState(
                     DrawerStates.Any(ds => ds.GeneratesBadDrawerStateStatus),
                     ToolStatuses.BadDrawerState,
                     mInfo,
@@ -282,7 +282,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                     drawerStateDisplay.Refresh();
                 }
 
-                DeviceStatusHelper.UpdateToolboxStatusState(
+                DeviceStatusHelper.UpdateDeviceStatusState(
                     DrawerStates.Any(ds => ds.GeneratesBadDrawerStateStatus),
                     ToolStatuses.BadDrawerState,
                     mInfo,
@@ -356,7 +356,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                     state.PendingIncompleteScanEventLog = null;
                     state.Refresh();
                 }
-                DeviceStatusHelper.UpdateToolboxStatusState(true,
+                DeviceStatusHelper.UpdateDeviceStatusState(true,
                     ToolStatuses.BadDrawerState,
                     mInfo,
                     mInfo.Device.ToolId.Value,
@@ -364,7 +364,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                 UpdateBadScanInDb();
             }
 
-            DeviceStatusHelper.UpdateToolboxStatusState(isUnsecured,
+            DeviceStatusHelper.UpdateDeviceStatusState(isUnsecured,
                 ToolStatuses.UnlockedWithKey,
                 mInfo,
                 mInfo.Device.ToolId.Value,

@@ -18,6 +18,7 @@ using ToolControlDevice.Hardware.DrawerState;
 using ToolControlGUI.OpticalToolBox;
 using ToolControlSystem.Enums;
 using ToolControlGUI.Tools;
+using ToolControlGUI.Tools.Verifications;
 using ToolControlGUI.MasterTools.Verifications;
 using ToolControlSystem.Wcf;
 using System.Windows.Media;
@@ -430,7 +431,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                 // pocket picker in this pass.
                 if(mDrawerImageSource == null)
                 {
-                    mDrawerImageSource = new TrainedDrawerImageGetter(mDrawerNumber, mInfo.Device.SerialNumber).ImageSource;
+                    mDrawerImageSource = new TrainedDrawerImageGetter(mDrawerNumber, mInfo.Device.SerialNumber, mInfo.StreamInterface).ImageSource;
                 }
 
                 return mDrawerImageSource;

@@ -91,9 +91,9 @@ namespace ToolControlDevice.Hardware.Toolbox
 
             // The close action passes null so that OnDialogResult reports false without calling
             // HardCancel, because the locator is already closing.
+            // The instructions are the locator's user message.
             mLocatorVM = new ToolLocatorDeviceVM(drawerChangeEventProvider, theRois, drawerNumber, serialNumber, instructions, info, false, functions, () => OnDialogResult(null));
             
-            mLocatorVM.Instructions = instructions;
             //Push our overlay
             info.EventManager.GetEvent<OverlayRequestEvent>().Publish(mLocatorVM);
         }

@@ -45,7 +45,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                 // Subscribes before returning false so the close event re-drives StartProcess; the
                 // handler unsubscribes itself.
                 mHal.DrawerStateChangeProvider.DrawerStateChangedEvent += OnDrawerStateChangeWaitingForClosed;
-                mUserMessageOverlay = new MessageOverlayVM(GUIStrings.CloseDrawersWarning, OnMessageOverlayResponse);
+                mUserMessageOverlay = new MessageOverlayVM(GUIStrings.CloseDrawersWarning, mInfo, OnMessageOverlayResponse);
                 mInfo.EventManager.GetEvent<OverlayRequestEvent>().Publish(mUserMessageOverlay);
                 return false;
             }
@@ -90,7 +90,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                 if(mUserMessageOverlay != null)
                 {
                     // Dismisses the warning overlay on the user's behalf when the drawers close.
-                    mUserMessageOverlay.AnswerCommand.Execute(null);
+                    mUserMessageOverlay.FinishCommand.Execute(null);
                 }
                 mHal.DrawerStateChangeProvider.DrawerStateChangedEvent -= OnDrawerStateChangeWaitingForClosed;
                 // Blocks the event thread for 1.5 seconds before the precondition is checked

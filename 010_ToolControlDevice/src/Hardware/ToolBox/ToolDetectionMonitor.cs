@@ -14,6 +14,7 @@ using ToolControlGUI;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.Devices;
 using ToolControlGUI.Tools;
+using ToolControlGUI.Tools.Verifications;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
@@ -97,7 +98,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                             // The return is done even without verification; an unconfirmed pocket
                             // then gets the Unknown status and an unverified one gets
                             // VerificationRequired, so the state can be checked later.
-                            td.ToolData.Return(mInfo.CurrentEmployee.Id, true);
+                            td.ToolData.Return(true);
                             if (!td.Confirmed)
                             {
                                 td.ToolData.ActivateStatus(ToolStatuses.NeedsConfirm, mInfo.CurrentEmployee);
@@ -128,7 +129,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             // when no pocket was returned.
             if (returnUpdates.Count > 0)
             {
-                ToolChangeLocalUpdater updater = new ToolChangeLocalUpdater(returnUpdates, mInfo.EventInfo);
+                ToolChangeLocalUpdater updater = new ToolChangeLocalUpdater(returnUpdates, mInfo.EventInfo, mInfo.UserDefinedFieldCache);
                 updater.Execute(mInfo.CurrentEmployee.Id, mInfo.EventManager, mInfo.DbConnectionString, true);
             }
 
@@ -150,7 +151,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             if (!valid)
             {
                 Common.Log.Write("No valid training signature, skipping tool detection");
-                mInfo.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM($"*Drawer {drawer} is not trained"));
+                mInfo.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM($"*Drawer {drawer} is not trained", mInfo));
             }
             else
             {
@@ -698,7 +699,7 @@ namespace ToolControlDevice.Hardware.Toolbox
                                 // false and the tool stays issued.
                                 if ((!ddr.RequiresVerifyToReturn) || ddr.ReturnVerified)
                                 {
-                                    ddr.ToolData.Return(mInfo.CurrentEmployee.Id, ddr.ReturnVerified);
+                                    ddr.ToolData.Return(ddr.ReturnVerified);
                                     if (ddr.ReturnVerified)
                                     {
                                         ddr.ToolData.UpdateVerificationAfterResponse(true, mInfo.CurrentEmployee, ddr.ToolData.MasterTool.ReturnVerify ?? -1);
@@ -750,11 +751,11 @@ namespace ToolControlDevice.Hardware.Toolbox
             // Only tools whose data changed are sent. The summary overlay is shown even when the
             // list is empty.
             List<WcfToolChangeUpdate> changedTools = drawerDetectionResults.Where(ddr => ddr.ToolData.IsChanged).Select(ddr => ddr.ToolData.WcfUpdate(timeNow, mInfo.CurrentEmployee)).ToList();
-            mInfo.EventManager.GetEvent<OverlayRequestEvent>().Publish(new SessionSummaryOverlayVM(changedTools, 5000, null,mInfo.EventManager));
+            mInfo.EventManager.GetEvent<OverlayRequestEvent>().Publish(SessionSummaryFactory.CreateToolIssueSessionSummaryVM(changedTools, mInfo));
 
             if (changedTools.Count > 0)
             {
-                ToolChangeLocalUpdater updater = new ToolChangeLocalUpdater(changedTools, mInfo.EventInfo);
+                ToolChangeLocalUpdater updater = new ToolChangeLocalUpdater(changedTools, mInfo.EventInfo, mInfo.UserDefinedFieldCache);
                 updater.Execute(mInfo.CurrentEmployee.Id, mInfo.EventManager, mInfo.DbConnectionString, true);
             }
 

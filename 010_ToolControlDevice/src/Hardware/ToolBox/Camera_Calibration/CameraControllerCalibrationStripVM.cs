@@ -78,9 +78,9 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
 
             // MAY INVOKE A HW STATE CHANGE, so put it in a task
             ThreadHelper.BackgroundTaskWithDisplayHandler(
-                mLocationOfCallForHandler: ConditionLocations.V53_FAC_CIM_OVT,
-                mInfo: mInfo,
-                mAction: () =>
+                location: ConditionLocations.V53_FAC_CIM_OVT,
+                info: mInfo,
+                action: () =>
                 {
                     if (!(mFidSearcher is null))
                     {

@@ -33,7 +33,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Configuration
             if(mBoxHardware?.HardwareLayer?.CameraPowerControllerInterface == null)
             {
                 mInfo.EventManager.GetEvent<OverlayRequestEvent>().Publish(
-                    new MessageOverlayVM("*This function is not currently available because of a device hardware error."));
+                    new MessageOverlayVM("*This function is not currently available because of a device hardware error.", mInfo));
                 return;
             }
 

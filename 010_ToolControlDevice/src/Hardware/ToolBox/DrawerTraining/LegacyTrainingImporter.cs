@@ -357,7 +357,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                     // items are supplied.
                     DeviceDrawerTrainingUpdater ddtu = new DeviceDrawerTrainingUpdater(foamItems.Select(i => (i, -1)).ToList(), new List<FoamFileItem>(), drawerNumber, info.DeviceLocation.Id, info.UserDefinedFieldCache);
                     ddtu.ManageUpdate(logInfo);
-                    ToolChangeLocalUpdater ll = new ToolChangeLocalUpdater(ddtu.ToolUpdatesNeeded, info.EventInfo);
+                    ToolChangeLocalUpdater ll = new ToolChangeLocalUpdater(ddtu.ToolUpdatesNeeded, info.EventInfo, info.UserDefinedFieldCache);
                     ll.Execute(logInfo);
 
                     DrawerDataDb drawerDataDb = new DrawerDataDb(conn);

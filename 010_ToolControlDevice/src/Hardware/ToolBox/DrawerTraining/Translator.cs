@@ -369,7 +369,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                         drawerTrainingDbUpdater.ManageUpdate(logInfo);
 
                         //PART 1: create new tools
-                        newToolChangeLocalUpdater = new ToolChangeLocalUpdater(drawerTrainingDbUpdater.ToolUpdatesNeeded, mDeviceInfo.EventInfo);
+                        newToolChangeLocalUpdater = new ToolChangeLocalUpdater(drawerTrainingDbUpdater.ToolUpdatesNeeded, mDeviceInfo.EventInfo, mDeviceInfo.UserDefinedFieldCache);
                         newToolChangeLocalUpdater.Execute(logInfo);
                         //PART 2: prepare pocket signatures
                         PocketSignaturePrepper.AssignCameraRegionIdNumbers(processedFoamResults);

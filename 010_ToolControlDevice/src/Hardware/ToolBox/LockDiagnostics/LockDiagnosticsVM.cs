@@ -344,7 +344,7 @@ namespace ToolControlDevice.Hardware.Toolbox.LockDiagnostics
         }
 
         public LockDiagnosticsVM(IDeviceInfo info, ToolboxHardware boxHardware, Action<object> callback) :
-            base(GUIStrings.Diagnostics + ": " + GUIStrings.LockBoard, info, HelpMenuKey.DeviceLockDiagnostics, disablePanicButtonAndDeviceOnlineCheck: false)
+            base(GUIStrings.Diagnostics + ": " + GUIStrings.LockBoard, info, HelpMenuKey.DeviceLockDiagnostics)
         {
 
             Common.Log.Write("Launching lock diagnostics");
@@ -357,7 +357,7 @@ namespace ToolControlDevice.Hardware.Toolbox.LockDiagnostics
             if (boxHardware?.HardwareLayer?.SetSystemModeInterface == null)
             {
                 Common.Log.Write(Common.Log.Type.ERROR, "SetSystemModeInterface is null, alerting user and aborting vm");
-                Info.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM("*Lock diagnostics hardware is not properly initialized"));
+                Info.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM("*Lock diagnostics hardware is not properly initialized", Info));
                 return;
             }
 
@@ -459,7 +459,7 @@ namespace ToolControlDevice.Hardware.Toolbox.LockDiagnostics
             {
                 if (UnsentChanges)
                 {
-                    Info.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM("*You have unsaved changes that were not sent due to an error."));
+                    Info.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM("*You have unsaved changes that were not sent due to an error.", Info));
                 }
                 Common.Log.Write(Common.Log.Type.NORMAL, "Closing window with status error");
                 CloseWindow();

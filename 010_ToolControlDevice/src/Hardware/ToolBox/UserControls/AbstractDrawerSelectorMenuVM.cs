@@ -43,7 +43,7 @@ namespace ToolControlDevice.Hardware.Toolbox.UserControls
             // Prevent entry if hardware doesn't support setting the system mode
             if (mToolboxHardware.HardwareLayer.SupportsSetSystemMode == false)
             {
-                Info.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM(GUIStrings.HardwareErrorPreventsAccess, null));
+                Info.EventManager.GetEvent<OverlayRequestEvent>().Publish(new MessageOverlayVM(GUIStrings.HardwareErrorPreventsAccess, Info));
                 return;
             }
 

@@ -60,40 +60,35 @@ namespace ToolControlDevice.Hardware.Toolbox.UserControls
 
          RetryCommand = new AdvancedCommand(
             info.ErrorHandlerFactory,
-            ConditionLocations.Lock_Pin_Error_Retry,
-            mutuallyExclusiveAction: true)
+            ConditionLocations.Lock_Pin_Error_Retry)
          {
             CanExecuteDelegate = x => CommandCanExecute(),
             ExecuteDelegate = x => RetryCommandExecute()
          };
          CancelCommand = new AdvancedCommand(
             info.ErrorHandlerFactory,
-            ConditionLocations.Lock_Pin_Error_Cancel,
-            mutuallyExclusiveAction: true)
+            ConditionLocations.Lock_Pin_Error_Cancel)
          {
             CanExecuteDelegate = x => CommandCanExecute() && EnableCancel,
             ExecuteDelegate = x => CancelCommandExecute()
          };
          DiagnosticsCommand = new AdvancedCommand(
             info.ErrorHandlerFactory,
-            ConditionLocations.Lock_Pin_Error_Diagnostics,
-            mutuallyExclusiveAction: true)
+            ConditionLocations.Lock_Pin_Error_Diagnostics)
          {
             CanExecuteDelegate = x => CommandCanExecute() && EnableDiagnostics,
             ExecuteDelegate = x => DiagnosticsCommandExecute()
          };
          ShutdownCommand = new AdvancedCommand(
             info.ErrorHandlerFactory,
-            ConditionLocations.Lock_Pin_Error_Shutdown,
-            mutuallyExclusiveAction: true)
+            ConditionLocations.Lock_Pin_Error_Shutdown)
          {
             CanExecuteDelegate = x => CommandCanExecute() && EnableShutdown,
             ExecuteDelegate = x => ShutdownCommandExecute()
          };
          ContinueCommand = new AdvancedCommand(
             info.ErrorHandlerFactory,
-            ConditionLocations.Lock_Pin_Error_Continue,
-            mutuallyExclusiveAction: true)
+            ConditionLocations.Lock_Pin_Error_Continue)
          {
             CanExecuteDelegate = x => CommandCanExecute() && EnableContinue,
             ExecuteDelegate = x => ContinueCommandExecute()
