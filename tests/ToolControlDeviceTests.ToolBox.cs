@@ -1,11 +1,18 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using ToolControlDevice.Hardware.Commands;
+using ToolControlDevice.Hardware.DrawerState;
 using ToolControlDevice.Hardware.CameraBoard;
 using ToolControlDevice.Hardware.ToolBox;
 using ToolControlDevice.Hardware.Toolbox;
+using ToolControlDevice.Hardware.Toolbox.UserControls;
+using ToolControlGUI;
+using ToolControlGUI.Shared;
+using ToolControlSystem.Enums;
+using ToolControlSystem.LocalizedText;
 using ToolControlHardware.Communication.Commands;
 using ToolControlSystem.Wcf;
 using Xunit;
@@ -95,6 +102,68 @@ namespace Tests
             Assert.Equal(false, unexpected);
             Assert.True(hal.WasUnlockedAtStartupSticky);
             Assert.False(IsLocked(hal));
+        }
+
+        [Fact]
+        public void ToolboxThatFailsToUnlock_ShowsTheLockFailDialog_ARetryOnceFreeOpensIt_ACancelGivesUp()
+        {
+            var info = new TestDeviceInfo(DeviceDatabase());
+            var overlays = new BlockingCollection<AbstractOverlayVM>();
+            info.EventManager.GetEvent<OverlayRequestEvent>().Subscribe(o => overlays.Add(o), true);
+            var hal = new ToolboxHALMock(ToolboxSimulatorSerialNumber) { LockBehavior = ToolboxHALMockLockBehaviors.ForceLocked };
+            var results = new BlockingCollection<ConditionCodes>();
+
+            var opener = new ToolBoxOpenHelper(info, SystemModes.Production, results.Add);
+            hal.SetSystemModeManaged(opener);
+            Assert.True(overlays.TryTake(out AbstractOverlayVM overlay, 5000));
+            var dialog = Assert.IsType<LockFailDialogVM>(overlay);
+            Assert.StartsWith($"{GUIStrings.Unlock}: {GUIStrings.Failed}", dialog.ErrorMessage);
+            Assert.True(dialog.EnableCancel);
+            Assert.False(results.TryTake(out _, 100));
+
+            hal.LockBehavior = ToolboxHALMockLockBehaviors.Normal;
+            opener.Retry();
+            Assert.True(results.TryTake(out ConditionCodes result, 5000));
+            Assert.Equal(ConditionCodes.Success, result);
+            Assert.True(dialog.IsFinished);
+            Assert.False(IsLocked(hal));
+
+            hal.LockBehavior = ToolboxHALMockLockBehaviors.ForceUnlocked;
+            var locker = new ToolBoxOpenHelper(info, SystemModes.Idle, results.Add);
+            hal.SetSystemModeManaged(locker);
+            Assert.True(overlays.TryTake(out overlay, 5000));
+            Assert.StartsWith($"{GUIStrings.Lock}: {GUIStrings.Failed}", ((LockFailDialogVM)overlay).ErrorMessage);
+            locker.Cancel(false);
+            Assert.True(results.TryTake(out result, 5000));
+            Assert.Equal(ConditionCodes.ProcessCancelled, result);
+            Assert.True(overlay.IsFinished);
+        }
+
+        [Fact]
+        public void ToolboxSecuredWithADrawerLeftOpen_WarnsAndLocksOnlyOnceTheDrawerCloses()
+        {
+            var info = new TestDeviceInfo(DeviceDatabase());
+            var overlays = new BlockingCollection<AbstractOverlayVM>();
+            info.EventManager.GetEvent<OverlayRequestEvent>().Subscribe(o => overlays.Add(o), true);
+            var hal = new ToolboxHALMock(ToolboxSimulatorSerialNumber);
+            Assert.Equal(CommandResults.Success, SetMode(hal, SystemModes.Production));
+            hal.TestChangeDrawerStateStatus(new DrawerStateChangeData(3, true, true));
+            var results = new BlockingCollection<ConditionCodes>();
+
+            hal.SetSystemModeManaged(new ToolBoxSecureHelper(info, SystemModes.Idle, results.Add));
+            Assert.True(overlays.TryTake(out AbstractOverlayVM overlay, 5000));
+            var warning = Assert.IsType<MessageOverlayVM>(overlay);
+            Assert.Equal(GUIStrings.CloseDrawersWarning, warning.UserInstructions);
+            Assert.False(results.TryTake(out _, 200));
+            Assert.False(IsLocked(hal));
+
+            // the warning is put away (its own button needs WPF's command manager), then the
+            // drawer is closed
+            warning.HardCancel();
+            hal.TestChangeDrawerStateStatus(new DrawerStateChangeData(3, false, true));
+            Assert.True(results.TryTake(out ConditionCodes result, 5000));
+            Assert.Equal(ConditionCodes.Success, result);
+            Assert.True(IsLocked(hal));
         }
 
         private static CommandResults SetMode(ToolboxHALMock hal, SystemModes mode)
