@@ -41,6 +41,9 @@ namespace ToolControlDevice
             // The working directory is set to the executable folder, so relative paths resolve the
             // same however the process was started.
             Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+            // The device's file locations (program data, database, log) are set before anything
+            // looks one up; an override file in that folder may move them.
+            FileTypesLocator.ConfigForDevice();
             // The entry assembly's file name becomes the mutex name, so two copies of the same
             // executable block each other.
             string mutexName = Path.GetFileName(Assembly.GetEntryAssembly().Location);
@@ -68,7 +71,7 @@ namespace ToolControlDevice
                 string serviceAccessBackupFromFile;
                 bool allSucessful;
                 DbInitResults dbInitRes;
-                string dbConnectionString;
+                System.Data.Common.DbConnectionStringBuilder dbConnectionString;
 
                 serviceAccessBackupFromFile = ServiceAccessBackupFromFile();
 
@@ -309,7 +312,7 @@ namespace ToolControlDevice
         /// the out value is always set. Only a missing file is reported; every other DbInitResults
         /// value is never returned here.
         /// </summary>
-        private DbInitResults DbInitSQLITE(out string dbConnectionString)
+        private DbInitResults DbInitSQLITE(out System.Data.Common.DbConnectionStringBuilder dbConnectionString)
         {
             DalFactory.SQLEngine = DalFactory.SQLEngineType.SQLite;
             dbConnectionString = DalFactory.CreateSqlDatabaseConnectionString("IGNORE-ME", "Device", null, null);
@@ -320,8 +323,10 @@ namespace ToolControlDevice
                          {
                              Type = FileTypes.DatabaseFile,
                              FileName = "Device"
-                         }).FullPath;
+                         }, null, true).FullPath;
 
+            // A new device gets its database from the empty Device_Default.db shipped beside
+            // the program, copied into place above; DbUpdate then creates the tables.
             //first we want to see if the db already exists
             if (!File.Exists(dbPath))
             {
