@@ -28,7 +28,8 @@ namespace ToolControlDevice.Printer
         {
             mPrintersEditorVM = new PrintersEditorVM(
                 info,
-                isChanged => { mIsChanged = isChanged; });
+                isChanged => { mIsChanged = isChanged; },
+                true, true, false);
         }
         protected override bool FinishCommandCanExecute()
         {
