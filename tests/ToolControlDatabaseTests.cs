@@ -456,6 +456,28 @@ namespace Tests
         }
 
         [Fact]
+        public void AnEnlistedConnectionKeepsOnlyTheWorkOfACompletedScope()
+        {
+            CreateDeviceDatabase();
+
+            using (DbConnection connection = Open())
+            {
+                var shiftsDb = new ShiftsDb(connection);
+                foreach (bool complete in new[] { false, true })
+                {
+                    using (var scope = new System.Transactions.TransactionScope())
+                    {
+                        connection.EnlistTransaction(System.Transactions.Transaction.Current);
+                        shiftsDb.Add(new WcfShift { Id = 4, Name = "Night", StartTime = 1320, EndTime = 360, DayCode = 127 });
+                        if (complete)
+                            scope.Complete();
+                    }
+                    Assert.Equal(complete, new WcfShiftGetter(connection).GetByName("Night") != null);
+                }
+            }
+        }
+
+        [Fact]
         public void DeletedShiftLeavesItsEmployeesWithoutAShift()
         {
             CreateDeviceDatabase();

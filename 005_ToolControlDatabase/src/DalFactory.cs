@@ -119,7 +119,7 @@ namespace ToolControlDatabase
                     return new SqlConnection(connectionString.ConnectionString);
                 case SQLEngineType.SQLite:
                     InitializeSqlite();
-                    return new SqliteConnection(connectionString.ConnectionString);
+                    return new SqliteEnlistingConnection(connectionString.ConnectionString);
                 default:
                     throw new NotImplementedException();
             }
