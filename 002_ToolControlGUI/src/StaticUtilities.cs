@@ -714,6 +714,14 @@ namespace ToolControlGUI
             return ThreadHelper.LaunchOnUIThreadWithExceptionsOnCallingThread(() => view.MoveCurrentToLast());
         }
 
+        /// <summary>
+        /// Refreshes the view on the UI thread (see BaseThreadHelper.RefreshOnUIThread).
+        /// </summary>
+        public static void RefreshOnUIThread(ICollectionView view, bool isAsync = true, Action callback = null)
+        {
+            BaseThreadHelper.RefreshOnUIThread(view, isAsync, callback);
+        }
+
         public static void RefreshCommandCanExecute()
         {
             // Requery is raised on the dispatcher so that CanExecute is re-evaluated on the UI

@@ -13,7 +13,6 @@ using ToolControlSystem.LocalizedText;
 using ToolControlSystem.LocalizedEnums;
 using ToolControlSystem.Enums;
 using Common;
-using Common.WPF;
 using ToolControlDatabase;
 using ToolControlGUI.Shared;
 using ToolControlOperations;

@@ -48,6 +48,16 @@ namespace ToolControlGUI.Shared
         }
 
         /// <summary>
+        /// On a device the service is called under the device's own account, so the employee logged
+        /// in at the device is named as the one responsible for the change; the admin client's
+        /// calls are already made as its employee and name nobody (null).
+        /// </summary>
+        protected static int? GetDeviceLoggedInEmployeeIdOverride(IDisplayManagerInfo info)
+        {
+            return info.GuiType.IsDevice() ? info.CurrentEmployee?.Id : null;
+        }
+
+        /// <summary>
         /// The database updater of this update, made on first use.
         /// </summary>
         private IDbUpdateManager DbUpdater

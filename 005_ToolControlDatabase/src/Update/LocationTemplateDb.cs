@@ -126,6 +126,12 @@ namespace ToolControlDatabase.Update
             return name == null ? null : new WcfTemplate(id, name);
         }
 
+        public List<WcfTemplate> GetListOfAll()
+        {
+            return ReadRows(mDbConnection, "SELECT ID, Name FROM LocationTemplates ORDER BY Name",
+                r => new WcfTemplate(System.Convert.ToInt32(r["ID"]), DbRowHelper.String(r, "Name")));
+        }
+
         /// <summary>
         /// The template's generics.
         /// </summary>
