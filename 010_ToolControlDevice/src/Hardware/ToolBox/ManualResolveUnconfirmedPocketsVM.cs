@@ -341,14 +341,18 @@ namespace ToolControlDevice.Hardware.Toolbox
 
             if(firstVerificationId != null)
             {
-                mVerifyOverlay = new VerificationOverlayVM(mInfo, verifyTool.ToolData, firstVerificationId.Value, 
-                                                    (x, y) => this.OnVerifyResult(x, y, firstVerificationId.Value, secondVerificationId), 
+                // The overlay's answer comes as its finish type: accepted is a yes, No a no, and
+                // anything else (a cancel) ends the process.
+                mVerifyOverlay = new VerificationOverlayVM(mInfo, verifyTool.ToolData, firstVerificationId.Value,
+                                                    firstVerificationId == verifyTool.ToolData.MasterTool.IssueVerify,
+                                                    firstVerificationId == verifyTool.ToolData.MasterTool.ReturnVerify,
+                                                    x => this.OnVerifyResult(x.ToTriStateResponse(), null, firstVerificationId.Value, secondVerificationId), 
                                                     () =>
                                                     {
                                                         mInfo.EventManager.GetEvent<OverlayRequestEvent>().Publish(
-                                                              new CommitToolOverlayVM(mInfo, mInfo.CurrentEmployee, verifyTool.ToolData.Id, true, 2)); 
+                                                              new CommitToolOverlayVM(mInfo, mInfo.CurrentEmployee, verifyTool.ToolData.Id, true, true)); 
                                                     },
-                                                    true, status); 
+                                                    status); 
 
                 mInfo.EventManager.GetEvent<OverlayRequestEvent>().Publish(mVerifyOverlay);
             }
