@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Data.Common;
 using System.Linq;
 using System.Threading;
 using ToolControlDevice.Hardware.Commands;
 using ToolControlDevice.Hardware.DrawerState;
+using ToolControlDatabase;
+using ToolControlDatabase.Update;
+using ToolControlDevice;
 using ToolControlDevice.Hardware.CameraBoard;
 using ToolControlDevice.Hardware.ToolBox;
 using ToolControlDevice.Hardware.Toolbox;
@@ -164,6 +168,90 @@ namespace Tests
             Assert.True(results.TryTake(out ConditionCodes result, 5000));
             Assert.Equal(ConditionCodes.Success, result);
             Assert.True(IsLocked(hal));
+        }
+
+        /// <summary>
+        /// The test device info with the toolbox simulator as its device and an employee logged in.
+        /// </summary>
+        private class ToolboxDeviceInfo : TestDeviceInfo, IDeviceInfo, IDisplayManagerInfo
+        {
+            public ToolboxDeviceInfo(DbConnectionStringBuilder connectionString, WcfEmployee employee) : base(connectionString)
+            {
+                CurrentEmployee = employee;
+            }
+
+            public new WcfEmployee CurrentEmployee { get; }
+            public new WcfEmployee SessionEmployee => CurrentEmployee;
+            public new bool IsEmployeeLoggedIn => true;
+            public new WcfDevice Device { get; } = new WcfDevice { SerialNumber = ToolboxSimulatorSerialNumber, InventoryLocationId = ToolControlDeviceTests.DeviceLocation, DetectionTolerance = 5 };
+        }
+
+        /// <summary>
+        /// A drawer closed on the HAL mock reports the colours its cameras see; the toolbox's
+        /// detection (ToolDetectionMonitor.ProcessToolDetectionSummary's two levels, on the drawer
+        /// cache the monitor builds from the database) finds the tool taken out or put back. The
+        /// monitor's last step, writing the issue or return, is not run: it also opens
+        /// ToolLocatorDeviceVM, whose image field Mono cannot load.
+        /// </summary>
+        [Fact]
+        public void ToolTakenFromADrawerIsDetectedOutAndAgainBackWhenTheCamerasSeeItsPocketEmptyThenFull()
+        {
+            var absent = new ColorSignature { Colors = new List<ColorData> { new ColorData(20, 16, 128, 100) } };
+            var present = new ColorSignature { Colors = new List<ColorData> { new ColorData(100, 20, 160, 100) } };
+            var signature = new PocketSignature { Regions = new List<RegionSignature> { new RegionSignature { CameraRegionID = 3, CameraNumber = 1, NumPixels = 900, StoredSignatures = new List<ColorSignature> { absent, present } } } };
+            var connectionString = DeviceDatabase();
+            WcfEmployee baker;
+            using (DbConnection connection = DalFactory.GetDbConnection(connectionString))
+            {
+                // a trained drawer 2 whose pocket 21 holds the hammer, tool 7
+                connection.Open();
+                baker = new EmployeeDb(connection, false).GetById(Baker);
+                new DeviceDb(connection).Add(new WcfDevice { SerialNumber = ToolboxSimulatorSerialNumber, InventoryLocationId = DeviceLocation, DetectionTolerance = 5 });
+                new PocketsDb(connection).Add(new WcfPocket { ID = 21, LocationID = DeviceLocation, Drawer = 2, MasterToolID = 5, FoamFilePartNumber = "HM-1" });
+                new ToolsDb(connection).Add(new WcfTool(5, 0, DeviceLocation, DeviceLocation, 21, 7));
+                new PocketSignaturesDb(connection, DeviceLocation).Add(new WcfPocketSignature { PocketID = 21, TimeUpdated = DateTime.UtcNow, Signature = SignatureSerializer.SerializeToString(signature) });
+                var drawer = new WcfDrawerData(2);
+                drawer.CameraTrainingCompleted();
+                drawer.FullSignatureTrainingCompleted();
+                new DrawerDataDb(connection).Add(drawer);
+            }
+            var info = new ToolboxDeviceInfo(connectionString, baker);
+            var hal = new ToolboxHALMock(ToolboxSimulatorSerialNumber);
+            var monitor = new ToolDetectionMonitor(info, 4, hal.DrawerStateChangeProvider);
+            var summaries = new BlockingCollection<ToolDetectionSummaryData>();
+            hal.ToolDetectEventProvider.ToolDetectionSummaryEvent += summaries.Add;
+
+            ToolDetectData OpenAndCloseDrawer(ColorSignature seen)
+            {
+                hal.TestChangeDrawerStateStatus(new DrawerStateChangeData(2, true, true));
+                hal.TestChangeDrawerStateStatus(new DrawerStateChangeData(2, false, true));
+                var reported = new ToolDetectionSummaryData(2);
+                reported.Signatures.Add(new SignatureData(10) { CameraRegionID = 3, Colors = seen.Colors });
+                hal.TestToolDetectionSummary(reported);
+                Assert.True(summaries.TryTake(out ToolDetectionSummaryData summary, 5000));
+
+                List<ToolDetectData> drawerCache = monitor.GetCacheRefreshForDrawer(summary.Drawer);
+                var detection = new PocketStateDetection();
+                drawerCache.ForEach(d => d.DetectionResult = detection.FindPocketDetectedState(d.PocketData, summary, 4, info.AdvancedFeaturesEnabled));
+                ToolDetectorIntermediateProcessor.DetermineDetectionLevel2(drawerCache);
+                return Assert.Single(drawerCache);
+            }
+
+            ToolDetectData hammer = OpenAndCloseDrawer(absent);
+            Assert.Equal((7, PocketStateDetection.DetectedState.Absent), (hammer.ToolData.Id, hammer.DetectionResult.State));
+            Assert.True(hammer.Issued);
+
+            using (DbConnection connection = DalFactory.GetDbConnection(connectionString))
+            {
+                connection.Open();
+                new IssuedToolDb(connection).Add(new WcfIssuedTool { ToolId = 7, LoggingToolId = 7, EmployeeId = Baker, IssuedTime = DateTime.UtcNow, Quantity = 1 });
+            }
+            hammer = OpenAndCloseDrawer(present);
+            Assert.Equal(PocketStateDetection.DetectedState.Present, hammer.DetectionResult.State);
+            Assert.False(hammer.Issued);
+            // an issued tool seen back without a colour tag is returned once confirmed
+            Assert.False(hammer.Confirmed);
+            monitor.Dispose();
         }
 
         private static CommandResults SetMode(ToolboxHALMock hal, SystemModes mode)
