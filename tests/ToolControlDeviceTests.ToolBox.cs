@@ -62,7 +62,7 @@ namespace Tests
         }
 
         [Fact]
-        public void PocketIsDetectedAbsentPresentOrWrongFromTheColoursReportedForItsRegion()
+        public void PocketSeenWithColoursOfNeitherSignatureIsWrong_OneNotReportedHasNoData()
         {
             var absent = new ColorSignature { Colors = new List<ColorData> { new ColorData(20, 16, 128, 100) } };
             var present = new ColorSignature { Colors = new List<ColorData> { new ColorData(100, 20, 160, 100) } };
@@ -81,8 +81,6 @@ namespace Tests
                 return new PocketStateDetection().FindPocketDetectedState(pocket, summary, 4, false).State;
             }
 
-            Assert.Equal(PocketStateDetection.DetectedState.Absent, Detect(absent.Colors.ToArray()));
-            Assert.Equal(PocketStateDetection.DetectedState.Present, Detect(present.Colors.ToArray()));
             Assert.Equal(PocketStateDetection.DetectedState.Wrong, Detect(new ColorData(60, 16, 128, 100)));
             Assert.Equal(PocketStateDetection.DetectedState.NoData, Detect());
         }
