@@ -7,21 +7,32 @@ using ToolControlSystem.Interfaces;
 namespace ToolControlGUI.ServiceInterface
 {
     /// <summary>
-    /// Makes the channel factories of the central service from its connection info: the service
-    /// endpoint (with the callbacks) on the service port, over TCP, or over HTTPS when the service is
+    /// Makes the channel factories of the central service from its connection info: the device's or
+    /// the admin client's service endpoint (with the callbacks) on the service port, over TCP, or over HTTPS when the service is
     /// reached that way; the file stream endpoint on the streaming port over TCP, or on the service's
     /// HTTPS port. Messages and streams may be as large as the service sends.
     /// </summary>
     public static class ServiceConnector
     {
         public const string DEVICE_SERVICE_PATH = "DeviceService";
+        public const string ADMIN_CLIENT_SERVICE_PATH = "AdminClientService";
         public const string FILE_STREAM_SERVICE_PATH = "FileStreamService";
 
         public static DuplexChannelFactory<IDeviceService> MakeDeviceChannelFactory(string serviceUrl, int servicePort, bool useHttps, IDeviceServiceCallback callbackHandler)
         {
+            return MakeDuplexChannelFactory<IDeviceService>(serviceUrl, servicePort, useHttps, callbackHandler, DEVICE_SERVICE_PATH);
+        }
+
+        public static DuplexChannelFactory<IAdminClientService> MakeAdminChannelFactory(string serviceUrl, int servicePort, bool useHttps, IAdminClientServiceCallback callbackHandler)
+        {
+            return MakeDuplexChannelFactory<IAdminClientService>(serviceUrl, servicePort, useHttps, callbackHandler, ADMIN_CLIENT_SERVICE_PATH);
+        }
+
+        private static DuplexChannelFactory<T> MakeDuplexChannelFactory<T>(string serviceUrl, int servicePort, bool useHttps, object callbackHandler, string path)
+        {
             Binding binding = useHttps ? (Binding)ConfigureLimits(new NetHttpsBinding()) : ConfigureLimits(new NetTcpBinding(SecurityMode.None));
-            var factory = new DuplexChannelFactory<IDeviceService>(new InstanceContext(callbackHandler), binding,
-                new EndpointAddress(MakeUri(serviceUrl, servicePort, useHttps, DEVICE_SERVICE_PATH)));
+            var factory = new DuplexChannelFactory<T>(new InstanceContext(callbackHandler), binding,
+                new EndpointAddress(MakeUri(serviceUrl, servicePort, useHttps, path)));
             RaiseObjectGraphLimit(factory.Endpoint);
             return factory;
         }
