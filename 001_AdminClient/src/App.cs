@@ -1,7 +1,11 @@
 using System;
 using System.Linq;
 using System.Windows;
-using ToolControlGUI.AdminClient;
+using System.Windows.Controls;
+using Microsoft.Practices.Composite.Presentation.Events;
+using ToolControlGUI;
+using ToolControlGUI.Shared;
+using ToolControlSystem.LocalizedText;
 
 namespace AdminClient
 {
@@ -14,23 +18,63 @@ namespace AdminClient
         [STAThread]
         public static void Main(string[] args)
         {
-            Application application = new Application();
+            // The service selector may be shown and closed before the main window opens.
+            Application application = new Application { ShutdownMode = ShutdownMode.OnExplicitShutdown };
+            // The views of the view models.
+            application.Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("pack://application:,,,/ToolControlGUI;component/src/WpfResources/ViewTemplates.xaml") });
             bool configOption = args.Contains("config", StringComparer.OrdinalIgnoreCase);
-            string[] service = args.Where(a => !a.Equals("config", StringComparison.OrdinalIgnoreCase)).ToArray();
-            AdminServiceConnectionInfo serviceOverride = service.Length >= 2
-                ? new AdminServiceConnectionInfo { CommonName = service[0], ComputerName = service[0], Port = int.Parse(service[1]), UseHttps = service.Length > 2 && service[2].Equals("https", StringComparison.OrdinalIgnoreCase) }
-                : null;
 
-            Mediator mediator = new Initializer().Initialize(configOption, serviceOverride);
+            Mediator mediator = new Initializer().Initialize(configOption, Initializer.GetServiceFromArguments(args));
             if (mediator == null)
             {
                 return;
             }
 
-            AdminMainControl mainControl = new AdminMainControl(mediator);
-            Window window = new Window { Title = "Admin Client", Content = mainControl, WindowState = WindowState.Maximized };
-            window.Loaded += (sender, e) => mediator.Initialize();
-            window.Closed += (sender, e) => mainControl.Dispose();
+            AdminMainControl mainControl = null;
+            Window window = new Window { Title = GUIStrings.Service + ": " + mediator.SelectedServiceConnectionInfo.CommonName, WindowState = WindowState.Maximized };
+
+            // The main screen for the mediator, its overlays on top.
+            void Start()
+            {
+                mainControl = new AdminMainControl(mediator);
+                Grid content = new Grid();
+                content.Children.Add(mainControl);
+                content.Children.Add(new OverlayManagerView { Overlay = mediator.Overlay });
+                window.DataContext = mediator;
+                window.Content = content;
+                mediator.EventManager.GetEvent<WindowReinitializeRequestEvent>().Subscribe(OnWindowReinitializeRequest, ThreadOption.UIThread, true);
+                mediator.Initialize();
+            }
+
+            // Choosing another service builds the mediator again from the service selector.
+            void OnWindowReinitializeRequest(ReinitCustomInfo info)
+            {
+                mainControl.Dispose();
+                mediator.Dispose();
+                mediator = new Initializer().Initialize(true, null);
+                if (mediator != null)
+                {
+                    window.Title = GUIStrings.Service + ": " + mediator.SelectedServiceConnectionInfo.CommonName;
+                    Start();
+                }
+            }
+
+            window.Loaded += (sender, e) => Start();
+            // Unsaved changes on the current screen keep the window open.
+            window.Closing += (sender, e) =>
+            {
+                e.Cancel = mediator != null && mainControl.HasUnsavedChanges();
+                if (e.Cancel)
+                {
+                    new MessageOverlayVM(GUIStrings.UnsavedChangesWarning, mediator).Launch();
+                }
+            };
+            window.Closed += (sender, e) =>
+            {
+                mainControl.Dispose();
+                mediator?.Dispose();
+            };
+            application.ShutdownMode = ShutdownMode.OnMainWindowClose;
             application.Run(window);
         }
     }

@@ -12,6 +12,18 @@ namespace AdminClient
 {
     public class Initializer
     {
+        /// <summary>
+        /// The service the command line names (AdminClient.exe [config] [computer port [https]]),
+        /// which bypasses the service selector; null when it names none.
+        /// </summary>
+        public static AdminServiceConnectionInfo GetServiceFromArguments(string[] args)
+        {
+            string[] service = args.Where(a => !a.Equals("config", StringComparison.OrdinalIgnoreCase)).ToArray();
+            return service.Length >= 2 && int.TryParse(service[1], out int port)
+                ? new AdminServiceConnectionInfo { CommonName = service[0], ComputerName = service[0], Port = port, UseHttps = service.Length > 2 && service[2].Equals("https", StringComparison.OrdinalIgnoreCase) }
+                : null;
+        }
+
         public Mediator Initialize(bool configOption, AdminServiceConnectionInfo serviceSelectorOverride)
         {
             //This needs to be set before the Database connection string gets resolved (before we read the preferences file)
@@ -77,7 +89,7 @@ namespace AdminClient
             return new Mediator(selectedService, preferences, mutex);
         }
 
-        private AdminPreferences ReadPreferencesFromFile()
+        internal AdminPreferences ReadPreferencesFromFile()
         {
             try
             {

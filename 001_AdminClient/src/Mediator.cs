@@ -335,7 +335,7 @@ namespace AdminClient
 
             this.CurrentEmployeeIdCardVM = new EmployeeIdCardVM(this);
             
-            UpdateCurrentLocationCommand = new AdvancedCommand(this.ErrorHandlerFactory, ConditionLocations.Mediator_ExecuteUpdateCurrentLocation, HandlerType.AdminClientHandler)
+            UpdateCurrentLocationCommand = new AdvancedCommand(this.ErrorHandlerFactory, ConditionLocations.Mediator_ExecuteUpdateCurrentLocation, HandlerType.DisplayOverlay)
             {
                 ExecuteDelegate = o =>
                 {
@@ -347,7 +347,7 @@ namespace AdminClient
                 }
             };
 
-            HotLinkCommand = new AdvancedCommand(this.ErrorHandlerFactory, ConditionLocations.Mediator_ExecuteHotLink, HandlerType.AdminClientHandler)
+            HotLinkCommand = new AdvancedCommand(this.ErrorHandlerFactory, ConditionLocations.Mediator_ExecuteHotLink, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = o =>
                 {
@@ -356,7 +356,7 @@ namespace AdminClient
                 ExecuteDelegate = HotLinkExecute
             };
 
-            LogoutCommand = new AdvancedCommand(this.ErrorHandlerFactory, ConditionLocations.Mediator_ExecuteLogout, HandlerType.AdminClientHandler)
+            LogoutCommand = new AdvancedCommand(this.ErrorHandlerFactory, ConditionLocations.Mediator_ExecuteLogout, HandlerType.DisplayOverlay)
             {
                 CanExecuteDelegate = o =>
                 {
@@ -398,7 +398,10 @@ namespace AdminClient
         {
             mDefaultLanguage = preferences.Language;
             Printers.Clear();
-            Printers.AddRange(preferences.Printers);
+            if (preferences.Printers != null)
+            {
+                Printers.AddRange(preferences.Printers);
+            }
         }
 
         /// <summary>

@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Xml.Serialization;
+using AdminClient;
+using Microsoft.Data.Sqlite;
+using ToolControlDatabase;
+using ToolControlDatabase.Getters;
+using ToolControlDatabase.Update;
+using ToolControlGUI;
+using ToolControlGUI.AdminClient;
+using ToolControlGUI.Printer;
+using ToolControlOperations.EventLog;
+using ToolControlOperations.FileTransfer;
+using ToolControlSystem.Enums;
+using ToolControlSystem.Wcf;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// 001's admin client: its preferences file in a program data folder under the temporary
+    /// folder, its session logout monitor on a database made by DbUpdater, as the admin client's
+    /// display manager info (AbstractDisplayManagerInfo, the Mediator's base) gives it.
+    /// </summary>
+    [Collection("ProgramDataFolder")]
+    public partial class AdminClientTests
+    {
+        private const int Baker = 2;
+
+        /// <summary>
+        /// The admin client's display manager info without the Mediator's screens.
+        /// </summary>
+        private class AdminInfo : AbstractDisplayManagerInfo
+        {
+            public AdminInfo(DbConnectionStringBuilder connectionString) : base(GuiTypes.AdminClient, connectionString, null, false)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Points the admin client's program data folder at a new temporary folder, as the
+        /// program folder override file in the working directory does.
+        /// </summary>
+        private static string UseNewProgramDataFolder()
+        {
+            string programData = Path.Combine(Path.GetTempPath(), "AdminClientTests-" + Guid.NewGuid().ToString("N"));
+            string overrideFile = Path.GetFullPath("ProgramFolderPathOverride.xml");
+            using (var writer = new StreamWriter(overrideFile))
+            {
+                new XmlSerializer(typeof(FileTypesLocator.ProgramFolderOverrideFileSettings)).Serialize(writer, new FileTypesLocator.ProgramFolderOverrideFileSettings { OverridePath = programData });
+            }
+            try
+            {
+                FileTypesLocator.ConfigForAdminClient("server1", 8001);
+            }
+            finally
+            {
+                File.Delete(overrideFile);
+            }
+            return programData;
+        }
+
+        [Fact]
+        public void Preferences_AreSavedAndReadBack()
+        {
+            string programData = UseNewProgramDataFolder();
+            var preferences = new AdminPreferences
+            {
+                Language = Languages.German,
+                StoreDatabaseInMemory = true,
+                ServiceOptions = new List<AdminServiceConnectionInfo>
+                {
+                    new AdminServiceConnectionInfo { CommonName = "Plant 1", ComputerName = "server1", Port = 8001 },
+                    new AdminServiceConnectionInfo { CommonName = "Plant 2", ComputerName = "server2", Port = 443, UseHttps = true }
+                },
+                LocalFileServers = new List<string> { @"\\files\tools" },
+                Printers = new List<PrinterConfig> { new PrinterConfig { Name = "Label printer" } }
+            };
+
+            AdminPreferencesFileHelper.SaveToFile(preferences);
+            AdminPreferences read = AdminPreferencesFileHelper.GetFromFile();
+
+            Assert.StartsWith(programData, new FileTypesLocator(FileTypes.AdminClientPreferences).FullPath);
+            Assert.Equal(Languages.German, read.Language);
+            Assert.True(read.StoreDatabaseInMemory);
+            Assert.Equal(new[] { "Plant 1 server1 8001 False", "Plant 2 server2 443 True" },
+                read.ServiceOptions.Select(s => $"{s.CommonName} {s.ComputerName} {s.Port} {s.UseHttps}"));
+            Assert.Equal(@"\\files\tools", Assert.Single(read.LocalFileServers));
+            Assert.Equal("Label printer", Assert.Single(read.Printers).Name);
+        }
+
+        [Fact]
+        public void SessionLogoutMonitor_LogsTheAdminOutAfterTheIdleTimeItIsGiven()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "AdminClientTests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            DalFactory.SQLEngine = DalFactory.SQLEngineType.SQLite;
+            var connectionString = new SqliteConnectionStringBuilder { DataSource = Path.Combine(folder, "AdminClient.db"), Pooling = false };
+            new DbUpdater(connectionString, false).DbUpdate();
+            WcfLocation root;
+            using (DbConnection connection = DalFactory.GetDbConnection(connectionString))
+            {
+                connection.Open();
+                WcfConfig config = new WcfConfigGetter(connection, null, null).GetAppliedConfigForLocationId(EventLog.ROOT_LOCATION_ID);
+                config.AdminSessionTimeoutSeconds = 1;
+                new ConfigDb(connection).Update(config);
+                root = new LocationDb(connection).GetById(EventLog.ROOT_LOCATION_ID);
+            }
+
+            var info = new AdminInfo(connectionString);
+            var monitor = new AdminSessionLogoutMonitor(info);
+            var timedOut = new ManualResetEventSlim();
+            monitor.InactivityTimeoutEvent += () => timedOut.Set();
+            try
+            {
+                // the login, as the Mediator completes it: the location, then the employee (as
+                // SetCurrentEmployee announces it; it also fills the id card, a WPF view model)
+                info.SetCurrentLocation(root);
+                info.EventManager.GetEvent<CurrentEmployeeUpdatedEvent>().Publish(new WcfEmployee { Id = Baker, LastName = "Baker" });
+                Assert.True(timedOut.Wait(TimeSpan.FromSeconds(5)));
+            }
+            finally
+            {
+                monitor.Dispose();
+                info.Dispose();
+            }
+        }
+    }
+}
