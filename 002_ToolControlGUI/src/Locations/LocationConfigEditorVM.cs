@@ -279,6 +279,14 @@ namespace ToolControlGUI.Locations
                     return Permissions.EDIT_PLANT_ETC;
                 case LocationTypes.LOCAL_FILE_SERVER:
                     return Permissions.EDIT_FILE_SERVERS;
+                case LocationTypes.OrgLocation:
+                case LocationTypes.WorkLocation:
+                case LocationTypes.ToolCribSub:
+                case LocationTypes.OpticalToolBox:
+                case LocationTypes.RfidCabinet:
+                case LocationTypes.ToolKiosk:
+                case LocationTypes.Portal:
+                    return locType.GetCanEditInfoPermission();
                 default:
                     throw new NotImplementedException(string.Format("Location type {0} not implemented", locType));
             }

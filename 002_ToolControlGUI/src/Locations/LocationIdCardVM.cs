@@ -53,7 +53,8 @@ namespace ToolControlGUI.Locations
 		}
 
 		/// <summary>
-		/// Unknown and Cart have no picture and give null; any type not listed throws, so new
+		/// Unknown, Cart, organisation and work locations and tool crib sub-locations have no picture
+		/// and give null; any type not listed throws, so new
 		/// LocationTypes values must be added here and in the small-image switch.
 		/// </summary>
 		public static string GetLargeImageResourceName(LocationTypes locType)
@@ -74,6 +75,9 @@ namespace ToolControlGUI.Locations
 					return "ToolKiosk_Large";
 				case LocationTypes.Undefined:
 				case LocationTypes.Cart:
+				case LocationTypes.OrgLocation:
+				case LocationTypes.WorkLocation:
+				case LocationTypes.ToolCribSub:
 					return null;
 				default:
 					throw new NotImplementedException(locType.ToString());
@@ -97,6 +101,9 @@ namespace ToolControlGUI.Locations
 					return "ToolKiosk_Small";
 				case LocationTypes.Undefined:
 				case LocationTypes.Cart:
+				case LocationTypes.OrgLocation:
+				case LocationTypes.WorkLocation:
+				case LocationTypes.ToolCribSub:
 					return null;
 				default:
 					throw new NotImplementedException(locType.ToString());

@@ -1,14 +1,16 @@
 using System.Collections.Generic;
 using Common;
 using ToolControlSystem.DisplayClasses;
+using ToolControlSystem.Interfaces;
 
 namespace ToolControlGUI.Locations
 {
     /// <summary>
     /// One location of a displayed location tree with the nodes below it. Whether it may be chosen
-    /// is the Enabled flag of its location.
+    /// is the Enabled flag of its location. As a screen object it stands for its location (the
+    /// locations screen selects nodes).
     /// </summary>
-    public class LocationTreeNode : NotifyPropertyChangedBase
+    public class LocationTreeNode : NotifyPropertyChangedBase, IScreenObject
     {
         private bool mIsExpanded;
         private bool mIsSelected;
@@ -20,6 +22,10 @@ namespace ToolControlGUI.Locations
         }
 
         public LocationTreeDisplay Location { get; }
+
+        public int Id => Location.Id;
+
+        public string DisplayName => Location.DisplayName;
 
         public List<LocationTreeNode> Children { get; } = new List<LocationTreeNode>();
 

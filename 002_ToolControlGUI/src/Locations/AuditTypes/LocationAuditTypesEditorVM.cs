@@ -209,13 +209,22 @@ namespace ToolControlGUI.Locations.AuditTypes
                     //No authentication involved
                     return false;
 
+                case LocationTypes.OrgLocation:
+                case LocationTypes.OpticalToolBox:
+                case LocationTypes.RfidCabinet:
+                case LocationTypes.ToolCrib:
+                case LocationTypes.ToolKiosk:
+                case LocationTypes.Portal:
+                    return permissions[(int)type.GetCanEditInfoPermission()];
+
                 default:
                     throw new NotImplementedException($"Location type {type} not implemented");
             }
         }
 
         /// <summary>
-        /// Storeroom, Reader and ReaderGroup cannot hold direct audit assignments. Any unlisted
+        /// Storeroom, Reader, ReaderGroup, work locations and tool crib sub-locations cannot hold
+        /// direct audit assignments. Any unlisted
         /// type throws NotImplementedException.
         /// </summary>
         public static bool SupportsDirectAuditAssignments(LocationTypes type)
@@ -227,6 +236,12 @@ namespace ToolControlGUI.Locations.AuditTypes
                 case LocationTypes.Cart:
                 case LocationTypes.Drawer:
                 case LocationTypes.Workstation:
+                case LocationTypes.OrgLocation:
+                case LocationTypes.OpticalToolBox:
+                case LocationTypes.RfidCabinet:
+                case LocationTypes.ToolCrib:
+                case LocationTypes.ToolKiosk:
+                case LocationTypes.Portal:
                     return true;
 
                 //Not supported
@@ -235,6 +250,8 @@ namespace ToolControlGUI.Locations.AuditTypes
                     return false;
 
                 case LocationTypes.Storeroom:
+                case LocationTypes.WorkLocation:
+                case LocationTypes.ToolCribSub:
                     return false;
 
                 default:
