@@ -23,8 +23,9 @@ namespace Tests
 {
     /// <summary>
     /// 001's admin client: its preferences file in a program data folder under the temporary
-    /// folder, its session logout monitor on a database made by DbUpdater, as the admin client's
-    /// display manager info (AbstractDisplayManagerInfo, the Mediator's base) gives it.
+    /// folder, as its start reads it; the service its command line names; its session logout
+    /// monitor on a database made by DbUpdater, as the admin client's display manager info
+    /// (AbstractDisplayManagerInfo, the Mediator's base) gives it.
     /// </summary>
     [Collection("ProgramDataFolder")]
     public partial class AdminClientTests
@@ -128,6 +129,34 @@ namespace Tests
                 monitor.Dispose();
                 info.Dispose();
             }
+        }
+
+        [Fact]
+        public void BrokenPreferencesFile_FallsBackToTheDefaults()
+        {
+            UseNewProgramDataFolder();
+            var locator = new FileTypesLocator(FileTypes.AdminClientPreferences);
+            locator.CreateDirectoryIfDoesNotExist();
+            File.WriteAllText(locator.FullPath, "<AdminPreferences><Language>Klingon");
+
+            AdminPreferences preferences = new Initializer().ReadPreferencesFromFile();
+
+            Assert.Equal(Languages.English, preferences.Language);
+            Assert.False(preferences.StoreDatabaseInMemory);
+            Assert.Empty(preferences.ServiceOptions);
+        }
+
+        [Theory]
+        [InlineData("server1 8001", "server1:8001")]
+        [InlineData("config server1 443 HTTPS", "server1:443 https")]
+        [InlineData("", null)]
+        [InlineData("config", null)]
+        [InlineData("server1 port", null)]
+        public void ServiceNamedOnTheCommandLine_IsTheOneInitializerUses_NoneLeavesTheChoiceToTheSelector(string commandLine, string expected)
+        {
+            AdminServiceConnectionInfo service = Initializer.GetServiceFromArguments(commandLine.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
+
+            Assert.Equal(expected, service == null ? null : $"{service.ComputerName}:{service.Port}{(service.UseHttps ? " https" : "")}");
         }
     }
 }
