@@ -20,7 +20,12 @@ using ToolControlDatabase.UpdateManagers;
 using ToolControlDatabase.UserDefinedFields;
 using ToolControlGUI;
 using ToolControlGUI.Employees;
+using ToolControlGUI.HardwareInterfaces;
 using ToolControlGUI.Locations;
+using ToolControlGUI.Locations.Templates;
+using ToolControlGUI.Locations.WorkLocations;
+using ToolControlGUI.Parameters;
+using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.Importers;
 using ToolControlGUI.UserDefinedFields;
 using ToolControlOperations.EventLog;
@@ -93,6 +98,60 @@ namespace Tests
             Assert.False(picker.AcceptCommand.CanExecute(root.Children.Single(c => c.Location.Id == office)));
             picker.AcceptCommand.Execute(plantNode.Children.Single());
             Assert.Equal(line, picked.Id);
+        }
+
+        [Fact]
+        public void TemplatedWorkLocationTakesItsSecondaryLocationAndAScannedWorkOrder()
+        {
+            DbConnectionStringBuilder connectionString = NewPeopleDatabase();
+            const int plant = 2, bay = 3, template = 4, wing = 6, profileId = 9;
+            using (DbConnection connection = DalFactory.GetDbConnection(connectionString))
+            {
+                connection.Open();
+                var templates = new LocationTemplateDb(connection);
+                templates.Add(new WcfTemplateUpdate { Id = template, Name = "Hangar bay" });
+                new LocationGenericDb(connection).Add(new WcfLocationGeneric(wing, "Left wing", LocationGenericTypes.LocationTemplate));
+                templates.Add(new List<WcfTemplate_Generic> { new WcfTemplate_Generic(template, wing, true) });
+                foreach (var (id, parent, location) in new[] { (plant, EventLog.ROOT_LOCATION_ID, new WcfLocation(LocationTypes.OrgLocation) { Id = plant, Name = "Plant" }),
+                    (bay, plant, new WcfLocation(LocationTypes.WorkLocation) { Id = bay, Name = "Bay 1", TemplateId = template }) })
+                {
+                    new LocationDb(connection).Add(location);
+                    new LocationTreeDb(connection).Add(new WcfIdRelation { Id1 = parent, Id2 = id });
+                }
+                new EmployeeDb(connection, false).Add(new WcfEmployee { Id = Baker, LastName = "Baker", FirstName = "Ann", HomeLocationId = plant });
+                new ProfileDb(connection).Add(new WcfProfile
+                {
+                    Id = profileId,
+                    Name = "Mechanic",
+                    Permissions = Enum.GetValues(typeof(Permissions)).Cast<Permissions>().Select(p => new WcfPermission(p, p == Permissions.DepositWL)).ToArray()
+                });
+                new EmployeeLocationProfilesDb(connection).Add(new WcfProfileToLocation { OwnerID = Baker, LocationID = plant, ProfileID = profileId });
+            }
+            var info = new DeviceInfo(connectionString);
+            var overlays = new List<AbstractOverlayVM>();
+            info.EventManager.GetEvent<OverlayRequestEvent>().Subscribe(overlay => { overlays.Add(overlay); overlay.Activate(); }, ThreadOption.PublisherThread, true);
+            (WcfLocation location, WcfLocationGeneric generic, string workOrder) chosen = default;
+            var done = new ManualResetEventSlim();
+
+            new WorkLocationSelectManager(info, plant, new WcfEmployee { Id = Baker }, plant, (employee, parentId, location, generic, workOrder) =>
+            {
+                chosen = (location, generic, workOrder);
+                done.Set();
+            });
+            var selector = Assert.IsType<WorkLocationSelectorVM>(Assert.Single(overlays));
+            selector.SelectCommand.Execute(Assert.Single(selector.Choices));
+            var picker = Assert.IsType<LocationTemplateGenericPickerOverlayVM>(overlays[1]);
+            picker.SelectCommand.Execute(Assert.Single(picker.Choices));
+            var scanRequest = Assert.IsType<UserScanRequestVM>(overlays[2]);
+            // A value typed on the key pad is no work order scan; the bar code is.
+            info.EventManager.GetEvent<UserScanReceivedEvent>().Publish(new UserScanData("WO-7", UserScanSources.KeyPad));
+            info.EventManager.GetEvent<UserScanReceivedEvent>().Publish(new UserScanData("WO-8", UserScanSources.BarCode));
+
+            Assert.True(done.Wait(TimeSpan.FromSeconds(30)), string.Join("; ", info.Errors));
+            Assert.Equal(bay, chosen.location.Id);
+            Assert.Equal(wing, chosen.generic.Id);
+            Assert.Equal("WO-8", chosen.workOrder);
+            Assert.True(scanRequest.IsFinished);
         }
 
         [Fact]
@@ -207,6 +266,58 @@ namespace Tests
             // Every employee field is optional: an empty cell leaves its field empty.
             Assert.Null(service.Received[1].Employee.Badge);
             Assert.Null(service.Received[1].Employee.Email);
+        }
+
+        /// <summary>
+        /// The central service's side of a parameter update: it keeps each call's arguments and
+        /// hands the parameters back as saved.
+        /// </summary>
+        private class ParametersUpdateRecorder : RealProxy
+        {
+            public ParametersUpdateRecorder() : base(typeof(IAdminClientService))
+            {
+            }
+
+            public List<object[]> Received { get; } = new List<object[]>();
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                Assert.Equal(nameof(IAdminClientService.ParametersUpdate), call.MethodName);
+                Received.Add(call.InArgs);
+                return new ReturnMessage(call.InArgs[0], null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        [Fact]
+        public void ParameterIsChangedThroughItsUpdaterAndRefusedOutOfItsRange()
+        {
+            var service = new ParametersUpdateRecorder();
+            var info = new DeviceInfo(NewPeopleDatabase()) { ServiceInterface = (IAdminClientService)service.GetTransparentProxy() };
+            var published = new List<int?>();
+            info.EventManager.GetEvent<ServiceParametersUpdateEvent>().Subscribe(p => published.Add(p.DeviceBatteryControlShutdownDelaySeconds), ThreadOption.PublisherThread, true);
+
+            // As the settings screen saves it: checked, sent to the service, then applied and
+            // announced.
+            var delay = new ServiceParameterGuiUpdater(new WcfServiceParameters { DeviceBatteryControlShutdownDelaySeconds = 120 });
+            delay.ValidateUpdate(info);
+            delay.SendUpdateToService(info);
+            delay.ManageUpdate(new LogInfo(info.DbConnectionString, -1, DateTime.UtcNow), info.EventManager);
+
+            var tooShort = new ServiceParameterGuiUpdater(new WcfServiceParameters { DeviceBatteryControlShutdownDelaySeconds = 5 });
+            var refused = Assert.Throws<ToolControlValidationException>(() => tooShort.ValidateUpdate(info));
+
+            Assert.Equal(FieldTypes.DeviceShutdownPoweroffDelay, Assert.Single(refused.ValidationErrors).Field);
+            object[] sent = Assert.Single(service.Received);
+            Assert.Equal(120, ((WcfServiceParameters)sent[0]).DeviceBatteryControlShutdownDelaySeconds);
+            // Sent from a device, the change is made in the name of the employee logged in there.
+            Assert.Equal(Baker, (int?)sent[2]);
+            Assert.Equal(new int?[] { 120 }, published);
+            using (DbConnection connection = DalFactory.GetDbConnection(info.DbConnectionString))
+            {
+                connection.Open();
+                Assert.Equal(120, new ServiceParametersDb(connection).GetServiceParameters().DeviceBatteryControlShutdownDelaySeconds);
+            }
         }
     }
 }

@@ -9,7 +9,8 @@ namespace ToolControlSystem.Wcf
 {
 	/// <summary>
 	/// Settings sent from the service to devices. Nullable members are optional, and LogInfo writes
-	/// only the ones that are set.
+	/// only the ones that are set; a string left null (IsDbNullable) stays null when an update is
+	/// cleaned up, so it leaves its setting as it is.
 	/// </summary>
 	[Serializable]
 	[DataContract]
@@ -29,12 +30,15 @@ namespace ToolControlSystem.Wcf
 		[DataMember]
 		public DeviceServiceLockoutParameters DeviceServiceParams { get; set; }
 		[DataMember]
+		[IsDbNullable]
 		public string UserDefinedFieldTitleTool01 { get; set; }
 		[DataMember]
+		[IsDbNullable]
 		public string UserDefinedFieldTitleTool02 { get; set; }
 		[DataMember]
 		public Boolean? MaintenanceDateLockout { get; set; }
 		[DataMember]
+		[IsDbNullable]
 		public string DeviceBanner { get; set; }
 		[DataMember]
 		public Int32? DeviceBatteryControlShutdownDelaySeconds { get; set; }
@@ -55,9 +59,11 @@ namespace ToolControlSystem.Wcf
 		public Boolean? TrackingBagsAutoCreate { get; set; }
 
 		[DataMember]
+		[IsDbNullable]
 		public string ToolDisplayFormattingPrimary { get; set; }
 
 		[DataMember]
+		[IsDbNullable]
 		public string ToolDisplayFormattingDetails { get; set; }
 
 		[DataMember]

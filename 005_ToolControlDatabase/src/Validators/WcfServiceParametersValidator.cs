@@ -91,7 +91,7 @@ namespace ToolControlDatabase.Validators
                 }
                 else
                 {
-                    error = new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.IssuedToolPastDue,
+                    error = new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.DeviceShutdownPoweroffDelay,
                         deviceBatteryControlShutdownDelay == null ? null : deviceBatteryControlShutdownDelay.ToString(),
                         $"{MIN_BATTERY_CONTROL_SHUTDOWN_DELAY_SECONDS} - {MAX_BATTERY_CONTROL_SHUTDOWN_DELAY_SECONDS}");
                     return false;

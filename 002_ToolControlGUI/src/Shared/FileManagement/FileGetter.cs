@@ -93,7 +93,8 @@ namespace ToolControlGUI.Shared.FileManagement
             if (getter.StreamInterface != null)
             {
                 // Service faults inside are turned into a ToolControl condition at
-                // Gui_FileTransfer.
+                // Gui_FileTransfer. The stream interface is the connection here, so the missing
+                // display manager's service interface is not asked for.
                 ServiceOperationWrapper.TryServiceOp_Exception(null, ConditionLocations.Gui_FileTransfer, () =>
                 {
                     // The getter's own stream is preferred; PullFile is used only if that returns
@@ -143,7 +144,7 @@ namespace ToolControlGUI.Shared.FileManagement
                             PersistedStream.Close();
                         }
                     }
-                });
+                }, false);
             }
             else
             {
