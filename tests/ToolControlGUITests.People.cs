@@ -143,9 +143,9 @@ namespace Tests
             var picker = Assert.IsType<LocationTemplateGenericPickerOverlayVM>(overlays[1]);
             picker.SelectCommand.Execute(Assert.Single(picker.Choices));
             var scanRequest = Assert.IsType<UserScanRequestVM>(overlays[2]);
-            // A value typed on the key pad is no work order scan; the bar code is.
-            info.EventManager.GetEvent<UserScanReceivedEvent>().Publish(new UserScanData("WO-7", UserScanSources.KeyPad));
-            info.EventManager.GetEvent<UserScanReceivedEvent>().Publish(new UserScanData("WO-8", UserScanSources.BarCode));
+            // A badge read is no work order; a bar code typed in by its scanner is.
+            info.EventManager.GetEvent<UserScanReceivedEvent>().Publish(new UserScanData("B-1", UserScanSources.RfIdeasBadgeReader));
+            info.EventManager.GetEvent<UserScanReceivedEvent>().Publish(new UserScanData("WO-8", UserScanSources.Keyboard));
 
             Assert.True(done.Wait(TimeSpan.FromSeconds(30)), string.Join("; ", info.Errors));
             Assert.Equal(bay, chosen.location.Id);

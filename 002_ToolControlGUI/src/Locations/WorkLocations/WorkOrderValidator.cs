@@ -52,8 +52,9 @@ namespace ToolControlGUI.Locations.WorkLocations
         }
 
         /// <summary>
-        /// Only OneScan and BarCode scans count. Any other new source throws, so it must be
-        /// classified here.
+        /// Only the scanners that read bar codes count (OneScan, BarCode, the Zebra scanner and
+        /// those that type what they read, Keyboard); badge readers do not. Any other new source
+        /// throws, so it must be classified here.
         /// </summary>
         internal static bool IsValidWorkOrderWorkLocationScan(this UserScanSources scanSource)
         {
@@ -61,10 +62,14 @@ namespace ToolControlGUI.Locations.WorkLocations
             {
                 case UserScanSources.OneScan:
                 case UserScanSources.BarCode:
+                case UserScanSources.Zebra:
+                case UserScanSources.Keyboard:
                     return true;
 
                 case UserScanSources.ValidatedDialog:
                 case UserScanSources.KeyPad:
+                case UserScanSources.RfIdeasBadgeReader:
+                case UserScanSources.BadgeReaderSecondary:
                     return false;
 
                 default: throw new NotImplementedException(scanSource.ToString());
