@@ -3,8 +3,11 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
 using System.Threading;
 using System.Xml.Serialization;
+using Microsoft.Data.Sqlite;
 using ToolControlDatabase;
 using ToolControlDatabase.Update;
 using ToolControlDevice;
@@ -86,16 +89,14 @@ namespace Tests
             }
         }
 
-        [Fact]
-        public void Initializer_CreatesAndUpdatesTheDeviceDatabaseInItsProgramDataFolder_AndStoresDefaultParameters()
+        /// <summary>
+        /// The device's start in an application domain of its own, entered by a program as the
+        /// device's is (the Initializer names its mutex and program folder after the entry
+        /// program): the Initializer runs there and hands back the database file it made.
+        /// </summary>
+        public class DeviceStart : MarshalByRefObject
         {
-            string programData = Path.Combine(Path.GetTempPath(), "ToolControlDeviceTests-" + Guid.NewGuid().ToString("N"));
-            string overrideFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ProgramFolderPathOverride.xml");
-            using (var writer = new StreamWriter(overrideFile))
-            {
-                new XmlSerializer(typeof(FileTypesLocator.ProgramFolderOverrideFileSettings)).Serialize(writer, new FileTypesLocator.ProgramFolderOverrideFileSettings { OverridePath = programData });
-            }
-            try
+            public string Initialize()
             {
                 using (var mutex = new Mutex())
                 {
@@ -103,16 +104,43 @@ namespace Tests
                     {
                         new Initializer().Initialize(false, false, mutex).Dispose();
                     }
-                    catch (Exception e) when (!(e is Xunit.Sdk.XunitException))
+                    catch (Exception)
                     {
                         // The Mediator, built last, speaks and shows screens, which only Windows
                         // has; the database work is done before it.
                     }
                 }
-                string dbPath = new FileTypesLocator(new WcfFileTransferRequest { Type = FileTypes.DatabaseFile, FileName = "Device" }).FullPath;
+                return new FileTypesLocator(new WcfFileTransferRequest { Type = FileTypes.DatabaseFile, FileName = "Device" }).FullPath;
+            }
+        }
+
+        [Fact]
+        public void Initializer_CreatesAndUpdatesTheDeviceDatabaseInItsProgramDataFolder_AndStoresDefaultParameters()
+        {
+            string programData = Path.Combine(Path.GetTempPath(), "ToolControlDeviceTests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(programData);
+            string overrideFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ProgramFolderPathOverride.xml");
+            using (var writer = new StreamWriter(overrideFile))
+            {
+                new XmlSerializer(typeof(FileTypesLocator.ProgramFolderOverrideFileSettings)).Serialize(writer, new FileTypesLocator.ProgramFolderOverrideFileSettings { OverridePath = programData });
+            }
+            // an empty program that the domain runs first, so that it has an entry program
+            AssemblyBuilder program = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("DeviceStart"), AssemblyBuilderAccess.Save, programData);
+            TypeBuilder programType = program.DefineDynamicModule("DeviceStart", "DeviceStart.exe").DefineType("Program");
+            MethodBuilder main = programType.DefineMethod("Main", MethodAttributes.Public | MethodAttributes.Static);
+            main.GetILGenerator().Emit(OpCodes.Ret);
+            programType.CreateType();
+            program.SetEntryPoint(main);
+            program.Save("DeviceStart.exe");
+            AppDomain domain = AppDomain.CreateDomain("DeviceStart", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+            try
+            {
+                domain.ExecuteAssembly(Path.Combine(programData, "DeviceStart.exe"));
+                string dbPath = ((DeviceStart)domain.CreateInstanceAndUnwrap(typeof(DeviceStart).Assembly.FullName, typeof(DeviceStart).FullName)).Initialize();
                 Assert.StartsWith(programData, dbPath);
                 Assert.True(File.Exists(dbPath));
-                using (DbConnection connection = DalFactory.GetDbConnection(DalFactory.CreateSqliteFileDatabaseConnectionString("Device")))
+                DalFactory.SQLEngine = DalFactory.SQLEngineType.SQLite;
+                using (DbConnection connection = DalFactory.GetDbConnection(new SqliteConnectionStringBuilder { DataSource = dbPath, Pooling = false }))
                 {
                     connection.Open();
                     // the schema made, a default row for every device parameter, no serial number
@@ -122,6 +150,7 @@ namespace Tests
             }
             finally
             {
+                AppDomain.Unload(domain);
                 File.Delete(overrideFile);
             }
         }

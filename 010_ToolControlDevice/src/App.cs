@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Windows;
+using System.Windows.Controls;
 using Microsoft.Practices.Composite.Presentation.Events;
 using ToolControlGUI;
 using ToolControlGUI.Shared;
@@ -31,7 +32,7 @@ namespace ToolControlDevice
             {
                 Title = "Tool Control",
                 DataContext = mediator,
-                Content = new OverlayManagerView { Overlay = mediator.Overlay },
+                Content = MainView(mediator),
                 WindowState = WindowState.Maximized
             };
 
@@ -43,7 +44,7 @@ namespace ToolControlDevice
                 mediator.Dispose();
                 mediator = new Initializer().Initialize(isToolCrib, true, mutex);
                 window.DataContext = mediator;
-                window.Content = new OverlayManagerView { Overlay = mediator.Overlay };
+                window.Content = MainView(mediator);
                 Start();
             }
 
@@ -56,6 +57,20 @@ namespace ToolControlDevice
             window.Loaded += (sender, e) => Start();
             window.Closed += (sender, e) => mediator.Dispose();
             application.Run(window);
+        }
+
+        /// <summary>
+        /// The Mediator's main view: the screen of its state manager (HardwareLayer, shown through
+        /// its DataTemplate once Initialize made it), the overlays on top.
+        /// </summary>
+        private static Grid MainView(Mediator mediator)
+        {
+            ContentControl screen = new ContentControl();
+            screen.SetBinding(ContentControl.ContentProperty, nameof(Mediator.HardwareLayer));
+            Grid content = new Grid();
+            content.Children.Add(screen);
+            content.Children.Add(new OverlayManagerView { Overlay = mediator.Overlay });
+            return content;
         }
     }
 }

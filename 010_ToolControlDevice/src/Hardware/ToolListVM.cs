@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using ToolControlDatabase.DisplayClasses;
 using ToolControlDevice.StateManagers;
 using ToolControlGUI;
 using ToolControlGUI.Tools;

@@ -5,6 +5,7 @@ using ToolControlDatabase.Update;
 using ToolControlDevice.Hardware.Interfaces;
 using ToolControlGUI;
 using ToolControlGUI.Locations;
+using ToolControlGUI.Locations.WorkLocations;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.SelectorButtons;
 using ToolControlSystem.Enums;

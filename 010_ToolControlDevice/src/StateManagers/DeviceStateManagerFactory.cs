@@ -19,8 +19,10 @@ namespace ToolControlDevice.StateManagers
                     // The tool crib manager takes no device parameters.
                     return new ToolControlDevice.StateManagers.ToolCribStateManager(mediator);
                 case DeviceHardwareTypes.Toolbox:
+                case DeviceHardwareTypes.EmulatorToolbox:
                     return new ToolboxStateManager(mediator, deviceParameters);
                 case DeviceHardwareTypes.Locker:
+                case DeviceHardwareTypes.EmulatorLocker:
                     return new LockerStateManager(mediator, deviceParameters);
                 case DeviceHardwareTypes.Chute_NoLockingMechanism:
                     return new ToolboxStateManager(mediator, deviceParameters);

@@ -23,6 +23,7 @@ using ToolControlGUI.Employees;
 using ToolControlGUI.HardwareInterfaces;
 using ToolControlGUI.Licensing;
 using ToolControlGUI.Locations;
+using ToolControlGUI.Locations.WorkLocations;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.SelectorButtons;
 using ToolControlGUI.Tools;
@@ -516,10 +517,10 @@ namespace ToolControlDevice.StateManagers
         {
             Log.Write("User input");
 
-            new ToolImporter(
+            new ToolControlGUI.Tools.Importer.ToolImporter(
                 mMediator.DeviceLocation.Id,
                 mMediator
-            );
+            ).StartImportProcess();
         }
 
         /// <summary>
