@@ -92,7 +92,7 @@ namespace Tests
             public Action<T1, T2> Get<T1, T2>(Action<T1, T2> theAction, ConditionLocations location, HandlerType? handlerTypeOverride = null) => (x1, x2) => Invoke(() => theAction(x1, x2), location);
         }
 
-        private static SqliteConnectionStringBuilder DeviceDbWithStoredTools()
+        internal static SqliteConnectionStringBuilder DeviceDbWithStoredTools()
         {
             string folder = Path.Combine(Path.GetTempPath(), "ToolControlGUITests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);

@@ -56,29 +56,7 @@ namespace Tests
         private WcfReportRequestData StoredTools()
         {
             Directory.CreateDirectory(mTempDir);
-            DalFactory.SQLEngine = DalFactory.SQLEngineType.SQLite;
-            var connectionString = new SqliteConnectionStringBuilder { DataSource = Path.Combine(mTempDir, "Device.db"), Pooling = false };
-            new DbUpdater(connectionString, false).DbUpdate();
-            using (DbConnection connection = DalFactory.GetDbConnection(connectionString))
-            {
-                connection.Open();
-                foreach (var (id, name) in new[] { (Crib, "Crib"), (Locker, "Locker") })
-                {
-                    new LocationDb(connection).Add(new WcfLocation(LocationTypes.ToolCrib) { Id = id, Name = name });
-                    new LocationTreeDb(connection).Add(new WcfIdRelation { Id1 = EventLog.ROOT_LOCATION_ID, Id2 = id });
-                }
-                new EmployeeDb(connection, false).Add(new WcfEmployee { Id = Baker, LastName = "Baker", FirstName = "Ann", DisplayName = "Ann Baker", HomeLocationId = EventLog.ROOT_LOCATION_ID });
-                new MasterToolDb(connection, false).Add(new WcfMasterTool { Id = 5, PartNumber = "HM-1", Description = "Hammer", IssueBehavior = IssueBehavior.Durable });
-                var tools = new ToolsDb(connection);
-                tools.Add(new WcfTool(5, 0, Crib, Crib, id: 100));
-                tools.Add(new WcfTool(5, 0, Crib, Crib, id: 101));
-                tools.Add(new WcfTool(5, 0, Locker, Locker, id: 102));
-                tools.Add(new WcfTool(5, 0, Crib, Crib, id: 103) { Deactivated = true });
-                foreach (int toolId in new[] { 101, 102 })
-                {
-                    new IssuedToolDb(connection).Add(new WcfIssuedTool { ToolId = toolId, LoggingToolId = toolId, EmployeeId = Baker, IssuedTime = new DateTime(2024, 5, 1, 14, 30, 0), Quantity = 1 });
-                }
-            }
+            var connectionString = ToolControlGUITests.DeviceDbWithStoredTools();
             return new WcfReportRequestData(ReportTypes.ToolInventory, connectionString, "en-US", TimeZoneInfo.Utc.Id, Crib, null, 0);
         }
 
