@@ -3,22 +3,31 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Xml.Serialization;
 using Common;
 using Microsoft.Data.Sqlite;
 using Microsoft.Practices.Composite.Events;
 using ToolControlDatabase;
 using ToolControlDatabase.Update;
 using ToolControlDevice;
+using ToolControlDevice.FileManagement;
+using ToolControlDevice.Login;
 using ToolControlDevice.ServiceInterface;
+using ToolControlDevice.StateManagers;
 using ToolControlGUI;
 using ToolControlGUI.Employees;
 using ToolControlGUI.Printer;
 using ToolControlGUI.Shared;
+using ToolControlGUI.Shared.Devices;
 using ToolControlGUI.Tools;
 using ToolControlGUI.UserDefinedFields;
 using ToolControlOperations.EventLog;
+using ToolControlOperations.FileTransfer;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
@@ -136,7 +145,8 @@ namespace Tests
 
         /// <summary>
         /// The central service as the device sees it through its contract: only UpdateTools
-        /// answers, giving each local tool the id the service assigns.
+        /// answers, giving each local tool the id the service assigns (a tool it knows keeps its
+        /// id).
         /// </summary>
         private class ServiceAssigningToolIds : RealProxy
         {
@@ -144,7 +154,7 @@ namespace Tests
             {
             }
 
-            public List<int> SentToolIds { get; } = new List<int>();
+            public List<WcfToolUpdate> SentUpdates { get; } = new List<WcfToolUpdate>();
 
             public override IMessage Invoke(IMessage msg)
             {
@@ -154,8 +164,9 @@ namespace Tests
                     throw new NotSupportedException(call.MethodName);
                 }
                 var updates = (List<WcfToolUpdate>)call.Args[0];
-                SentToolIds.AddRange(updates.Select(u => u.ToolID));
-                var assigned = updates.Select(u => new WcfToolUpdate { ToolID = u.ToolID, Tool = new WcfTool(u.Tool) { ID = u.ToolID + TableCreation.LOCAL_RESERVED_ID_LIMIT } }).ToList();
+                SentUpdates.AddRange(updates);
+                var assigned = updates.Select(u => u.ToolID >= TableCreation.LOCAL_RESERVED_ID_LIMIT ? u
+                    : new WcfToolUpdate { ToolID = u.ToolID, Tool = new WcfTool(u.Tool) { ID = u.ToolID + TableCreation.LOCAL_RESERVED_ID_LIMIT } }).ToList();
                 return new ReturnMessage(assigned, null, 0, call.LogicalCallContext, call);
             }
         }
@@ -169,13 +180,179 @@ namespace Tests
 
             new DeviceToolSyncer().SyncWithService((IDeviceService)service.GetTransparentProxy(), connectionString, Baker, info.UserDefinedFieldCache);
 
-            Assert.Equal(new[] { 5 }, service.SentToolIds);
+            Assert.Equal(new[] { 5 }, service.SentUpdates.Select(u => u.ToolID));
             using (DbConnection connection = DalFactory.GetDbConnection(connectionString))
             {
                 connection.Open();
                 var tools = new ToolsDb(connection);
                 Assert.Null(tools.GetById(5));
                 Assert.Equal(5, tools.GetById(5 + TableCreation.LOCAL_RESERVED_ID_LIMIT).MasterToolID);
+            }
+        }
+
+        [Fact]
+        public void ConnectionLoopFlush_SendsAToolIssuedHereToTheService_AndClearsItsPendingUpdates()
+        {
+            const int toolId = TableCreation.LOCAL_RESERVED_ID_LIMIT + 5;
+            var connectionString = DeviceDatabase(toolId);
+            var info = new TestDeviceInfo(connectionString);
+            ToolChangeUpdaterFactory.ExecuteUpdater(info, new WcfToolChangeUpdate(toolId, null, new WcfIssuedToolUpdate(new WcfIssuedTool
+            {
+                ToolId = toolId, LoggingToolId = toolId, EmployeeId = Baker, IssuedTime = DateTime.UtcNow, IssueBehavior = IssueBehavior.Durable, Quantity = 1
+            }, Baker, 1)), DeviceLocation, DeviceLocation);
+
+            // The connection manager's loop once connected, with the stood-in service as its channel.
+            var service = new ServiceAssigningToolIds();
+            var manager = new DeviceServiceConnectionManager(null, null, 0, false, info, false);
+            typeof(DeviceServiceConnectionManager).GetProperty(nameof(manager.DeviceService)).SetValue(manager, service.GetTransparentProxy());
+            using (DbConnection connection = DalFactory.GetDbConnection(connectionString))
+            {
+                connection.Open();
+                typeof(DeviceServiceConnectionManager).GetMethod("FlushPendingUpdates", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(manager, new object[] { connection, null });
+
+                WcfToolUpdate sent = Assert.Single(service.SentUpdates);
+                Assert.Equal(toolId, sent.ToolID);
+                Assert.Equal(Baker, sent.IssuedTool.EmployeeId);
+                Assert.Null(new PendingUpdateDb(connection).GetTopPriority());
+            }
+        }
+
+        /// <summary>
+        /// The central service's file streams as the device sees them through their contract: the
+        /// tables and files it is given; any other table streams no rows.
+        /// </summary>
+        private class StreamService : RealProxy
+        {
+            public StreamService() : base(typeof(IFileStreamService))
+            {
+            }
+
+            public Dictionary<DbStreamDataTypes, object> Tables { get; } = new Dictionary<DbStreamDataTypes, object>();
+            public Dictionary<FileTypes, byte[]> Files { get; } = new Dictionary<FileTypes, byte[]>();
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                var stream = new MemoryStream();
+                switch (call.MethodName)
+                {
+                    case nameof(IFileStreamService.DbStream):
+                        Tables.TryGetValue(((WcfDbStreamRequest)call.Args[0]).DataType, out object rows);
+                        new BinaryFormatter().Serialize(stream, rows ?? new NoRows());
+                        stream.Position = 0;
+                        break;
+                    case nameof(IFileStreamService.PullFile):
+                        stream = new MemoryStream(Files[((WcfFileTransferRequest)call.Args[0]).Type]);
+                        break;
+                    default:
+                        throw new NotSupportedException(call.MethodName);
+                }
+                return new ReturnMessage(stream, null, 0, call.LogicalCallContext, call);
+            }
+
+            /// <summary>
+            /// No rows of a table: read back as null.
+            /// </summary>
+            [Serializable]
+            private class NoRows : IObjectReference
+            {
+                public object GetRealObject(StreamingContext context) => null;
+            }
+        }
+
+        [Fact]
+        public void JoinMergeSync_StoresTheStreamedEmployees_ExceptTheJoiningOne()
+        {
+            var connectionString = DeviceDatabase();
+            var service = new StreamService();
+            service.Tables[DbStreamDataTypes.Devices] = new List<WcfDevice>();
+            service.Tables[DbStreamDataTypes.Employees] = new List<WcfEmployee>
+            {
+                new WcfEmployee { Id = Baker, LastName = "Renamed", FirstName = "Ann", DisplayName = "Ann Renamed", Badge = "B-1002", HomeLocationId = DeviceLocation },
+                new WcfEmployee { Id = 3, LastName = "Carter", FirstName = "Cy", DisplayName = "Cy Carter", Badge = "B-1003", HomeLocationId = DeviceLocation }
+            };
+
+            using (DbConnection connection = DalFactory.GetDbConnection(connectionString))
+            {
+                connection.Open();
+                new DbSyncerMerge(new TestDeviceInfo(connectionString), Baker, DeviceLocation).SyncWithService((IFileStreamService)service.GetTransparentProxy(), connection);
+
+                var employees = new EmployeeDb(connection, false);
+                Assert.Equal("Carter", employees.GetById(3).LastName);
+                Assert.Equal("Baker", employees.GetById(Baker).LastName);
+            }
+        }
+
+        [Fact]
+        public void DeviceKey_IsPulledFromTheServiceToItsPath()
+        {
+            string programData = Path.Combine(Path.GetTempPath(), "ToolControlDeviceTests-" + Guid.NewGuid().ToString("N"));
+            string overrideFile = Path.GetFullPath("ProgramFolderPathOverride.xml");
+            using (var writer = new StreamWriter(overrideFile))
+            {
+                new XmlSerializer(typeof(FileTypesLocator.ProgramFolderOverrideFileSettings)).Serialize(writer, new FileTypesLocator.ProgramFolderOverrideFileSettings { OverridePath = programData });
+            }
+            try
+            {
+                FileTypesLocator.ConfigForDevice();
+            }
+            finally
+            {
+                File.Delete(overrideFile);
+            }
+            var service = new StreamService();
+            service.Files[FileTypes.DeviceKey] = new byte[] { 1, 2, 3 };
+
+            DeviceKeyGetter.DownloadFromService((IFileStreamService)service.GetTransparentProxy());
+
+            string keyPath = new FileTypesLocator(FileTypes.DeviceKey).FullPath;
+            Assert.StartsWith(programData, keyPath);
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(keyPath));
+        }
+
+        /// <summary>
+        /// The Mediator as the shutdown handler sees it: the device database and no hardware layer.
+        /// </summary>
+        private class TestMediator : TestDeviceInfo, IMediator
+        {
+            public TestMediator(DbConnectionStringBuilder connectionString) : base(connectionString)
+            {
+            }
+
+            public IStateManager HardwareLayer => null;
+            public void SetCurrentEmployee(WcfEmployee currentEmployee) { }
+            public void StartSession(LogInCompleteData logInData) { }
+            public void EndSession(DateTime timeStamp) { }
+            public void Shutdown() { }
+        }
+
+        [Fact]
+        public void DeactivatedRequest_ClearsTheServiceAddress_AndLogsThePowerOff()
+        {
+            var connectionString = DeviceDatabase();
+            using (DbConnection connection = DalFactory.GetDbConnection(connectionString))
+            {
+                connection.Open();
+                new DeviceParametersDb(connection).UpdateSingleParameter(ParameterNamesDevice.ServiceConnection, "server1", null, 8000, null, false);
+            }
+            var mediator = new TestMediator(connectionString);
+
+            try
+            {
+                new ShutdownHandler(mediator, new ShutdownRequestInfo(ShutdownTypes.Deactivated, "service connection")).Shutdown();
+            }
+            catch (Exception)
+            {
+                // The program ends through WPF's dispatcher, which only Windows has.
+            }
+
+            Assert.Equal(LogActions.PowerCompleted, Assert.Single(mediator.SavedLogs).Action);
+            using (DbConnection connection = DalFactory.GetDbConnection(connectionString))
+            {
+                connection.Open();
+                WcfDeviceParameters parameters = new DeviceParametersDb(connection).GetDeviceParameters();
+                Assert.Null(parameters.ServiceUrl);
+                Assert.Equal(-1, parameters.ServicePort);
             }
         }
     }

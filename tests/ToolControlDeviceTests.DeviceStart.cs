@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
+using System.Runtime.Serialization;
 using System.Threading;
 using System.Xml.Serialization;
 using Microsoft.Data.Sqlite;
@@ -16,6 +17,7 @@ using ToolControlGUI;
 using ToolControlGUI.Employees;
 using ToolControlGUI.HardwareInterfaces;
 using ToolControlOperations.FileTransfer;
+using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Wcf;
 using Xunit;
@@ -80,15 +82,34 @@ namespace Tests
                 info.EventManager.GetEvent<UserScanReceivedEvent>().Publish(new UserScanData("B-1002", UserScanSources.RfIdeasBadgeReader));
                 Assert.Equal(Baker, Assert.Single(started).Id);
 
-                info.EventManager.GetEvent<UserScanReceivedEvent>().Publish(new UserScanData("B-9999", UserScanSources.RfIdeasBadgeReader));
+                info.EventManager.GetEvent<UserScanReceivedEvent>().Publish(new UserScanData("B-9999", UserScanSources.Keyboard));
                 Assert.Single(started);
                 WcfEventLog refused = Assert.Single(info.SavedLogs);
                 Assert.Equal(LogActions.UnlockedFailedUnauthorizedUser, refused.Action);
+                Assert.Equal((int)UserScanSourceDisplay.Keyboard, refused.DataIDIs);
             }
             finally
             {
                 checker.Dispose();
             }
+        }
+
+        [Fact]
+        public void SerialNumberEntry_TakesACribSerialOnADeviceStartedAsAToolCrib_NotOnAToolbox()
+        {
+            // The Mediator holds only what the Initializer gives it: the hardware of the start.
+            NewDeviceSetup SetupOf(DeviceHardwareTypes hardware)
+            {
+                var mediator = (Mediator)FormatterServices.GetUninitializedObject(typeof(Mediator));
+                typeof(Mediator).GetProperty(nameof(Mediator.DeviceParameters)).SetValue(mediator, new WcfDeviceParameters { HardwareConfig = hardware });
+                return new NewDeviceSetup(mediator);
+            }
+            MethodInfo validate = typeof(NewDeviceSetup).GetMethod("ValidateSerialNumber", BindingFlags.NonPublic | BindingFlags.Instance);
+            object[] cribSerial = { "Z99AA000", ConditionLocations.CSerialNumberEntered };
+
+            validate.Invoke(SetupOf(DeviceHardwareTypes.ToolCrib), cribSerial);
+            var refused = Assert.Throws<TargetInvocationException>(() => validate.Invoke(SetupOf(DeviceHardwareTypes.Toolbox), cribSerial));
+            Assert.IsType<ToolControlValidationException>(refused.InnerException);
         }
 
         /// <summary>

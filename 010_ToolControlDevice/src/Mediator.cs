@@ -314,7 +314,8 @@ namespace ToolControlDevice {
         public Microsoft.Practices.Composite.Events.IEventAggregator EventManager { get; } = new Microsoft.Practices.Composite.Events.EventAggregator();
 
         public Mutex Mutex { get; }
-        public GuiTypes GuiType => this.DeviceParameters.HardwareConfig == DeviceHardwareTypes.PowerToolMeasureAndPositionZPlusBoltTrackerExternalLightsColumns ? GuiTypes.PowerTool : GuiTypes.Device;
+        public GuiTypes GuiType => this.DeviceParameters.HardwareConfig == DeviceHardwareTypes.PowerToolMeasureAndPositionZPlusBoltTrackerExternalLightsColumns ? GuiTypes.PowerTool
+            : this.DeviceParameters.HardwareConfig == DeviceHardwareTypes.ToolCrib ? GuiTypes.ToolCrib : GuiTypes.Device;
         public IErrorHandlerFactory ErrorHandlerFactory { get; }
 
         public DbConnectionStringBuilder DbConnectionString { get; }

@@ -1,8 +1,8 @@
 // Stand-in for SigPlusNET of the Topaz signature pad SDK (namespace Topaz, assembly SigPlusNET),
 // which no package registry serves. A device is not rebuilt: this behaves as the SDK's control
-// does with no pad attached. The tablet cannot be enabled (its state stays 0) and no pen points
-// arrive. A signature string set on it is kept and read back. Only the members the tool-control
-// parts call are here.
+// does with a pad attached that nobody signs on. The tablet state is the one last set (so the pad
+// is found once enabled) and no pen points arrive. A signature string set on it is kept and read
+// back. Only the members the tool-control parts call are here.
 using System.Windows.Forms;
 
 namespace Topaz
@@ -10,20 +10,22 @@ namespace Topaz
     public class SigPlusNET : Control
     {
         private string mSigString = "";
+        private int mTabletState;
 
         /// <summary>
-        /// 1 asks to enable the tablet, 0 to disable it. No pad answers, so it stays disabled.
+        /// 1 enables the tablet, 0 disables it.
         /// </summary>
         public void SetTabletState(int state)
         {
+            mTabletState = state;
         }
 
         /// <summary>
-        /// 1 while a pad is enabled; always 0 here, where no pad is attached.
+        /// 1 while the pad is enabled.
         /// </summary>
         public int GetTabletState()
         {
-            return 0;
+            return mTabletState;
         }
 
         public void ClearTablet()
@@ -32,7 +34,7 @@ namespace Topaz
         }
 
         /// <summary>
-        /// The pen points captured from the pad; none arrive without a pad.
+        /// The pen points captured from the pad; none arrive, since nobody signs on it.
         /// </summary>
         public int NumberOfTabletPoints()
         {

@@ -132,7 +132,9 @@ namespace ToolControlGUI.ToolCrib
             }
             // Takes a snapshot of the tool list, so tools added after this point are not part of
             // this commit.
-            var commitProcessor = new ToolCribTransactionCommitProcess(ToolListManager.Tools.ToList(), mConfirmedTools, mInfo, mLocalLocationId, Employee, mConfig, PreCommitIsValidAction, CommitFailedAction);
+            var commitProcessor = new ToolCribTransactionCommitProcess(ToolListManager.Tools.ToList(), mConfirmedTools, mInfo, mLocalLocationId, Employee, mConfig, PreCommitIsValidAction, CommitFailedAction,
+                printReceiptCallback: tools => Printer.ReceiptMaker.PrintToolDetailsReceipt(mInfo, new[] { GUIStrings.ToolCrib, Employee.DisplayName, DateTime.Now.ToString(),
+                    $"{tools.toolsIssued.Count} {GUIStrings.Issued}, {tools.toolsReturned.Count} {GUIStrings.Returned}" }, tools.toolsIssued.Concat(tools.toolsReturned)));
             commitProcessor.Start(OnProcessorFinished, hardCancel ? OverlayFinishTypes.Cancel : OverlayFinishTypes.Normal);
         }
 

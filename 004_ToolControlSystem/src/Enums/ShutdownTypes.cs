@@ -6,7 +6,7 @@ namespace ToolControlSystem.Enums
     public enum ShutdownTypes
     {
         Deactivate = 1,
-        Deactivated,
+        Deactivated = Deactivate,
         EmergencyBattery,
         Exit,
         ForcedShutdown,
@@ -15,8 +15,8 @@ namespace ToolControlSystem.Enums
         LowBattery,
         Power_Off,
         Reboot,
+        Restart = Reboot,
         RepairSoftware,
-        Restart,
         Revert,
         SoftwareUpdate,
         SystemSilent,

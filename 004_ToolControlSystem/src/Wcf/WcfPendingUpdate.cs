@@ -23,7 +23,7 @@ namespace ToolControlSystem.Wcf
             TimeUpdated = timeUpdated;
         }
 
-        public WcfPendingUpdate(PendingUpdateTypes updateType, int updateId, int locationId, DateTime timeUpdated, int toolId = 0, int secondaryId = 0)
+        public WcfPendingUpdate(PendingUpdateTypes updateType, int toolId, int locationId, DateTime timeUpdated, int updateId = 0, int secondaryId = 0)
             : this(updateType, updateId, timeUpdated)
         {
             LocationId = locationId;

@@ -89,7 +89,7 @@ namespace ToolControlDevice.Login
 				if (employee == null)
 				{
 					Log.Write($@"Badge {request.ScanValue} from {request.ScanSource} did not match any employee");
-					mInfo.SaveEventLogToDatabase(ToolControlOperations.EventLog.Events.Device.AccessLogBuilder.UnlockedFailedUnauthorizedUser(mInfo.EventInfo, null, ToolControlSystem.Enums.UserScanSourceDisplay.BadgeScanner, request.ScanValue));
+					mInfo.SaveEventLogToDatabase(ToolControlOperations.EventLog.Events.Device.AccessLogBuilder.UnlockedFailedUnauthorizedUser(mInfo.EventInfo, null, ScanSourceDisplay(request.ScanSource), request.ScanValue));
 					mInfo.EventManager.GetEvent<ToolControlGUI.SoundRequestEvent>().Publish(new ToolControlGUI.SoundInfo(ToolControlSystem.Enums.SoundFiles.AccessDenied));
 					return;
 				}
@@ -102,7 +102,7 @@ namespace ToolControlDevice.Login
 				if (!hasPermission)
 				{
 					Log.Write($@"Employee {employee.Id} ({employee.DisplayName}) did not have permission to access the device");
-					mInfo.SaveEventLogToDatabase(ToolControlOperations.EventLog.Events.Device.AccessLogBuilder.UnlockedFailedUnauthorizedUser(mInfo.EventInfo, employee.Id, ToolControlSystem.Enums.UserScanSourceDisplay.BadgeScanner, request.ScanValue));
+					mInfo.SaveEventLogToDatabase(ToolControlOperations.EventLog.Events.Device.AccessLogBuilder.UnlockedFailedUnauthorizedUser(mInfo.EventInfo, employee.Id, ScanSourceDisplay(request.ScanSource), request.ScanValue));
 					mInfo.EventManager.GetEvent<ToolControlGUI.SoundRequestEvent>().Publish(new ToolControlGUI.SoundInfo(ToolControlSystem.Enums.SoundFiles.AccessDenied));
 					return;
 				}
@@ -114,7 +114,7 @@ namespace ToolControlDevice.Login
 				if (!isDifferentDevice)
 				{
 					Log.Write($@"Employee {employee.Id} ({employee.DisplayName}) denied access due to issued tools from another device");
-					mInfo.SaveEventLogToDatabase(ToolControlOperations.EventLog.Events.Device.AccessLogBuilder.UnlockedFailedUnauthorizedUser(mInfo.EventInfo, employee.Id, ToolControlSystem.Enums.UserScanSourceDisplay.BadgeScanner, request.ScanValue));
+					mInfo.SaveEventLogToDatabase(ToolControlOperations.EventLog.Events.Device.AccessLogBuilder.UnlockedFailedUnauthorizedUser(mInfo.EventInfo, employee.Id, ScanSourceDisplay(request.ScanSource), request.ScanValue));
 					mInfo.EventManager.GetEvent<ToolControlGUI.SoundRequestEvent>().Publish(new ToolControlGUI.SoundInfo(ToolControlSystem.Enums.SoundFiles.AccessDeniedToolsOut));
 					return;
 				}
@@ -142,6 +142,14 @@ namespace ToolControlDevice.Login
 
 			return false;
 		}
+
+		/// <summary>
+		/// The scanners as the event log shows them: bar code readers, typed entries, else badge readers.
+		/// </summary>
+		private static ToolControlSystem.Enums.UserScanSourceDisplay ScanSourceDisplay(UserScanSources source) =>
+			source == UserScanSources.Zebra || source == UserScanSources.OneScan || source == UserScanSources.BarCode ? ToolControlSystem.Enums.UserScanSourceDisplay.BarcodeScanner
+			: source == UserScanSources.Keyboard || source == UserScanSources.ValidatedDialog || source == UserScanSources.KeyPad ? ToolControlSystem.Enums.UserScanSourceDisplay.Keyboard
+			: ToolControlSystem.Enums.UserScanSourceDisplay.BadgeScanner;
 
 		public static bool BadgeMatchesEmployee(WcfEmployee employee, string badge)
 		{

@@ -1,5 +1,6 @@
 using ToolControlDatabase;
 using ToolControlDatabase.Update;
+using ToolControlGUI;
 using ToolControlGUI.ServiceInterface;
 using ToolControlSystem.Wcf;
 
@@ -13,10 +14,7 @@ namespace ToolControlDevice.ServiceInterface
     {
         protected readonly int mJoiningLocationId;
 
-        /// <summary>
-        /// A join runs before the device has a display manager, so the syncer has none.
-        /// </summary>
-        protected AbstractDeviceDbSyncer(int joiningLocationId) : base(null)
+        protected AbstractDeviceDbSyncer(IDisplayManagerInfo info, int joiningLocationId) : base(info)
         {
             mJoiningLocationId = joiningLocationId;
         }

@@ -505,7 +505,7 @@ namespace ToolControlDevice.ServiceInterface
                         false);
 
                     ReportProgress(0, ToolControlSystem.LocalizedText.GUIStrings.Restore + ": " + ToolControlSystem.LocalizedText.GUIStrings.Downloading);
-                    new DbSyncerRestore(mServiceJoinResponseInfo.JoiningLocationId).SyncWithService(mStreamService, dbConnection);
+                    new DbSyncerRestore(mInfo, mServiceJoinResponseInfo.JoiningLocationId).SyncWithService(mStreamService, dbConnection);
                 }
 
                 transactionScope.Complete();
@@ -598,7 +598,7 @@ namespace ToolControlDevice.ServiceInterface
                 dbConnection.Open();
                 // DO NOT wrap this call in a Transaction because it will not use the available connection while
                 // processing UPDATE. Instead, open the connection explicitly since we are not using the DataUpdater
-                new DbSyncerMerge(mServiceJoinResponseInfo.JoiningEmployeeId,
+                new DbSyncerMerge(mInfo, mServiceJoinResponseInfo.JoiningEmployeeId,
                         mServiceJoinResponseInfo.JoiningLocationId)
                     .SyncWithService(mStreamService, dbConnection);
             }

@@ -17,8 +17,8 @@ namespace ToolControlDevice.ServiceInterface
 	{
 		protected readonly int mJoiningEmployeeId;
 
-		public DbSyncerMerge(int joiningEmployeeId, int joiningLocationId)
-				: base(joiningLocationId)
+		public DbSyncerMerge(ToolControlGUI.IDisplayManagerInfo info, int joiningEmployeeId, int joiningLocationId)
+				: base(info, joiningLocationId)
 		{
 			mJoiningEmployeeId = joiningEmployeeId;
 		}

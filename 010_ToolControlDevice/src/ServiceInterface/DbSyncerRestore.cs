@@ -1,6 +1,7 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using ToolControlDatabase.Update;
+using ToolControlGUI;
 using ToolControlGUI.ServiceInterface;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
@@ -14,7 +15,7 @@ namespace ToolControlDevice.ServiceInterface
     /// </summary>
     public class DbSyncerRestore : AbstractDeviceDbSyncer
     {
-        public DbSyncerRestore(int deviceLocationId) : base(deviceLocationId) { }
+        public DbSyncerRestore(IDisplayManagerInfo info, int deviceLocationId) : base(info, deviceLocationId) { }
 
         protected override void BatteriesSync()
         {

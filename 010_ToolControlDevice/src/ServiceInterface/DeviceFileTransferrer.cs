@@ -75,7 +75,15 @@ namespace ToolControlDevice.ServiceInterface
                 case FileTypes.SmtpSettings:
                 case FileTypes.IesLog:
                 case FileTypes.DataMatrix:
+                case FileTypes.DeviceKey:
                     destinationPath = new FileTypesLocator(request).FullPath;
+                    PullFromService(request, proxy, destinationPath);
+                    break;
+
+                case FileTypes.FoamFile:
+                    // A foam file from the service is a new foam for its drawer: it waits where the
+                    // drawer's foam change looks for one.
+                    destinationPath = new FileTypesLocator(new WcfFileTransferRequest { Type = FileTypes.FoamFileNew, TypeIndex = request.TypeIndex, SerialNumber = request.SerialNumber }).FullPath;
                     PullFromService(request, proxy, destinationPath);
                     break;
 
