@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using System.Xml.Serialization;
 using AdminClient;
@@ -12,10 +13,13 @@ using ToolControlDatabase.Getters;
 using ToolControlDatabase.Update;
 using ToolControlGUI;
 using ToolControlGUI.AdminClient;
+using ToolControlGUI.Dashboard;
 using ToolControlGUI.Printer;
+using ToolControlGUI.Shared;
 using ToolControlOperations.EventLog;
 using ToolControlOperations.FileTransfer;
 using ToolControlSystem.Enums;
+using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
 using Xunit;
 
@@ -24,8 +28,8 @@ namespace Tests
     /// <summary>
     /// 001's admin client: its preferences file in a program data folder under the temporary
     /// folder, as its start reads it; the service its command line names; its session logout
-    /// monitor on a database made by DbUpdater, as the admin client's display manager info
-    /// (AbstractDisplayManagerInfo, the Mediator's base) gives it.
+    /// monitor on a database made by DbUpdater, and its customizations, as the admin client's
+    /// display manager info (AbstractDisplayManagerInfo, the Mediator's base) gives them.
     /// </summary>
     [Collection("ProgramDataFolder")]
     public partial class AdminClientTests
@@ -127,6 +131,40 @@ namespace Tests
             finally
             {
                 monitor.Dispose();
+                info.Dispose();
+            }
+        }
+
+        [Fact]
+        public void Customizations_AreStreamedFromTheService()
+        {
+            // the service's answer: the admin dashboard stored at the root location
+            string layout = CustomizationManager.SerializeCustomDashboard(new List<CustomDashboardWidget> { new CustomDashboardWidget(DashboardWidgetTypes.SystemStatus, 0, 0, 4, 4) });
+            var service = new ToolControlGUITests.ServiceStandIn(typeof(IFileStreamService), call =>
+            {
+                var request = (WcfCustomizationStreamRequest)call.InArgs[0];
+                var customizations = new List<WcfCustomization>();
+                if (request.LocationId == EventLog.ROOT_LOCATION_ID)
+                {
+                    customizations.Add(new WcfCustomization(1, "Global", CustomizationTypes.AdminDashboard, EventLog.ROOT_LOCATION_ID, layout));
+                }
+                var stream = new MemoryStream();
+                new BinaryFormatter().Serialize(stream, customizations);
+                stream.Position = 0;
+                return stream;
+            });
+            // no local database: the customizations can only come from the service
+            var info = new AdminInfo(null) { StreamInterface = (IFileStreamService)service.GetTransparentProxy() };
+            try
+            {
+                // as a login or the service's update event has it refresh (SetCurrentEmployee also
+                // fills the id card, a WPF view model)
+                info.CustomizationOptions.Refresh();
+
+                Assert.Equal(DashboardWidgetTypes.SystemStatus, Assert.Single(info.CustomizationOptions.GetEffectiveDisplayDashboardWidgets(GuiTypes.AdminClient)).WidgetType);
+            }
+            finally
+            {
                 info.Dispose();
             }
         }

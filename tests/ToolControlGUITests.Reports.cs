@@ -214,6 +214,18 @@ namespace Tests
             Assert.Equal(3, widget.SystemStatus.ToolsManaged);
         }
 
+        [Fact]
+        public void AdminDashboardOffersOnlyTheWidgetsTheFactoryMakes()
+        {
+            // as the widget manager lists them for the admin client
+            var offered = Enum.GetValues(typeof(DashboardWidgetTypes)).Cast<DashboardWidgetTypes>().Where(t => t.IsAdminSupported()).ToList();
+
+            // adding one first asks the factory's side whether it needs configuring, which throws
+            // for a type the factory does not make
+            Assert.Equal(new[] { DashboardWidgetTypes.CustomReport }, offered.Where(t => t.NewWidgetRequiresConfiguration()).ToArray());
+            Assert.Equal(8, offered.Count);
+        }
+
         // ---- subscriptions ----
 
         [Fact]

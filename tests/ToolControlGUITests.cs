@@ -48,7 +48,7 @@ namespace Tests
         /// The service's side of a call: it answers each call with the given reply, or throws the
         /// given fault.
         /// </summary>
-        private class ServiceStandIn : RealProxy
+        internal class ServiceStandIn : RealProxy
         {
             private readonly Func<IMethodCallMessage, object> mReply;
 

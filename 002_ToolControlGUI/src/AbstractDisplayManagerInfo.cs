@@ -45,7 +45,9 @@ namespace ToolControlGUI
             this.CustomerApiEnabled = customerApiEnabled;
             this.ErrorHandlerFactory = new ErrorHandlerFactory(this);
             this.Overlay = new OverlayManager(this.EventManager, guiType);
-            this.CustomizationOptions = new CustomizationManager(this, CustomizationManager.RefreshOptions.Database);
+            // The local database is synced without the customizations, so they come from the
+            // service (the device's Mediator reads its own database).
+            this.CustomizationOptions = new CustomizationManager(this, CustomizationManager.RefreshOptions.Service);
             this.UserDefinedFieldCache = new UserDefinedFieldCacheManager(this, true);
             Log.LogRolloverEvent += this.OnLogRollover;
         }

@@ -21,11 +21,25 @@ namespace ToolControlSystem.Enums
         }
 
         /// <summary>
-        /// The admin client's dashboard shows every widget but the device's own tool status.
+        /// The admin client's dashboard offers the widgets its widget factory makes, but the
+        /// device's own tool status.
         /// </summary>
         public static bool IsAdminSupported(this DashboardWidgetTypes widgetType)
         {
-            return widgetType != DashboardWidgetTypes.Undefined && widgetType != DashboardWidgetTypes.DeviceToolStatus;
+            switch (widgetType)
+            {
+                case DashboardWidgetTypes.SystemStatus:
+                case DashboardWidgetTypes.DeviceStatusList:
+                case DashboardWidgetTypes.WorkLocationStatusList:
+                case DashboardWidgetTypes.EmployeeIssuedToolsBarGraph:
+                case DashboardWidgetTypes.WorkLocationsIssuedToolsBarGraph:
+                case DashboardWidgetTypes.DeviceIssuedToolsBarGraph:
+                case DashboardWidgetTypes.RecentEvents:
+                case DashboardWidgetTypes.CustomReport:
+                    return true;
+                default:
+                    return false;
+            }
         }
     }
 }
