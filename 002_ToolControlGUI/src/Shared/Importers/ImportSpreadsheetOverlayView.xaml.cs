@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using ToolControlSystem.DisplayClasses;
 
 namespace ToolControlGUI.Shared.Importers
 {
@@ -23,6 +24,18 @@ namespace ToolControlGUI.Shared.Importers
                 Binding = new System.Windows.Data.Binding("[" + e.Column.Header?.ToString() + "]"),
                 Header = e.Column.Header
             };
+        }
+
+        /// <summary>
+        /// Hands the column's index and the field chosen for it to HeaderChoiceChangeCommand.
+        /// </summary>
+        private void OnHeaderChoiceChanged(object sender, SelectionChangedEventArgs e)
+        {
+            var choice = (ComboBox)sender;
+            if (choice.SelectedItem is NameId field && choice.Tag is int column)
+            {
+                ((ImportSpreadsheetOverlayVM)DataContext).HeaderChoiceChangeCommand.Execute(new object[] { column, field });
+            }
         }
     }
 }
