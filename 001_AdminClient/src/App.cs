@@ -33,12 +33,24 @@ namespace AdminClient
             AdminMainControl mainControl = null;
             Window window = new Window { Title = GUIStrings.Service + ": " + mediator.SelectedServiceConnectionInfo.CommonName, WindowState = WindowState.Maximized };
 
-            // The main screen for the mediator, its overlays on top.
+            // The main screen for the mediator under a bar with the logged-in employee's card,
+            // logout and the current location's change; its overlays on top.
             void Start()
             {
                 mainControl = new AdminMainControl(mediator);
+                StackPanel bar = new StackPanel { Orientation = Orientation.Horizontal };
+                bar.Children.Add(new ContentControl { Content = mediator.CurrentEmployeeIdCardVM });
+                bar.Children.Add(new Button { Content = GUIStrings.Logout, Command = mediator.LogoutCommand });
+                TextBlock location = new TextBlock();
+                location.SetBinding(TextBlock.TextProperty, "CurrentLocation.DisplayName");
+                bar.Children.Add(location);
+                bar.Children.Add(new Button { Content = GUIStrings.ChangeCurrentLocation, Command = mediator.UpdateCurrentLocationCommand });
+                DockPanel.SetDock(bar, Dock.Top);
+                DockPanel main = new DockPanel();
+                main.Children.Add(bar);
+                main.Children.Add(mainControl);
                 Grid content = new Grid();
-                content.Children.Add(mainControl);
+                content.Children.Add(main);
                 content.Children.Add(new OverlayManagerView { Overlay = mediator.Overlay });
                 window.DataContext = mediator;
                 window.Content = content;
