@@ -5,6 +5,8 @@ using System.Data.Common;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading;
 using Microsoft.Data.Sqlite;
 using Microsoft.Practices.Composite.Events;
@@ -14,10 +16,12 @@ using ToolControlDatabase.DisplayClasses;
 using ToolControlDatabase.Getters;
 using ToolControlDatabase.Update;
 using ToolControlGUI;
+using ToolControlGUI.AdminClient;
 using ToolControlGUI.Dashboard;
 using ToolControlGUI.Employees;
 using ToolControlGUI.History;
 using ToolControlGUI.Printer;
+using ToolControlGUI.Reports;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Subscriptions.ScheduledReports;
 using ToolControlGUI.Tools;
@@ -139,6 +143,34 @@ namespace Tests
                 Thread.CurrentThread.CurrentCulture = culture;
                 Thread.CurrentThread.CurrentUICulture = uiCulture;
             }
+        }
+
+        // ---- reports ----
+
+        [Fact]
+        public void ReportsListOffersThisVersionsKindsAndSavedReportsEachRunLocallyOrByTheService()
+        {
+            var connectionString = DeviceDbWithStoredTools();
+            var info = new DeviceInfo(connectionString) { GuiType = GuiTypes.AdminClient };
+            List<ReportSelection> offered;
+            using (DbConnection connection = DalFactory.GetDbConnection(connectionString))
+            {
+                connection.Open();
+                new ReportDb(connection).Add(new WcfReport(500, "Crib tools", "Tools kept in the crib", ReportTypes.ToolInventory, Baker, "<saved/>"));
+                // as the reports screen lists them (its manager is made without its WPF views)
+                var manager = (ReportsManager)FormatterServices.GetUninitializedObject(typeof(ReportsManager));
+                typeof(AbstractAdminDisplayManager).GetField("mInfo", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(manager, info);
+                MethodInfo getAll = typeof(ReportsManager).GetMethod("GetAllVisibleToCurrentEmployee", BindingFlags.NonPublic | BindingFlags.Instance);
+                offered = ((List<IScreenObject>)getAll.Invoke(manager, new object[] { connection })).Cast<ReportSelection>().ToList();
+            }
+
+            Assert.Equal(14, offered.Count);
+            Assert.Equal("Crib tools", offered.Single(r => !r.IsBuiltInReport).Name);
+            // each kind has its permission; the kinds made of event logs and the tools in process
+            // are the service's
+            Assert.All(offered, r => r.ReportType.GetRequiredPermission());
+            Assert.Equal(new[] { ReportTypes.AccessSummary, ReportTypes.DeviceAccess, ReportTypes.EventHistory, ReportTypes.ToolsInProcess, ReportTypes.ToolUsage },
+                offered.Where(r => r.IsBuiltInReport && !ReportDataDownloadVM.RequestSupportsLocalDbAccess(r.ReportType, info.GuiType, false)).Select(r => r.ReportType).OrderBy(t => t.ToString()).ToArray());
         }
 
         // ---- history ----

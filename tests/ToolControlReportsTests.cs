@@ -185,6 +185,90 @@ namespace Tests
         }
 
         [Fact]
+        public void ToolStatusReportGivesTheStatusesOfTheLocationsToolsThroughItsStatusFilter()
+        {
+            WcfReportRequestData request = StoredTools();
+            request.ReportType = ReportTypes.ToolStatus;
+            var applied = new DateTime(2024, 5, 2, 8, 0, 0);
+            using (DbConnection connection = DalFactory.GetDbConnection(request.DbConnectionString))
+            {
+                connection.Open();
+                var statuses = new ToolStatusDb(connection);
+                statuses.Add(new WcfToolStatus { ToolID = 100, StatusID = (int)ToolStatuses.OutForMaintenance, EmployeeID = Baker, DateApplied = applied });
+                statuses.Add(new WcfToolStatus { ToolID = 101, StatusID = (int)ToolStatuses.Lost, DateApplied = applied });
+                statuses.Add(new WcfToolStatus { ToolID = 102, StatusID = (int)ToolStatuses.OutForMaintenance, DateApplied = applied });
+            }
+            var root = new ReportTreeNode();
+            root.Children.Add(new ReportTreeNode(root, ReportHeadersEnum.ToolID));
+            root.Children.Add(new ReportTreeNode(root, ReportHeadersEnum.StatusTypeDisplayName, true, 1f,
+                SavedFilter(ReportHeadersEnum.WorkflowStepDisplayName, new ReportFilterItem((int)ToolStatuses.OutForMaintenance, "Out for maintenance"))));
+            root.Children.Add(new ReportTreeNode(root, ReportHeadersEnum.ChangedByDisplayName));
+            root.Children.Add(new ReportTreeNode(root, ReportHeadersEnum.STATE_DATETIME));
+            AbstractReport report = ReportFactory.CreateReport(request, root);
+
+            // the crib's tools, not the locker's, with the status names of the request's language
+            Assert.Equal(new[] { new[] { "100", "Out for maintenance", "Ann Baker", "5/2/2024 8:00:00 AM" }, new[] { "101", "Lost", null, "5/2/2024 8:00:00 AM" } },
+                ReportFactory.GetReportData(request, report));
+            Node(root, ReportHeadersEnum.StatusTypeDisplayName).FilterSelected = true;
+            Assert.Equal(new[] { "100" }, ReportFactory.GetReportData(request, report).Select(r => r[0]));
+        }
+
+        [Fact]
+        public void IssuedStatesHoldTheIssuedToolsAndThoseAStatusManagesOutOfTheirDevice()
+        {
+            WcfReportRequestData request = StoredTools();
+            using (DbConnection connection = DalFactory.GetDbConnection(request.DbConnectionString))
+            {
+                connection.Open();
+                new ToolStatusDb(connection).Add(new WcfToolStatus { ToolID = 100, StatusID = (int)ToolStatuses.InProcess, DateApplied = DateTime.UtcNow });
+            }
+            // the tool states tab's node of the managed out tools, which its hot link selects
+            var root = new ReportTreeNode();
+            root.Children.Add(new ReportTreeNode(root, ReportHeadersEnum.ToolID));
+            root.Children.Add(new ReportTreeNode(root, (ReportHeadersEnum)181));
+
+            request.ReportType = ReportTypes.ToolIssuedStates;
+            Assert.Equal(new[] { new[] { "100", "True" }, new[] { "101", "False" } }, ReportFactory.GetReportData(request, ReportFactory.CreateReport(request, root)));
+            request.ReportType = ReportTypes.ToolsIssued;
+            Assert.Equal(new[] { new[] { "101", "False" } }, ReportFactory.GetReportData(request, ReportFactory.CreateReport(request, root)));
+        }
+
+        [Fact]
+        public void ToolUsageReportGivesTheIssuesAndReturnsAtTheLocationThroughItsActionFilter()
+        {
+            WcfReportRequestData request = StoredTools();
+            request.ReportType = ReportTypes.ToolUsage;
+            WcfEventLog Event(LogActions action, int? toolId, int locationId, int hour) => new WcfEventLog
+            {
+                Action = action, EventTime = new DateTime(2024, 5, 1, hour, 0, 0), ToolId = toolId, LocationSourceID = locationId,
+                EmployeeId = Baker, AffectedEmployeeId = Baker, DataType = EventLogDataTypes.Tools,
+            };
+            using (DbConnection connection = DalFactory.GetDbConnection(request.DbConnectionString))
+            {
+                connection.Open();
+                var eventLog = new EventLogDb(connection, false);
+                eventLog.AddEventLog(Event(LogActions.IssuedToolAdded, 101, Crib, 9));
+                eventLog.AddEventLog(Event(LogActions.DrawerOpened, null, Crib, 10));
+                eventLog.AddEventLog(Event(LogActions.IssuedToolReturned, 101, Crib, 11));
+                eventLog.AddEventLog(Event(LogActions.IssuedToolAdded, 102, Locker, 12));
+            }
+            var root = new ReportTreeNode();
+            root.Children.Add(new ReportTreeNode(root, ReportHeadersEnum.EventCompletionUTC));
+            root.Children.Add(new ReportTreeNode(root, ReportHeadersEnum.LogActionDisplay, true, 1f,
+                SavedFilter(ReportHeadersEnum.LogActionDisplay, new ReportFilterItem((int)LogActions.IssuedToolReturned, "Returned"))));
+            root.Children.Add(new ReportTreeNode(root, ReportHeadersEnum.ToolID));
+            root.Children.Add(new ReportTreeNode(root, ReportHeadersEnum.IssuedToDisplayName));
+            AbstractReport report = ReportFactory.CreateReport(request, root);
+
+            // the crib's issue and return, newest first, without its other events or the locker's
+            List<string[]> rows = ReportFactory.GetReportData(request, report);
+            Assert.Equal(new[] { "5/1/2024 11:00:00 AM", "5/1/2024 9:00:00 AM" }, rows.Select(r => r[0]));
+            Assert.Equal(new[] { "Issued tool returned", "101", "Ann Baker" }, rows[0].Skip(1));
+            Node(root, ReportHeadersEnum.LogActionDisplay).FilterSelected = true;
+            Assert.Equal(new[] { "5/1/2024 11:00:00 AM" }, ReportFactory.GetReportData(request, report).Select(r => r[0]));
+        }
+
+        [Fact]
         public void SavedReportNodesAreReadBackAsTheReportTheyCameFrom()
         {
             WcfReportRequestData request = StoredTools();

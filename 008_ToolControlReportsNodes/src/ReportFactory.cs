@@ -24,14 +24,40 @@ namespace ToolControlReports
     {
         /// <summary>
         /// The report of the request's kind, shaped by rootNode, or by the kind's own tree when
-        /// rootNode is null. A kind with no report here throws.
+        /// rootNode is null. The tool states tab's kinds are the reports of the same rows with
+        /// their own trees. A kind with no report here throws.
         /// </summary>
         public static AbstractReport CreateReport(WcfReportRequestData request, ReportTreeNode rootNode = null)
         {
             switch (request.ReportType)
             {
                 case ReportTypes.ToolInventory:
+                case ReportTypes.ToolInventoryStates:
                     return new ToolInventoryReport(request, rootNode);
+                case ReportTypes.ToolsIssued:
+                case ReportTypes.ToolIssuedStates:
+                    return new ToolsIssuedReport(request, rootNode);
+                case ReportTypes.ToolStatus:
+                case ReportTypes.ToolStatusStates:
+                    return new ToolStatusReport(request, rootNode);
+                case ReportTypes.ToolMaintenance:
+                case ReportTypes.DeviceMaintenance:
+                case ReportTypes.ToolMaintenanceStates:
+                    return new ToolMaintenanceReport(request, rootNode);
+                case ReportTypes.ToolsInProcess:
+                case ReportTypes.ToolStateInProcess:
+                    return new ToolsInProcessReport(request, rootNode);
+                case ReportTypes.MasterToolInventory:
+                    return new MasterToolInventoryReport(request, rootNode);
+                case ReportTypes.ToolQuantityMonitorReOrder:
+                case ReportTypes.ToolQuantityMonitorRestock:
+                    return new ToolQuantityMonitorReport(request, rootNode);
+                case ReportTypes.EventHistory:
+                case ReportTypes.ToolUsage:
+                case ReportTypes.DeviceAccess:
+                    return new EventLogReport(request, rootNode);
+                case ReportTypes.AccessSummary:
+                    return new AccessSummaryReport(request, rootNode);
             }
 
             throw new NotImplementedException(request.ReportType.ToString());

@@ -168,8 +168,26 @@ namespace ToolControlGUI.Reports
                         return localToolScopeIsOk;
                         
                     case ReportTypes.WorkLists:
+                    case ReportTypes.ToolInventory:
+                    case ReportTypes.ToolInventoryStates:
+                    case ReportTypes.MasterToolInventory:
+                    case ReportTypes.ToolsIssued:
+                    case ReportTypes.ToolIssuedStates:
+                    case ReportTypes.ToolStatus:
+                    case ReportTypes.ToolStatusStates:
+                    case ReportTypes.ToolMaintenance:
+                    case ReportTypes.ToolMaintenanceStates:
+                    case ReportTypes.DeviceMaintenance:
+                    case ReportTypes.ToolQuantityMonitorReOrder:
+                    case ReportTypes.ToolQuantityMonitorRestock:
                         return true;
                         
+                    case ReportTypes.AccessSummary:
+                    case ReportTypes.DeviceAccess:
+                    case ReportTypes.EventHistory:
+                    case ReportTypes.ToolUsage:
+                    case ReportTypes.ToolsInProcess:
+                    case ReportTypes.ToolStateInProcess:
                     case ReportTypes.LocationInventory:
                     case ReportTypes.ToolReceiptModel:
                     case ReportTypes.ToolReceiptDetail:

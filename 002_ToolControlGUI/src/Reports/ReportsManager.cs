@@ -48,6 +48,14 @@ namespace ToolControlGUI.Reports
 			// fall on those values or they would be treated as built-in.
 			foreach ( ReportTypes reportType in Enum.GetValues( typeof( ReportTypes ) ) ) // load up everything so the most recent changes are reflected in the list
 			{
+				// Only this version's kinds, which have a report and a permission; the enum also
+				// holds other versions' kinds and the tool states tab's.
+				if ( reportType is not ( ReportTypes.AccessSummary or ReportTypes.DeviceAccess or ReportTypes.EventHistory or ReportTypes.ToolsIssued
+					or ReportTypes.ToolInventory or ReportTypes.MasterToolInventory or ReportTypes.ToolStatus or ReportTypes.ToolUsage or ReportTypes.DeviceMaintenance
+					or ReportTypes.ToolMaintenance or ReportTypes.ToolQuantityMonitorReOrder or ReportTypes.ToolQuantityMonitorRestock or ReportTypes.ToolsInProcess ) )
+				{
+					continue;
+				}
 				// The display name comes from the enum's type converter in the current UI culture;
 				// built-in entries carry no description, owner or data.
 				allReports.Add( new ReportSelection( (int)reportType, reportType, reportTypeConverter.ConvertToString( null, CultureInfo.CurrentUICulture, reportType ), null, null, null ) );

@@ -129,6 +129,8 @@ namespace ToolControlSystem.Enums
 				case ToolStatuses.UserCustom7:
 				case ToolStatuses.UserCustom8:
 				case ToolStatuses.UserCustom9:
+				case ToolStatuses.InUse:
+				case ToolStatuses.UsageCompleted:
 					return false;
 			}
 
