@@ -135,6 +135,8 @@ namespace Tests
             hal.SetSystemModeManaged(locker);
             Assert.True(overlays.TryTake(out overlay, 5000));
             Assert.StartsWith($"{GUIStrings.Lock}: {GUIStrings.Failed}", ((LockFailDialogVM)overlay).ErrorMessage);
+            // the dialog is published from its constructor: its helper holds it a moment later
+            Assert.False(results.TryTake(out _, 100));
             locker.Cancel(false);
             Assert.True(results.TryTake(out result, 5000));
             Assert.Equal(ConditionCodes.ProcessCancelled, result);
