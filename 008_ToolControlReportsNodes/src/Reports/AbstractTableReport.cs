@@ -125,6 +125,23 @@ namespace ToolControlReports.Reports
         }
 
         /// <summary>
+        /// The tree the tool reports start from: the tool, where it is kept, and whom it is issued
+        /// to since when, filtered by employee and by time.
+        /// </summary>
+        protected static ReportTreeNode CreateToolNodes(WcfReportRequestData request)
+        {
+            var root = new ReportTreeNode();
+            AddNode(root, ReportHeadersEnum.ToolID);
+            AddNode(root, ReportHeadersEnum.PartNumber_US);
+            AddNode(root, ReportHeadersEnum.ToolDescription);
+            AddNode(root, ReportHeadersEnum.SerialNumber_US);
+            AddNode(root, ReportHeadersEnum.ToolStorageLocation);
+            AddNode(root, ReportHeadersEnum.EmployeeDisplayName, new ReportListFilter(ReportHeadersEnum.EmployeeDisplayName, request));
+            AddNode(root, ReportHeadersEnum.IssuedTime, new ReportDateTimeFilter(true, false));
+            return root;
+        }
+
+        /// <summary>
         /// The names of count parameters from baseName, e.g. "@action0, @action1" for the IN list
         /// of a condition; AddParameters adds them.
         /// </summary>

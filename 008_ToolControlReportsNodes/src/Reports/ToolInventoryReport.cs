@@ -62,14 +62,7 @@ namespace ToolControlReports.Reports
 
         private static ReportTreeNode CreateDefaultReportNodes(WcfReportRequestData request)
         {
-            var root = new ReportTreeNode();
-            AddNode(root, ReportHeadersEnum.ToolID);
-            AddNode(root, ReportHeadersEnum.PartNumber_US);
-            AddNode(root, ReportHeadersEnum.ToolDescription);
-            AddNode(root, ReportHeadersEnum.SerialNumber_US);
-            AddNode(root, ReportHeadersEnum.ToolStorageLocation);
-            AddNode(root, ReportHeadersEnum.EmployeeDisplayName, new ReportListFilter(ReportHeadersEnum.EmployeeDisplayName, request));
-            AddNode(root, ReportHeadersEnum.IssuedTime, new ReportDateTimeFilter(true, false));
+            var root = CreateToolNodes(request);
             if (request.ReportType == ReportTypes.ToolInventoryStates)
             {
                 // The states are the status types; the filter is no column.

@@ -95,19 +95,12 @@ namespace ToolControlReports.Reports
 
         private static ReportTreeNode CreateDefaultReportNodes(WcfReportRequestData request)
         {
-            var root = new ReportTreeNode();
             if (request.ReportType != ReportTypes.ToolIssuedStates)
             {
-                AddNode(root, ReportHeadersEnum.ToolID);
-                AddNode(root, ReportHeadersEnum.PartNumber_US);
-                AddNode(root, ReportHeadersEnum.ToolDescription);
-                AddNode(root, ReportHeadersEnum.SerialNumber_US);
-                AddNode(root, ReportHeadersEnum.ToolStorageLocation);
-                AddNode(root, ReportHeadersEnum.EmployeeDisplayName, new ReportListFilter(ReportHeadersEnum.EmployeeDisplayName, request));
-                AddNode(root, ReportHeadersEnum.IssuedTime, new ReportDateTimeFilter(true, false));
-                return root;
+                return CreateToolNodes(request);
             }
 
+            var root = new ReportTreeNode();
             AddNode(AddNode(root, ReportHeadersEnum.TOOL_FILTER, display: false), DeviceHeader,
                 new ReportListFilter(ReportHeadersEnum.StationlocationDisplayName, request), false);
             AddNode(root, ReportHeadersEnum.ToolID);
