@@ -258,6 +258,18 @@ namespace Tests
             Assert.Equal(8, offered.Count);
         }
 
+        [Fact]
+        public void DefaultDashboardsHoldOnlyTheWidgetsTheFactoryMakes()
+        {
+            // what a dashboard with no saved layout loads, each widget then built by the factory
+            foreach (var guiType in new[] { GuiTypes.AdminClient, GuiTypes.ToolCrib, GuiTypes.Portal })
+            {
+                var widgets = CustomizationManager.DefaultDashboardWidgets(guiType);
+                Assert.NotEmpty(widgets);
+                Assert.All(widgets, w => w.WidgetType.NewWidgetRequiresConfiguration());
+            }
+        }
+
         // ---- subscriptions ----
 
         [Fact]

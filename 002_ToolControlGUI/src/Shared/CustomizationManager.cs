@@ -315,8 +315,8 @@ namespace ToolControlGUI.Shared
 
 		/// <summary>
 		/// Each call returns a new list, so callers may change it. The arguments after the widget
-		/// type are grid positions and sizes. For example, the admin and tool-crib defaults fill x
-		/// from 0 to 16 in rows y=0 and y=4, each 4 high.
+		/// type are grid positions and sizes. For example, the admin and tool-crib defaults sit in
+		/// the row y=4, each 4 high.
 		/// </summary>
 		public static List<CustomDashboardWidget> DefaultDashboardWidgets(GuiTypes guiType)
 		{
@@ -325,22 +325,17 @@ namespace ToolControlGUI.Shared
 			case GuiTypes.Portal:
 				return new List<CustomDashboardWidget>
 					   {
-						   new CustomDashboardWidget(DashboardWidgetTypes.EventLog, 0, 0, 8, 12),
-						   new CustomDashboardWidget(DashboardWidgetTypes.Locations, 0, 12, 3, 4),
-						   new CustomDashboardWidget(DashboardWidgetTypes.Cribs, 3, 12, 5, 4)
+						   new CustomDashboardWidget(DashboardWidgetTypes.RecentEvents, 0, 0, 8, 12),
+						   new CustomDashboardWidget(DashboardWidgetTypes.WorkLocationStatusList, 0, 12, 3, 4),
+						   new CustomDashboardWidget(DashboardWidgetTypes.DeviceStatusList, 3, 12, 5, 4)
 					   };
 
 			case GuiTypes.AdminClient:
 			case GuiTypes.ToolCrib:
 				return new List<CustomDashboardWidget>
 					   {
-						   new CustomDashboardWidget(DashboardWidgetTypes.Announcements, 0, 0, 4, 4),
-						   new CustomDashboardWidget(DashboardWidgetTypes.TimeAndWeather, 4, 0, 6, 4),
-						   new CustomDashboardWidget(DashboardWidgetTypes.DailyQuote, 10, 0, 6, 4),
-						   new CustomDashboardWidget(DashboardWidgetTypes.Locations, 0, 4, 3, 4),
-						   new CustomDashboardWidget(DashboardWidgetTypes.FewHoursChart, 3, 4, 3, 4),
-						   new CustomDashboardWidget(DashboardWidgetTypes.FewHoursList, 6, 4, 3, 4),
-						   new CustomDashboardWidget(DashboardWidgetTypes.Cribs, 9, 4, 7, 4)
+						   new CustomDashboardWidget(DashboardWidgetTypes.WorkLocationStatusList, 0, 4, 3, 4),
+						   new CustomDashboardWidget(DashboardWidgetTypes.DeviceStatusList, 9, 4, 7, 4)
 					   };
 
 			case GuiTypes.Device:

@@ -19,13 +19,5 @@ namespace ToolControlSystem.Enums
         RecentEvents,
         CustomReport,
         DeviceToolStatus,
-        Announcements,
-        TimeAndWeather,
-        DailyQuote,
-        Locations,
-        FewHoursChart,
-        FewHoursList,
-        Cribs,
-        EventLog,
     }
 }
