@@ -21,7 +21,7 @@ namespace ToolControlGUI.Parameters
         internal ToolDisplayFormattingEditorVM(IDisplayManagerInfo info, Func<bool> isChangedCallback)
             : base(info, isChangedCallback)
         {
-            var fieldChoices = ToolDisplayFormatting.GetFieldChoices(info.UserDefinedFieldCache.GetUserDefinedFieldCache(UserDefinedFieldTargets.Tool));
+            var fieldChoices = ToolDisplayFormatting.GetFieldChoices(info.UserDefinedFieldCache.GetUserDefinedFieldCache(UserDefinedFieldTargets.MasterTool));
             PrimaryFormattingDisplay = new FormattingEditorDisplay(info, GUIStrings.Primary, GUIStrings.ToolDisplayFormattingPrimaryExplanation,
                 PRIMARY_FORMATTING_DISPLAY_MAX_SIMPLE_ITEMS, fieldChoices, ToolDisplayFormatting.GetPrimaryFormattingDefault(), () => { IsChanged = true; });
             DetailsFormattingDisplay = new FormattingEditorDisplay(info, GUIStrings.Details, GUIStrings.ToolDisplayFormattingDetailsExplanation,
