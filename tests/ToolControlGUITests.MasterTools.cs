@@ -8,18 +8,15 @@ using ToolControlDatabase.ChangeLogging;
 using ToolControlDatabase.DisplayClasses;
 using ToolControlDatabase.Getters;
 using ToolControlGUI;
-using ToolControlGUI.Employees;
 using ToolControlGUI.MasterTools.MaintenanceTypes;
 using ToolControlGUI.Printer;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.Devices;
 using ToolControlGUI.Tools;
 using ToolControlGUI.ToolCrib;
-using ToolControlGUI.UserDefinedFields;
 using ToolControlSystem;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
 using Xunit;
 
@@ -29,43 +26,11 @@ namespace Tests
     {
         // ---- master tools, tool crib, printers ----
 
-        /// <summary>
-        /// The display manager of a device with no service and no screens: its own error handler
-        /// factory and event aggregator, and the printers the test configures.
-        /// </summary>
-        private class MasterToolsInfo : IDisplayManagerInfo
-        {
-            public MasterToolsInfo()
-            {
-                ErrorHandlerFactory = new ErrorHandlerFactory(this);
-            }
-
-            public IEventAggregator EventManager { get; } = new EventAggregator();
-            public IErrorHandlerFactory ErrorHandlerFactory { get; }
-            public IAdminClientService ServiceInterface => null;
-            public IFileStreamService StreamInterface => null;
-            public DbConnectionStringBuilder DbConnectionString { get; set; }
-            public WcfEmployee CurrentEmployee { get; set; }
-            public WcfLocation CurrentLocation => null;
-            public WcfServiceInfo ServiceInfo => null;
-            public Languages SelectedLanguage => Languages.English;
-            public EventLogInfo EventInfo { get; } = new EventLogInfo();
-            public GuiTypes GuiType => GuiTypes.ToolCrib;
-            public bool IsEmployeeLoggedIn => true;
-            public EmployeeIdCardVM CurrentEmployeeIdCardVM => null;
-            public bool CustomerApiEnabled => false;
-            public List<PrinterConfig> Printers { get; } = new List<PrinterConfig>();
-            public CustomizationManager CustomizationOptions => null;
-            public bool IsOverlayShowing(AbstractOverlayVM ignoredOverlay = null) => false;
-            public string SystemIdentifier => "Crib 1";
-            public IAbstractToolInventoryListVM ToolListManager => null;
-            public UserDefinedFieldCacheManager UserDefinedFieldCache => null;
-        }
-
         [Fact]
         public void ToolLabelIsBuiltFromItsTemplateAndItsPrintStopsWhereNoPrinterTakesIt()
         {
-            var info = new MasterToolsInfo();
+            var info = new DeviceInfo(null) { Printers = new List<PrinterConfig>() };
+            info.ErrorHandlerFactory = new ErrorHandlerFactory(info);
             var overlays = new List<AbstractOverlayVM>();
             info.EventManager.GetEvent<OverlayRequestEvent>().Subscribe(overlays.Add, true);
             var wrench = new WcfMasterTool { Id = 3, PartNumber = "W-100", Tag = "T4711" };
@@ -97,7 +62,7 @@ namespace Tests
         [Fact]
         public void CribSessionChangesAreTotalledAsTheSessionSummaryShowsThem()
         {
-            var info = new MasterToolsInfo { DbConnectionString = NewPeopleDatabase() };
+            var info = new DeviceInfo(NewPeopleDatabase()) { EventInfo = new EventLogInfo() };
             var baker = new WcfEmployee { Id = 7, FirstName = "Ann", LastName = "Baker" };
             ToolDisplayCache cache;
             using (DbConnection connection = DalFactory.GetDbConnection(info.DbConnectionString))

@@ -4,8 +4,6 @@ using System.Data;
 using System.Data.Common;
 using System.IO;
 using System.Linq;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using System.Threading;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
@@ -198,30 +196,6 @@ namespace Tests
             public DataSet Load(string filePath) => LoadDataSetFromFile(filePath);
         }
 
-        /// <summary>
-        /// The central service's side of the employee import: it keeps the updates it is sent.
-        /// </summary>
-        private class EmployeeUpdatesRecorder : RealProxy
-        {
-            public EmployeeUpdatesRecorder() : base(typeof(IAdminClientService))
-            {
-            }
-
-            public List<WcfEmployeeUpdate> Received { get; } = new List<WcfEmployeeUpdate>();
-
-            public ManualResetEventSlim Called { get; } = new ManualResetEventSlim();
-
-            public override IMessage Invoke(IMessage msg)
-            {
-                var call = (IMethodCallMessage)msg;
-                Assert.Equal(nameof(IAdminClientService.EmployeeUpdates), call.MethodName);
-                var updates = (List<WcfEmployeeUpdate>)call.InArgs[0];
-                Received.AddRange(updates);
-                Called.Set();
-                return new ReturnMessage(updates, null, 0, call.LogicalCallContext, call);
-            }
-        }
-
         private static void WriteSpreadsheet(string path, string[][] rows)
         {
             using (SpreadsheetDocument document = SpreadsheetDocument.Create(path, SpreadsheetDocumentType.Workbook))
@@ -242,7 +216,16 @@ namespace Tests
         [Fact]
         public void EmployeesAreImportedFromASpreadsheetWithItsEmptyCellsLeftEmpty()
         {
-            var service = new EmployeeUpdatesRecorder();
+            // The central service's side of the employee import: it keeps the updates it is sent.
+            var received = new List<WcfEmployeeUpdate>();
+            var called = new ManualResetEventSlim();
+            var service = new ServiceStandIn(typeof(IAdminClientService), call =>
+            {
+                Assert.Equal(nameof(IAdminClientService.EmployeeUpdates), call.MethodName);
+                received.AddRange((List<WcfEmployeeUpdate>)call.InArgs[0]);
+                called.Set();
+                return call.InArgs[0];
+            });
             var info = new DeviceInfo(NewPeopleDatabase()) { GuiType = GuiTypes.AdminClient, ServiceInterface = (IAdminClientService)service.GetTransparentProxy() };
             // The overlay manager's part: an overlay put up is activated.
             info.EventManager.GetEvent<OverlayRequestEvent>().Subscribe(overlay => overlay.Activate(), ThreadOption.PublisherThread, true);
@@ -257,42 +240,29 @@ namespace Tests
             var importer = new SpreadsheetEmployeeImporter(info, Crib);
             AutoSpreadsheetImporter.AutoImport(info, importer.Load(path), importer);
 
-            Assert.True(service.Called.Wait(TimeSpan.FromSeconds(30)), string.Join("; ", info.Errors));
+            Assert.True(called.Wait(TimeSpan.FromSeconds(30)), string.Join("; ", info.Errors));
             Assert.Empty(info.Errors);
-            Assert.Equal(new[] { "Baker", "Cole" }, service.Received.Select(u => u.Employee.LastName));
-            Assert.Equal(new[] { "abaker", "bcole" }, service.Received.Select(u => u.Employee.UserName));
-            Assert.All(service.Received, u => Assert.Equal(Crib, u.Employee.HomeLocationId));
-            Assert.Equal("B-1", service.Received[0].Employee.Badge);
+            Assert.Equal(new[] { "Baker", "Cole" }, received.Select(u => u.Employee.LastName));
+            Assert.Equal(new[] { "abaker", "bcole" }, received.Select(u => u.Employee.UserName));
+            Assert.All(received, u => Assert.Equal(Crib, u.Employee.HomeLocationId));
+            Assert.Equal("B-1", received[0].Employee.Badge);
             // Every employee field is optional: an empty cell leaves its field empty.
-            Assert.Null(service.Received[1].Employee.Badge);
-            Assert.Null(service.Received[1].Employee.Email);
-        }
-
-        /// <summary>
-        /// The central service's side of a parameter update: it keeps each call's arguments and
-        /// hands the parameters back as saved.
-        /// </summary>
-        private class ParametersUpdateRecorder : RealProxy
-        {
-            public ParametersUpdateRecorder() : base(typeof(IAdminClientService))
-            {
-            }
-
-            public List<object[]> Received { get; } = new List<object[]>();
-
-            public override IMessage Invoke(IMessage msg)
-            {
-                var call = (IMethodCallMessage)msg;
-                Assert.Equal(nameof(IAdminClientService.ParametersUpdate), call.MethodName);
-                Received.Add(call.InArgs);
-                return new ReturnMessage(call.InArgs[0], null, 0, call.LogicalCallContext, call);
-            }
+            Assert.Null(received[1].Employee.Badge);
+            Assert.Null(received[1].Employee.Email);
         }
 
         [Fact]
         public void ParameterIsChangedThroughItsUpdaterAndRefusedOutOfItsRange()
         {
-            var service = new ParametersUpdateRecorder();
+            // The central service's side of a parameter update: it keeps each call's arguments and
+            // hands the parameters back as saved.
+            var received = new List<object[]>();
+            var service = new ServiceStandIn(typeof(IAdminClientService), call =>
+            {
+                Assert.Equal(nameof(IAdminClientService.ParametersUpdate), call.MethodName);
+                received.Add(call.InArgs);
+                return call.InArgs[0];
+            });
             var info = new DeviceInfo(NewPeopleDatabase()) { ServiceInterface = (IAdminClientService)service.GetTransparentProxy() };
             var published = new List<int?>();
             info.EventManager.GetEvent<ServiceParametersUpdateEvent>().Subscribe(p => published.Add(p.DeviceBatteryControlShutdownDelaySeconds), ThreadOption.PublisherThread, true);
@@ -308,7 +278,7 @@ namespace Tests
             var refused = Assert.Throws<ToolControlValidationException>(() => tooShort.ValidateUpdate(info));
 
             Assert.Equal(FieldTypes.DeviceShutdownPoweroffDelay, Assert.Single(refused.ValidationErrors).Field);
-            object[] sent = Assert.Single(service.Received);
+            object[] sent = Assert.Single(received);
             Assert.Equal(120, ((WcfServiceParameters)sent[0]).DeviceBatteryControlShutdownDelaySeconds);
             // Sent from a device, the change is made in the name of the employee logged in there.
             Assert.Equal(Baker, (int?)sent[2]);

@@ -48,31 +48,32 @@ namespace Tests
 
         /// <summary>
         /// The display manager the screens are given, on the device database; errors of commands
-        /// are kept instead of shown.
+        /// are kept instead of shown, unless the test hands it the program's error handler factory.
         /// </summary>
         private class DeviceInfo : IDisplayManagerInfo, IErrorHandlerFactory
         {
             public DeviceInfo(DbConnectionStringBuilder connectionString)
             {
                 DbConnectionString = connectionString;
+                ErrorHandlerFactory = this;
             }
 
             public List<Exception> Errors { get; } = new List<Exception>();
             public IEventAggregator EventManager { get; } = new EventAggregator();
-            public IErrorHandlerFactory ErrorHandlerFactory => this;
+            public IErrorHandlerFactory ErrorHandlerFactory { get; set; }
             public IAdminClientService ServiceInterface { get; set; }
             public IFileStreamService StreamInterface => null;
             public DbConnectionStringBuilder DbConnectionString { get; }
-            public WcfEmployee CurrentEmployee => new WcfEmployee { Id = Baker };
-            public WcfLocation CurrentLocation => new WcfLocation(LocationTypes.ToolCrib) { Id = Crib, Name = "Crib" };
+            public WcfEmployee CurrentEmployee { get; set; } = new WcfEmployee { Id = Baker };
+            public WcfLocation CurrentLocation { get; set; } = new WcfLocation(LocationTypes.ToolCrib) { Id = Crib, Name = "Crib" };
             public WcfServiceInfo ServiceInfo => null;
             public Languages SelectedLanguage => Languages.English;
-            public EventLogInfo EventInfo => null;
+            public EventLogInfo EventInfo { get; set; }
             public GuiTypes GuiType { get; set; } = GuiTypes.ToolCrib;
             public bool IsEmployeeLoggedIn => true;
             public EmployeeIdCardVM CurrentEmployeeIdCardVM => null;
             public bool CustomerApiEnabled => false;
-            public List<PrinterConfig> Printers => null;
+            public List<PrinterConfig> Printers { get; set; }
             public CustomizationManager CustomizationOptions => null;
             public bool IsOverlayShowing(AbstractOverlayVM ignoredOverlay = null) => false;
             public string SystemIdentifier => "Device";

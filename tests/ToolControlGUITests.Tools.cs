@@ -8,23 +8,18 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using Microsoft.Data.Sqlite;
-using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Events;
 using ToolControlDatabase;
 using ToolControlDatabase.DisplayClasses;
 using ToolControlDatabase.Getters;
 using ToolControlDatabase.Update;
 using ToolControlGUI;
-using ToolControlGUI.Employees;
-using ToolControlGUI.Printer;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Tools;
 using ToolControlGUI.Tools.Importer;
-using ToolControlGUI.UserDefinedFields;
 using ToolControlOperations.EventLog;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
-using ToolControlSystem.Interfaces;
 using ToolControlSystem.LocalizedEnums;
 using ToolControlSystem.LocalizedText;
 using ToolControlSystem.Wcf;
@@ -142,10 +137,14 @@ namespace Tests
                 {
                     location = new WcfLocationGetter(connection).GetByPrimaryKey(new WcfDeviceGetter(connection).GetForCurrentDevice().InventoryLocationId);
                 }
-                Info = new ToolsInfo(mConnectionString, AddEmployee("Signed-in"), location);
+                Info = new DeviceInfo(mConnectionString)
+                {
+                    CurrentEmployee = AddEmployee("Signed-in"), CurrentLocation = location, EventInfo = new EventLogInfo { DeviceLocationId = location.Id }, GuiType = GuiTypes.Device
+                };
+                Info.ErrorHandlerFactory = new ErrorHandlerFactory(Info);
             }
 
-            public ToolsInfo Info { get; }
+            public DeviceInfo Info { get; }
 
             public int LocationId => Info.CurrentLocation.Id;
 
@@ -254,42 +253,6 @@ namespace Tests
                     // a connection still closing; the temporary folder is left behind
                 }
             }
-        }
-
-        /// <summary>
-        /// What the device program hands its screens, for a signed-in employee at the device.
-        /// </summary>
-        private sealed class ToolsInfo : IDisplayManagerInfo
-        {
-            public ToolsInfo(DbConnectionStringBuilder connectionString, WcfEmployee employee, WcfLocation location)
-            {
-                DbConnectionString = connectionString;
-                CurrentEmployee = employee;
-                CurrentLocation = location;
-                EventInfo = new EventLogInfo { DeviceLocationId = location.Id };
-                ErrorHandlerFactory = new ErrorHandlerFactory(this);
-            }
-
-            public IEventAggregator EventManager { get; } = new EventAggregator();
-            public IErrorHandlerFactory ErrorHandlerFactory { get; }
-            public IAdminClientService ServiceInterface => null;
-            public IFileStreamService StreamInterface => null;
-            public DbConnectionStringBuilder DbConnectionString { get; }
-            public WcfEmployee CurrentEmployee { get; }
-            public WcfLocation CurrentLocation { get; }
-            public WcfServiceInfo ServiceInfo => null;
-            public Languages SelectedLanguage => default(Languages);
-            public EventLogInfo EventInfo { get; }
-            public GuiTypes GuiType => GuiTypes.Device;
-            public bool IsEmployeeLoggedIn => true;
-            public EmployeeIdCardVM CurrentEmployeeIdCardVM => null;
-            public bool CustomerApiEnabled => false;
-            public List<PrinterConfig> Printers => null;
-            public CustomizationManager CustomizationOptions => null;
-            public bool IsOverlayShowing(AbstractOverlayVM ignoredOverlay = null) => false;
-            public string SystemIdentifier => null;
-            public IAbstractToolInventoryListVM ToolListManager => null;
-            public UserDefinedFieldCacheManager UserDefinedFieldCache => null;
         }
     }
 }
