@@ -54,8 +54,8 @@ namespace ToolControlGUI.AdminClient
             // Must run before subscribing so UserDefinedFieldInfo is never null when the first
             // refresh event arrives.
             RefreshUserDefinedFieldsCachedInfo();
-            // Runs on a background thread, so OnUserDefinedFieldUpdated can race with UI edits.
-            mInfo.EventManager.GetEvent<UserDefinedFieldCacheRefreshEvent>().Subscribe(OnUserDefinedFieldUpdated, ThreadOption.BackgroundThread, true);
+            // Runs on the UI thread, so OnUserDefinedFieldUpdated cannot race with UI edits.
+            mInfo.EventManager.GetEvent<UserDefinedFieldCacheRefreshEvent>().Subscribe(OnUserDefinedFieldUpdated, ThreadOption.UIThread, true);
         }
 
         public virtual void Dispose()
