@@ -89,9 +89,9 @@ namespace ToolControlGUI.AdminClient
 
         public void CreateNew(int homeLocationId, bool[] permissions)
         {
-            // A new item starts with an empty name that may contain line breaks, and is always
+            // A new item starts with an empty single-line name, and is always
             // editable.
-            UserText = new CustomTextVM(new WcfCustomText(""), GUIStrings.Name, mInfo, allowNewLines: true);
+            UserText = new CustomTextVM(new WcfCustomText(""), GUIStrings.Name, mInfo, allowNewLines: false);
             CanEditInfo = true;
         }
 
