@@ -67,7 +67,10 @@ namespace ToolControlGUI.Dashboard
             {
                 // The feed is cleared and the filter rebuilt under the lock, so no event batch is
                 // converted with the old location's filter after the clear.
-                HistoryItems.Clear();
+                ThreadHelper.LaunchOnUIThreadWithExceptionsOnCallingThread(() =>
+                {
+                    HistoryItems.Clear();
+                });
 
                 mCurrentFilterMode = new WcfDbEventStreamRequest(
                     DateTime.UtcNow, DateTime.UtcNow + TimeSpan.FromDays(36500), CurrentLocationId, mInfo.SelectedLanguage, null);
