@@ -165,6 +165,9 @@ namespace ToolControlGUI.Dashboard
 
         private void OnCustomizationsRefreshed(object o)
         {
+            if (IsChanged)
+                return;
+
             Log.Write("Customizations refreshed ... reloading widgets");
 
             LoadWidgets();
@@ -298,8 +301,8 @@ namespace ToolControlGUI.Dashboard
                 }
 
                 // Set before the early return below, so the throttle holds even when no data is
-                // loaded; the timer is not started on that path, so mDelayRefresh stays set until
-                // a later refresh reaches it.
+                // loaded; the timer is started on that path too, so mDelayRefresh is cleared when
+                // the window ends.
                 mDelayRefresh = true;
                 mDeferredRefresh = false; // I'm doing it already now, so don't need to do it later.
 
@@ -308,6 +311,7 @@ namespace ToolControlGUI.Dashboard
                 if (mInfo.GuiType == default(GuiTypes) && (mInfo.CurrentEmployee?.Id ?? -1) == -1 ||
                     mInfo.CurrentLocation == null)
                 {
+                    DelayRefreshTimerStart();
                     return;
                 }
 
