@@ -72,7 +72,7 @@ namespace ToolControlGUI.Diagnostics
             Result = result;
             if (logResult)
             {
-                Log.Write("Finish diagnostics " + DisplayName + ": " + Result.DevInfo());
+                Log.Write("Finish diagnostics " + DisplayName + ": " + Result?.DevInfo());
             }
             SetCurrentState(result);
         }
