@@ -195,6 +195,10 @@ namespace ToolControlGUI.Diagnostics
             // The flag is reset at each new run, so an earlier cancel does not stop the next one.
             mCancelled = false;
             mProgressLog.Clear();
+            mDeviceFilesRequest = null;
+            mDeviceDbRequest = null;
+            mDeviceWindowsEventLogRequest = null;
+            mDeviceConfigLogRequest = null;
         }
 
         /// <summary>
