@@ -33,7 +33,7 @@ namespace ToolControlGUI.Employees.Certifications
         }
 
         /// <summary>
-        /// The restore flag is ignored: both delete and restore send Delete = true.
+        /// Delete sends Delete = true; restore sends Delete = false.
         /// </summary>
         public override IGuiUpdaterManager GetUpdateForDeleteOrRestore(bool restore)
         {
@@ -42,7 +42,7 @@ namespace ToolControlGUI.Employees.Certifications
                 {
                     Id = this.mSelectedId,
                     CustomText = this.InfoEditor.GetCustomTextUpdate(),
-                    Delete = true
+                    Delete = !restore
                 });
         }
 
