@@ -173,6 +173,8 @@ namespace ToolControlGUI.Employees.EmployeeAccess
                     if(mConfirmedPassword == null)
                     {
                         // User clicked cancel
+                        mUserName = null;
+                        mOldPassword = null;
                         mNewPassword = null;
                         mCurrentState = VmStates.Finish;
                     }
