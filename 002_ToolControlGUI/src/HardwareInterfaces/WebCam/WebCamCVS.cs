@@ -225,9 +225,13 @@ namespace ToolControlGUI.HardwareInterfaces.WebCam
                                     // The canvas width is the sum of widths, using the first
                                     // image's height and type; for example 1280+1280 wide by 720
                                     // high.
+                                    var height = images.First().Height;
+                                    images = images.Select(i => ResizeToHeight(i, height)).ToList();
                                     var result = OutputArray.Create(new Mat(new Size(images.Sum(i => i.Size().Width), images.First().Size().Height), images.First().Type()));
                                     Cv2.HConcat(images, result);
                                     BitmapSource debugImage = result.GetMat()?.ToBitmapSource();
+                                    result.GetMat()?.Dispose();
+                                    result.Dispose();
                                     // Freezing lets WPF use the bitmap on the UI thread even
                                     // though it was made on this thread.
                                     debugImage.Freeze();
@@ -250,14 +254,12 @@ namespace ToolControlGUI.HardwareInterfaces.WebCam
                             {
                                 DebugImage = null;
                             }
-                            // Reads the field once so a concurrent SetImageReadyCallback cannot
-                            // turn it null between the test and the call; the callback fires once,
-                            // then is cleared.
-                            var action = mImageReadyCallback;
+                            // Takes and clears the field in one step so a concurrent SetImageReadyCallback
+                            // cannot turn it null between the test and the call; the callback fires once.
+                            var action = Interlocked.Exchange(ref mImageReadyCallback, null);
                             if (action != null)
                             {
                                 action(DebugImage);
-                                mImageReadyCallback = null;
                             }
                         }
 
@@ -303,6 +305,14 @@ namespace ToolControlGUI.HardwareInterfaces.WebCam
         public void SetImageReadyCallback(Action<BitmapSource> imageReadyCallback)
         {
             mImageReadyCallback = imageReadyCallback;
+        }
+
+        private static Mat ResizeToHeight(Mat image, int height)
+        {
+            if (image.Height == height) return image;
+            var resized = image.Resize(new Size(image.Width * height / image.Height, height));
+            image.Dispose();
+            return resized;
         }
     }
 }
