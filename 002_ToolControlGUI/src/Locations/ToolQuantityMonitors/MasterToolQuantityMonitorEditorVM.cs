@@ -42,6 +42,8 @@ namespace ToolControlGUI.Locations.ToolQuantityMonitors
         {
             // Checks the permission globally, not per location, because no location is chosen yet;
             // opens a connection on every CanExecute query.
+            if(mMasterToolId == -1)
+                return false;
             using(var conn = DalFactory.GetDbConnection(mInfo.DbConnectionString))
             {
                 conn.Open();
