@@ -35,7 +35,7 @@ namespace ToolControlGUI.MasterTools.MaintenanceTypes
         }
 
         /// <summary>
-        /// Always sends Delete = true; the restore argument is not read.
+        /// Sends Delete = true for a delete and Delete = false for a restore.
         /// </summary>
         public override ToolControlGUI.Shared.IGuiUpdaterManager GetUpdateForDeleteOrRestore( bool restore )
         {
@@ -43,7 +43,7 @@ namespace ToolControlGUI.MasterTools.MaintenanceTypes
                                             {
                                                 Id = mSelectedId,
                                                 CustomText = InfoEditor.GetCustomTextUpdate(),
-                                                Delete = true,
+                                                Delete = !restore,
                                             } );
         }
 
