@@ -34,7 +34,7 @@ namespace ToolControlGUI.MasterTools.ParentChild
 
         /// <summary>
         /// Keeps two decimal places, so "1.005" is stored as 1 (rounding to even) and "2.345" as
-        /// 2.34. Unparsable text leaves the shown string unchanged and sets the value to -1 so
+        /// 2.34. Unparsable text is kept as the shown string and sets the value to -1 so
         /// validation rejects it.
         /// </summary>
         public string MinQuantityString
@@ -51,6 +51,7 @@ namespace ToolControlGUI.MasterTools.ParentChild
                     }
                     else
                     {
+                        mMinQuantityString = value;
                         mMinQuantity = -1;
                     }
                     OnPropertyChanged("MinQuantityString");
@@ -81,6 +82,7 @@ namespace ToolControlGUI.MasterTools.ParentChild
                     }
                     else
                     {
+                        mReloadQuantityString = value;
                         mReloadQuantity = errorValue;
                     }
                     OnPropertyChanged("ReloadQuantityString");
