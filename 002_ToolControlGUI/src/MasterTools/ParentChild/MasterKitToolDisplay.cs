@@ -91,7 +91,7 @@ namespace ToolControlGUI.MasterTools.ParentChild
             mMasterTool = new WcfMasterToolGetter(dbConnection, udfCache).GetByPrimaryKey(useChildMaster ? kitTemplateTool.ChildId : kitTemplateTool.ParentId);
 
             // Units stays null when the master tool has no issue unit.
-            mUnits = mMasterTool.IssueUnit.HasValue ? new WcfUnitGetter(dbConnection).GetByPrimaryKey(mMasterTool.IssueUnit.Value).DisplayName : null;
+            mUnits = mMasterTool.IssueUnit.HasValue ? new WcfUnitGetter(dbConnection).GetByPrimaryKey(mMasterTool.IssueUnit.Value)?.DisplayName ?? GUIStrings.Error : null;
             mLocationGeneric = kitTemplateTool.LocationGenericsId.HasValue
                 ? new ToolControlDatabase.Update.LocationGenericDb(dbConnection, false).GetById(kitTemplateTool.LocationGenericsId.Value)
                 : null;
