@@ -35,7 +35,7 @@ namespace ToolControlGUI.MasterTools.Units
         }
 
         /// <summary>
-        /// Always sends Delete = true whatever restore is, with the current custom text.
+        /// Sends Delete = true unless restore is set, with the current custom text.
         /// </summary>
         public override ToolControlGUI.Shared.IGuiUpdaterManager GetUpdateForDeleteOrRestore( bool restore )
         {
@@ -43,7 +43,7 @@ namespace ToolControlGUI.MasterTools.Units
                                             {
                                                 Id = mSelectedId,
                                                 CustomText = InfoEditor.GetCustomTextUpdate(),
-                                                Delete = true,
+                                                Delete = !restore,
                                             } );
         }
 
