@@ -189,7 +189,7 @@ namespace ToolControlGUI.Parameters
             }
             Domains.Add(mNewDomainName);
             SelectedDomain = mNewDomainName;
-            IsChanged = true;
+            UpdateIsChanged(false);
             NewDomainName = string.Empty;
         }
 
