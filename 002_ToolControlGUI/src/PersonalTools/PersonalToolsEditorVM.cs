@@ -148,10 +148,19 @@ namespace ToolControlGUI.PersonalTools
             // but it also kind of makes sense since we already have the data from the service.
             bool editPermission = false;
             // An owner may edit a tool that is not in process without a database permission check.
-            // In that case no connection is opened and statusTypes stays as passed, possibly null.
+            // In that case a connection is opened only to load the status types when none were passed.
             if (tip == null && info.CurrentEmployee.Id == personalTool.OwnerId)
             {
                 editPermission = true;
+
+                if (statusTypes == null && info.DbConnectionString != null)
+                {
+                    using (DbConnection conn = DalFactory.GetDbConnection(info.DbConnectionString))
+                    {
+                        conn.Open();
+                        statusTypes = new WcfStatusTypeGetter(conn).GetAll();
+                    }
+                }
             }
             else
             if (info.DbConnectionString != null)
