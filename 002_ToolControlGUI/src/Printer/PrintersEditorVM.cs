@@ -148,8 +148,8 @@ namespace ToolControlGUI.Printer
         }
 
         /// <summary>
-        /// A null list falls back to the printers held by the display info. Only the two Zebra
-        /// names are refreshed here; the generic receipt name keeps its value.
+        /// A null list falls back to the printers held by the display info. The two Zebra names
+        /// and the generic receipt name are all refreshed here.
         /// </summary>
         public void RefreshDisplay(List<PrinterConfig> printerConfigs = null)
         {
@@ -171,6 +171,8 @@ namespace ToolControlGUI.Printer
             {
                 ReceiptZebraName = string.Empty;
             }
+
+            ReceiptGenericName = printers?.FirstOrDefault(p => p != null && p.Type == SupportedPrinterTypes.Receipt_Generic)?.Name ?? string.Empty;
 
             // Called after reload so stale edits no longer count as changes.
             mIsChangedCallback?.Invoke(false);
