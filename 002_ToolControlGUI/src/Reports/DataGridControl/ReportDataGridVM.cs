@@ -74,6 +74,7 @@ namespace ToolControlGUI.Reports.DataGridControl
                 // Saved for GetReportHeader, GetColumnData and TryGetHeaderIndex, which index by
                 // display column and not by raw report column.
                 mActiveHeaders = activeHeaders;
+                mActiveHeaderRawIndices = nonGroupingHeadersWithIndices.Select(hwi => hwi.reportColumnIndex).ToList();
 
                 //this has to be before CreateDataView because it fills in the condition column of each row
                 if (mIncludeConditionColumn)
@@ -93,6 +94,7 @@ namespace ToolControlGUI.Reports.DataGridControl
         }
 
         List<ReportHeader> mActiveHeaders;
+        List<int> mActiveHeaderRawIndices;
 
         /// <summary>
         /// Returns the non-grouping headers together with their index in the raw row arrays. Once
@@ -371,9 +373,8 @@ namespace ToolControlGUI.Reports.DataGridControl
         private int toolConditionIndex, toolStatusIndex, issuedTimeIndex;
         List<int> alertStatusTypes, mobStatusTypes;
         /// <summary>
-        /// Overwrites the ConditionView cell in each raw row. Indices here are display positions
-        /// and are used straight on the raw arrays, so they match only when no group-by header sits
-        /// before these columns.
+        /// Overwrites the ConditionView cell in each raw row. Display positions are mapped to
+        /// their raw array indices before the rows are read.
         /// </summary>
         private void HandleConditionData(List<string[]> reportData)
         {
@@ -383,6 +384,9 @@ namespace ToolControlGUI.Reports.DataGridControl
             {
                 return;
             }
+            toolConditionIndex = mActiveHeaderRawIndices[toolConditionIndex];
+            toolStatusIndex = mActiveHeaderRawIndices[toolStatusIndex];
+            issuedTimeIndex = mActiveHeaderRawIndices[issuedTimeIndex];
             List<WcfStatusType> statusTypes;
             using (var connection = DalFactory.GetDbConnection(mInfo.DbConnectionString))
             {
