@@ -190,9 +190,9 @@ namespace ToolControlGUI.Reports
                     options.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Location, toolHomeLocationId, toolHomeLocationId));
                 
 
-                // This cast has no DBNull guard, so a null status cell throws. When the row has no
+                // A null status cell yields no action option. When the row has no
                 // tool id, toolId is -1 here.
-                if (mStatusIdColIndex != -1)
+                if (mStatusIdColIndex != -1 && !Convert.IsDBNull(dataRow.Row.ItemArray[mStatusIdColIndex]))
                 {
                     int statusId = (int) dataRow.Row.ItemArray[mStatusIdColIndex];
                     options.Add(new HotLinkOption(HotLinkMenuGroupTypes.ClearStatus, HotLinkObjectTypes.Tool, toolId, toolHomeLocationId, statusId, toolId));
