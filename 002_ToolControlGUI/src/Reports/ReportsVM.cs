@@ -408,7 +408,7 @@ namespace ToolControlGUI.Reports
         {
             // The report data is null and the final flag is true, so this updater carries only the
             // identity of the report to delete or restore.
-            return new ReportGuiUpdater(new WcfReport(mCurrentReportType.Id, CurrentReport.Name, CurrentReport.Description, mCurrentReportType.ReportType, mCurrentReportType.Owner, null, true));
+            return new ReportGuiUpdater(new WcfReport(mCurrentReportType.Id, mCurrentReportType.Name, mCurrentReportType.Description, mCurrentReportType.ReportType, mCurrentReportType.Owner, null, true));
         }
 
         public override void ClearChanges()
@@ -441,8 +441,9 @@ namespace ToolControlGUI.Reports
                 }
                 catch (Exception ex)
                 {
-                    // On failure CurrentReport keeps its previous value and the user is told the
+                    // On failure CurrentReport is cleared and the user is told the
                     // custom report could not be loaded.
+                    CurrentReport = null;
                     Log.Write($"Failed to create custom report and deserialize its data: {ex}");
                     new MessageOverlayVM(GUIStrings.ReportCustomLoadFailed, Info).Launch();
                 }
