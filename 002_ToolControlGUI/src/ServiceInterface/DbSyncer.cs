@@ -4,6 +4,7 @@ using System.Data.Common;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using Common;
@@ -31,7 +32,7 @@ namespace ToolControlGUI.ServiceInterface
         });
 
         protected readonly bool mUseServiceDb;
-        private readonly BinaryFormatter mFormatter = new BinaryFormatter();
+        private readonly BinaryFormatter mFormatter = new BinaryFormatter { Binder = new StreamTypeBinder() };
         protected StringBuilder mLog = new StringBuilder();
         private readonly Stopwatch mStopWatch = new Stopwatch();
 
@@ -276,6 +277,45 @@ namespace ToolControlGUI.ServiceInterface
             mLog.Append($"took {mStopWatch.ElapsedMilliseconds} msec. ");
 
             return data;
+        }
+
+        private sealed class StreamTypeBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType($"{typeName}, {assemblyName}", false);
+                if (type == null || !IsAllowed(type))
+                {
+                    throw new SerializationException($"Type {typeName} is not allowed in a db stream");
+                }
+
+                return type;
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                {
+                    return IsAllowed(type.GetElementType());
+                }
+
+                if (type.IsGenericType && !type.IsGenericTypeDefinition)
+                {
+                    return IsAllowed(type.GetGenericTypeDefinition()) && type.GetGenericArguments().All(IsAllowed);
+                }
+
+                if (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime)
+                    || type == typeof(TimeSpan) || type == typeof(Guid) || type == typeof(DateTimeOffset) || type == typeof(Nullable<>))
+                {
+                    return true;
+                }
+
+                // Beside the framework's plain data types, only the types of the program's own
+                // assemblies: a framework type in a stream could run code as it is read.
+                string ns = type.Namespace ?? string.Empty;
+                return (type.Assembly == typeof(object).Assembly && ns == "System.Collections.Generic")
+                       || !type.Assembly.GlobalAssemblyCache;
+            }
         }
 
         private void WriteItemsToDb<T>(List<T> itemList, IDbUpdater<T> db) where T : class, ILoggable
