@@ -61,7 +61,8 @@ namespace ToolControlGUI.ServiceInterface
         public void ProcessStream(Stream theStream)
         {
             theStream.Seek(0, SeekOrigin.Begin);
-            // Appends to the buffer, so every fetch adds the copy again to what is already there.
+            // Replaces the buffer contents, so every fetch holds a single copy.
+            mTheStream.SetLength(0);
             theStream.CopyTo(mTheStream);
         }
 
