@@ -166,10 +166,10 @@ namespace ToolControlGUI.Shared.Devices
 
         private void PlaySummaryDetail(string soundFormat, int num, SoundFiles soundOne, SoundFiles soundMore)
         {
-            // Picks the sound by enum offset: soundOne plus (num - 1), but never below soundMore.
-            // For example, with soundOne at 10, soundMore at 12 and num 2, the result is max(11,
-            // 12) = 12. This relies on the enum values of SoundFiles being laid out in that order.
-            SoundFiles sound = (SoundFiles) Math.Max((int) soundOne + num - 1, (int) soundMore);
+            // Picks the sound by enum offset: soundOne plus (num - 1), but never beyond soundMore.
+            // For example, with soundOne at 10, soundMore at 12 and num 2, the result is min(11,
+            // 12) = 11. This relies on the enum values of SoundFiles being laid out in that order.
+            SoundFiles sound = (SoundFiles) Math.Min((int) soundOne + num - 1, (int) soundMore);
             Info.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(sound, string.Format(soundFormat, num), SoundInfo.PlayOptions.Once));
         }
     }
