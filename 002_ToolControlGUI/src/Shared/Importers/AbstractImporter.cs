@@ -148,9 +148,8 @@ namespace ToolControlGUI.Shared.Importers
             // for writing.
             using (FileStream stream = File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
-                // The extension check is case-sensitive, so ".CSV" goes to the general reader
-                // instead of the CSV reader.
-                if (Path.GetExtension(filePath) == ".csv")
+                // The extension check ignores case, so ".CSV" also goes to the CSV reader.
+                if (String.Equals(Path.GetExtension(filePath), ".csv", StringComparison.OrdinalIgnoreCase))
                 {
                     using (IExcelDataReader reader = ExcelReaderFactory.CreateCsvReader(stream))
                     {
