@@ -41,7 +41,7 @@ namespace ToolControlGUI.Shared
 
 		private void OnSpaceClick(object sender, RoutedEventArgs e)
 		{
-			SendSpecialKey(Key.Space);
+			SendCharKey(' ');
 		}
 
 		/// <summary>
