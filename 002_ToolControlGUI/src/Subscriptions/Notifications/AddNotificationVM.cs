@@ -130,7 +130,7 @@ namespace ToolControlGUI.Subscriptions.Notifications
 
             AnswerCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.AddNotificationVM_AnswerCommand_Execute, HandlerType.DisplayOverlay_Background, true)
             {
-                CanExecuteDelegate = x => true,
+                CanExecuteDelegate = x => !(x is bool && (bool)x) || ((!SendToEmployee || SelectedEmployee != null) && (!SendToGroup || SelectedGroup != null)),
                 ExecuteDelegate = x =>
                 {
                     Answered((bool)x);
