@@ -159,6 +159,8 @@ namespace ToolControlGUI.ToolCrib
                 // Discarding still goes through session completion with no signature, which ends
                 // the session at the service.
                 OnEmployeeSessionDone(null);
+                Dispose();
+                base.OnFinished();
             }
         }
 
