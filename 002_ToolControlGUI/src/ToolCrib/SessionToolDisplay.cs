@@ -67,6 +67,8 @@ namespace ToolControlGUI.ToolCrib
                                         while (quantityIssuing > value)
                                         {
                                             var lastDisplay = Tools.LastOrDefault(x => x.CanCancelIssue());
+                                            if (lastDisplay == null)
+                                                break;
                                             // The new adjusted quantity is the copy's current
                                             // value minus the excess, floored at zero; a copy at 3
                                             // with an excess of 2 goes to 1.
@@ -145,6 +147,8 @@ namespace ToolControlGUI.ToolCrib
                                         while (quantityReturning > value)
                                         {
                                             var lastDisplay = Tools.LastOrDefault(x => x.CanCancelReturn());
+                                            if (lastDisplay == null)
+                                                break;
                                             // The adjusted quantity is raised by the excess, but
                                             // never above the copy's issued quantity, so a
                                             // cancelled return cannot turn into a new issue.
