@@ -95,8 +95,8 @@ namespace ToolControlGUI.ToolCrib {
 				// itself (CheckForUserPrompt) is called directly as a callback, not through the
 				// queue.
 				Action<OverlayFinishTypes> nextTask = mTaskQueue.Dequeue();
-				// Each step runs on a background task; an exception in a step is only logged by
-				// TaskErrorHandlerCallback, and the finished callback is not invoked for it.
+				// Each step runs on a background task; an exception in a step is logged by
+				// TaskErrorHandlerCallback, which then reports it through the finished callback.
 				ThreadHelper.BackgroundTaskWithErrorCallback(
 					ConditionLocations.ToolCribTransactionCommitProcess, 
 					e => TaskErrorHandlerCallback(previousFinishType, e),
@@ -117,6 +117,10 @@ namespace ToolControlGUI.ToolCrib {
 
 		private void TaskErrorHandlerCallback(OverlayFinishTypes previousFinishType, ConditionInfo error) {
 			Log.Write(error);
+			mFinishedCallback?.Invoke(new CommitProcessResults {
+				Result = error,
+				SignatureString = mSignatureString
+			});
 		}
 
 		private void ReturnConfirmedTools(OverlayFinishTypes previousFinishType) {
@@ -238,9 +242,9 @@ namespace ToolControlGUI.ToolCrib {
 			// A signature is asked for only when the config requires it and at least one tool has
 			// changed.
 			if(mConfig.RequireEmployeeSignature && mTools.Any(t => t.IsChanged)) {
-				// When the pad is not connected, this returns without calling ProcessNextTask, so
-				// the process stops here and the finished callback is never invoked.
+				// When the pad is not connected, the process ends here as cancelled.
 				if(!TopazSignaturePadHelper.CheckConnection(mInfo, mConfig)) {
+					ProcessNextTask(OverlayFinishTypes.Cancelled);
 					return;
 				}
 				var vm = new SignaturePadVM(mInfo, (finishType, sigString) => {
@@ -256,6 +260,10 @@ namespace ToolControlGUI.ToolCrib {
 		}
 
 		private void FinishExecuteCommit(OverlayFinishTypes previousFinishType) {
+			if(previousFinishType.IsCancelled()) {
+				ProcessNextTask(previousFinishType);
+				return;
+			}
 			new PleaseWaitVM(() => {
 				// The hook may veto the save; null means no hook, and only an explicit false
 				// aborts.
