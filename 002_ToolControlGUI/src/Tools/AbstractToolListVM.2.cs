@@ -166,6 +166,7 @@ public abstract class AbstractToolListVM : NotifyPropertyChangedBase, IDisposabl
         // consumables have no search at all.
         if (mode == FilterInventoryPreActivateModes.NeedsVerifyOrConfirm
             && mInfo.IsEmployeeLoggedIn) {
+            LaunchConfirmVerifyWizard();
             return;
         }
 
