@@ -275,10 +275,10 @@ namespace ToolControlGUI.Tools
                             mRefreshActive = false;
                             if (mRefreshPending.Item1)
                             {
-                                // The pending rebuild flag is captured by the lambda but reset on
-                                // the next line before the background task reads it. As a result,
-                                // the rerun may see false.
-                                ThreadHelper.BackgroundTaskWithExceptionLoggingAsync(() => Refresh(mRefreshPending.Item2));
+                                // The pending rebuild flag is copied before the reset below, so the
+                                // rerun sees the merged request.
+                                bool pendingRebuild = mRefreshPending.Item2;
+                                ThreadHelper.BackgroundTaskWithExceptionLoggingAsync(() => Refresh(pendingRebuild));
                             }
                             mRefreshPending = (false, false);
                         }
