@@ -123,6 +123,10 @@ namespace ToolControlGUI.Tools.Importer
 			if (mParentKeyIndex != null)
 			{
 				var parentKey = GetOptionalStringField(row, mParentKeyIndex.Value, null);
+				if (string.IsNullOrWhiteSpace(parentKey))
+				{
+					return;
+				}
 				mParentUpdates.Add((parentKey, update));
 				foreach (var wfp in mWaitingForParent.Where(wfp => IsParent(wfp.Item1, parentKey)).ToList())
 				{
