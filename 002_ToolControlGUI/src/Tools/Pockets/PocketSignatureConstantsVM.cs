@@ -70,7 +70,10 @@ namespace ToolControlGUI.Tools.Pockets
                 if (value != mIsSelected)
                 {
                     mIsSelected = value;
-                    RefreshRequest();
+                    if (mIsSelected && !mIsChanged)
+                    {
+                        RefreshRequest();
+                    }
                 }
             }
         }
