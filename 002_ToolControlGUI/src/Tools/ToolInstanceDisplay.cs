@@ -33,9 +33,10 @@ namespace ToolControlGUI.Tools {
 			Tool = tool;
 			// Removing any existing "ToolInstanceDisplay" callback first keeps the key unique, so
 			// a tool reused by a new display never holds two entries under the same key. Dispose
-			// removes the same key, so only one display per tool gets change callbacks.
+			// removes the key only while it still holds this display's callback.
 			Tool.ChangedCallbacks.Remove("ToolInstanceDisplay");
 			Tool.ChangedCallbacks.Add("ToolInstanceDisplay", OnToolChanged);
+			OnToolChanged(Tool);
 			// Must run after Tool and mResponsibleEmployee are set, because the label reads the
 			// issued tool and compares its employee id with the responsible employee.
 			GroupingLabel = GetGroupingLabel(useFilterGrouping);
@@ -405,8 +406,8 @@ namespace ToolControlGUI.Tools {
 			var isMaintenanceAlerted = tool.IsMaintenanceAlerted;
 			var isMaintenanceWarned = tool.IsMaintenanceWarned;
 
-			// The colour state is recomputed only when the tool reports a change. It keeps its
-			// default until the first callback.
+			// The colour state is computed at construction and recomputed when the tool reports
+			// a change.
 			ConditionViewCondition = ConditionViewHelper.UpdateConditionView(
 				isStatusAlerted, tool.IsManagedOutOfBox,
 				isIssuedReturnable, isIssuedNonReturnable,
@@ -420,7 +421,10 @@ namespace ToolControlGUI.Tools {
 		{
 			// Dropping the callback lets the tool stop calling back into a display that is no
 			// longer in use.
-			Tool.ChangedCallbacks.Remove("ToolInstanceDisplay");
+			if (Tool.ChangedCallbacks.ContainsKey("ToolInstanceDisplay")
+				&& ReferenceEquals(Tool.ChangedCallbacks["ToolInstanceDisplay"].Target, this)) {
+				Tool.ChangedCallbacks.Remove("ToolInstanceDisplay");
+			} //if
 		} //Dispose ()
 	}  //ToolInstanceDisplay
 } //ToolControlGUI.Tools
