@@ -63,7 +63,7 @@ public class ToolListInformationVM : AbstractStandardDeviceOverlayVM, IToolGridD
             cache = new ToolDisplayCache(cn, mInfo.UserDefinedFieldCache);
         }
         // Each issued tool is described with its home location.
-        var tools = mIssuedTools.Select(it =>
+        var tools = (mIssuedTools ?? new List<WcfToolDisplay>()).Select(it =>
         {
             var toolDisplay = ToolDisplayFactory.CreateToolDisplay(it, cache);
             toolDisplay.UseHomeLocationInIssuedDescription = true;
