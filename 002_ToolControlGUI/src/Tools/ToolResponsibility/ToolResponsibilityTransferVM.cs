@@ -108,6 +108,8 @@ namespace ToolControlGUI.Tools.ToolResponsibility
                                                                                  mTransferringEmployeeId, mAllowIssuedChild, mUdfCache,
                                                                                  mLocalLocationId);
                 updater.Execute(Info);
+                if (!mWaitForToolUpdates)
+                    mNextStep();
             }
             catch (ToolControlException ex)
             {
@@ -206,6 +208,7 @@ namespace ToolControlGUI.Tools.ToolResponsibility
         /// </summary>
         private void OnToolResponsibilityUpdateEvent(int toolId)
         {
+            bool completed = false;
             lock (mUpdatedToolIds)
             {
                 if (!mUpdatedToolIds.Contains(toolId) && mToolIds.Contains(toolId))
@@ -213,12 +216,12 @@ namespace ToolControlGUI.Tools.ToolResponsibility
                     mUpdatedToolIds.Add(toolId);
                     RefreshProgressBar(mUpdatedToolIds.Count, mToolIds.Count);
                     mProgressCallback?.Invoke(string.Format("{0}: ({1})/({2})", GUIStrings.Tools, mUpdatedToolIds.Count, mToolIds.Count));
+                    completed = mUpdatedToolIds.Count == mToolIds.Count;
                 }
             }
 
-            // Read outside the lock; with duplicates filtered the count can only equal the total
-            // after the last distinct tool, e.g. 3 of 3.
-            if (mUpdatedToolIds.Count == mToolIds.Count)
+            // Only the event that adds the last distinct tool continues, e.g. 3 of 3.
+            if (completed)
                 mNextStep();
         }
 
