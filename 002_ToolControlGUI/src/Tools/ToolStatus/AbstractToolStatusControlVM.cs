@@ -109,14 +109,14 @@ namespace ToolControlGUI.Tools.ToolStatus
         { return true; }
 
         /// <summary>
-        /// Sets IsVisible on a type when an active status of that type is already on the tool.
+        /// Sets IsVisible on a type unless an active status of that type is already on the tool.
         /// </summary>
         protected void RefreshAvailableStatusTypes()
         {
             if (ToolStatusesCollection != null)
             {
                 foreach (var ast in mAvailableStatusTypesCollection)
-                    ast.IsVisible = ToolStatusesCollection.Any(s => s.IsActive && s.ToolStatus.StatusID == ast.ScreenObject.Id);
+                    ast.IsVisible = !ToolStatusesCollection.Any(s => s.IsActive && s.ToolStatus.StatusID == ast.ScreenObject.Id);
             }
             // True only when the list is empty, whatever the visibility flags say.
             NoAvailableTypes = (mAvailableStatusTypesCollection.Count == 0);
