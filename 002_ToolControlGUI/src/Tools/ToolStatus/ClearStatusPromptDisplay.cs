@@ -80,6 +80,7 @@ namespace ToolControlGUI.Tools.ToolStatus
             StatusName = StatusToPromptForClear.StatusType.NameText.ToString();
             StatusEmployee = StatusToPromptForClear.Employee.DisplayName;
             HasPermissionToClear = userHasClearPermission;
+            OnToolChanged(ToolInfo);
         }
     }
 }
