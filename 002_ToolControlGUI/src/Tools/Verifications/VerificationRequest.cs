@@ -141,9 +141,9 @@ namespace ToolControlGUI.Tools.Verifications
 				else
 				{
 					verificationStatus.Reactivate();
-					// On reactivation only the two low flag bits are kept. For example, flags
-					// 0b1101 become info 1.
-					verificationStatus.ToolStatus.Info = (int)tool.VerificationInfo & 3;
+					// On reactivation the full flag set is stored as the status info, as on
+					// first activation.
+					verificationStatus.ToolStatus.Info = (int)tool.VerificationInfo;
 				}
 			}
 			else
