@@ -145,7 +145,8 @@ namespace ToolControlGUI.UserDefinedFields
 
             if (item.IsNew)
             {
-                CollectionItems.Add(item);
+                if (!CollectionItems.Contains(item))
+                    CollectionItems.Add(item);
             }
             else
             {
