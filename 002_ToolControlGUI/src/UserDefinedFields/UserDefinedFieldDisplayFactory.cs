@@ -73,10 +73,14 @@ namespace ToolControlGUI.UserDefinedFields
         {
             get => mFieldValueString;
             // Unparseable text is kept for display and validation, but the array keeps its last
-            // valid number.
+            // valid number; empty text clears it.
             set
             {
                 mFieldValueString = value;
+                if (string.IsNullOrEmpty(value))
+                {
+                    mValueArray[mArrayIndex] = null;
+                }
                 switch (DataType)
                 {
                     case UserDefinedFieldDataTypes.Integer:
@@ -103,7 +107,7 @@ namespace ToolControlGUI.UserDefinedFields
         {
             if (propertyName == nameof(FieldValueString))
             {
-                // Empty text is valid, yet it does not clear the stored number.
+                // Empty text is valid and clears the stored number.
                 if (string.IsNullOrEmpty(mFieldValueString))
                 {
                     return null;
