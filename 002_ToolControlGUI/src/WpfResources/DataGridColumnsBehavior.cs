@@ -14,6 +14,8 @@ namespace ToolControlGUI.WpfResources
         /// </summary>
         public static readonly DependencyProperty BindableColumnsProperty = DependencyProperty.RegisterAttached("BindableColumns", typeof(ObservableCollectionRange<CustomColumnInfo>), typeof(DataGridColumnsBehavior), new UIPropertyMetadata(null, BindableColumnsPropertyChanged));
 
+        private static readonly DependencyProperty ColumnsHandlerProperty = DependencyProperty.RegisterAttached("ColumnsHandler", typeof(NotifyCollectionChangedEventHandler), typeof(DataGridColumnsBehavior), new PropertyMetadata(null));
+
         private static void BindableColumnsPropertyChanged(DependencyObject source, DependencyPropertyChangedEventArgs e)
         {
             var DataGrid = source as DataGrid;
@@ -24,6 +26,13 @@ namespace ToolControlGUI.WpfResources
 
             // Existing columns are cleared first, so setting null leaves the grid with no columns.
             DataGrid.Columns.Clear();
+            var OldValue = e.OldValue as ObservableCollectionRange<CustomColumnInfo>;
+            var OldHandler = DataGrid.GetValue(ColumnsHandlerProperty) as NotifyCollectionChangedEventHandler;
+            if (OldValue != null && OldHandler != null)
+            {
+                OldValue.CollectionChanged -= OldHandler;
+            }
+            DataGrid.ClearValue(ColumnsHandlerProperty);
             var NewValue = e.NewValue as ObservableCollectionRange<CustomColumnInfo>;
             if (NewValue is null)
             {
@@ -35,10 +44,12 @@ namespace ToolControlGUI.WpfResources
                 DataGrid.Columns.Add(column.ConstructColumn());
             }
 
-            NewValue.CollectionChanged += (sender, e2) =>
+            NotifyCollectionChangedEventHandler Handler = (sender, e2) =>
             {
                 OnCollectionChanged(sender, e2, DataGrid);
             };
+            DataGrid.SetValue(ColumnsHandlerProperty, Handler);
+            NewValue.CollectionChanged += Handler;
         }
 
         private static void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e, DataGrid DataGrid)
