@@ -70,7 +70,7 @@ namespace ToolControlSystem
 
     public new T this[ int index ]
     {
-      get => ExecuteInLock( () => base[ index ] );
+      get => EnumerableReadOverride( x => base[ index ] );
       set => ExecuteLockedOnUIThread( () => base[ index ] = value );
     }
 
@@ -150,9 +150,8 @@ namespace ToolControlSystem
     {
       try
       {
-        // The lock is held across the blocking dispatch to the UI thread, so a UI-thread handler
-        // that calls back into a locking member of this collection can wait for this lock while
-        // this thread waits for the UI thread.
+        // The lock is held across the blocking dispatch to the UI thread; reads on the UI thread
+        // take no lock, so a UI-thread handler that reads this collection does not wait for it.
         ExecuteInLock( () =>
         {
           // Throws TimeoutException when the UI thread has not started the action within 5
@@ -447,6 +446,11 @@ namespace ToolControlSystem
     /// </summary>
     T_RESULT EnumerableReadOverride<T_RESULT>( Func<IEnumerable<T>, T_RESULT> readFunction )
     {
+      // Modifications only run on the UI thread, so a read there needs no lock and must not wait for it.
+      if( BaseThreadHelper.IsOnUIThread() )
+      {
+        return readFunction( GetEnumerableUnsafe() );
+      }
       return ReadWithUIThreadCheck( () =>
                                     {
                                       return ExecuteInLock( () =>
