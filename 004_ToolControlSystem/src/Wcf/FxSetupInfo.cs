@@ -305,7 +305,7 @@ namespace ToolControlSystem.Wcf
             var errors = new List<ValidationError>();
 
             // 4-wide 24-high frames.
-            if (X < 0 || Y < 0 || Width < 1 || X + Width - 1 > maxWidth || Height < 1 || Y + Height - 1 > 24)
+            if (X < 0 || Y < 0 || Width < 1 || X + Width > maxWidth || Height < 1 || Y + Height > 24)
             {
                 errors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.GeneralMember, $"{X}, {Y} <{Width} x {Height}>", "out of bounds"));
             }
@@ -313,6 +313,7 @@ namespace ToolControlSystem.Wcf
             if (!Enum.IsDefined(typeof(FxModuleItemTypes), ItemType))
             {
                 errors.Add(new ValidationError(-1, ValidationErrorTypes.Invalid, FieldTypes.GeneralMember, ItemType.ToString(), nameof(FxModuleItemTypes)));
+                return errors;
             }
 
             var requiresAddress = ItemType.HasAddressableLatch();
