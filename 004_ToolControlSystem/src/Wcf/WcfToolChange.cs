@@ -49,10 +49,10 @@ namespace ToolControlSystem.Wcf
 			info.Append(string.Format("{0} = {1}; ", "Id", Id));
 			if (ToolChange != null)
 				info.Append(ToolChange.LogInfo());
-			// These two calls assume the arrays are not null. The constructor ensures that, but a
-			// deserialized instance, or one whose setter was given null, would throw here.
-			ToolMaintenanceChanges.ToList().ForEach(m => info.Append(m.LogInfo()));
-			ToolStatusChanges.ToList().ForEach(s => info.Append(s.LogInfo()));
+			// These two calls skip null arrays. The constructor normalises them, but a
+			// deserialized instance, or one whose setter was given null, can hold null.
+			ToolMaintenanceChanges?.ToList().ForEach(m => info.Append(m.LogInfo()));
+			ToolStatusChanges?.ToList().ForEach(s => info.Append(s.LogInfo()));
 			if (IssuedToolChange != null)
 				info.Append("IssuedToolChange: " + IssuedToolChange.LogInfo() + "; ");
 			if (QuantityChange.HasValue)
