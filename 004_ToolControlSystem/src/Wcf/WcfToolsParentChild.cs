@@ -156,11 +156,11 @@ namespace ToolControlSystem.Wcf
         public static List<WcfToolsParentChild> GetDescendants(this List<WcfToolsParentChild> parentChilds, int toolId)
         {
             // For links 1→2, 1→3 and 2→4, asking for 1 gives [1→2, 1→3, 2→4]. A link with a null
-            // ChildId throws on .Value.
+            // ChildId is returned but not searched further.
             List<WcfToolsParentChild> GetDescendantsRecursive(int toolIdRecursive)
             {
                 List<WcfToolsParentChild> children = parentChilds.GetChildren(toolIdRecursive);
-                return children.Concat(children.SelectMany(tpc => GetDescendantsRecursive(tpc.ChildId.Value))).ToList();
+                return children.Concat(children.Where(tpc => tpc.ChildId.HasValue).SelectMany(tpc => GetDescendantsRecursive(tpc.ChildId.Value))).ToList();
             }
 
             return GetDescendantsRecursive(toolId);
