@@ -198,31 +198,31 @@ namespace ToolControlDatabase.ChangeLogging
                 }
 
                 // Email Events
-                ToolStatuses[] addEventsEmail = update.EmailEvents.Except(old.EmailEvents).ToArray();
+                ToolStatuses[] addEventsEmail = (update.EmailEvents ?? new ToolStatuses[0]).Except(old.EmailEvents ?? new ToolStatuses[0]).ToArray();
                 // Except gives the set difference without duplicates. For example, update {A,B}
-                // against old {B,C} gives added {A} and deleted {C}. Both EmailEvents arrays must
-                // be non-null here, or Except throws.
+                // against old {B,C} gives added {A} and deleted {C}. A null status list counts
+                // as empty here.
                 if (addEventsEmail.Length > 0)
                 {
                     ProcessStatusList(logs, info, NotificationLogTypes.EmailAdded, update, addEventsEmail, parentLocationId, homeLocationCustomerId, homeLocationVendorId, GUIStrings.Email);
                 }
 
                 // Text Events
-                ToolStatuses[] addEventsText = update.TextEvents.Except(old.TextEvents).ToArray();
+                ToolStatuses[] addEventsText = (update.TextEvents ?? new ToolStatuses[0]).Except(old.TextEvents ?? new ToolStatuses[0]).ToArray();
                 if (addEventsText.Length > 0)
                 {
                     ProcessStatusList(logs, info, NotificationLogTypes.TextAdded, update, addEventsText, parentLocationId, homeLocationCustomerId, homeLocationVendorId, GUIStrings.TextMsg);
                 }
 
                 // Email Events
-                ToolStatuses[] deleteEventsEmail = old.EmailEvents.Except(update.EmailEvents).ToArray();
+                ToolStatuses[] deleteEventsEmail = (old.EmailEvents ?? new ToolStatuses[0]).Except(update.EmailEvents ?? new ToolStatuses[0]).ToArray();
                 if (deleteEventsEmail.Length > 0)
                 {
                     ProcessStatusList(logs, info, NotificationLogTypes.EmailDeleted, update, deleteEventsEmail, parentLocationId, homeLocationCustomerId, homeLocationVendorId, GUIStrings.Email);
                 }
 
                 // Text Events
-                ToolStatuses[] deleteEventsText = old.TextEvents.Except(update.TextEvents).ToArray();
+                ToolStatuses[] deleteEventsText = (old.TextEvents ?? new ToolStatuses[0]).Except(update.TextEvents ?? new ToolStatuses[0]).ToArray();
                 if (deleteEventsText.Length > 0)
                 {
                     ProcessStatusList(logs, info, NotificationLogTypes.TextDeleted, update, deleteEventsText, parentLocationId, homeLocationCustomerId, homeLocationVendorId, GUIStrings.TextMsg);
