@@ -92,7 +92,7 @@ namespace ToolControlDatabase.ChangeLogging
             // logging entirely.
             WcfToolsParentChild[] kitTools = (update.ToolChange?.Deactivated ?? false) ? new WcfToolsParentChild[0] : update.KitTools;
             if (kitTools != null)
-                ToolParentChildChangeLogger.LogChanges(kitTools, previousTool, toolHomeLocationId, toolHome_ParentId, info);
+                logs.AddRange(ToolParentChildChangeLogger.LogChanges(kitTools, previousTool, toolHomeLocationId, toolHome_ParentId, info));
             if (update.IssuedToolChange != null)
                 logs.AddRange(CreateIssuedToolLogs(update.Id, update.IssuedToolChange, previousTool.IssuedTool,
                     toolHomeLocationId, toolHome_ParentId, parentLoggingIdGetter(update.IssuedToolChange.IssuedTool.LocationId), info, eventLogInfo, userDefinedFieldCache));
