@@ -94,7 +94,7 @@ namespace ToolControlDatabase.ChangeLogging
             tip.PersonalToolID,
             tl?.DeviceLocationID,
             tl?.HomeLocationID ?? employees[personalTool.OwnerId], // This will only trigger if the tip doesn't have a tool
-            toolHSParentId ?? employees[personalTool.OwnerId],
+            toolHSParentId ?? treeDb.GetParentLocationLoggingForLocationId(employees[personalTool.OwnerId]),
             tip.RespEmpId,
             tip.LocationId,
             locations[tip.LocationId],
