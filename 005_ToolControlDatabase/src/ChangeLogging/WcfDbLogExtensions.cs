@@ -248,6 +248,13 @@ namespace ToolControlDatabase.ChangeLogging
 
             if (update.AuthenticationParams != null)
             {
+                // A default authentication block stands in for a missing old one so the
+                // comparisons below can read it.
+                if (old.AuthenticationParams == null)
+                {
+                    old.AuthenticationParams = new AuthenticationParameters();
+                }
+
                 if (update.AuthenticationParams.Mode != old.AuthenticationParams.Mode)
                 {
                     log.Add(ParameterLogBuilder.AuthenticationModeChanged(info.LogTime, info.EmployeeId, old.AuthenticationParams.Mode.ToString(), update.AuthenticationParams.Mode.ToString()));
@@ -356,14 +363,14 @@ namespace ToolControlDatabase.ChangeLogging
                 // A cleared entry is written when an active format is switched off or replaced by
                 // one with a different config timestamp, so a swap of files logs both a cleared
                 // and a set entry.
-                if (old.BadgeScannerFormat.Active == true && (update.BadgeScannerFormat.Active == false || update.BadgeScannerFormat.ConfigFileTimeStamp != old.BadgeScannerFormat.ConfigFileTimeStamp))
+                if (old.BadgeScannerFormat?.Active == true && (update.BadgeScannerFormat.Active == false || update.BadgeScannerFormat.ConfigFileTimeStamp != old.BadgeScannerFormat.ConfigFileTimeStamp))
                 {
                     log.Add(ParameterLogBuilder.BadgeFormattingCleared(info.LogTime, info.EmployeeId, old.BadgeScannerFormat.ConfigFileTimeStamp));
                 }
                 // A set entry is written when the new format is active and either the old one was
                 // inactive or the timestamp differs; the timestamp is what tells one loaded format
                 // from another.
-                if (update.BadgeScannerFormat.Active == true && (old.BadgeScannerFormat.Active == false || update.BadgeScannerFormat.ConfigFileTimeStamp != old.BadgeScannerFormat.ConfigFileTimeStamp))
+                if (update.BadgeScannerFormat.Active == true && (old.BadgeScannerFormat == null || old.BadgeScannerFormat.Active == false || update.BadgeScannerFormat.ConfigFileTimeStamp != old.BadgeScannerFormat.ConfigFileTimeStamp))
                 {
                     log.Add(ParameterLogBuilder.BadgeFormattingSet(info.LogTime, info.EmployeeId, update.BadgeScannerFormat.ConfigFileTimeStamp));
                 }
