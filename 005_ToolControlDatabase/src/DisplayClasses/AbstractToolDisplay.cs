@@ -87,9 +87,9 @@ namespace ToolControlDatabase.DisplayClasses
             mIsWaitingForCourier = processStatus?.Id == (int)ToolStatuses.WaitingForCourier;
             mIsInTransit = processStatus?.Id == (int)ToolStatuses.InTransit;
             mIsWaitingForEmployee = processStatus?.Id == (int)ToolStatuses.WaitingForEmployee;
-            // The overall and status indicators are refreshed here. The issued indicator also
-            // reads these flags but is not refreshed at this point.
+            // The overall, issued and status indicators are refreshed here.
             UpdateConditionViewCondition();
+            UpdateIssuedConditionViewCondition();
             UpdateStatusConditionViewCondition();
         }
 
