@@ -74,7 +74,7 @@ namespace ToolControlDatabase.DisplayClasses
 
                     // This is built after the assignment so descendants receive the new profile,
                     // with this node as grantor and the group flag false.
-                    InheritedProfileDisplay inheritedItem = new InheritedProfileDisplay(mSelectedProfile.Id, mSelectedProfile.DisplayName, Id, Name, false);
+                    InheritedProfileDisplay inheritedItem = new InheritedProfileDisplay(mSelectedProfile?.Id ?? -1, mSelectedProfile?.DisplayName, Id, Name, false);
 
                     // Traverse yields this node first. Skip(1) leaves only the descendants, at
                     // every depth.
