@@ -165,8 +165,8 @@ namespace ToolControlDatabase.Getters
         }
 
         /// <summary>
-        /// The opened connection replaces mDbConnection for this and every later call, and is
-        /// disposed when the using block ends.
+        /// The opened connection replaces mDbConnection for this call only, and is disposed when
+        /// the using block ends.
         /// </summary>
         private IEnumerable<DisplayClasses.ToolDisplay> Get(DbConnectionStringBuilder dbConnectionString, Func<WcfToolDisplayGetter, List<WcfToolDisplay>> getItems)
         {
@@ -174,12 +174,19 @@ namespace ToolControlDatabase.Getters
             {
                 con.Open();
 
+                var previousConnection = mDbConnection;
                 RefreshDbConnection(con);
-
-                // The returned sequence is lazy and is not materialised before the connection is
-                // disposed, so enumerating it afterwards runs the display conversion after the
-                // connection has closed.
-                return Get(getter => getItems(getter));
+                try
+                {
+                    // The returned sequence is lazy and is not materialised before the connection is
+                    // disposed, so enumerating it afterwards runs the display conversion after the
+                    // connection has closed.
+                    return Get(getter => getItems(getter));
+                }
+                finally
+                {
+                    RefreshDbConnection(previousConnection);
+                }
             }
         }
     }
