@@ -1876,7 +1876,7 @@ namespace ToolControlDatabase
                 new EmployeeUpdater(new WcfEmployeeUpdate
                 {
                     Employee = superUser,
-                    EmployeeAccess = new WcfEmployeeAccess { PwHash = SaltedHasher.GetHash("superuser", "SALT_PLACEHOLDER"), ForcePwChange = false },
+                    EmployeeAccess = new WcfEmployeeAccess { PwHash = SaltedHasher.GetHash("superuser", "SALT_PLACEHOLDER"), ForcePwChange = true },
                     LocationProfiles = new List<WcfProfileRelation> { new WcfProfileRelation { ProfileID = superUserProfileId, TargetID = EventLog.ROOT_LOCATION_ID } }
                 }, true).ManageUpdate(new LogInfo(mDbConnection, superUser.Id, DateTime.UtcNow));
             }
