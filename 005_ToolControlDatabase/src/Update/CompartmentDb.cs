@@ -94,6 +94,7 @@ namespace ToolControlDatabase.Update
                 @"UPDATE Compartments
             SET
                 LocationID = @locationID,
+                CompartmentNumber = @compartmentNumber,
                 Type = @type,
                 ToolID = @toolID
             WHERE Compartments.ID = @targetId", mDbConnection))
