@@ -159,7 +159,7 @@ INSERT INTO EventLog
     LEFT JOIN Pockets p ON p.ID = t.PocketID
     LEFT JOIN ToolsParentChild tpc ON tpc.ChildId = t.ID
     LEFT JOIN Tools parentT ON parentT.ID = tpc.TopParentId
-    LEFT JOIN Pockets parentP ON parentP.ID = parentT.ID
+    LEFT JOIN Pockets parentP ON parentP.ID = parentT.PocketID
     WHERE t.ID = @toolID
   " : ")")
     + @"
