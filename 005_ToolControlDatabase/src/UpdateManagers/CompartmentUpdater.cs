@@ -83,8 +83,8 @@ public class CompartmentUpdater : IDbUpdateManager
 			return new List<WcfEventLog>();
 		}
 		// Each update is paired with the compartment that held the same number and location before
-		// the change; that previous state comes from mPreviousItem, which ManageUpdate never fills
-		// here, so the match is null in practice.
+		// the change; that previous state comes from mPreviousItem, which ManageUpdate fills before
+		// applying each change.
 		return mUpdate.SelectMany((WcfCompartmentUpdate update) => CompartmentChangeLogger.LogChanges(update, mPreviousItem.FirstOrDefault((WcfCompartment item) => item.CompartmentNumber == update.CompartmentNumber && item.LocationID == update.LocationID), mEventLogInfo, logInfo?.LogTime)).ToList();
 	}
 
@@ -105,6 +105,10 @@ public class CompartmentUpdater : IDbUpdateManager
 		{
 			WcfCompartment wcfCompartment = wcfCompartmentGetter.GetByDeviceLocationAndCompartmentNumber(item.LocationID, item.CompartmentNumber);
 			toolIds.Add(wcfCompartment?.ToolID);
+			if (wcfCompartment != null)
+			{
+				mPreviousItem.Add(wcfCompartment);
+			}
 			if (item.IsDeleting)
 			{
 				if (wcfCompartment == null)
