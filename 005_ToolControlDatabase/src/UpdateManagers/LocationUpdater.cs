@@ -341,8 +341,11 @@ namespace ToolControlDatabase.UpdateManagers
                             var tool = toolGetter.GetByPrimaryKey(toolId.Value);
                             // A device location's tool takes the new parent as its home location
                             // so the tool follows the device it belongs to.
-                            tool.HomeLocationID = mUpdate.ParentId.Value;
-                            new ToolsDb(logInfo.DbConnection, mIsServiceDb).Update(tool);
+                            if (tool != null)
+                            {
+                                tool.HomeLocationID = mUpdate.ParentId.Value;
+                                new ToolsDb(logInfo.DbConnection, mIsServiceDb).Update(tool);
+                            }
                         }
                         else if (mIsServiceDb)
                         {
