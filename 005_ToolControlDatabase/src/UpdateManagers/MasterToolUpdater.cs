@@ -225,9 +225,8 @@ namespace ToolControlDatabase.UpdateManagers
                         var parentChildDb = new MasterToolsParentChildDb(logInfo.DbConnection);
                         parentChildDb.DeleteByChildId(update.Id);
 
-                        // The monitors are marked deleted and stored back on the update, but the
-                        // quantity monitor block that would apply them is never reached, because
-                        // of the continue below.
+                        // The monitors are marked deleted and stored back on the update, so the
+                        // quantity monitor block below applies them.
                         var qtyMons = new ToolQuantityMonitorsDb(logInfo.DbConnection).GetListOfAllForLocation(EventLog.ROOT_LOCATION_ID, update.Id);
 
                         qtyMons.ForEach(qm => qm.Delete());
@@ -235,13 +234,10 @@ namespace ToolControlDatabase.UpdateManagers
                         update.ToolQuantityMonitors = qtyMons.ToArray();
 
                         masterToolDb.Update(update.MasterTool);
-                        // Deactivation ends the update here, so the maintenance, kit template,
-                        // quantity monitor, data and master pending-update steps below never run
-                        // for this item, and no master tool change log is written for it.
-                        continue;
+                        // The maintenance, kit template, quantity monitor, data and master
+                        // pending-update steps below still run for this item.
                     }
-
-                    if (update.MasterTool != null)
+                    else if (update.MasterTool != null)
                     {
                         masterToolDb.Update(update.MasterTool);
                     }
