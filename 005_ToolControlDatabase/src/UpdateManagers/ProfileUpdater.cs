@@ -88,7 +88,7 @@ namespace ToolControlDatabase.UpdateManagers
             // The check runs only for a profile that already exists; a default profile must keep
             // the name it has.
             if (mPreviousItem != null && ProfileDefaults.ProtectedNames.Any(pd =>
-                                          string.Equals(pd, mUpdate.Name, StringComparison.OrdinalIgnoreCase))
+                                          string.Equals(pd, mPreviousItem.Name, StringComparison.OrdinalIgnoreCase))
                                       && !string.Equals(mUpdate.Name, mPreviousItem.Name,
                                           StringComparison.OrdinalIgnoreCase))
             {
