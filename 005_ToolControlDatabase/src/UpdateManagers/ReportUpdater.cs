@@ -62,11 +62,14 @@ namespace ToolControlDatabase.UpdateManagers
 			ReportDb db = new ReportDb(logInfo.DbConnection, mUseDbIdentity);
 			mPreviousItem = new WcfReportGetter(logInfo.DbConnection).GetByPrimaryKey(mUpdate.Id);
 
-			// A new report is added even when Delete is set, since the flag is read only for
-			// existing records.
+			// A new report is added only when Delete is not set; a delete for a report that is
+			// not stored is skipped.
 			if (mPreviousItem == null)
 			{
-				db.Add(mUpdate);
+				if (!mUpdate.Delete)
+				{
+					db.Add(mUpdate);
+				}
 			}
 			else
 			{
