@@ -101,6 +101,7 @@ namespace ToolControlDatabase.UpdateManagers
         public List<WcfEventLog> RecordedEvents { get; } = new List<WcfEventLog>();
         private readonly EventLogInfo mEventLogInfo;
         private readonly IUserDefinedFieldCacheProvider mUdfCache;
+        private int mNextNewToolId;
 
         public ToolChangeUpdater(List<WcfToolChangeUpdate> updates, EventLogInfo eventLogInfo, IUserDefinedFieldCacheProvider userDefinedFieldCache)
         {
@@ -474,7 +475,7 @@ namespace ToolControlDatabase.UpdateManagers
             var pendingUpdateGetter = new ToolControlDatabase.Update.PendingUpdateDb(logInfo.DbConnection);
             // New tool ids continue from the larger of the stored local maximum and the pending
             // maximum, so ids already queued for devices are not reused.
-            var newId = 1 + Math.Max(new ToolControlDatabase.Update.ToolsDb(logInfo.DbConnection, false).GetMaxLocalId(), pendingUpdateGetter.GetMaxLocalToolId());
+            mNextNewToolId = 1 + Math.Max(new ToolControlDatabase.Update.ToolsDb(logInfo.DbConnection, false).GetMaxLocalId(), pendingUpdateGetter.GetMaxLocalToolId());
             foreach (var updateCache in mUpdateCache)
             {
                 var update = updateCache.ChangeUpdate;
@@ -513,7 +514,7 @@ namespace ToolControlDatabase.UpdateManagers
                     {
                         // A tool with no previous record is new. It gets the next local id, and
                         // ToolChange must be present for the id to be written.
-                        update.Id = newId++;
+                        update.Id = mNextNewToolId++;
                         update.ToolChange.ID = update.Id;
                         updateCache.NewLocalTool = true;
                     }
@@ -540,7 +541,7 @@ namespace ToolControlDatabase.UpdateManagers
 
             // Checked after all ids are handed out, so an overflowing batch throws before any tool
             // is written.
-            if (newId > 100000)
+            if (mNextNewToolId > 100000)
                 throw new ToolControlValidationException(ConditionLocations.ToolChangeManager,
                     new List<ValidationError>
                     {
@@ -669,7 +670,8 @@ namespace ToolControlDatabase.UpdateManagers
             var idToolGetter = new WcfToolGetter(logInfo.DbConnection);
             // The twin gets the next free local id immediately, because its row is written right
             // away through its own ToolUpdater, outside the batch.
-            var newHistoryId = idToolGetter.GetNextAvailableLocalId();
+            var newHistoryId = Math.Max(idToolGetter.GetNextAvailableLocalId(), mNextNewToolId);
+            mNextNewToolId = newHistoryId + 1;
             var tool = new WcfTool(parentChangedTool.MasterToolID, parentChangedTool.DefaultToolID,
                 parentChangedTool.DeviceLocationID, parentChangedTool.HomeLocationID, null, newHistoryId)
             {
