@@ -50,7 +50,7 @@ namespace ToolControlDatabase.UpdateManagers
         public string GetPreviousInfo() => mPreviousTool?.LogInfo();
 
         public List<WcfEventLog> LogChanges(LogInfo logInfo) => ToolInstanceMasterToolUpdaterChangeLogger.LogChanges(mToolId,
-            mNewMasterToolId, mPreviousTool?.ID ?? -1, mDeviceLocationId, mDeviceParentLocationId, logInfo);
+            mNewMasterToolId, mPreviousTool?.MasterToolID ?? -1, mDeviceLocationId, mDeviceParentLocationId, logInfo);
 
         public List<ValidationError> Validate(LogInfo logInfo) => ToolInstanceMasterToolUpdateValidator.Validate(mToolId,
             mNewMasterToolId, logInfo.DbConnection, mUdfCache);
