@@ -259,9 +259,9 @@ namespace ToolControlDatabase.UpdateManagers
                             // self-reference after the re-keying below.
                             if (update.IssuedTool.ToolId == update.IssuedTool.LoggingToolId)
                             {
-                                update.IssuedTool.LoggingToolId = update.ToolID;
+                                update.IssuedTool.LoggingToolId = update.Tool.ID;
                             }
-                            update.IssuedTool.ToolId = update.ToolID;
+                            update.IssuedTool.ToolId = update.Tool.ID;
                         }
                     }
                     else if (!previous.Deactivated && update.Tool.Deactivated)
