@@ -81,6 +81,7 @@ namespace ToolControlDatabase.UpdateManagers
                         throw new ArgumentException($"Cannot delete non-existing verification id {mUpdate.Verification.Id}");
                     }
                     //else nothing to do
+                    return;
                 }
                 else
                 {
