@@ -99,9 +99,9 @@ namespace ToolControlDatabase.Validators
         {
             var errors = new List<ValidationError>();
             var profileDb = new ProfileDb(logInfo.DbConnection, false);
-            bool[] perm = profileDb.GetEmployeeCombinedPermissions(logInfo.EmployeeId, update.Employee.HomeLocationId);
             var original = new ToolControlDatabase.Getters.WcfEmployeeUpdateGetter(logInfo.DbConnection).GetByPrimaryKey(update.Employee.Id);
             var originalEmployee = original?.Employee;
+            bool[] perm = profileDb.GetEmployeeCombinedPermissions(logInfo.EmployeeId, originalEmployee?.HomeLocationId ?? update.Employee.HomeLocationId);
             // A new employee (no stored record) or a change to the deactivated state needs
             // EmployeeAddRemove; field-level checks then do not run.
             if (originalEmployee == null || originalEmployee.Deactivated != update.Employee.Deactivated)
@@ -147,9 +147,10 @@ namespace ToolControlDatabase.Validators
                         Log.Write($"Employee didn't have permission to edit contact info of employees.");
                     }
                 }
-                // A move to another home location also needs EmployeeAddRemove, even though
-                // permissions were read at the new home location.
-                if (originalEmployee.HomeLocationId != update.Employee.HomeLocationId && !perm[(int)Permissions.EmployeeAddRemove])
+                // A move to another home location needs EmployeeAddRemove at both the stored and
+                // the new home location.
+                if (originalEmployee.HomeLocationId != update.Employee.HomeLocationId && (!perm[(int)Permissions.EmployeeAddRemove]
+                    || !profileDb.GetEmployeeCombinedPermissions(logInfo.EmployeeId, update.Employee.HomeLocationId)[(int)Permissions.EmployeeAddRemove]))
                 {
                     errors.Add(new ValidationError(update.Employee.Id, ValidationErrorTypes.UserNotAuthorized, FieldTypes.GeneralMember, string.Empty, GUIStrings.Profile + " - "
                         + GUIStrings.ChangeProhibited + ": EmployeeAddRemove permission for home location"));
