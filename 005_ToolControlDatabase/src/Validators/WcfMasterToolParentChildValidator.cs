@@ -14,8 +14,8 @@ namespace ToolControlDatabase.Validators
     public static class WcfMasterToolParentChildValidator
     {
         /// <summary>
-        /// Every ChildId must resolve to a master tool; a lookup returning null would throw when
-        /// its IssueBehavior is read.
+        /// Every ChildId must resolve to a master tool; one that does not gives a NotFound error
+        /// and skips the issue behavior and quantity checks.
         /// </summary>
         public static List<ValidationError> Validate(this WcfMasterToolParentChild[] template, DbConnection dbConnection, IUserDefinedFieldCacheProvider udfCache)
         {
@@ -25,10 +25,12 @@ namespace ToolControlDatabase.Validators
             // This query is lazy, so each enumeration below looks up every child again.
             var masterChildren = from t in template select new { Template = t, MasterChild = wcfMasterToolGetter.GetByPrimaryKey(t.ChildId) };
 
-            validationErrors.AddRange(from twc in masterChildren where !twc.MasterChild.IssueBehavior.ValidToolChild() select WcfToolsParentChildValidator.CreateIssueBehaviorValidationError(twc.Template.ParentId, twc.Template.ChildId, twc.MasterChild.IssueBehavior));
+            validationErrors.AddRange(from twc in masterChildren where twc.MasterChild == null select new ValidationError(twc.Template.ParentId, ValidationErrorTypes.NotFound, FieldTypes.ChildId, twc.Template.ChildId.ToString()));
+
+            validationErrors.AddRange(from twc in masterChildren where twc.MasterChild != null && !twc.MasterChild.IssueBehavior.ValidToolChild() select WcfToolsParentChildValidator.CreateIssueBehaviorValidationError(twc.Template.ParentId, twc.Template.ChildId, twc.MasterChild.IssueBehavior));
 
             // Each template row gets its own quantity checks against its child master.
-            validationErrors.AddRange(masterChildren.SelectMany(twc => twc.Template.ValidateQuantities(twc.MasterChild)));
+            validationErrors.AddRange(masterChildren.Where(twc => twc.MasterChild != null).SelectMany(twc => twc.Template.ValidateQuantities(twc.MasterChild)));
 
             // find duplicate ChildId / LocationGenerics pairs
             var groupedByParentId = from t in template group t by t.ParentId;
