@@ -89,7 +89,7 @@ namespace ToolControlDatabase.Validators
                     }
 
                     // limit to 20 of each type
-                    if (otherItems.Count + 1 > 20)
+                    if (otherItems.Count + (otherItems.Exists(u => u.ID == item.ID) ? 0 : 1) > 20)
                     {
                         errors.Add(new ValidationError(item.ID, ValidationErrorTypes.ItemLimitExceeded, FieldTypes.GeneralMember, item.TargetTable.GetUserFacingObjectTypeName(), 20.ToString()));
                     }
