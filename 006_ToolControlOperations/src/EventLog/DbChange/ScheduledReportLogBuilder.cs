@@ -11,8 +11,8 @@ namespace ToolControlOperations.EventLog.DbChange
     public static class ScheduledReportLogBuilder
     {
         /// <summary>
-        /// This entry sets neither DataType nor DataIDIs, so scheduledReportId is taken but not
-        /// stored. The report can be found only through its description and its location fields.
+        /// This entry sets DataType and DataIDIs, so scheduledReportId is stored with the
+        /// description and the location fields.
         /// </summary>
         public static WcfEventLog Added(DateTime? eventTime, int locationId, int parentLocId, int employeeId, int? destEmployeeId, int? destGroupId, int scheduledReportId, string scheduledReportDescription)
         {
@@ -25,6 +25,8 @@ namespace ToolControlOperations.EventLog.DbChange
                 EmployeeId = employeeId,
                 AffectedEmployeeId = destEmployeeId,
                 GroupID = destGroupId,
+                DataType = ToolControlSystem.Enums.EventLogDataTypes.ScheduledReports,
+                DataIDIs = scheduledReportId,
                 Data = scheduledReportDescription
             };
         }
