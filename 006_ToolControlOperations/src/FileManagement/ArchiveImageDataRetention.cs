@@ -78,7 +78,8 @@ namespace ToolControlOperations.FileManagement
 
         void SilentMessageCallback(string e, Action callback, bool __)
         {
-            Task.Run(callback);
+            if (callback != null)
+                Task.Run(callback);
         }
 
 
