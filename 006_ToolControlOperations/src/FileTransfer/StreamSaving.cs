@@ -115,15 +115,20 @@ namespace ToolControlOperations.FileTransfer
         ///  <param name="timeoutMilliSec">How long to wait before giving up</param>
         public static void SaveStreamToFileWithTimeout(Stream data, string filePath, int timeoutMilliSec)
         {
-            // Errors inside the thread are swallowed and its return code is discarded, so callers
-            // cannot tell success from failure.
-            Thread saveFileThread = new Thread(() => SaveStreamToFileUnsafe(data, filePath)) { IsBackground = true };
+            // Errors inside the thread are reported through its return code, which is checked once
+            // the thread finishes.
+            int result = -1;
+            Thread saveFileThread = new Thread(() => result = SaveStreamToFileUnsafe(data, filePath)) { IsBackground = true };
             saveFileThread.Start();
             // Returns after the timeout even if writing continues; Abort on .NET Framework raises
             // ThreadAbortException in the worker.
             if (!saveFileThread.Join(timeoutMilliSec))
             {
                 saveFileThread.Abort();
+            }
+            else if (result != 0)
+            {
+                throw new IOException($"Saving stream to file failed with code {result}: {filePath}");
             }
         }
 
