@@ -36,9 +36,9 @@ namespace ToolControlOperations.FoamFiles
             }
 
             int captureBottom = targetWindow.Y + targetWindow.Height + overScanPixelsEachDirection - 1;
-            if (captureBottom > imageHci.Height)
+            if (captureBottom >= imageHci.Height)
             {
-                scoreBottom = scoreBottom - (captureBottom - imageHci.Height);
+                scoreBottom = scoreBottom - (captureBottom - imageHci.Height + 1);
             }
 
             int captureLeft = targetWindow.X - overScanPixelsEachDirection;
@@ -49,19 +49,18 @@ namespace ToolControlOperations.FoamFiles
             }
 
             int captureRight = targetWindow.X + targetWindow.Width + overScanPixelsEachDirection - 1;
-            if (captureRight > imageHci.Width)
+            if (captureRight >= imageHci.Width)
             {
-                scoreRight = scoreRight - (captureRight - imageHci.Width);
+                scoreRight = scoreRight - (captureRight - imageHci.Width + 1);
             }
 
 
             // pixels not in the overscanned window are missing pixels and given a large score that will make them be labled as bad pixels.
             var scoreIndex = 0;
-            // Only the rows above the image get the missing score; columns cut at the left or
-            // right, and rows below the image, keep 0.
-            for (var y = 0; y < scoreTop; y++)
+            // Every score starts as missing; pixels inside the image are overwritten below.
+            for (var y = 0; y < Height; y++)
             {
-                for (var x = scoreLeft; x < scoreRight; x++)
+                for (var x = 0; x < Width; x++)
                 {
                     ScoreArray[scoreIndex + x] = 64;
                 }
