@@ -117,15 +117,15 @@ namespace ToolControlOperations
                         int blocksz = sym.BlockSize / 8;
                         // Copy secret text into secret text buffer.
                         byte[] secret = new byte[blocksz];
-                        // Non-ASCII characters become '?', so the byte count equals the character
-                        // count.
+                        // Non-ASCII characters become '?', so the byte count can be lower than the
+                        // character count.
                         byte[] pt = UTF8Encoding.ASCII.GetBytes(theString);
                         
                         for (int nProcessed = 0; nProcessed < pt.Length; nProcessed += blocksz)
                         {
                             // Example: for 40 characters and 16-byte blocks the writes are 16, 16
                             // and 8 bytes.
-                            int thisBlockLen = Math.Min(blocksz, theString.Length - nProcessed);
+                            int thisBlockLen = Math.Min(blocksz, pt.Length - nProcessed);
                             Array.Copy(pt, nProcessed, secret, 0, thisBlockLen);
 
                             // Only the first thisBlockLen bytes of the buffer are written.
