@@ -219,7 +219,7 @@ namespace GrapeCityInterface
                 Left = label.Left,
                 CanGrow = true,
                 CanShrink = true,
-                DataField = name
+                DataField = name.Replace(" ", "")
             };
 
                         
@@ -257,7 +257,7 @@ namespace GrapeCityInterface
                     foreach (var column in mColumns)
                     {
                         // Each row needs at least as many elements as there are headers.
-                        this.Fields[column.ColumnTextBox.Name].Value = this.mDatasource.Current[i++];
+                        this.Fields[column.ColumnTextBox.DataField].Value = this.mDatasource.Current[i++];
                     }
                 }
                 // If there is a grouping, add just the grouping elements.
@@ -279,7 +279,7 @@ namespace GrapeCityInterface
                         }
 
                         //Still add all the headers to their columns, though
-                        this.Fields[this.mColumns[ii].ColumnTextBox.Name].Value = this.mDatasource.Current[ii];
+                        this.Fields[this.mColumns[ii].ColumnTextBox.DataField].Value = this.mDatasource.Current[ii];
                     }
                     
                     // Remove any trailing {empty} values for sub-grouping
