@@ -191,7 +191,9 @@ namespace ToolControlDevice.Hardware.CameraBoard {
 
             //payload[ptr] is start of JPEG image
             using( var ms = new System.IO.MemoryStream( payload, ptr, payload.Length - ptr ) ) {
-                this.DecodedImage = (Bitmap)Image.FromStream( ms );
+                using( var img = Image.FromStream( ms ) ) {
+                    this.DecodedImage = new Bitmap( img );
+                }
             }
 
             //Setting the resolution from the jpeg image header causes excessive logging and a bit of a memory leak
