@@ -237,7 +237,11 @@ namespace ToolControlDevice.Hardware.CameraBoard {
 
             // Drawer number and closed flag are taken from the first piece; the others are assumed
             // to match.
-            return new DrawerImageData(result, decodedImageList[0].Drawer, decodedImageList[0].IsClosedImage);
+            var stitched = new DrawerImageData(result, decodedImageList[0].Drawer, decodedImageList[0].IsClosedImage);
+            foreach (var decodedImage in decodedImageList) {
+                decodedImage.DecodedImage.Dispose();
+            }
+            return stitched;
         }
 
         #endregion
