@@ -42,9 +42,9 @@ namespace ToolControlDevice.Hardware.Commands
 
             // The values are already clamped, so the cast keeps their two's-complement form: -1.25
             // becomes -5, sent as 0xFB.
-            payload.AddRange(dewarpColumnsToSend.Select(n => (byte)Math.Round(n * DEWARP_SCALE_COLUMN)));
+            payload.AddRange(dewarpColumnsToSend.Select(n => unchecked((byte)(sbyte)Math.Round(n * DEWARP_SCALE_COLUMN))));
             // Rows use scale -4, so 1.0 is sent as -4.
-            payload.AddRange(dewarpRowsToSend.Select(n => (byte)Math.Round(n * DEWARP_SCALE_ROW)));
+            payload.AddRange(dewarpRowsToSend.Select(n => unchecked((byte)(sbyte)Math.Round(n * DEWARP_SCALE_ROW))));
             mPayload = payload.ToArray();
         }
 
