@@ -91,6 +91,7 @@ namespace ToolControlDevice.Hardware.LockBoard
 			{
 				mResultsCallback = callback;
 				mCurrentState = BootLoaderStates.InitialBootStatusQuery;
+				mRemainingConnectionTimeouts = CONNECTION_ATTEMPTS_RELOAD_VALUE;
 				if (HardwareInterface.Connected)
 				{
 					SendBootStatusCommand();
