@@ -248,6 +248,7 @@ namespace ToolControlDevice.Hardware.RfidReader
                 Log.Write(Log.Type.Error, $"Failed to set BLF to {config.LinkFrequency}, result was {linkFreq}");
             }
 
+            mReader.ParamSet(SESSION_PARAM, config.Session);
             mReader.ParamSet(TARGET_PARAM, config.Target);
             var readerTarget = (Target)mReader.ParamGet(TARGET_PARAM);
             if (readerTarget != config.Target)
