@@ -172,6 +172,7 @@ namespace ToolControlDevice.Hardware.Toolbox
             else
             {
                 mCallback(mEventLogs);
+                mEventLogs = new List<WcfEventLog>();
             }
         }
     }
