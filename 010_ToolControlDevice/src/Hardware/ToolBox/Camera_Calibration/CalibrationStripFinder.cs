@@ -245,7 +245,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
                     }
                     // Drops columns from the front until the remaining run appears again somewhere
                     // in the pattern. currentHead moves with each column dropped.
-                    for (int tx2 = 1; tx2 < currentSegment.Count; ++tx2)
+                    for (int tx2 = currentSegment.Count - 1; tx2 > 0; --tx2)
                     {
                         ++currentHead;
                         currentSegment.RemoveAt(0);
