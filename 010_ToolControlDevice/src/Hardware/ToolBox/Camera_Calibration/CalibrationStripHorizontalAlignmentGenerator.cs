@@ -91,13 +91,13 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
         {
             // This path assigns to existing HorizontalAlignment objects, so
             // CreateHorizontalAlignment must already have run on every camera. The right strip's
-            // values sit at offset CAL_STRIP_RIGHT.CameraIds.First().
+            // values sit at offset CAL_STRIP_RIGHT.CameraIds.First() - 1.
             if (columnStartOverride != null)
             {
                 for (int i=0; i<4; ++i)
                 {
                     leftStrip[i].HorizontalAlignment.ColumnStart = columnStartOverride[i];
-                    rightStrip[i].HorizontalAlignment.ColumnStart = columnStartOverride[i+CalibrationConstants.CAL_STRIP_RIGHT.CameraIds.First()];
+                    rightStrip[i].HorizontalAlignment.ColumnStart = columnStartOverride[i+CalibrationConstants.CAL_STRIP_RIGHT.CameraIds.First()-1];
                 }
                 return;
             }
