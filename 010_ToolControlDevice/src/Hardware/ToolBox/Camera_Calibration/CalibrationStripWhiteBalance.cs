@@ -131,7 +131,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
                 var targetLight1 = 2.0 * TARGET_SAT * (0.5 - Math.Abs(TARGET_HUE % 2.0 - 1.0));
                 var fromHue0 = targetLight0 / (1 + targetLight1);  // derived from original colorspace math
                 var fromHue1 = (targetLight0 - targetLight1) / (1 - targetLight1);
-                targetLight = Math.Min(fromHue0, fromHue1);
+                targetLight = Math.Max(fromHue0, fromHue1);
             }
             else
             {
