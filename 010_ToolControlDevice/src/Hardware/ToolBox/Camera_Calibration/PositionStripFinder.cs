@@ -49,12 +49,12 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
         public CalibrationImage CalImage { get; }
 
         /// <summary>
-        /// Only the second half of the pattern is kept, joined with "-". A segment then matches by
+        /// Only the front half of the pattern is kept, joined with "-". A segment then matches by
         /// substring, so a segment joined the same way matches only on whole row values, in order.
         /// </summary>
         private string mFrontHalfPatternString = string.Join(
             "-",
-            CalibrationConstants.PositionStrip.POSITION_STRIP_PATTERN.Skip(CalibrationConstants.PositionStrip.POSITION_STRIP_PATTERN.Length / 2));
+            CalibrationConstants.PositionStrip.POSITION_STRIP_PATTERN.Take(CalibrationConstants.PositionStrip.POSITION_STRIP_PATTERN.Length / 2));
 
         public PositionStripFinder(CalibrationImage calImage, double expectedFidSpacing)
         {
@@ -207,7 +207,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
                         searchResult = segment.Take(segment.Count - 1).ToList();
                     }
 
-                    for (int j = 1; j < segment.Count; j++)
+                    for (int j = segment.Count - 1; j > 0; j--)
                     {
                         segmentStartY++;
                         segment.RemoveAt(0);
