@@ -56,7 +56,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
             WhiteStripFinder equationFinder, oppositeOfEquationFinder;
             // The finder with the larger ratio of rows to spacing is applied last when the view is
             // shifted, so its edges get the final say.
-            if (finderUsedForEquation > finderOppositeOfEquation)
+            if (finderUsedForEquation < finderOppositeOfEquation)
             {
                 equationFinder = nextToLastRowFinder;
                 oppositeOfEquationFinder = lastRowFinder;
