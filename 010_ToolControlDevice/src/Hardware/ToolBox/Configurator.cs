@@ -61,6 +61,9 @@ namespace ToolControlDevice.Hardware.Toolbox
             Log.Write("Starting configurator");
             mResultCallback = callback;
             mInitializeInProgress = false;
+            mCurrentTargetHardwareSlot = CameraHardwareSlots.Master;
+            if (mTimeoutTimer == null)
+                mTimeoutTimer = new TimerWithStatusUpdate();
 
             // first things first, dispose of all cameras
             // this will initiate a shutdown in the pic etc
