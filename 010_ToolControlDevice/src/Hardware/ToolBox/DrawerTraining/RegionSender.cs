@@ -24,6 +24,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
         private readonly Action<ConditionInfo> mCallback;
         private readonly object mLockObject = new object();
         private ConditionInfo mFirstErrorResponse = null;
+        private bool mCallbackRaised = false;
 
         public RegionSender(int drawerNumber, List<IHardwareCommandExecuter> cameraSetInterface, List<AssignedSilData> assignedRegions, Action<ConditionInfo> callback)
         {
@@ -116,8 +117,9 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                     }
                 }
 
-                if (mCameraRegionSenders.All(crs => crs.IsFinished))
+                if (!mCallbackRaised && mCameraRegionSenders.All(crs => crs.IsFinished))
                 {
+                    mCallbackRaised = true;
                     allFinished = true;
                 }
             }
