@@ -52,8 +52,10 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
             else
             {
                 // doesn't fit in any camera view, so horizontal split and send what we can
-                var leftSideCameras = cameraViews.Where(v => IsLeftSideOfSilInCameraView(sil, v)).Max(lv => lv.CameraNumber);
-                var rightSideCameras = cameraViews.Where(v => IsRightSideOfSilInCameraView(sil, v)).Min(lv => lv.CameraNumber);
+                var leftSideCameras = cameraViews.Where(v => IsLeftSideOfSilInCameraView(sil, v)).Select(lv => lv.CameraNumber)
+                    .DefaultIfEmpty(cameraViews.Where(v => v.LeftLimit > sil.Ulc.X).Select(lv => lv.CameraNumber).DefaultIfEmpty(cameraViews.Count).Min()).Max();
+                var rightSideCameras = cameraViews.Where(v => IsRightSideOfSilInCameraView(sil, v)).Select(lv => lv.CameraNumber)
+                    .DefaultIfEmpty(cameraViews.Where(v => v.RightLimit < sil.Ulc.X + sil.Width - 1).Select(lv => lv.CameraNumber).DefaultIfEmpty(1).Max()).Min();
 
                 var leftOver = sil;
                 for (int c = leftSideCameras; c < rightSideCameras; c++)
