@@ -88,6 +88,7 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
         /// </summary>
         private object mDetectionEventLock = new object();
         private AutoResetEvent callbackWaitHandle = new AutoResetEvent(false);
+        private volatile Exception mDatabaseUpdateException;
         #endregion
 
         public SignatureTrainerBGW(PocketSignatureTrainingRequest trainingRequest, IToolboxHAL hal, IDeviceInfo info)
@@ -156,6 +157,11 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                             mBoxLocker.Cancel(false);
                         }
                         throw new ToolControlException(new ConditionInfo(ConditionCodes.ProcessCancelled, ConditionLocations.ToolBox, String.Format("{0}", mCurrentState)));
+                    }
+
+                    if (mDatabaseUpdateException != null)
+                    {
+                        throw mDatabaseUpdateException;
                     }
 
                     // The one-second timeout bounds how long a cancel request or the Complete
@@ -328,6 +334,11 @@ namespace ToolControlDevice.Hardware.Toolbox.DrawerTraining
                 {
                     systemLog.Write(ex);
                     ReportProgress(0, "Error");
+                    if (mCurrentState == SignatureTrainingSteps.DatabaseUpdate)
+                    {
+                        mDatabaseUpdateException = ex;
+                        callbackWaitHandle.Set();
+                    }
                 }
             }
         }
