@@ -246,8 +246,8 @@ namespace ToolControlDevice.Hardware.Toolbox
 
             ToolDetectionSummaryData summary = new ToolDetectionSummaryData(prevOpenDrawer);
             // ToolData is set only when a drawer was opened with a DetectionMonitor present;
-            // otherwise it is null here and the loop throws.
-            foreach (ToolDetectDataDisplay tdd in ToolData)
+            // otherwise it is null here and the loop adds nothing.
+            foreach (ToolDetectDataDisplay tdd in ToolData ?? Enumerable.Empty<ToolDetectDataDisplay>())
             {
                 if (IsTrainingMode)
                 {
