@@ -453,9 +453,9 @@ namespace ToolControlDevice.Hardware.Toolbox.LockDiagnostics
             // queries a second.
             System.Threading.Thread.Sleep(250);
 
-            // An error with a close pending closes at once, without retrying the unsent delay
-            // times.
-            if (IsStatusError && mIsPendingClose)
+            // An error with a close pending closes once any saved delay times have been sent,
+            // without retrying unsent delay times that failed.
+            if (IsStatusError && mIsPendingClose && !mIsPendingSendDelayCommand)
             {
                 if (UnsentChanges)
                 {
@@ -486,8 +486,15 @@ namespace ToolControlDevice.Hardware.Toolbox.LockDiagnostics
             }
             else if (mIsPendingClose)
             {
-                Common.Log.Write("Closing window");
-                CloseWindow();
+                if (UnsentChanges)
+                {
+                    SendDelayTimesToHardware();
+                }
+                else
+                {
+                    Common.Log.Write("Closing window");
+                    CloseWindow();
+                }
             }
             else
             {
