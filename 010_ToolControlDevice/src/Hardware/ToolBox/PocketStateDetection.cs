@@ -279,14 +279,13 @@ namespace ToolControlDevice.Hardware.Toolbox
                 bool allowWrongResult = true;
 
                 // A Wrong result is turned into NoData when no camera saw more than one region and
-                // some camera slot holds several stored regions. This test uses zero-based camera
-                // numbers for the stored regions, unlike the one-based index used for
-                // ViewedRegions.
+                // some camera slot holds several stored regions. Stored regions use one-based camera
+                // numbers, the same numbering that sets the ViewedRegions index.
                 if (!pocketScore.ViewedRegions.Any(r => r > 1))
                 {
                     for (int cam = 0; cam < pocketScore.ViewedRegions.Length; cam++)
                     {
-                        int regionsInCam = savedPocketSignature.Regions.Count(r => r.CameraNumber == cam);
+                        int regionsInCam = savedPocketSignature.Regions.Count(r => r.CameraNumber == cam + 1);
                         if (regionsInCam > 1)
                             allowWrongResult = false;
                     }
