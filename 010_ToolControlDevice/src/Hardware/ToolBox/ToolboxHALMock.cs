@@ -112,7 +112,7 @@ namespace ToolControlDevice.Hardware.ToolBox
                     CanvasWidth = 1152
              }
             };
-            // A single instance is shared by every camera entry added in the loop below.
+            // Template for the per-camera entries added in the loop below.
             var calData = new CameraBoard.CameraCalibrationData()
             {
                 NumSystemCameras = numCameras,
@@ -122,10 +122,15 @@ namespace ToolControlDevice.Hardware.ToolBox
             for( int i = 0; i < numCameras; i++ )
             {
                 this.mCameraSetInterface.Add(new HardwareCommandProviderMock()  );
-                // CameraId is set on the same shared calData object each pass, so after the loop
-                // every list entry reports the last id (numCameras), not 1..numCameras.
-                calData.CameraId = i+1;
-                this.mCameraCalibrationDataSet.Add( calData );
+                // Each camera gets its own entry copied from calData, so the entries report
+                // ids 1..numCameras.
+                this.mCameraCalibrationDataSet.Add( new CameraBoard.CameraCalibrationData()
+                {
+                    NumSystemCameras = calData.NumSystemCameras,
+                    NumToolboxDrawers = calData.NumToolboxDrawers,
+                    DrawerCalData = calData.DrawerCalData,
+                    CameraId = i+1
+                } );
             }
         }
         public ToolControlDevice.Hardware.BatteryStatus.IBatteryStatusProvider BatteryStatusInterface
