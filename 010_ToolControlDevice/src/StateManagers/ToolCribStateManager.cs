@@ -299,6 +299,7 @@ namespace ToolControlDevice.StateManagers
             {
                 mWidgetManager.Dispose();
                 mWidgetManager = null;
+                OnPropertyChanged(nameof(WidgetManager));
             }
 
             if (employee.Id == EmployeeDefaults.EmployeeLocked.Id)
