@@ -197,6 +197,7 @@ namespace ToolControlDevice.StateManagers
             else
             {
                 mPendingEmployeeLogIn = null;
+                mAuditLoginData = null;
                 StateChangeRequest(ToolboxStates.Idle);
             }
         }
