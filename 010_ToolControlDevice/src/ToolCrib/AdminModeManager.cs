@@ -124,7 +124,7 @@ namespace ToolControlDevice.ToolCrib
                 {
                     if (mCurrentScreenManager != null)
                     {
-                        mCurrentScreenManager.IsSelected = IsSelected;
+                        mCurrentScreenManager.IsSelected = false;
                     }
                     mCurrentScreenManager = value;
                     if (mCurrentScreenManager != null)
