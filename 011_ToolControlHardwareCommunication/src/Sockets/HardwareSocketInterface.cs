@@ -22,6 +22,7 @@ namespace ToolControlHardware.Communication.Sockets
 
         protected HardwareSocket mHardwareSocket;
         private CurrentDataSet mCurrentDataSet;
+        private byte[] mPendingHeader;
 
         public abstract void StartConnecting();
 
@@ -54,6 +55,15 @@ namespace ToolControlHardware.Communication.Sockets
         {
 			try
 			{
+				// Header bytes kept from the previous chunk are placed in front of this one.
+				if (mPendingHeader != null)
+				{
+					byte[] joined = new byte[mPendingHeader.Length + data.Length];
+					Array.Copy(mPendingHeader, 0, joined, 0, mPendingHeader.Length);
+					Array.Copy(data, 0, joined, mPendingHeader.Length, data.Length);
+					data = joined;
+					mPendingHeader = null;
+				}
 				int offset;
 				// One received chunk may hold the end of a pending message, several whole messages
 				// and the start of the next, so the loop runs until the chunk is used up.
@@ -82,6 +92,13 @@ namespace ToolControlHardware.Communication.Sockets
 					else
 					{
 						// start a new message
+						// A header cut off by the end of the chunk is kept until the next chunk.
+						if (data.Length - offset < 6)
+						{
+							mPendingHeader = new byte[data.Length - offset];
+							Array.Copy(data, offset, mPendingHeader, 0, mPendingHeader.Length);
+							break;
+						}
 						int command = data[offset++] | (data[offset++] << 8);
 						int commandPayloadSize = data[offset++] | (data[offset++] << 8) | (data[offset++] << 16) | (data[offset++] << 24);
 						// A length with the top bit set reads as negative; the rest of the chunk
