@@ -23,6 +23,7 @@ using ToolControlGUI.Locations;
 using ToolControlGUI.Locations.Templates;
 using ToolControlGUI.Locations.WorkLocations;
 using ToolControlGUI.Parameters;
+using ToolControlGUI.PersonalTools;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.Importers;
 using ToolControlGUI.UserDefinedFields;
@@ -249,6 +250,30 @@ namespace Tests
             // Every employee field is optional: an empty cell leaves its field empty.
             Assert.Null(received[1].Employee.Badge);
             Assert.Null(received[1].Employee.Email);
+        }
+
+        [Fact]
+        public void OwnPersonalToolOpenedFromTheServiceShowsItsStatuses()
+        {
+            // The central service's side: Ann Baker's own tool, lost and due for repair, and in no
+            // process.
+            var service = new ServiceStandIn(typeof(IAdminClientService), call =>
+                call.MethodName == nameof(IAdminClientService.GetPersonalTool)
+                    ? new WcfPersonalTool { Id = 4, OwnerId = Baker, PartNumber = "DR-2", Statuses = new[] { ToolStatuses.Lost, ToolStatuses.RepairRequested } }
+                    : null);
+            var info = new DeviceInfo(NewPeopleDatabase()) { GuiType = GuiTypes.AdminClient, ServiceInterface = (IAdminClientService)service.GetTransparentProxy() };
+
+            // As the admin client's link opens it: with no status types at hand.
+            PersonalToolsEditorVM editor = PersonalToolsEditorVM.LoadDataFromService(info, 4);
+
+            Assert.True(editor.CanEditInfo);
+            using (DbConnection connection = DalFactory.GetDbConnection(info.DbConnectionString))
+            {
+                connection.Open();
+                var statusTypes = new WcfStatusTypeGetter(connection);
+                Assert.Equal(statusTypes.GetByPrimaryKey((int)ToolStatuses.Lost).DisplayName + ", " + statusTypes.GetByPrimaryKey((int)ToolStatuses.RepairRequested).DisplayName,
+                    editor.StatusesDisplayString);
+            }
         }
 
         [Fact]
