@@ -258,8 +258,8 @@ namespace ToolControlGUI.Tools.ToolDropOff {
 
                         // The sound index moves up one enum slot per tool, starting at
                         // Return1. For example, 3 tools gives Return1 + 2.
-                        // Math.Max keeps it at ReturnMore or above.
-                        var soundFile = (SoundFiles)Math.Max(((int)SoundFiles.Return1 + dropOffCount - 1), (int)SoundFiles.ReturnMore);
+                        // Math.Min keeps it at ReturnMore or below.
+                        var soundFile = (SoundFiles)Math.Min(((int)SoundFiles.Return1 + dropOffCount - 1), (int)SoundFiles.ReturnMore);
                         mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(soundFile,
                                                                                                $"{GUIStrings.ToolReturn} {dropOffCount}",
                                                                                                SoundInfo.PlayOptions.Once));
