@@ -220,9 +220,9 @@ namespace ToolControlGUI.Tools.ToolDropOff {
                         PickUpCollection.Clear();
 
                         // The sound index rises one slot per bag from Issue1, with
-                        // IssueMore as the floor. For example, 2 bags gives Issue1
+                        // IssueMore as the ceiling. For example, 2 bags gives Issue1
                         // + 1.
-                        var soundFile = (SoundFiles)Math.Max(((int)SoundFiles.Issue1 + pickUpCount - 1), (int)SoundFiles.IssueMore);
+                        var soundFile = (SoundFiles)Math.Min(((int)SoundFiles.Issue1 + pickUpCount - 1), (int)SoundFiles.IssueMore);
                         mInfo.EventManager.GetEvent<SoundRequestEvent>().Publish(new SoundInfo(soundFile,
                                                                                                $"{GUIStrings.ToolIssue} {pickUpCount}",
                                                                                                SoundInfo.PlayOptions.Once));
