@@ -17,6 +17,7 @@ using ToolControlGUI;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Tools;
 using ToolControlGUI.Tools.Importer;
+using ToolControlGUI.UserDefinedFields;
 using ToolControlOperations.EventLog;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
@@ -58,6 +59,29 @@ namespace Tests
                 Assert.All(tools["PN-100"], t => Assert.Equal("SN-1", t.SerialNumber));
                 Assert.Equal(5m, Assert.Single(tools["PN-200"]).Quantity);
                 Assert.All(tools.SelectMany(t => t.Value), t => Assert.Equal(device.LocationId, t.HomeLocationID));
+            }
+        }
+
+        [Fact]
+        public void ToolsImportedFromACsvFileInCapitalsNestOnlyUnderTheParentTheyName()
+        {
+            using (var device = new ToolsDevice())
+            {
+                string durable = EnumStrings.IssueBehavior_Durable;
+                // Two tools with no parent key and no parent named, then a kit K1 and its child.
+                string path = device.WriteCsv("TOOLS.CSV",
+                    "PartNumber,Quantity,IssueBehavior,ParentKey,ParentReference",
+                    $"PN-100,1,{durable},,",
+                    $"PN-200,1,{durable},,",
+                    $"PN-300,1,{durable},K1,",
+                    $"PN-400,1,{durable},,K1");
+
+                new ToolImporterSilent(device.LocationId, device.Info, autoImportFilePath: path).StartImportProcess();
+
+                var tools = device.ToolsByPartNumber();
+                Assert.Null(Assert.Single(tools["PN-100"]).ParentToolID);
+                Assert.Null(Assert.Single(tools["PN-200"]).ParentToolID);
+                Assert.Equal(Assert.Single(tools["PN-300"]).ID, Assert.Single(tools["PN-400"]).ParentToolID);
             }
         }
 
@@ -108,6 +132,20 @@ namespace Tests
                 Assert.Contains(id, updated);
                 Assert.Equal(ToolStatuses.RepairRequested, (ToolStatuses)device.ToolDisplays().Single().ToolStatusesCollection.Single(s => s.IsActive).StatusType.Id);
             }
+        }
+
+        [Fact]
+        public void NumericUserDefinedFieldClearedByTheUserHoldsNoValue()
+        {
+            var values = new object[] { 5 };
+            var field = (UserDefinedFieldDisplayNumeric<int?>)UserDefinedFieldDisplayFactory.BuildUdfDisplay(
+                new WcfUserDefinedField { DataType = UserDefinedFieldDataTypes.Integer, NameText = new WcfCustomText("Bin") }, 0);
+            field.RefreshValues(values);
+
+            field.FieldValueString = "";
+
+            Assert.Null(values[0]);
+            Assert.Null(field.FieldValue);
         }
 
         /// <summary>
@@ -207,6 +245,13 @@ namespace Tests
                     return new ToolDisplayGetter(connection, null).FilterByLocationId(LocationId)
                         .Where(t => t.MasterTool.IssueBehavior != IssueBehavior.Device).ToList();
                 }
+            }
+
+            public string WriteCsv(string name, params string[] lines)
+            {
+                string path = Path.Combine(mFolder, name);
+                File.WriteAllLines(path, lines);
+                return path;
             }
 
             public string WriteSpreadsheet(string name, params object[][] rows)
