@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Data;
 using System.Data.Common;
 using System.Globalization;
 using System.IO;
@@ -28,8 +29,10 @@ using ToolControlGUI.Tools;
 using ToolControlGUI.UserDefinedFields;
 using ToolControlOperations.EventLog;
 using ToolControlSystem;
+using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
+using ToolControlSystem.LocalizedEnums;
 using ToolControlSystem.Wcf;
 using Xunit;
 
@@ -172,6 +175,25 @@ namespace Tests
             Assert.All(offered, r => r.ReportType.GetRequiredPermission());
             Assert.Equal(new[] { ReportTypes.AccessSummary, ReportTypes.DeviceAccess, ReportTypes.EventHistory, ReportTypes.ToolsInProcess, ReportTypes.ToolUsage },
                 offered.Where(r => r.IsBuiltInReport && !ReportDataDownloadVM.RequestSupportsLocalDbAccess(r.ReportType, info.GuiType, false)).Select(r => r.ReportType).OrderBy(t => t.ToString()).ToArray());
+        }
+
+        [Fact]
+        public void ReportRowsWithAnEmptyStatusCellStillOfferTheirHotLinks()
+        {
+            // a tool row with a status and a personal tool row without one, as a report's grid
+            // holds them
+            var table = new DataTable();
+            table.Columns.Add(EnumStrings.ReportHeadersEnum_ToolID, typeof(int));
+            table.Columns.Add(EnumStrings.ReportHeadersEnum_PersonalToolsID, typeof(int));
+            table.Columns.Add(EnumStrings.ReportHeadersEnum_ToolStatusId, typeof(int));
+            table.Rows.Add(100, DBNull.Value, 3);
+            table.Rows.Add(DBNull.Value, 7, DBNull.Value);
+
+            List<HotLinkOption> options = new ReportRowDataHotLinkListProvider(table.DefaultView.Cast<DataRowView>().ToList()).GetHotLinkOptions(false);
+
+            Assert.Equal(new[] { (HotLinkObjectTypes.Tool, 100, 3) },
+                options.Where(o => o.GroupMenuType == HotLinkMenuGroupTypes.ClearStatus).Select(o => (o.ObjectType, o.Id, o.SubId)));
+            Assert.Contains(options, o => o.GroupMenuType == HotLinkMenuGroupTypes.DeliverTo && o.ObjectType == HotLinkObjectTypes.PersonalTool && o.Id == 7);
         }
 
         // ---- history ----
