@@ -108,6 +108,24 @@ namespace Tests
         }
 
         [Fact]
+        public void FrameWhoseHeaderIsSplitAcrossReads_IsParsedWithTheFramesAfterIt()
+        {
+            byte[] ack = { 0xFE, 0xFF, 2, 0, 0, 0, 0x01, 0x00 };
+            mBoardStream.Write(ack, 0, 3);
+            mBoardStream.Flush();
+            Thread.Sleep(200);
+            mBoardStream.Write(ack, 3, ack.Length - 3);
+            mBoardStream.Write(ack, 0, ack.Length);
+
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.True(mMessages.TryTake(out var message, 5000));
+                Assert.Equal(HardwareCommands.ResponseCmd, message.Item1);
+                Assert.Equal(new byte[] { 0x01, 0x00 }, message.Item2);
+            }
+        }
+
+        [Fact]
         public void BadLengthFrame_IsDroppedAndBoardHangUpReported()
         {
             // A length with the top bit set reads as negative: the chunk is dropped, not delivered.
