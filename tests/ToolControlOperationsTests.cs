@@ -51,6 +51,15 @@ namespace Tests
             Assert.Equal("Mon  07:00 - 15:00 -> Mon  08:00 - 16:00 (Day)", log.Data);
         }
 
+        [Fact]
+        public void ScheduledReportAdditionIsLoggedAgainstItsReport()
+        {
+            WcfEventLog log = ScheduledReportLogBuilder.Added(null, 4, 1, 3, null, 2, 9, "Weekly");
+
+            Assert.Equal(EventLogDataTypes.ScheduledReports, log.DataType);
+            Assert.Equal(9, log.DataIDIs);
+        }
+
         [Theory]
         [InlineData(null, null)]
         [InlineData("short", "short")]
