@@ -238,6 +238,24 @@ namespace Tests
             Assert.Equal(116, pixel.Intensity);
         }
 
+        [Fact]
+        public void WindowAtTheImageCornerScoresItsOverscanOutsideTheImageAsMissing()
+        {
+            ImageHci image;
+            using (var bitmap = new System.Drawing.Bitmap(4, 4))
+            {
+                for (var y = 0; y < 4; y++)
+                    for (var x = 0; x < 4; x++)
+                        bitmap.SetPixel(x, y, System.Drawing.Color.FromArgb(200, 50, 100));
+                image = new ImageHci(bitmap);
+            }
+
+            // Overscanned by 1, the window at 2,2 reaches one row and one column past the image.
+            var scores = new ToolScoreImage(image, new System.Drawing.Rectangle(2, 2, 2, 2), 1, image.Pixels[0]);
+
+            Assert.Equal(new[] { 1, 1, 1, 64, 1, 1, 1, 64, 1, 1, 1, 64, 64, 64, 64, 64 }, scores.ScoreArray);
+        }
+
         // ---- hashing, versions ----
 
         [Fact]
