@@ -358,6 +358,21 @@ namespace Tests
         }
 
         [Fact]
+        public void ReceivedFileThatCannotBeSavedIsReportedAsFailed()
+        {
+            // The name is taken by a folder, so the file cannot be written there.
+            Directory.CreateDirectory(Path.Combine(mTempDir, "taken.txt"));
+            Exception failure = null;
+            bool finished = false;
+            var receiver = new FileReceiver(new FileTransferInfo("taken.txt", mTempDir), null, _ => finished = true, (_, e) => failure = e);
+
+            receiver.Push(new MemoryStream(Encoding.ASCII.GetBytes("data")));
+
+            Assert.NotNull(failure);
+            Assert.False(finished);
+        }
+
+        [Fact]
         public void TransferOfAPathInsteadOfANameIsRefused()
         {
             Assert.Throws<ArgumentException>(() => new FileTransferInfo("../x.txt", mTempDir));
