@@ -634,7 +634,7 @@ SELECT
 FROM LocationsClosure tree
   INNER JOIN Locations AS loc ON loc.Id = tree.Descendant
   INNER JOIN LocationsClosure depthTree ON depthTree.Descendant = tree.Descendant AND depthTree.Ancestor = {0}
-  LEFT JOIN Devices AS dev ON loc.Id = dev.InventoryLocationId
+  LEFT JOIN (SELECT DISTINCT InventoryLocationId FROM Devices) AS dev ON loc.Id = dev.InventoryLocationId
   LEFT JOIN
     (
 	/* Gets the direct assigned profile for an employee at a location */
