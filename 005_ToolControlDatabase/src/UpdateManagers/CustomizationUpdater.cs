@@ -66,9 +66,12 @@ public class CustomizationUpdater : IDbUpdateManager
 		mPreviousItem = wcfCustomizationGetter.GetByPrimaryKey(mUpdate.Customization.ID);
 		if (mPreviousItem == null)
 		{
-			// A missing row is added even when Delete is set; the early return below then skips
-			// relationship handling.
-			customizationDb.Add(mUpdate.Customization);
+			// A missing row is added only when Delete is not set; a delete for a row that is not
+			// stored is skipped.
+			if (!mUpdate.Delete)
+			{
+				customizationDb.Add(mUpdate.Customization);
+			}
 		}
 		else if (mUpdate.Delete)
 		{
