@@ -11,6 +11,7 @@ using ToolControlDatabase.ChangeLogging;
 using ToolControlDatabase.Getters;
 using ToolControlDatabase.Update;
 using ToolControlDatabase.UpdateManagers;
+using ToolControlDatabase.UserDefinedFields;
 using ToolControlDatabase.Validators;
 using ToolControlOperations;
 using ToolControlOperations.EventLog;
@@ -518,6 +519,140 @@ namespace Tests
                 Assert.Equal(6, count);
                 Assert.Equal(3, page.Count);
                 Assert.Equal(new WcfEmployeeGetter(connection).GetAll().Skip(2).Take(3).Select(e => e.Id), page.Select(e => e.Id));
+            }
+        }
+
+        // ---- updates, their change logs and their validators ----
+
+        [Fact]
+        public void CompartmentChangeOnTheDeviceIsLoggedAgainstWhatTheCompartmentHeld()
+        {
+            CreateDeviceDatabase();
+
+            using (DbConnection connection = Open())
+            {
+                var deviceInfo = new EventLogInfo { DeviceLocationId = EventLog.ROOT_LOCATION_ID };
+                var logInfo = new LogInfo(connection, 1, DateTime.UtcNow);
+                Apply(new CompartmentUpdater(new List<WcfCompartmentUpdate> { new WcfCompartmentUpdate(-1, EventLog.ROOT_LOCATION_ID, CompartmentTypes.Inventory, 3, 7) }, deviceInfo), logInfo);
+
+                List<WcfEventLog> logs = Apply(new CompartmentUpdater(new List<WcfCompartmentUpdate> { new WcfCompartmentUpdate(-1, EventLog.ROOT_LOCATION_ID, CompartmentTypes.DropOff, 3) }, deviceInfo), logInfo);
+
+                Assert.Equal(new[] { LogActions.DbChangeCompartmentToolRemoved, LogActions.DbChangeCompartmentTypeChanged }, logs.Select(l => l.Action).ToArray());
+            }
+        }
+
+        [Fact]
+        public void ADeleteOfARecordThatIsNotStoredAddsNothing()
+        {
+            CreateDeviceDatabase();
+
+            using (DbConnection connection = Open())
+            {
+                var logInfo = new LogInfo(connection, 1, DateTime.UtcNow);
+
+                Apply(new ReportUpdater(new WcfReport(42, "Weekly", "Tools out", ReportTypes.AllToolsSimple, null, null, delete: true)), logInfo);
+                Apply(new CustomizationUpdater(new WcfCustomizationUpdate { Customization = new WcfCustomization(43, "Board", CustomizationTypes.AdminDashboard, null, "{}"), Delete = true }), logInfo);
+
+                Assert.Null(new WcfReportGetter(connection).GetByPrimaryKey(42));
+                Assert.Null(new WcfCustomizationGetter(connection).GetByPrimaryKey(43));
+            }
+        }
+
+        [Fact]
+        public void DeactivatedMasterToolLosesItsMaintenancePlans()
+        {
+            CreateDeviceDatabase();
+
+            using (DbConnection connection = Open())
+            using (var udfCache = new UdfCacheManager(mConnectionString))
+            {
+                new MasterToolDb(connection, false, udfCache).Add(new WcfMasterTool { Id = 5, PartNumber = "HM-1", Description = "Hammer", IssueBehavior = IssueBehavior.Durable });
+                new MasterMaintenanceDb(connection, false).Add(new WcfMasterMaintenance { Id = 7, MasterToolId = 5, MaintenanceTypeId = 1, OverdueUses = 10 });
+                WcfMasterTool masterTool = new WcfMasterToolGetter(connection, udfCache).GetByPrimaryKey(5);
+                masterTool.Deactivated = true;
+
+                Apply(new MasterToolUpdater(new List<WcfMasterToolUpdate> { new WcfMasterToolUpdate(masterTool) }, null, udfCache, false), new LogInfo(connection, 1, DateTime.UtcNow));
+
+                Assert.True(new WcfMasterToolGetter(connection, udfCache).GetByPrimaryKey(5).Deactivated);
+                Assert.Empty(new MasterMaintenanceDb(connection, false).GetListForMasterToolId(5));
+            }
+        }
+
+        [Fact]
+        public void EventOfAKitChildWithoutAPocketIsStoredWithItsKitsDrawer()
+        {
+            CreateDeviceDatabase();
+
+            using (DbConnection connection = Open())
+            {
+                new PocketsDb(connection, false).Add(new WcfPocket { ID = 9, LocationID = EventLog.ROOT_LOCATION_ID, Drawer = 2, ROIID = 11, MasterToolID = 5, FoamFilePartNumber = "F-1" });
+                var toolsDb = new ToolsDb(connection);
+                toolsDb.Add(new WcfTool(5, 0, EventLog.ROOT_LOCATION_ID, pocketId: 9, id: 20));
+                toolsDb.Add(new WcfTool(5, 0, EventLog.ROOT_LOCATION_ID, id: 21));
+                new ToolsParentChildDb(connection).Add(new WcfToolsParentChild(20, 21, null, topParentId: 20));
+
+                var issued = new WcfEventLog { Action = LogActions.IssuedToolAdded, EventTime = DateTime.UtcNow, ToolId = 21, NeedsPocketLookup = true };
+                new EventLogDb(connection, false).AddEventLog(issued);
+
+                WcfEventLog stored = Assert.Single(new EventLogDb(connection, false).GetByTimeRange(DateTime.UtcNow.AddHours(-1), DateTime.UtcNow.AddHours(1)), l => l.ID == issued.ID);
+                Assert.Equal((2, 11), (stored.Drawer, stored.RoiID));
+            }
+        }
+
+        [Fact]
+        public void ChildAddedToAKitIsLogged()
+        {
+            CreateDeviceDatabase();
+
+            using (DbConnection connection = Open())
+            using (var udfCache = new UdfCacheManager(mConnectionString))
+            {
+                var masterToolDb = new MasterToolDb(connection, false, udfCache);
+                masterToolDb.Add(new WcfMasterTool { Id = 5, PartNumber = "KT-1", Description = "Kit", IssueBehavior = IssueBehavior.Kit });
+                masterToolDb.Add(new WcfMasterTool { Id = 6, PartNumber = "HM-1", Description = "Hammer", IssueBehavior = IssueBehavior.Durable });
+                var toolsDb = new ToolsDb(connection);
+                toolsDb.Add(new WcfTool(5, 0, EventLog.ROOT_LOCATION_ID, id: 20));
+                toolsDb.Add(new WcfTool(6, 0, EventLog.ROOT_LOCATION_ID, id: 21));
+                var update = new WcfToolChangeUpdate(20) { KitTools = new[] { new WcfToolsParentChild(20, 21, null, (int?)null) } };
+
+                List<WcfEventLog> logs = Apply(new ToolChangeUpdater(new List<WcfToolChangeUpdate> { update }, new EventLogInfo { DeviceLocationId = EventLog.ROOT_LOCATION_ID }, udfCache), new LogInfo(connection, 1, DateTime.UtcNow));
+
+                Assert.Contains(logs, l => l.Action == LogActions.ToolParentChildAdded);
+            }
+        }
+
+        [Fact]
+        public void NotificationRuleChangeWithoutATextListIsLoggedAsClearingIt()
+        {
+            CreateDeviceDatabase();
+
+            using (DbConnection connection = Open())
+            {
+                var rule = new WcfNotificationUpdate { SourceLocationId = EventLog.ROOT_LOCATION_ID, DestEmployeeId = 1, EmailEvents = new[] { ToolStatuses.Lost }, TextEvents = new[] { ToolStatuses.Lost } };
+                Apply(new NotificationUpdater(rule), new LogInfo(connection, 1, DateTime.UtcNow));
+
+                rule.TextEvents = null;
+                List<WcfEventLog> logs = Apply(new NotificationUpdater(rule), new LogInfo(connection, 1, DateTime.UtcNow));
+
+                Assert.Equal(LogActions.NotificationTextDeleted, Assert.Single(logs).Action);
+                Assert.Empty(new NotificationsDb(connection).GetForSourceAndDestination(rule).TextEvents);
+            }
+        }
+
+        [Fact]
+        public void UserDefinedFieldIsRenamedWhenItsTargetHoldsTheMostFieldsAllowed()
+        {
+            CreateDeviceDatabase();
+
+            using (DbConnection connection = Open())
+            {
+                List<WcfUserDefinedField> fields = Enumerable.Range(1, 20).Select(i => new WcfUserDefinedField
+                {
+                    ID = i, TargetTable = UserDefinedFieldTargets.Tool, DataType = UserDefinedFieldDataTypes.Text, NameText = new WcfCustomText("Field " + i)
+                }).ToList();
+                var renamed = new WcfUserDefinedField { ID = 1, TargetTable = UserDefinedFieldTargets.Tool, DataType = UserDefinedFieldDataTypes.Text, NameText = new WcfCustomText("Batch") };
+
+                Assert.Empty(renamed.Validate(connection, true, fields));
             }
         }
 
