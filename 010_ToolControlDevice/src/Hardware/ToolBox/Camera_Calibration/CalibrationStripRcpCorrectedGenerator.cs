@@ -51,8 +51,8 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
                 {
                     leftStrip[i].CreateRcp(rcpOverride[i]);
                     // The right strip's overrides start at offset
-                    // CAL_STRIP_RIGHT.CameraIds.First().
-                    rightStrip[i].CreateRcp(rcpOverride[i + CalibrationConstants.CAL_STRIP_RIGHT.CameraIds.First()]);
+                    // CAL_STRIP_RIGHT.CameraIds.First() - 1.
+                    rightStrip[i].CreateRcp(rcpOverride[i + CalibrationConstants.CAL_STRIP_RIGHT.CameraIds.First() - 1]);
                 }
                 return;
             }
