@@ -12,6 +12,7 @@ using ToolControlDevice.Hardware.Commands;
 using ToolControlDevice.Hardware.DoorStatus;
 using ToolControlDevice.Hardware.Interfaces;
 using ToolControlDevice.Hardware.Locker;
+using ToolControlDevice.Hardware.Toolbox.Camera_Calibration;
 using ToolControlHardware.Communication.Commands;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
@@ -21,7 +22,8 @@ namespace Tests
 {
     /// <summary>
     /// 010's hardware code: the bootloaders' firmware file parser, a camera board's command queue
-    /// over a loopback connection, the locker's scan on its HAL mock and the door status provider.
+    /// over a loopback connection, the locker's scan on its HAL mock, the door status provider and
+    /// the camera calibration's strip finders on drawn calibration images.
     /// </summary>
     public partial class ToolControlDeviceTests
     {
@@ -163,6 +165,67 @@ namespace Tests
             Assert.True(status.IsClosed);
             // Every report is answered, so the board keeps reporting.
             Assert.Equal(2, hwInterface.Sent.Count(s => s.Item1 == HardwareCommands.ResponseCmd));
+        }
+
+        /// <summary>
+        /// A raw calibration image as a camera sends it: a 31-byte header with the resolution and
+        /// the analog gains (red, green, blue), then one byte a pixel; bright round fids of two
+        /// thirds of the spacing on a dark ground.
+        /// </summary>
+        private static CalibrationImage DrawCalibrationImage(int width, int height, double fidSpacing, byte[] gains, IEnumerable<Tuple<int, int>> fidCenters)
+        {
+            byte[] data = new byte[31 + width * height];
+            data[1] = 31;
+            data[2] = (byte)width;
+            data[3] = (byte)(width >> 8);
+            data[4] = (byte)height;
+            data[5] = (byte)(height >> 8);
+            data[25] = gains[0];
+            data[27] = gains[1];
+            data[29] = gains[2];
+            for (int i = 31; i < data.Length; i++)
+            {
+                data[i] = 20;
+            }
+            double radius = fidSpacing / 3;
+            foreach (var center in fidCenters)
+            {
+                for (int y = 0; y < height; y++)
+                {
+                    for (int x = 0; x < width; x++)
+                    {
+                        if (Math.Pow(x - center.Item1, 2) + Math.Pow(y - center.Item2, 2) <= radius * radius)
+                        {
+                            data[31 + y * width + x] = 200;
+                        }
+                    }
+                }
+            }
+            return new CalibrationImage(data, 1);
+        }
+
+        [Fact]
+        public void CalibrationImages_PositionStripOfThePatternFrontHalfIsFound_WhiteBalanceBringsTheGreenGainToTheCap()
+        {
+            const int spacing = 24;
+            // Position strip rows 3-3-3-3-1-3, the start of its pattern: 1 is a fid in the left
+            // column, 3 one in each column.
+            var rows = new[] { 3, 3, 3, 3, 1, 3 };
+            var positionFids = rows.SelectMany((value, row) => new[] { 1, 2 }.Where(bit => (value & bit) != 0)
+                .Select(bit => Tuple.Create(40 + (bit - 1) * spacing, 30 + row * spacing)));
+            var positionStrip = new PositionStripFinder(DrawCalibrationImage(120, 200, spacing, new byte[] { 8, 8, 8 }, positionFids), spacing);
+            Assert.True(positionStrip.IsValid);
+            Assert.Equal(52, positionStrip.CenterXInCalibrationRawSpace);
+
+            // Calibration strip columns 31-31-15-31-31-31-31-23, the start of its pattern: bit n is
+            // a fid in row n. The green analog gain is far above the others, so green needs the
+            // largest gain and is the one brought to the cap of 31.
+            var columns = new[] { 31, 31, 15, 31, 31, 31, 31, 23 };
+            var stripFids = columns.SelectMany((value, column) => Enumerable.Range(0, 5).Where(bit => (value & (1 << bit)) != 0)
+                .Select(bit => Tuple.Create(30 + column * spacing, 30 + bit * spacing)));
+            var calibrationStrip = new CalibrationStripFinder(DrawCalibrationImage(240, 170, spacing, new byte[] { 8, 63, 8 }, stripFids), spacing);
+            Assert.Equal(columns, calibrationStrip.CalibrationStripSegment.Select(c => c.Value));
+            Assert.Equal(31, new CalibrationStripWhiteBalance(calibrationStrip).ColorGains.Green);
         }
     }
 }
