@@ -12,12 +12,14 @@ using ToolControlDevice;
 using ToolControlDevice.Hardware.CameraBoard;
 using ToolControlDevice.Hardware.ToolBox;
 using ToolControlDevice.Hardware.Toolbox;
+using ToolControlDevice.Hardware.Toolbox.DrawerTraining;
 using ToolControlDevice.Hardware.Toolbox.UserControls;
 using ToolControlGUI;
 using ToolControlGUI.Shared;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedText;
 using ToolControlHardware.Communication.Commands;
+using ToolControlOperations.FoamFiles;
 using ToolControlSystem.Wcf;
 using Xunit;
 
@@ -83,6 +85,42 @@ namespace Tests
 
             Assert.Equal(PocketStateDetection.DetectedState.Wrong, Detect(new ColorData(60, 16, 128, 100)));
             Assert.Equal(PocketStateDetection.DetectedState.NoData, Detect());
+        }
+
+        [Fact]
+        public void PocketStoredAsTwoRegionsOfTheLastCamera_SeenInOnlyOneWithColoursOfNeitherSignature_HasNoData()
+        {
+            var absent = new ColorSignature { Colors = new List<ColorData> { new ColorData(20, 16, 128, 100) } };
+            var present = new ColorSignature { Colors = new List<ColorData> { new ColorData(100, 20, 160, 100) } };
+            var pocket = new PocketSignature
+            {
+                Regions = new List<RegionSignature>
+                {
+                    new RegionSignature { CameraRegionID = 3, CameraNumber = 4, NumPixels = 900, StoredSignatures = new List<ColorSignature> { absent, present } },
+                    new RegionSignature { CameraRegionID = 4, CameraNumber = 4, NumPixels = 900, StoredSignatures = new List<ColorSignature> { absent, present } }
+                },
+                Cache = new PocketDetectionCache(12) { Tolerance = 5 }
+            };
+            var summary = new ToolDetectionSummaryData(2);
+            summary.Signatures.Add(new SignatureData(10) { CameraRegionID = 3, Colors = new List<ColorData> { new ColorData(60, 16, 128, 100) } });
+
+            Assert.Equal(PocketStateDetection.DetectedState.NoData, new PocketStateDetection().FindPocketDetectedState(pocket, summary, 4, false).State);
+        }
+
+        /// <summary>
+        /// Drawer training: an outline reaching past the last camera's view is split between the
+        /// cameras it lies in, the rest going to the last one.
+        /// </summary>
+        [Fact]
+        public void OutlineReachingPastTheLastCameraView_IsSplitBetweenTheCamerasItLiesIn()
+        {
+            var views = new List<CameraViewData> { new CameraViewData(1, 0, 600), new CameraViewData(2, 500, 600) };
+            var rows = Enumerable.Range(0, 2).Select(r => new List<Strip> { new Strip(0, 900) }).ToList();
+            var outline = new SilData(new XY(300, 40), 900, 2, rows);
+
+            List<AssignedSilData> pieces = RegionSlicer.SliceAndAssignRegions(outline, views, 100);
+
+            Assert.Equal(new[] { (1, 300, 249), (2, 549, 651) }, pieces.Select(p => (p.CameraNumber, p.Silhouette.Ulc.X, p.Silhouette.Width)));
         }
 
         [Fact]
