@@ -161,7 +161,7 @@ namespace AdminClient
                 case HotLinkTargetTypes.ToolQuantityUpdate:
                     hotLinkAction = () =>
                     {
-                        // The overlay is only constructed here and is not launched.
+                        // The overlay launches itself from its constructor.
                         new FullToolQuantityUpdateOverlayVM(mMediator, target.Id);
                     };
                     break;

@@ -183,8 +183,8 @@ namespace ToolControlGUI.AdminClient
                     // A missing filter counts as no match rather than throwing.
                     if (mMultiFilter?.IsMatch(current.DisplayName) ?? false)
                     {
-                        // Only the direct parent is expanded; a match two or more levels deep
-                        // stays hidden if its grandparent is collapsed.
+                        // Expanding the parent expands every ancestor too, so a match at any
+                        // depth is shown.
                         if (current.Parent != null)
                             current.Parent.IsExpanded = true;
 

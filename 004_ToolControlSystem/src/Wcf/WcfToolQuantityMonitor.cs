@@ -28,8 +28,8 @@ namespace ToolControlSystem.Wcf
         public decimal? ReorderQuantity { get; set; }
 
         /// <summary>
-        /// The view-only text fields carry no DataMember, so they are not part of the data contract
-        /// when it is serialized.
+        /// The view-only text fields carry no DataMember, but the class has no DataContract
+        /// attribute, so they are serialized with the rest.
         /// </summary>
         [ExcludeFromUpdateTest]
         public string LocationPath { get; set; } // view only - ignored on insert/update

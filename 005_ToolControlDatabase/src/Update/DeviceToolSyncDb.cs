@@ -333,9 +333,10 @@ namespace ToolControlDatabase.Update
 					command.ExecuteNonQuery();
 				}
 
-				// Status and maintenance rows are removed and added back with the new tool ID
-				// because the tool ID forms part of their key. An in-place update would change the
-				// key.
+				// Status rows are removed and added back with the new tool ID because the tool ID
+				// forms part of their key. An in-place update would change the key. Maintenance
+				// rows, below, are removed and their values written into the rows that the tool's
+				// update already made under the new ID.
 				foreach (WcfToolStatus toolStatus in mToolStatusGetter.FilterByToolId(localToolId))
 				{
 					mStatusDb.Delete(toolStatus);

@@ -59,8 +59,8 @@ namespace ToolControlDatabase.Validators
                     validationErrors.Add(new ValidationError(itemId, ValidationErrorTypes.CustomTextNotIdentical, field, String.Empty));
                 }
 
-                // A null de, which already failed the required check, throws here; the same
-                // applies to the language lengths in the localized branch.
+                // CleanUpStringProperties has turned a null de into "", so this and the
+                // language lengths in the localized branch read no null.
                 if (item.de.Length > maximumTextLength)
                 {
                     validationErrors.Add(new ValidationError(itemId, ValidationErrorTypes.ExceedsMaxLength, field, null, $"({maximumTextLength})"));

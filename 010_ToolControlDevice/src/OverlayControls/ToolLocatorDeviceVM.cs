@@ -57,8 +57,9 @@ namespace ToolControlDevice.OverlayControls
 
         private void OnToolDetectionDataProcessingComplete(ToolBoxDrawerProcessingCompleteEventData data)
         {
-            // This closes on processing that matches the configured trigger: post-close data when
-            // cancelOnDrawerClosed is true, and pre-close data otherwise.
+            // This closes on processing of the other kind than the configured trigger: pre-close
+            // data when cancelOnDrawerClosed is true (a confirm while the drawer is open shows a
+            // new locator), and post-close data otherwise.
             if(mCancelOnDrawerClosed != data.IsPostDrawerClose)
             {
                 OnFinished();
