@@ -93,7 +93,7 @@ namespace ToolControlHardware.Communication.Sockets
 					{
 						// start a new message
 						// A header cut off by the end of the chunk is kept until the next chunk.
-						if (data.Length - offset < 6)
+						if (data.Length - offset < EE_CommandWrapper.EE_HEADER_SIZE)
 						{
 							mPendingHeader = new byte[data.Length - offset];
 							Array.Copy(data, offset, mPendingHeader, 0, mPendingHeader.Length);
