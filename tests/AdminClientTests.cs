@@ -26,7 +26,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// 001's admin client: its preferences file in a program data folder under the temporary
+    /// AdminClient's admin client: its preferences file in a program data folder under the temporary
     /// folder, as its start reads it; the service its command line names; its session logout
     /// monitor on a database made by DbUpdater, and its customizations, as the admin client's
     /// display manager info (AbstractDisplayManagerInfo, the Mediator's base) gives them.

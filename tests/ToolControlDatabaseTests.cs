@@ -24,7 +24,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// 005_ToolControlDatabase on a SQLite device database made in a temporary folder, the way
+    /// ToolControlDatabase on a SQLite device database made in a temporary folder, the way
     /// the device's Initializer makes and opens its own: DbUpdater, which has TableCreation
     /// create a new database's tables and default rows.
     /// </summary>

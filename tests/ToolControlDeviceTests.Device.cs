@@ -37,7 +37,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// 010's device program: its monitors, the badge login and the service syncer, on a device
+    /// ToolControlDevice's device program: its monitors, the badge login and the service syncer, on a device
     /// database made by DbUpdater in a temporary folder, as the device makes its own.
     /// </summary>
     public partial class ToolControlDeviceTests

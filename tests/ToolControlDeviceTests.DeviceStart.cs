@@ -26,7 +26,7 @@ using static ToolControlDevice.Events;
 namespace Tests
 {
     /// <summary>
-    /// 010's start and its parts that use 010's Events: the database work of the Initializer,
+    /// ToolControlDevice's start and its parts that use ToolControlDevice's Events: the database work of the Initializer,
     /// the auto-logout monitor and the badge login. The start writes the program folder override
     /// file that the admin client's tests write too, so the two classes don't run side by side.
     /// </summary>

@@ -21,7 +21,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// 010's hardware code: the bootloaders' firmware file parser, a camera board's command queue
+    /// ToolControlDevice's hardware code: the bootloaders' firmware file parser, a camera board's command queue
     /// over a loopback connection, the locker's scan on its HAL mock, the door status provider and
     /// the camera calibration's strip finders on drawn calibration images.
     /// </summary>

@@ -26,7 +26,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// 010's toolbox (Hardware/ToolBox) on its own ToolboxHALMock: no camera or board is attached.
+    /// ToolControlDevice's toolbox (Hardware/ToolBox) on its own ToolboxHALMock: no camera or board is attached.
     /// </summary>
     public partial class ToolControlDeviceTests
     {

@@ -39,7 +39,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// 002's history, dashboard and subscriptions on a device database made by DbUpdater in a
+    /// ToolControlGUI's history, dashboard and subscriptions on a device database made by DbUpdater in a
     /// temporary folder: a crib and a locker under the root, hammers 100 and 101 and the
     /// deactivated 103 kept in the crib, 102 in the locker, and Ann Baker holding 101 and 102.
     /// </summary>

@@ -21,7 +21,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// 008_ToolControlReportsNodes: the list filter of a report column and the report engine on a
+    /// ToolControlReportsNodes: the list filter of a report column and the report engine on a
     /// device database made by DbUpdater in a temporary folder. The filter's item lists are built
     /// by WPF views, which don't run here, so the filter is made as the data contract serializer
     /// makes a saved one (without a constructor) and given its selection.

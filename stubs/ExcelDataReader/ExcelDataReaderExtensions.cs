@@ -1,4 +1,4 @@
-// Stand-in for the ExcelDataReader.DataSet package (not served here): AsDataSet, which 002's
+// Stand-in for the ExcelDataReader.DataSet package (not served here): AsDataSet, which ToolControlGUI's
 // spreadsheet importers call. Each sheet becomes a DataTable named like the sheet, with one
 // column per field (Column0, Column1, ...) and one row per spreadsheet row, header row included.
 using System.Data;

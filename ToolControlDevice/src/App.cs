@@ -19,7 +19,7 @@ namespace ToolControlDevice
         public static void Main(string[] args)
         {
             Application application = new Application();
-            // The views of the view models: 002's templates, then the device's own.
+            // The views of the view models: ToolControlGUI's templates, then the device's own.
             foreach (string dictionary in new[] { "ToolControlGUI;component/src/WpfResources/ViewTemplates.xaml", "ToolControlDevice;component/src/WpfResources/DeviceViewTemplates.xaml" })
             {
                 application.Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("pack://application:,,,/" + dictionary) });
