@@ -1,13 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Data;
 using System.Data.Common;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using Microsoft.Data.Sqlite;
 using ToolControlDatabase;
 using ToolControlDatabase.ChangeLogging;
+using ToolControlDatabase.DisplayClasses;
 using ToolControlDatabase.Getters;
 using ToolControlDatabase.Update;
 using ToolControlDatabase.UpdateManagers;
@@ -16,6 +19,7 @@ using ToolControlDatabase.Validators;
 using ToolControlOperations;
 using ToolControlOperations.EventLog;
 using ToolControlSystem;
+using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
 using ToolControlSystem.Wcf;
@@ -663,5 +667,37 @@ namespace Tests
                 return command.ExecuteScalar();
             }
         }
+
+        [Fact]
+        public void SessionFileLinkOfAnEventWithoutLocationsIsOffered()
+        {
+            CreateDeviceDatabase();
+
+            using (DbConnection connection = Open())
+            {
+                var eventLogDb = new EventLogDb(connection, false);
+                eventLogDb.AddEventLog(new WcfEventLog { Action = LogActions.EmployeeEmailChanged, EventTime = DateTime.UtcNow, EmployeeId = 1, ParentAffEmpID = EventLog.ROOT_LOCATION_ID, DataType = EventLogDataTypes.Employees, SessionID = 3, DeviceID = 4 });
+
+                // as the history screen, in the language of the screens, shows the employee's event
+                // and the files of its session
+                var request = new WcfDbEventStreamRequest(DateTime.UtcNow.AddHours(-1), DateTime.UtcNow.AddHours(1), EventLogDataTypes.Employees, 1);
+                CultureInfo uiCulture = CultureInfo.CurrentUICulture;
+                CultureInfo.CurrentUICulture = new CultureInfo("en-US");
+                EventDisplay display;
+                try
+                {
+                    display = eventLogDb.ConvertWcfEventToDisplayEvent(Assert.Single(eventLogDb.GetByTimeRange(request.StartTime, request.EndTime)), request, TypeDescriptor.GetConverter(typeof(LogActions)));
+                }
+                finally
+                {
+                    CultureInfo.CurrentUICulture = uiCulture;
+                }
+                display.FilesAvailable = new[] { FileTypes.SessionFile };
+
+                HotLinkOption link = Assert.Single(display.GetHotLinkOptions(true), o => o.ObjectType == HotLinkObjectTypes.SessionFile);
+                Assert.Equal((3, -1, 4, -1), (link.Id, link.HomeLocationId, link.SubId, link.HomeLocationId2));
+            }
+        }
+
     }
 }

@@ -262,11 +262,11 @@ namespace ToolControlDatabase.DisplayClasses
                     options.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Location, LocationDestID.Value, LocationDestID.Value, -1, -1));
                 }
                 // The session-file link appears only when FilesAvailable lists SessionFile.
-                // Missing session and device ids fall back to -1, the value used for unused
-                // arguments everywhere else.
+                // Missing session, device and location ids fall back to -1, the value used for
+                // unused arguments everywhere else.
                 if (FilesAvailable != null && FilesAvailable.Contains(FileTypes.SessionFile))
                 {
-                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.SessionFile, SessionID ?? -1, LocationSourceID.Value, DeviceID ?? -1, LocationDestID.Value));
+                    options.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.SessionFile, SessionID ?? -1, LocationSourceID ?? -1, DeviceID ?? -1, LocationDestID ?? -1));
                 }
             }
             // An empty list, never null, is returned when nothing applies.
