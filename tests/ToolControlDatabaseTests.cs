@@ -699,5 +699,28 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void AStatusActiveOnBothToolsOfASwapStaysOnceOnEach()
+        {
+            CreateDeviceDatabase();
+
+            using (DbConnection connection = Open())
+            using (var udfCache = new UdfCacheManager(mConnectionString))
+            {
+                new MasterToolDb(connection, false, udfCache).Add(new WcfMasterTool { Id = 5, PartNumber = "HM-1", Description = "Hammer", IssueBehavior = IssueBehavior.Durable });
+                foreach (int id in new[] { 20, 21 })
+                {
+                    new ToolsDb(connection).Add(new WcfTool(5, 0, EventLog.ROOT_LOCATION_ID, id: id));
+                    new ToolStatusDb(connection).Add(new WcfToolStatus { ToolID = id, StatusID = (int)ToolStatuses.RepairRequested, DateApplied = DateTime.UtcNow });
+                }
+                List<ToolDisplay> tools = new ToolDisplayGetter(connection, udfCache).FilterByPrimaryKeys(new[] { 20, 21 });
+
+                // as the toolbox swaps the tools of two pockets
+                tools[0].SwapStatus(tools[1], ToolStatuses.RepairRequested);
+
+                Assert.All(tools, t => Assert.Single(t.ToolStatusesCollection, s => s.ToolStatus.StatusID == (int)ToolStatuses.RepairRequested));
+            }
+        }
+
     }
 }

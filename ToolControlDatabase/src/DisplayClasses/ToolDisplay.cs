@@ -851,7 +851,7 @@ namespace ToolControlDatabase.DisplayClasses
 
                 if (newThisStatus != null)
                 {
-                    mToolStatusesSource.Remove(otherStatus);
+                    otherTool.mToolStatusesSource.Remove(otherStatus);
                 }
                 else if (otherStatus.IsActive) otherStatus.Clear();
             }
