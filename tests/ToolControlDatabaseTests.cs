@@ -722,5 +722,26 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void KitChildWithoutAHomeLocationLinksToItsKit()
+        {
+            CreateDeviceDatabase();
+
+            using (DbConnection connection = Open())
+            using (var udfCache = new UdfCacheManager(mConnectionString))
+            {
+                new MasterToolDb(connection, false, udfCache).Add(new WcfMasterTool { Id = 5, PartNumber = "HM-1", Description = "Hammer", IssueBehavior = IssueBehavior.Durable });
+                var toolsDb = new ToolsDb(connection);
+                toolsDb.Add(new WcfTool(5, 0, EventLog.ROOT_LOCATION_ID, id: 20));
+                // a home location the device does not hold
+                toolsDb.Add(new WcfTool(5, 0, EventLog.ROOT_LOCATION_ID, homeLocationId: 99, id: 21));
+                new ToolsParentChildDb(connection).Add(new WcfToolsParentChild(20, 21, null, topParentId: 20));
+
+                List<HotLinkOption> options = new ToolDisplayGetter(connection, udfCache).GetByPrimaryKey(21).GetHotLinkOptions(true);
+
+                Assert.Contains(options, o => o.ObjectType == HotLinkObjectTypes.Tool && o.Id == 20 && o.HomeLocationId == -1);
+            }
+        }
+
     }
 }

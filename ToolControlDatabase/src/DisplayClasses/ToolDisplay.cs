@@ -1152,10 +1152,9 @@ namespace ToolControlDatabase.DisplayClasses
                         HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Location,
                         HomeLocation.Id, HomeLocation.Id, -1, -1));
 
-                // Uses HomeLocation.Id without a null check, unlike the other options here.
                 if (ToolInfo?.ParentToolID > 0)
                     hotLinkOptions.Add(new HotLinkOption(HotLinkMenuGroupTypes.JumpLink, HotLinkObjectTypes.Tool,
-                        ToolInfo.ParentToolID.Value, HomeLocation.Id, -1, -1));
+                        ToolInfo.ParentToolID.Value, HomeLocation?.Id ?? -1, -1, -1));
             }
 
             // Menu groups the hot link enum no longer tells apart give identical options; each is kept once.
