@@ -743,5 +743,19 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void LockoutAttemptsStoredWithoutAValueAreReadAsTheirDefault()
+        {
+            CreateDeviceDatabase();
+
+            using (DbConnection connection = Open())
+            {
+                var parametersDb = new DeviceParametersDb(connection);
+                // as a restore from the service stores the device's parameters
+                parametersDb.Add(new List<WcfParameter> { new WcfParameter(ParameterNamesDevice.ServiceLockOutFailedAttempts) });
+
+                Assert.Equal(0, parametersDb.GetDeviceParameters().ServiceLockoutFailedAttempts);
+            }
+        }
     }
 }

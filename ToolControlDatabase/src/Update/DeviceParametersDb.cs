@@ -301,7 +301,7 @@ namespace ToolControlDatabase.Update
 				case ParameterNamesDevice.ResumeJoinServiceToken2: return true;
 				case ParameterNamesDevice.RfidDiagnosticTag: return true;
 				case ParameterNamesDevice.SerialNumber: return true;
-				case ParameterNamesDevice.ServiceLockOutFailedAttempts: return true;
+				case ParameterNamesDevice.ServiceLockOutFailedAttempts: return parameter.ValueLong.HasValue;
 				case ParameterNamesDevice.SecondaryBadgeReaderDeviceID: return true;
 				case ParameterNamesDevice.UnlockDelayCount:
 					return parameter.ValueLong.HasValue &&
