@@ -277,6 +277,37 @@ namespace Tests
         }
 
         [Fact]
+        public void AnothersPersonalToolIsEditableOnlyWithTheEditToolPermission()
+        {
+            // Ben Cole's tool, in no process, opened by someone else.
+            var service = new ServiceStandIn(typeof(IAdminClientService), call =>
+                call.MethodName == nameof(IAdminClientService.GetPersonalTool) ? new WcfPersonalTool { Id = 4, OwnerId = 3, PartNumber = "DR-2" } : null);
+            var info = new DeviceInfo(NewPeopleDatabase()) { GuiType = GuiTypes.AdminClient, ServiceInterface = (IAdminClientService)service.GetTransparentProxy() };
+            Action<int, Permissions[]> grant = (employeeId, allowed) =>
+            {
+                using (DbConnection connection = DalFactory.GetDbConnection(info.DbConnectionString))
+                {
+                    connection.Open();
+                    new ProfileDb(connection).Add(new WcfProfile
+                    {
+                        Id = employeeId,
+                        Name = "Profile " + employeeId,
+                        Permissions = Enum.GetValues(typeof(Permissions)).Cast<Permissions>().Select(p => new WcfPermission(p, allowed.Contains(p))).ToArray()
+                    });
+                    new EmployeeLocationProfilesDb(connection).Add(new WcfProfileToLocation { OwnerID = employeeId, LocationID = EventLog.ROOT_LOCATION_ID, ProfileID = employeeId });
+                }
+            };
+
+            // Ann Baker may only view tools; employee 5 may edit them.
+            grant(Baker, new[] { Permissions.PersonalTools_View, Permissions.Tools_View, Permissions.ViewTool });
+            Assert.False(PersonalToolsEditorVM.LoadDataFromService(info, 4).CanEditInfo);
+
+            grant(5, new[] { Permissions.EditTool });
+            info.CurrentEmployee = new WcfEmployee { Id = 5 };
+            Assert.True(PersonalToolsEditorVM.LoadDataFromService(info, 4).CanEditInfo);
+        }
+
+        [Fact]
         public void ParameterIsChangedThroughItsUpdaterAndRefusedOutOfItsRange()
         {
             // The central service's side of a parameter update: it keeps each call's arguments and

@@ -174,9 +174,7 @@ namespace ToolControlGUI.PersonalTools
                     // The permission location falls back from the in-process location, to the
                     // owner's home location, to the root location when neither is known.
                     int targetLocationId = tip?.LocationId ?? new WcfEmployeeGetter(conn).GetByPrimaryKey(personalTool.OwnerId)?.HomeLocationId ?? EventLog.ROOT_LOCATION_ID;
-                    // The flags are combined into one mask; how PermissionCheck treats that mask
-                    // is decided by LocationTreeDb.
-                    editPermission = ltDb.PermissionCheck(info.CurrentEmployee.Id, targetLocationId, Permissions.PersonalTools_View | Permissions.Tools_View);
+                    editPermission = ltDb.PermissionCheck(info.CurrentEmployee.Id, targetLocationId, Permissions.EditTool);
 
                     if (statusTypes == null)
                     {
