@@ -821,16 +821,20 @@ namespace ToolControlGUI.History
 			/* 
 			 * Note: this is a *really* weird way to do a spinlock (which is what it is).
 			 */
-			lock (mUpdateLock)
+			// This waits for any running load to finish by polling every 500 ms. mUpdateLock is
+			// held only for the check and the claim, and the wait yields the thread, so the
+			// running load can finish its flush and its continuation.
+			while (true)
 			{
-				// This waits for any running load to finish by polling every 500 ms while holding
-				// mUpdateLock. OnEventUpdate and the flush need the same lock, so they stay
-				// blocked until this wait ends.
-				while (BusyDownloading)
+				lock (mUpdateLock)
 				{
-					Thread.Sleep(500);
+					if (!BusyDownloading)
+					{
+						BusyDownloading = true;
+						break;
+					}
 				}
-				BusyDownloading = true;
+				await Task.Delay(500);
 			}
 			mStopWatch.Restart();
 			// Only non-forensic modes are kept as the normal mode, so the normal filter survives a
