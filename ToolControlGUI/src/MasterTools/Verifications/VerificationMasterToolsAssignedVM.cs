@@ -78,13 +78,13 @@ namespace ToolControlGUI.MasterTools.Verifications
 
             FilterApplyCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.ApplyFiltersError, HandlerType.DisplayOverlay_Background)
             {
-                CanExecuteDelegate = x => ToggleSelectionCanExecute(),
-                ExecuteDelegate = x => ToggleIssuedSelectionExecute(x),
+                CanExecuteDelegate = x => true,
+                ExecuteDelegate = x => OnFilterRefresh(),
             };
             FilterRemoveCommand = new AdvancedCommand(info.ErrorHandlerFactory, ConditionLocations.RemoveFiltersError, HandlerType.DisplayOverlay_Background)
             {
-                CanExecuteDelegate = x => ToggleSelectionCanExecute(),
-                ExecuteDelegate = x => ToggleIssuedSelectionExecute(x),
+                CanExecuteDelegate = x => ColumnFilterActive,
+                ExecuteDelegate = x => ClearDataGridColumnFilters(),
             };
 
             // Handled on a background thread with a strong reference; the handler therefore
