@@ -227,5 +227,14 @@ namespace Tests
             Assert.Equal(columns, calibrationStrip.CalibrationStripSegment.Select(c => c.Value));
             Assert.Equal(31, new CalibrationStripWhiteBalance(calibrationStrip).ColorGains.Green);
         }
+
+        [Fact]
+        public void DewarpOfTheCameraViewTablesAlone_GivesACalibrationRawPointItsEarlyLinearEstimate()
+        {
+            // The view tables as a camera reports them, with no calibration image: a view raw
+            // column lies two pixels right of its dewarped one.
+            var dewarp = new CalibrationStripDewarpCorrected(1, Enumerable.Repeat(2.0, 1280).ToArray(), new double[288], new System.Drawing.Point(100, -400));
+            Assert.Equal(new System.Windows.Point(8, 20), dewarp.FromCalibrationRawToViewDewarped(new System.Windows.Point(10, 20)));
+        }
     }
 }

@@ -270,8 +270,10 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
         public Point FromCalibrationRawToViewRaw(Point thePoint)
         {
             // The two origins convert between calibration-image and view coordinates; the inverse
-            // is FromViewRawToCalibrationRaw.
-            var thePointTranslated = new Point(thePoint.X + Finder.CalImage.Origin.X - mViewOrigin.X, thePoint.Y + Finder.CalImage.Origin.Y - mViewOrigin.Y);
+            // is FromViewRawToCalibrationRaw. With no finder there is no calibration image, so the
+            // view stands for it.
+            var calibrationOrigin = Finder?.CalImage.Origin ?? mViewOrigin;
+            var thePointTranslated = new Point(thePoint.X + calibrationOrigin.X - mViewOrigin.X, thePoint.Y + calibrationOrigin.Y - mViewOrigin.Y);
             return thePointTranslated;
         }
         public Point FromCalibrationRawToCalibrationDewarped(Point thePoint)
@@ -301,7 +303,8 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
 
         public Point FromViewRawToCalibrationRaw(Point thePoint)
         {
-            var thePointTranslated = new Point(thePoint.X - Finder.CalImage.Origin.X + mViewOrigin.X, thePoint.Y - Finder.CalImage.Origin.Y + mViewOrigin.Y);
+            var calibrationOrigin = Finder?.CalImage.Origin ?? mViewOrigin;
+            var thePointTranslated = new Point(thePoint.X - calibrationOrigin.X + mViewOrigin.X, thePoint.Y - calibrationOrigin.Y + mViewOrigin.Y);
             return thePointTranslated;
         }
 
