@@ -68,7 +68,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
         /// </summary>
         public void Dispose(Action callback)
         {
-            if (this.mDisposedCallback == null)
+            if (this.mDisposedCameras == null)
             {
                 this.mDisposedCallback = callback;
                 this.mDisposedCameras = new bool[this.CameraControllers.Count];
