@@ -8,6 +8,7 @@ using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.ServiceModel;
 using System.Xml.Serialization;
 using Common;
 using Microsoft.Data.Sqlite;
@@ -219,7 +220,8 @@ namespace Tests
 
         /// <summary>
         /// The central service's file streams as the device sees them through their contract: the
-        /// tables and files it is given; any other table streams no rows.
+        /// tables and files it is given; any other table streams no rows, and a file it is told to
+        /// deny is refused with that denial.
         /// </summary>
         private class StreamService : RealProxy
         {
@@ -229,6 +231,7 @@ namespace Tests
 
             public Dictionary<DbStreamDataTypes, object> Tables { get; } = new Dictionary<DbStreamDataTypes, object>();
             public Dictionary<FileTypes, byte[]> Files { get; } = new Dictionary<FileTypes, byte[]>();
+            public Dictionary<FileTypes, ConditionCodes> Denials { get; } = new Dictionary<FileTypes, ConditionCodes>();
 
             public override IMessage Invoke(IMessage msg)
             {
@@ -242,7 +245,12 @@ namespace Tests
                         stream.Position = 0;
                         break;
                     case nameof(IFileStreamService.PullFile):
-                        stream = new MemoryStream(Files[((WcfFileTransferRequest)call.Args[0]).Type]);
+                        var type = ((WcfFileTransferRequest)call.Args[0]).Type;
+                        if (Denials.TryGetValue(type, out ConditionCodes denial))
+                        {
+                            return new ReturnMessage(new FaultException<CustomFault>(new CustomFault(new ConditionInfo(denial, ConditionLocations.FileTransfer))), call);
+                        }
+                        stream = new MemoryStream(Files[type]);
                         break;
                     default:
                         throw new NotSupportedException(call.MethodName);
@@ -283,8 +291,11 @@ namespace Tests
             }
         }
 
-        [Fact]
-        public void DeviceKey_IsPulledFromTheServiceToItsPath()
+        /// <summary>
+        /// The device's folders put under a new temporary program data folder, by an override file
+        /// in the working directory as on a device.
+        /// </summary>
+        private static string DeviceProgramData()
         {
             string programData = Path.Combine(Path.GetTempPath(), "ToolControlDeviceTests-" + Guid.NewGuid().ToString("N"));
             string overrideFile = Path.GetFullPath("ProgramFolderPathOverride.xml");
@@ -300,6 +311,13 @@ namespace Tests
             {
                 File.Delete(overrideFile);
             }
+            return programData;
+        }
+
+        [Fact]
+        public void DeviceKey_IsPulledFromTheServiceToItsPath()
+        {
+            string programData = DeviceProgramData();
             var service = new StreamService();
             service.Files[FileTypes.DeviceKey] = new byte[] { 1, 2, 3 };
 
@@ -308,6 +326,43 @@ namespace Tests
             string keyPath = new FileTypesLocator(FileTypes.DeviceKey).FullPath;
             Assert.StartsWith(programData, keyPath);
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(keyPath));
+        }
+
+        /// <summary>
+        /// The connected manager's stream channels: each one is the stood-in service.
+        /// </summary>
+        private class StreamChannels : ChannelFactory<IFileStreamService>
+        {
+            private readonly IFileStreamService mService;
+
+            public StreamChannels(IFileStreamService service) : base(new BasicHttpBinding(), new EndpointAddress("http://localhost/"))
+            {
+                mService = service;
+            }
+
+            public override IFileStreamService CreateChannel(EndpointAddress address, Uri via) => mService;
+        }
+
+        [Fact]
+        public void FileTransferTheServiceDenies_LeavesTheQueue_AndTheDenialStillReachesTheConnectionLoop()
+        {
+            var connectionString = DeviceDatabase();
+            DeviceProgramData();
+            var service = new StreamService();
+            service.Denials[FileTypes.FoamFile] = ConditionCodes.Forbidden;
+            var manager = new DeviceServiceConnectionManager(ToolboxSimulatorSerialNumber, null, 0, false, new TestDeviceInfo(connectionString), false);
+            typeof(DeviceServiceConnectionManager).GetField("mStreamChannelFactory", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(manager, new StreamChannels((IFileStreamService)service.GetTransparentProxy()));
+            using (DbConnection connection = DalFactory.GetDbConnection(connectionString))
+            {
+                connection.Open();
+                var requests = new FileTransferRequestDb(connection);
+                requests.Add(new WcfFileTransferRequest { Type = FileTypes.FoamFile, TypeIndex = 2, DownloadFromService = true });
+
+                // the connection loop's wrapper backs off on the denial, without marking the link
+                var thrown = Assert.Throws<TargetInvocationException>(() => typeof(DeviceServiceConnectionManager).GetMethod("FlushFileTransfer", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(manager, new object[] { connection }));
+                Assert.Equal(ConditionCodes.Forbidden, Assert.IsType<ToolControlException>(thrown.InnerException).Condition.Condition);
+                Assert.Null(requests.GetTopPriority(null));
+            }
         }
 
         /// <summary>

@@ -1029,8 +1029,7 @@ namespace ToolControlDevice.ServiceInterface
         catch (ToolControlException tcEx)
         {
           // Every service error starts the back-off, even a denial. The request is still deleted
-          // in that case, because FlushFileTransfer deletes it before rethrowing only for
-          // non-recoverable codes.
+          // in that case, because FlushFileTransfer deletes a denied request before rethrowing.
           StartFileTransferConditionWaitTimer();
           ConditionCodes condCode = tcEx.Condition.Condition;
           if (condCode == ConditionCodes.Forbidden || condCode == ConditionCodes.FileTransferDeviceKeyAbsent)
@@ -1118,13 +1117,20 @@ namespace ToolControlDevice.ServiceInterface
         }
         catch (ToolControlException tcEx)
         {
-          // These codes mean a retry cannot succeed, so execution falls through to the delete. Any
-          // other code rethrows and keeps the request.
+          // These codes mean a retry cannot succeed, so execution falls through to the delete. A
+          // denial is deleted too but rethrown, for the caller to handle; any other code rethrows
+          // and keeps the request.
           if (tcEx.Condition.Condition == ConditionCodes.FileDoesNotExist ||
             tcEx.Condition.Condition == ConditionCodes.FileTransferRequestInvalid ||
             tcEx.Condition.Condition == ConditionCodes.UndefinedError)
           {
             Common.Log.Write(Common.Log.Type.Error, "Service threw " + tcEx.Message + ", deleting transfer request: " + priorityFileTransfer.LogInfo());
+          }
+          else if (tcEx.Condition.Condition == ConditionCodes.Forbidden || tcEx.Condition.Condition == ConditionCodes.FileTransferDeviceKeyAbsent)
+          {
+            Common.Log.Write(Common.Log.Type.Error, "Service denied " + tcEx.Message + ", deleting transfer request: " + priorityFileTransfer.LogInfo());
+            fileTransferDb.Delete(priorityFileTransfer.ID);
+            throw;
           }
           else
           {
