@@ -375,11 +375,11 @@ namespace ToolControlDatabase.Update
                         temp.locationId,
                         @employeeId,
                         @affectedEmployeeId,
+                        @employeeHomeLocationId,
                         CASE
                             WHEN " + LocationTreeDb.GenerateNonMoveableLocationTypesSqlFilter("loc") + @" THEN temp.LocationId
                             ELSE tree.Ancestor
                         END,
-                        @employeeHomeLocationId,
                         @dataType,
                         temp.OldProfileId,
                         temp.NewProfileId,
