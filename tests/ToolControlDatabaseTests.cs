@@ -15,6 +15,7 @@ using ToolControlDatabase.UserDefinedFields;
 using ToolControlDatabase.Validators;
 using ToolControlOperations;
 using ToolControlOperations.EventLog;
+using ToolControlOperations.FoamFiles;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
 using ToolControlSystem.Interfaces;
@@ -661,6 +662,30 @@ namespace Tests
             using (DbCommand command = DalFactory.GetDbCommand(sql, connection))
             {
                 return command.ExecuteScalar();
+            }
+        }
+
+        [Fact]
+        public void ImportedToolDataForAnAlreadyTrainedPocketIsPointedAtThatPocket()
+        {
+            CreateDeviceDatabase();
+
+            using (DbConnection connection = Open())
+            using (var udfCache = new UdfCacheManager(mConnectionString))
+            {
+                var logInfo = new LogInfo(connection, 1, DateTime.UtcNow);
+                Func<WcfTool, DeviceDrawerTrainingUpdater> training = imported => new DeviceDrawerTrainingUpdater(new List<(FoamFileItem, int)>
+                {
+                    (new FoamFileItem { SNumber = 4, PartNumber = "HM-1", Silhouette = new SilData(new XY(10, 10), 20, 30, null), ImportedToolData = imported }, -1)
+                }, new List<FoamFileItem>(), 1, EventLog.ROOT_LOCATION_ID, udfCache);
+                training(null).ManageUpdate(logInfo);
+
+                DeviceDrawerTrainingUpdater retraining = training(new WcfTool(-1, -1, -1, pocketId: 77));
+                retraining.ManageUpdate(logInfo);
+
+                WcfPocket pocket = new WcfPocketGetter(connection).GetByDrawerAndSNumber(1, 4);
+                WcfTool tool = Assert.Single(retraining.ToolUpdatesNeeded).ToolChange;
+                Assert.Equal((pocket.ID, pocket.MasterToolID, EventLog.ROOT_LOCATION_ID), (tool.PocketID, tool.MasterToolID, tool.HomeLocationID));
             }
         }
     }

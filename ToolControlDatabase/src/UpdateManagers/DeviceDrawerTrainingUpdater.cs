@@ -350,18 +350,18 @@ namespace ToolControlDatabase.UpdateManagers
                   }
                }
 
-               // Imported tool data is pointed at this default tool, location and pocket so the
-               // new tool created below lands here.
-               if (foamFileItem.ImportedToolData != null)
-               {
-                  foamFileItem.ImportedToolData.MasterToolID = defTool.MasterIdDefault;
-                  foamFileItem.ImportedToolData.DefaultToolID = defTool.Id;
-                  foamFileItem.ImportedToolData.HomeLocationID = mDeviceLocationId;
-                  foamFileItem.ImportedToolData.DeviceLocationID = mDeviceLocationId;
-                  foamFileItem.ImportedToolData.PocketID = pocketId;
-               }
 
+            }
 
+            // Imported tool data is pointed at this default tool, location and pocket so the
+            // new tool created below lands here.
+            if (foamFileItem.ImportedToolData != null)
+            {
+               foamFileItem.ImportedToolData.MasterToolID = defTool.MasterIdDefault;
+               foamFileItem.ImportedToolData.DefaultToolID = defTool.Id;
+               foamFileItem.ImportedToolData.HomeLocationID = mDeviceLocationId;
+               foamFileItem.ImportedToolData.DeviceLocationID = mDeviceLocationId;
+               foamFileItem.ImportedToolData.PocketID = pocketId;
             }
 
             // For a new tool, imported tool data is used when present; otherwise a bare tool is
