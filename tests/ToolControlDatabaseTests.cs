@@ -688,5 +688,20 @@ namespace Tests
                 Assert.Equal((pocket.ID, pocket.MasterToolID, EventLog.ROOT_LOCATION_ID), (tool.PocketID, tool.MasterToolID, tool.HomeLocationID));
             }
         }
+
+        [Fact]
+        public void LocationUpdateWithoutALocationIsRefusedAsBlank()
+        {
+            CreateDeviceDatabase();
+
+            using (DbConnection connection = Open())
+            {
+                var updater = new LocationUpdater(new WcfLocationUpdate { ParentId = EventLog.ROOT_LOCATION_ID }, false, null);
+
+                List<ValidationError> errors = updater.Validate(new LogInfo(connection, 1, DateTime.UtcNow));
+
+                Assert.Equal((ValidationErrorTypes.FieldCannotBeBlank, "Location"), (Assert.Single(errors).Type, errors[0].Details));
+            }
+        }
     }
 }

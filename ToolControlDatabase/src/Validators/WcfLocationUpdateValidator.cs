@@ -30,7 +30,7 @@ namespace ToolControlDatabase.Validators
             // clean-up.
             ExtensionMethods.CleanUpStringProperties(update);
 
-            LocationWithRelationshipInfo dbLocation = new LocationWithRelationshipInfoGetter(dbConnection).GetByPrimaryKey(update.Location.Id);
+            LocationWithRelationshipInfo dbLocation = update.Location == null ? null : new LocationWithRelationshipInfoGetter(dbConnection).GetByPrimaryKey(update.Location.Id);
 
             List<ValidationError> errors = new List<ValidationError>();
             if (update.Location == null)
@@ -104,7 +104,7 @@ namespace ToolControlDatabase.Validators
             }
             // The parent type is checked only when the parent really changes; resending the
             // current parent skips the lookup.
-            if (update.ParentId != null && update.ParentId != dbLocation?.ParentId)
+            if (update.Location != null && update.ParentId != null && update.ParentId != dbLocation?.ParentId)
             {
                 WcfLocation parent = new WcfLocationGetter(dbConnection).GetByPrimaryKey((int)update.ParentId);
                 if (!update.Location.LocationType.IsParentTypeValid(parent.LocationType))
