@@ -703,5 +703,20 @@ namespace Tests
                 Assert.Equal((ValidationErrorTypes.FieldCannotBeBlank, "Location"), (Assert.Single(errors).Type, errors[0].Details));
             }
         }
+
+        [Fact]
+        public void NewLocationUnderAParentOfTheWrongTypeIsRefused()
+        {
+            CreateDeviceDatabase();
+
+            using (DbConnection connection = Open())
+            {
+                var update = new WcfLocationUpdate { Location = new WcfLocation(LocationTypes.ToolCribSub) { Id = 40, Name = "Shelf" }, ParentId = EventLog.ROOT_LOCATION_ID };
+
+                List<ValidationError> errors = new LocationUpdater(update, false, null).Validate(new LogInfo(connection, 1, DateTime.UtcNow));
+
+                Assert.Contains(errors, e => e.Field == FieldTypes.LocationType && e.ItemId == 40);
+            }
+        }
     }
 }

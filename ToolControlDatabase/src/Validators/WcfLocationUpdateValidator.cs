@@ -108,7 +108,7 @@ namespace ToolControlDatabase.Validators
             {
                 WcfLocation parent = new WcfLocationGetter(dbConnection).GetByPrimaryKey((int)update.ParentId);
                 if (!update.Location.LocationType.IsParentTypeValid(parent.LocationType))
-                    errors.Add(new ValidationError(dbLocation.Location.Id, ValidationErrorTypes.Invalid, FieldTypes.LocationType, string.Empty, string.Format("Cannot set location of type {0} as a child of type {1}.",update.Location.LocationType, parent.LocationType)));
+                    errors.Add(new ValidationError(update.Location.Id, ValidationErrorTypes.Invalid, FieldTypes.LocationType, string.Empty, string.Format("Cannot set location of type {0} as a child of type {1}.",update.Location.LocationType, parent.LocationType)));
             }
             return errors;
         }
