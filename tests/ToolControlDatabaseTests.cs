@@ -18,6 +18,7 @@ using ToolControlDatabase.UserDefinedFields;
 using ToolControlDatabase.Validators;
 using ToolControlOperations;
 using ToolControlOperations.EventLog;
+using ToolControlOperations.FoamFiles;
 using ToolControlSystem;
 using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
@@ -755,6 +756,60 @@ namespace Tests
                 parametersDb.Add(new List<WcfParameter> { new WcfParameter(ParameterNamesDevice.ServiceLockOutFailedAttempts) });
 
                 Assert.Equal(0, parametersDb.GetDeviceParameters().ServiceLockoutFailedAttempts);
+            }
+        }
+
+        [Fact]
+        public void ImportedToolDataForAnAlreadyTrainedPocketIsPointedAtThatPocket()
+        {
+            CreateDeviceDatabase();
+
+            using (DbConnection connection = Open())
+            using (var udfCache = new UdfCacheManager(mConnectionString))
+            {
+                var logInfo = new LogInfo(connection, 1, DateTime.UtcNow);
+                Func<WcfTool, DeviceDrawerTrainingUpdater> training = imported => new DeviceDrawerTrainingUpdater(new List<(FoamFileItem, int)>
+                {
+                    (new FoamFileItem { SNumber = 4, PartNumber = "HM-1", Silhouette = new SilData(new XY(10, 10), 20, 30, null), ImportedToolData = imported }, -1)
+                }, new List<FoamFileItem>(), 1, EventLog.ROOT_LOCATION_ID, udfCache);
+                training(null).ManageUpdate(logInfo);
+
+                DeviceDrawerTrainingUpdater retraining = training(new WcfTool(-1, -1, -1, pocketId: 77));
+                retraining.ManageUpdate(logInfo);
+
+                WcfPocket pocket = new WcfPocketGetter(connection).GetByDrawerAndSNumber(1, 4);
+                WcfTool tool = Assert.Single(retraining.ToolUpdatesNeeded).ToolChange;
+                Assert.Equal((pocket.ID, pocket.MasterToolID, EventLog.ROOT_LOCATION_ID), (tool.PocketID, tool.MasterToolID, tool.HomeLocationID));
+            }
+        }
+
+        [Fact]
+        public void LocationUpdateWithoutALocationIsRefusedAsBlank()
+        {
+            CreateDeviceDatabase();
+
+            using (DbConnection connection = Open())
+            {
+                var updater = new LocationUpdater(new WcfLocationUpdate { ParentId = EventLog.ROOT_LOCATION_ID }, false, null);
+
+                List<ValidationError> errors = updater.Validate(new LogInfo(connection, 1, DateTime.UtcNow));
+
+                Assert.Equal((ValidationErrorTypes.FieldCannotBeBlank, "Location"), (Assert.Single(errors).Type, errors[0].Details));
+            }
+        }
+
+        [Fact]
+        public void NewLocationUnderAParentOfTheWrongTypeIsRefused()
+        {
+            CreateDeviceDatabase();
+
+            using (DbConnection connection = Open())
+            {
+                var update = new WcfLocationUpdate { Location = new WcfLocation(LocationTypes.ToolCribSub) { Id = 40, Name = "Shelf" }, ParentId = EventLog.ROOT_LOCATION_ID };
+
+                List<ValidationError> errors = new LocationUpdater(update, false, null).Validate(new LogInfo(connection, 1, DateTime.UtcNow));
+
+                Assert.Contains(errors, e => e.Field == FieldTypes.LocationType && e.ItemId == 40);
             }
         }
     }

@@ -30,7 +30,7 @@ namespace ToolControlDatabase.Validators
             // clean-up.
             ExtensionMethods.CleanUpStringProperties(update);
 
-            LocationWithRelationshipInfo dbLocation = new LocationWithRelationshipInfoGetter(dbConnection).GetByPrimaryKey(update.Location.Id);
+            LocationWithRelationshipInfo dbLocation = update.Location == null ? null : new LocationWithRelationshipInfoGetter(dbConnection).GetByPrimaryKey(update.Location.Id);
 
             List<ValidationError> errors = new List<ValidationError>();
             if (update.Location == null)
@@ -104,11 +104,11 @@ namespace ToolControlDatabase.Validators
             }
             // The parent type is checked only when the parent really changes; resending the
             // current parent skips the lookup.
-            if (update.ParentId != null && update.ParentId != dbLocation?.ParentId)
+            if (update.Location != null && update.ParentId != null && update.ParentId != dbLocation?.ParentId)
             {
                 WcfLocation parent = new WcfLocationGetter(dbConnection).GetByPrimaryKey((int)update.ParentId);
                 if (!update.Location.LocationType.IsParentTypeValid(parent.LocationType))
-                    errors.Add(new ValidationError(dbLocation.Location.Id, ValidationErrorTypes.Invalid, FieldTypes.LocationType, string.Empty, string.Format("Cannot set location of type {0} as a child of type {1}.",update.Location.LocationType, parent.LocationType)));
+                    errors.Add(new ValidationError(update.Location.Id, ValidationErrorTypes.Invalid, FieldTypes.LocationType, string.Empty, string.Format("Cannot set location of type {0} as a child of type {1}.",update.Location.LocationType, parent.LocationType)));
             }
             return errors;
         }
