@@ -779,7 +779,7 @@ namespace ToolControlDevice.ServiceInterface
                       updater.ManageUpdate(logInfo);
                     });
 
-                    var eventLogDb = new Update.EventLogDb(logInfo.DbConnection, true);
+                    var eventLogDb = new Update.EventLogDb(logInfo.DbConnection, false);
                     foreach (var eventLog in eventLogs)
                     {
                       eventLogDb.AddEventLog(eventLog);
