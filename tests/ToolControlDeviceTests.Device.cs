@@ -26,6 +26,7 @@ using ToolControlGUI.Printer;
 using ToolControlGUI.Shared;
 using ToolControlGUI.Shared.Devices;
 using ToolControlGUI.Tools;
+using ToolControlGUI.Tools.ToolResponsibility;
 using ToolControlGUI.UserDefinedFields;
 using ToolControlOperations.EventLog;
 using ToolControlOperations.FileTransfer;
@@ -214,6 +215,69 @@ namespace Tests
                 WcfToolUpdate sent = Assert.Single(service.SentUpdates);
                 Assert.Equal(toolId, sent.ToolID);
                 Assert.Equal(Baker, sent.IssuedTool.EmployeeId);
+                Assert.Null(new PendingUpdateDb(connection).GetTopPriority());
+            }
+        }
+
+        /// <summary>
+        /// The central service as a responsibility request meets it: it hands out the tool as it
+        /// stores it, takes the updated tools and is told which tool's request is done.
+        /// </summary>
+        private class ServiceHandingOverTools : RealProxy
+        {
+            public ServiceHandingOverTools() : base(typeof(IDeviceService))
+            {
+            }
+
+            public List<int> CompletedToolIds { get; } = new List<int>();
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                object result = null;
+                switch (call.MethodName)
+                {
+                    case nameof(IDeviceService.GetToolUpdate):
+                        int toolId = (int)call.Args[0];
+                        result = new WcfToolUpdate { ToolID = toolId, Tool = new WcfTool(5, 0, EventLog.ROOT_LOCATION_ID, EventLog.ROOT_LOCATION_ID, id: toolId) };
+                        break;
+                    case nameof(IDeviceService.UpdateTools):
+                        result = call.Args[0];
+                        break;
+                    case nameof(IDeviceService.ToolResponsibilityUpdateComplete):
+                        CompletedToolIds.Add((int)call.Args[0]);
+                        break;
+                    default:
+                        throw new NotSupportedException(call.MethodName);
+                }
+                return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        [Fact]
+        public void ResponsibilityRequestedHere_IsSentToTheService_AndTheToolIsHomedHere()
+        {
+            const int toolId = TableCreation.LOCAL_RESERVED_ID_LIMIT + 6;
+            var connectionString = DeviceDatabase();
+            using (DbConnection connection = DalFactory.GetDbConnection(connectionString))
+            {
+                connection.Open();
+                new ToolsDb(connection).Add(new WcfTool(5, 0, EventLog.ROOT_LOCATION_ID, EventLog.ROOT_LOCATION_ID, id: toolId));
+            }
+            var info = new TestDeviceInfo(connectionString);
+            // as the device's transfer screen requests a tool for the device's own location
+            ToolResponsibilityUpdaterFactory.GetRequestUpdater(new List<int> { toolId }, DeviceLocation, DeviceLocation, false, info.UserDefinedFieldCache, DeviceLocation).Execute(info);
+
+            var service = new ServiceHandingOverTools();
+            var manager = new DeviceServiceConnectionManager(null, null, 0, false, info, false);
+            typeof(DeviceServiceConnectionManager).GetProperty(nameof(manager.DeviceService)).SetValue(manager, service.GetTransparentProxy());
+            using (DbConnection connection = DalFactory.GetDbConnection(connectionString))
+            {
+                connection.Open();
+                typeof(DeviceServiceConnectionManager).GetMethod("FlushPendingUpdates", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(manager, new object[] { connection, null });
+
+                Assert.Equal(new[] { toolId }, service.CompletedToolIds);
+                Assert.Equal(DeviceLocation, new ToolsDb(connection).GetById(toolId).HomeLocationID);
                 Assert.Null(new PendingUpdateDb(connection).GetTopPriority());
             }
         }

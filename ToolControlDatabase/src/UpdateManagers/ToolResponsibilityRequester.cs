@@ -53,8 +53,7 @@ namespace ToolControlDatabase.UpdateManagers
                     ToolId = toolId,
                     TimeUpdated = DateTime.UtcNow,
                     LocationId = mUpdate.HomeLocationId,
-                    UpdateType = PendingUpdateTypes.ToolResponsibilityChange | PendingUpdateTypes.VerificationSchedule |
-                                 PendingUpdateTypes.Items | PendingUpdateTypes.IssuedTool
+                    UpdateType = PendingUpdateTypes.ToolResponsibilityChange
                 });
             }
         }
