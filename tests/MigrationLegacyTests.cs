@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization;
 using MigrationLegacy;
 using MigrationLegacy.LegacyClasses;
 using Xunit;
@@ -40,6 +41,45 @@ namespace Tests
                 Assert.Equal(new DateTime(2020, 1, 2), read.ToolList[0].ImageTimeStamp);
                 Assert.Equal(301, read.RegionList[0].PocketID);
                 Assert.Equal(12, read.MaintenanceList[0].Uses);
+            }
+            finally
+            {
+                if (Directory.Exists(dir))
+                {
+                    Directory.Delete(dir, true);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A type of another assembly than the migration's, that a list of colors can hold.
+        /// </summary>
+        [Serializable]
+        private class OtherColor : Color
+        {
+        }
+
+        [Fact]
+        public void Serializer_RefusesAFileNamingATypeThatIsNotMigrationData()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "MigrationLegacyTests_" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                var data = new LegacyData
+                {
+                    ColorList = new List<Color> { new OtherColor() },
+                    DrawerTrainedDataList = new List<DrawerTrainedData>(),
+                    PalletList = new List<Pallet>(),
+                    PocketList = new List<Pocket>(),
+                    ToolList = new List<Tool>(),
+                    RegionList = new List<ToolRegion>(),
+                    MaintenanceList = new List<CombinedMaintenance>(),
+                    SerialNumber = "Z99AA000"
+                };
+
+                Serializer.WriteToFiles(data, dir);
+
+                Assert.Throws<SerializationException>(() => Serializer.ReadFromFiles(dir));
             }
             finally
             {

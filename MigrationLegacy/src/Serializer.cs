@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace MigrationLegacy
@@ -102,6 +105,40 @@ namespace MigrationLegacy
         }
         #endregion
 
+        /// <summary>
+        /// Admits only the types the migration files hold: this assembly's legacy classes, the
+        /// lists they are kept in and the plain data types of their fields.
+        /// </summary>
+        private sealed class LegacyTypeBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType($"{typeName}, {assemblyName}", false);
+                if (type == null || !IsAllowed(type))
+                {
+                    throw new SerializationException($"Type {typeName} is not allowed in a migration file");
+                }
+
+                return type;
+            }
+
+            private static bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                {
+                    return IsAllowed(type.GetElementType());
+                }
+
+                if (type.IsGenericType && !type.IsGenericTypeDefinition)
+                {
+                    return IsAllowed(type.GetGenericTypeDefinition()) && type.GetGenericArguments().All(IsAllowed);
+                }
+
+                return type.IsPrimitive || type == typeof(string) || type == typeof(DateTime) || type == typeof(Nullable<>)
+                       || type == typeof(List<>) || type.Assembly == typeof(Serializer).Assembly;
+            }
+        }
+
         #region Declerations
         private const string COLOR_FILE_NAME = "colors.bin";
         private const string TRAINED_FILE_NAME = "trained.bin";
@@ -111,7 +148,7 @@ namespace MigrationLegacy
         private const string REGIONS_FILE_NAME = "regions.bin";
         private const string MAINTENANCE_FILE_NAME = "maintenance.bin";
         public const string SN_FILE_NAME = "sn.bin";
-        private static BinaryFormatter mFormatter = new BinaryFormatter();
+        private static BinaryFormatter mFormatter = new BinaryFormatter { Binder = new LegacyTypeBinder() };
         #endregion
     }
 }
