@@ -61,6 +61,16 @@ namespace Tests
         }
 
         [Theory]
+        [InlineData(DrawerOpenTimeoutBehavior.AudioWarning, LogActions.MessageAfterDrawerOpenLongerThanTimeout)]
+        [InlineData(DrawerOpenTimeoutBehavior.AutoLock, LogActions.MessageAfterDrawerForcedClosedTimeout)]
+        public void DrawerTimeoutChangeIsLoggedWithTheActionOfItsBehaviour(DrawerOpenTimeoutBehavior behavior, LogActions expected)
+        {
+            WcfEventLog log = ConfigLogBuilder.DrawerOpenTimeoutChanged(null, 3, 10, 1, 30, 60, behavior);
+
+            Assert.Equal(expected, log.Action);
+        }
+
+        [Theory]
         [InlineData(null, null)]
         [InlineData("short", "short")]
         public void DataFieldTextUpToTheLimitIsKept(string value, string expected)

@@ -139,15 +139,16 @@ namespace ToolControlOperations.EventLog.DbChange
         {
             LogActions action;
 
-            // AudioWarning maps to the forced-closed message action. Every other
+            // AutoLock maps to the forced-closed message action. Every other
             // behaviour, including any value added to the enum later, falls through to the
             // open-longer-than-timeout action.
             switch (behavior)
             {
-                case DrawerOpenTimeoutBehavior.AudioWarning:
+                case DrawerOpenTimeoutBehavior.AutoLock:
                     action = LogActions.MessageAfterDrawerForcedClosedTimeout;
                     break;
 
+                case DrawerOpenTimeoutBehavior.AudioWarning:
                 case DrawerOpenTimeoutBehavior.Disabled:
                 default:
                     action = LogActions.MessageAfterDrawerOpenLongerThanTimeout;
