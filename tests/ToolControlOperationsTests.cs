@@ -60,6 +60,13 @@ namespace Tests
             Assert.Equal(9, log.DataIDIs);
         }
 
+        [Fact]
+        public void GroupAddedToOrDeletedFromAnEmployeeIsLoggedAgainstThatEmployee()
+        {
+            Assert.Equal(12, Employee_GroupLogBuilder.Added(null, 4, 12, 5, 1, 1).AffectedEmployeeId);
+            Assert.Equal(12, Employee_GroupLogBuilder.Deleted(null, 4, 5, 12, 1, 1).AffectedEmployeeId);
+        }
+
         [Theory]
         [InlineData(DrawerOpenTimeoutBehavior.AudioWarning, LogActions.MessageAfterDrawerOpenLongerThanTimeout)]
         [InlineData(DrawerOpenTimeoutBehavior.AutoLock, LogActions.MessageAfterDrawerForcedClosedTimeout)]

@@ -11,8 +11,8 @@ namespace ToolControlOperations.EventLog.DbChange
     public class Employee_GroupLogBuilder
     {
         /// <summary>
-        /// affectedEmployeeId is not copied into the record; only the affected employee's home
-        /// location, in ParentAffEmpID, identifies their side of the change.
+        /// The affected employee goes in AffectedEmployeeId and their home location in
+        /// ParentAffEmpID.
         /// </summary>
         public static WcfEventLog Added(DateTime? eventTime, int employeeId, int affectedEmployeeId, int groupId, int affectedEmployeeHomeLocationId, int groupHomeLocationId)
         {
@@ -21,23 +21,20 @@ namespace ToolControlOperations.EventLog.DbChange
                 Action = LogActions.GroupAddedToEmployee,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-
+                AffectedEmployeeId = affectedEmployeeId,
                 GroupID = groupId,
                 ParentAffEmpID = affectedEmployeeHomeLocationId,
                 ParentGroupID = groupHomeLocationId,
             };
         }
-        /// <summary>
-        /// locationId is accepted but not stored on the record.
-        /// </summary>
-        public static WcfEventLog Deleted(DateTime? eventTime, int employeeId, int groupId, int locationId, int affectedEmployeeHomeLocationId, int groupHomeLocationId)
+        public static WcfEventLog Deleted(DateTime? eventTime, int employeeId, int groupId, int affectedEmployeeId, int affectedEmployeeHomeLocationId, int groupHomeLocationId)
         {
             return new WcfEventLog
             {
                 Action = LogActions.GroupDeletedFromEmployee,
                 EventTime = eventTime ?? DateTime.UtcNow,
                 EmployeeId = employeeId,
-
+                AffectedEmployeeId = affectedEmployeeId,
                 GroupID = groupId,
                 ParentAffEmpID = affectedEmployeeHomeLocationId,
                 ParentGroupID = groupHomeLocationId,
