@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Xml.Serialization;
 using ToolControlOperations;
 using ToolControlOperations.EventLog;
 using ToolControlOperations.EventLog.DbChange;
@@ -17,6 +18,7 @@ using Xunit;
 
 namespace Tests
 {
+    [Collection("ProgramDataFolder")]
     public class ToolControlOperationsTests : IDisposable
     {
         private readonly string mTempDir = Path.Combine(Path.GetTempPath(), "ToolControlOperationsTests-" + Guid.NewGuid().ToString("N"));
@@ -329,6 +331,28 @@ namespace Tests
             var request = new WcfFileTransferRequest { Type = type, FileName = fileName };
 
             Assert.Throws<ArgumentException>(() => new FileTypesLocator(request, mTempDir));
+        }
+
+        [Fact]
+        public void ServiceMigrationMovesTheLegacyFolderInsideTheProgramDataFolderThatTheOverridesName()
+        {
+            Directory.CreateDirectory(Path.Combine(mTempDir, "Service", "8000"));
+            File.WriteAllText(Path.Combine(mTempDir, "Service", "8000", "data.txt"), "data");
+            string overrideFile = Path.GetFullPath("ProgramFolderPathOverride.xml");
+            using (var writer = new StreamWriter(overrideFile))
+            {
+                new XmlSerializer(typeof(FileTypesLocator.ProgramFolderOverrideFileSettings)).Serialize(writer, new FileTypesLocator.ProgramFolderOverrideFileSettings { OverridePath = mTempDir });
+            }
+            try
+            {
+                FileTypesLocator.ConfigForServiceOrServiceConfig(new ServicePreferences { ServicePort = 8000 }, true, "Service");
+            }
+            finally
+            {
+                File.Delete(overrideFile);
+            }
+
+            Assert.True(File.Exists(Path.Combine(mTempDir, "Service", "DefaultFileServer", "data.txt")));
         }
 
         [Fact]

@@ -77,14 +77,14 @@ namespace ToolControlOperations.FileTransfer
             // on this being set first.
             mServicePath = FileDirectoryConstants.SERVICE_DEFAULT_FILE_SERVER_DIRECTORY;
 
-            // Runs before mServiceNameOverride is assigned, so the migration's ProgramDataDir
-            // still uses any name override left from an earlier call or the executable name.
-            if (migrateLegacyDirectories) MigrateServiceLegacyDirectories(preferences);
-
             mServiceNameOverride = serviceNameOverride;
 
-            // Called last so the override file, if present, replaces any earlier value.
+            // The override file, if present, replaces any earlier value.
             CheckForProgramDataFolderOverride();
+
+            // Runs last, so the migration works in the ProgramDataDir that the name override and
+            // the override file give.
+            if (migrateLegacyDirectories) MigrateServiceLegacyDirectories(preferences);
         }
 
         /// <summary>
