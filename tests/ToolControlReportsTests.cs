@@ -269,6 +269,28 @@ namespace Tests
         }
 
         [Fact]
+        public void ToolUsageReportGivesTheEventsOfTheEmployeesChosenInItsIssuedToFilter()
+        {
+            WcfReportRequestData request = StoredTools();
+            request.ReportType = ReportTypes.ToolUsage;
+            using (DbConnection connection = DalFactory.GetDbConnection(request.DbConnectionString))
+            {
+                connection.Open();
+                var eventLog = new EventLogDb(connection, false);
+                foreach (var (toolId, issuedTo) in new (int, int?)[] { (100, null), (101, Baker) })
+                {
+                    eventLog.AddEventLog(new WcfEventLog { Action = LogActions.IssuedToolAdded, EventTime = new DateTime(2024, 5, 1), ToolId = toolId, LocationSourceID = Crib, EmployeeId = Baker, AffectedEmployeeId = issuedTo });
+                }
+            }
+            var root = new ReportTreeNode();
+            root.Children.Add(new ReportTreeNode(root, ReportHeadersEnum.ToolID));
+            root.Children.Add(new ReportTreeNode(root, ReportHeadersEnum.IssuedToDisplayName, true, 1f,
+                SavedFilter(ReportHeadersEnum.IssuedToDisplayName, new ReportFilterItem(Baker, "Ann Baker"))) { FilterSelected = true });
+
+            Assert.Equal(new[] { new[] { "101", "Ann Baker" } }, ReportFactory.GetReportData(request, ReportFactory.CreateReport(request, root)));
+        }
+
+        [Fact]
         public void SavedReportNodesAreReadBackAsTheReportTheyCameFrom()
         {
             WcfReportRequestData request = StoredTools();

@@ -511,7 +511,8 @@ namespace ToolControlReports.Nodes
                     return ReportHeadersEnum.EmployeeId;
                 case ReportHeadersEnum.IssuedBy:
                     return ReportHeadersEnum.IssuedById;
-                
+                case ReportHeadersEnum.IssuedToDisplayName:
+                    return ReportHeadersEnum.IssuedToId;
 
                 case ReportHeadersEnum.ChangedByDisplayName:
                     return ReportHeadersEnum.ChangedById;

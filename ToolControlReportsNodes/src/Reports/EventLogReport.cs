@@ -42,6 +42,7 @@ namespace ToolControlReports.Reports
             { ReportHeadersEnum.EmployeeId, "el.EmployeeID" },
             { ReportHeadersEnum.EmployeeDisplayName, "e.DisplayName" },
             { ReportHeadersEnum.IssuedToDisplayName, "ae.DisplayName" },
+            { ReportHeadersEnum.IssuedToId, "el.AffectedEmployeeID" },
             { ReportHeadersEnum.ToolID, "el.ToolID" },
             { ReportHeadersEnum.SerialNumber_US, "t.SerialNumber" },
             { ReportHeadersEnum.PartNumber_US, "mt.PartNumber" },

@@ -92,5 +92,6 @@ namespace ToolControlSystem.Enums
         ReportLevel4B,
         CustomerOwnedEquipment,
         CustomerOwnedEquipmentAll,
+        IssuedToId,
     }
 }
