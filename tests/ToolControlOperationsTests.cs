@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Xml.Serialization;
 using ToolControlOperations;
 using ToolControlOperations.EventLog;
 using ToolControlOperations.EventLog.DbChange;
@@ -17,6 +18,7 @@ using Xunit;
 
 namespace Tests
 {
+    [Collection("ProgramDataFolder")]
     public class ToolControlOperationsTests : IDisposable
     {
         private readonly string mTempDir = Path.Combine(Path.GetTempPath(), "ToolControlOperationsTests-" + Guid.NewGuid().ToString("N"));
@@ -58,6 +60,23 @@ namespace Tests
 
             Assert.Equal(EventLogDataTypes.ScheduledReports, log.DataType);
             Assert.Equal(9, log.DataIDIs);
+        }
+
+        [Fact]
+        public void GroupAddedToOrDeletedFromAnEmployeeIsLoggedAgainstThatEmployee()
+        {
+            Assert.Equal(12, Employee_GroupLogBuilder.Added(null, 4, 12, 5, 1, 1).AffectedEmployeeId);
+            Assert.Equal(12, Employee_GroupLogBuilder.Deleted(null, 4, 5, 12, 1, 1).AffectedEmployeeId);
+        }
+
+        [Theory]
+        [InlineData(DrawerOpenTimeoutBehavior.AudioWarning, LogActions.MessageAfterDrawerOpenLongerThanTimeout)]
+        [InlineData(DrawerOpenTimeoutBehavior.AutoLock, LogActions.MessageAfterDrawerForcedClosedTimeout)]
+        public void DrawerTimeoutChangeIsLoggedWithTheActionOfItsBehaviour(DrawerOpenTimeoutBehavior behavior, LogActions expected)
+        {
+            WcfEventLog log = ConfigLogBuilder.DrawerOpenTimeoutChanged(null, 3, 10, 1, 30, 60, behavior);
+
+            Assert.Equal(expected, log.Action);
         }
 
         [Theory]
@@ -312,6 +331,28 @@ namespace Tests
             var request = new WcfFileTransferRequest { Type = type, FileName = fileName };
 
             Assert.Throws<ArgumentException>(() => new FileTypesLocator(request, mTempDir));
+        }
+
+        [Fact]
+        public void ServiceMigrationMovesTheLegacyFolderInsideTheProgramDataFolderThatTheOverridesName()
+        {
+            Directory.CreateDirectory(Path.Combine(mTempDir, "Service", "8000"));
+            File.WriteAllText(Path.Combine(mTempDir, "Service", "8000", "data.txt"), "data");
+            string overrideFile = Path.GetFullPath("ProgramFolderPathOverride.xml");
+            using (var writer = new StreamWriter(overrideFile))
+            {
+                new XmlSerializer(typeof(FileTypesLocator.ProgramFolderOverrideFileSettings)).Serialize(writer, new FileTypesLocator.ProgramFolderOverrideFileSettings { OverridePath = mTempDir });
+            }
+            try
+            {
+                FileTypesLocator.ConfigForServiceOrServiceConfig(new ServicePreferences { ServicePort = 8000 }, true, "Service");
+            }
+            finally
+            {
+                File.Delete(overrideFile);
+            }
+
+            Assert.True(File.Exists(Path.Combine(mTempDir, "Service", "DefaultFileServer", "data.txt")));
         }
 
         [Fact]
