@@ -86,6 +86,16 @@ namespace Tests
         }
 
         [Fact]
+        public void ToolImportIsAllowedToAnEmployeeHoldingTheImportAndToolImportPermissions()
+        {
+            var permissions = new bool[(int)Permissions.Supervisor + 1];
+            permissions[(int)Permissions.Import_ExecuteImport] = true;
+            permissions[(int)Permissions.Imp_Tools] = true;
+
+            Assert.True(ToolImporter.ImportHasPermissionsToExecute(permissions));
+        }
+
+        [Fact]
         public void InventoryListShowsTheUsersIssuedToolsOrEveryIssuedAndAlertedTool()
         {
             using (var device = new ToolsDevice())

@@ -390,7 +390,7 @@ namespace ToolControlGUI.Tools.Importer
         {
             // Both permissions must be true. A null array returns false, and so does an array too
             // short to contain them.
-            return permissions?[(int)Permissions.Employee_NotInUse2] == true && permissions?[(int)Permissions.Import_ExecuteImport] == true;
+            return permissions?[(int)Permissions.Imp_Tools] == true && permissions?[(int)Permissions.Import_ExecuteImport] == true;
         }
         #endregion
     }
