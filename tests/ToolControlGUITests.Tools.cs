@@ -145,6 +145,32 @@ namespace Tests
         }
 
         [Fact]
+        public void TwoDeactivatedChildrenOfAKitAreBothTakenOffTheKit()
+        {
+            using (var device = new ToolsDevice())
+            {
+                int kit = device.AddTools("KT-1", 1, IssueBehavior.Kit).Single();
+                List<int> children = device.AddTools("PN-100", 2);
+                List<WcfToolChangeUpdate> updates;
+                using (DbConnection connection = device.Open())
+                {
+                    var tools = new WcfToolGetter(connection);
+                    children.ForEach(child => new ToolsParentChildDb(connection).Add(new WcfToolsParentChild(kit, child, null, topParentId: kit)));
+                    updates = children.Select(child => new WcfToolChangeUpdate(child, new WcfTool(tools.GetByPrimaryKey(child)) { Deactivated = true })).ToList();
+                }
+
+                // As a deactivation saves them: the kit's part is added to the updates, then sent.
+                ToolChangeUpdaterFactory.CheckUpdatesForDeactivatingKitChildren(device.Info, updates);
+                ToolChangeUpdaterFactory.ExecuteUpdater(device.Info, updates, device.LocationId, device.LocationId);
+
+                using (DbConnection connection = device.Open())
+                {
+                    Assert.Empty(new WcfToolsParentChildGetter(connection).FilterByParentId(kit));
+                }
+            }
+        }
+
+        [Fact]
         public void NumericUserDefinedFieldClearedByTheUserHoldsNoValue()
         {
             var values = new object[] { 5 };
@@ -221,13 +247,13 @@ namespace Tests
             }
 
             /// <summary>
-            /// New durable tools of a new part at the device, added as the importer adds them.
+            /// New tools (durable unless given) of a new part at the device, added as the importer adds them.
             /// </summary>
-            public List<int> AddTools(string partNumber, int count)
+            public List<int> AddTools(string partNumber, int count, IssueBehavior issueBehavior = IssueBehavior.Durable)
             {
                 List<WcfToolChangeUpdate> updates = Enumerable.Range(0, count).Select(_ => new WcfToolChangeUpdate(-1,
                     new WcfTool(-1, false, -1, -1, LocationId, LocationId, null, null, null, null, null, null, 1m, null, null, null),
-                    newToolMasterInfo: new WcfNewToolMasterInfo(-1, partNumber, partNumber, -1, IssueBehavior.Durable, null))).ToList();
+                    newToolMasterInfo: new WcfNewToolMasterInfo(-1, partNumber, partNumber, -1, issueBehavior, null))).ToList();
                 ToolChangeUpdaterFactory.ExecuteUpdater(Info, updates, LocationId, LocationId);
                 return updates.Select(u => u.Id).ToList();
             }

@@ -62,8 +62,8 @@ namespace ToolControlGUI.Tools
                         continue;
 
                     int parentId = tool.ParentToolID.Value;
-                    // Finds a parent only among updates that already carry a tool change.
-                    var parentUpdate = updates.FirstOrDefault(x => x.ToolChange?.ID == parentId);
+                    // Finds the parent's update by its id, also one added here for an earlier child.
+                    var parentUpdate = updates.FirstOrDefault(x => x.Id == parentId);
                     if (parentUpdate == null)
                     {
                         // A parent update without a tool change is added, so only its kit list
