@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Globalization;
@@ -15,11 +16,13 @@ using ToolControlDatabase.Getters;
 using ToolControlDatabase.Update;
 using ToolControlGUI;
 using ToolControlGUI.Shared;
+using ToolControlGUI.Shared.SelectorButtons;
 using ToolControlGUI.Tools;
 using ToolControlGUI.Tools.Importer;
 using ToolControlGUI.UserDefinedFields;
 using ToolControlOperations.EventLog;
 using ToolControlSystem;
+using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedEnums;
 using ToolControlSystem.LocalizedText;
@@ -166,6 +169,41 @@ namespace Tests
                 using (DbConnection connection = device.Open())
                 {
                     Assert.Empty(new WcfToolsParentChildGetter(connection).FilterByParentId(kit));
+                }
+            }
+        }
+
+        [Fact]
+        public void MassScrapDeactivatesAKitAndRefusesTheDevicesOwnTool()
+        {
+            using (var device = new ToolsDevice())
+            {
+                int kit = device.AddTools("KT-1", 1, IssueBehavior.Kit).Single();
+                List<WcfTool> tools;
+                using (DbConnection connection = device.Open())
+                {
+                    var getter = new WcfToolGetter(connection);
+                    tools = new List<WcfTool> { getter.GetByPrimaryKey(kit), getter.GetByPrimaryKey(new WcfDeviceGetter(connection).GetForCurrentDevice().ToolId.Value) };
+                }
+                var overlays = new BlockingCollection<AbstractOverlayVM>();
+                device.Info.EventManager.GetEvent<OverlayRequestEvent>().Subscribe(o => overlays.Add(o), true);
+
+                // As the scrap hot link runs it: the edit shows itself, then asks to confirm the one tool it takes.
+                AbstractMassToolEditVM scrap = MassToolEditFactory.GetMassToolEditUpdater(new HotLinkEditInfo(HotLinkMenuGroupTypes.Scrap, -1,
+                    tools.Select(t => new MassEditTarget(t.ID, t.HomeLocationID, -1)).ToList()), device.Info, device.LocationId);
+                scrap.Launch();
+                scrap.Execute();
+                Assert.True(overlays.TryTake(out _, 5000));
+                Assert.True(overlays.TryTake(out AbstractOverlayVM confirm, 5000));
+                ((DialogOverlayVM)confirm).AnswerCommand.Execute(true);
+                // The answer's refresh of the buttons needs WPF: its error is passed over.
+                AbstractOverlayVM done;
+                do Assert.True(overlays.TryTake(out done, 5000), scrap.ProgressLog); while (done is ErrorMessageOverlayVM);
+
+                using (DbConnection connection = device.Open())
+                {
+                    var getter = new WcfToolGetter(connection);
+                    Assert.Equal(new[] { true, false }, tools.Select(t => getter.GetByPrimaryKey(t.ID).Deactivated));
                 }
             }
         }

@@ -226,13 +226,13 @@ namespace ToolControlGUI.Tools
 		{
 			WcfTool tObj = (new WcfToolGetter(dbConnection)).GetByPrimaryKey(target.Id);
 
-			// Checks run in this order: not found, in a pocket, already deactivated, kit master
+			// Checks run in this order: not found, in a pocket, already deactivated, device master
 			// tool. Only a tool that passes all of them is marked deactivated.
 			if (tObj != null && tObj.PocketID == null && !tObj.Deactivated)
 			{
-				// Determine if kit
+				// Determine if device
 				var wptd = (new WcfMasterToolGetter(dbConnection, mInfo.UserDefinedFieldCache)).GetByPrimaryKey(tObj.MasterToolID);
-				if (wptd.IssueBehavior == IssueBehavior.Kit)
+				if (wptd.IssueBehavior == IssueBehavior.Device)
 				{
 					return new MassEditItem<WcfToolChangeUpdate>(ChangeProhibitedReasons.CantDeactivateDevice);
 				}
