@@ -8,8 +8,8 @@ namespace ToolControlGUI.Tools
     public static class MassToolEditFactory
     {
         /// <summary>
-        /// Maps a hot-link edit type to the view model that runs it. Default, Printing and
-        /// EditExisting are known types that are deliberately not supported by this factory.
+        /// Maps a hot-link edit type to the view model that runs it. JumpLink, TransferCustody and
+        /// UpdateToolQuantity are known types that are deliberately not supported by this factory.
         /// </summary>
         public static AbstractMassToolEditVM GetMassToolEditUpdater(HotLinkEditInfo editRequest, IDisplayManagerInfo info, int localDeviceId = -1)
         {
