@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Globalization;
@@ -15,11 +16,13 @@ using ToolControlDatabase.Getters;
 using ToolControlDatabase.Update;
 using ToolControlGUI;
 using ToolControlGUI.Shared;
+using ToolControlGUI.Shared.SelectorButtons;
 using ToolControlGUI.Tools;
 using ToolControlGUI.Tools.Importer;
 using ToolControlGUI.UserDefinedFields;
 using ToolControlOperations.EventLog;
 using ToolControlSystem;
+using ToolControlSystem.DisplayClasses;
 using ToolControlSystem.Enums;
 using ToolControlSystem.LocalizedEnums;
 using ToolControlSystem.LocalizedText;
@@ -86,6 +89,16 @@ namespace Tests
         }
 
         [Fact]
+        public void ToolImportIsAllowedToAnEmployeeHoldingTheImportAndToolImportPermissions()
+        {
+            var permissions = new bool[(int)Permissions.Supervisor + 1];
+            permissions[(int)Permissions.Import_ExecuteImport] = true;
+            permissions[(int)Permissions.Imp_Tools] = true;
+
+            Assert.True(ToolImporter.ImportHasPermissionsToExecute(permissions));
+        }
+
+        [Fact]
         public void InventoryListShowsTheUsersIssuedToolsOrEveryIssuedAndAlertedTool()
         {
             using (var device = new ToolsDevice())
@@ -131,6 +144,67 @@ namespace Tests
                 }
                 Assert.Contains(id, updated);
                 Assert.Equal(ToolStatuses.RepairRequested, (ToolStatuses)device.ToolDisplays().Single().ToolStatusesCollection.Single(s => s.IsActive).StatusType.Id);
+            }
+        }
+
+        [Fact]
+        public void TwoDeactivatedChildrenOfAKitAreBothTakenOffTheKit()
+        {
+            using (var device = new ToolsDevice())
+            {
+                int kit = device.AddTools("KT-1", 1, IssueBehavior.Kit).Single();
+                List<int> children = device.AddTools("PN-100", 2);
+                List<WcfToolChangeUpdate> updates;
+                using (DbConnection connection = device.Open())
+                {
+                    var tools = new WcfToolGetter(connection);
+                    children.ForEach(child => new ToolsParentChildDb(connection).Add(new WcfToolsParentChild(kit, child, null, topParentId: kit)));
+                    updates = children.Select(child => new WcfToolChangeUpdate(child, new WcfTool(tools.GetByPrimaryKey(child)) { Deactivated = true })).ToList();
+                }
+
+                // As a deactivation saves them: the kit's part is added to the updates, then sent.
+                ToolChangeUpdaterFactory.CheckUpdatesForDeactivatingKitChildren(device.Info, updates);
+                ToolChangeUpdaterFactory.ExecuteUpdater(device.Info, updates, device.LocationId, device.LocationId);
+
+                using (DbConnection connection = device.Open())
+                {
+                    Assert.Empty(new WcfToolsParentChildGetter(connection).FilterByParentId(kit));
+                }
+            }
+        }
+
+        [Fact]
+        public void MassScrapDeactivatesAKitAndRefusesTheDevicesOwnTool()
+        {
+            using (var device = new ToolsDevice())
+            {
+                int kit = device.AddTools("KT-1", 1, IssueBehavior.Kit).Single();
+                List<WcfTool> tools;
+                using (DbConnection connection = device.Open())
+                {
+                    var getter = new WcfToolGetter(connection);
+                    tools = new List<WcfTool> { getter.GetByPrimaryKey(kit), getter.GetByPrimaryKey(new WcfDeviceGetter(connection).GetForCurrentDevice().ToolId.Value) };
+                }
+                var overlays = new BlockingCollection<AbstractOverlayVM>();
+                device.Info.EventManager.GetEvent<OverlayRequestEvent>().Subscribe(o => overlays.Add(o), true);
+
+                // As the scrap hot link runs it: the edit shows itself, then asks to confirm the one tool it takes.
+                AbstractMassToolEditVM scrap = MassToolEditFactory.GetMassToolEditUpdater(new HotLinkEditInfo(HotLinkMenuGroupTypes.Scrap, -1,
+                    tools.Select(t => new MassEditTarget(t.ID, t.HomeLocationID, -1)).ToList()), device.Info, device.LocationId);
+                scrap.Launch();
+                scrap.Execute();
+                Assert.True(overlays.TryTake(out _, 5000));
+                Assert.True(overlays.TryTake(out AbstractOverlayVM confirm, 5000));
+                ((DialogOverlayVM)confirm).AnswerCommand.Execute(true);
+                // The answer's refresh of the buttons needs WPF: its error is passed over.
+                AbstractOverlayVM done;
+                do Assert.True(overlays.TryTake(out done, 5000), scrap.ProgressLog); while (done is ErrorMessageOverlayVM);
+
+                using (DbConnection connection = device.Open())
+                {
+                    var getter = new WcfToolGetter(connection);
+                    Assert.Equal(new[] { true, false }, tools.Select(t => getter.GetByPrimaryKey(t.ID).Deactivated));
+                }
             }
         }
 
@@ -211,13 +285,13 @@ namespace Tests
             }
 
             /// <summary>
-            /// New durable tools of a new part at the device, added as the importer adds them.
+            /// New tools (durable unless given) of a new part at the device, added as the importer adds them.
             /// </summary>
-            public List<int> AddTools(string partNumber, int count)
+            public List<int> AddTools(string partNumber, int count, IssueBehavior issueBehavior = IssueBehavior.Durable)
             {
                 List<WcfToolChangeUpdate> updates = Enumerable.Range(0, count).Select(_ => new WcfToolChangeUpdate(-1,
                     new WcfTool(-1, false, -1, -1, LocationId, LocationId, null, null, null, null, null, null, 1m, null, null, null),
-                    newToolMasterInfo: new WcfNewToolMasterInfo(-1, partNumber, partNumber, -1, IssueBehavior.Durable, null))).ToList();
+                    newToolMasterInfo: new WcfNewToolMasterInfo(-1, partNumber, partNumber, -1, issueBehavior, null))).ToList();
                 ToolChangeUpdaterFactory.ExecuteUpdater(Info, updates, LocationId, LocationId);
                 return updates.Select(u => u.Id).ToList();
             }
