@@ -14,7 +14,9 @@ using Common;
 using Microsoft.Data.Sqlite;
 using Microsoft.Practices.Composite.Events;
 using ToolControlDatabase;
+using ToolControlDatabase.ChangeLogging;
 using ToolControlDatabase.Update;
+using ToolControlDatabase.UpdateManagers;
 using ToolControlDevice;
 using ToolControlDevice.FileManagement;
 using ToolControlDevice.Login;
@@ -29,6 +31,7 @@ using ToolControlGUI.Tools;
 using ToolControlGUI.Tools.ToolResponsibility;
 using ToolControlGUI.UserDefinedFields;
 using ToolControlOperations.EventLog;
+using ToolControlOperations.FoamFiles;
 using ToolControlOperations.FileTransfer;
 using ToolControlSystem;
 using ToolControlSystem.Enums;
@@ -220,16 +223,18 @@ namespace Tests
         }
 
         /// <summary>
-        /// The central service as a responsibility request meets it: it hands out the tool as it
-        /// stores it, takes the updated tools and is told which tool's request is done.
+        /// The central service as a responsibility request and a drawer's sync meet it: it hands
+        /// out the tool as it stores it, takes the updated tools, is told which tool's request is
+        /// done, and takes a drawer's pockets with nothing to remap.
         /// </summary>
-        private class ServiceHandingOverTools : RealProxy
+        private class ServiceTakingDeviceChanges : RealProxy
         {
-            public ServiceHandingOverTools() : base(typeof(IDeviceService))
+            public ServiceTakingDeviceChanges() : base(typeof(IDeviceService))
             {
             }
 
             public List<int> CompletedToolIds { get; } = new List<int>();
+            public List<WcfDeviceDrawerSyncInfo> SyncedDrawers { get; } = new List<WcfDeviceDrawerSyncInfo>();
 
             public override IMessage Invoke(IMessage msg)
             {
@@ -246,6 +251,10 @@ namespace Tests
                         break;
                     case nameof(IDeviceService.ToolResponsibilityUpdateComplete):
                         CompletedToolIds.Add((int)call.Args[0]);
+                        break;
+                    case nameof(IDeviceService.SyncDeviceDrawer):
+                        SyncedDrawers.Add((WcfDeviceDrawerSyncInfo)call.Args[0]);
+                        result = new List<WcfPocketSyncData>();
                         break;
                     default:
                         throw new NotSupportedException(call.MethodName);
@@ -268,7 +277,7 @@ namespace Tests
             // as the device's transfer screen requests a tool for the device's own location
             ToolResponsibilityUpdaterFactory.GetRequestUpdater(new List<int> { toolId }, DeviceLocation, DeviceLocation, false, info.UserDefinedFieldCache, DeviceLocation).Execute(info);
 
-            var service = new ServiceHandingOverTools();
+            var service = new ServiceTakingDeviceChanges();
             var manager = new DeviceServiceConnectionManager(null, null, 0, false, info, false);
             typeof(DeviceServiceConnectionManager).GetProperty(nameof(manager.DeviceService)).SetValue(manager, service.GetTransparentProxy());
             using (DbConnection connection = DalFactory.GetDbConnection(connectionString))
@@ -278,6 +287,33 @@ namespace Tests
 
                 Assert.Equal(new[] { toolId }, service.CompletedToolIds);
                 Assert.Equal(DeviceLocation, new ToolsDb(connection).GetById(toolId).HomeLocationID);
+                Assert.Null(new PendingUpdateDb(connection).GetTopPriority());
+            }
+        }
+
+        [Fact]
+        public void DrawerTrainedHere_IsSyncedToTheService()
+        {
+            var connectionString = DeviceDatabase();
+            var info = new TestDeviceInfo(connectionString);
+            using (DbConnection connection = DalFactory.GetDbConnection(connectionString))
+            {
+                connection.Open();
+                // as the drawer training stores a newly trained pocket of drawer 1 and its new tool
+                var logInfo = new LogInfo(connection, Baker, DateTime.UtcNow);
+                var training = new DeviceDrawerTrainingUpdater(new List<(FoamFileItem, int)>
+                {
+                    (new FoamFileItem { SNumber = 4, PartNumber = "HM-1", Silhouette = new SilData(new XY(10, 10), 20, 30, null) }, -1)
+                }, new List<FoamFileItem>(), 1, DeviceLocation, info.UserDefinedFieldCache);
+                training.ManageUpdate(logInfo);
+                new ToolChangeLocalUpdater(training.ToolUpdatesNeeded, info.EventInfo, info.UserDefinedFieldCache).Execute(logInfo);
+
+                var service = new ServiceTakingDeviceChanges();
+                var manager = new DeviceServiceConnectionManager(null, null, 0, false, info, false);
+                typeof(DeviceServiceConnectionManager).GetProperty(nameof(manager.DeviceService)).SetValue(manager, service.GetTransparentProxy());
+                typeof(DeviceServiceConnectionManager).GetMethod("FlushPendingUpdates", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(manager, new object[] { connection, null });
+
+                Assert.Equal(1, Assert.Single(service.SyncedDrawers).Drawer);
                 Assert.Null(new PendingUpdateDb(connection).GetTopPriority());
             }
         }

@@ -423,7 +423,7 @@ namespace ToolControlDatabase.UpdateManagers
             TimeUpdated = DateTime.UtcNow,
             LocationId = mDeviceLocationId,
             ToolId = logInfo.EmployeeId,
-            UpdateType = PendingUpdateTypes.DrawerProfile | PendingUpdateTypes.DrawerPocket | PendingUpdateTypes.PocketRoi
+            UpdateType = PendingUpdateTypes.OrphanedPocketSync
          };
 
          pendingUpdateDb.UpdateForDevice(update);
