@@ -195,6 +195,16 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// The connection manager's loop once connected, with the stood-in service as its channel.
+        /// </summary>
+        private static void FlushPendingUpdates(TestDeviceInfo info, RealProxy service, DbConnection connection)
+        {
+            var manager = new DeviceServiceConnectionManager(null, null, 0, false, info, false);
+            typeof(DeviceServiceConnectionManager).GetProperty(nameof(manager.DeviceService)).SetValue(manager, service.GetTransparentProxy());
+            typeof(DeviceServiceConnectionManager).GetMethod("FlushPendingUpdates", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(manager, new object[] { connection, null });
+        }
+
         [Fact]
         public void ConnectionLoopFlush_SendsAToolIssuedHereToTheService_AndClearsItsPendingUpdates()
         {
@@ -206,14 +216,11 @@ namespace Tests
                 ToolId = toolId, LoggingToolId = toolId, EmployeeId = Baker, IssuedTime = DateTime.UtcNow, IssueBehavior = IssueBehavior.Durable, Quantity = 1
             }, Baker, 1)), DeviceLocation, DeviceLocation);
 
-            // The connection manager's loop once connected, with the stood-in service as its channel.
             var service = new ServiceAssigningToolIds();
-            var manager = new DeviceServiceConnectionManager(null, null, 0, false, info, false);
-            typeof(DeviceServiceConnectionManager).GetProperty(nameof(manager.DeviceService)).SetValue(manager, service.GetTransparentProxy());
             using (DbConnection connection = DalFactory.GetDbConnection(connectionString))
             {
                 connection.Open();
-                typeof(DeviceServiceConnectionManager).GetMethod("FlushPendingUpdates", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(manager, new object[] { connection, null });
+                FlushPendingUpdates(info, service, connection);
 
                 WcfToolUpdate sent = Assert.Single(service.SentUpdates);
                 Assert.Equal(toolId, sent.ToolID);
@@ -278,12 +285,10 @@ namespace Tests
             ToolResponsibilityUpdaterFactory.GetRequestUpdater(new List<int> { toolId }, DeviceLocation, DeviceLocation, false, info.UserDefinedFieldCache, DeviceLocation).Execute(info);
 
             var service = new ServiceTakingDeviceChanges();
-            var manager = new DeviceServiceConnectionManager(null, null, 0, false, info, false);
-            typeof(DeviceServiceConnectionManager).GetProperty(nameof(manager.DeviceService)).SetValue(manager, service.GetTransparentProxy());
             using (DbConnection connection = DalFactory.GetDbConnection(connectionString))
             {
                 connection.Open();
-                typeof(DeviceServiceConnectionManager).GetMethod("FlushPendingUpdates", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(manager, new object[] { connection, null });
+                FlushPendingUpdates(info, service, connection);
 
                 Assert.Equal(new[] { toolId }, service.CompletedToolIds);
                 Assert.Equal(DeviceLocation, new ToolsDb(connection).GetById(toolId).HomeLocationID);
@@ -309,9 +314,7 @@ namespace Tests
                 new ToolChangeLocalUpdater(training.ToolUpdatesNeeded, info.EventInfo, info.UserDefinedFieldCache).Execute(logInfo);
 
                 var service = new ServiceTakingDeviceChanges();
-                var manager = new DeviceServiceConnectionManager(null, null, 0, false, info, false);
-                typeof(DeviceServiceConnectionManager).GetProperty(nameof(manager.DeviceService)).SetValue(manager, service.GetTransparentProxy());
-                typeof(DeviceServiceConnectionManager).GetMethod("FlushPendingUpdates", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(manager, new object[] { connection, null });
+                FlushPendingUpdates(info, service, connection);
 
                 Assert.Equal(1, Assert.Single(service.SyncedDrawers).Drawer);
                 Assert.Null(new PendingUpdateDb(connection).GetTopPriority());
