@@ -784,6 +784,26 @@ namespace Tests
         }
 
         [Fact]
+        public void DrawerWithAPocketHoldingNoToolIsSyncedWithoutATool()
+        {
+            CreateDeviceDatabase();
+
+            using (DbConnection connection = Open())
+            using (var udfCache = new UdfCacheManager(mConnectionString))
+            {
+                // a trained pocket that no tool has been put in yet: the training's tool updates are not run
+                new DeviceDrawerTrainingUpdater(new List<(FoamFileItem, int)>
+                {
+                    (new FoamFileItem { SNumber = 4, PartNumber = "HM-1", Silhouette = new SilData(new XY(10, 10), 20, 30, null) }, -1)
+                }, new List<FoamFileItem>(), 1, EventLog.ROOT_LOCATION_ID, udfCache).ManageUpdate(new LogInfo(connection, 1, DateTime.UtcNow));
+
+                WcfDeviceDrawerSyncInfo sync = new DeviceToolSyncDb(connection, 1, udfCache).GetDrawerSyncInfoForService(1, EventLog.ROOT_LOCATION_ID);
+
+                Assert.Equal(-1, Assert.Single(sync.PocketInfo).LocalToolID);
+            }
+        }
+
+        [Fact]
         public void LocationUpdateWithoutALocationIsRefusedAsBlank()
         {
             CreateDeviceDatabase();

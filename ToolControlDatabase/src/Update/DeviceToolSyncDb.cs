@@ -79,8 +79,8 @@ namespace ToolControlDatabase.Update
 			var pocketData = new List<WcfPocketSyncData>();
 			foreach (WcfPocket pocket in mPocketGetter.FilterByDrawerAndDeviceLocation(drawer, deviceLocationId))
 			{
-				// The region and tool lookups are dereferenced without a null check, so every
-				// pocket must have a region and a tool or building the entry throws.
+				// Every pocket must have a region or building the entry throws. A pocket with no tool
+				// in it is sent with -1, which names no tool.
 				WcfRoi roi = mRoiGetter.GetByPrimaryKey(pocket.ROIID);
 				WcfTool tool = mToolGetter.GetByPocketId(pocket.ID);
 
@@ -90,7 +90,7 @@ namespace ToolControlDatabase.Update
 										LocalPocketID = pocket.ID,
 										Roi = roi,
 										LocalRoiID = roi.ID,
-										LocalToolID = tool.ID
+										LocalToolID = tool?.ID ?? -1
 									});
 			}
 
