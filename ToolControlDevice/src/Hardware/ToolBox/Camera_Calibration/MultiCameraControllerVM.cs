@@ -8,6 +8,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
     using Common;
     using ToolControlGUI;
     using ToolControlGUI.Shared.Images;
+    using ToolControlSystem;
     using ToolControlSystem.Enums;
     using ToolControlSystem.LocalizedText;
 
@@ -45,6 +46,7 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
             // Set our class members
             this.mVerifiedCallback = (verified) => verifiedCallback?.Invoke(verified, this);
             this.mInitialInstructions = localizedTitle;
+            this.StartCommand = new SimpleCommand { ExecuteDelegate = x => this.StartCommandExecute(), CanExecuteDelegate = x => this.StartCommandCanExecute() };
 
             // Start validation before returning
             this.StartCommandExecute();
