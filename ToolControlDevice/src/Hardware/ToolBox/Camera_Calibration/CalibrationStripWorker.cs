@@ -198,12 +198,17 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
 
         private void OnCameraCommandsFinished(ConditionInfo result)
         {
-            // On failure Finish is not called, and the analyzer results are not logged.
+            // On failure Finish is not called and the analyzer results are not logged; the
+            // failure goes to the caller's callback.
             if (result.Condition == ConditionCodes.Success)
             {
                 mLogInfo.AppendLine("CalStripAnalyzer:");
                 mLogInfo.Append(CalStripAnalyzer.LogInfo().PrependAllLines("\t"));
                 Finish();
+            }
+            else
+            {
+                mCallback?.Invoke(result);
             }
         }
 

@@ -126,12 +126,14 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
         }
 
         /// <summary>
-        /// Finish is reached only on success; any other result leaves the worker unfinished.
+        /// Finish is reached only on success; any other result goes to the caller's callback.
         /// </summary>
         private void OnCameraCommandsFinished(ConditionInfo result)
         {
             if (result.Condition == ConditionCodes.Success)
                 Finish();
+            else
+                mCallback?.Invoke(result);
         }
 
     }

@@ -93,8 +93,8 @@ namespace ToolControlDevice.Hardware.Toolbox.Camera_Calibration
                 queue.Commands.Enqueue(new SetCutInValuesCommand(mWhiteStripAnalyzer.Correcteds[idx].Select(c => c.TopCutIn).ToArray(), mWhiteStripAnalyzer.Correcteds[idx].Select(c => c.BottomCutIn).ToArray()));
                 commandQueues.Add(queue); ++idx;
             }
-            // Finish runs whatever the result, unlike the position strip worker.
-            new MultiHardwareCommandQueues(commandQueues, result => Finish());
+            // A failed send or burn goes to the caller's callback instead of finishing.
+            new MultiHardwareCommandQueues(commandQueues, result => { if (result.Condition == ConditionCodes.Success) Finish(); else mCallback?.Invoke(result); });
         }
     }
 }
